@@ -1,0 +1,7 @@
+namespace Gemini.Gacha.Animation
+{
+    public interface IClickedInvoke
+    {
+        void Skip();
+    }
+}

@@ -1,0 +1,45 @@
+using GeServerAgent.Model.Entity.Define;
+using GeServerAgent.Utility;
+using Gemini.Audio.SE;
+using Gemini.Audio.System;
+using Gemini.Config;
+using Gemini.Operation.Toast;
+using Gemini.Resource;
+using PageDefine;
+using System.Threading.Tasks;
+using GeServerAgent.Model.Entity.DefineExtension;
+using GeServerAgent.Model.Entity.View;
+using GeServerAgent.Model.Entity.ViewModel.Gacha;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.U2D;
+using Button = UnityEngine.UI.Button;
+using Image = UnityEngine.UI.Image;
+using Gemini.UiControl.Button;
+using GeServerAgent.Model.Entity.ViewModel.Unit;
+using GeServerAgent.Model.Entity.Define;
+using Gemini.Resource.Cache;
+using UnityEngine.Events;
+using Gemini.Config.BannerImageConfig;
+using Gemini.UiControl.Popup;
+
+namespace Gemini.Gacha
+{
+    /// <summary>
+    /// ガチャ画面の事前読み込みに使用するページモデルの事前読み込み定義
+    /// </summary>
+    public class GachaPagePreloader : PagePreloaderBase<GachaPageModel>
+    {
+        /// <summary>
+        /// 事前にサーバーから取得しておきたいデータがある場合はここに処理を記述
+        /// 記述がない場合はページ遷移を実行
+        /// ページモデルに事前取得データを保存する流れが基本的な流れ
+        /// </summary>
+        protected override Task PagePreload()
+        {
+            // No data is fetched before the gacha page opens, so the preload completes at once and
+            // the page transition runs straight away.
+            return Task.CompletedTask;
+        }
+    }
+}

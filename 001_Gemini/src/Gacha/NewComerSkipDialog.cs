@@ -1,0 +1,40 @@
+using DG.Tweening;
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using UniRx;
+using Gemini.Cache;
+using Gemini.Resource.Cache;
+using GeServerAgent.Model.Entity.Define;
+using GeServerAgent.Model.Entity.ViewModel.Unit;
+using GeServerAgent.ResultModel.Gacha;
+
+namespace Gemini.Gacha
+{
+    /// <summary>
+    /// Confirmation for skipping; cancel only hides the dialog, and skip hands control to whatever
+    /// callback is assigned.
+    /// </summary>
+    public class NewComerSkipDialog : MonoBehaviour
+    {
+        [SerializeField] private Button skipButton = default;
+        [SerializeField] private Button cancelButton = default;
+
+        public Action OnClickSkipButton { set; get; }
+
+        /// <summary>
+        /// Wires the buttons once; assign OnClickSkipButton before the player can press skip.
+        /// </summary>
+        public void Bind()
+        {
+            skipButton.OnClick(_ =>
+            {
+                OnClickSkipButton?.Invoke();
+            });
+            cancelButton.OnClick(_ =>
+            {
+                gameObject.SetActive(false);
+            });
+        }
+    }
+}

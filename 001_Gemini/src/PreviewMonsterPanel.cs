@@ -1,0 +1,11 @@
+namespace Gemini
+{
+  using UnityEngine;
+
+  /// <summary>
+  /// Empty placeholder panel.
+  /// </summary>
+  public class PreviewMonsterPanel : MonoBehaviour
+  {
+  }
+}

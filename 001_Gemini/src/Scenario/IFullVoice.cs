@@ -1,0 +1,10 @@
+namespace Gemini.Scenario
+{
+    public interface IFullVoice
+    {
+        /// <summary>
+        /// Builds a voice path for the given unit, numbered by sequence.
+        /// </summary>
+        string GetPathWithSequenceNumber(long unitID);
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+using UnityEngine;
+using UnityEngine.Networking;
+using Gemini.ScenarioEditor;
+
+namespace Gemini.Scenario
+{
+    /// <summary>
+    /// フェードイン　やフェードアウト時に使う画面演出
+    /// </summary>
+    [ScenarioCommand(Category = "Effect", DisplayName = "Fade Slide Animation Setting", SimpleDescription = "左右にフェードアニメーションを行う設定")]
+    public class ScFadeSlide : ScenarioCommand, IDisposable
+    {
+        [SerializeField, ListAsEnum(typeof(ScenarioFadeType)), Tooltip("フェードタイプ(略 : 可)")] private string fadeType;
+        [SerializeField, ListAsEnum(typeof(ScenarioSlideFadeType)), Tooltip("左右フェードタイプ(略 : 可)")] private string slideFadeType;
+        [SerializeField, ListAsEnum(typeof(ScenarioColorType)), Tooltip("フェード色(略 : 可)")] private string colorName;
+        private ScenarioFadeMaterial ScenarioSlideFade { get; set; }
+
+        [SerializeField, Tooltip("フェード時間:ミリ秒(略 : 可)")] private float fadeTime = -1;
+
+        public ScFadeSlide()
+        {
+        }
+
+        public override void OnStart(ScenarioMainModel model)
+        {
+            // Uses the shared slide material, so only one slide fade plays at a time.
+            this.ScenarioSlideFade = ScenarioFadeMaterialManager.Instance.SlideFadeMaterial;
+            model.ScenarioMainFadePanel.SetFaceAnimationActive(true);
+            model.ScenarioMainFadePanel.SetFadeAnimationMaterial(null, ScenarioSlideFade);
+            Color col = ScenarioColorName.GetColor(this.colorName);
+            // Milliseconds become seconds, and a negative value means the 0.5 s default.
+            float duration = (this.fadeTime < 0) ? 0.5f : this.fadeTime / 1000.0f;
+            this.ScenarioSlideFade.SetColor(col)
+                                  .SetFadeType(this.fadeType == ScenarioFadeType.fadeIn.ToString())
+                                  .SetReverse(this.slideFadeType == ScenarioSlideFadeType.left.ToString())
+                                  .PlayFadeAnimation(duration, () =>
+                                  {
+                                      this.ToNextState();
+                                  });
+
+            this.ToNextState();
+        }
+
+
+        public override void OnExecute(ScenarioMainModel model, float delta)
+        {
+            // When skipping, the material completes at once and is dropped, so later ticks do
+            // nothing further.
+            if (model.IsSkip)
+            {
+                this.ScenarioSlideFade?.OnCompleted();
+                this.ScenarioSlideFade = null;
+
+                if (fadeType == ScenarioFadeType.fadeIn.ToString())
+                {
+                    // フェードインなら表線を消す
+                    model.ScenarioMainFadePanel.SetFaceAnimationActive(false);
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            this.ScenarioSlideFade?.OnCompleted();
+            this.ScenarioSlideFade = null;
+        }
+
+        /// <summary>
+        /// Used by the preset subclasses; the enum values are stored as the strings that the editor
+        /// fields use.
+        /// </summary>
+        public void setParameter(ScenarioFadeType type, ScenarioSlideFadeType slide, ScenarioColorType color, float time)
+        {
+            this.fadeType = type.ToString();
+            this.slideFadeType = slide.ToString();
+            this.colorName = color.ToString();
+            this.fadeTime = time;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Gemini.Scenario
+{
+    public enum ScenarioCharacterSortingType
+    {
+        /// <summary>
+        /// Front is value zero.
+        /// </summary>
+        front,
+        center,
+        back
+    }
+}

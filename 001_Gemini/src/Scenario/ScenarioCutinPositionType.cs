@@ -1,0 +1,11 @@
+namespace Gemini.Scenario
+{
+    public enum ScenarioCutinPositionType
+    {
+        /// <summary>
+        /// Lowercase, to match the scenario text.
+        /// </summary>
+        left,
+        right
+    }
+}

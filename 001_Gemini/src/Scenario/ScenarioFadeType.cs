@@ -1,0 +1,11 @@
+namespace Gemini.Scenario
+{
+    public enum ScenarioFadeType
+    {
+        /// <summary>
+        /// Lowercase, to match the scenario text.
+        /// </summary>
+        fadeIn,
+        fadeOut
+    }
+}

@@ -1,0 +1,12 @@
+namespace Gemini.Scenario
+{
+    public enum ScenarioPositionWidthType
+    {
+        /// <summary>
+        /// Center is value zero.
+        /// </summary>
+        center,
+        left,
+        right
+    }
+}

@@ -1,0 +1,10 @@
+namespace Gemini.Scenario
+{
+    public enum ScenarioStoryBattleAnimationType
+    {
+        /// <summary>
+        /// This is the only member, so its value is zero.
+        /// </summary>
+        tutorial1,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Gemini.Scenario
+{
+    public enum ScenarioUpDownFadeType
+    {
+        /// <summary>
+        /// Down is value zero.
+        /// </summary>
+        down,
+        up
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+
+namespace Gemini.Tutorial
+{
+    public class TutorialParamater
+    {
+        TutorialActiveCheck _act = new TutorialActiveCheck ();
+
+        bool _isEpisodeScenario;
+
+        public Action ListScrollToTop { get; set; }
+
+        public Action CallTutorialResume { get; set; }
+
+        public bool CookingTime { get; set; }
+
+        public Action CallBack { get; set; }
+
+        public bool IsEpisodeScenario{
+            get {
+                // Reads false whenever the tutorial is inactive, whatever was stored; the stored
+                // value comes back once the tutorial is active again.
+                if ( !_act.IsActive () ) {
+                    return false;
+                }
+                return _isEpisodeScenario;
+            }
+            set {
+                _isEpisodeScenario = value;
+            }
+        }
+    }
+}
