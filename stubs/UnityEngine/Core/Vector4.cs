@@ -1,0 +1,16 @@
+// Stand-in for Unity's UnityEngine (engine core): plain behaviour, only the members the game calls.
+namespace UnityEngine
+{
+    public partial struct Vector4
+    {
+        public float x, y, z, w;
+
+        public Vector4(float x, float y, float z, float w)
+        {
+            this.x = x;
+            this.y = y;
+            this.z = z;
+            this.w = w;
+        }
+    }
+}
