@@ -1,7 +1,77 @@
 // Stand-in for Unity's UnityEngine (engine core): plain behaviour, only the members the game calls.
+using System;
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public partial class Component : Object
     {
+        internal GameObject m_GameObject;
+
+        public GameObject gameObject => m_GameObject;
+
+        public Transform transform => m_GameObject?.m_Transform;
+
+        internal override string GetName() => m_GameObject != null ? m_GameObject.name : base.GetName();
+
+        internal override void SetName(string value)
+        {
+            if (m_GameObject != null) m_GameObject.name = value;
+            else base.SetName(value);
+        }
+
+        public string tag
+        {
+            get => m_GameObject.tag;
+            set => m_GameObject.tag = value;
+        }
+
+        public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
+
+        public T GetComponent<T>() => m_GameObject.GetComponent<T>();
+        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
+        public Component GetComponent(string type) => m_GameObject.GetComponent(type);
+        public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
+        public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
+        public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
+        public Component[] GetComponents(Type type) => m_GameObject.GetComponents(type);
+        public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
+        public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
+        public Component GetComponentInChildren(Type type) => m_GameObject.GetComponentInChildren(type);
+        public Component GetComponentInChildren(Type type, bool includeInactive) => m_GameObject.GetComponentInChildren(type, includeInactive);
+        public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
+        public void GetComponentsInChildren<T>(List<T> results) => m_GameObject.GetComponentsInChildren(results);
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInChildren(includeInactive, results);
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentsInChildren(type, includeInactive);
+        public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
+        public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
+        public Component GetComponentInParent(Type type) => m_GameObject.GetComponentInParent(type);
+        public T[] GetComponentsInParent<T>() => m_GameObject.GetComponentsInParent<T>();
+        public T[] GetComponentsInParent<T>(bool includeInactive) => m_GameObject.GetComponentsInParent<T>(includeInactive);
+
+        public void SendMessage(string methodName) => m_GameObject.SendMessage(methodName);
+        public void SendMessage(string methodName, object value) => m_GameObject.SendMessage(methodName, value);
+        public void SendMessage(string methodName, object value, SendMessageOptions options) => m_GameObject.SendMessage(methodName, value, options);
+        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.BroadcastMessage(methodName, parameter, options);
+
+        /// <summary>Brings the component in line with its object's state (scripts get their lifecycle calls here).</summary>
+        internal virtual void SyncState() { }
+
+        internal override void DestroyNow()
+        {
+            if (m_Destroyed) return;
+            if (this is Transform)
+            {
+                Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
+                return;
+            }
+            OnTearDown();
+            m_GameObject?.RemoveComponent(this);
+            m_Destroyed = true;
+        }
+
+        /// <summary>Last calls before the component is gone (OnDisable, OnDestroy for scripts).</summary>
+        internal virtual void OnTearDown() { }
     }
 }

@@ -1,0 +1,89 @@
+// Stand-in for Unity's UnityEngine.Events: UnityAction delegates and UnityEvent listener lists.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
+
+    [Serializable]
+    public abstract partial class UnityEventBase
+    {
+        [NonSerialized] internal readonly List<Delegate> m_Listeners = new List<Delegate>();
+
+        public void RemoveAllListeners() => m_Listeners.Clear();
+
+        public int GetPersistentEventCount() => 0;
+
+        internal void Add(Delegate d)
+        {
+            if (d != null) m_Listeners.Add(d);
+        }
+
+        internal void Remove(Delegate d)
+        {
+            int i = m_Listeners.LastIndexOf(d);
+            if (i >= 0) m_Listeners.RemoveAt(i);
+        }
+
+        /// <summary>Calls every listener; one that throws is logged and the rest still run, as in Unity.</summary>
+        internal void InvokeAll(Action<Delegate> call)
+        {
+            foreach (var d in m_Listeners.ToArray())
+            {
+                try
+                {
+                    call(d);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+        }
+    }
+
+    [Serializable]
+    public partial class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) => Add(call);
+        public void RemoveListener(UnityAction call) => Remove(call);
+        public void Invoke() => InvokeAll(d => ((UnityAction)d)());
+    }
+
+    [Serializable]
+    public partial class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) => Add(call);
+        public void RemoveListener(UnityAction<T0> call) => Remove(call);
+        public void Invoke(T0 arg0) => InvokeAll(d => ((UnityAction<T0>)d)(arg0));
+    }
+
+    [Serializable]
+    public partial class UnityEvent<T0, T1> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1> call) => Add(call);
+        public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
+        public void Invoke(T0 arg0, T1 arg1) => InvokeAll(d => ((UnityAction<T0, T1>)d)(arg0, arg1));
+    }
+
+    [Serializable]
+    public partial class UnityEvent<T0, T1, T2> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1, T2> call) => Add(call);
+        public void RemoveListener(UnityAction<T0, T1, T2> call) => Remove(call);
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2) => InvokeAll(d => ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2));
+    }
+
+    [Serializable]
+    public partial class UnityEvent<T0, T1, T2, T3> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1, T2, T3> call) => Add(call);
+        public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => Remove(call);
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) => InvokeAll(d => ((UnityAction<T0, T1, T2, T3>)d)(arg0, arg1, arg2, arg3));
+    }
+}
