@@ -31,6 +31,17 @@ namespace UnityEngine
                 foreach (var t in components) AddComponent(t);
         }
 
+        /// <summary>A GameObject that is an asset (a prefab), outside every scene: no lifecycle until instantiated.</summary>
+        internal static GameObject NewAsset(string name)
+        {
+            var go = new GameObject(name);
+            lock (s_live) s_live.Remove(go);
+            go.m_IsAsset = true;
+            return go;
+        }
+
+        internal bool m_IsAsset;
+
         internal static List<GameObject> AllLive()
         {
             lock (s_live) return new List<GameObject>(s_live);
@@ -60,7 +71,7 @@ namespace UnityEngine
             {
                 if (m_Destroyed || !m_ActiveSelf) return false;
                 Transform p = m_Transform.parent;
-                return p == null || p.gameObject.activeInHierarchy;
+                return p == null ? !m_IsAsset : p.gameObject.activeInHierarchy;
             }
         }
 
