@@ -1,4 +1,3 @@
-using DG.Tweening;
 using Gemini.Battle;
 using Gemini.Battle.BattleLogic;
 using Gemini.Battle.Entity.BattleMap;

@@ -1,4 +1,3 @@
-using Cysharp.Threading.Tasks;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
 using System;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using DG.Tweening;
 using Gemini.Config;
 using Gemini.Resource.Cache;
 using Gemini.UI.Anim;

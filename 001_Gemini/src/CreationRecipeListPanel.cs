@@ -10,7 +10,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using DG.Tweening;
 using Gemini.Quest;
 using Gemini.Resource.Cache;
 using Gemini.Tutorial;

@@ -21,7 +21,6 @@ using System.Linq;
 using Supyrb;
 using System.Threading.Tasks;
 using UniRx;
-using UniRx.Async;
 using UnityEngine;
 using UnityEngine.UI;
 using NewDialogNoticeManager = Gemini.Dialog.NewDialogNoticeManager;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using DG.Tweening;
 using GeServerAgent.Model.Entity.ViewModel.Profile;
 using GeServerAgent.Model.Enum;
 using GeServerAgent.Model.Models;

@@ -1,4 +1,3 @@
-using Cysharp.Threading.Tasks;
 using Gemini.Config;
 using Gemini.Extention;
 using GeServerAgent.Model.Entity.ViewModel.Area;

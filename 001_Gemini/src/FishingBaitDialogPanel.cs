@@ -1,4 +1,3 @@
-using Cysharp.Threading.Tasks;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Item;

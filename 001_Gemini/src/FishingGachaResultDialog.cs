@@ -1,4 +1,3 @@
-using Cysharp.Threading.Tasks;
 using Gemini.Gacha;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.Define;

@@ -1,4 +1,3 @@
-using Cysharp.Threading.Tasks;
 using Gemini.Resource.Sound;
 using GeServerAgent.Model.Config;
 using GeServerAgent.Model.Entity.Constant;

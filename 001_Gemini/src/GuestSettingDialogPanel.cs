@@ -1,4 +1,3 @@
-using Cysharp.Threading.Tasks;
 using GeServerAgent.Model.Service;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -7,9 +7,7 @@ using GeServerAgent.Model.Entity.ViewModel.HeadQuarter;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using Cysharp.Threading.Tasks;
 using UniRx;
-using DG.Tweening;
 using GeServerAgent.Model.Entity.ViewModel.Recipe;
 
 namespace Gemini

@@ -4,7 +4,6 @@ using GeServerAgent.Model.Entity.ViewModel.HeadQuarter;
 using GeServerAgent.Model.Service;
 using UnityEngine;
 using UnityEngine.UI;
-using Cysharp.Threading.Tasks;
 using UniRx;
 
 namespace Gemini

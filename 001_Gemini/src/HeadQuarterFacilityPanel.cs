@@ -1,10 +1,8 @@
 using UnityEngine;
 using UniRx;
 using UnityEngine.UI;
-using UniRx.Toolkit;
 using UniRx.Triggers;
 using UnityEngine.EventSystems;
-using DG.Tweening;
 using Gemini.Resource.Cache;
 
 namespace Gemini

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using UniRx;
 using UnityEngine;
 using Gemini.Resource.Cache;

@@ -5,7 +5,6 @@ using UniRx;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UniRx.Triggers;
-using DG.Tweening;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Construction;
 

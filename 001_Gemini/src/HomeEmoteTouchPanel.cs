@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UniRx.Async;
 using Gemini.Config;
 namespace Gemini {
     /// <summary>

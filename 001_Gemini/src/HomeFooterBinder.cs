@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Reflection;
-using DG.Tweening;
 using UniRx;
 using UnityEngine;
 using UnityEngine.Events;

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using UnityEngine;
-using Cysharp.Threading.Tasks;
 using Gemini.Resource.Cache;
 using UnityEngine.Assertions;
 using Gemini.Resource;

@@ -1,7 +1,5 @@
 #region
 
-using Cysharp.Threading.Tasks;
-using DG.Tweening;
 using GeClient;
 using GeServerAgent.Common;
 using GeServerAgent.Infrastructure;

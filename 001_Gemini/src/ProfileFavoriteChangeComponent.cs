@@ -1,4 +1,3 @@
-using Cysharp.Threading.Tasks;
 using GeServerAgent;
 using GeServerAgent.Model.Entity.ViewModel.Profile;
 using GeServerAgent.Model.Entity.ViewModel.Unit;

@@ -1,4 +1,3 @@
-using Cysharp.Threading.Tasks;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using System;
 using System.Threading.Tasks;

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Common.Define;
-using DG.Tweening;
 using Gemini;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using DG.Tweening;
 using GeServerAgent.Model.Enum;
 using GeServerAgent.ServerProvider;
 using TMPro;

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using TORVATRA.Unity;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Collections;
 using Gemini.Resource;
 using Spine.Unity;
 using System;
-using Cysharp.Threading.Tasks;
 
 namespace Gemini
 {

@@ -1,4 +1,3 @@
-using Cysharp.Threading.Tasks;
 using GeServerAgent;
 using GeServerAgent.Model.Config;
 using GeServerAgent.Model.Entity.Define;

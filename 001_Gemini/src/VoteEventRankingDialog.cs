@@ -1,5 +1,4 @@
 using Cute;
-using Cysharp.Threading.Tasks;
 using GeServerAgent.Model.Entity.ViewModel.Vote;
 using System;
 using System.Collections.Generic;

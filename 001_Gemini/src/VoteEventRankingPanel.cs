@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using GeServerAgent.Model.Entity.ViewModel.Vote;
 using GeServerAgent.Model.Entity.Define;
-using Cysharp.Threading.Tasks;
 using Gemini.Vote;
 
 namespace Gemini

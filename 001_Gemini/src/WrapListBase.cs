@@ -22,7 +22,6 @@ using GeServerAgent.Model.Master.Entity;
 using GeServerAgent.Model.Response.Inventory;
 using GeServerAgent.Model.Repository;
 using GeServerAgent.Model.Config;
-using DG.Tweening;
 using Gemini.UI.Guardian;
 using GeServerAgent.Model.Entity.ViewModel.Weapon;
 using Gemini.UI;

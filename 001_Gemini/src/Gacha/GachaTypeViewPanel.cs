@@ -4,7 +4,6 @@ using Daihenka.AssetPipeline;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
 using Gemini.Purchase;
 using GeServerAgent.Model.Entity.Define;
 using Newtonsoft.Json.Linq;

@@ -15,7 +15,6 @@ using GeServerAgent.Service.Inquiry;
 using System.Threading.Tasks;
 using UniRx;
 using UnityEngine.UI;
-using UniRx.Toolkit;
 using static GeServerAgent.Service.Inquiry.Save;
 
 namespace Gemini.Gacha

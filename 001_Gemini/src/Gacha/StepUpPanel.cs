@@ -1,4 +1,3 @@
-using DG.Tweening;
 using Gemini.Cache;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.Define;

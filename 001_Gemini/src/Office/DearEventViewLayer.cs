@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Cysharp.Threading.Tasks;
 using GeServerAgent.Model.API.PlayerUnit;
 using GeServerAgent.Model.Api.Common;
 using GeServerAgent.Model.Api.User;

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.MasterMaintenance;
 using GeServerAgent.Model.Entity.ViewModel.Hitman;

@@ -1,4 +1,3 @@
-using Cysharp.Threading.Tasks;
 using GeServerAgent.Utility;
 using System;
 using System.Collections;

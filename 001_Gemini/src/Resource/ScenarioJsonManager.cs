@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using UnityEngine;
 using GeServerAgent.Utility;
-using Cysharp.Threading.Tasks;
 
 namespace Gemini.Resource
 {

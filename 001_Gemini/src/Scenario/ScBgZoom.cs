@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 using UniRx;
-using Cysharp.Threading.Tasks;
 using Gemini.ScenarioEditor;
 using Newtonsoft.Json;
 

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Cysharp.Threading.Tasks;
 using UnityEngine;
 using Gemini.Resource;
 using Gemini.ScenarioEditor;

@@ -6,8 +6,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using CriWare;
-using Cysharp.Threading.Tasks;
-using DG.Tweening;
 using Gemini;
 using Gemini.CameraEffect;
 using GeServerAgent.Model.Config;
