@@ -15,22 +15,16 @@ namespace UniRx
     {
         // ---- factories ----
 
-        public static IObservable<T> Create<T>(Func<IObserver<T>, IDisposable> subscribe) => Rx.Create(subscribe);
         public static IObservable<T> Return<T>(T value) => Rx.Return(value, ImmediateScheduler.Instance);
         public static IObservable<Unit> ReturnUnit() => Return(Unit.Default);
         public static IObservable<T> Empty<T>() => Rx.Empty<T>(ImmediateScheduler.Instance);
-        public static IObservable<T> Never<T>() => Rx.Never<T>();
-        public static IObservable<T> Throw<T>(Exception error) => Rx.Throw<T>(error, ImmediateScheduler.Instance);
         public static IObservable<T> Defer<T>(Func<IObservable<T>> observableFactory) => Rx.Defer(observableFactory);
 
         /// <summary>Runs the action on the thread pool and tells when it has run.</summary>
         public static IObservable<Unit> Start(Action action) => Start(action, Scheduler.ThreadPool);
         public static IObservable<Unit> Start(Action action, IScheduler scheduler) => Rx.Start(action, ((SchedulerHandle)scheduler).Rx).Select(_ => Unit.Default);
-        public static IObservable<T> Start<T>(Func<T> function) => Start(function, Scheduler.ThreadPool);
-        public static IObservable<T> Start<T>(Func<T> function, IScheduler scheduler) => Rx.Start(function, ((SchedulerHandle)scheduler).Rx);
 
         public static IObservable<long> Timer(TimeSpan dueTime) => Rx.Timer(dueTime, Scheduler.MainThreadRx);
-        public static IObservable<long> Timer(TimeSpan dueTime, TimeSpan period) => Rx.Timer(dueTime, period, Scheduler.MainThreadRx);
         public static IObservable<long> Interval(TimeSpan period) => Rx.Interval(period, Scheduler.MainThreadRx);
 
         /// <summary>Emits the frame count since subscription once a frame, from the next frame on.</summary>
@@ -138,7 +132,7 @@ namespace UniRx
         /// <summary>Waits for every source to end, then emits each one's last value (default if it had none).</summary>
         public static IObservable<T[]> WhenAll<T>(params IObservable<T>[] sources) => WhenAll((IEnumerable<IObservable<T>>)sources);
 
-        public static IObservable<T[]> WhenAll<T>(IEnumerable<IObservable<T>> sources)
+        public static IObservable<T[]> WhenAll<T>(this IEnumerable<IObservable<T>> sources)
         {
             var list = sources.ToArray();
             return Rx.Create<T[]>(observer =>
@@ -175,33 +169,19 @@ namespace UniRx
         }
 
         public static IObservable<Unit> WhenAll(params IObservable<Unit>[] sources) => WhenAll((IEnumerable<IObservable<Unit>>)sources);
-        public static IObservable<Unit> WhenAll(IEnumerable<IObservable<Unit>> sources) => WhenAll<Unit>(sources).Select(_ => Unit.Default);
+        public static IObservable<Unit> WhenAll(this IEnumerable<IObservable<Unit>> sources) => WhenAll<Unit>(sources).Select(_ => Unit.Default);
 
-        public static IObservable<T> Merge<T>(params IObservable<T>[] sources) => Rx.Merge(sources);
-        public static IObservable<T> Merge<T>(this IObservable<T> first, params IObservable<T>[] seconds) => Rx.Merge(new[] { first }.Concat(seconds));
-        public static IObservable<T> Concat<T>(params IObservable<T>[] sources) => Rx.Concat(sources);
-        public static IObservable<T> Concat<T>(IEnumerable<IObservable<T>> sources) => Rx.Concat(sources);
-        public static IObservable<T> Concat<T>(this IObservable<T> first, params IObservable<T>[] seconds) => Rx.Concat(new[] { first }.Concat(seconds));
 
         // ---- operators ----
 
         public static IObservable<T> Where<T>(this IObservable<T> source, Func<T, bool> predicate) => Rx.Where(source, predicate);
-        public static IObservable<T> Where<T>(this IObservable<T> source, Func<T, int, bool> predicate) => Rx.Where(source, predicate);
         public static IObservable<TR> Select<T, TR>(this IObservable<T> source, Func<T, TR> selector) => Rx.Select(source, selector);
-        public static IObservable<TR> Select<T, TR>(this IObservable<T> source, Func<T, int, TR> selector) => Rx.Select(source, selector);
         public static IObservable<TR> SelectMany<T, TR>(this IObservable<T> source, Func<T, IObservable<TR>> selector) => Rx.SelectMany(source, selector);
         public static IObservable<TR> SelectMany<T, TR>(this IObservable<T> source, IObservable<TR> other) => Rx.SelectMany(source, other);
         public static IObservable<TR> SelectMany<T, TC, TR>(this IObservable<T> source, Func<T, IObservable<TC>> collectionSelector, Func<T, TC, TR> resultSelector) => Rx.SelectMany(source, collectionSelector, resultSelector);
-        public static IObservable<TR> Cast<T, TR>(this IObservable<T> source) => Rx.Select(source, x => (TR)(object)x);
-        public static IObservable<Unit> AsUnitObservable<T>(this IObservable<T> source) => Rx.Select(source, _ => Unit.Default);
         public static IObservable<T> AsObservable<T>(this IObservable<T> source) => Rx.AsObservable(source);
 
         public static IObservable<T> Do<T>(this IObservable<T> source, Action<T> onNext) => Rx.Do(source, onNext);
-        public static IObservable<T> Do<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError) => Rx.Do(source, onNext, onError);
-        public static IObservable<T> Do<T>(this IObservable<T> source, Action<T> onNext, Action onCompleted) => Rx.Do(source, onNext, onCompleted);
-        public static IObservable<T> Do<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted) => Rx.Do(source, onNext, onError, onCompleted);
-        public static IObservable<T> DoOnError<T>(this IObservable<T> source, Action<Exception> onError) => Rx.Do(source, _ => { }, onError);
-        public static IObservable<T> DoOnCompleted<T>(this IObservable<T> source, Action onCompleted) => Rx.Do(source, _ => { }, onCompleted);
 
         /// <summary>Calls the action when the subscription is disposed before the source has ended.</summary>
         public static IObservable<T> DoOnCancel<T>(this IObservable<T> source, Action onCancel)
@@ -225,38 +205,15 @@ namespace UniRx
         // UniRx's element operators are not blocking: they give an observable of the one element.
         public static IObservable<T> First<T>(this IObservable<T> source) => Rx.FirstAsync(source);
         public static IObservable<T> First<T>(this IObservable<T> source, Func<T, bool> predicate) => Rx.FirstAsync(source, predicate);
-        public static IObservable<T> FirstOrDefault<T>(this IObservable<T> source) => Rx.FirstOrDefaultAsync(source);
-        public static IObservable<T> FirstOrDefault<T>(this IObservable<T> source, Func<T, bool> predicate) => Rx.FirstOrDefaultAsync(source, predicate);
-        public static IObservable<T> Last<T>(this IObservable<T> source) => Rx.LastAsync(source);
-        public static IObservable<T> LastOrDefault<T>(this IObservable<T> source) => Rx.LastOrDefaultAsync(source);
 
         public static IObservable<T> Take<T>(this IObservable<T> source, int count) => Rx.Take(source, count);
         public static IObservable<T> Skip<T>(this IObservable<T> source, int count) => Rx.Skip(source, count);
         public static IObservable<T> TakeUntil<T, TOther>(this IObservable<T> source, IObservable<TOther> other) => Rx.TakeUntil(source, other);
-        public static IObservable<T> TakeWhile<T>(this IObservable<T> source, Func<T, bool> predicate) => Rx.TakeWhile(source, predicate);
-        public static IObservable<T> SkipWhile<T>(this IObservable<T> source, Func<T, bool> predicate) => Rx.SkipWhile(source, predicate);
         public static IObservable<T> StartWith<T>(this IObservable<T> source, T value) => Rx.StartWith(source, ImmediateScheduler.Instance, value);
-        public static IObservable<T> StartWith<T>(this IObservable<T> source, Func<T> valueFactory) => Rx.Concat(Rx.Defer(() => Return(valueFactory())), source);
-        public static IObservable<T> Distinct<T>(this IObservable<T> source) => Rx.Distinct(source);
-        public static IObservable<T> Distinct<T>(this IObservable<T> source, IEqualityComparer<T> comparer) => Rx.Distinct(source, comparer);
-        public static IObservable<T> DistinctUntilChanged<T>(this IObservable<T> source) => Rx.DistinctUntilChanged(source);
-        public static IObservable<IList<T>> Buffer<T>(this IObservable<T> source, int count) => Rx.Buffer(source, count);
         public static IObservable<IList<T>> Buffer<T>(this IObservable<T> source, int count, int skip) => Rx.Buffer(source, count, skip);
         public static IObservable<TR> CombineLatest<T, TO, TR>(this IObservable<T> left, IObservable<TO> right, Func<T, TO, TR> selector) => Rx.CombineLatest(left, right, selector);
-        public static IObservable<TR> Zip<T, TO, TR>(this IObservable<T> left, IObservable<TO> right, Func<T, TO, TR> selector) => Rx.Zip(left, right, selector);
-        public static IObservable<T> Scan<T>(this IObservable<T> source, Func<T, T, T> accumulator) => Rx.Scan(source, accumulator);
-        public static IObservable<TA> Scan<T, TA>(this IObservable<T> source, TA seed, Func<TA, T, TA> accumulator) => Rx.Scan(source, seed, accumulator);
-        public static IObservable<T> Aggregate<T>(this IObservable<T> source, Func<T, T, T> accumulator) => Rx.Aggregate(source, accumulator);
-        public static IObservable<TA> Aggregate<T, TA>(this IObservable<T> source, TA seed, Func<TA, T, TA> accumulator) => Rx.Aggregate(source, seed, accumulator);
-        public static IObservable<T> Repeat<T>(this IObservable<T> source) => Rx.Repeat(source);
 
         // ---- errors ----
-
-        public static IObservable<T> Catch<T, TException>(this IObservable<T> source, Func<TException, IObservable<T>> errorHandler) where TException : Exception
-            => Rx.Catch(source, errorHandler);
-
-        /// <summary>Ends the sequence quietly on an error.</summary>
-        public static IObservable<T> CatchIgnore<T>(this IObservable<T> source) => Rx.Catch(source, (Exception _) => Empty<T>());
 
         /// <summary>Hands an error of the given kind to the action and ends the sequence quietly.</summary>
         public static IObservable<T> CatchIgnore<T, TException>(this IObservable<T> source, Action<TException> errorAction) where TException : Exception
@@ -272,7 +229,7 @@ namespace UniRx
                 self = Rx.Catch(source, (TException e) =>
                 {
                     onError(e);
-                    return ++count <= retryCount ? self : Throw<T>(e);
+                    return ++count <= retryCount ? self : Rx.Throw<T>(e);
                 });
                 return self;
             });
@@ -282,7 +239,6 @@ namespace UniRx
 
         // ---- time and frames ----
 
-        public static IObservable<T> ObserveOn<T>(this IObservable<T> source, IScheduler scheduler) => Rx.ObserveOn(source, ((SchedulerHandle)scheduler).Rx);
         public static IObservable<T> ObserveOnMainThread<T>(this IObservable<T> source) => Rx.ObserveOn(source, Scheduler.MainThreadRx);
         public static IObservable<T> SubscribeOn<T>(this IObservable<T> source, IScheduler scheduler) => Rx.SubscribeOn(source, ((SchedulerHandle)scheduler).Rx);
 
@@ -327,9 +283,6 @@ namespace UniRx
 
         // ---- leaving the observable world ----
 
-        /// <summary>Blocks until the source ends and gives its last value.</summary>
-        public static T Wait<T>(this IObservable<T> source) => Rx.Wait(source);
-        public static Task<T> ToTask<T>(this IObservable<T> source) => System.Reactive.Threading.Tasks.TaskObservableExtensions.ToTask(source);
         public static Task<T> ToTask<T>(this IObservable<T> source, CancellationToken cancellationToken) => System.Reactive.Threading.Tasks.TaskObservableExtensions.ToTask(source, cancellationToken);
 
         /// <summary>Awaiting an observable gives its last value.</summary>

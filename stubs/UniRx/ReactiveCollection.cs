@@ -1,5 +1,5 @@
 // Replacement for UniRx's ReactiveCollection and ReactiveDictionary: collections that tell their
-// subscribers of each add, remove, replace, reset and change of count.
+// subscribers of each add, remove, reset and change of count.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -22,31 +22,17 @@ namespace UniRx
         public override string ToString() => $"Index:{Index} Value:{Value}";
     }
 
-    public struct CollectionReplaceEvent<T>
-    {
-        public int Index { get; }
-        public T OldValue { get; }
-        public T NewValue { get; }
-        public CollectionReplaceEvent(int index, T oldValue, T newValue) { Index = index; OldValue = oldValue; NewValue = newValue; }
-    }
-
     public interface IReadOnlyReactiveCollection<T> : IEnumerable<T>
     {
         int Count { get; }
-        T this[int index] { get; }
-        IObservable<CollectionAddEvent<T>> ObserveAdd();
-        IObservable<CollectionRemoveEvent<T>> ObserveRemove();
-        IObservable<CollectionReplaceEvent<T>> ObserveReplace();
-        IObservable<Unit> ObserveReset();
         IObservable<int> ObserveCountChanged(bool notifyCurrentCount = false);
     }
 
     [Serializable]
-    public class ReactiveCollection<T> : Collection<T>, IReadOnlyReactiveCollection<T>, IDisposable
+    public class ReactiveCollection<T> : Collection<T>, IReadOnlyReactiveCollection<T>
     {
         readonly Subject<CollectionAddEvent<T>> onAdd = new Subject<CollectionAddEvent<T>>();
         readonly Subject<CollectionRemoveEvent<T>> onRemove = new Subject<CollectionRemoveEvent<T>>();
-        readonly Subject<CollectionReplaceEvent<T>> onReplace = new Subject<CollectionReplaceEvent<T>>();
         readonly Subject<Unit> onReset = new Subject<Unit>();
         readonly Subject<int> onCountChanged = new Subject<int>();
 
@@ -76,26 +62,13 @@ namespace UniRx
             onCountChanged.OnNext(Count);
         }
 
-        protected override void SetItem(int index, T item)
-        {
-            var old = this[index];
-            base.SetItem(index, item);
-            onReplace.OnNext(new CollectionReplaceEvent<T>(index, old, item));
-        }
-
         public IObservable<CollectionAddEvent<T>> ObserveAdd() => onAdd;
         public IObservable<CollectionRemoveEvent<T>> ObserveRemove() => onRemove;
-        public IObservable<CollectionReplaceEvent<T>> ObserveReplace() => onReplace;
         public IObservable<Unit> ObserveReset() => onReset;
 
         public IObservable<int> ObserveCountChanged(bool notifyCurrentCount = false)
         {
-            return notifyCurrentCount ? Observable.StartWith(onCountChanged, () => Count) : onCountChanged;
-        }
-
-        public void Dispose()
-        {
-            onAdd.OnCompleted(); onRemove.OnCompleted(); onReplace.OnCompleted(); onReset.OnCompleted(); onCountChanged.OnCompleted();
+            return notifyCurrentCount ? System.Reactive.Linq.Observable.Defer(() => onCountChanged.StartWith(Count)) : onCountChanged;
         }
     }
 
@@ -107,7 +80,7 @@ namespace UniRx
     }
 
     [Serializable]
-    public class ReactiveDictionary<TKey, TValue> : Dictionary<TKey, TValue>, IDisposable
+    public class ReactiveDictionary<TKey, TValue> : Dictionary<TKey, TValue>
     {
         readonly Subject<DictionaryAddEvent<TKey, TValue>> onAdd = new Subject<DictionaryAddEvent<TKey, TValue>>();
         readonly Subject<int> onCountChanged = new Subject<int>();
@@ -136,17 +109,9 @@ namespace UniRx
             return true;
         }
 
-        public new void Clear()
-        {
-            var before = Count;
-            base.Clear();
-            if (before > 0) onCountChanged.OnNext(Count);
-        }
-
         public IObservable<DictionaryAddEvent<TKey, TValue>> ObserveAdd() => onAdd;
         public IObservable<int> ObserveCountChanged() => onCountChanged;
 
-        public void Dispose() { onAdd.OnCompleted(); onCountChanged.OnCompleted(); }
     }
 
     public static class ReactiveCollectionExtensions

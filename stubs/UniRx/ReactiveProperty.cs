@@ -11,13 +11,8 @@ namespace UniRx
         bool HasValue { get; }
     }
 
-    public interface IReactiveProperty<T> : IReadOnlyReactiveProperty<T>
-    {
-        new T Value { get; set; }
-    }
-
     [Serializable]
-    public class ReactiveProperty<T> : IReactiveProperty<T>, IDisposable
+    public class ReactiveProperty<T> : IReadOnlyReactiveProperty<T>, IDisposable
     {
         T value;
         readonly System.Reactive.Subjects.Subject<T> publisher = new System.Reactive.Subjects.Subject<T>();
