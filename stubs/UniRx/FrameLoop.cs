@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Reactive.Concurrency;
 using UnityEngine;
 
@@ -43,7 +42,7 @@ namespace UniRx
             {
                 bool again;
                 try { again = step(); }
-                catch (Exception e) { again = false; Console.Error.WriteLine(e); }
+                catch (Exception e) { again = false; UnityEngine.Debug.LogException(e); }
                 if (!again) lock (list) list.Remove(step);
             }
         }
@@ -101,14 +100,21 @@ namespace UniRx
 
     /// <summary>
     /// Runs scheduled work from the frame loop, so that timers and ObserveOnMainThread call back on
-    /// the engine's thread. Due times are measured on the engine's clock.
+    /// the engine's thread. Due times are measured in game time (Time.time).
     /// </summary>
     internal sealed class MainThreadScheduler : LocalScheduler
     {
-        static readonly Stopwatch clock = Stopwatch.StartNew();
         static readonly DateTimeOffset start = DateTimeOffset.UtcNow;
 
-        public override DateTimeOffset Now => start + clock.Elapsed;
+        public override DateTimeOffset Now => start + TimeSpan.FromSeconds(Time.timeAsDouble);
+
+        public override IStopwatch StartStopwatch() => new GameStopwatch();
+
+        sealed class GameStopwatch : IStopwatch
+        {
+            readonly double from = Time.timeAsDouble;
+            public TimeSpan Elapsed => TimeSpan.FromSeconds(Time.timeAsDouble - from);
+        }
 
         public override IDisposable Schedule<TState>(TState state, TimeSpan dueTime, Func<System.Reactive.Concurrency.IScheduler, TState, IDisposable> action)
         {

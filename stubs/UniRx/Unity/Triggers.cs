@@ -2,7 +2,6 @@
 // observables, added to a GameObject on first use.
 using System;
 using UnityEngine;
-using UnityEngine.EventSystems;
 
 namespace UniRx.Triggers
 {
@@ -73,72 +72,9 @@ namespace UniRx.Triggers
         }
     }
 
-    [DisallowMultipleComponent]
-    public class ObservablePointerClickTrigger : ObservableTriggerBase, IPointerClickHandler
-    {
-        Subject<PointerEventData> onPointerClick;
-        void IPointerClickHandler.OnPointerClick(PointerEventData eventData) => onPointerClick?.OnNext(eventData);
-        public IObservable<PointerEventData> OnPointerClickAsObservable() => onPointerClick ?? (onPointerClick = new Subject<PointerEventData>());
-        protected override void RaiseOnCompletedOnDestroy() => onPointerClick?.OnCompleted();
-    }
-
-    [DisallowMultipleComponent]
-    public class ObservablePointerDownTrigger : ObservableTriggerBase, IPointerDownHandler
-    {
-        Subject<PointerEventData> onPointerDown;
-        void IPointerDownHandler.OnPointerDown(PointerEventData eventData) => onPointerDown?.OnNext(eventData);
-        public IObservable<PointerEventData> OnPointerDownAsObservable() => onPointerDown ?? (onPointerDown = new Subject<PointerEventData>());
-        protected override void RaiseOnCompletedOnDestroy() => onPointerDown?.OnCompleted();
-    }
-
-    [DisallowMultipleComponent]
-    public class ObservablePointerUpTrigger : ObservableTriggerBase, IPointerUpHandler
-    {
-        Subject<PointerEventData> onPointerUp;
-        void IPointerUpHandler.OnPointerUp(PointerEventData eventData) => onPointerUp?.OnNext(eventData);
-        public IObservable<PointerEventData> OnPointerUpAsObservable() => onPointerUp ?? (onPointerUp = new Subject<PointerEventData>());
-        protected override void RaiseOnCompletedOnDestroy() => onPointerUp?.OnCompleted();
-    }
-
-    [DisallowMultipleComponent]
-    public class ObservablePointerEnterTrigger : ObservableTriggerBase, IPointerEnterHandler
-    {
-        Subject<PointerEventData> onPointerEnter;
-        void IPointerEnterHandler.OnPointerEnter(PointerEventData eventData) => onPointerEnter?.OnNext(eventData);
-        public IObservable<PointerEventData> OnPointerEnterAsObservable() => onPointerEnter ?? (onPointerEnter = new Subject<PointerEventData>());
-        protected override void RaiseOnCompletedOnDestroy() => onPointerEnter?.OnCompleted();
-    }
-
-    [DisallowMultipleComponent]
-    public class ObservablePointerExitTrigger : ObservableTriggerBase, IPointerExitHandler
-    {
-        Subject<PointerEventData> onPointerExit;
-        void IPointerExitHandler.OnPointerExit(PointerEventData eventData) => onPointerExit?.OnNext(eventData);
-        public IObservable<PointerEventData> OnPointerExitAsObservable() => onPointerExit ?? (onPointerExit = new Subject<PointerEventData>());
-        protected override void RaiseOnCompletedOnDestroy() => onPointerExit?.OnCompleted();
-    }
-
-    [DisallowMultipleComponent]
-    public class ObservableEndDragTrigger : ObservableTriggerBase, IEndDragHandler
-    {
-        Subject<PointerEventData> onEndDrag;
-        void IEndDragHandler.OnEndDrag(PointerEventData eventData) => onEndDrag?.OnNext(eventData);
-        public IObservable<PointerEventData> OnEndDragAsObservable() => onEndDrag ?? (onEndDrag = new Subject<PointerEventData>());
-        protected override void RaiseOnCompletedOnDestroy() => onEndDrag?.OnCompleted();
-    }
-
-    [DisallowMultipleComponent]
-    public class ObservableScrollTrigger : ObservableTriggerBase, IScrollHandler
-    {
-        Subject<PointerEventData> onScroll;
-        void IScrollHandler.OnScroll(PointerEventData eventData) => onScroll?.OnNext(eventData);
-        public IObservable<PointerEventData> OnScrollAsObservable() => onScroll ?? (onScroll = new Subject<PointerEventData>());
-        protected override void RaiseOnCompletedOnDestroy() => onScroll?.OnCompleted();
-    }
-
     public static class ObservableTriggerExtensions
     {
-        static T GetOrAdd<T>(GameObject gameObject) where T : Component
+        internal static T GetOrAdd<T>(GameObject gameObject) where T : Component
         {
             var component = gameObject.GetComponent<T>();
             return component != null ? component : gameObject.AddComponent<T>();
@@ -172,48 +108,6 @@ namespace UniRx.Triggers
         {
             if (component == null || component.gameObject == null) return Observable.Empty<Unit>();
             return GetOrAdd<ObservableEnableTrigger>(component.gameObject).OnDisableAsObservable();
-        }
-
-        public static IObservable<PointerEventData> OnPointerClickAsObservable(this UIBehaviour component)
-        {
-            if (component == null || component.gameObject == null) return Observable.Empty<PointerEventData>();
-            return GetOrAdd<ObservablePointerClickTrigger>(component.gameObject).OnPointerClickAsObservable();
-        }
-
-        public static IObservable<PointerEventData> OnPointerDownAsObservable(this UIBehaviour component)
-        {
-            if (component == null || component.gameObject == null) return Observable.Empty<PointerEventData>();
-            return GetOrAdd<ObservablePointerDownTrigger>(component.gameObject).OnPointerDownAsObservable();
-        }
-
-        public static IObservable<PointerEventData> OnPointerUpAsObservable(this UIBehaviour component)
-        {
-            if (component == null || component.gameObject == null) return Observable.Empty<PointerEventData>();
-            return GetOrAdd<ObservablePointerUpTrigger>(component.gameObject).OnPointerUpAsObservable();
-        }
-
-        public static IObservable<PointerEventData> OnPointerEnterAsObservable(this UIBehaviour component)
-        {
-            if (component == null || component.gameObject == null) return Observable.Empty<PointerEventData>();
-            return GetOrAdd<ObservablePointerEnterTrigger>(component.gameObject).OnPointerEnterAsObservable();
-        }
-
-        public static IObservable<PointerEventData> OnPointerExitAsObservable(this UIBehaviour component)
-        {
-            if (component == null || component.gameObject == null) return Observable.Empty<PointerEventData>();
-            return GetOrAdd<ObservablePointerExitTrigger>(component.gameObject).OnPointerExitAsObservable();
-        }
-
-        public static IObservable<PointerEventData> OnEndDragAsObservable(this UIBehaviour component)
-        {
-            if (component == null || component.gameObject == null) return Observable.Empty<PointerEventData>();
-            return GetOrAdd<ObservableEndDragTrigger>(component.gameObject).OnEndDragAsObservable();
-        }
-
-        public static IObservable<PointerEventData> OnScrollAsObservable(this UIBehaviour component)
-        {
-            if (component == null || component.gameObject == null) return Observable.Empty<PointerEventData>();
-            return GetOrAdd<ObservableScrollTrigger>(component.gameObject).OnScrollAsObservable();
         }
     }
 }
