@@ -1,0 +1,23 @@
+// Stand-in for Unity's UI package (UnityEngine.UI): plain behaviour, state is kept, nothing is drawn.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public interface IMeshModifier
+    {
+        void ModifyMesh(VertexHelper verts);
+    }
+
+    /// <summary>Base of the effects that change a graphic's mesh before it is drawn.</summary>
+    public abstract class BaseMeshEffect : UIBehaviour, IMeshModifier
+    {
+        private Graphic m_Graphic;
+
+        protected Graphic graphic
+        {
+            get { return m_Graphic ?? (m_Graphic = GetComponent<Graphic>()); }
+        }
+
+        public abstract void ModifyMesh(VertexHelper vh);
+    }
+}

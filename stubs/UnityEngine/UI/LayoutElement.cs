@@ -1,0 +1,75 @@
+// Stand-in for Unity's UI package (UnityEngine.UI): plain behaviour, state is kept, nothing is drawn.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    /// <summary>Sizes that override a child's own for the layout group above it (-1: not set).</summary>
+    public class LayoutElement : UIBehaviour, ILayoutElement
+    {
+        [SerializeField]
+        private bool m_IgnoreLayout;
+
+        [SerializeField]
+        private float m_MinWidth = -1;
+
+        [SerializeField]
+        private float m_MinHeight = -1;
+
+        [SerializeField]
+        private float m_PreferredWidth = -1;
+
+        [SerializeField]
+        private float m_PreferredHeight = -1;
+
+        [SerializeField]
+        private float m_FlexibleWidth = -1;
+
+        [SerializeField]
+        private float m_FlexibleHeight = -1;
+
+        public virtual bool ignoreLayout
+        {
+            get { return m_IgnoreLayout; }
+            set { m_IgnoreLayout = value; }
+        }
+
+        public virtual void CalculateLayoutInputHorizontal() { }
+        public virtual void CalculateLayoutInputVertical() { }
+
+        public virtual float minWidth
+        {
+            get { return m_MinWidth; }
+            set { m_MinWidth = value; }
+        }
+
+        public virtual float minHeight
+        {
+            get { return m_MinHeight; }
+            set { m_MinHeight = value; }
+        }
+
+        public virtual float preferredWidth
+        {
+            get { return m_PreferredWidth; }
+            set { m_PreferredWidth = value; }
+        }
+
+        public virtual float preferredHeight
+        {
+            get { return m_PreferredHeight; }
+            set { m_PreferredHeight = value; }
+        }
+
+        public virtual float flexibleWidth
+        {
+            get { return m_FlexibleWidth; }
+            set { m_FlexibleWidth = value; }
+        }
+
+        public virtual float flexibleHeight
+        {
+            get { return m_FlexibleHeight; }
+            set { m_FlexibleHeight = value; }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for Unity's UI package (UnityEngine.UI): plain behaviour, state is kept, nothing is drawn.
+namespace UnityEngine.UI
+{
+    public abstract class MaskableGraphic : Graphic
+    {
+        [SerializeField]
+        private bool m_Maskable = true;
+
+        public bool maskable
+        {
+            get { return m_Maskable; }
+            set { m_Maskable = value; }
+        }
+    }
+}

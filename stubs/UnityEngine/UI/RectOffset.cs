@@ -1,0 +1,35 @@
+// Stand-in for Unity's UI package (UnityEngine.UI): plain behaviour, state is kept, nothing is drawn.
+namespace UnityEngine
+{
+    /// <summary>Padding of a layout group: left, right, top, bottom.</summary>
+    [System.Serializable]
+    public class RectOffset
+    {
+        public RectOffset()
+        {
+        }
+
+        public RectOffset(int left, int right, int top, int bottom)
+        {
+            this.left = left;
+            this.right = right;
+            this.top = top;
+            this.bottom = bottom;
+        }
+
+        public int left { get; set; }
+        public int right { get; set; }
+        public int top { get; set; }
+        public int bottom { get; set; }
+
+        public int horizontal
+        {
+            get { return left + right; }
+        }
+
+        public int vertical
+        {
+            get { return top + bottom; }
+        }
+    }
+}
