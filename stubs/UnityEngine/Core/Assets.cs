@@ -1,4 +1,4 @@
-// Stand-in for Unity's asset types (Texture, Texture2D, RenderTexture, Sprite, Material, Shader, AudioClip,
+// Stand-in for Unity's asset types (Texture, Texture2D, Sprite, Material, Shader, AudioClip,
 // TextAsset): placeholders that keep what is set on them. Nothing is drawn or played; image bytes are kept
 // and their size read from the PNG/JPEG header.
 using System;
@@ -161,30 +161,6 @@ namespace UnityEngine
             }
             return false;
         }
-    }
-
-    public partial class RenderTexture : Texture
-    {
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
-        {
-            this.width = width;
-            this.height = height;
-            this.depth = depth;
-            this.format = format;
-        }
-
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
-        public int antiAliasing { get; set; } = 1;
-        public bool IsCreated() => true;
-        public bool Create() => true;
-        public void Release() { }
-        public static RenderTexture active { get; set; }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => new RenderTexture(width, height, depthBuffer);
-        public static void ReleaseTemporary(RenderTexture temp) { }
     }
 
     public partial class Sprite : Object
@@ -447,14 +423,6 @@ namespace UnityEngine
         ETC_RGB4 = 34,
         ETC2_RGBA8 = 47,
         ASTC_4x4 = 48,
-    }
-
-    public enum RenderTextureFormat
-    {
-        ARGB32 = 0,
-        Depth = 1,
-        ARGBHalf = 2,
-        Default = 7,
     }
 
     public enum FilterMode
