@@ -18,7 +18,6 @@ using System.Threading.Tasks;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngineEx;
 
 namespace Gemini {
 	public class BatchDownloadDialogPanel : DialogPanelBase<BatchDownloadDialog, BatchDownloadDialog.DialogArgs> {

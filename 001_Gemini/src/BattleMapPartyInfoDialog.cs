@@ -10,7 +10,6 @@ namespace Gemini
     using System.Threading.Tasks;
     using UniRx;
     using UnityEngine;
-    using UnityEngine.IO;
     using UnityEngine.UI;
     using static Gemini.UnitIcon;
 

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using UnityEngine;
-using UnityEngine.IO;
 using UnityEngine.UI;
 using Gemini.Resource;
 using System;

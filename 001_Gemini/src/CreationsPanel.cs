@@ -18,7 +18,6 @@ using ServerProvider.Message;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Supyrb;
 using System.Threading.Tasks;
 using UniRx;
 using UniRx.Async;

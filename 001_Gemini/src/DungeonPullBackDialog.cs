@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngineEx.Util;
 using Gemini.Model.Data.MasterData;
 using Gemini.Model.Data;
 using GeServerAgent.ServerProvider.Model;

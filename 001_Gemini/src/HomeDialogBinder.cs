@@ -1,7 +1,6 @@
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
 using Gemini.Quest;
-using GemSdk;
 using ParagraphLayout;
 using System;
 using System.Linq;

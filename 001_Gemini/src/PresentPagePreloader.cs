@@ -1,4 +1,3 @@
-using ExitGames.Client.Photon.StructWrapping;
 using GeServerAgent.Model.Service;
 using System.Threading.Tasks;
 using UnityEngine;

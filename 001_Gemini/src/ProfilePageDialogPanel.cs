@@ -15,7 +15,6 @@ using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Quest.Battle;
-using UnityWebSocketTest;
 using Newtonsoft.Json;
 using static Gemini.BadgeOpenGuide;
 using GeServerAgent.Model.Entity.ViewModel.Profile;

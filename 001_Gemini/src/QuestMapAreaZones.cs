@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Extension;
 using UniRx;
 using Gemini.Extension;
 using Gemini.Scene;

@@ -4,7 +4,6 @@ using DG.Tweening;
 using Gemini;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 namespace Gemini
 {

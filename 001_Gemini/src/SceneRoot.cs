@@ -9,7 +9,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using VoltRx;
 using Debug = UnityEngine.Debug;
 using Gemini.Scene.World;
 using Gemini.GUI.Mission;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using TORVATRA.Unity;
 using GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Utility;
-using ModestTree;
 using UniRx;
 using GeServerAgent.Model.Config;
 using GeServerAgent.Model.Entity.ViewModel.Shop;

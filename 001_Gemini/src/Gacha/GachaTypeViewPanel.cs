@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Daihenka.AssetPipeline;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 #region
 
 using System;
-using Doozy.Engine.UI;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

@@ -5,7 +5,6 @@ using UnityEngine;
 using System.Threading.Tasks;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using CruFramework.UI;
 using Gemini.Constant;
 using Gemini.Utility;
 using Gemini.Resource.Sound;

@@ -1,4 +1,3 @@
-using Alchemy.Inspector;
 using UnityEngine;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using System;

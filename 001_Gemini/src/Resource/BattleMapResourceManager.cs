@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.U2D;
-using xxHashSharp;
 using GeServerAgent.Utility;
 using Gemini.Config;
 

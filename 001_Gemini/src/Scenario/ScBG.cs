@@ -8,8 +8,6 @@ using Gemini.ScenarioEditor;
 using Gemini.Master;
 using Gemini.Config;
 using Gemini.Config.Extension;
-using UnityEngine.AddressableAssets;
-using UnityEngine.ResourceManagement.AsyncOperations;
 using GeServerAgent.Utility;
 using System;
 using System.Threading.Tasks;

@@ -14,7 +14,6 @@ using Gemini.ScenarioEditor;
 using Gemini.Master;
 using Gemini.Config;
 using Gemini.Config.Extension;
-using UnityEngine.ResourceManagement.AsyncOperations;
 
 
 namespace Gemini.Scenario

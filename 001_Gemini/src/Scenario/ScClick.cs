@@ -2,14 +2,12 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Threading;
-using Cinemachine;
 using Gemini.ConstData;
 using Gemini.Models;
 using Gemini.ScenarioEditor;
 using Gemini.View.Common;
 using Gemini.View.Header;
 using UniRx;
-using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.UI;
 

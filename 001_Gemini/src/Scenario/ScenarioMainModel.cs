@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using CriWare;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using Gemini;
