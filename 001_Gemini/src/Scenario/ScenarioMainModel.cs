@@ -5,8 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Cysharp.Threading.Tasks;
-using DG.Tweening;
 using Gemini;
 using Gemini.CameraEffect;
 using GeServerAgent.Model.Config;
