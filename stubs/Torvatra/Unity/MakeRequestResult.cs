@@ -7,6 +7,10 @@ namespace TORVATRA.Unity
 	public class MakeRequestResult
 	{
 		/// <summary>
+		/// HTTP status code of the platform's answer.
+		/// </summary>
+		public int statusCode { get; set; }
+		/// <summary>
 		/// HTTP status code of the game server's answer.
 		/// </summary>
 		public int rc { get; set; }

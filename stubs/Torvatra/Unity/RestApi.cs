@@ -159,7 +159,9 @@ namespace TORVATRA.Unity
 						ownerId = author,
 						data = text.data,
 						status = 0,
+						createdTime = DateTime.Now,
 					};
+					userText.modifiedTime = userText.createdTime;
 					Platform.UserTexts[userText.textId] = userText;
 					return Platform.One(201, userText);
 				}
@@ -177,6 +179,7 @@ namespace TORVATRA.Unity
 					// A changed text waits for inspection again.
 					userText.data = text.data;
 					userText.status = 0;
+					userText.modifiedTime = DateTime.Now;
 					return Empty<UniRx.Unit>(200);
 				}
 			});
@@ -249,6 +252,7 @@ namespace TORVATRA.Unity
 				{
 					var result = new MakeRequestResult
 					{
+						statusCode = 200,
 						rc = (int)response.StatusCode,
 						body = response.Content.ReadAsStringAsync().GetAwaiter().GetResult(),
 					};
@@ -262,13 +266,12 @@ namespace TORVATRA.Unity
 		}
 
 		/// <summary>
-		/// "@me" is the signed-in user, known only to three-legged calls.
+		/// "@me" is the signed-in user on whose behalf the call is made; a call without OAuth has none.
 		/// </summary>
 		static string ResolveUser(string userId, OAuthKind oauthKind)
 		{
-			if (userId != Guid.Me) { return userId; }
-			if (oauthKind != OAuthKind.ThreeLegged) { throw new WebException("401 Unauthorized: @me needs a three-legged call", WebExceptionStatus.ProtocolError); }
-			return SdkPlugin.loginInfo.userId;
+			if (oauthKind == OAuthKind.None) { throw new PlatformError(401, "Unauthorized"); }
+			return userId == Guid.Me ? SdkPlugin.loginInfo.userId : userId;
 		}
 
 		static Person FindPerson(string userId)
@@ -285,12 +288,12 @@ namespace TORVATRA.Unity
 
 		static WebException NotFound(string what)
 		{
-			return new WebException("404 Not Found: " + what, WebExceptionStatus.ProtocolError);
+			return new PlatformError(404, "Not Found: " + what);
 		}
 
 		static WebException BadRequest(string what)
 		{
-			return new WebException("400 Bad Request: " + what, WebExceptionStatus.ProtocolError);
+			return new PlatformError(400, "Bad Request: " + what);
 		}
 	}
 }

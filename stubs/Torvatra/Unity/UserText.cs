@@ -13,5 +13,7 @@ namespace TORVATRA.Unity
 		/// 0 while the text waits for inspection.
 		/// </summary>
 		public int status { get; set; }
+		public System.DateTime createdTime { get; set; }
+		public System.DateTime modifiedTime { get; set; }
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using TORVATRA.Unity.Json;
-using TORVATRA.Unity.OData;
 
 namespace TORVATRA.Unity.Api
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TORVATRA.Unity.OData;
 using Response = TORVATRA.Unity.ResponseDeleget;
 using TORVATRA.Unity.Json;
 

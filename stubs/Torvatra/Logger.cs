@@ -1,10 +1,11 @@
 // Stand-in for the platform SDK's own log: the SDK's messages go to one named logger, and
-// SdkPlugin hands its stream on to Unity's log.
+// SdkPlugin hands its stream on to Unity's log. It sits in the SDK's root namespace, which SdkPlugin
+// sees and the game's files (which import UniRx.Diagnostics.Logger) do not.
 using System;
 using UniRx;
 using UniRx.Diagnostics;
 
-namespace TORVATRA.Unity
+namespace TORVATRA
 {
 	internal static class Logger
 	{
