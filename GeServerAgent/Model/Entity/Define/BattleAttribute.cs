@@ -1,0 +1,35 @@
+namespace GeServerAgent.Model.Entity.Define
+{
+    public enum BattleAttribute
+    {
+        None = 0,
+        NONE = 0,
+        Fire = 1,
+        Water = 2,
+        Wind = 3,
+        Earth = 4,
+        Light = 5,
+        Dark = 6,
+        DARK = 7,
+        EARTH = 8,
+        FIRE = 9,
+        LIGHT = 10,
+        WATER = 11,
+        WIND = 12,
+        Stone = 13,
+        Darkness = 14,
+        COMMON = 15,
+        Ice = 16,
+        Soil = 17,
+        Thunder = 18,
+        Passive = 19,
+        Offensive = 20,
+        Defensive = 21,
+        All = 22,
+        Total = 23,
+        Other = 24,
+        NonAttribute = 25,
+        Support = 26,
+        Strength = 27,
+    }
+}

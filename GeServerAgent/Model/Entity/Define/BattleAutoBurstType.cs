@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Entity.Define
+{
+    public enum BattleAutoBurstType
+    {
+        Mannual = 0,
+    }
+}

@@ -1,0 +1,6 @@
+namespace GeServerAgent.Model.Entity.Define
+{
+    public enum BattleAutoGuardianType
+    {
+    }
+}

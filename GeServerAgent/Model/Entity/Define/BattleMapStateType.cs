@@ -1,0 +1,9 @@
+namespace GeServerAgent.Model.Entity.Define
+{
+    public enum BattleMapStateType
+    {
+        UnitGroupIsRunning01 = 0,
+        UnitGroupIsRunning02 = 1,
+        Goal = 2,
+    }
+}

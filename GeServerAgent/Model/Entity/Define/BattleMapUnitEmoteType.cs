@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Entity.Define
+{
+    public enum BattleMapUnitEmoteType
+    {
+        None = 0,
+    }
+}

@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Entity.Define
+{
+    public enum ConvertibleItemType
+    {
+        sf = 0,
+    }
+}

@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Entity.Define
+{
+    public enum ExpansionType
+    {
+        Unit = 0,
+    }
+}

@@ -1,0 +1,8 @@
+namespace GeServerAgent.Model.Entity.Define
+{
+    public enum HeadQuarterFacilityType
+    {
+        Shelter = 0,
+        Temple = 1,
+    }
+}

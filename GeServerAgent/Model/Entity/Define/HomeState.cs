@@ -1,0 +1,15 @@
+namespace GeServerAgent.Model.Entity.Define
+{
+    public enum HomeState
+    {
+        Initialize = 0,
+        InTutorial = 1,
+        InLoginBonus = 2,
+        InLoginPopup = 3,
+        InRaidDefeat = 4,
+        InFriendPoint = 5,
+        InPanelMissionCompleted = 6,
+        InItemExpired = 7,
+        Ready = 8,
+    }
+}

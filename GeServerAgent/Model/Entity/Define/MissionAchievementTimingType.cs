@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Entity.Define
+{
+    public enum MissionAchievementTimingType
+    {
+        Counter = 0,
+    }
+}

@@ -1,0 +1,12 @@
+namespace GeServerAgent.Model.Entity.Define
+{
+    public enum MissionTabType
+    {
+        Main = 0,
+        Daily = 1,
+        Weekly = 2,
+        Event = 3,
+        Campaign = 4,
+        Other = 5,
+    }
+}

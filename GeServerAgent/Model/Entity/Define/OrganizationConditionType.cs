@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Entity.Define
+{
+    public enum OrganizationConditionType
+    {
+        Role = 0,
+    }
+}

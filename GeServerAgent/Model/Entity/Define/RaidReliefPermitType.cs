@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Entity.Define
+{
+    public enum RaidReliefPermitType
+    {
+        Permit = 0,
+    }
+}

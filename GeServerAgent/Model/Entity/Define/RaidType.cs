@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Entity.Define
+{
+    public enum RaidType
+    {
+        Summon = 0,
+    }
+}

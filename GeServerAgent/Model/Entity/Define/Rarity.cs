@@ -1,0 +1,37 @@
+namespace GeServerAgent.Model.Entity.Define
+{
+    public enum Rarity
+    {
+        NothingNone = 0,
+        none = 0,
+        N = 1,
+        R = 2,
+        SR = 3,
+        SSR = 4,
+        UR = 5,
+        C = 6,
+        BRONZE = 7,
+        SILVER = 8,
+        GOLD = 9,
+        RAINBOW = 10,
+        UncapstarSilver = 11,
+        UncapstarGold = 12,
+        UncapstarRainbow = 13,
+        VarietyBronze = 14,
+        RainbowRare = 15,
+        RarityC = 16,
+        RarityR = 17,
+        RaritySR = 18,
+        RaritySSR = 19,
+        RarityUR = 20,
+        Bronze = 21,
+        Gold = 22,
+        Silver = 23,
+        Rainbow = 24,
+        R1ness = 25,
+        UNIQUE = 26,
+        SUPER_RARE = 27,
+        SELECTIVE_RARE = 28,
+        RARE = 29,
+    }
+}

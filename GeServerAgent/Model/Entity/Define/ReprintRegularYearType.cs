@@ -1,0 +1,23 @@
+namespace GeServerAgent.Model.Entity.Define
+{
+    public enum ReprintRegularYearType
+    {
+        None = 0,
+        Year_2018_01 = 1,
+        Year_2019_01 = 2,
+        Year_2019_02 = 3,
+        Year_2020_01 = 4,
+        Year_2020_02 = 5,
+        Year_2021_01 = 6,
+        Year_2021_02 = 7,
+        Year_2022_01 = 8,
+        Year2018_01 = 9,
+        Year2019_01 = 10,
+        Year2019_02 = 11,
+        Year2020_01 = 12,
+        Year2020_02 = 13,
+        Year2021_01 = 14,
+        Year2021_02 = 15,
+        Year2022_01 = 16,
+    }
+}
