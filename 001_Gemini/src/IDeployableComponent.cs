@@ -1,0 +1,21 @@
+using System.Threading.Tasks;
+using UnityEngine;
+
+namespace Gemini
+{
+    /// <summary>
+    /// Deployerの下に配置されるコンポーネント
+    /// </summary>
+    public interface IDeployableComponent
+    {
+        IDeployerComponent Deployer { get; set; }
+
+        SceneModel SceneModel { get; set; }
+
+        RectTransform GetRect();
+
+        Task OnDeploy(IDeployerComponent deployer, LayoutOption layoutOption);
+
+        void Undeploy(bool removeFromDeployer = false);
+    }
+}
