@@ -1,0 +1,13 @@
+namespace Gemini
+{
+    /// <summary>
+    /// ボタンの色
+    /// </summary>
+    public enum ButtonColor
+    {
+        Red,
+        Blue,
+        Orange,
+        Lock,
+    }
+}
