@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace Gemini
+{
+    /// <summary>
+    /// TabMenuPanel が扱うタブメニューのモデル
+    /// </summary>
+    public interface ITabMenuModel
+    {
+        List<TabMenuItem> TabMenuItems { get; }
+
+        int CurrentTabIndex { get; }
+
+        void ChangeTab(ViewLayerFlagName layerFlag);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Gemini
+{
+    /// <summary>
+    /// WrapListBody に並ぶアイコンのデータ
+    /// </summary>
+    public interface IWrapListIconData : IIconData
+    {
+    }
+}
