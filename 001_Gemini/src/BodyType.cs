@@ -1,0 +1,12 @@
+namespace Gemini
+{
+    /// <summary>
+    /// リストの並べ方
+    /// </summary>
+    public enum BodyType
+    {
+        GridLayoutGroup,
+        VericalLayoutGroup,
+        HorizontalLayoutGroup,
+    }
+}
