@@ -13,7 +13,6 @@ using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UnityStandardAssets.ImageEffects;
 using GeServerAgent;
 
 namespace Gemini

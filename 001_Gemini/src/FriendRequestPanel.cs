@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.ViewModel.Profile;
 using GeServerAgent.Model.Service;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using static GeServerAgent.Utility.AsyncUtil;

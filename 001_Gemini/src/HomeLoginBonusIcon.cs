@@ -6,7 +6,6 @@ namespace Gemini
     using GeServerAgent.Model.Entity.Define;
     using System;
     using System.Linq;
-    using TMPro;
     using UniRx;
     using UnityEngine;
     using UnityEngine.UI;

@@ -8,7 +8,6 @@ namespace Gemini
     using Gemini.Resource.Cache;
     using GeServerAgent.Model.Entity.Define;
     using System.Threading.Tasks;
-    using TMPro;
     using System;
     using GeServerAgent.Model.Entity.ViewModel;
     using GeServerAgent.Model.Service;

@@ -5,7 +5,6 @@ using Gemini.Resource.Cache;
 using Gemini.UI;
 using UniRx;
 using UnityEngine;
-using UnityEngine.Experimental.U2D;
 
 namespace Gemini
 {

@@ -3,7 +3,6 @@ using Common.Define;
 using Gemini;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 namespace Gemini
 {

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Enum;
 using GeServerAgent.ServerProvider;
-using TMPro;
 using UniRx;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -16,7 +16,6 @@ using GeServerAgent.Utility;
 using GeServerAgent.ServerProvider;
 using GeServerAgent.Model.Entity.ViewModel.BattleMap;
 using GeServerAgent.Model.Entity.ViewModel.Enemy;
-using UnityEngine.UI.Extensions;
 using UniRx;
 
 namespace Gemini

@@ -3,7 +3,6 @@ using Spine;
 using Spine.Unity;
 using UnityEngine;
 using UniRx;
-using UnityEngine.Experimental.Rendering;
 using TrackEntry = Spine.TrackEntry;
 
 namespace Gemini.Fishing

@@ -12,7 +12,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityEngine.UI.MaskableExtentions;
 
 namespace Gemini.GameEvent
 {

@@ -19,7 +19,6 @@ using Gemini.Resource.Sound;
 using Gemini.Scene;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 namespace Gemini.Quest
 {

@@ -4,7 +4,6 @@ using Gemini.Common.Interface;
 using Gemini.Resource.Cache;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 namespace Gemini.Quest
 {

@@ -10,7 +10,6 @@ using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 namespace Gemini.Quest
 {

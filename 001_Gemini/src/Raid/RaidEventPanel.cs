@@ -21,7 +21,6 @@ using UniRx.Triggers;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityEngine.UI.MaskableExtentions;
 
 namespace Gemini.Raid
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Threading;
-using Cinemachine;
 using Gemini.ConstData;
 using Gemini.Models;
 using Gemini.ScenarioEditor;

@@ -1,4 +1,3 @@
-using Cinemachine;
 using Gemini.ScenarioEditor;
 using Gemini.ScenarioEditor.Element;
 using TsvData;

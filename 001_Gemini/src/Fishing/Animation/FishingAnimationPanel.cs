@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using GeServerAgent.Model.Service;
 using UnityEngine;
-using UnityEngine.Animations;
 using UnityEngine.UI;
 
 namespace Gemini.Fishing.Animation
