@@ -14,9 +14,4 @@ namespace UnityEngine
             return m_States.GetEnumerator();
         }
     }
-
-    public class AnimationState
-    {
-        public float speed { get; set; } = 1f;
-    }
 }

@@ -60,26 +60,4 @@ namespace UnityEngine
             return new AnimatorClipInfo[0];
         }
     }
-
-    public struct AnimatorClipInfo
-    {
-        internal AnimatorClipInfo(AnimationClip clip, float weight)
-        {
-            this.clip = clip;
-            this.weight = weight;
-        }
-
-        public AnimationClip clip { get; }
-        public float weight { get; }
-    }
-
-    public class RuntimeAnimatorController : Object
-    {
-        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
-    }
-
-    public class AnimationClip : Object
-    {
-        public float length { get; set; }
-    }
 }

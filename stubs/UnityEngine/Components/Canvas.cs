@@ -9,6 +9,7 @@ namespace UnityEngine
     }
 
     /// <summary>Keeps the settings the UI is drawn with; nothing is drawn.</summary>
+    [RequireComponent(typeof(RectTransform))]
     public class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }

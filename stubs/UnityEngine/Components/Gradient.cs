@@ -24,28 +24,4 @@ namespace UnityEngine
             this.alphaKeys = alphaKeys;
         }
     }
-
-    public struct GradientColorKey
-    {
-        public Color color;
-        public float time;
-
-        public GradientColorKey(Color col, float time)
-        {
-            color = col;
-            this.time = time;
-        }
-    }
-
-    public struct GradientAlphaKey
-    {
-        public float alpha;
-        public float time;
-
-        public GradientAlphaKey(float alpha, float time)
-        {
-            this.alpha = alpha;
-            this.time = time;
-        }
-    }
 }

@@ -50,18 +50,4 @@ namespace UnityEngine
             }
         }
     }
-
-    public class MeshFilter : Component
-    {
-        public Mesh mesh { get; set; }
-        public Mesh sharedMesh
-        {
-            get { return mesh; }
-            set { mesh = value; }
-        }
-    }
-
-    public class SkinnedMeshRenderer : Renderer
-    {
-    }
 }

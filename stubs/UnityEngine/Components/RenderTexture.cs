@@ -23,20 +23,4 @@ namespace UnityEngine
             get { return new RenderBuffer(); }
         }
     }
-
-    public struct RenderBuffer
-    {
-    }
-
-    /// <summary>Drawing calls: nothing is drawn.</summary>
-    public static class Graphics
-    {
-        public static void SetRenderTarget(RenderBuffer colorBuffer, RenderBuffer depthBuffer)
-        {
-        }
-
-        public static void Blit(Texture source, RenderTexture dest, Material mat)
-        {
-        }
-    }
 }

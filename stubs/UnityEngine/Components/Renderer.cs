@@ -35,12 +35,4 @@ namespace UnityEngine
             get { return new Bounds(transform.position, Vector3.zero); }
         }
     }
-
-    public class MeshRenderer : Renderer
-    {
-    }
-
-    public class ParticleSystemRenderer : Renderer
-    {
-    }
 }

@@ -15,25 +15,4 @@ namespace UnityEngine.Playables
             get { yield break; }
         }
     }
-
-    /// <summary>One output of a playable asset: the track it comes from and its name.</summary>
-    public struct PlayableBinding
-    {
-        internal PlayableBinding(Object sourceObject, string streamName)
-        {
-            this.sourceObject = sourceObject;
-            this.streamName = streamName;
-        }
-
-        public Object sourceObject { get; }
-        public string streamName { get; }
-    }
-
-    /// <summary>A component a control track drives: told when its clip starts and stops, and the clip's time.</summary>
-    public interface ITimeControl
-    {
-        void SetTime(double time);
-        void OnControlTimeStart();
-        void OnControlTimeStop();
-    }
 }

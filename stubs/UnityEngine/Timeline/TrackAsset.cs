@@ -25,44 +25,4 @@ namespace UnityEngine.Timeline
             return clip;
         }
     }
-
-    public class TimelineClip
-    {
-        public Object asset { get; set; }
-        public string displayName { get; set; }
-        public double start { get; set; }
-        public double duration { get; set; }
-
-        public double end
-        {
-            get { return start + duration; }
-        }
-    }
-
-    public class ControlTrack : TrackAsset
-    {
-    }
-
-    public class ActivationTrack : TrackAsset
-    {
-    }
-
-    public class AnimationTrack : TrackAsset
-    {
-    }
-
-    public class AudioTrack : TrackAsset
-    {
-        /// <summary>A clip that plays the audio clip for its length.</summary>
-        public TimelineClip CreateClip(AudioClip clip)
-        {
-            return AddClip(clip, clip != null ? clip.length : 0);
-        }
-    }
-
-    /// <summary>A control clip's asset: the scene object it drives, by exposed name.</summary>
-    public class ControlPlayableAsset : PlayableAsset
-    {
-        public ExposedReference<GameObject> sourceGameObject;
-    }
 }

@@ -3,11 +3,6 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public interface IMeshModifier
-    {
-        void ModifyMesh(VertexHelper verts);
-    }
-
     /// <summary>Base of the effects that change a graphic's mesh before it is drawn.</summary>
     public abstract class BaseMeshEffect : UIBehaviour, IMeshModifier
     {

@@ -4,6 +4,7 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     /// <summary>Base of the drawn UI elements. Keeps colour, material and raycast target; draws nothing.</summary>
+    [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField]

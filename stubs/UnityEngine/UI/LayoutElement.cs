@@ -4,6 +4,7 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     /// <summary>Sizes that override a child's own for the layout group above it (-1: not set).</summary>
+    [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : UIBehaviour, ILayoutElement
     {
         [SerializeField]

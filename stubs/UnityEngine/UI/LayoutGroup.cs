@@ -6,6 +6,7 @@ namespace UnityEngine.UI
 {
     /// <summary>Base of the layout groups: gathers the active child rects and places them. A group marked
     /// dirty is laid out after the frame's LateUpdate, as Unity lays out before drawing.</summary>
+    [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup
     {
         private static readonly List<LayoutGroup> s_Dirty = new List<LayoutGroup>();
@@ -197,31 +198,5 @@ namespace UnityEngine.UI
         {
             SetDirty();
         }
-    }
-
-    public interface ILayoutElement
-    {
-        void CalculateLayoutInputHorizontal();
-        void CalculateLayoutInputVertical();
-        float minWidth { get; }
-        float preferredWidth { get; }
-        float flexibleWidth { get; }
-        float minHeight { get; }
-        float preferredHeight { get; }
-        float flexibleHeight { get; }
-    }
-
-    public interface ILayoutController
-    {
-        void SetLayoutHorizontal();
-        void SetLayoutVertical();
-    }
-
-    public interface ILayoutGroup : ILayoutController
-    {
-    }
-
-    public interface ILayoutSelfController : ILayoutController
-    {
     }
 }

@@ -41,9 +41,4 @@ namespace UnityEngine
             return cam == null ? new Vector2(worldPoint.x, worldPoint.y) : (Vector2)cam.WorldToScreenPoint(worldPoint);
         }
     }
-
-    public interface ICanvasRaycastFilter
-    {
-        bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera);
-    }
 }

@@ -7,6 +7,7 @@ namespace UnityEngine.UI
 {
     /// <summary>Keeps its content and viewport. The normalized position is read from and written to the
     /// content's position against the viewport; a move invokes onValueChanged.</summary>
+    [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
         [Serializable]

@@ -1,0 +1,15 @@
+// Stand-in for Unity's rendering/audio/animation/particle/camera components: state is kept, nothing is drawn or heard.
+namespace UnityEngine
+{
+    public struct AnimatorClipInfo
+    {
+        internal AnimatorClipInfo(AnimationClip clip, float weight)
+        {
+            this.clip = clip;
+            this.weight = weight;
+        }
+
+        public AnimationClip clip { get; }
+        public float weight { get; }
+    }
+}
