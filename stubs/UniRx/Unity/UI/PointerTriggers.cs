@@ -60,15 +60,6 @@ namespace UniRx.Triggers
         protected override void RaiseOnCompletedOnDestroy() => onEndDrag?.OnCompleted();
     }
 
-    [DisallowMultipleComponent]
-    public class ObservableScrollTrigger : ObservableTriggerBase, IScrollHandler
-    {
-        Subject<PointerEventData> onScroll;
-        void IScrollHandler.OnScroll(PointerEventData eventData) => onScroll?.OnNext(eventData);
-        public IObservable<PointerEventData> OnScrollAsObservable() => onScroll ?? (onScroll = new Subject<PointerEventData>());
-        protected override void RaiseOnCompletedOnDestroy() => onScroll?.OnCompleted();
-    }
-
     public static class ObservablePointerTriggerExtensions
     {
         public static IObservable<PointerEventData> OnPointerClickAsObservable(this UIBehaviour component)
@@ -105,12 +96,6 @@ namespace UniRx.Triggers
         {
             if (component == null || component.gameObject == null) return Observable.Empty<PointerEventData>();
             return ObservableTriggerExtensions.GetOrAdd<ObservableEndDragTrigger>(component.gameObject).OnEndDragAsObservable();
-        }
-
-        public static IObservable<PointerEventData> OnScrollAsObservable(this UIBehaviour component)
-        {
-            if (component == null || component.gameObject == null) return Observable.Empty<PointerEventData>();
-            return ObservableTriggerExtensions.GetOrAdd<ObservableScrollTrigger>(component.gameObject).OnScrollAsObservable();
         }
     }
 }
