@@ -1,6 +1,6 @@
 using System;
 using GeServerAgent.Model.Entity.ViewModel.Ability;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using Gemini;
 using UnityEngine;
 using UnityEngine.UI;

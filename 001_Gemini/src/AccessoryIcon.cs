@@ -12,7 +12,7 @@ using GeServerAgent.Model.Entity.ViewModel.Ability;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using GeServerAgent.Utility;
 using System;
 using System.Linq;

@@ -3,7 +3,7 @@ using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Accessory;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.ServerProvider;
+using ServerProvider = GeServerAgent.ServerProvider;
 using System;
 using System.Collections.Generic;
 using System.Linq;

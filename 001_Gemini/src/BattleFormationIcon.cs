@@ -8,7 +8,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.ExpeditionGroup;
 using GeServerAgent.Define;

@@ -3,8 +3,6 @@ using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Battle;
 using GeServerAgent.Model.Entity.ViewModel.Quest.Battle;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider.Model;
-using GeServerAgent.ServerProvider.Model.Quest;
 using Gemini.Resource;
 using Gemini.Resource.Sound;
 using System;

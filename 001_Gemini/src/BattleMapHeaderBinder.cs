@@ -30,7 +30,7 @@ using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.Internal.Context;
 using GeServerAgent.Security;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Utility;
 using Newtonsoft.Json;
 using ParagraphLayout;

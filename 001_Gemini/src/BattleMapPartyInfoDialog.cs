@@ -3,7 +3,6 @@ namespace Gemini
     using GeServerAgent.Model.Entity.ViewModel.BattleMap;
     using GeServerAgent.Model.Entity.ViewModel.Squad;
     using GeServerAgent.Model.Service;
-    using GeServerAgent.ServerProvider.Model.BattleMap;
     using GeServerAgent.Utility;
     using Gemini.Resource;
     using System;

@@ -6,7 +6,6 @@ using Gemini.Resource;
 using System;
 using static Gemini.UnitIcon;
 using System.Linq;
-using GeServerAgent.ServerProvider.Model.BattleMap;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.ViewModel.BattleMap;

@@ -6,7 +6,6 @@ using Gemini.Resource;
 using System;
 using static Gemini.UnitIcon;
 using System.Linq;
-using GeServerAgent.ServerProvider.Model.BattleMap;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.ViewModel.BattleMap;
@@ -15,7 +14,6 @@ using GeServerAgent.Model.Entity.ViewModel.Quest.Battle;
 using GeServerAgent.Utility;
 using GeServerAgent.Security;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.ServerProvider.Model.Quest;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.Define.Type.ValueTypes;
 

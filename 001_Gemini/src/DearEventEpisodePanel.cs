@@ -1,6 +1,6 @@
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using UnityEngine;
 using UnityEngine.UI;
 

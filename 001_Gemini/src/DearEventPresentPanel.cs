@@ -1,7 +1,7 @@
 using System;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Security;
 using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;

@@ -9,7 +9,7 @@ using GeServerAgent.Model.Service;
 using GeServerAgent.Model.ServerCommunication;
 using GeServerAgent.Model.Utility;
 using GeServerAgent.Utility;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using UnityEngineEx.Util;
 using Gemini.Model.Data.MasterData;
 using Gemini.Model.Data;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Utility;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Quest;

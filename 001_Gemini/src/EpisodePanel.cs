@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.ApiTask.Scenario;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using Gemini.Component;
 using Gemini.Extension;
 using Gemini.Office;

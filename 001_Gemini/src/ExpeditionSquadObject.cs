@@ -8,7 +8,6 @@ using UnityEngine.UI;
 using Gemini.Extensions;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.ViewModel.Expedition;
-using GeServerAgent.ServerProvider.Model;
 using UniRx;
 using Spine.Unity;
 using Gemini.Expedition;

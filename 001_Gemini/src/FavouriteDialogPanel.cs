@@ -12,7 +12,7 @@ using GeServerAgent.Model.Entity.ViewModel.Deck;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Services;
 using GeServerAgent.Model.Entity.Component;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 
 namespace Gemini
 {

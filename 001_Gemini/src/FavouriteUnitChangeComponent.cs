@@ -3,7 +3,7 @@ using GeServerAgent;
 using GeServerAgent.Model.DataAccess.Entity;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using UniRx;
 using System;
 using System.Threading.Tasks;

@@ -7,7 +7,6 @@ using GeServerAgent.Model;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Friend;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider.Model.LimitInfo;
 
 namespace Gemini
 {

@@ -6,7 +6,6 @@ using GeServerAgent.Model.Entity.ViewModel.Profile;
 using GeServerAgent.Model.Entity;
 using System.Threading.Tasks;
 using Gemini.Resource.Cache;
-using GeServerAgent.ServerProvider.Model.LimitInfo;
 
 namespace Gemini
 {

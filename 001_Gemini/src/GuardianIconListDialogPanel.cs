@@ -6,7 +6,7 @@ using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Entity.ViewModel.Rarity;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Security;
-using GeServerAgent.ServerProvider;
+using ServerProvider = GeServerAgent.ServerProvider;
 using UnityEngine;
 using System.Threading.Tasks;
 using UnityEngine.UI;

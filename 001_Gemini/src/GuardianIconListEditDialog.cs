@@ -5,7 +5,7 @@ using UnityEngine;
 using UniRx;
 using GeServerAgent.Security;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
 using ParticalVfx;
 

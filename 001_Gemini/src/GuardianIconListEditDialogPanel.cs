@@ -9,7 +9,7 @@ using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using System.Linq;
 using GeServerAgent.Model.Entity;
 using static GeServerAgent.Model.Entity.Define.OrganizationDefine;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent;
 using GeServerAgent.Model.Service;

@@ -2,7 +2,7 @@ using GeServerAgent.Model.Entity.Define;
 using System.Threading.Tasks;
 using OrganizationDefine = GeServerAgent.Model.Entity.Define.OrganizationDefine;
 using Gemini.Resource.Cache;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using GeServerAgent.Model.Service;
 using System;
 using GeServerAgent;

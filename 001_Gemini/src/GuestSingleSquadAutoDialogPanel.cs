@@ -2,7 +2,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Model.Entity.Define;
 using static GeServerAgent.Model.Entity.Define.OrganizationDefine;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using UnityEngine;
 using OrganizationDefine = GeServerAgent.Model.Entity.Define.OrganizationDefine;
 

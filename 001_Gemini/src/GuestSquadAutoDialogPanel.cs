@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using GeServerAgent.Model.Entity.Define;
 using static GeServerAgent.Model.Entity.Define.OrganizationDefine;
 using GeServerAgent.Model.Entity;

@@ -6,7 +6,7 @@ using UnityEngine.U2D;
 using UniRx;
 using System.Linq;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 
 namespace Gemini {
 

@@ -8,7 +8,7 @@ using GeServerAgent.Model.Entity.ViewModel.Home;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 
-using GeServerAgent.ServerProvider;
+using ServerProvider = GeServerAgent.ServerProvider;
 using Gemini.Config;
 using Gemini.Resource;
 using Gemini.Resource.Sound;

@@ -3,7 +3,7 @@ using GeServerAgent.Model.Entity.ViewModel.Home;
 using GeServerAgent.Model.Entity.ViewModel.Profile;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Utility;
 using Gemini.Resource.UI;
 using Gemini.Tutorial;

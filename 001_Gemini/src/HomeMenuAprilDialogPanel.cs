@@ -9,7 +9,7 @@ using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.Component;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.BattleField;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Services;
 using GeServerAgent.Services.Response;
 

@@ -6,7 +6,7 @@ using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.Master;
 using GeServerAgent.Model.Entity.ServerEntity;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using GeServerAgent.Utility;
 using UnityEngine;
 using UnityEngine.UI;

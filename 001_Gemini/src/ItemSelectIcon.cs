@@ -8,7 +8,7 @@ using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Repository;
 using GeServerAgent.Utility;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -4,7 +4,7 @@ using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Present;
 using GeServerAgent.Model.Entity.ViewModel.Shop;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using Gemini.Config;
 using Gemini.Resource.Cache;
 using System;

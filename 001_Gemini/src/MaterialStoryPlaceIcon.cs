@@ -6,7 +6,7 @@ using GeServerAgent.Security;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Service;
 using Gemini.Resource.SpriteSetting;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using UniRx;
 using GeServerAgent.Model.Entity.Define;
 using System;

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using GeServerAgent.Model.Service;
 using UnityEngine;
 using UnityEngine.UI;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 
 namespace Gemini
 {

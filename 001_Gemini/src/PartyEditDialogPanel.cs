@@ -10,7 +10,7 @@ using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.BattleFormation;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Model.Service;
 using Gemini.Resource.Cache;
 using Gemini.Party;

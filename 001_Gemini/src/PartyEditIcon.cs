@@ -5,7 +5,7 @@ namespace Gemini
     using System;
     using UniRx;
     using GeServerAgent.Model.Service;
-    using GeServerAgent.ServerProvider;
+    using static GeServerAgent.ServerProvider;
     using GeServerAgent.Model.Entity.ViewModel.Unit;
     using Gemini.Resource.Cache;
     using GeServerAgent.Utility;

@@ -10,7 +10,7 @@ using GeServerAgent.Model.Entity.ViewModel.Weapon;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.ApiTask.Enhance;
 using GeServerAgent.Security;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

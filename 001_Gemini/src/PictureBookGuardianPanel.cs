@@ -1,5 +1,5 @@
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using System;
 using System.Threading.Tasks;
 using UnityEngine;

@@ -3,7 +3,7 @@ using GeServerAgent;
 using GeServerAgent.Model.Entity.ViewModel.Profile;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;

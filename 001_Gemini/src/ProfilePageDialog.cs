@@ -3,7 +3,7 @@ using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Entity.ViewModel.Profile;
 using UnityEngine;
 using System;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 
 namespace Gemini
 {

@@ -19,7 +19,7 @@ using UnityWebSocketTest;
 using Newtonsoft.Json;
 using static Gemini.BadgeOpenGuide;
 using GeServerAgent.Model.Entity.ViewModel.Profile;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Model.Entity.ViewModel.Resource;
 
 

@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using DG.Tweening;
 using GeServerAgent.Model.Enum;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using TMPro;
 using UniRx;
 using UnityEngine;

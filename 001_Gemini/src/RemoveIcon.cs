@@ -2,7 +2,7 @@ using System;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.Function.Item;
 using GeServerAgent.Utility;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -7,7 +7,7 @@ using System.Linq;
 using GeServerAgent.Utility;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using UniRx;
 using UnityEngine;

@@ -3,7 +3,7 @@ using GeServerAgent.Model.Entity.ViewModel.BattleMedal;
 using GeServerAgent.Utility;
 using Gemini.Config;
 using Gemini.Resource.Cache;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.U2D;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using Gemini;
 using UnityEngine;
 using UnityEngine.UI;

@@ -13,7 +13,7 @@ using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Entity.Dictionary;
 using GeServerAgent.Model.Entity.ViewModel.Mission;
 using GeServerAgent.Utility;
-using GeServerAgent.ServerProvider;
+using ServerProvider = GeServerAgent.ServerProvider;
 using GeServerAgent.Model.Entity.ViewModel.BattleMap;
 using GeServerAgent.Model.Entity.ViewModel.Enemy;
 using UnityEngine.UI.Extensions;

@@ -3,7 +3,7 @@ using UnityEngine;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using System.Collections.Generic;
 using static GeServerAgent.Model.Entity.Define.OrganizationDefine;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using System;
 using GeServerAgent.Model.Service;
 using UniRx;

@@ -4,7 +4,7 @@ namespace Gemini
 	using GeServerAgent.Model.Entity.ViewModel.Unit;
 	using GeServerAgent.Model.Service;
 	using GeServerAgent.Security;
-	using GeServerAgent.ServerProvider.Model;
+	using static GeServerAgent.ServerProvider.Model;
 	using Gemini.Resource.Cache;
 	using Runtime.Library.Utility;
 	using System.Collections;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using UnityEngine;
 using Gemini.UnitDetail;
 using GeServerAgent.Model.Entity.Enum;

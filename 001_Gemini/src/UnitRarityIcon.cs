@@ -1,4 +1,3 @@
-using GeServerAgent.ServerProvider.Definition;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;

@@ -1,4 +1,4 @@
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using GeServerAgent.Model.Entity.Define;
 using Gemini.Resource.Cache;
 using Spine.Unity;

@@ -1,6 +1,6 @@
 using GeServerAgent.Model.Entity.Enum;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using UnityEngine;
 
 namespace Gemini

@@ -6,7 +6,7 @@ using Gemini.Config;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Entity.ViewModel.Resource;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 
 using UniRx;
 

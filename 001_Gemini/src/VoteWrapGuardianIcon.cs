@@ -4,7 +4,7 @@ namespace Gemini
     using GeServerAgent.Model.Entity.ViewModel.Guardian;
     using GeServerAgent.Model.Entity.ViewModel.Unit;
     using GeServerAgent.Model.Service;
-    using GeServerAgent.ServerProvider;
+    using static GeServerAgent.ServerProvider;
     using GeServerAgent.Utility;
     using UniRx;
     using UnityEngine;

@@ -4,7 +4,7 @@ using UnityEngine;
 using General;
 using Gemini.Define;
 using Gemini.Resource.Cache;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
 using GeServerAgent.Model.Entity.ViewModel.Unit;

@@ -3,7 +3,7 @@ using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Entity.ViewModel.Expedition;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using TORVATRA.Unity;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Utility;
 using ModestTree;
 using UniRx;

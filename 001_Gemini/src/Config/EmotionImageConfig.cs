@@ -1,5 +1,4 @@
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.ServerProvider.Voice;
 
 namespace Gemini.Config
 {

@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using UnityEngine;
 
 namespace Gemini.Gacha

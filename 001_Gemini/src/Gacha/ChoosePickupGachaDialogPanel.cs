@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using UnityEngine;
 using UnityEngine.UI;
 

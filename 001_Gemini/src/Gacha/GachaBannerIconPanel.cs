@@ -7,7 +7,7 @@ using UniRx;
 using UniRx.Triggers;
 using GeServerAgent.Model.Entity.DefineExtension;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using Time = GeServerAgent.ServerProvider.Model.Time;
 
 namespace Gemini.Gacha

@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using UnityEngine;
 using UnityEngine.UI;
 

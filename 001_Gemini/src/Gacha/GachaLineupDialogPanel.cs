@@ -3,7 +3,7 @@ using Gemini.Extension;
 using Gemini.Gacha;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -16,7 +16,7 @@ using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Utility;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 
 namespace Gemini.Gacha
 {

@@ -10,7 +10,7 @@ using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using GeServerAgent.Model.Entity.ViewModel;
 using GeServerAgent.Model.Entity.ViewModel.Item;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using Gemini.Config;
 using UnityEngine.U2D;
 using Time = GeServerAgent.ServerProvider.Model.Time;

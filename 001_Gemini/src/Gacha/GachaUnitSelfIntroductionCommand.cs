@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using Gemini.Command;
 using Gemini.Scenario;
 

@@ -4,7 +4,7 @@ using GeServerAgent.Master;
 using GeServerAgent.Master.Where;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider;
+using ServerProvider = GeServerAgent.ServerProvider;
 using Gemini.Resource.Cache;
 using UnityEngine;
 using UnityEngine.UI;

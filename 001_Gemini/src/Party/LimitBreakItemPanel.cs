@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using GeServerAgent.Master;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.ServerProvider;
+using ServerProvider = GeServerAgent.ServerProvider;
 using Gemini.Resource.Cache;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using GeServerAgent.ServerProvider;
+using ServerProvider = GeServerAgent.ServerProvider;
 using GeServerAgent.Master;
 using GeServerAgent.Master.Where;
 using UnityEngine;

@@ -1,7 +1,7 @@
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.Entity;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

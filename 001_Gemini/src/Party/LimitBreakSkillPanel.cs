@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.ViewModel.Ability;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

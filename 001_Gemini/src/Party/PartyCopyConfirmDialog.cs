@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

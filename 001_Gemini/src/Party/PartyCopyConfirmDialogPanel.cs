@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Party;
-using GeServerAgent.ServerProvider;
+using ServerProvider = GeServerAgent.ServerProvider;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

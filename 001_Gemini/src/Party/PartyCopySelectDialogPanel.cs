@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Party;
 using GeServerAgent.Security;
-using GeServerAgent.ServerProvider;
+using ServerProvider = GeServerAgent.ServerProvider;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

@@ -6,7 +6,7 @@ using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Utility;
 using GeServerAgent.Security;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 
 using Gemini.Data.SaveData.PartyPageSceneSave;
 using Gemini.Resource.Cache;

@@ -2,7 +2,7 @@ using GeServerAgent.Model.Entity.ViewModel.Money;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.ApiTask.Unit;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using GeServerAgent.Utility;
 using Gemini.Config;
 using Gemini.Resource.Cache;

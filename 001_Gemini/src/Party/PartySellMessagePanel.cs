@@ -1,4 +1,4 @@
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using System;
 using System.Threading.Tasks;
 using UnityEngine;

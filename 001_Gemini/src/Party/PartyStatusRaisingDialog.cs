@@ -2,7 +2,7 @@ using Cysharp.Threading.Tasks;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Resource.TableSchema;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using GeServerAgent.Utility;
 using Gemini.Common;
 using Gemini.Config;

@@ -7,7 +7,7 @@ using GeServerAgent.Model.Config;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using Gemini.Resource.Cache;
 using ViewLayer.StatusRaising;
 using System.Threading.Tasks;

@@ -11,7 +11,7 @@ using GeServerAgent.Client.DataConverter;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Entity.ViewModel.Ability;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
-using GeServerAgent.ServerProvider;
+using ServerProvider = GeServerAgent.ServerProvider;
 using Gemini.Model;
 using Gemini.Resource.Cache;
 

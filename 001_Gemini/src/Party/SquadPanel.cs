@@ -17,7 +17,7 @@ using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Entity.ViewModel.BattleFormation;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider;
+using ServerProvider = GeServerAgent.ServerProvider;
 using Gemini.Model;
 
 namespace Gemini.Party

@@ -8,7 +8,7 @@ using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider;
+using ServerProvider = GeServerAgent.ServerProvider;
 using UnityEngine;
 using UnityEngine.UI;
 

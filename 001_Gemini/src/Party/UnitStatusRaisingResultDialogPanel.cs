@@ -4,7 +4,7 @@ using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Resource;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Config;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using GeServerAgent.Utility;
 using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;

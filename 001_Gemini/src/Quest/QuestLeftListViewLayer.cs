@@ -9,7 +9,7 @@ using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Area;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 
 using Gemini;
 

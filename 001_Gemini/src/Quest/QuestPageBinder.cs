@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Gemini;
 using Gemini.Resource.Cache;
 using Gemini.Raid.RaidEvent;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Item;

@@ -10,7 +10,7 @@ using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.Response;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider.Model;
+using ServerProvider = GeServerAgent.ServerProvider;
 using GeServerAgent.Utility;
 using UniRx;
 using UnityEngine;

@@ -12,7 +12,7 @@ using GeServerAgent.Model.Entity.ViewModel.Result.Quest;
 using GeServerAgent.Model.Entity.ViewModel.Result.Raid;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using Gemini.Common.Interface;
 using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;

@@ -1,5 +1,4 @@
-using GeServerAgent.ServerProvider;
-using GeServerAgent.ServerProvider.Model.LimitInfo;
+using static GeServerAgent.ServerProvider;
 using System.Linq;
 using System.Threading.Tasks;
 using Gemini.Party;

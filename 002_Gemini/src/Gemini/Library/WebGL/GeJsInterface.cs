@@ -7,7 +7,7 @@ using GeServerAgent.Model.Entity.ViewModel.Player;
 using GeServerAgent.Model.Config;
 using GeServerAgent.Model.Entity.ViewModel.Shop;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using GeServerAgent.Utility;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using GeServerAgent;
 using GeServerAgent.Model.Entity.ViewModel.BatchDownload;
-using GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Utility;
 using System;
 using System.Collections.Generic;

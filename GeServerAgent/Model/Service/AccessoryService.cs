@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Service
+{
+    public partial class AccessoryService
+    {
+        public static AccessoryService Instance { get; } = new AccessoryService();
+    }
+}

@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Service
+{
+    public partial class AreaService
+    {
+        public static AreaService Instance { get; } = new AreaService();
+    }
+}

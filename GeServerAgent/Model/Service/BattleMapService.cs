@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Service
+{
+    public partial class BattleMapService
+    {
+        public static BattleMapService Instance { get; } = new BattleMapService();
+    }
+}

@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Service
+{
+    public partial class BattleService
+    {
+        public static BattleService Instance { get; } = new BattleService();
+    }
+}

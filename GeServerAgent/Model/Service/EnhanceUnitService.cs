@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Service
+{
+    public partial class EnhanceUnitService
+    {
+        public static EnhanceUnitService Instance { get; } = new EnhanceUnitService();
+    }
+}

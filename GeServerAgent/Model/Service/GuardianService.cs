@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Service
+{
+    public partial class GuardianService
+    {
+        public static GuardianService Instance { get; } = new GuardianService();
+    }
+}

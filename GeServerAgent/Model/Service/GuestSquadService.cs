@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Service
+{
+    public partial class GuestSquadService
+    {
+        public static GuestSquadService Instance { get; } = new GuestSquadService();
+    }
+}

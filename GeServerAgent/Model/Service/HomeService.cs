@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Service
+{
+    public partial class HomeService
+    {
+        public static HomeService Instance { get; } = new HomeService();
+    }
+}

@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Service
+{
+    public partial class LimitInfoService
+    {
+        public static LimitInfoService Instance { get; } = new LimitInfoService();
+    }
+}

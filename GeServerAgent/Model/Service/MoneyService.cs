@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Service
+{
+    public partial class MoneyService
+    {
+        public static MoneyService Instance { get; } = new MoneyService();
+    }
+}

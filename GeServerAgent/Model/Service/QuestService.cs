@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Service
+{
+    public partial class QuestService
+    {
+        public static QuestService Instance { get; } = new QuestService();
+    }
+}

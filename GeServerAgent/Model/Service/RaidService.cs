@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Service
+{
+    public partial class RaidService
+    {
+        public static RaidService Instance { get; } = new RaidService();
+    }
+}

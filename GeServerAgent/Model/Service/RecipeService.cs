@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Service
+{
+    public partial class RecipeService
+    {
+        public static RecipeService Instance { get; } = new RecipeService();
+    }
+}

@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Service
+{
+    public partial class ResourceService
+    {
+        public static ResourceService Instance { get; } = new ResourceService();
+    }
+}

@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Service
+{
+    public partial class ShopService
+    {
+        public static ShopService Instance { get; } = new ShopService();
+    }
+}

@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Service
+{
+    public partial class TimeService
+    {
+        public static TimeService Instance { get; } = new TimeService();
+    }
+}

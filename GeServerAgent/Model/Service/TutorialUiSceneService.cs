@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Service
+{
+    public partial class TutorialUiSceneService
+    {
+        public static TutorialUiSceneService Instance { get; } = new TutorialUiSceneService();
+    }
+}

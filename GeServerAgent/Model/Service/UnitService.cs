@@ -1,0 +1,7 @@
+namespace GeServerAgent.Model.Service
+{
+    public partial class UnitService
+    {
+        public static UnitService Instance { get; } = new UnitService();
+    }
+}
