@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Spine.Unity;
-using GeServerAgent.Core.Util;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
 using SceneWorld;

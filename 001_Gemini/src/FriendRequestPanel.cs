@@ -6,7 +6,6 @@ using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static GeServerAgent.Utility.AsyncUtil;
 using GeServerAgent.Model.Entity.ViewModel.Quest.Battle;
 
 namespace Gemini

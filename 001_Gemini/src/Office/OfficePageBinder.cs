@@ -5,7 +5,6 @@ using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Utility;
 using UnityEngine;
-using GeServerAgent.Utility.Coroutine;
 using System.Threading.Tasks;
 using Gemini.EventScene.AssetMapping;
 using Gemini.Tutorial;
