@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using DG.Tweening;
 using GeServerAgent.Model.Entity.ViewModel.Profile;
 using GeServerAgent.Model.Enum;
 using GeServerAgent.Model.Models;
@@ -14,7 +13,6 @@ using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UnityStandardAssets.ImageEffects;
 using GeServerAgent;
 
 namespace Gemini

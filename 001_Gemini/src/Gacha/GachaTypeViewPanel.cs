@@ -1,10 +1,8 @@
 using System;
 using System.Threading.Tasks;
-using Daihenka.AssetPipeline;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
 using Gemini.Purchase;
 using GeServerAgent.Model.Entity.Define;
 using Newtonsoft.Json.Linq;
