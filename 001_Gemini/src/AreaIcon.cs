@@ -11,7 +11,6 @@ using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Helper;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Model.Entity.ViewModel.Image;
 using GeServerAgent.Model.Util;
 using UnityEngine.Events;
 

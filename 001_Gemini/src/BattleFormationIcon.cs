@@ -10,7 +10,6 @@ using UnityEngine.UI;
 using UniRx;
 using GeServerAgent.ServerProvider;
 using Gemini.Resource.Cache;
-using GeServerAgent.Model.Entity.ViewModel.ExpeditionGroup;
 using GeServerAgent.Define;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;

@@ -1,4 +1,4 @@
-using GeServerAgent.Model.Entity.ViewModel.BattleMap.BattleMapData;
+using static GeServerAgent.Model.Entity.ViewModel.BattleMap.BattleMapData;
 using Spine.Unity;
 using UnityEngine;
 using System;

@@ -25,7 +25,6 @@ using GeServerAgent.Model;
 using GeServerAgent.Model.Container.Api;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.Entity.Facility;
-using GeServerAgent.Model.Entity.ViewModel.Dungeon;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.Internal.Context;

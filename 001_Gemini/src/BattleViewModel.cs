@@ -3,7 +3,6 @@ using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Service;
 using UnityEngine;
 using UniRx;
-using UnitModel = GeServerAgent.Model.Entity.ViewModel.Quest.Battle.Player.UnitModel;
 
 namespace Gemini
 {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel;
 using GeServerAgent.Model.Entity.ViewModel.Recipe;
-using GeServerAgent.Model.Entity.ViewModel.Requirement;
 using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;

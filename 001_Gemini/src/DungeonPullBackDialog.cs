@@ -11,7 +11,6 @@ using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Service.Player;
 using GeServerAgent.Model.Entity.DbService.Quest;
-using GeServerAgent.Model.Entity.ViewModel.Choices;
 
 namespace Gemini {
 

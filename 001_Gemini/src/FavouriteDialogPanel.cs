@@ -8,7 +8,6 @@ using Gemini.Constant;
 using Gemini.Factories;
 using Gemini.Gallery;
 using Gemini.Message;
-using GeServerAgent.Model.Entity.ViewModel.Deck;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Services;
 using GeServerAgent.Model.Entity.Component;

@@ -2,7 +2,6 @@ namespace Gemini
 {
     using Extension;
     using GeServerAgent.Model.Entity.ViewModel.Area;
-    using GeServerAgent.Model.Entity.ViewModel.AreaGroup;
     using GeServerAgent.Model.Service.AreaService;
     using GeServerAgent.Model.Service.AreaGroupService;
     using GeServerAgent.Model.Service.FishService;

@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.ViewModel.Fishing;
 using System;
-using GeServerAgent.Model.Entity.ViewModel.Encyclopedia;
 using GeServerAgent.Model.Entity.Define;
 using System.Linq;
 

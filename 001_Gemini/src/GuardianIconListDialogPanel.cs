@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
-using GeServerAgent.Model.Entity.ViewModel.Rarity;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Security;
 using GeServerAgent.ServerProvider;

@@ -13,7 +13,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UniRx.Async;
 using GeServerAgent.Model.Entity.ViewModel.HeadQuarter;
-using GeServerAgent.Model.Entity.ViewModel.Story;
 using GeServerAgent;
 using Gemini.Root;
 using Gemini.View.Model.User;

@@ -8,7 +8,6 @@ using GeServerAgent.Infrastructure;
 using GeServerAgent.Model;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.Request;
-using GeServerAgent.Model.Entity.ViewModel.Common;
 using GeServerAgent.Model.Entity.ViewModel.Home;
 using GeServerAgent.Model.Service;
 using Gemini.Config;

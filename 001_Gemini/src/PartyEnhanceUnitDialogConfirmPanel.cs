@@ -6,7 +6,6 @@ using Gemini.Party;
 using GeServerAgent.Model.Entity;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.Model.Entity.ViewModel.Weapon;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.ApiTask.Enhance;
 using GeServerAgent.Security;

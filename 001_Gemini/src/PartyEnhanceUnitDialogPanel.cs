@@ -16,7 +16,6 @@ using GeServerAgent.Model.Entity;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel;
 using GeServerAgent.Model.Entity.ViewModel.Accessory;
-using GeServerAgent.Model.Entity.ViewModel.Character;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Unit;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using GeServerAgent.Model.Agent;
 using GeServerAgent.Model.Entity.ViewModel.Accessory;
-using GeServerAgent.Model.Entity.ViewModel.Character;
 using GeServerAgent.Model.Service;
 using Gemini.Util;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using GeServerAgent.Model.Entity.ViewModel.Character;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Service;
 

@@ -1,5 +1,4 @@
 using GeServerAgent.Model.Entity.ViewModel.Profile.Item;
-using GeServerAgent.Model.Entity.ViewModel.RaidGroup;
 using UniRx;
 using UnityEngine;
 using UnityEngine.Events;

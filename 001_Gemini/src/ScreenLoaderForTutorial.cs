@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 
 using GeServerAgent.Utility;
 using GeServerAgent.Model.Config;
-using GeServerAgent.Model.Entity.ViewModel.Tips;
 namespace Gemini
 {
     /// <summary>

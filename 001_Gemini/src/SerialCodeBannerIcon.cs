@@ -1,5 +1,4 @@
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.ViewModel.Notice;
 using GeServerAgent.Model.Entity.ViewModel.SerialCode;
 using UnityEngine;
 using UnityEngine.UI;

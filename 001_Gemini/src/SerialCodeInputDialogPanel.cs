@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.ViewModel.Notice;
 using GeServerAgent.Model.Entity.ViewModel.SerialCode;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Utility;

@@ -9,7 +9,6 @@ using UniRx;
 using Gemini.Model.Master;
 using GeServerAgent;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.ViewModel.Common;
 using GeServerAgent.Model.Entity.ViewModel.Shop;
 using GeServerAgent.Model.Service;
 using Gemini.Util;

@@ -1,5 +1,4 @@
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.ViewModel.Tournament;
 using Unity.Collections.LowLevel.Unsafe;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using Gemini.Module.Item.Definitions;

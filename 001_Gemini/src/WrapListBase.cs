@@ -3,9 +3,6 @@ using UnityEngine.UI;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.Model.Entity.ViewModel.Equipment;
-using GeServerAgent.Model.Entity.ViewModel.Orb;
-using GeServerAgent.Model.Entity.ViewModel.Gem;
 using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
@@ -24,7 +21,6 @@ using GeServerAgent.Model.Repository;
 using GeServerAgent.Model.Config;
 using DG.Tweening;
 using Gemini.UI.Guardian;
-using GeServerAgent.Model.Entity.ViewModel.Weapon;
 using Gemini.UI;
 
 namespace Gemini

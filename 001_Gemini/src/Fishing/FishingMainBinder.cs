@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.Repoisitory.Fishing;
 using GeServerAgent.Model.Entity.ViewModel.Fishing;
-using GeServerAgent.Model.Entity.ViewModel.WebAPI.Request;
 using GeServerAgent.Model.Service;
 using UniRx;
 using UnityEngine;

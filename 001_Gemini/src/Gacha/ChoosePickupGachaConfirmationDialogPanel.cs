@@ -1,8 +1,6 @@
 using GeServerAgent.Model.Define;
 using GeServerAgent.Model.Entity.Detail;
-using GeServerAgent.Model.Entity.ViewModel.MaterialChange;
 using GeServerAgent.Model.Entity.ViewModel.Item;
-using GeServerAgent.Model.Entity.ViewModel.Scenario;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using Gemini.Resource.Cache;
@@ -13,7 +11,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using static Gemini.Gacha.ChoosePickupGachaConfirmationDialog.ShowParameterType;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
-using GeServerAgent.Model.Entity.ViewModel.Asset;
 
 namespace Gemini.Gacha
 {

@@ -7,7 +7,6 @@ using Gemini.Resource.Cache;
 using Gemini.Server;
 using GeServerAgent;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.ViewModel.Displays;
 using GeServerAgent.Model.Entity.ViewModel.Friend;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using GeServerAgent.Model.Entity.ViewModel.Unit;

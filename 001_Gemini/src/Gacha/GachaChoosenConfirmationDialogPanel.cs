@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
-using GeServerAgent.Model.Entity.ViewModel.ItemInterface;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
-using GeServerAgent.Model.Entity.ViewModel.ItemInterface;
 using GeServerAgent.Model.Service;
 using UniRx;
 using UnityEngine;

@@ -2,7 +2,6 @@ using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.Model.Entity.ViewModel.User;
 using GeServerAgent.Model.Service;
 using UniRx;
 using System;

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using UniRx;
 using System.Threading.Tasks;
 using Gemini.Adv.Character;
-using GeServerAgent.Model.Entity.ViewModel.BattleScene;
 using GeServerAgent.Model;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Entity.ViewModel.Squad;

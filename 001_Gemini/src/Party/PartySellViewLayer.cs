@@ -20,7 +20,6 @@ using GeServerAgent.ServerProvider.Model.LimitInfo;
 using GeServerAgent.ServerProvider.Model.PlayerStatus;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.Request.Unit;
-using GeServerAgent.Model.Entity.ViewModel.Gift;
 using GeServerAgent.Model.Entity.ViewModel.Money;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Exceptions;

@@ -9,7 +9,6 @@ using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Service;
 using System.Collections.Generic;
 using System;
-using GeServerAgent.Model.Entity.ViewModel.User;
 using GeServerAgent.Utility;
 
 namespace Gemini.Quest

@@ -1,4 +1,3 @@
-using GeServerAgent.Model.Entity.ViewModel.Enhancement;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Utility;
 using Gemini.Components.UI;

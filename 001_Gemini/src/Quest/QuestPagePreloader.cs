@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.ViewModel.Circle;
 using GeServerAgent.Model.Service;
 using Gemini.Resource.Loader;
 using UniRx;

@@ -1,7 +1,5 @@
 using GeServerAgent;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.ViewModel.Base;
-using GeServerAgent.Model.Entity.ViewModel.Common;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.ServerAgent.Api;

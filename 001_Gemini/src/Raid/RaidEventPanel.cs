@@ -1,7 +1,6 @@
 using DG.Tweening;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.MasterMaintenance;
-using GeServerAgent.Model.Entity.ViewModel.Hitman;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Service;

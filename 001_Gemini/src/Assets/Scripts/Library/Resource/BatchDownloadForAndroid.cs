@@ -1,5 +1,4 @@
 using GeServerAgent;
-using GeServerAgent.Model.Entity.ViewModel.BatchDownload;
 using GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Utility;
 using System;

@@ -1,0 +1,13 @@
+using GeServerAgent.Model.Entity.Define;
+
+namespace GeServerAgent.Model.Entity.ViewModel.Enemy
+{
+    /// <summary>An enemy (master data): a unit, a monster or a guardian, with its art.</summary>
+    public class EnemyEntity
+    {
+        public long? EnemyId { get; set; }
+        public UnitType UnitType { get; set; }
+        public string ResourceId { get; set; }
+        public string Name { get; set; }
+    }
+}

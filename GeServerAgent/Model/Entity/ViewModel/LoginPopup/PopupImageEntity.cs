@@ -1,0 +1,9 @@
+namespace GeServerAgent.Model.Entity.ViewModel.LoginPopup
+{
+    /// <summary>An image shown in a popup when the player logs in.</summary>
+    public class PopupImageEntity
+    {
+        public long Id { get; set; }
+        public string ImageResourceId { get; set; }
+    }
+}

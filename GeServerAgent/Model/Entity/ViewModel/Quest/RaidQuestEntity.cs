@@ -1,0 +1,34 @@
+using System;
+using GeServerAgent.Model.Entity.Define;
+
+namespace GeServerAgent.Model.Entity.ViewModel.Quest
+{
+    /// <summary>A raid boss the player found, joined or fought, and its state.</summary>
+    public class RaidQuestEntity
+    {
+        public long PlayerRaidId { get; set; }
+        public long RaidId { get; set; }
+        public RaidEntity Raid { get; set; }
+        public RaidType RaidType { get; set; }
+        public RaidQuestStateType State { get; set; }
+        public long BossId { get; set; }
+        public string BossName { get; set; }
+        public UnitType BossUnitType { get; set; }
+        public string ResourceId { get; set; }
+        public Rarity Rarity { get; set; }
+        public long Level { get; set; }
+        public BattleAttribute WeakAttribute { get; set; }
+        public long EnemyMaxHp { get; set; }
+        public long DealtDamage { get; set; }
+        /// <summary>Minutes left to fight the boss.</summary>
+        public int TimeLimit { get; set; }
+        /// <summary>Minutes a summoned boss stays; set for a boss not summoned yet.</summary>
+        public int? ExpireMinutes { get; set; }
+        public DateTime FinishedAt { get; set; }
+        public bool IsChallengingQuest { get; set; }
+        public bool IsFriendRescue { get; set; }
+        public bool IsReliefQuest { get; set; }
+        public bool IsReliefRequested { get; set; }
+        public bool IsUnSummonQuest { get; set; }
+    }
+}
