@@ -11,7 +11,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using GeServerAgent.Model.Entity.ViewModel.HeadQuarter;
-using GeServerAgent.Model.Entity.ViewModel.Story;
 using GeServerAgent;
 using Gemini.Root;
 using Gemini.View.Model.User;

@@ -16,7 +16,6 @@ using GeServerAgent.Utility;
 using static GeServerAgent.ServerProvider;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.Request.Unit;
-using GeServerAgent.Model.Entity.ViewModel.Gift;
 using GeServerAgent.Model.Entity.ViewModel.Money;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Exceptions;
