@@ -8,11 +8,10 @@ using Gemini.Constant;
 using Gemini.Factories;
 using Gemini.Gallery;
 using Gemini.Message;
-using GeServerAgent.Model.Entity.ViewModel.Deck;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Services;
 using GeServerAgent.Model.Entity.Component;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 
 namespace Gemini
 {

@@ -4,7 +4,6 @@ using GeServerAgent.Model.Entity.ViewModel.Profile;
 using GeServerAgent.Model.Service;
 using UnityEngine;
 using UnityEngine.UI;
-using static GeServerAgent.Utility.AsyncUtil;
 using GeServerAgent.Model.Entity.ViewModel.Quest.Battle;
 
 namespace Gemini
