@@ -3,19 +3,19 @@ namespace GeServerAgent.Model.Entity.Define
     public enum AccessoryType
     {
         Earring = 0,
+        Earrings = 0,
+        EARRINGS = 0,
         Bracelet = 1,
+        BRACELET = 1,
         Ring = 2,
+        FingerRing = 2,
+        RING = 2,
         Necklace = 3,
+        Neckless = 3,
+        NECKLEST = 3,
         HairOrnament = 4,
+        HAIR_ORNAMENT = 4,
         Weapon = 5,
-        Neckless = 6,
-        Earrings = 7,
-        FingerRing = 8,
-        NECKLEST = 9,
-        EARRINGS = 10,
-        BRACELET = 11,
-        RING = 12,
-        HAIR_ORNAMENT = 13,
-        WEAPON = 14,
+        WEAPON = 5,
     }
 }

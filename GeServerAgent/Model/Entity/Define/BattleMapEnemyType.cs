@@ -4,12 +4,12 @@ namespace GeServerAgent.Model.Entity.Define
     {
         None = 0,
         NORMAL_MAP = 1,
+        Normal = 1,
         BOSS_RUSH = 2,
         BIG_BOSS = 3,
+        BigBoss = 3,
         REAL_BIG_BOSS = 4,
         Boss = 5,
-        BigBoss = 6,
-        RaidBoss = 7,
-        Normal = 8,
+        RaidBoss = 6,
     }
 }

@@ -3,12 +3,12 @@ namespace GeServerAgent.Model.Entity.Define
     public enum ItemReceiveState
     {
         Expired = 0,
-        DateExpired = 1,
-        Surrender = 2,
-        FriendPointExceed = 3,
-        ExpireDateExceeded = 4,
-        ItemNumberExceeded = 5,
-        Receiving = 6,
-        Expire = 7,
+        DateExpired = 0,
+        ExpireDateExceeded = 0,
+        Expire = 0,
+        Surrender = 1,
+        FriendPointExceed = 2,
+        ItemNumberExceeded = 3,
+        Receiving = 4,
     }
 }

@@ -3,8 +3,8 @@ namespace GeServerAgent.Model.Entity.Define
     public enum RecoveryItemType
     {
         Stamina = 0,
+        ST = 0,
         RaidPoint = 1,
-        ST = 2,
-        RP = 3,
+        RP = 1,
     }
 }

@@ -3,14 +3,14 @@ namespace GeServerAgent.Model.Entity.Define
     public enum StatusRaisingType
     {
         HitPoint = 0,
+        HP = 0,
         Attack = 1,
         Defense = 2,
         Activity = 3,
-        HP = 4,
-        Move = 5,
-        HitPointPlus = 6,
-        AttackPlus = 7,
-        DefensePlus = 8,
-        ActivityPlus = 9,
+        Move = 3,
+        HitPointPlus = 4,
+        AttackPlus = 5,
+        DefensePlus = 6,
+        ActivityPlus = 7,
     }
 }

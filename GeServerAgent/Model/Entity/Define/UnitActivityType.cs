@@ -3,8 +3,8 @@ namespace GeServerAgent.Model.Entity.Define
     public enum UnitActivityType
     {
         Battle = 0,
+        BATTLE = 0,
         Expedition = 1,
-        BATTLE = 2,
-        EXPLORE = 3,
+        EXPLORE = 2,
     }
 }

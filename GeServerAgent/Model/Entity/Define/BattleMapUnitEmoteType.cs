@@ -1,7 +1,0 @@
-namespace GeServerAgent.Model.Entity.Define
-{
-    public enum BattleMapUnitEmoteType
-    {
-        None = 0,
-    }
-}
