@@ -1,5 +1,6 @@
-namespace GeServerAgent.Model.Entity.Define
+namespace GeServerAgent.Model.Entity.ViewModel.Friend
 {
+    /// <summary>The tabs of the friend screen.</summary>
     public enum FriendTabType
     {
         Search = 0,

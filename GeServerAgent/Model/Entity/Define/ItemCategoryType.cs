@@ -1,8 +1,0 @@
-namespace GeServerAgent.Model.Entity.Define
-{
-    public enum ItemCategoryType
-    {
-        Recovery = 0,
-        Growth = 1,
-    }
-}

@@ -1,0 +1,11 @@
+using GeServerAgent.Model.Entity.Define;
+
+namespace GeServerAgent.Model.Entity.ViewModel.Item
+{
+    /// <summary>A material that gives a unit experience when it is enhanced.</summary>
+    public class EnhanceItemEntity : BaseItemEntity
+    {
+        public int Exp { get; set; }
+        public EnhanceItemAttribute EnhanceItemAttribute { get; set; }
+    }
+}
