@@ -1,5 +1,4 @@
 using GeServerAgent;
-using GeServerAgent.Model.Entity.ViewModel.BatchDownload;
 using GeServerAgent.Utility;
 using System;
 using System.Collections.Generic;
