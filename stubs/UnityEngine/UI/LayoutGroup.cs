@@ -5,11 +5,13 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     /// <summary>Base of the layout groups: gathers the active child rects and places them. A group marked
-    /// dirty is laid out after the frame's LateUpdate, as Unity lays out before drawing.</summary>
+    /// dirty (by a setting, or a change of its children or size) is laid out after the frame's LateUpdate,
+    /// as Unity lays out before drawing.</summary>
     [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup
     {
         private static readonly List<LayoutGroup> s_Dirty = new List<LayoutGroup>();
+        private static readonly List<LayoutGroup> s_Enabled = new List<LayoutGroup>();
 
         static LayoutGroup()
         {
@@ -29,6 +31,9 @@ namespace UnityEngine.UI
         private Vector2 m_TotalFlexibleSize = Vector2.zero;
 
         private readonly List<RectTransform> m_RectChildren = new List<RectTransform>();
+
+        private int m_SeenChildCount = -1;
+        private Vector2 m_SeenSize;
 
         public RectOffset padding
         {
@@ -167,8 +172,31 @@ namespace UnityEngine.UI
             SetLayoutVertical();
         }
 
+        /// <summary>Unity tells a group when its children or its size change; here the group looks once a
+        /// frame and passes what it sees to the same virtual methods.</summary>
+        private void NoticeChanges()
+        {
+            var rt = rectTransform;
+            if (rt == null) return;
+            if (rt.childCount != m_SeenChildCount)
+            {
+                m_SeenChildCount = rt.childCount;
+                OnTransformChildrenChanged();
+            }
+            Vector2 size = rt.rect.size;
+            if (size != m_SeenSize)
+            {
+                m_SeenSize = size;
+                OnRectTransformDimensionsChange();
+            }
+        }
+
         private static void RebuildDirty()
         {
+            foreach (var group in s_Enabled.ToArray())
+            {
+                if (group != null) group.NoticeChanges();
+            }
             var dirty = s_Dirty.ToArray();
             s_Dirty.Clear();
             foreach (var group in dirty)
@@ -180,11 +208,13 @@ namespace UnityEngine.UI
         protected override void OnEnable()
         {
             base.OnEnable();
+            s_Enabled.Add(this);
             SetDirty();
         }
 
         protected override void OnDisable()
         {
+            s_Enabled.Remove(this);
             m_Tracker.Clear();
             base.OnDisable();
         }
