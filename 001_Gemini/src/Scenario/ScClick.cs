@@ -8,7 +8,6 @@ using Gemini.ScenarioEditor;
 using Gemini.View.Common;
 using Gemini.View.Header;
 using UniRx;
-using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using CriWare;
 using Gemini;
 using Gemini.CameraEffect;
 using GeServerAgent.Model.Config;
