@@ -54,6 +54,12 @@ namespace UniRx
             observer.OnCompleted();
         }
 
+        /// <summary>Runs the selected coroutine for each value; emits once as each one ends.</summary>
+        public static IObservable<Unit> SelectMany<T>(this IObservable<T> source, Func<T, IEnumerator> selector)
+        {
+            return source.SelectMany(x => FromCoroutine(() => selector(x)));
+        }
+
         /// <summary>Runs the observable to its end as a coroutine that another coroutine can yield on.</summary>
         public static Coroutine StartAsCoroutine<T>(this IObservable<T> source)
         {
