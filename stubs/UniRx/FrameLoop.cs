@@ -18,8 +18,14 @@ namespace UniRx
     /// <summary>Runs steps once a frame; a step that returns false is not run again.</summary>
     internal static class FrameLoop
     {
-        static readonly List<Func<bool>> update = new List<Func<bool>>();
-        static readonly List<Func<bool>> endOfFrame = new List<Func<bool>>();
+        sealed class Entry
+        {
+            public Func<bool> Step;
+            public int AddedFrame;
+        }
+
+        static readonly List<Entry> update = new List<Entry>();
+        static readonly List<Entry> endOfFrame = new List<Entry>();
 
         static FrameLoop()
         {
@@ -27,23 +33,24 @@ namespace UniRx
             EngineLoop.EndOfFrame += () => Run(endOfFrame);
         }
 
-        /// <summary>The step first runs in the next frame.</summary>
+        /// <summary>The step first runs in the next frame (not in the frame it was added in).</summary>
         public static void Add(FrameCountType type, Func<bool> step)
         {
             var list = type == FrameCountType.EndOfFrame ? endOfFrame : update;
-            lock (list) list.Add(step);
+            lock (list) list.Add(new Entry { Step = step, AddedFrame = Time.frameCount });
         }
 
-        static void Run(List<Func<bool>> list)
+        static void Run(List<Entry> list)
         {
-            Func<bool>[] steps;
-            lock (list) steps = list.ToArray();
-            foreach (var step in steps)
+            Entry[] entries;
+            lock (list) entries = list.ToArray();
+            foreach (var entry in entries)
             {
+                if (entry.AddedFrame >= Time.frameCount) continue;
                 bool again;
-                try { again = step(); }
+                try { again = entry.Step(); }
                 catch (Exception e) { again = false; UnityEngine.Debug.LogException(e); }
-                if (!again) lock (list) list.Remove(step);
+                if (!again) lock (list) list.Remove(entry);
             }
         }
 
@@ -129,6 +136,11 @@ namespace UniRx
                 return false;
             });
             return System.Reactive.Disposables.StableCompositeDisposable.Create(cancel, inner);
+        }
+
+        public override IDisposable Schedule<TState>(TState state, DateTimeOffset dueTime, Func<System.Reactive.Concurrency.IScheduler, TState, IDisposable> action)
+        {
+            return Schedule(state, dueTime - Now, action);
         }
     }
 
