@@ -1,5 +1,4 @@
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.ViewModel.Tournament;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using Gemini.Module.Item.Definitions;
 

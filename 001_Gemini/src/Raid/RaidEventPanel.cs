@@ -1,6 +1,5 @@
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.MasterMaintenance;
-using GeServerAgent.Model.Entity.ViewModel.Hitman;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Service;
