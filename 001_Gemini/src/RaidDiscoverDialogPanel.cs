@@ -1,8 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Enum;
-using GeServerAgent.ServerProvider;
-using TMPro;
+using static GeServerAgent.ServerProvider;
 using UniRx;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -3,9 +3,6 @@ using UnityEngine.UI;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.Model.Entity.ViewModel.Equipment;
-using GeServerAgent.Model.Entity.ViewModel.Orb;
-using GeServerAgent.Model.Entity.ViewModel.Gem;
 using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
@@ -23,7 +20,6 @@ using GeServerAgent.Model.Response.Inventory;
 using GeServerAgent.Model.Repository;
 using GeServerAgent.Model.Config;
 using Gemini.UI.Guardian;
-using GeServerAgent.Model.Entity.ViewModel.Weapon;
 using Gemini.UI;
 
 namespace Gemini
