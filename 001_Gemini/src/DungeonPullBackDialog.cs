@@ -4,13 +4,12 @@ using UnityEngine;
 using UnityEngine.UI;
 using Gemini.Model.Data.MasterData;
 using Gemini.Model.Data;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Utility;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Service.Player;
 using GeServerAgent.Model.Entity.DbService.Quest;
-using GeServerAgent.Model.Entity.ViewModel.Choices;
 
 namespace Gemini {
 

@@ -18,7 +18,7 @@ using GeServerAgent.Model.Entity.ViewModel.Quest.Battle;
 using Newtonsoft.Json;
 using static Gemini.BadgeOpenGuide;
 using GeServerAgent.Model.Entity.ViewModel.Profile;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Model.Entity.ViewModel.Resource;
 
 
