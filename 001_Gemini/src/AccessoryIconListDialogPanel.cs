@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using ParticalVfx;
 
 namespace Gemini
 {

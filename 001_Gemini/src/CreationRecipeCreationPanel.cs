@@ -7,8 +7,6 @@ using UnityEngine.UI;
 using UniRx;
 using UniRx.Triggers;
 using Gemini.Tutorial;
-using GeNetworkApi.Connection;
-using GeDebuggers;
 using GeServerAgent.Model.Entity.ViewModel.Recipe;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.Define;

@@ -11,7 +11,6 @@ using UnityEngine.UI;
 using UniRx;
 using UniRx.Triggers;
 using GeServerAgent.Model.Entity.ViewModel.Item;
-using GeDebuggers;
 
 namespace Gemini
 {

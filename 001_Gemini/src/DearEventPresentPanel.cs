@@ -5,7 +5,6 @@ using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Security;
 using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
-using GsCore;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;

@@ -1,7 +1,6 @@
 using GeServerAgent.Model.Service;
 using GeServerAgent.Security;
 using Gemini.Resource.Cache;
-using GsCore;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Service;
-using UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using Gemini.Config;
 using GeServerAgent.Model.Entity.ViewModel.Event;
 using GeServerAgent.Model.Service;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -8,7 +8,6 @@ using GeServerAgent.Security;
 using GeServerAgent.Model.Service;
 using static GeServerAgent.ServerProvider;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
-using ParticalVfx;
 
 namespace Gemini
 {

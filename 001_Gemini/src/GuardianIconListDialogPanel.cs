@@ -9,7 +9,6 @@ using ServerProvider = GeServerAgent.ServerProvider;
 using UnityEngine;
 using System.Threading.Tasks;
 using UnityEngine.UI;
-using ParticalVfx;
 
 namespace Gemini
 {

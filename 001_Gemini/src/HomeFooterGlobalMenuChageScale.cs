@@ -1,6 +1,4 @@
 using GeServerAgent.Model.Service;
-using GsCore.Service.Bgm;
-using GsCore.Service.SE;
 using Gemini;
 using Gemini.Component;
 using Gemini.Event;

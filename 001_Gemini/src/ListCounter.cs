@@ -3,8 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using ExpansionLimitMessageDialogContent = Gemini.Shop.ExpansionLimitMessageDialogContent;
 using GemAndExpantionShopDialog = Gemini.Shop.GemAndExpantionShopDialog;
-using Client.Core.View.State.Manager;
-using Client.ModelLoader;
 using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
 

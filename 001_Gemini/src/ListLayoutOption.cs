@@ -1,4 +1,3 @@
-using Manager.UI;
 using UnityEngine;
 
 namespace Gemini

@@ -1,6 +1,5 @@
 #region
 
-using GeClient;
 using GeServerAgent.Common;
 using GeServerAgent.Infrastructure;
 using GeServerAgent.Model;

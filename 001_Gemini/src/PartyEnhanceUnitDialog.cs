@@ -17,7 +17,6 @@ using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using Gemini.Party;
 using Gemini.Scenario.Procedure;
 using Gemini.Scenario.Procedure.Party.Party;
-using GemModel.Initializer;
 
 namespace Gemini
 {

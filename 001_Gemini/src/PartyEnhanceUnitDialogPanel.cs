@@ -21,8 +21,6 @@ using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Resource.Utility;
-using MessageProto;
-using WebAPIRequest;
 
 namespace Gemini
 {

@@ -10,8 +10,6 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using UniRx;
 using println = GeServerAgent.Utility.GeLogger;
-using Game.Scripts;
-using Deprecated;
 using GeServerAgent.Model.Entity.ViewModel.Resource;
 using Gemini.Resource;
 using Gemini.Resource.Sound;

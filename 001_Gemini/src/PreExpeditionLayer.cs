@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using GeClientServerCommon.DBModel.MasterData.Expedition;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.Define.Expedition;
 using GeServerAgent.Model.Entity.ViewModel.Expedition;

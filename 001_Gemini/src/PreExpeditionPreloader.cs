@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using GeClientServerCommon.DBModel.MasterData.Expedition;
 using GeServerAgent.Model.Service;
 using Gemini.Expedition;
 

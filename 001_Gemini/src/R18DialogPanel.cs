@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Common.Define;
 using Gemini;
 using UnityEngine;
 using UnityEngine.UI;

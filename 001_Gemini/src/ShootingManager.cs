@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Threading.Tasks;
-using Cute;
 using Newtonsoft.Json;
 using GeServerAgent.Model.Entity.ViewModel.Shooting;
 using GeServerAgent.Model.Service;

@@ -1,6 +1,5 @@
 using Gemini.Resource.Sound;
 using GeServerAgent.Model.Service;
-using UI;
 using System;
 using System.Threading.Tasks;
 using UnityEngine;

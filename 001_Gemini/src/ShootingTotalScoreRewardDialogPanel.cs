@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Gemini.Resource.Sound;
 using GeServerAgent.Model.Service;
 using System;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;

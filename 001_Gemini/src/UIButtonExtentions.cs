@@ -7,13 +7,11 @@ using GeServerAgent.Utility;
 using Gemini.Resource;
 using Gemini.Resource.Sound;
 using Gemini.UIEx;
-using Resource.VoiceData;
 using UniRx;
 using UniRx.Triggers;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;
-using VDAssets;
 using Object = UnityEngine.Object;
 
 namespace Gemini

@@ -8,7 +8,6 @@ using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.Master;
 using GeServerAgent.Security;
-using MasterMaintenance.MetaData;
 using System;
 using System.Collections.Generic;
 using System.Linq;

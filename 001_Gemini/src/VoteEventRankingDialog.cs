@@ -1,4 +1,3 @@
-using Cute;
 using GeServerAgent.Model.Entity.ViewModel.Vote;
 using System;
 using System.Collections.Generic;

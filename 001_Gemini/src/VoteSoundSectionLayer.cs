@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Gemini.Vote;
-using Kpi_Side.Common.Enum;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Vote;
 using GeServerAgent.Model.Service;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Gemini.Vote;
-using Kpi_Side.Common.Enum;
 using GeServerAgent.Model.Service;
 using UnityEngine;
 

@@ -13,7 +13,6 @@ using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using Gemini.UI.Item;
 using Gemini.UI.Model;
 using GeServerAgent.Model.Service;
-using AnimationManager;
 using Gemini.Resource;
 using GeServerAgent.Model.Master.Entity;
 using GeServerAgent.Model.Response.Inventory;

@@ -1,4 +1,3 @@
-using Master;
 using UnityEngine;
 using UnityEngine.UI;
 using GeServerAgent.Model.Entity.ViewModel.Resource;

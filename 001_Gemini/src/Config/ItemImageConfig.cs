@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Gemini.Models;
-using Master;
 
 namespace Gemini.Config
 {

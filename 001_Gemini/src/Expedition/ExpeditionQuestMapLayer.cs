@@ -7,8 +7,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using UIFramework.Scene;
-using UIFramework.View.ViewLayer;
 using UniRx;
 using UnityEngine;
 using UnityEngine.U2D;

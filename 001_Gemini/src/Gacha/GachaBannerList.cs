@@ -9,7 +9,6 @@ using Gemini.UiControl.Panel;
 using Gemini.Extend;
 using Gemini.Config;
 using Gemini.Config.BannerImageConfig;
-using AssetLoadProvider.Download;
 using GeServerAgent.Model.Entity.DefineExtension;
 
 namespace Gemini.Gacha

@@ -5,7 +5,6 @@ using Gemini.Audio.System;
 using Gemini.Config;
 using Gemini.Operation.Toast;
 using Gemini.Resource;
-using PageDefine;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.DefineExtension;
 using GeServerAgent.Model.Entity.View;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;
 using UniRx;
-using GameCore.Resource;
 using Gemini.Resource.Cache;
 
 namespace Gemini.Office

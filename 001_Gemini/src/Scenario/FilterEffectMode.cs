@@ -1,4 +1,3 @@
-using EmotePB;
 
 namespace Gemini.Scenario
 {

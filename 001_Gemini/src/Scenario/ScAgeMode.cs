@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Gemini.ScenarioEditor;
-using TsvData;
 using UnityEngine;
 
 namespace Gemini.Scenario

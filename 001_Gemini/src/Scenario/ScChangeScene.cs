@@ -1,7 +1,6 @@
 using Gemini.ConstData;
 using Gemini.Module;
 using Gemini.ScenarioEditor;
-using TsvData;
 using UniRx;
 using UnityEngine;
 

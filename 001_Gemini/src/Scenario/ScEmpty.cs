@@ -1,6 +1,5 @@
 using Gemini.ScenarioEditor;
 using Gemini.ScenarioEditor.Element;
-using TsvData;
 using UnityEngine;
 using UnityEngine.UI;
 

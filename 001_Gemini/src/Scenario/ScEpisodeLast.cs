@@ -1,6 +1,4 @@
 using Gemini.ScenarioEditor;
-using TimerUtility;
-using TutorialData;
 using UniRx;
 using UnityEngine;
 

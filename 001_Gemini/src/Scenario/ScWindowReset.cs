@@ -1,4 +1,3 @@
-using Cutin;
 using Gemini.ScenarioEditor;
 using System;
 using UnityEngine;
