@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
-using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using GameServer;
 using GeServerAgent;
@@ -10,62 +10,81 @@ using GeServerAgent.Core;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Config;
 using GeServerAgent.Model.Service.Internal;
+using GeServerAgent.Unity.Component;
 using GeServerAgent.Unity.Injector;
 using GeServerAgent.Utility;
 using Newtonsoft.Json.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace Gemini.Tests
 {
     /// <summary>
     /// The boot's server path against the game server stand-in, started here on 127.0.0.1 and
-    /// named to the client by its setting (GEMINI_SERVER_URL).
+    /// named to the client by its setting (GEMINI_SERVER_URL). Requests go out through the game's
+    /// injectors and GePoster on the engine stand-in's frame loop.
     /// </summary>
+    [Collection("EngineLoop")]
     public class ServerAgentTests : IDisposable
     {
         static readonly HttpClient Http = new HttpClient();
 
         readonly LocalGameServer _server = new LocalGameServer();
+        readonly SynchronizationContext _previousContext = SynchronizationContext.Current;
 
         public ServerAgentTests()
         {
             Environment.SetEnvironmentVariable(EnvironmentConfig.ServerUrlVariable, _server.Url);
-            // Until the engine stand-in carries GePoster and the other injectors, requests and
-            // downloads go out by HttpClient here; the token is waited for by the game's injector.
-            GeWebRequest.PostImpl = (url, postData, callback) =>
-            {
-                var content = new StringContent(GeJson.ToJson(postData), Encoding.UTF8, "application/json");
-                Http.PostAsync(url, content).ContinueWith(t => callback(t.Result.Content.ReadAsStringAsync().Result, null));
-            };
-            GeDownloader.DownloadToMemoryImpl = async (url, onProgress, withTimestamp) => new MemoryStream(await Http.GetByteArrayAsync(url));
+            SynchronizationContext.SetSynchronizationContext(EngineLoop.SynchronizationContext);
+            GePoster.Instance.SetContext();
             GeZip.Initialize();
+            FileInjector.Inject();
+            // Each test downloads into a cache of its own, so the download is always exercised.
+            GeFileCache.SetPathRoot(Path.Combine(Path.GetTempPath(), "ServerAgentTests", Guid.NewGuid().ToString("N")));
+            JsonInjector.Inject();
             ExternalInterfaceInjector.Inject();
+            WebRequestInjector.Inject();
+            // Until DownloaderInjector builds (it waits for ObservableWWW), downloads go by HttpClient.
+            GeDownloader.DownloadToMemoryImpl = async (url, onProgress, withTimestamp) => new MemoryStream(await Http.GetByteArrayAsync(url));
         }
 
         public void Dispose()
         {
+            SynchronizationContext.SetSynchronizationContext(_previousContext);
             _server.Dispose();
         }
 
-        async Task AskToken()
+        /// <summary>The token as the game's AndroidAPI asks for it.</summary>
+        void AskToken()
         {
-            var answer = await Http.PostAsync(RestApiConfig.Instance.BaseEndpoint + "/api/token", new StringContent("{}"));
-            RestApiConfig.Instance.CurrentToken = JObject.Parse(await answer.Content.ReadAsStringAsync())["payload"].Value<string>("token");
+            var answer = Http.PostAsync(RestApiConfig.Instance.BaseEndpoint + "/api/token", new StringContent("{}")).Result;
+            RestApiConfig.Instance.CurrentToken = JObject.Parse(answer.Content.ReadAsStringAsync().Result)["payload"].Value<string>("token");
+        }
+
+        static void RunFrames(Task task)
+        {
+            var until = DateTime.UtcNow.AddSeconds(20);
+            while (!task.IsCompleted && DateTime.UtcNow < until)
+            {
+                EngineLoop.RunFrame();
+                Thread.Sleep(1);
+            }
+            task.GetAwaiter().GetResult();
         }
 
         [Fact]
-        public async Task InitializeLoadsMasterAndPlayerData()
+        public void InitializeLoadsMasterAndPlayerData()
         {
-            await AskToken();
+            AskToken();
             var accesses = new List<string>();
             var updates = 0;
             PlayerDataWatcher.OnPlayerCoreDataUpdated = () => updates++;
 
-            await ServerProvider.Initialize(false, new ApiTaskDelegate
+            RunFrames(ServerProvider.Initialize(false, new ApiTaskDelegate
             {
                 OnServerAccessStart = background => accesses.Add("start"),
                 OnServerAccessEnd = background => accesses.Add("end"),
-            });
+            }));
 
             Assert.Equal(_server.MasterRevision, MasterConfig.CurrentMasterRevision);
             Assert.Equal(5, MasterData.GetRows("unit").Count);
@@ -79,26 +98,26 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public async Task BannedPlayerIsReported()
+        public void BannedPlayerIsReported()
         {
             _server.Player["banned"] = 1;
-            await AskToken();
+            AskToken();
 
-            await ServerProvider.Initialize(false, new ApiTaskDelegate());
+            RunFrames(ServerProvider.Initialize(false, new ApiTaskDelegate()));
 
             Assert.True(PlayerDataService.Instance.IsBanned());
         }
 
         [Fact]
-        public async Task UnknownTokenReachesTheGameAndFails()
+        public void UnknownTokenReachesTheGameAndFails()
         {
             RestApiConfig.Instance.CurrentToken = "not-given-out";
             ApiError handled = null;
 
-            var error = await Assert.ThrowsAsync<ApiError>(() => ServerProvider.Initialize(false, new ApiTaskDelegate
+            var error = Assert.Throws<ApiError>(() => RunFrames(ServerProvider.Initialize(false, new ApiTaskDelegate
             {
                 OnInvalidPlayerToken = e => handled = e,
-            }));
+            })));
 
             Assert.Same(error, handled);
             Assert.Equal(ServerErrorCode.ApiToken, error.ErrorCode);
