@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -116,9 +117,35 @@ namespace GeServerAgent
             public static SerialCodeService SerialCode => SerialCodeService.Instance;
             public static ShopService Shop => ShopService.Instance;
             public static StatusRaisingService StatusRaising => StatusRaisingService.Instance;
-            public static TimeService Time => TimeService.Instance;
             public static TutorialUiSceneService TutorialUiScene => TutorialUiSceneService.Instance;
             public static UnitService Unit => UnitService.Instance;
+
+            /// <summary>The server's clock (a type, so that the game can name it in a using alias).</summary>
+            public static class Time
+            {
+                public static DateTime NowOnServer => ServerClock.Now;
+
+                public static DayOfWeek DayOfWeek => NowOnServer.DayOfWeek;
+
+                /// <summary>Carries the clock forward by a frame's unscaled time.</summary>
+                public static void Tick(float deltaSeconds)
+                {
+                    ServerClock.Tick(deltaSeconds);
+                }
+
+                /// <summary>Asks the server for its time ("time/now").</summary>
+                public static async Task Synchoronize()
+                {
+                    await ApiClient.Post("time/now");
+                }
+
+                /// <summary>Catches the clock up by the device's clock, without asking the server.</summary>
+                public static Task SynchoronizeDifferenceLocal()
+                {
+                    ServerClock.CatchUpWithLocalClock();
+                    return Task.CompletedTask;
+                }
+            }
         }
     }
 }

@@ -31,6 +31,7 @@ namespace Gemini.Tests
 
         readonly LocalGameServer _server = new LocalGameServer();
         readonly SynchronizationContext _previousContext = SynchronizationContext.Current;
+        readonly string _cacheRoot = Path.Combine(Path.GetTempPath(), "ServerAgentTests", Guid.NewGuid().ToString("N"));
 
         public ServerAgentTests()
         {
@@ -40,7 +41,7 @@ namespace Gemini.Tests
             GeZip.Initialize();
             FileInjector.Inject();
             // Each test downloads into a cache of its own, so the download is always exercised.
-            GeFileCache.SetPathRoot(Path.Combine(Path.GetTempPath(), "ServerAgentTests", Guid.NewGuid().ToString("N")));
+            GeFileCache.SetPathRoot(_cacheRoot);
             JsonInjector.Inject();
             ExternalInterfaceInjector.Inject();
             WebRequestInjector.Inject();
@@ -52,6 +53,10 @@ namespace Gemini.Tests
         {
             SynchronizationContext.SetSynchronizationContext(_previousContext);
             _server.Dispose();
+            if (Directory.Exists(_cacheRoot))
+            {
+                Directory.Delete(_cacheRoot, true);
+            }
         }
 
         /// <summary>The token as the game's AndroidAPI asks for it.</summary>

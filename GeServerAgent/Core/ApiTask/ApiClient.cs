@@ -14,7 +14,7 @@ namespace GeServerAgent.Core.ApiTask
     ///
     /// A request is a POST of a flat JSON object of strings to {BaseEndpoint}/api/{api}, with the
     /// player's token in "token". The answer is a JSON object: "code" (ServerErrorCode, 0 when
-    /// it went well), "message", "server_time" (unix seconds), "data" (the request's own result)
+    /// it went well), "message", "server_time" (ServerClock), "data" (the request's own result)
     /// and, when the player's state changed, "player" (the player's core fields) and
     /// "player_data" (sections of the player's data, each a list of flat objects), which are
     /// handed to PlayerDataService.
@@ -24,11 +24,6 @@ namespace GeServerAgent.Core.ApiTask
     public static class ApiClient
     {
         public static ApiTaskDelegate Delegate { get; set; } = new ApiTaskDelegate();
-
-        /// <summary>The server's clock at the last answer, and the local clock at that moment.</summary>
-        public static DateTime LastServerTime { get; private set; } = DateTime.UtcNow;
-
-        public static DateTime LastServerTimeReceivedAt { get; private set; } = DateTime.UtcNow;
 
         public static async Task<JToken> Post(string api, Dictionary<string, string> parameters = null, bool doesPreferToRunInBackground = false)
         {
@@ -74,11 +69,10 @@ namespace GeServerAgent.Core.ApiTask
                     throw Fail(GetHandler(handlers, code), error);
                 }
 
-                var serverTime = answer.Value<long?>("server_time");
-                if (serverTime.HasValue)
+                var serverTime = answer.Value<string>("server_time");
+                if (!string.IsNullOrEmpty(serverTime))
                 {
-                    LastServerTime = DateTimeOffset.FromUnixTimeSeconds(serverTime.Value).UtcDateTime;
-                    LastServerTimeReceivedAt = DateTime.UtcNow;
+                    ServerClock.Set(serverTime);
                 }
 
                 PlayerDataService.Instance.Apply(answer["player"] as JObject, answer["player_data"] as JObject);
