@@ -1,4 +1,3 @@
-using DG.Tweening;
 using Gemini.Battle;
 using Gemini.Battle.BattleLogic;
 using Gemini.Battle.Entity.BattleMap;
@@ -25,12 +24,11 @@ using GeServerAgent.Model;
 using GeServerAgent.Model.Container.Api;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.Entity.Facility;
-using GeServerAgent.Model.Entity.ViewModel.Dungeon;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.Internal.Context;
 using GeServerAgent.Security;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Utility;
 using Newtonsoft.Json;
 using ParagraphLayout;

@@ -1,12 +1,10 @@
 using System.Threading.Tasks;
 using UnityEngine;
-using UnityEngine.IO;
 using UnityEngine.UI;
 using Gemini.Resource;
 using System;
 using static Gemini.UnitIcon;
 using System.Linq;
-using GeServerAgent.ServerProvider.Model.BattleMap;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.ViewModel.BattleMap;

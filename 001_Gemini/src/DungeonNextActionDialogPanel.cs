@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using DG.Tweening;
 using GeServerAgent.Model.Entity.ViewModel.Profile;
 using GeServerAgent.Model.Enum;
 using GeServerAgent.Model.Models;
@@ -9,12 +8,11 @@ using GeServerAgent.Model.Service;
 using GeServerAgent.Model.ServerCommunication;
 using GeServerAgent.Model.Utility;
 using GeServerAgent.Utility;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UnityStandardAssets.ImageEffects;
 using GeServerAgent;
 
 namespace Gemini

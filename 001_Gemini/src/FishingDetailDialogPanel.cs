@@ -1,4 +1,3 @@
-using Cysharp.Threading.Tasks;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using UniRx;
@@ -7,7 +6,6 @@ using UnityEngine.UI;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.ViewModel.Fishing;
 using System;
-using GeServerAgent.Model.Entity.ViewModel.Encyclopedia;
 using GeServerAgent.Model.Entity.Define;
 using System.Linq;
 

@@ -1,10 +1,9 @@
-using Cysharp.Threading.Tasks;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Present;
 using GeServerAgent.Model.Entity.ViewModel.Shop;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using Gemini.Config;
 using Gemini.Resource.Cache;
 using System;

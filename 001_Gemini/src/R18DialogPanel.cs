@@ -1,10 +1,8 @@
 using System.Threading.Tasks;
 using Common.Define;
-using DG.Tweening;
 using Gemini;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 namespace Gemini
 {

@@ -4,22 +4,17 @@ using System.Threading.Tasks;
 using GeServerAgent.Model.Config;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.Param.Quest;
-using GeServerAgent.Model.Entity.ViewModel.Notification;
 using GeServerAgent.Model.Entity.ViewModel.Profile;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
-using GeServerAgent.Model.Entity.ViewModel.Result.Mypage;
-using GeServerAgent.Model.Entity.ViewModel.Result.Quest;
-using GeServerAgent.Model.Entity.ViewModel.Result.Raid;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using Gemini.Common.Interface;
 using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
 using Gemini.Scene;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 namespace Gemini.Quest
 {

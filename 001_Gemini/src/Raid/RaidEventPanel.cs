@@ -1,7 +1,5 @@
-using DG.Tweening;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.MasterMaintenance;
-using GeServerAgent.Model.Entity.ViewModel.Hitman;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Service;
@@ -22,7 +20,6 @@ using UniRx.Triggers;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityEngine.UI.MaskableExtentions;
 
 namespace Gemini.Raid
 {
