@@ -6,7 +6,8 @@ namespace GeServerAgent.Model.Entity.ViewModel.HeadQuarter
     public class HeadQuarterConstructionEntity
     {
         public long FacilityId { get; set; }
-        public int FacilityLevel { get; set; }
+        /// <summary>The facility level the construction builds.</summary>
+        public int Level { get; set; }
         public string Description { get; set; }
         /// <summary>Seconds.</summary>
         public long ConstructionTime { get; set; }
