@@ -14,6 +14,10 @@ namespace GeServerAgent.Model.Entity.ViewModel.Gacha
         public int Price { get; set; }
         public int DrawCount { get; set; }
         public bool CanPlay { get; set; }
+        /// <summary>The draw is sold at a discount.</summary>
+        public bool IsDiscount { get; set; }
+        /// <summary>The shop product bought to pay for the draw with platform points, or null.</summary>
+        public Shop.ShopItemEntity ItemPrice { get; set; }
         public Rarity? GuaranteedRarity { get; set; }
     }
 }

@@ -20,10 +20,10 @@ namespace GeServerAgent.Model.Entity.ViewModel.Gacha
         public long GachaStepUpId { get; set; }
         /// <summary>The step-up progress, set by the page once it has been loaded.</summary>
         public GachaStepUpEntity GachaStepUpEntity { get; set; }
-        public Shop.NHourProductEntity NHourProduct { get; set; }
+        public NHourProductEntity NHourProduct { get; set; }
 
         public bool IsStepUpGacha => GachaType == GachaType.Step;
 
-        public Shop.NHourProductEntity GetNHourProduct() => NHourProduct;
+        public NHourProductEntity GetNHourProduct() => NHourProduct;
     }
 }
