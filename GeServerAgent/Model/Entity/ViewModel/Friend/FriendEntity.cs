@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using GeServerAgent.Model.Entity.Define;
 
 namespace GeServerAgent.Model.Entity.ViewModel.Friend
 {
@@ -12,6 +13,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Friend
         public long TotalPow { get; set; }
         public DateTime LoginTime { get; set; }
         public DateTime CreatedAt { get; set; }
+        public FriendRequestStatusType FriendRequestStatus { get; set; }
         public long? LeaderUnitId { get; set; }
         public long? LeaderPlayerUnitId { get; set; }
         public int LeaderBurstLevel { get; set; }

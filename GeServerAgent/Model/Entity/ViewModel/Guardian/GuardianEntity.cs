@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Ability;
+using GeServerAgent.Model.Entity.ViewModel.BattleMedal;
 using GeServerAgent.Security;
 
 namespace GeServerAgent.Model.Entity.ViewModel.Guardian
@@ -27,6 +28,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Guardian
         public SecretInt Activity { get; set; } = 0;
         public bool IsLock { get; set; }
         public DateTime CreatedAt { get; set; }
+        public MedalEntity BurstMedal { get; set; }
         public List<AbilityEntity> Abilities { get; set; } = new List<AbilityEntity>();
 
         /// <summary>The sum of the four status values.</summary>

@@ -20,6 +20,8 @@ namespace GeServerAgent.Model.Entity.ViewModel.Item
         public int Quantity { get; set; }
         public Rarity? Rarity { get; set; }
         public int PlusValue { get; set; }
+        /// <summary>Kept out of the office's item list.</summary>
+        public bool IsHideInOffice { get; set; }
         public DateTime UpdatedAt { get; set; }
         public DateTime? CreatedAt { get; set; }
         public DateTime? StartAt { get; set; }

@@ -8,5 +8,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Money
         public long SilverCoins { get; set; }
         public long FreeGems { get; set; }
         public long PaidGems { get; set; }
+
+        public long TotalGems => FreeGems + PaidGems;
     }
 }

@@ -6,5 +6,10 @@ namespace GeServerAgent.Model.Entity.ViewModel.Unit
         public long UnitId { get; set; }
         public string VoiceResourceId { get; set; }
         public int EmoteFace { get; set; }
+        /// <summary>The touch area on the home screen: position and size.</summary>
+        public int X { get; set; }
+        public int Y { get; set; }
+        public int W { get; set; }
+        public int H { get; set; }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Ability;
 using GeServerAgent.Model.Entity.ViewModel.Accessory;
+using GeServerAgent.Model.Entity.ViewModel.BattleMedal;
 using GeServerAgent.Security;
 
 namespace GeServerAgent.Model.Entity.ViewModel.Unit
@@ -70,6 +71,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Unit
 
         public List<AccessoryEntity> Accessories { get; set; } = new List<AccessoryEntity>();
         public List<AbilityEntity> UsableAbilities { get; set; } = new List<AbilityEntity>();
+        public List<MedalEntity> UsableSkillMedals { get; set; } = new List<MedalEntity>();
         /// <summary>Treasures the unit can open or gather on the battle map.</summary>
         public List<BattleMapTreasureType> TreasureAbilities { get; set; } = new List<BattleMapTreasureType>();
         /// <summary>Blockades the unit can pass on the battle map.</summary>
@@ -89,6 +91,17 @@ namespace GeServerAgent.Model.Entity.ViewModel.Unit
         }
 
         public bool IsMaxLevel() => Level >= MaxLevel;
+
+        /// <summary>How far the unit has come from its level to the next, 0 to 1; 1 at the level cap.</summary>
+        public float ExpToNextLevelRate
+        {
+            get
+            {
+                if (IsMaxLevel() || NextLevelInitialExp <= CurrentLevelInitialExp) return 1f;
+                var rate = (float)(Exp - CurrentLevelInitialExp) / (NextLevelInitialExp - CurrentLevelInitialExp);
+                return Math.Clamp(rate, 0f, 1f);
+            }
+        }
 
         /// <summary>The sum of the four status values.</summary>
         public SecretInt TotalPower() => HitPoint + Attack + Defense + Activity;
