@@ -18,6 +18,8 @@ namespace GeServerAgent.Model.Entity.ViewModel.Guardian
         public string GuardianName { get; set; }
         public string Description { get; set; }
         public string IconResourceId { get; set; }
+        /// <summary>The guardian's battle animation.</summary>
+        public string SpineResourceId { get; set; }
         public Rarity Rarity { get; set; }
         public BattleAttribute BattleAttribute { get; set; }
         public SecretInt PlusValue { get; set; } = 0;
