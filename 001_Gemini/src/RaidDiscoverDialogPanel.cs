@@ -1,9 +1,7 @@
 using System;
 using System.Threading.Tasks;
-using DG.Tweening;
 using GeServerAgent.Model.Enum;
 using static GeServerAgent.ServerProvider;
-using TMPro;
 using UniRx;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using GeServerAgent.Model.Entity.MasterMaintenance;
 using GeServerAgent.Model.Service;
 using Gemini.Usher.Debugger;
@@ -10,7 +9,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityEngine.UI.MaskableExtentions;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.Define;
