@@ -1,3 +1,4 @@
+using GeServerAgent.Model.Entity.ViewModel.Quest.Battle;
 
 namespace GeServerAgent.Model.Entity.ViewModel.Profile
 {
@@ -10,6 +11,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Profile
         public long FavoriteUnitId { get; set; }
         public int FavoriteUnitFrindship { get; set; }
         public PlayerProfileEntity PlayerProfile { get; set; }
+        public GuestSquadEntity Squad { get; set; }
 
         IPlayerProfile IFriendProfile.PlayerProfile => PlayerProfile;
     }

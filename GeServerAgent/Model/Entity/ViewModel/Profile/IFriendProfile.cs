@@ -1,3 +1,4 @@
+using GeServerAgent.Model.Entity.ViewModel.Quest.Battle;
 
 namespace GeServerAgent.Model.Entity.ViewModel.Profile
 {
@@ -9,5 +10,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Profile
         long FavoriteUnitId { get; }
         int FavoriteUnitFrindship { get; }
         IPlayerProfile PlayerProfile { get; }
+        /// <summary>The squad the player lends as a guest.</summary>
+        GuestSquadEntity Squad { get; }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using GeServerAgent.Model.Entity.ViewModel.BattleFormation;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 
@@ -35,6 +36,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Squad
         /// <summary>The units the squad was read with, by player unit id.</summary>
         public Dictionary<long, UnitEntity> Units { get; set; } = new Dictionary<long, UnitEntity>();
         public GuardianEntity Guardian { get; set; }
+        public BattleFormationEntity BattleFormation { get; set; }
 
         public string Key => $"{PartyNumber}_{SquadNumber}";
 
@@ -62,6 +64,8 @@ namespace GeServerAgent.Model.Entity.ViewModel.Squad
             if (Guardian != null && Guardian.PlayerGuardianId.Value == PlayerGuardianId.Value) return Guardian;
             return GuardianLookup?.Invoke(PlayerGuardianId.Value);
         }
+
+        public BattleFormationEntity GetBattleFormation() => BattleFormation;
 
         public int GetRequiredLevel() => RequiredLevel;
 

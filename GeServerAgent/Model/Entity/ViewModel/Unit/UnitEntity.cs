@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using GeServerAgent.Model.Config;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Ability;
 using GeServerAgent.Model.Entity.ViewModel.Accessory;
@@ -30,6 +31,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Unit
         public SecretLong UnitId { get; set; } = 0;
         public SecretLong PlayerUnitId { get; set; } = 0;
         public long? PlayerId { get; set; }
+        public UnitConfig.UnitOwner Owner { get; set; }
         public string UnitName { get; set; }
         public Rarity Rarity { get; set; }
         public BattleAttribute BattleAttribute { get; set; }
@@ -77,6 +79,9 @@ namespace GeServerAgent.Model.Entity.ViewModel.Unit
         /// <summary>Blockades the unit can pass on the battle map.</summary>
         public List<BattleMapBlockadeType> BlockadeAbilities { get; set; } = new List<BattleMapBlockadeType>();
 
+        /// <summary>A unit of the player's own box, not a friend's or a guest's.</summary>
+        public bool IsPlayerOwnUnit => Owner == UnitConfig.UnitOwner.Own && PlayerUnitId.Value != 0;
+
         public bool IsBurstLevelMax => BurstMedalLevel >= MaxBurstMedalLevel;
 
         /// <summary>Friendship as a percentage of the unit's friendship limit.</summary>
@@ -113,6 +118,15 @@ namespace GeServerAgent.Model.Entity.ViewModel.Unit
         public int GetDefenseBaseParameter() => Defense - statusRaising.DefensePlus;
 
         public int GetActivityBaseParameter() => Activity - statusRaising.ActivityPlus;
+
+        /// <summary>Every status has been raised as far as the unit's rarity allows.</summary>
+        public bool IsStatusRaisingAllMax()
+        {
+            return statusRaising.HitPointPlus >= UnitConfig.GetLimitStatusRaising(StatusRaisingType.HitPoint, Rarity)
+                && statusRaising.AttackPlus >= UnitConfig.GetLimitStatusRaising(StatusRaisingType.Attack, Rarity)
+                && statusRaising.DefensePlus >= UnitConfig.GetLimitStatusRaising(StatusRaisingType.Defense, Rarity)
+                && statusRaising.ActivityPlus >= UnitConfig.GetLimitStatusRaising(StatusRaisingType.Activity, Rarity);
+        }
 
         public bool HasTreasureAbility(BattleMapTreasureType type) => TreasureAbilities.Contains(type);
 
