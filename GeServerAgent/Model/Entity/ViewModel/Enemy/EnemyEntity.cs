@@ -9,5 +9,9 @@ namespace GeServerAgent.Model.Entity.ViewModel.Enemy
         public UnitType UnitType { get; set; }
         public string ResourceId { get; set; }
         public string Name { get; set; }
+        public BattleAttribute BattleAttribute { get; set; }
+        /// <summary>The monster has a Spine animation; otherwise a flat battle sprite is drawn.</summary>
+        public bool IsSpineAnimationExist { get; set; }
+        public string StandAnimationResourceId { get; set; }
     }
 }

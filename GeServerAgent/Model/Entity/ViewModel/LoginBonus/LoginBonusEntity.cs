@@ -10,6 +10,8 @@ namespace GeServerAgent.Model.Entity.ViewModel.LoginBonus
         public string BackgroundImageResourceId { get; set; }
         public string ImageResourceId { get; set; }
         public int Progress { get; set; }
+        /// <summary>How many days the bonus runs (the frames it shows).</summary>
+        public int FrameQuantity { get; set; }
         public List<LoginBonusRewardEntity> LoginBonusRewardList { get; set; } = new List<LoginBonusRewardEntity>();
     }
 }
