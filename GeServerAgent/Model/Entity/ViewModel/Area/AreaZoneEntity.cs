@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.Linq;
 using GeServerAgent.Model.Entity.Define;
+using GeServerAgent.Model.Entity.ViewModel.Quest;
 
 namespace GeServerAgent.Model.Entity.ViewModel.Area
 {
@@ -14,5 +17,10 @@ namespace GeServerAgent.Model.Entity.ViewModel.Area
         public int PositionX { get; set; }
         public int PositionY { get; set; }
         public bool IsChallengeable { get; set; }
+        public List<QuestStageEntity> Stages { get; set; } = new List<QuestStageEntity>();
+
+        /// <summary>The zone's stages of the given difficulty that the player has opened.</summary>
+        public IEnumerable<QuestStageEntity> GetChallengeableStages(StageDifficulty difficulty) =>
+            Stages.Where(s => s.Difficulty == difficulty && s.IsChallengeable);
     }
 }

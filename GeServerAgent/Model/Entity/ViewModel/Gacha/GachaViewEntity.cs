@@ -12,6 +12,10 @@ namespace GeServerAgent.Model.Entity.ViewModel.Gacha
         public GachaTabType GachaTabType { get; set; }
         public GachaTabType2 GachaTabType2 { get; set; }
         public string MenuResourceId { get; set; }
+        /// <summary>The banner shown when the gacha has no pages.</summary>
+        public string BannerResourceId { get; set; }
+        public string WarningText { get; set; }
+        public List<GachaPageEntity> Pages { get; set; } = new List<GachaPageEntity>();
         public string SingleButtonResourceId { get; set; }
         public string MultipleButtonResourceId { get; set; }
         public string SingleButtonDiscountResourceId { get; set; }

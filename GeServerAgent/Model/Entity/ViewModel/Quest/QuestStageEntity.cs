@@ -14,6 +14,8 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest
         public long ParentId { get; set; }
         public long SectionId { get; set; }
         public int SectionNumber { get; set; }
+        /// <summary>The stage's place in its zone or event, from 1.</summary>
+        public int FloorNumber { get; set; }
         public string SectionName { get; set; }
         public string StageName { get; set; }
         public StageDifficulty Difficulty { get; set; }
@@ -28,6 +30,8 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest
         public DateTime StartAt { get; set; }
         public DateTime EndAt { get; set; }
         public bool IsCleared { get; set; }
+        /// <summary>The player has opened the stage.</summary>
+        public bool IsChallengeable { get; set; }
         /// <summary>Items that let the player challenge the stage outside its times.</summary>
         public List<BaseItemEntity> QuestOpenItems { get; set; } = new List<BaseItemEntity>();
         public List<StageMissionStatusEntity> StageMissionStatuses { get; set; } = new List<StageMissionStatusEntity>();

@@ -34,6 +34,8 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest
         public bool IsFriendRescue { get; set; }
         public bool IsReliefQuest { get; set; }
         public bool IsReliefRequested { get; set; }
+        /// <summary>Whether the player may ask for help with the boss.</summary>
+        public RaidReliefPermitType ReliefPermitType { get; set; }
         public bool IsUnSummonQuest { get; set; }
         /// <summary>The boss costs one raid point less to fight.</summary>
         public bool LessUsePoint { get; set; }

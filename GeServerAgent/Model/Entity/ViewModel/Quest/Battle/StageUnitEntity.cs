@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using GeServerAgent.Model.Entity.Define;
+using GeServerAgent.Model.Entity.ViewModel.Ability;
 using GeServerAgent.Model.Entity.ViewModel.Battle;
 using GeServerAgent.Model.Entity.ViewModel.BattleMedal;
 using GeServerAgent.Model.Entity.ViewModel.Enemy;
@@ -40,6 +41,11 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest.Battle
         public MedalEntity NextSkillMedal { get; set; }
         public MedalEntity BurstMedal { get; set; }
         public List<BattleStatusEffectEntity> BattleStatusEffects { get; set; } = new List<BattleStatusEffectEntity>();
+        /// <summary>The skill medals the unit can draw and how many of each are in its set.</summary>
+        public List<StageUnitMedalSet> SkillMedalSets { get; set; } = new List<StageUnitMedalSet>();
+        /// <summary>The unit's abilities other than those of its squad's formation.</summary>
+        public List<AbilityEntity> FormationExcludingAbilities { get; set; } = new List<AbilityEntity>();
+        public bool IsBoss { get; set; }
         public bool IsActionable { get; set; }
         public bool IsSelectableMedal { get; set; }
         public bool BurstSealed { get; set; }
@@ -51,6 +57,10 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest.Battle
         public long? EnemyResourceUnitId { get; set; }
 
         public Lazy<long?> ResourceUnitId => new Lazy<long?>(() => EnemyResourceUnitId);
+
+        public bool IsAlive => CurrentHitPoint.GetValueOrDefault() > 0;
+
+        public UnitEntity GetUnit() => Unit;
 
         public EnemyEntity GetEnemy() => Enemy;
 
