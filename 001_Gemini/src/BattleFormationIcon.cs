@@ -8,7 +8,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using Gemini.Resource.Cache;
 using GeServerAgent.Define;
 using GeServerAgent.Model.Service;

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using Gemini.Battle;
 using Gemini.Battle.BattleLogic;
 using Gemini.Battle.Entity.BattleMap;
@@ -29,7 +28,7 @@ using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.Internal.Context;
 using GeServerAgent.Security;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Utility;
 using Newtonsoft.Json;
 using ParagraphLayout;

@@ -3,14 +3,12 @@ namespace Gemini
     using GeServerAgent.Model.Entity.ViewModel.BattleMap;
     using GeServerAgent.Model.Entity.ViewModel.Squad;
     using GeServerAgent.Model.Service;
-    using GeServerAgent.ServerProvider.Model.BattleMap;
     using GeServerAgent.Utility;
     using Gemini.Resource;
     using System;
     using System.Threading.Tasks;
     using UniRx;
     using UnityEngine;
-    using UnityEngine.IO;
     using UnityEngine.UI;
     using static Gemini.UnitIcon;
 

@@ -11,7 +11,7 @@ using Gemini.Message;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Services;
 using GeServerAgent.Model.Entity.Component;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 
 namespace Gemini
 {

@@ -5,7 +5,7 @@ using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Security;
-using GeServerAgent.ServerProvider;
+using ServerProvider = GeServerAgent.ServerProvider;
 using UnityEngine;
 using System.Threading.Tasks;
 using UnityEngine.UI;

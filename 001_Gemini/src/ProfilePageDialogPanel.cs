@@ -15,11 +15,10 @@ using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Quest.Battle;
-using UnityWebSocketTest;
 using Newtonsoft.Json;
 using static Gemini.BadgeOpenGuide;
 using GeServerAgent.Model.Entity.ViewModel.Profile;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Model.Entity.ViewModel.Resource;
 
 

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using TORVATRA.Unity;
 using System;
 using System.Collections.Generic;
@@ -9,7 +8,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using VoltRx;
 using Debug = UnityEngine.Debug;
 using Gemini.Scene.World;
 using Gemini.GUI.Mission;

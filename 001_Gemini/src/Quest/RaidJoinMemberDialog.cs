@@ -8,14 +8,13 @@ using GeServerAgent.Model.Entity.ViewModel.Profile;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using Gemini.Common.Interface;
 using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
 using Gemini.Scene;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 namespace Gemini.Quest
 {

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.MasterMaintenance;
 using GeServerAgent.Model.Entity.ViewModel.Item;
@@ -21,7 +20,6 @@ using UniRx.Triggers;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityEngine.UI.MaskableExtentions;
 
 namespace Gemini.Raid
 {

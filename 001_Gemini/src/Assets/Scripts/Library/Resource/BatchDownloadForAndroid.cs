@@ -1,5 +1,4 @@
 using GeServerAgent;
-using GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Utility;
 using System;
 using System.Collections.Generic;
