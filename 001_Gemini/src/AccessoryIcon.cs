@@ -1,6 +1,4 @@
-using Gemini.Common.Scene;
 using Gemini.Config;
-using Gemini.Manager;
 using Gemini.Resource.Cache;
 using GeServerAgent;
 using GeServerAgent.Common;

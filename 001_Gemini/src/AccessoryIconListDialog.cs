@@ -1,4 +1,4 @@
-using Gemini.Util;
+using static Gemini.Util;
 using GeServerAgent.Model.Entity.ViewModel.Accessory;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;

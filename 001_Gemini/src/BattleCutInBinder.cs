@@ -6,12 +6,11 @@ using GeServerAgent.Model;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.BattleMedal;
 using GeServerAgent.Model.Service;
-using Gemini.Unity.Battle.Status;
 using UniRx;
 using UniRx.Triggers;
 using UnityEngine;
 using UnityEngine.UI;
-using Gemini.Util;
+using static Gemini.Util;
 using Gemini.UI.Anim;
 
 namespace Gemini

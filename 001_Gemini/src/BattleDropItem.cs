@@ -1,5 +1,5 @@
 using System.Collections;
-using Gemini.Util;
+using static Gemini.Util;
 using UnityEngine;
 
 namespace Gemini

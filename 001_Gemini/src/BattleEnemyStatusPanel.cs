@@ -3,8 +3,6 @@ using UnityEngine.UI;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Gemini.View;
-using Gemini.View.Definition;
 
 namespace Gemini
 {

@@ -15,8 +15,6 @@ using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using Gemini.Common.Scene;
-using Gemini.Presentations.Common.Efffect;
 using GeServerAgent;
 using GeServerAgent.Utility;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Linq;
-using Gemini.Extension;
 using Gemini.Resource.Sound;
 using GeServerAgent.Model.Entity.Define;
 using UniRx;

@@ -1,4 +1,4 @@
-using Gemini.Config.ActionEffectConfig;
+using static Gemini.Config.ActionEffectConfig;
 using Gemini.Resource;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Quest.Battle;

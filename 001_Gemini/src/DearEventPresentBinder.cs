@@ -11,7 +11,6 @@ using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using Gemini.Config;
 using UnityEngine.UI;
-using Gemini.Derived;
 using Gemini.Resource.Sound;
 using Gemini.Tutorial;
 using TimeNode;

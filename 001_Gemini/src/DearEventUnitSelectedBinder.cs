@@ -1,6 +1,4 @@
 using GeServerAgent.Model.Service;
-using Gemini.Component;
-using Gemini.Extension;
 using UniRx;
 
 namespace Gemini

@@ -9,7 +9,6 @@ using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Utility;
 using GeServerAgent.Security;
-using Gemini.Manager;
 using Gemini.Resource.Cache;
 using UniRx;
 using UnityEngine;

@@ -1,6 +1,4 @@
 using System.Threading.Tasks;
-using Gemini.ChronicleApp.Translate;
-using Gemini.Manager;
 using GeServerAgent.Utility;
 using Gemini.Resource;
 using Gemini.Resource.Cache;

@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 using Gemini.Resource.Cache;
-using Gemini.Scene;
-using Gemini.Scene.Layouters;
 using UniRx;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.Define;

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Service;
 using Gemini.Resource.Cache;
-using Gemini.Scene.Layouters;
 using UnityEngine;
 using UnityEngine.UI;
 using Gemini.Resource;

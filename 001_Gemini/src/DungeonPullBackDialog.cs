@@ -2,8 +2,6 @@ using System.Threading.Tasks;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using Gemini.Model.Data.MasterData;
-using Gemini.Model.Data;
 using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Utility;
 using Gemini.Resource.Cache;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
-using Gemini.Extensions;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.ViewModel.Expedition;
 using UniRx;

@@ -3,8 +3,6 @@ using System.Threading.Tasks;
 using UnityEngine;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Entity.Component;
-using Gemini.Managers;
-using Gemini.Constant;
 
 namespace Gemini
 {

@@ -1,4 +1,3 @@
-using Gemini.Scenes;
 using GeServerAgent;
 using GeServerAgent.Model.DataAccess.Entity;
 using GeServerAgent.Model.Entity.ViewModel.Unit;

@@ -7,9 +7,7 @@ namespace Gemini
     using GeServerAgent.Model.Service.AreaService;
     using GeServerAgent.Model.Service.AreaGroupService;
     using GeServerAgent.Model.Service.FishService;
-    using Gemini.Extension;
     using Gemini.Resource.Cache;
-    using Gemini.UIPanel.Fishing;
     using UniRx;
     using UnityEngine;
     using UnityEngine.UI;

@@ -1,13 +1,11 @@
 namespace Gemini
 {
-    using Gemini.Extension;
     using GeServerAgent.Model.Entity.ViewModel.Area;
     using GeServerAgent.Model.Entity.ViewModel.Fishing;
     using GeServerAgent.Model.Service.AreaService;
 	using GeServerAgent.Model.Service.FishService;
 	using Gemini;
     using Gemini.Resource.Cache;
-    using Gemini.UIPanel.Fishing;
     using System;
     using System.Linq;
     using System.Threading.Tasks;

@@ -1,5 +1,4 @@
 using Gemini.Config;
-using Gemini.Extention;
 using GeServerAgent.Model.Entity.ViewModel.Area;
 using GeServerAgent.Model.Service;
 using UnityEngine;

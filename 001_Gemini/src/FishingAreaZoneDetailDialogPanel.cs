@@ -5,8 +5,7 @@ namespace Gemini
     using GeServerAgent.Model.Service.AreaService;
     using GeServerAgent.Model.Service.AreaGroupService;
     using GeServerAgent.Model.Service.FishService;
-    using Gemini.SceneModel;
-    using Gemini.UIPanel.Fishing;
+    using static Gemini.SceneModel;
     using System;
     using System.Linq;
     using UniRx;
@@ -14,7 +13,6 @@ namespace Gemini
     using UnityEngine.UI;
 	using Resource.Cache;
 	using GeServerAgent.Model.Entity.ViewModel.Fishing;
-	using Gemini.UIPanel;
 	using UnityEngine.Events;
 	using GeServerAgent.Model.Service.QuestService;
 	using global::Gemini.UIPanel.SlidePanel;

@@ -5,7 +5,6 @@ namespace Gemini
     using GeServerAgent.Model.Entity.Define;
     using GeServerAgent.Model.Service.FishService;
     using Gemini.Resource.Cache;
-    using Gemini.UIPanel.Fishing;
     using UniRx;
 
     public class FishingAreaZoneDialogPanel : DeployableComponentBase

@@ -1,6 +1,5 @@
 namespace Gemini
 {
-    using Gemini.UIPanel.Fishing;
     using UnityEngine;
 
     public class FishingBaitDialog

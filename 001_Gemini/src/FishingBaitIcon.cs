@@ -1,5 +1,4 @@
 using Gemini.Resource.Cache;
-using Gemini.Resource.OutGame;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Service;

@@ -1,6 +1,5 @@
 namespace Gemini
 {
-    using Gemini.Extension;
     using GeServerAgent.Model.Entity.ViewModel.Area;
     using GeServerAgent.Model.Entity.ViewModel.Fishing;
     using GeServerAgent.Model.Service.QuestService;

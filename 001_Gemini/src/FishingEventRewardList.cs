@@ -2,7 +2,6 @@ namespace Gemini
 {
 	using GeServerAgent.Model.Entity.Define;
 	using GeServerAgent.Model.Service.FishService;
-	using Gemini.Module.Item.Definitions;
 	using Gemini.Resource.Cache;
     using UnityEngine;
 

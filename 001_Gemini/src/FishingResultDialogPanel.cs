@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using UniRx;
-using Gemini.Extention;
 
 namespace Gemini
 {

@@ -12,8 +12,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using GeServerAgent.Model.Entity.ViewModel.HeadQuarter;
 using GeServerAgent;
-using Gemini.Root;
-using Gemini.View.Model.User;
 using UnityEngine.Networking;
 #if UNITY_EDITOR
 using UnityEditor;

@@ -1,4 +1,3 @@
-using Gemini.UiUtil;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using Gemini.UiUtil;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;

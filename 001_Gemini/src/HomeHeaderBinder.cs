@@ -5,7 +5,6 @@ using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Utility;
-using Gemini.Resource.UI;
 using Gemini.Tutorial;
 using Gemini.UI;
 using Gemini.UI.Anim;

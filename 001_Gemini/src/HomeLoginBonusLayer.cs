@@ -8,7 +8,6 @@ using GeServerAgent.Model.Entity.ViewModel.LoginBonus;
 using GeServerAgent.Model.Entity.ViewModel.Resource;
 using GeServerAgent.Model.Service;
 using Gemini.Config;
-using Gemini.Resource.Bundle;
 using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
 using Gemini.UI;

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using UniRx;
 using System.Threading.Tasks;
 using Gemini.Scenario;
-using Gemini.Constant;
 using Gemini.Resource;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.Component;

@@ -1,7 +1,5 @@
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Service;
-using Gemini.Extension;
-using Gemini.Component;
 using Gemini.Resource.Sound;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine.UI;
-using Gemini.Menu;
 using UnityEngine;
 
 namespace Gemini

@@ -5,7 +5,6 @@ using GeServerAgent.Model.Entity.ViewModel.Recipe;
 using GeServerAgent.Security;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Service;
-using Gemini.Resource.SpriteSetting;
 using static GeServerAgent.ServerProvider;
 using UniRx;
 using GeServerAgent.Model.Entity.Define;

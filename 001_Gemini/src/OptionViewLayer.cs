@@ -9,8 +9,7 @@ using GeServerAgent.Model.Entity.Request;
 using GeServerAgent.Model.Entity.ViewModel.Home;
 using GeServerAgent.Model.Service;
 using Gemini.Config;
-using Gemini.UI.Common;
-using Gemini.Util;
+using static Gemini.Util;
 using UnityEngine;
 
 #endregion

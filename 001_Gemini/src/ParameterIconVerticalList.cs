@@ -1,4 +1,3 @@
-using Gemini.Constant;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -11,9 +11,7 @@ namespace Gemini
     using GeServerAgent.Utility;
     using GeServerAgent.Model.Entity.Define;
     using GeServerAgent.Model.Entity.Constant;
-    using Gemini.Login;
     using GeServerAgent.Model.Entity;
-    using Gemini.UnitManagement;
     using Gemini.Party;
 
     [Obsolete("rename to UnitIcon")]

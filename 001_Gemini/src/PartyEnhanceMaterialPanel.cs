@@ -1,5 +1,4 @@
 using GeServerAgent.Model.Entity.ViewModel.Item;
-using Gemini.UnitManagement;
 using Gemini;
 using UnityEngine;
 using UnityEngine.UI;

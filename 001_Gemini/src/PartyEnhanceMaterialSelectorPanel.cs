@@ -11,7 +11,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using Gemini;
-using Gemini.UnitManagement;
 
 /// <summary>
 /// Lists enhancement materials for the selected attribute and creates rows only when the list

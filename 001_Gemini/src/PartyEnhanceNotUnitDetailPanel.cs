@@ -8,7 +8,6 @@ using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Service;
 using Gemini.Config;
 using Gemini.Party;
-using Gemini.UnitManagement;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

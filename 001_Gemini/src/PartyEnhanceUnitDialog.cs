@@ -15,8 +15,6 @@ using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Entity.ViewModel.Accessory;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using Gemini.Party;
-using Gemini.Scenario.Procedure;
-using Gemini.Scenario.Procedure.Party.Party;
 using GemModel.Initializer;
 
 namespace Gemini

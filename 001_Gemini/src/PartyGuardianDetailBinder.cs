@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using GeServerAgent.Model.Agent;
 using GeServerAgent.Model.Entity.ViewModel.Accessory;
 using GeServerAgent.Model.Service;
-using Gemini.Util;
+using static Gemini.Util;
 
 namespace Gemini
 {

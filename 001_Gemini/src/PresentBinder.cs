@@ -7,7 +7,6 @@ using GeServerAgent.Model.Entity.Response;
 using GeServerAgent.Model.ResultCode;
 using GeServerAgent.Model.Service;
 using Gemini.Resource.Cache;
-using Gemini.UI.Component;
 using UniRx;
 using UnityEngine;
 

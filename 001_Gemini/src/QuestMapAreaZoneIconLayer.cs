@@ -3,14 +3,9 @@ using UnityEngine.UI;
 using UniRx;
 using UniRx.Triggers;
 using Gemini.UI;
-using Gemini.Extension;
-using Gemini.Scene;
-using Gemini.Environment;
 using GeServerAgent.Model.Entity.Define;
-using Gemini.Log;
 using GeServerAgent.Model.Entity.ViewModel.Area;
 using Gemini;
-using Gemini.View;
 using GeServerAgent.Model.Service;
 
 namespace Gemini

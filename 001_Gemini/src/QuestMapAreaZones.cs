@@ -1,21 +1,10 @@
 using UnityEngine;
 using UniRx;
-using Gemini.Extension;
-using Gemini.Scene;
 using System;
-using Gemini.Entity;
 using System.Collections.Generic;
 using GeServerAgent.Model.Entity.ViewModel.Area;
-using Gemini.Device;
-using Gemini.MasterData;
-using Gemini.Text;
-using Gemini.Environment;
-using Gemini.View;
 using Gemini.UI;
-using Gemini.Sound;
 using GeServerAgent.Model.Entity.Define;
-using Gemini.Log;
-using Gemini.ResourceAccess;
 using Gemini;
 using GeServerAgent.Model.Service;
 

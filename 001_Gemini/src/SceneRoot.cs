@@ -9,8 +9,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
-using Gemini.Scene.World;
-using Gemini.GUI.Mission;
 using Gemini.Bootstrap;
 using Gemini.Resource;
 using Gemini.Scenario;

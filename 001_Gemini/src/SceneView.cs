@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Gemini.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
 using System.Linq;
-using Gemini.Data.Entity;
 using Gemini.Resource;
 
 namespace Gemini

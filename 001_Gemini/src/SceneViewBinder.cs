@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UniRx;
-using Gemini.Utils;
 using Gemini.Resource;
 
 namespace Gemini

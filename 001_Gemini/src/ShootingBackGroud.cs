@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Gemini.Sound;
-using Gemini.ParameterLoader;
 using System.Collections;
 
 namespace Gemini

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Gemini.Sound;
-using Gemini.ParameterLoader;
 
 namespace Gemini
 {

@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using GeServerAgent.Model.Entity.ViewModel.Shooting;
 using GeServerAgent.Model.Service;
 using Gemini.UI;
-using Gemini.Input;
 using System;
 using System.Linq;
 

@@ -5,8 +5,6 @@ using GeServerAgent.Model.Api.ApiShop.Request;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.DomainEntity.EnhanceExpansion;
 using GeServerAgent.Model.Entity.ViewModel.Shop;
-using Gemini.Common;
-using Gemini.DeviceListExpansion;
 using Gemini.Gacha;
 using Gemini.Quest;
 using Gemini.Resource.Cache;

@@ -5,16 +5,12 @@ using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
-using Gemini.Model.Master;
 using GeServerAgent;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Shop;
 using GeServerAgent.Model.Service;
-using Gemini.Util;
-using Gemini.UI.Dialog;
-using Gemini.Extension;
+using static Gemini.Util;
 using Gemini.Resource.Sound;
-using Gemini.ComparisonContents;
 using Gemini.Resource.Cache;
 
 namespace Gemini

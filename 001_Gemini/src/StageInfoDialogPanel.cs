@@ -8,7 +8,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using System.Threading.Tasks;
 using System.Collections;
-using Gemini.Battle;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Entity.Dictionary;
 using GeServerAgent.Model.Entity.ViewModel.Mission;

@@ -4,7 +4,6 @@ using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Security;
 using GeServerAgent.Utility;
-using Gemini.Core;
 using Gemini.Party;
 using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;

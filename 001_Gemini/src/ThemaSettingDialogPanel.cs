@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using UnityEngine;
 using UniRx.Triggers;
 using UniRx;
-using Gemini.Util;
+using static Gemini.Util;
 using System.Collections.Generic;
 
 namespace Gemini{

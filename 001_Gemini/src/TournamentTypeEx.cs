@@ -1,6 +1,5 @@
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Item;
-using Gemini.Module.Item.Definitions;
 
 namespace Gemini
 {

@@ -6,7 +6,6 @@ using GeServerAgent;
 using GeServerAgent.Utility;
 using Gemini.Resource;
 using Gemini.Resource.Sound;
-using Gemini.UIEx;
 using Resource.VoiceData;
 using UniRx;
 using UniRx.Triggers;

@@ -17,9 +17,8 @@ using UnityEngine;
 using UnityEngine.Timeline;
 using UnityEngine.UI;
 using Gemini.Party;
-using Gemini.Resource.Asset;
+using static Gemini.Resource.Asset;
 using Gemini.Resource.Sound;
-using Gemini.Storage;
 
 namespace Gemini
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Service;
 using Gemini.Resource.Cache;
-using Gemini.UI.Item;
 using GeServerAgent.Model.RequestResponse;
 using UnityEngine;
 using GeServerAgent.Model.Entity.Define;

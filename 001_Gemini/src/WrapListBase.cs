@@ -10,8 +10,6 @@ using System.Linq;
 using UnityEngine.Assertions;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
-using Gemini.UI.Item;
-using Gemini.UI.Model;
 using GeServerAgent.Model.Service;
 using AnimationManager;
 using Gemini.Resource;
@@ -19,7 +17,6 @@ using GeServerAgent.Model.Master.Entity;
 using GeServerAgent.Model.Response.Inventory;
 using GeServerAgent.Model.Repository;
 using GeServerAgent.Model.Config;
-using Gemini.UI.Guardian;
 using Gemini.UI;
 
 namespace Gemini

@@ -2,7 +2,6 @@ using System.Linq;
 using UnityEngine.UI;
 using UnityEngine;
 using General;
-using Gemini.Define;
 using Gemini.Resource.Cache;
 using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Model.Service;

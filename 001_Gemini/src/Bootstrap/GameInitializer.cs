@@ -3,7 +3,6 @@ using Gemini.Android;
 using Gemini.Resource;
 using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
-using Gemini.Unity;
 using GeServerAgent;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model;

@@ -1,7 +1,5 @@
 namespace Gemini.Config
 {
-    using Gemini.LogicAction;
-    using Gemini.Models;
 
     /// <summary>
     /// プレイヤー持ち物能力値設定クラス

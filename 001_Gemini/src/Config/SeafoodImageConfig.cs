@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Gemini.Models;
 using Master;
 
 namespace Gemini.Config

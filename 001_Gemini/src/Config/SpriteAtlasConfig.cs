@@ -1,6 +1,4 @@
 using UnityEngine;
-using Gemini.Models;
-using Gemini.LogicAction;
 
 namespace Gemini.Config
 {

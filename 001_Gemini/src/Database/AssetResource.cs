@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using Gemini.Foundation;
-using Gemini.Asset;
 using Gemini.Config;
 
 namespace Gemini.Database

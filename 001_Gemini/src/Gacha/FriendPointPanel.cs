@@ -4,7 +4,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using Gemini.Resource.Cache;
-using Gemini.Server;
 using GeServerAgent;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Friend;

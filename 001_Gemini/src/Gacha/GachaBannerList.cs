@@ -5,10 +5,8 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using GeServerAgent.Model.Entity.View;
-using Gemini.UiControl.Panel;
-using Gemini.Extend;
 using Gemini.Config;
-using Gemini.Config.BannerImageConfig;
+using static Gemini.Config.BannerImageConfig;
 using AssetLoadProvider.Download;
 using GeServerAgent.Model.Entity.DefineExtension;
 

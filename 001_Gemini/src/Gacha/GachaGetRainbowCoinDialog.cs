@@ -1,5 +1,4 @@
 using Gemini.Config;
-using Gemini.Extension;
 using GeServerAgent.Model.Config;
 using GeServerAgent.Model.Entity.Define;
 using UnityEngine;

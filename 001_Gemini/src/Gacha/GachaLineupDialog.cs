@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Gemini.Extension;
 using Gemini.Resource.Cache;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using Gemini;
-using Gemini.Extension;
 using Gemini.Gacha;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;

@@ -6,7 +6,6 @@ using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Resource;
 using GeServerAgent.Model.Service;
 using Gemini.Resource.Sound;
-using Gemini.UserView;
 using UnityEngine;
 using UnityEngine.UI;
 

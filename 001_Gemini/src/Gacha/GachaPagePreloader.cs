@@ -1,9 +1,6 @@
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Utility;
-using Gemini.Audio.SE;
-using Gemini.Audio.System;
 using Gemini.Config;
-using Gemini.Operation.Toast;
 using Gemini.Resource;
 using PageDefine;
 using System.Threading.Tasks;
@@ -15,13 +12,11 @@ using UnityEngine.UI;
 using UnityEngine.U2D;
 using Button = UnityEngine.UI.Button;
 using Image = UnityEngine.UI.Image;
-using Gemini.UiControl.Button;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Entity.Define;
 using Gemini.Resource.Cache;
 using UnityEngine.Events;
-using Gemini.Config.BannerImageConfig;
-using Gemini.UiControl.Popup;
+using static Gemini.Config.BannerImageConfig;
 
 namespace Gemini.Gacha
 {

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Gemini.Extension;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using UnityEngine;

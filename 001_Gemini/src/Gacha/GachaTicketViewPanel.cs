@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
-using Gemini.Layout;
 using Gemini.Resource.Cache;
 using Gemini.UI;
 using UnityEngine;

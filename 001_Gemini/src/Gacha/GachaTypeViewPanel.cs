@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using Gemini.Purchase;
 using GeServerAgent.Model.Entity.Define;
 using Newtonsoft.Json.Linq;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using GeServerAgent.Model.Service;
 using static GeServerAgent.ServerProvider.Model;
-using Gemini.Command;
 using Gemini.Scenario;
 
 namespace Gemini.Gacha

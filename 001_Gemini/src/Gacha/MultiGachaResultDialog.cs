@@ -1,14 +1,10 @@
 using System;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Gemini.Common;
 using GeServerAgent;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
-using Gemini.Common.ScrollView;
-using Gemini.ViewSceneLoad;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Security;
-using Gemini.Utilities.Extensions;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Service.Inquiry;

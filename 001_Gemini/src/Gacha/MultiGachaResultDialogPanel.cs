@@ -13,7 +13,6 @@ using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using Gemini.Models;
 using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
 using Gemini.UI.Anim;

@@ -1,7 +1,5 @@
 using GeServerAgent.Model.Entity.MasterMaintenance;
 using GeServerAgent.Model.Service;
-using Gemini.Usher.Debugger;
-using Gemini.Scene;
 using System;
 using System.Collections.Generic;
 using System.Linq;

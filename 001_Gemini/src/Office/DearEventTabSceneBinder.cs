@@ -1,5 +1,4 @@
 using System;
-using Gemini.EventScene.AssetMapping;
 using UniRx;
 using UnityEngine;
 

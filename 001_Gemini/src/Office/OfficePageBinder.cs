@@ -1,12 +1,10 @@
 using Gemini.Resource.Cache;
-using Gemini.Scenario.AssetMapping;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Utility;
 using UnityEngine;
 using System.Threading.Tasks;
-using Gemini.EventScene.AssetMapping;
 using Gemini.Tutorial;
 using UniRx;
 

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
 using System.Threading.Tasks;
-using Gemini.Adv.Character;
 using GeServerAgent.Model;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Entity.ViewModel.Squad;

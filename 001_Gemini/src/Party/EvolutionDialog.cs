@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using GeServerAgent.Utility;
-using Gemini.Utility;
 using UnityEngine;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service.ApiTask.Party;

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Gemini.Manager;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Define;
 using GeServerAgent.Model.Entity.Define;

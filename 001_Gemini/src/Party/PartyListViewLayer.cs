@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Gemini.Craft;
 using Gemini.Resource;
 using Gemini.Resource.Sound;
 using GeServerAgent.Model.Entity.Define;

@@ -8,9 +8,7 @@ using GeServerAgent.Utility;
 using GeServerAgent.Security;
 using static GeServerAgent.ServerProvider;
 
-using Gemini.Data.SaveData.PartyPageSceneSave;
 using Gemini.Resource.Cache;
-using Gemini.Party.UnitDetail.PartyUnitDetail;
 
 namespace Gemini.Party
 {

@@ -7,8 +7,6 @@ using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Utility;
 
-using Gemini.Data.SaveData.PartyPageSceneSave;
-using Gemini.Save.Item;
 
 namespace Gemini.Party
 {

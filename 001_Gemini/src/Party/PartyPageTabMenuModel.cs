@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.ViewModel.Home;
 
-using Gemini.Data.SaveData.PartyPageSceneSave;
 
 namespace Gemini.Party
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Gemini;
-using Gemini.Model;
 using System;
 using System.Collections.Generic;
 using Gemini.Party;

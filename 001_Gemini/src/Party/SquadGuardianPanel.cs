@@ -12,7 +12,6 @@ using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Entity.ViewModel.Ability;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
 using ServerProvider = GeServerAgent.ServerProvider;
-using Gemini.Model;
 using Gemini.Resource.Cache;
 
 namespace Gemini.Party

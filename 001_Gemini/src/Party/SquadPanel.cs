@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Gemini;
-using Gemini.Cache;
 using Gemini.Party;
 using Gemini.Resource;
 using Gemini.Resource.Cache;
@@ -18,7 +17,6 @@ using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Entity.ViewModel.BattleFormation;
 using GeServerAgent.Model.Service;
 using ServerProvider = GeServerAgent.ServerProvider;
-using Gemini.Model;
 
 namespace Gemini.Party
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Gemini.Common;
 using System.Threading.Tasks;
 using UnityEngine.UI;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using UnityEngine;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Utility;
-using Gemini.Localize;
 using Gemini.Resource;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Service;

@@ -1,8 +1,5 @@
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Utility;
-using Gemini.Components.UI;
-using Gemini.DataModel;
-using Gemini.Localize;
 using Gemini.Resource.Cache;
 using System;
 using System.Collections.Generic;

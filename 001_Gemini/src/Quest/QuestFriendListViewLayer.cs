@@ -9,7 +9,6 @@ using UnityEngine;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Entity.ViewModel.Quest.Battle;
-using Gemini.Resource.Loader;
 using UniRx;
 
 namespace Gemini.Quest

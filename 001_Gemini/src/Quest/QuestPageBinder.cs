@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Gemini;
 using Gemini.Resource.Cache;
-using Gemini.Raid.RaidEvent;
+using static Gemini.Raid.RaidEvent;
 using static GeServerAgent.ServerProvider;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.Define;

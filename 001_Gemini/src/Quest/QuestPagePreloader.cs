@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
-using Gemini.Resource.Loader;
 using UniRx;
 using UnityEngine;
 

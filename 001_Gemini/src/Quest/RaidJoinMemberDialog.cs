@@ -9,10 +9,8 @@ using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using static GeServerAgent.ServerProvider;
-using Gemini.Common.Interface;
 using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
-using Gemini.Scene;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Gemini.Common.Interface;
 using Gemini.Resource.Cache;
 using UnityEngine;
 using UnityEngine.UI;

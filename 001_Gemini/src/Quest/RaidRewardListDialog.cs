@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using Gemini.Resource.Cache;
-using Gemini.Scene;
 using ParagraphLayout;
 using UnityEngine;
 using UniRx;

@@ -5,7 +5,6 @@ using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Entity.ViewModel.Raid;
 using GeServerAgent.Model.Service;
-using Gemini.Common.Interface;
 using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
 using UnityEngine;

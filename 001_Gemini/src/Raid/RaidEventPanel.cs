@@ -7,7 +7,6 @@ using GeServerAgent.Model.Service.ApiTask.RaidEvent;
 using GeServerAgent.Security;
 using GeServerAgent.Utility;
 using Gemini;
-using Gemini.Common.Extension;
 using Gemini.GameEvent;
 using Gemini.Raid;
 using Gemini.Resource;

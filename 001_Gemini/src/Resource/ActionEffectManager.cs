@@ -1,4 +1,3 @@
-using Gemini.Data;
 
 namespace Gemini.Resource {
     
@@ -7,7 +6,6 @@ namespace Gemini.Resource {
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
-    using Gemini.Battle;
     using Gemini.Config;
 
     /// <summary>

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 
 using Gemini.Scenario;
 using Gemini.Config;
-using Gemini.Master;
 using UnityEngine;
 
 namespace Gemini.Scenario

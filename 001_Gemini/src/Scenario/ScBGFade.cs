@@ -4,9 +4,7 @@ using UniRx;
 using UniRx.Triggers;
 using UnityEngine;
 using UnityEngine.UI;
-using Gemini.Master;
 using Gemini.Config;
-using Gemini.Config.Extension;
 using Gemini.ScenarioEditor;
 using Gemini.Scenario;
 

@@ -11,9 +11,7 @@ using GeServerAgent.Utility;
 using UniRx;
 using Gemini.Scenario;
 using Gemini.ScenarioEditor;
-using Gemini.Master;
 using Gemini.Config;
-using Gemini.Config.Extension;
 
 
 namespace Gemini.Scenario

@@ -4,9 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Gemini.Scenario;
 using Gemini.ScenarioEditor;
-using Gemini.Master;
 using Gemini.Config;
-using Gemini.Config.Extension;
 
 namespace Gemini.Scenario
 {

@@ -1,5 +1,3 @@
-using Gemini.ConstData;
-using Gemini.Module;
 using Gemini.ScenarioEditor;
 using TsvData;
 using UniRx;

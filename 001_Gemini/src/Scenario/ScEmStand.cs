@@ -7,8 +7,6 @@ using Gemini.CameraEffect;
 using UniRx;
 using GeServerAgent.Model.Entity.ViewModel.Option;
 using GeServerAgent.Model.Service;
-using Gemini.Video;
-using Gemini.Resource.ScenarioContents.CharacterStand;
 using UnityEngine.UI;
 
 

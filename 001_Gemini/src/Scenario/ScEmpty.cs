@@ -1,5 +1,4 @@
 using Gemini.ScenarioEditor;
-using Gemini.ScenarioEditor.Element;
 using TsvData;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UniRx;
-using Gemini.Resources;
 using Gemini.ScenarioEditor;
 
 namespace Gemini.Scenario

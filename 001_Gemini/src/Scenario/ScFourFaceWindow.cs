@@ -5,7 +5,6 @@ using GeServerAgent;
 using GeServerAgent.Model.Entity.ViewModel.Resource;
 using GeServerAgent.Utility;
 using Gemini.Config;
-using Gemini.Scenario.ScenarioParameter;
 using Gemini.ScenarioEditor;
 
 namespace Gemini.Scenario

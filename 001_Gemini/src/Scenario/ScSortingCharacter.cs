@@ -1,6 +1,5 @@
 using GeServerAgent.Utility;
 using Gemini.Resource;
-using Gemini.Scenario.Constant;
 using Gemini.ScenarioEditor;
 using Gemini.UI;
 

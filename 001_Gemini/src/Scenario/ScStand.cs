@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
 using Gemini.Config;
-using Gemini.Scenario.ScenarioParameter;
 using Gemini.ScenarioEditor;
 
 namespace Gemini.Scenario

@@ -1,5 +1,4 @@
 using System;
-using Gemini.Shader;
 using Gemini.Tutorial;
 using UnityEngine;
 

@@ -13,7 +13,6 @@ using GeServerAgent.Model.Entity.ViewModel.Option;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Utility;
 using Gemini.Config;
-using Gemini.Scenario.VoiceBox;
 using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -1,8 +1,6 @@
 using GeServerAgent.Model.Service;
 
 using Gemini.Config;
-using Gemini.Config.Extension;
-using Gemini.Master;
 using Gemini.Scenario;
 
 namespace Gemini.Scenario

@@ -1,4 +1,3 @@
-using Gemini.Atlas;
 using GeServerAgent.Model.Config;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Shop;

@@ -1,7 +1,5 @@
-using Gemini.Atlas;
 using GeServerAgent.Model.Service;
 using Gemini.Resource.Cache;
-using Gemini.Unity;
 using GeServerAgent;
 using UnityEngine;
 using UnityEngine.UI;

@@ -7,8 +7,6 @@ using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Entity.ViewModel.Vote;
 using GeServerAgent.Model.Repository;
 using GeServerAgent.Model.Service;
-using Gemini.Cache;
-using Gemini.Extentions;
 using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
 using Gemini.UI;
@@ -21,7 +19,6 @@ using UniRx.Triggers;
 using Gemini.Config;
 using GeServerAgent.Model.Config;
 using Gemini.Resource;
-using Gemini.Resource.Video;
 using Task = System.Threading.Tasks.Task;
 
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GeServerAgent.Model.Entity.Define;
 using Gemini.Creation.Animation.Base;
-using Gemini.Creation.Animation.General;
 using Gemini.Resource.Sound;
 using UnityEngine;
 using UnityEngine.UI;

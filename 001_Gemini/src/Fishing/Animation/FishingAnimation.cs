@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Gemini.Resource;
 using Gemini.Resource.Sound;
-using Gemini.Util;
+using static Gemini.Util;
 using GeServerAgent.Utility;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Fishing;

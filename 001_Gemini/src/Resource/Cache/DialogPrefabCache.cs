@@ -1,6 +1,3 @@
-using Gemini.Common.Dialog;
-using Gemini.Ft.Item.Item;
-using Gemini.Web.InGame;
 using System.Threading.Tasks;
 using UnityEngine;
 

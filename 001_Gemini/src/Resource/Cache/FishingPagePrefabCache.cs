@@ -1,4 +1,3 @@
-using Gemini.Common.Dialog;
 using System.Threading.Tasks;
 using UnityEngine;
 

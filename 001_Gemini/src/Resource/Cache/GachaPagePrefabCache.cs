@@ -1,8 +1,4 @@
-using Gemini.Common.Dialog;
-using Gemini.Framework;
-using Gemini.Framework.ListItem;
 using Gemini.Gacha;
-using Gemini.Resource.Prefab;
 using System.Threading.Tasks;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using UnityEngine;
-using Gemini.Facility;
 using Gemini.Scenario;
 
 namespace Gemini.Resource.Cache

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using UnityEngine;
-using Gemini.Facility;
 using Gemini.Shop;
 
 namespace Gemini.Resource.Cache

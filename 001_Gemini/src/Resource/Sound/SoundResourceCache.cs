@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using GeServerAgent.Utility;
 using Gemini.Resource;
-using Gemini.Resource.Environment;
 using UnityEngine;
 using System.Threading.Tasks;
 

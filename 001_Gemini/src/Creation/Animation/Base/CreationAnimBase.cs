@@ -1,4 +1,3 @@
-using Gemini.Foundation;
 using Gemini.Resource;
 using Gemini.Resource.Sound;
 using GeServerAgent.Model.Service;
