@@ -1,0 +1,12 @@
+namespace Gemini
+{
+    /// <summary>
+    /// シーンのレイヤーを SceneModel に結び付けるコンポーネント
+    /// </summary>
+    public interface ISceneBinder
+    {
+        void Bind(SceneModel model);
+
+        void Unbind();
+    }
+}
