@@ -10,11 +10,13 @@ namespace Gemini
 	{
 		public readonly string Name;
 		public readonly bool Persistent;
+		public readonly bool IsAssetBundle;
 
-		public PrefabAttribute (string name, bool persistent)
+		public PrefabAttribute (string name, bool persistent = false, bool isAssetBundle = false)
 		{
 			this.Name = name;
 			this.Persistent = persistent;
+			this.IsAssetBundle = isAssetBundle;
 		}
 
 		public PrefabAttribute (string name)
