@@ -104,7 +104,9 @@ namespace Gemini.Tests
             EngineLoop.RunFrame(0.05f);
             Assert.Contains("co:2", probe.Calls);
             EngineLoop.RunFrame(0.05f);
-            EngineLoop.RunFrame(0.05f);
+            Assert.DoesNotContain("co:3", probe.Calls);
+            // 0.1 s have passed after this frame, whatever rounding the game clock carries.
+            EngineLoop.RunFrame(0.06f);
             Assert.Contains("co:3", probe.Calls);
 
             probe.Calls.Clear();
