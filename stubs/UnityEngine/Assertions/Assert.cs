@@ -33,24 +33,6 @@ namespace UnityEngine.Assertions
             if (value is Object o ? o == null : value == null) Fail("Value was Null", message);
         }
 
-        public static void AreEqual<T>(T expected, T actual) => AreEqual(expected, actual, null);
-        public static void AreEqual<T>(T expected, T actual, string message)
-        {
-            if (!EqualityComparer<T>.Default.Equals(actual, expected)) Fail("Values are not equal.\nExpected: " + expected + " == " + actual, message);
-        }
-
-        public static void AreNotEqual<T>(T expected, T actual) => AreNotEqual(expected, actual, null);
-        public static void AreNotEqual<T>(T expected, T actual, string message)
-        {
-            if (EqualityComparer<T>.Default.Equals(actual, expected)) Fail("Values are equal.\nExpected: " + expected + " != " + actual, message);
-        }
-
-        public static void AreApproximatelyEqual(float expected, float actual) => AreApproximatelyEqual(expected, actual, 0.00001f, null);
-        public static void AreApproximatelyEqual(float expected, float actual, float tolerance) => AreApproximatelyEqual(expected, actual, tolerance, null);
-        public static void AreApproximatelyEqual(float expected, float actual, float tolerance, string message)
-        {
-            if (Math.Abs(actual - expected) > tolerance) Fail("Values are not close enough.\nExpected: " + expected + " == " + actual, message);
-        }
     }
 
     public partial class AssertionException : Exception

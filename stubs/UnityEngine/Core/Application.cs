@@ -32,54 +32,26 @@ namespace UnityEngine
         public static string persistentDataPath => Dir("persistent");
         public static string temporaryCachePath => Dir("cache");
         public static string dataPath => Dir("data");
-        public static string streamingAssetsPath => Dir("StreamingAssets");
 
         public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
-        public static bool isFocused => true;
         public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
-        public static SystemLanguage systemLanguage => SystemLanguage.Japanese;
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         public static string version { get; set; } = "1.0.0";
         public static string identifier => "com.gemini.client";
-        public static string productName => "Gemini";
-        public static string companyName => "Gemini";
-        public static string unityVersion => "2020.3.0f1";
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
 
         /// <summary>Raised for every line written through Debug.</summary>
         public static event LogCallback logMessageReceived;
-
-        public static event LogCallback logMessageReceivedThreaded;
-
-        public static event Action<bool> focusChanged;
-
-        public static event Action quitting;
 
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
         internal static void RaiseLogMessage(string condition, string stackTrace, LogType type)
         {
             logMessageReceived?.Invoke(condition, stackTrace, type);
-            logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
         }
 
         /// <summary>The stand-in opens no browser: the URL is logged.</summary>
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
 
-        /// <summary>Set when the game asked to quit; the host stops its frame loop.</summary>
-        public static bool QuitRequested { get; private set; }
-
-        public static void Quit() => Quit(0);
-
-        public static void Quit(int exitCode)
-        {
-            QuitRequested = true;
-            quitting?.Invoke();
-        }
     }
 
     public enum RuntimePlatform
@@ -93,31 +65,5 @@ namespace UnityEngine
         LinuxPlayer = 13,
         LinuxEditor = 16,
         WebGLPlayer = 17,
-    }
-
-    public enum NetworkReachability
-    {
-        NotReachable = 0,
-        ReachableViaCarrierDataNetwork = 1,
-        ReachableViaLocalAreaNetwork = 2,
-    }
-
-    public enum ThreadPriority
-    {
-        Low = 0,
-        BelowNormal = 1,
-        Normal = 2,
-        High = 4,
-    }
-
-    public enum SystemLanguage
-    {
-        Chinese = 6,
-        English = 10,
-        French = 14,
-        German = 15,
-        Japanese = 22,
-        Korean = 23,
-        Unknown = 43,
     }
 }

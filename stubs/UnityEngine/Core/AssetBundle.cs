@@ -18,8 +18,6 @@ namespace UnityEngine
 
         AssetBundle() { }
 
-        public bool isStreamedSceneAssetBundle => false;
-
         public static AssetBundle LoadFromMemory(byte[] binary) => LoadFromMemory(binary, 0u);
 
         public static AssetBundle LoadFromMemory(byte[] binary, uint crc)
@@ -57,34 +55,7 @@ namespace UnityEngine
             return request;
         }
 
-        public static AssetBundle LoadFromFile(string path)
-        {
-            if (!File.Exists(path)) return null;
-            var b = LoadFromMemory(File.ReadAllBytes(path));
-            b.name = Path.GetFileNameWithoutExtension(path);
-            return b;
-        }
-
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path)
-        {
-            var request = new AssetBundleCreateRequest { assetBundle = LoadFromFile(path) };
-            request.Complete();
-            return request;
-        }
-
-        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles()
-        {
-            lock (s_loaded) return s_loaded.ToArray();
-        }
-
-        public static void UnloadAllAssetBundles(bool unloadAllObjects)
-        {
-            foreach (var b in GetAllLoadedAssetBundles()) b.Unload(unloadAllObjects);
-        }
-
         public string[] GetAllAssetNames() => new List<string>(m_Entries.Keys).ToArray();
-
-        public string[] GetAllScenePaths() => Array.Empty<string>();
 
         public bool Contains(string name) => FindEntry(name) != null;
 
@@ -119,18 +90,6 @@ namespace UnityEngine
             return asset;
         }
 
-        public AssetBundleRequest LoadAssetAsync(string name) => LoadAssetAsync(name, typeof(Object));
-
-        public AssetBundleRequest LoadAssetAsync<T>(string name) => LoadAssetAsync(name, typeof(T));
-
-        public AssetBundleRequest LoadAssetAsync(string name, Type type)
-        {
-            var asset = LoadAsset(name, type);
-            var request = new AssetBundleRequest { asset = asset, allAssets = asset != null ? new[] { asset } : Array.Empty<Object>() };
-            request.Complete();
-            return request;
-        }
-
         public Object[] LoadAllAssets() => LoadAllAssets(typeof(Object));
 
         public T[] LoadAllAssets<T>() where T : Object
@@ -151,18 +110,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public AssetBundleRequest LoadAllAssetsAsync() => LoadAllAssetsAsync(typeof(Object));
-
-        public AssetBundleRequest LoadAllAssetsAsync<T>() => LoadAllAssetsAsync(typeof(T));
-
-        public AssetBundleRequest LoadAllAssetsAsync(Type type)
-        {
-            var all = LoadAllAssets(type);
-            var request = new AssetBundleRequest { asset = all.Length > 0 ? all[0] : null, allAssets = all };
-            request.Complete();
-            return request;
-        }
-
         /// <summary>Releases the bundle; with unloadAllObjects, the assets taken from it are destroyed too.</summary>
         public void Unload(bool unloadAllObjects)
         {
@@ -178,12 +125,6 @@ namespace UnityEngine
     public partial class AssetBundleCreateRequest : AsyncOperation
     {
         public AssetBundle assetBundle { get; internal set; }
-    }
-
-    public partial class AssetBundleRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
-        public Object[] allAssets { get; internal set; }
     }
 
     /// <summary>The bundles' hashes and dependencies, read from JSON:
@@ -221,13 +162,6 @@ namespace UnityEngine
             foreach (var e in m_Data.bundles)
                 if (e.name == assetBundleName) return e;
             return null;
-        }
-
-        public string[] GetAllAssetBundles()
-        {
-            var names = new List<string>();
-            foreach (var e in m_Data.bundles) names.Add(e.name);
-            return names.ToArray();
         }
 
         public Hash128 GetAssetBundleHash(string assetBundleName)
@@ -337,8 +271,6 @@ namespace UnityEngine
             m_U64_1 = u64_1;
         }
 
-        public bool isValid => m_U64_0 != 0 || m_U64_1 != 0;
-
         /// <summary>Reads up to 32 hex digits (Unity's text form: each byte's two digits, lowest byte first).</summary>
         public static Hash128 Parse(string hashString)
         {
@@ -347,15 +279,6 @@ namespace UnityEngine
             for (int i = 0; i < 16 && i * 2 + 1 < hashString.Length; i++)
                 bytes[i] = Convert.ToByte(hashString.Substring(i * 2, 2), 16);
             return new Hash128(BitConverter.ToUInt64(bytes, 0), BitConverter.ToUInt64(bytes, 8));
-        }
-
-        public static Hash128 Compute(string data)
-        {
-            using (var md5 = System.Security.Cryptography.MD5.Create())
-            {
-                var h = md5.ComputeHash(Encoding.UTF8.GetBytes(data ?? ""));
-                return new Hash128(BitConverter.ToUInt64(h, 0), BitConverter.ToUInt64(h, 8));
-            }
         }
 
         public override string ToString()
@@ -405,6 +328,5 @@ namespace UnityEngine
             }
         }
 
-        public static bool IsVersionCached(string url, Hash128 hash) => File.Exists(PathFor(url, hash));
     }
 }

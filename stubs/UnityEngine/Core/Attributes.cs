@@ -8,9 +8,6 @@ namespace UnityEngine
     public sealed partial class SerializeField : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field)]
-    public sealed partial class SerializeReference : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Field)]
     public sealed partial class HideInInspector : Attribute { }
 
     public abstract partial class PropertyAttribute : Attribute
@@ -63,17 +60,6 @@ namespace UnityEngine
         {
             this.min = min;
             this.max = max;
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed partial class MinAttribute : PropertyAttribute
-    {
-        public readonly float min;
-
-        public MinAttribute(float min)
-        {
-            this.min = min;
         }
     }
 
@@ -154,20 +140,6 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed partial class ExecuteInEditMode : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed partial class ExecuteAlways : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed partial class DefaultExecutionOrder : Attribute
-    {
-        public DefaultExecutionOrder(int order)
-        {
-            this.order = order;
-        }
-
-        public int order { get; }
-    }
 
     public enum RuntimeInitializeLoadType
     {

@@ -24,7 +24,6 @@ namespace UnityEngine
         public static Color white => new Color(1f, 1f, 1f, 1f);
         public static Color black => new Color(0f, 0f, 0f, 1f);
         public static Color yellow => new Color(1f, 0.921568632f, 0.0156862754f, 1f);
-        public static Color cyan => new Color(0f, 1f, 1f, 1f);
         public static Color magenta => new Color(1f, 0f, 1f, 1f);
         public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
         public static Color grey => gray;
@@ -47,49 +46,11 @@ namespace UnityEngine
         }
 
         public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
-        public float maxColorComponent => Mathf.Max(Mathf.Max(r, g), b);
 
         public static Color Lerp(Color a, Color b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 
         public static Color LerpUnclamped(Color a, Color b, float t) =>
             new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-
-        public static void RGBToHSV(Color rgb, out float H, out float S, out float V)
-        {
-            float max = Mathf.Max(rgb.r, Mathf.Max(rgb.g, rgb.b));
-            float min = Mathf.Min(rgb.r, Mathf.Min(rgb.g, rgb.b));
-            float d = max - min;
-            V = max;
-            S = max > 0f ? d / max : 0f;
-            if (d <= 0f) { H = 0f; return; }
-            float h;
-            if (max == rgb.r) h = (rgb.g - rgb.b) / d + (rgb.g < rgb.b ? 6f : 0f);
-            else if (max == rgb.g) h = (rgb.b - rgb.r) / d + 2f;
-            else h = (rgb.r - rgb.g) / d + 4f;
-            H = h / 6f;
-        }
-
-        public static Color HSVToRGB(float H, float S, float V) => HSVToRGB(H, S, V, true);
-
-        public static Color HSVToRGB(float H, float S, float V, bool hdr)
-        {
-            if (S <= 0f) return new Color(V, V, V, 1f);
-            float h = (H - Mathf.Floor(H)) * 6f;
-            int i = (int)Mathf.Floor(h);
-            float f = h - i;
-            float p = V * (1f - S), q = V * (1f - S * f), t = V * (1f - S * (1f - f));
-            Color c = i switch
-            {
-                0 => new Color(V, t, p),
-                1 => new Color(q, V, p),
-                2 => new Color(p, V, t),
-                3 => new Color(p, q, V),
-                4 => new Color(t, p, V),
-                _ => new Color(V, p, q),
-            };
-            if (!hdr) { c.r = Mathf.Clamp01(c.r); c.g = Mathf.Clamp01(c.g); c.b = Mathf.Clamp01(c.b); }
-            return c;
-        }
 
         public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
         public static Color operator -(Color a, Color b) => new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
@@ -157,7 +118,6 @@ namespace UnityEngine
                     case "white": color = Color.white; return true;
                     case "black": color = Color.black; return true;
                     case "yellow": color = Color.yellow; return true;
-                    case "cyan": color = Color.cyan; return true;
                     case "magenta": color = Color.magenta; return true;
                     case "gray": case "grey": color = Color.gray; return true;
                     case "clear": color = Color.clear; return true;
@@ -178,16 +138,5 @@ namespace UnityEngine
             return true;
         }
 
-        public static string ToHtmlStringRGB(Color color)
-        {
-            Color32 c = color;
-            return $"{c.r:X2}{c.g:X2}{c.b:X2}";
-        }
-
-        public static string ToHtmlStringRGBA(Color color)
-        {
-            Color32 c = color;
-            return $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}";
-        }
     }
 }

@@ -62,7 +62,6 @@ namespace UnityEngine
                 m_Wait = y;
                 m_WaitFrame = Time.frameCount;
                 if (y is WaitForSeconds ws) m_WaitUntil = Time.time + ws.m_Seconds;
-                else if (y is WaitForSecondsRealtime wr) m_WaitUntil = Time.realtimeSinceStartup + wr.waitTime;
                 return;
             }
         }
@@ -82,7 +81,6 @@ namespace UnityEngine
             object w = m_Wait;
             if (w is WaitForEndOfFrame) return false;
             if (w is WaitForSeconds) return Time.time >= m_WaitUntil;
-            if (w is WaitForSecondsRealtime) return Time.realtimeSinceStartup >= m_WaitUntil;
             if (w is Coroutine other) return other.m_Done;
             if (w is CustomYieldInstruction custom) return !custom.keepWaiting;
             if (w is AsyncOperation op) return op.isDone;
@@ -106,10 +104,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed partial class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     public abstract partial class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -119,29 +113,6 @@ namespace UnityEngine
         public bool MoveNext() => keepWaiting;
 
         public virtual void Reset() { }
-    }
-
-    public partial class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_WaitUntil = -1f;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            waitTime = time;
-        }
-
-        public float waitTime { get; set; }
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_WaitUntil < 0f) m_WaitUntil = Time.realtimeSinceStartup + waitTime;
-                bool wait = Time.realtimeSinceStartup < m_WaitUntil;
-                if (!wait) m_WaitUntil = -1f;
-                return wait;
-            }
-        }
     }
 
     public sealed partial class WaitUntil : CustomYieldInstruction

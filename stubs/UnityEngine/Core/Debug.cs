@@ -7,16 +7,12 @@ namespace UnityEngine
     {
         public static ILogger unityLogger { get; } = new Logger();
 
-        public static bool isDebugBuild => true;
-
         public static void Log(object message) => unityLogger.Log(LogType.Log, message);
         public static void Log(object message, Object context) => unityLogger.Log(LogType.Log, message, context);
         public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogFormat(Object context, string format, params object[] args) => Log(string.Format(format, args), context);
         public static void LogWarning(object message) => unityLogger.Log(LogType.Warning, message);
         public static void LogWarning(object message, Object context) => unityLogger.Log(LogType.Warning, message, context);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
-        public static void LogWarningFormat(Object context, string format, params object[] args) => LogWarning(string.Format(format, args), context);
         public static void LogError(object message) => unityLogger.Log(LogType.Error, message);
         public static void LogError(object message, Object context) => unityLogger.Log(LogType.Error, message, context);
         public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
@@ -42,12 +38,6 @@ namespace UnityEngine
 
         public static void Break() { }
 
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
     }
 
     public enum LogType

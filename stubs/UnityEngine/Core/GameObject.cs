@@ -57,8 +57,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public bool isStatic { get; set; }
-
         public Scene scene => new Scene(m_DontDestroyOnLoad ? SceneManager.DontDestroyOnLoadHandle : m_SceneHandle);
 
         public bool CompareTag(string tag) => this.tag == tag;
@@ -121,12 +119,6 @@ namespace UnityEngine
             foreach (var c in m_Components)
                 if (c.GetType().Name == type && !c.m_Destroyed) return c;
             return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null && !(component is Object o && o == null);
         }
 
         public T[] GetComponents<T>()
@@ -220,41 +212,7 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            for (Transform t = m_Transform; t != null; t = t.parent)
-            {
-                if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
-                foreach (var c in t.gameObject.m_Components)
-                    if (c is T x && !c.m_Destroyed) list.Add(x);
-            }
-            return list.ToArray();
-        }
-
         // ---- messages ----
-
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            bool found = false;
-            foreach (var c in ComponentsSnapshot())
-                if (c is MonoBehaviour mb && !mb.m_Destroyed) found |= mb.InvokeMessage(methodName, value);
-            if (!found && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
-            foreach (var child in m_Transform.ChildrenSnapshot())
-                child.gameObject.BroadcastMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
-        }
 
         // ---- finding ----
 
@@ -279,8 +237,6 @@ namespace UnityEngine
                 if (go.name == name && go.activeInHierarchy) return go;
             return null;
         }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 
         public static GameObject FindGameObjectWithTag(string tag)
         {
@@ -351,21 +307,5 @@ namespace UnityEngine
         }
 
         internal void RemoveComponent(Component c) => m_Components.Remove(c);
-    }
-
-    public enum SendMessageOptions
-    {
-        RequireReceiver = 0,
-        DontRequireReceiver = 1,
-    }
-
-    public enum PrimitiveType
-    {
-        Sphere = 0,
-        Capsule = 1,
-        Cylinder = 2,
-        Cube = 3,
-        Plane = 4,
-        Quad = 5,
     }
 }

@@ -16,16 +16,9 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => false;
         public static bool GetMouseButtonUp(int button) => false;
         public static bool GetButton(string buttonName) => false;
-        public static bool GetButtonDown(string buttonName) => false;
-        public static bool GetButtonUp(string buttonName) => false;
         public static float GetAxis(string axisName) => 0f;
-        public static float GetAxisRaw(string axisName) => 0f;
         public static Vector3 mousePosition => Vector3.zero;
         public static Vector2 mouseScrollDelta => Vector2.zero;
-        public static bool mousePresent => false;
-        public static bool anyKey => false;
-        public static bool anyKeyDown => false;
-        public static bool touchSupported => false;
         public static bool multiTouchEnabled { get; set; } = true;
         public static int touchCount => 0;
         public static Touch[] touches => Array.Empty<Touch>();
@@ -37,13 +30,8 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 rawPosition { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
-        public float pressure { get; set; }
-        public TouchType type { get; set; }
     }
 
     public enum TouchPhase
@@ -53,13 +41,6 @@ namespace UnityEngine
         Stationary = 2,
         Ended = 3,
         Canceled = 4,
-    }
-
-    public enum TouchType
-    {
-        Direct = 0,
-        Indirect = 1,
-        Stylus = 2,
     }
 
     public enum KeyCode

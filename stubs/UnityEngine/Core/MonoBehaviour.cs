@@ -13,10 +13,6 @@ namespace UnityEngine
         internal bool m_Started;
         internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
 
-        public bool useGUILayout { get; set; } = true;
-
-        public static void print(object message) => Debug.Log(message);
-
         // ---- lifecycle ----
 
         internal override void SyncState()
@@ -201,10 +197,6 @@ namespace UnityEngine
             foreach (var inv in m_Invokes.ToArray())
                 if (inv.MethodName == methodName) { inv.Cancelled = true; m_Invokes.Remove(inv); }
         }
-
-        public bool IsInvoking() => m_Invokes.Exists(i => !i.Cancelled);
-
-        public bool IsInvoking(string methodName) => m_Invokes.Exists(i => !i.Cancelled && i.MethodName == methodName);
 
         internal void InvocationDone(EngineLoop.Invocation inv) => m_Invokes.Remove(inv);
     }

@@ -23,8 +23,6 @@ namespace UnityEngine
         internal virtual string GetName() => m_Name ?? "";
         internal virtual void SetName(string value) => m_Name = value;
 
-        public HideFlags hideFlags { get; set; }
-
         public int GetInstanceID() => m_InstanceID;
 
         public override int GetHashCode() => m_InstanceID;
@@ -162,7 +160,7 @@ namespace UnityEngine
 
         static bool IsSerialized(FieldInfo f) =>
             !f.IsInitOnly && !f.IsNotSerialized &&
-            (f.IsPublic || f.IsDefined(typeof(SerializeField), true) || f.IsDefined(typeof(SerializeReference), true));
+            (f.IsPublic || f.IsDefined(typeof(SerializeField), true));
 
         static void CopyFields(Component src, Component dst, Dictionary<Object, Object> map)
         {
@@ -242,19 +240,5 @@ namespace UnityEngine
             foreach (var so in ScriptableObject.AllLive())
                 if (type.IsInstanceOfType(so)) yield return so;
         }
-    }
-
-    [Flags]
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61,
     }
 }

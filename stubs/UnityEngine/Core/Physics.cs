@@ -5,20 +5,8 @@ namespace UnityEngine
     public partial class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
 
         internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.one);
-
-        public Bounds bounds
-        {
-            get
-            {
-                Bounds local = LocalBounds;
-                var world = new Bounds(transform.TransformPoint(local.min), Vector3.zero);
-                world.Encapsulate(transform.TransformPoint(local.max));
-                return world;
-            }
-        }
 
         /// <summary>Casts the ray (world space) against the collider's box in its own space.</summary>
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
@@ -40,17 +28,9 @@ namespace UnityEngine
         }
     }
 
-    public partial class BoxCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; } = Vector3.one;
-        internal override Bounds LocalBounds => new Bounds(center, size);
-    }
-
     public partial class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
         internal override Bounds LocalBounds => sharedMesh != null ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.zero);
     }
 
@@ -61,30 +41,5 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.GetComponentInParent<Rigidbody>() : null;
-    }
-
-    public partial class Rigidbody : Component
-    {
-        public Vector3 velocity { get; set; }
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-    }
-
-    public static partial class Physics
-    {
-        /// <summary>Tries every enabled collider in the scene and returns the nearest hit.</summary>
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity)
-        {
-            hitInfo = default;
-            bool found = false;
-            foreach (var c in Object.FindObjectsOfType<Collider>())
-                if (c.Raycast(ray, out var h, maxDistance) && (!found || h.distance < hitInfo.distance))
-                {
-                    hitInfo = h;
-                    found = true;
-                }
-            return found;
-        }
     }
 }

@@ -5,8 +5,6 @@ namespace UnityEngine
     {
         static System.Random s_random = new System.Random();
 
-        public static void InitState(int seed) => s_random = new System.Random(seed);
-
         public static float value => (float)s_random.NextDouble();
 
         /// <summary>A float in [min, max] (both ends included, as Unity's).</summary>
@@ -40,6 +38,5 @@ namespace UnityEngine
 
         public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
 
-        public static Color ColorHSV() => Color.HSVToRGB(value, value, value);
     }
 }

@@ -102,22 +102,6 @@ namespace UnityEngine
             sizeDelta = sd;
         }
 
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool inverted = edge == Edge.Top || edge == Edge.Right;
-            float anchor = inverted ? 1f : 0f;
-            Vector2 min = m_AnchorMin, max = m_AnchorMax, sd = m_SizeDelta, ap = m_AnchoredPosition;
-            min[axis] = anchor;
-            max[axis] = anchor;
-            sd[axis] = size;
-            ap[axis] = inverted ? -inset - size * (1f - m_Pivot[axis]) : inset + size * m_Pivot[axis];
-            anchorMin = min;
-            anchorMax = max;
-            sizeDelta = sd;
-            anchoredPosition = ap;
-        }
-
         public void GetLocalCorners(Vector3[] fourCornersArray)
         {
             Rect r = rect;
@@ -132,8 +116,6 @@ namespace UnityEngine
             GetLocalCorners(fourCornersArray);
             for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
         }
-
-        public void ForceUpdateRectTransforms() { }
 
         internal override void CopyLocalTo(Transform other)
         {

@@ -43,27 +43,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var request = new ResourceRequest { asset = Load(path, type) };
-            request.Complete();
-            return request;
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            var list = new List<T>();
-            string dir = Path.Combine(Root, path);
-            if (Directory.Exists(dir))
-                foreach (var f in Directory.GetFiles(dir))
-                    if (AssetLoader.FromBytes(f, File.ReadAllBytes(f), typeof(T)) is T t) list.Add(t);
-            return list.ToArray();
-        }
-
         public static void UnloadAsset(Object assetToUnload)
         {
             lock (s_cache)
@@ -84,11 +63,5 @@ namespace UnityEngine
             return op;
         }
 
-        public static T GetBuiltinResource<T>(string path) where T : Object => Load<T>(path);
-    }
-
-    public partial class ResourceRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
     }
 }

@@ -10,19 +10,12 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime => deltaTime;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
-        public static float fixedUnscaledTime => unscaledTime;
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float realtimeSinceStartup => (float)s_clock.Elapsed.TotalSeconds;
-        public static double realtimeSinceStartupAsDouble => s_clock.Elapsed.TotalSeconds;
         public static double timeAsDouble => time;
-        public static double unscaledTimeAsDouble => unscaledTime;
         public static float timeSinceLevelLoad => time - s_levelLoadTime;
-        public static int captureFramerate { get; set; }
 
         internal static void Advance(float dt)
         {

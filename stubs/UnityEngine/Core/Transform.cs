@@ -111,18 +111,6 @@ namespace UnityEngine
 
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
 
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-
-        public Vector3 TransformVector(Vector3 vector) => TransformPoint(vector) - TransformPoint(Vector3.zero);
-
-        public Vector3 InverseTransformVector(Vector3 vector) => InverseTransformPoint(vector) - InverseTransformPoint(Vector3.zero);
-
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-        {
-            this.position = position;
-            this.rotation = rotation;
-        }
-
         public void Translate(Vector3 translation) => Translate(translation, Space.Self);
 
         public void Translate(Vector3 translation, Space relativeTo) =>
@@ -151,13 +139,6 @@ namespace UnityEngine
         {
             if (relativeTo == Space.Self) localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
         }
 
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
@@ -228,18 +209,6 @@ namespace UnityEngine
             hasChanged = true;
         }
 
-        public bool IsChildOf(Transform parent)
-        {
-            for (Transform t = this; t != null; t = t.m_Parent)
-                if (t == parent) return true;
-            return false;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (var child in ChildrenSnapshot()) child.SetParent(null);
-        }
-
         public Transform Find(string n)
         {
             if (n == null) return null;
@@ -256,8 +225,6 @@ namespace UnityEngine
             }
             return current;
         }
-
-        public Transform FindChild(string n) => Find(n);
 
         public int GetSiblingIndex() => m_Parent != null ? m_Parent.m_Children.IndexOf(this) : SceneRoots().IndexOf(this);
 
@@ -325,11 +292,5 @@ namespace UnityEngine
         public UnityException() { }
         public UnityException(string message) : base(message) { }
         public UnityException(string message, System.Exception innerException) : base(message, innerException) { }
-    }
-
-    public partial class MissingReferenceException : System.Exception
-    {
-        public MissingReferenceException() { }
-        public MissingReferenceException(string message) : base(message) { }
     }
 }

@@ -17,8 +17,6 @@ namespace UnityEngine.Events
 
         public void RemoveAllListeners() => m_Listeners.Clear();
 
-        public int GetPersistentEventCount() => 0;
-
         internal void Add(Delegate d)
         {
             if (d != null) m_Listeners.Add(d);

@@ -13,11 +13,7 @@ namespace UnityEngine.Networking
     public partial class UnityWebRequest : IDisposable
     {
         public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbHEAD = "HEAD";
         public const string kHttpVerbPOST = "POST";
-        public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbCREATE = "CREATE";
-        public const string kHttpVerbDELETE = "DELETE";
 
         static readonly HttpClient s_client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true }) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 
@@ -53,11 +49,6 @@ namespace UnityEngine.Networking
         public UploadHandler uploadHandler { get; set; }
         /// <summary>Seconds; 0 means no timeout.</summary>
         public int timeout { get; set; }
-        public bool disposeDownloadHandlerOnDispose { get; set; } = true;
-        public bool disposeUploadHandlerOnDispose { get; set; } = true;
-        public bool chunkedTransfer { get; set; }
-        public int redirectLimit { get; set; } = 32;
-        public bool useHttpContinue { get; set; } = true;
 
         public long responseCode { get; private set; }
         public string error { get; private set; }
@@ -65,11 +56,7 @@ namespace UnityEngine.Networking
         public bool isDone => m_Done;
         public bool isNetworkError => result == Result.ConnectionError;
         public bool isHttpError => result == Result.ProtocolError;
-        public bool isModifiable => m_Operation == null;
         public float downloadProgress => m_Done ? 1f : m_Expected > 0 ? Mathf.Clamp01((float)m_Downloaded / m_Expected) : 0f;
-        public float uploadProgress => m_Done ? 1f : m_Operation != null ? 0.5f : 0f;
-        public ulong downloadedBytes => (ulong)Math.Max(0, Interlocked.Read(ref m_Downloaded));
-        public ulong uploadedBytes => m_Done && uploadHandler?.data != null ? (ulong)uploadHandler.data.Length : 0UL;
 
         public enum Result
         {
@@ -90,18 +77,7 @@ namespace UnityEngine.Networking
 
         public string GetResponseHeader(string name) => m_ResponseHeaders != null && m_ResponseHeaders.TryGetValue(name, out var v) ? v : null;
 
-        public Dictionary<string, string> GetResponseHeaders() => m_ResponseHeaders;
-
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-
-        public static UnityWebRequest Delete(string uri) => new UnityWebRequest(uri, kHttpVerbDELETE);
-
-        public static UnityWebRequest Head(string uri) => new UnityWebRequest(uri, kHttpVerbHEAD);
-
-        public static UnityWebRequest Put(string uri, byte[] bodyData) =>
-            new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
-
-        public static UnityWebRequest Put(string uri, string bodyData) => Put(uri, System.Text.Encoding.UTF8.GetBytes(bodyData));
 
         public static UnityWebRequest Post(string uri, string postData)
         {
@@ -119,10 +95,6 @@ namespace UnityEngine.Networking
             r.uploadHandler.contentType = "application/x-www-form-urlencoded";
             return r;
         }
-
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
-
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? "");
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -237,8 +209,8 @@ namespace UnityEngine.Networking
         {
             if (!m_Done) Abort();
             m_Cancel?.Dispose();
-            if (disposeDownloadHandlerOnDispose) downloadHandler?.Dispose();
-            if (disposeUploadHandlerOnDispose) uploadHandler?.Dispose();
+            downloadHandler?.Dispose();
+            uploadHandler?.Dispose();
         }
     }
 
@@ -302,11 +274,6 @@ namespace UnityEngine.Networking
     public sealed partial class DownloadHandlerFile : DownloadHandler
     {
         readonly string m_Path;
-
-        public DownloadHandlerFile(string path)
-        {
-            m_Path = path;
-        }
 
         public bool removeFileOnAbort { get; set; }
 
@@ -384,9 +351,6 @@ namespace UnityEngine.Networking
         {
             m_Type = audioType;
         }
-
-        public bool streamAudio { get; set; }
-        public bool compressed { get; set; }
 
         /// <summary>A silent clip; the sound bytes stay in data (nothing is decoded or played).</summary>
         public AudioClip audioClip => m_Clip;
