@@ -1,8 +1,14 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using General;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Gemini.Tests
 {
@@ -139,6 +145,79 @@ namespace Gemini.Tests
             Assert.Equal(new[] { "Awake", "OnEnable" }, copy.Calls);
             Object.DestroyImmediate(original);
             Object.DestroyImmediate(parent.gameObject);
+        }
+
+        [Serializable]
+        public class Inner
+        {
+            public int a;
+        }
+
+        public class Payload
+        {
+            public int x;
+            [SerializeField] private string hidden = "h";
+            [NonSerialized] public int skip = 5;
+            public int Prop { get; set; } = 9;
+            public Inner inner;
+            public Dictionary<string, string> dict;
+            public string Hidden => hidden;
+        }
+
+        [Fact]
+        public void JsonUtilityKeepsUnitysFieldRules()
+        {
+            var p = new Payload { x = 3, inner = new Inner { a = 7 }, dict = new Dictionary<string, string> { { "k", "v" } } };
+            Assert.Equal("{\"x\":3,\"hidden\":\"h\",\"inner\":{\"a\":7}}", JsonUtility.ToJson(p));
+
+            var back = JsonUtility.FromJson<Payload>("{\"x\":4,\"hidden\":\"z\",\"skip\":1,\"Prop\":2,\"inner\":{\"a\":2}}");
+            Assert.Equal(4, back.x);
+            Assert.Equal("z", back.Hidden);
+            Assert.Equal(5, back.skip);
+            Assert.Equal(9, back.Prop);
+            Assert.Equal(2, back.inner.a);
+        }
+
+        [Fact]
+        public void WebRequestTellsHttpErrorsFromNetworkErrors()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            listener.BeginGetContext(ar =>
+            {
+                var ctx = listener.EndGetContext(ar);
+                ctx.Response.StatusCode = 404;
+                var body = System.Text.Encoding.UTF8.GetBytes("no such page");
+                ctx.Response.OutputStream.Write(body, 0, body.Length);
+                ctx.Response.Close();
+            }, null);
+
+            var missing = UnityWebRequest.Get("http://127.0.0.1:" + port + "/missing");
+            RunUntilDone(missing.SendWebRequest());
+            listener.Stop();
+            var refused = UnityWebRequest.Get("http://127.0.0.1:" + port + "/again");
+            RunUntilDone(refused.SendWebRequest());
+
+            Assert.True(missing.isHttpError);
+            Assert.False(missing.isNetworkError);
+            Assert.Equal(404, missing.responseCode);
+            Assert.Equal("no such page", missing.downloadHandler.text);
+            Assert.True(refused.isNetworkError);
+            Assert.False(refused.isHttpError);
+        }
+
+        static void RunUntilDone(AsyncOperation op)
+        {
+            for (int i = 0; i < 1000 && !op.isDone; i++)
+            {
+                EngineLoop.RunFrame();
+                Thread.Sleep(5);
+            }
         }
     }
 }

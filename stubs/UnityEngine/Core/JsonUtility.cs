@@ -87,7 +87,7 @@ namespace UnityEngine
 
             static bool IsSerializedField(FieldInfo f)
             {
-                if (f.IsInitOnly || f.IsNotSerialized || f.IsLiteral) return false;
+                if (f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsLiteral) return false;
                 if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) return false;
                 if (f.Name.EndsWith(">k__BackingField", StringComparison.Ordinal)) return false;
                 return IsSerializableType(f.FieldType, true);
@@ -100,10 +100,10 @@ namespace UnityEngine
                 if (t.IsArray) return allowCollection && t.GetArrayRank() == 1 && IsSerializableType(t.GetElementType(), false);
                 if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
                     return allowCollection && IsSerializableType(t.GetGenericArguments()[0], false);
-                if (t.IsGenericType && !t.IsValueType) return t.IsSerializable && !typeof(IEnumerable).IsAssignableFrom(t);
+                if (t.IsGenericType && !t.IsValueType) return (t.Attributes & TypeAttributes.Serializable) != 0 && !typeof(IEnumerable).IsAssignableFrom(t);
                 if (t.Assembly == typeof(Object).Assembly && t.IsValueType) return true;
                 if (typeof(IEnumerable).IsAssignableFrom(t)) return false;
-                return t.IsSerializable && !t.IsAbstract;
+                return (t.Attributes & TypeAttributes.Serializable) != 0 && !t.IsAbstract;
             }
         }
     }

@@ -159,7 +159,7 @@ namespace UnityEngine
         }
 
         static bool IsSerialized(FieldInfo f) =>
-            !f.IsInitOnly && !f.IsNotSerialized &&
+            !f.IsInitOnly && (f.Attributes & FieldAttributes.NotSerialized) == 0 &&
             (f.IsPublic || f.IsDefined(typeof(SerializeField), true));
 
         static void CopyFields(Component src, Component dst, Dictionary<Object, Object> map)
@@ -188,13 +188,13 @@ namespace UnityEngine
                 return copy;
             }
             if (type.IsValueType) return value;
-            if (type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null
+            if ((type.Attributes & TypeAttributes.Serializable) != 0 && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null
                 && type.Assembly != typeof(object).Assembly)
             {
                 var copy = Activator.CreateInstance(type);
                 for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (!f.IsInitOnly && !f.IsNotSerialized) f.SetValue(copy, CopyValue(f.GetValue(value), map, depth + 1));
+                        if (!f.IsInitOnly && (f.Attributes & FieldAttributes.NotSerialized) == 0) f.SetValue(copy, CopyValue(f.GetValue(value), map, depth + 1));
                 return copy;
             }
             return value;
