@@ -1,6 +1,4 @@
-using Gemini.Common.Scene;
 using Gemini.Config;
-using Gemini.Manager;
 using Gemini.Resource.Cache;
 using GeServerAgent;
 using GeServerAgent.Common;
@@ -12,7 +10,7 @@ using GeServerAgent.Model.Entity.ViewModel.Ability;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using GeServerAgent.Utility;
 using System;
 using System.Linq;

@@ -8,16 +8,13 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using Gemini.Resource.Cache;
-using GeServerAgent.Model.Entity.ViewModel.ExpeditionGroup;
 using GeServerAgent.Define;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using Gemini.Common.Scene;
-using Gemini.Presentations.Common.Efffect;
 using GeServerAgent;
 using GeServerAgent.Utility;
 

@@ -1,11 +1,10 @@
 using System;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Security;
 using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
-using GsCore;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;

@@ -4,15 +4,10 @@ using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 using Gemini.Resource.Sound;
-using Gemini.Constant;
-using Gemini.Factories;
-using Gemini.Gallery;
-using Gemini.Message;
-using GeServerAgent.Model.Entity.ViewModel.Deck;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Services;
 using GeServerAgent.Model.Entity.Component;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 
 namespace Gemini
 {

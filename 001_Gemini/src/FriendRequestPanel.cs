@@ -2,10 +2,8 @@ using System;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.ViewModel.Profile;
 using GeServerAgent.Model.Service;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static GeServerAgent.Utility.AsyncUtil;
 using GeServerAgent.Model.Entity.ViewModel.Quest.Battle;
 
 namespace Gemini

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
-using GeServerAgent.Model.Entity.ViewModel.Rarity;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Security;
-using GeServerAgent.ServerProvider;
+using ServerProvider = GeServerAgent.ServerProvider;
 using UnityEngine;
 using System.Threading.Tasks;
 using UnityEngine.UI;
-using ParticalVfx;
 
 namespace Gemini
 {

@@ -11,10 +11,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using GeServerAgent.Model.Entity.ViewModel.HeadQuarter;
-using GeServerAgent.Model.Entity.ViewModel.Story;
 using GeServerAgent;
-using Gemini.Root;
-using Gemini.View.Model.User;
 using UnityEngine.Networking;
 #if UNITY_EDITOR
 using UnityEditor;

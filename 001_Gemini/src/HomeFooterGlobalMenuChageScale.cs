@@ -1,9 +1,6 @@
 using GeServerAgent.Model.Service;
-using GsCore.Service.Bgm;
-using GsCore.Service.SE;
 using Gemini;
-using Gemini.Component;
-using Gemini.Event;
+using static Gemini.Event;
 using Gemini.Resource.Sound;
 using UniRx;
 using UnityEngine;

@@ -3,13 +3,12 @@ using UnityEngine.UI;
 using UniRx;
 using System.Threading.Tasks;
 using Gemini.Scenario;
-using Gemini.Constant;
 using Gemini.Resource;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.Component;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.BattleField;
-using GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Services;
 using GeServerAgent.Services.Response;
 

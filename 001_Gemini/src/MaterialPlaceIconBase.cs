@@ -5,8 +5,7 @@ using GeServerAgent.Model.Entity.ViewModel.Recipe;
 using GeServerAgent.Security;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Service;
-using Gemini.Resource.SpriteSetting;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using UniRx;
 
 namespace Gemini

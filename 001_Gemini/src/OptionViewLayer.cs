@@ -1,17 +1,14 @@
 #region
 
-using GeClient;
 using GeServerAgent.Common;
 using GeServerAgent.Infrastructure;
 using GeServerAgent.Model;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.Request;
-using GeServerAgent.Model.Entity.ViewModel.Common;
 using GeServerAgent.Model.Entity.ViewModel.Home;
 using GeServerAgent.Model.Service;
 using Gemini.Config;
-using Gemini.UI.Common;
-using Gemini.Util;
+using static Gemini.Util;
 using UnityEngine;
 
 #endregion

@@ -5,15 +5,13 @@ namespace Gemini
     using System;
     using UniRx;
     using GeServerAgent.Model.Service;
-    using GeServerAgent.ServerProvider;
+    using static GeServerAgent.ServerProvider;
     using GeServerAgent.Model.Entity.ViewModel.Unit;
     using Gemini.Resource.Cache;
     using GeServerAgent.Utility;
     using GeServerAgent.Model.Entity.Define;
     using GeServerAgent.Model.Entity.Constant;
-    using Gemini.Login;
     using GeServerAgent.Model.Entity;
-    using Gemini.UnitManagement;
     using Gemini.Party;
 
     [Obsolete("rename to UnitIcon")]

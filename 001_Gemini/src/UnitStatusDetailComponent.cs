@@ -8,7 +8,6 @@ using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.Master;
 using GeServerAgent.Security;
-using MasterMaintenance.MetaData;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,9 +16,8 @@ using UnityEngine;
 using UnityEngine.Timeline;
 using UnityEngine.UI;
 using Gemini.Party;
-using Gemini.Resource.Asset;
+using static Gemini.Resource.Asset;
 using Gemini.Resource.Sound;
-using Gemini.Storage;
 
 namespace Gemini
 {

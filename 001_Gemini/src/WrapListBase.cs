@@ -3,9 +3,6 @@ using UnityEngine.UI;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.Model.Entity.ViewModel.Equipment;
-using GeServerAgent.Model.Entity.ViewModel.Orb;
-using GeServerAgent.Model.Entity.ViewModel.Gem;
 using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
@@ -13,17 +10,12 @@ using System.Linq;
 using UnityEngine.Assertions;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
-using Gemini.UI.Item;
-using Gemini.UI.Model;
 using GeServerAgent.Model.Service;
-using AnimationManager;
 using Gemini.Resource;
 using GeServerAgent.Model.Master.Entity;
 using GeServerAgent.Model.Response.Inventory;
 using GeServerAgent.Model.Repository;
 using GeServerAgent.Model.Config;
-using Gemini.UI.Guardian;
-using GeServerAgent.Model.Entity.ViewModel.Weapon;
 using Gemini.UI;
 
 namespace Gemini

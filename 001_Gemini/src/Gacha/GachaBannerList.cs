@@ -5,11 +5,8 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using GeServerAgent.Model.Entity.View;
-using Gemini.UiControl.Panel;
-using Gemini.Extend;
+using static Gemini.Config.BannerImageConfig;
 using Gemini.Config;
-using Gemini.Config.BannerImageConfig;
-using AssetLoadProvider.Download;
 using GeServerAgent.Model.Entity.DefineExtension;
 
 namespace Gemini.Gacha

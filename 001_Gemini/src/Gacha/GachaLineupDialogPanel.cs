@@ -1,9 +1,8 @@
 using Gemini;
-using Gemini.Extension;
 using Gemini.Gacha;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider.Model;
-using Gemini.Command;
+using static GeServerAgent.ServerProvider.Model;
 using Gemini.Scenario;
 
 namespace Gemini.Gacha

@@ -6,11 +6,9 @@ using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Utility;
 using GeServerAgent.Security;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 
-using Gemini.Data.SaveData.PartyPageSceneSave;
 using Gemini.Resource.Cache;
-using Gemini.Party.UnitDetail.PartyUnitDetail;
 
 namespace Gemini.Party
 {

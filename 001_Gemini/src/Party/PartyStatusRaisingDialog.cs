@@ -1,11 +1,9 @@
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Resource.TableSchema;
-using GeServerAgent.ServerProvider;
+using static GeServerAgent.ServerProvider;
 using GeServerAgent.Utility;
-using Gemini.Common;
 using Gemini.Config;
-using Gemini.Menu;
 using Gemini.Resource.Cache;
 using System;
 using System.Linq;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Gemini;
-using Gemini.Cache;
 using Gemini.Party;
 using Gemini.Resource;
 using Gemini.Resource.Cache;
@@ -17,8 +16,7 @@ using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Entity.ViewModel.BattleFormation;
 using GeServerAgent.Model.Service;
-using GeServerAgent.ServerProvider;
-using Gemini.Model;
+using ServerProvider = GeServerAgent.ServerProvider;
 
 namespace Gemini.Party
 {

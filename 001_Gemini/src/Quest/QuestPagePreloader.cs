@@ -1,8 +1,6 @@
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.ViewModel.Circle;
 using GeServerAgent.Model.Service;
-using Gemini.Resource.Loader;
 using UniRx;
 using UnityEngine;
 

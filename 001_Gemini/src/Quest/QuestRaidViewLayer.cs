@@ -1,17 +1,12 @@
 using GeServerAgent;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.ViewModel.Base;
-using GeServerAgent.Model.Entity.ViewModel.Common;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.ServerAgent.Api;
 using GeServerAgent.Security;
 using GeServerAgent.Util;
-using Gemini.Battle;
-using Gemini.Core;
-using Gemini.Quest.Util;
 using Gemini.Resource.Cache;
-using Gemini.Util;
+using static Gemini.Util;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;

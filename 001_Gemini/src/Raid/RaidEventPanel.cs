@@ -1,6 +1,5 @@
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.MasterMaintenance;
-using GeServerAgent.Model.Entity.ViewModel.Hitman;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Service;
@@ -8,7 +7,6 @@ using GeServerAgent.Model.Service.ApiTask.RaidEvent;
 using GeServerAgent.Security;
 using GeServerAgent.Utility;
 using Gemini;
-using Gemini.Common.Extension;
 using Gemini.GameEvent;
 using Gemini.Raid;
 using Gemini.Resource;
