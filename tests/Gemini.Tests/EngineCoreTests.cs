@@ -109,8 +109,9 @@ namespace Gemini.Tests
 
             EngineLoop.RunFrame(0.05f);
             Assert.Contains("co:2", probe.Calls);
-            EngineLoop.RunFrame(0.05f);
-            EngineLoop.RunFrame(0.05f);
+            EngineLoop.RunFrame(0.06f);
+            Assert.DoesNotContain("co:3", probe.Calls);
+            EngineLoop.RunFrame(0.06f);
             Assert.Contains("co:3", probe.Calls);
 
             probe.Calls.Clear();
