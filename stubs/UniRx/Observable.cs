@@ -182,6 +182,7 @@ namespace UniRx
         public static IObservable<T> AsObservable<T>(this IObservable<T> source) => Rx.AsObservable(source);
 
         public static IObservable<T> Do<T>(this IObservable<T> source, Action<T> onNext) => Rx.Do(source, onNext);
+        public static IObservable<T> Do<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError) => Rx.Do(source, onNext, onError);
 
         /// <summary>Calls the action when the subscription is disposed before the source has ended.</summary>
         public static IObservable<T> DoOnCancel<T>(this IObservable<T> source, Action onCancel)
@@ -206,6 +207,7 @@ namespace UniRx
         public static IObservable<T> First<T>(this IObservable<T> source) => Rx.FirstAsync(source);
         public static IObservable<T> First<T>(this IObservable<T> source, Func<T, bool> predicate) => Rx.FirstAsync(source, predicate);
 
+        public static IObservable<T> Concat<T>(this IObservable<T> first, params IObservable<T>[] seconds) => Rx.Concat(new[] { first }.Concat(seconds));
         public static IObservable<T> Take<T>(this IObservable<T> source, int count) => Rx.Take(source, count);
         public static IObservable<T> Skip<T>(this IObservable<T> source, int count) => Rx.Skip(source, count);
         public static IObservable<T> TakeUntil<T, TOther>(this IObservable<T> source, IObservable<TOther> other) => Rx.TakeUntil(source, other);
@@ -258,6 +260,9 @@ namespace UniRx
             });
         }
 
+        /// <summary>The same as the extension ObservableExtensions.Delay, for callers that name this class.</summary>
+        public static IObservable<T> Delay<T>(IObservable<T> source, TimeSpan dueTime) => ObservableExtensions.Delay(source, dueTime);
+
         /// <summary>Hands on each value and the end the given number of frames later.</summary>
         public static IObservable<T> DelayFrame<T>(this IObservable<T> source, int frameCount, FrameCountType frameCountType = FrameCountType.Update)
         {
@@ -302,7 +307,16 @@ namespace UniRx
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted) => System.ObservableExtensions.Subscribe(source, onNext, onError, onCompleted);
 
         /// <summary>Hands on each value and the end after the given time, measured on the engine's clock.</summary>
-        public static IObservable<T> Delay<T>(this IObservable<T> source, TimeSpan dueTime) => Rx.Delay(source, dueTime, Scheduler.MainThreadRx);
+        public static IObservable<T> Delay<T>(this IObservable<T> source, TimeSpan dueTime)
+        {
+            return Rx.Create<T>(observer =>
+            {
+                var pending = new System.Reactive.Disposables.CompositeDisposable();
+                Action<Action> later = action => pending.Add(System.Reactive.Concurrency.Scheduler.Schedule(Scheduler.MainThreadRx, dueTime, action));
+                pending.Add(source.Subscribe(x => later(() => observer.OnNext(x)), observer.OnError, () => later(observer.OnCompleted)));
+                return pending;
+            });
+        }
     }
 
     /// <summary>Awaits the end of an observable; the result is its last value.</summary>

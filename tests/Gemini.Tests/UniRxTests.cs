@@ -1,5 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Threading;
+using GeServerAgent.Unity.Injector;
+using GeServerAgent.Utility;
 using Gemini;
 using UnityEngine;
 using Xunit;
@@ -28,6 +31,24 @@ namespace Gemini.Tests
 
             Assert.Equal(new[] { "a start", "a end", "b start", "b end" }, log);
             Assert.False(stream.IsRunning);
+        }
+
+        [Fact]
+        public void InjectedTaskDelayWaitsForGameTimeOnTheFrameLoop()
+        {
+            TaskInjector.Inject();
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(EngineLoop.SynchronizationContext);
+            System.Threading.Tasks.Task delay;
+            try { delay = TaskUtil.Delay(100); }
+            finally { SynchronizationContext.SetSynchronizationContext(previous); }
+
+            EngineLoop.RunFrame(0.05f);
+            EngineLoop.RunFrame(0.03f);
+            Assert.False(delay.IsCompleted);
+            EngineLoop.RunFrame(0.03f);
+            EngineLoop.RunFrame(0.01f);
+            Assert.True(delay.IsCompleted);
         }
     }
 }
