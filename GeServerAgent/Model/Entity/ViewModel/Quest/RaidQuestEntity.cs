@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.Define;
 
 namespace GeServerAgent.Model.Entity.ViewModel.Quest
@@ -6,7 +7,11 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest
     /// <summary>A raid boss the player found, joined or fought, and its state.</summary>
     public class RaidQuestEntity
     {
+        /// <summary>Sends a request for help with a raid boss to the server; set by the service that owns raids.</summary>
+        public static Func<RaidQuestEntity, RaidReliefType, Task> ReliefRequester { get; set; }
+
         public long PlayerRaidId { get; set; }
+        public long RaidQuestId { get; set; }
         public long RaidId { get; set; }
         public RaidEntity Raid { get; set; }
         public RaidType RaidType { get; set; }
@@ -29,6 +34,20 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest
         public bool IsFriendRescue { get; set; }
         public bool IsReliefQuest { get; set; }
         public bool IsReliefRequested { get; set; }
+        /// <summary>Whether the player may ask for help with the boss.</summary>
+        public RaidReliefPermitType ReliefPermitType { get; set; }
         public bool IsUnSummonQuest { get; set; }
+        /// <summary>The boss costs one raid point less to fight.</summary>
+        public bool LessUsePoint { get; set; }
+
+        /// <summary>Asks for help with the boss (from friends, or from everyone as well); the boss is then marked as helped.</summary>
+        public async Task RequestRelief(RaidReliefType reliefType)
+        {
+            if (ReliefRequester != null)
+            {
+                await ReliefRequester(this, reliefType);
+            }
+            IsReliefRequested = true;
+        }
     }
 }
