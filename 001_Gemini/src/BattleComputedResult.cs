@@ -7,7 +7,7 @@ using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Battle;
 using GeServerAgent.Model.Entity.ViewModel.BattleFormation;
 using GeServerAgent.Model.Entity.ViewModel.Quest.Battle;
-using GeServerAgent.Model.Service.BattleService;
+using static GeServerAgent.Model.Service.BattleService;
 
 namespace Gemini
 {

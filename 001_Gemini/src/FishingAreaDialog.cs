@@ -4,7 +4,7 @@ namespace Gemini
 	using GeServerAgent.Common.OperatingSystem.Environment;
 	using GeServerAgent.Model.Entity.Define;
     using GeServerAgent.Model.Entity.ViewModel.Area;
-    using GeServerAgent.Model.Service.AreaService;
+    using static GeServerAgent.Model.Service.AreaService;
     using GeServerAgent.Model.Service.AreaGroupService;
     using GeServerAgent.Model.Service.FishService;
     using Gemini.Extension;

@@ -3,7 +3,7 @@ namespace Gemini
     using Gemini.Extension;
     using GeServerAgent.Model.Entity.ViewModel.Area;
     using GeServerAgent.Model.Entity.ViewModel.Fishing;
-    using GeServerAgent.Model.Service.AreaService;
+    using static GeServerAgent.Model.Service.AreaService;
 	using GeServerAgent.Model.Service.FishService;
 	using Gemini;
     using Gemini.Resource.Cache;

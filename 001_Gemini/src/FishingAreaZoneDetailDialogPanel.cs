@@ -2,7 +2,7 @@ namespace Gemini
 {
     using Extension;
     using GeServerAgent.Model.Entity.ViewModel.Area;
-    using GeServerAgent.Model.Service.AreaService;
+    using static GeServerAgent.Model.Service.AreaService;
     using GeServerAgent.Model.Service.AreaGroupService;
     using GeServerAgent.Model.Service.FishService;
     using Gemini.SceneModel;
@@ -16,7 +16,7 @@ namespace Gemini
 	using GeServerAgent.Model.Entity.ViewModel.Fishing;
 	using Gemini.UIPanel;
 	using UnityEngine.Events;
-	using GeServerAgent.Model.Service.QuestService;
+	using static GeServerAgent.Model.Service.QuestService;
 	using global::Gemini.UIPanel.SlidePanel;
     using static global::Gemini.Panel.FishingRegionDetailPanel;
 

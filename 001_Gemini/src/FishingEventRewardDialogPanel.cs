@@ -3,7 +3,7 @@ namespace Gemini
     using Gemini.Extension;
     using GeServerAgent.Model.Entity.ViewModel.Area;
     using GeServerAgent.Model.Entity.ViewModel.Fishing;
-    using GeServerAgent.Model.Service.QuestService;
+    using static GeServerAgent.Model.Service.QuestService;
     using System;
     using UnityEngine;
     using UnityEngine.UI;
