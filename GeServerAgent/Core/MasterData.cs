@@ -16,7 +16,7 @@ namespace GeServerAgent.Core
         public static void Load(string masterName, string csv)
         {
             var table = new List<DataRecord>();
-            var lines = GeCsv.Parse(csv ?? string.Empty);
+            var lines = GeCsv.Parse((csv ?? string.Empty).TrimStart('\uFEFF'));
             if (lines.Count > 0)
             {
                 var header = lines[0];
