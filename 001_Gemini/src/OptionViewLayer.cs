@@ -1,6 +1,5 @@
 #region
 
-using GeClient;
 using GeServerAgent.Common;
 using GeServerAgent.Infrastructure;
 using GeServerAgent.Model;
@@ -9,8 +8,7 @@ using GeServerAgent.Model.Entity.Request;
 using GeServerAgent.Model.Entity.ViewModel.Home;
 using GeServerAgent.Model.Service;
 using Gemini.Config;
-using Gemini.UI.Common;
-using Gemini.Util;
+using static Gemini.Util;
 using UnityEngine;
 
 #endregion

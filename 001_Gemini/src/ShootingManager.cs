@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Threading.Tasks;
-using Cute;
 using Newtonsoft.Json;
 using GeServerAgent.Model.Entity.ViewModel.Shooting;
 using GeServerAgent.Model.Service;
 using Gemini.UI;
-using Gemini.Input;
 using System;
 using System.Linq;
 
