@@ -66,12 +66,13 @@ namespace Gemini.Tests
             RestApiConfig.Instance.CurrentToken = JObject.Parse(answer.Content.ReadAsStringAsync().Result)["payload"].Value<string>("token");
         }
 
+        /// <summary>Runs frames until the task ends; they take no game time, as only real I/O is awaited.</summary>
         static void RunFrames(Task task)
         {
             var until = DateTime.UtcNow.AddSeconds(20);
             while (!task.IsCompleted && DateTime.UtcNow < until)
             {
-                EngineLoop.RunFrame();
+                EngineLoop.RunFrame(0f);
                 Thread.Sleep(1);
             }
             task.GetAwaiter().GetResult();
