@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using GeServerAgent.Model.Entity.Base;
 using GeServerAgent.Model.Entity.ViewModel.Ability;
 using System.Linq;
 using System;

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using GeServerAgent.Extention;
-using GeServerAgent.Model.Entity.ListWindowModel;
 using GeServerAgent.Model.Entity.Define;
 
 

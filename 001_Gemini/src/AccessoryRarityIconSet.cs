@@ -1,6 +1,4 @@
 using UnityEngine;
-using GeServerAgent.Extention;
-using GeServerAgent.Model.Entity.ListWindowModel;
 using GeServerAgent.Model.Entity.Define;
 
 

@@ -9,9 +9,7 @@ using GeServerAgent.Model.Entity.ViewModel.Party;
 using GeServerAgent.Model.Entity.ViewModel.Party.PartySlot;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.Model.Helper;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Model.Util;
 using UnityEngine.Events;
 
 namespace Gemini

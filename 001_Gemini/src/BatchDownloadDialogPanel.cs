@@ -10,7 +10,6 @@ using Gemini.Model.Entity.Common.Logic;
 using Gemini.Model.Entity.Mypage;
 using Gemini.Model.Entity.UserData;
 using Gemini.Model.Entity.ViewModel;
-using GeServerAgent.Requests.Utility;
 using System;
 using System.Collections;
 using System.Collections.Generic;

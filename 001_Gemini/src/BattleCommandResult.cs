@@ -1,4 +1,3 @@
-using GeServerAgent.Job;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Battle;
 using GeServerAgent.Model.Entity.ViewModel.BattleMedal;

@@ -1,5 +1,4 @@
 using Gemini.Config;
-using GeServerAgent.Common;
 using GeServerAgent.Model;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.BattleFormation;
@@ -10,7 +9,6 @@ using UnityEngine.UI;
 using UniRx;
 using static GeServerAgent.ServerProvider;
 using Gemini.Resource.Cache;
-using GeServerAgent.Define;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using GeServerAgent.Model.Entity.ViewModel.Item;

@@ -2,7 +2,6 @@ using static GeServerAgent.Model.Entity.ViewModel.BattleMap.BattleMapData;
 using UnityEngine;
 using System.Collections;
 using UniRx;
-using GeServerAgent.API.SDK.Api;
 
 namespace Gemini
 {

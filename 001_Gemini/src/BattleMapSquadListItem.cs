@@ -14,7 +14,6 @@ using GeServerAgent.Utility;
 using GeServerAgent.Security;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Define.Type.ValueTypes;
 
 namespace Gemini
 {

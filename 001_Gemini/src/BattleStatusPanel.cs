@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Constants;
 using System.Collections.Generic;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using Gemini.Resource.Cache;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Gemini.Config;
-using GeServerAgent.Define;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Accessory;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;

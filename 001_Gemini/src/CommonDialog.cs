@@ -7,7 +7,6 @@ using UniRx;
 using GeServerAgent.Model.Service;
 using Gemini.UI.Anim;
 using Gemini.Resource.Sound;
-using GeServerAgent.Model.Api;
 
 namespace Gemini
 {

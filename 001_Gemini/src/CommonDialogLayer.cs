@@ -1,5 +1,4 @@
 using Gemini.Resource.Sound;
-using GeServerAgent.Model.Api;
 using GeServerAgent.Model.Service;
 using System;
 using System.Collections.Generic;

@@ -12,11 +12,6 @@ using UnityEngine.UI;
 using Gemini.Quest;
 using Gemini.Resource.Cache;
 using Gemini.Tutorial;
-using GeServerAgent.Api.Request.Body;
-using GeServerAgent.Api.Request.Query;
-using GeServerAgent.Api.Response.Common;
-using GeServerAgent.Api.Response.Product;
-using GeServerAgent.Api.Response.Recipe;
 
 namespace Gemini
 {

@@ -8,7 +8,6 @@ using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Recipe;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.Model.Message;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Utility;
 using General;

@@ -4,7 +4,6 @@ using Gemini.Manager;
 using GeServerAgent.Utility;
 using Gemini.Resource;
 using Gemini.Resource.Cache;
-using GeServerAgent.Request.Cache;
 using UnityEngine;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using UnityEngine.SceneManagement;

@@ -9,7 +9,6 @@ using GeServerAgent.Utility;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Service.Player;
-using GeServerAgent.Model.Entity.DbService.Quest;
 
 namespace Gemini {
 

@@ -13,7 +13,6 @@ using Gemini.Gallery;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Shop;
-using GeServerAgent.Model.Entity.Component;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.ViewModel.Event;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using GeServerAgent.Model.Entity.Store;
 using GeServerAgent.Model.Entity.ViewModel.Expedition;
 
 namespace Gemini

@@ -13,7 +13,6 @@ using UniRx;
 using Gemini.Expedition;
 using Gemini.Quest;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Master;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Party;
 

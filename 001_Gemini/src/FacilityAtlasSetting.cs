@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.U2D;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Model.Entity.Extension;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.HeadQuarter;
 

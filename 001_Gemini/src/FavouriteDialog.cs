@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using UnityEngine;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.Model.Entity.Component;
 using Gemini.Managers;
 using Gemini.Constant;
 

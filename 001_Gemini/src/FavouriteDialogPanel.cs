@@ -9,8 +9,6 @@ using Gemini.Factories;
 using Gemini.Gallery;
 using Gemini.Message;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.Services;
-using GeServerAgent.Model.Entity.Component;
 using static GeServerAgent.ServerProvider.Model;
 
 namespace Gemini

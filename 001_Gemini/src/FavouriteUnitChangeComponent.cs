@@ -1,6 +1,5 @@
 using Gemini.Scenes;
 using GeServerAgent;
-using GeServerAgent.Model.DataAccess.Entity;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using static GeServerAgent.ServerProvider;

@@ -1,7 +1,5 @@
 namespace Gemini
 {
-    using GeServerAgent.Common.OperatingSystem.Api;
-	using GeServerAgent.Common.OperatingSystem.Environment;
 	using GeServerAgent.Model.Entity.Define;
     using GeServerAgent.Model.Entity.ViewModel.Area;
     using GeServerAgent.Model.Service.AreaService;

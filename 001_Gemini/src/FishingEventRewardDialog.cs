@@ -1,6 +1,5 @@
 namespace Gemini
 {
-	using GeServerAgent.Common.OperatingSystem.Api;
     using GeServerAgent.Model.Entity.ViewModel.Fishing;
 	using GeServerAgent.Model.Service.FishService;
 	using System;

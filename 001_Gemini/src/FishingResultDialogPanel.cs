@@ -1,6 +1,5 @@
 using Gemini.Resource.Sound;
 using GeServerAgent.Model.Config;
-using GeServerAgent.Model.Entity.Constant;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Fishing;
 using GeServerAgent.Model.Service;

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Define.Client;
 using GeServerAgent.Model.Entity.ViewModel.Friend;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Quest.Battle;

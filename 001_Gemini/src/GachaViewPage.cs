@@ -1,6 +1,5 @@
 using System;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Webservice.LoginWebService.Entity.Response;
 using Spine.Unity;
 using UniRx;
 using UniRx.Triggers;

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using Gemini.Menu.Cards;
 using Gemini.Resource.Cache;
 using UniRx;
-using GeServerAgent.Resource;
 
 namespace Gemini
 {

@@ -1,14 +1,11 @@
 using GeServerAgent.Model.Entity.Define;
 using System.Threading.Tasks;
-using OrganizationDefine = GeServerAgent.Model.Entity.Define.OrganizationDefine;
 using Gemini.Resource.Cache;
 using static GeServerAgent.ServerProvider;
 using GeServerAgent.Model.Service;
 using System;
 using GeServerAgent;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
-using static GeServerAgent.Model.Entity.Define.OrganizationDefine;
-using GeServerAgent.Model.Repository.ViewModel.Squad;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using static GeServerAgent.ServerProvider;
 using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Model.Entity.Define;
-using static GeServerAgent.Model.Entity.Define.OrganizationDefine;
 
 
 namespace Gemini;

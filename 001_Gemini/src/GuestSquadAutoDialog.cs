@@ -4,7 +4,6 @@ using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.Define;
 using static GeServerAgent.ServerProvider;
 using UnityEngine;
-using OrganizationDefine = GeServerAgent.Model.Entity.Define.OrganizationDefine;
 
 namespace Gemini;
 /// <summary>

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using static GeServerAgent.ServerProvider;
 using GeServerAgent.Model.Entity.Define;
-using static GeServerAgent.Model.Entity.Define.OrganizationDefine;
 using GeServerAgent.Model.Entity;
 
 namespace Gemini;

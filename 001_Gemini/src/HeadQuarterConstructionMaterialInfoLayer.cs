@@ -8,7 +8,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.RequestResult.HeadQuarter;
 using GeServerAgent.Model.Entity.ViewModel.HeadQuarter;
 using Gemini.Resource.Cache;
 

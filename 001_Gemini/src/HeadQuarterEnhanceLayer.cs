@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GeServerAgent;
-using GeServerAgent.Model.Exception;
 using GeServerAgent.Model.Service;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

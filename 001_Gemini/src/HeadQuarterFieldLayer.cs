@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UniRx.Triggers;
 using Gemini.Resource.Cache;
-using GeServerAgent.Model.Construction;
 
 namespace Gemini
 {

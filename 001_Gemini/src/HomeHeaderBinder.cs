@@ -16,7 +16,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using static GeServerAgent.Utility.DateTimeUtil;
 using static UniRx.Observable;
-using Type = GeServerAgent.Model.Entity.Define.Type;
 
 namespace Gemini
 {

@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using UniRx;
 using UnityEngine;
-using Type = GeServerAgent.Model.Entity.Define.Type;
 
 namespace Gemini
 {

@@ -6,12 +6,8 @@ using Gemini.Scenario;
 using Gemini.Constant;
 using Gemini.Resource;
 using Gemini.Resource.Cache;
-using GeServerAgent.Model.Entity.Component;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.BattleField;
 using static GeServerAgent.ServerProvider.Model;
-using GeServerAgent.Services;
-using GeServerAgent.Services.Response;
 
 namespace Gemini
 {

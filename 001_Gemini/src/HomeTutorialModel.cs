@@ -1,5 +1,4 @@
 using Gemini.Tutorial;
-using GeServerAgent.Model.Entity.Dto;
 using System;
 using System.Collections.Generic;
 using UniRx;

@@ -1,8 +1,6 @@
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
-using GeServerAgent.Model.Entity.Master;
-using GeServerAgent.AccessObject.Dto;
 using Gemini.Resource;
 using Gemini.Config;
 

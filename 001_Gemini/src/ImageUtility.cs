@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Gemini.Config;
 using Gemini.Manager;
-using GeServerAgent.Model.Entity.Data.Unit;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Enemy;
 using GeServerAgent.Model.Entity.ViewModel.Resource;

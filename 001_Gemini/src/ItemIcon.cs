@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Gemini.Config;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Item;
-using GeServerAgent.Model.Entity.Master;
-using GeServerAgent.Model.Entity.ServerEntity;
 using GeServerAgent.Model.Service;
 using static GeServerAgent.ServerProvider;
 using GeServerAgent.Utility;

@@ -1,11 +1,7 @@
 using System;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Function.Item;
-using GeServerAgent.Model.Entity.Master;
-using GeServerAgent.Model.Entity.ServerEntity;
 using GeServerAgent.Model.Entity.ViewModel.Item;
-using GeServerAgent.Model.Repository;
 using GeServerAgent.Utility;
 using GeServerAgent.Model.Service;
 using static GeServerAgent.ServerProvider;

@@ -1,5 +1,4 @@
 using Gemini.UI.Anim;
-using GeServerAgent.Infrastructure.Helper;
 using GeServerAgent.Model.Entity.ViewModel.Loading;
 using GeServerAgent.Model.Service;
 using System;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GeServerAgent.Model.Entity.Define.Client;
 
 namespace Gemini {
     /// <summary>

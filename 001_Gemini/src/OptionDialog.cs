@@ -7,7 +7,6 @@ using UnityEngine;
 using UniRx;
 using Gemini;
 using GeServerAgent.Model.Entity.ViewModel.Option;
-using GeServerAgent.Model.Entity.Common;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 
 namespace Gemini {

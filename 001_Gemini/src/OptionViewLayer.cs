@@ -1,11 +1,8 @@
 #region
 
 using GeClient;
-using GeServerAgent.Common;
-using GeServerAgent.Infrastructure;
 using GeServerAgent.Model;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Request;
 using GeServerAgent.Model.Entity.ViewModel.Home;
 using GeServerAgent.Model.Service;
 using Gemini.Config;

@@ -10,7 +10,6 @@ namespace Gemini
     using Gemini.Resource.Cache;
     using GeServerAgent.Utility;
     using GeServerAgent.Model.Entity.Define;
-    using GeServerAgent.Model.Entity.Constant;
     using Gemini.Login;
     using GeServerAgent.Model.Entity;
     using Gemini.UnitManagement;

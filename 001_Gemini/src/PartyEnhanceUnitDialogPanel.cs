@@ -11,7 +11,6 @@ using Gemini.Party;
 using Gemini.Modules.BattleView;
 using Gemini.Modules.UnitDetailView.Presenter;
 using Gemini.Modules.UnitLimitBreakView.Presenter;
-using GeServerAgent.ConstEnum;
 using GeServerAgent.Model.Entity;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel;
@@ -20,7 +19,6 @@ using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Resource.Utility;
 using MessageProto;
 using WebAPIRequest;
 

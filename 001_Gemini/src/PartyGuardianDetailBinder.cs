@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using GeServerAgent.Model.Agent;
 using GeServerAgent.Model.Entity.ViewModel.Accessory;
 using GeServerAgent.Model.Service;
 using Gemini.Util;

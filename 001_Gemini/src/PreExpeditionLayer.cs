@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using GeClientServerCommon.DBModel.MasterData.Expedition;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Define.Expedition;
 using GeServerAgent.Model.Entity.ViewModel.Expedition;
 using GeServerAgent.Model.Service;
 using Gemini.Expedition;

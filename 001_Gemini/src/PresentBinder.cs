@@ -3,8 +3,6 @@
 using System;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Response;
-using GeServerAgent.Model.ResultCode;
 using GeServerAgent.Model.Service;
 using Gemini.Resource.Cache;
 using Gemini.UI.Component;

@@ -1,6 +1,4 @@
 using GeServerAgent.Model.Service;
-using GeServerAgent.PortingAdapter.Collections.Generic;
-using GeServerAgent.Protocol.Scope.Gallery;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,12 +1,9 @@
 using UnityEngine;
 using UnityEngine.UI;
-using GeServerAgent.Model.Entity.Function.Battle;
 using System;
 using GeServerAgent.Utility;
 using GeServerAgent.Model.Entity.ViewModel.Item;
-using GeServerAgent.Model.Entity.ServerEntity;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Master;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Entity.ViewModel.Recipe;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;

@@ -1,5 +1,4 @@
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Master;
 using GeServerAgent.Model.Entity.ViewModel.Area;
 using GeServerAgent.Model.Entity.ViewModel.Event;
 using GeServerAgent.Model.Entity.ViewModel.Item;

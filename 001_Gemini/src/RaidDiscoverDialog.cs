@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using UnityEngine;
-using static GeServerAgent.Model.Models.BattleMapModel;
 
 namespace Gemini
 {

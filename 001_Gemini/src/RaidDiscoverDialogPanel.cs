@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using GeServerAgent.Model.Enum;
 using static GeServerAgent.ServerProvider;
 using UniRx;
 using UnityEngine;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using GeServerAgent.Model;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Master;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Service;
 using System;

@@ -1,6 +1,5 @@
 using System;
 using Gemini.Resource.Cache;
-using GeServerAgent.Model.Entity.Function.Item;
 using GeServerAgent.Utility;
 using static GeServerAgent.ServerProvider;
 using UnityEngine;

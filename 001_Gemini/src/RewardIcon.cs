@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Gemini.Resource.Cache;
-using GeServerAgent.Model.Entity.ServerEntity;
-using GeServerAgent.Model.Entity.Master;
 using System.Linq;
 using GeServerAgent.Utility;
 using GeServerAgent.Model.Service;

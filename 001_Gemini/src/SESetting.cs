@@ -1,6 +1,4 @@
 using UnityEngine;
-using GeServerAgent.Model.Entity.Constants;
-using GeServerAgent.Model.Entity.Master;
 using Gemini.Config;
 using Gemini.Resource.Sound;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
-using GeServerAgent.Extention;
 using Gemini.Resource.Sound;
 
 namespace Gemini

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System;
 using GeServerAgent.Utility;
 using Gemini.Resource;
-using GeServerAgent.Model.Entity.Master;
 using Gemini.Config;
 
 namespace Gemini

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using GeServerAgent.Model.Service;
 using UnityEngine;
 using UnityEngine.UI;
-using GeServerAgent.Data;
 using GeServerAgent.Model.Entity.ViewModel;
-using GeServerAgent.Model.Entity.Response;
 using GeServerAgent.Model.Entity.ViewModel.Resource;
 
 namespace Gemini

@@ -1,9 +1,6 @@
 using System.Threading.Tasks;
 using GeServerAgent;
-using GeServerAgent.Helper;
-using GeServerAgent.Model.Api.ApiShop.Request;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.DomainEntity.EnhanceExpansion;
 using GeServerAgent.Model.Entity.ViewModel.Shop;
 using Gemini.Common;
 using Gemini.DeviceListExpansion;

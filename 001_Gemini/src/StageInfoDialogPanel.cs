@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using System.Collections;
 using Gemini.Battle;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
-using GeServerAgent.Model.Entity.Dictionary;
 using GeServerAgent.Model.Entity.ViewModel.Mission;
 using GeServerAgent.Utility;
 using ServerProvider = GeServerAgent.ServerProvider;

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using UnityEngine;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using System.Collections.Generic;
-using static GeServerAgent.Model.Entity.Define.OrganizationDefine;
 using static GeServerAgent.ServerProvider;
 using System;
 using GeServerAgent.Model.Service;

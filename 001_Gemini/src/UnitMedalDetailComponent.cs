@@ -4,7 +4,6 @@ using GeServerAgent.Model.Entity.ViewModel.Unit;
 using static GeServerAgent.ServerProvider.Model;
 using UnityEngine;
 using Gemini.UnitDetail;
-using GeServerAgent.Model.Entity.Enum;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Accessory;
 using GeServerAgent.Model.Service;

@@ -1,4 +1,3 @@
-using GeServerAgent.Model.Entity.Enum;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using static GeServerAgent.ServerProvider.Model;
 using UnityEngine;

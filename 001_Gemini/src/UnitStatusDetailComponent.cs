@@ -1,8 +1,6 @@
 using GeServerAgent;
 using GeServerAgent.Model.Config;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Master.AccessorySkill;
-using GeServerAgent.Model.Entity.Master.UnitSkill;
 using GeServerAgent.Model.Entity.ViewModel.Accessory;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;

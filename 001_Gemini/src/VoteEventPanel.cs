@@ -1,5 +1,4 @@
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Ge;
 using GeServerAgent.Model.Entity.ViewModel.Vote;
 using GeServerAgent.Model.Service;
 using Gemini.Vote;

@@ -1,5 +1,4 @@
 using GeServerAgent.Model;
-using GeServerAgent.Model.Response.Misc;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +6,6 @@ using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Service;
 using Gemini.Resource.Cache;
 using Gemini.UI.Item;
-using GeServerAgent.Model.RequestResponse;
 using UnityEngine;
 using GeServerAgent.Model.Entity.Define;
 

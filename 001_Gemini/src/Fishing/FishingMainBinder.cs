@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Repoisitory.Fishing;
 using GeServerAgent.Model.Entity.ViewModel.Fishing;
 using GeServerAgent.Model.Service;
 using UniRx;

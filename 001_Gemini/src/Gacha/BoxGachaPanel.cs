@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.Linq;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Master;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using GeServerAgent.Model.Entity.ViewModel.Item;

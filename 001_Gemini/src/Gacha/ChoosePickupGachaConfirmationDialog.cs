@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
-using GeServerAgent.Model.Define;
 
 namespace Gemini.Gacha
 {/// <summary>

@@ -1,5 +1,3 @@
-using GeServerAgent.Model.Define;
-using GeServerAgent.Model.Entity.Detail;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;

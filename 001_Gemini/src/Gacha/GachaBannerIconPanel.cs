@@ -1,11 +1,9 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using GeServerAgent.Model.Entity.View;
 using GeServerAgent.Model.Entity.Define;
 using UniRx;
 using UniRx.Triggers;
-using GeServerAgent.Model.Entity.DefineExtension;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using static GeServerAgent.ServerProvider;
 using Time = GeServerAgent.ServerProvider.Model.Time;

@@ -4,13 +4,11 @@ using System.Threading.Tasks;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using GeServerAgent.Model.Entity.View;
 using Gemini.UiControl.Panel;
 using Gemini.Extend;
 using Gemini.Config;
 using Gemini.Config.BannerImageConfig;
 using AssetLoadProvider.Download;
-using GeServerAgent.Model.Entity.DefineExtension;
 
 namespace Gemini.Gacha
 {

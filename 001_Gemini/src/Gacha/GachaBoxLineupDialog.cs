@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using GeServerAgent.Model.Entity.Extension;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using UnityEngine;
 

@@ -1,13 +1,11 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using GeServerAgent.Model.Entity.View;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using GeServerAgent.Model.Entity.ViewModel.Item;
-using GeServerAgent.Model.Entity.DefineExtension;
 
 namespace Gemini.Gacha
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using GeServerAgent.Model.Consts;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using UnityEngine;
 using UnityEngine.UI;

@@ -10,7 +10,6 @@ using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using GeServerAgent.Model.Entity.ViewModel.Money;
 using GeServerAgent.Model.Entity.ViewModel.Friend;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Master;
 using ParagraphLayout;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel;

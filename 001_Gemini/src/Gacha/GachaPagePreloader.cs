@@ -7,8 +7,6 @@ using Gemini.Operation.Toast;
 using Gemini.Resource;
 using PageDefine;
 using System.Threading.Tasks;
-using GeServerAgent.Model.Entity.DefineExtension;
-using GeServerAgent.Model.Entity.View;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using UnityEngine;
 using UnityEngine.UI;

@@ -15,7 +15,6 @@ using GeServerAgent.Security;
 using System;
 using UnityEngine.Rendering;
 using System.Threading.Tasks;
-using static GeServerAgent.Service.Inquiry.Save;
 using Gemini.Gacha;
 
 namespace Gemini.Gacha

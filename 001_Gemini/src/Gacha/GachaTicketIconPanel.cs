@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using GeServerAgent.Model.Entity.View;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Utility;

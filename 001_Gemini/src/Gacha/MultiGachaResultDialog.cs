@@ -11,11 +11,9 @@ using GeServerAgent.Security;
 using Gemini.Utilities.Extensions;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Item;
-using GeServerAgent.Service.Inquiry;
 using System.Threading.Tasks;
 using UniRx;
 using UnityEngine.UI;
-using static GeServerAgent.Service.Inquiry.Save;
 
 namespace Gemini.Gacha
 {

@@ -6,8 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using GeServerAgent;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Master;
-using GeServerAgent.Model.Entity.Request;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Quest;

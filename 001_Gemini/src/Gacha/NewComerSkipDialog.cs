@@ -6,7 +6,6 @@ using Gemini.Cache;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.ResultModel.Gacha;
 
 namespace Gemini.Gacha
 {

@@ -1,4 +1,3 @@
-using GeServerAgent.Model.Entity.MasterMaintenance;
 using GeServerAgent.Model.Service;
 using Gemini.Usher.Debugger;
 using Gemini.Scene;

@@ -1,4 +1,3 @@
-using GeServerAgent.Model.Entity.MasterMaintenance;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Utility;

@@ -1,16 +1,9 @@
 using System;
 using System.Threading.Tasks;
-using GeServerAgent.Model.API.PlayerUnit;
-using GeServerAgent.Model.Api.Common;
-using GeServerAgent.Model.Api.User;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.MasterData;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.Model.Model;
 using GeServerAgent.Security;
 using GeServerAgent.Utility;
-using GeServerAgent.WebApi.Api.PlayerUnit;
-using GeServerAgent.WebApi.Api.User;
 using UniRx;
 using UnityEngine;
 

@@ -1,7 +1,5 @@
 using System.Threading.Tasks;
-using GeServerAgent.Model.Api.Common;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Model;
 using UnityEngine;
 
 namespace Gemini.Office

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using UnityEngine;
 using GeServerAgent.Utility;
 using GeServerAgent.Model.Service.ApiTask.Party;
-using GeServerAgent.Model.Database;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 
 namespace Gemini.Party

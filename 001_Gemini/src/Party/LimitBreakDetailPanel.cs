@@ -1,7 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using GeServerAgent.Master;
-using GeServerAgent.Master.Where;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using ServerProvider = GeServerAgent.ServerProvider;

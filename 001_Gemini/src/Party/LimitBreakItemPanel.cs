@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using GeServerAgent.Master;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using ServerProvider = GeServerAgent.ServerProvider;
 using Gemini.Resource.Cache;

@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using ServerProvider = GeServerAgent.ServerProvider;
-using GeServerAgent.Master;
-using GeServerAgent.Master.Where;
 using UnityEngine;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Utility;

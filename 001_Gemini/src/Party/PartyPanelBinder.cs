@@ -6,14 +6,12 @@ using System.Collections.Generic;
 using Gemini.Party;
 using UniRx;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Client.DataConverter;
 
 using static System.String;
 using static SquadPanelModel;
 using Mode = Gemini.Party.PartyEditModel.Mode;
 
 using GeServerAgent.Model.Entity;
-using GeServerAgent.Model.Entity.Model;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;

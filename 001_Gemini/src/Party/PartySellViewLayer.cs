@@ -15,10 +15,8 @@ using GeServerAgent;
 using GeServerAgent.Utility;
 using static GeServerAgent.ServerProvider;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Request.Unit;
 using GeServerAgent.Model.Entity.ViewModel.Money;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.Model.Exceptions;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.Convert;
 

@@ -1,6 +1,5 @@
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Resource.TableSchema;
 using static GeServerAgent.ServerProvider;
 using GeServerAgent.Utility;
 using Gemini.Common;

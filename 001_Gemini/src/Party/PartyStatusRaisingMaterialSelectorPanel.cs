@@ -3,7 +3,6 @@ using System.Linq;
 using Game.Common.Se;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Item;
-using GeServerAgent.Model.Extension;
 using GeServerAgent.Model.Service;
 using UniRx;
 using UnityEngine;

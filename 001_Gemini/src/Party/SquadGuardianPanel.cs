@@ -7,7 +7,6 @@ using System.Linq;
 using UniRx;
 using System;
 
-using GeServerAgent.Client.DataConverter;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Entity.ViewModel.Ability;
 using GeServerAgent.Model.Entity.ViewModel.Squad;

@@ -10,8 +10,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 
-using GeServerAgent.Client.DataConverter;
-using GeServerAgent.Model.Entity.Model;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;

@@ -9,7 +9,6 @@ using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
-using GeServerAgent.Middleware;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;

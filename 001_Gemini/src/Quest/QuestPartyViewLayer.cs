@@ -13,13 +13,9 @@ using GeServerAgent.Model.Entity.ViewModel.Item;
 using Gemini.Resource.Cache;
 using System.Linq;
 using System;
-using GeServerAgent.Model.Repository.Facade;
 using Gemini.Resource.Sound;
-using GeServerAgent.Model.Entity.MasterData;
 using GeServerAgent.Model.Service;
-using GeServerAgent.UserModel;
 using GeServerAgent.Model.Config;
-using GeServerAgent.Model.Model;
 
 using System.Threading.Tasks;
 

@@ -4,7 +4,6 @@ using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.ServerAgent.Api;
 using GeServerAgent.Security;
-using GeServerAgent.Util;
 using Gemini.Battle;
 using Gemini.Core;
 using Gemini.Quest.Util;

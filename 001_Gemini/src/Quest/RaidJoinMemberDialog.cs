@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Config;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Param.Quest;
 using GeServerAgent.Model.Entity.ViewModel.Profile;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Entity.ViewModel.Unit;

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using GeServerAgent.External.Response;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Service;

@@ -1,5 +1,4 @@
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.MasterMaintenance;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Service;

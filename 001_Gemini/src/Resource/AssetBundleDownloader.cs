@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Config;
-using GeServerAgent.UI;
 using GeServerAgent.Utility;
 using UniRx;
 using UnityEngine;

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System;
 using GeServerAgent.Utility;
-using GeServerAgent.JsonModel.Response.Result;
 using System.Threading.Tasks;
 using Gemini.Config;
 

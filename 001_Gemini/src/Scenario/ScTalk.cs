@@ -3,7 +3,6 @@ using Gemini.Resource;
 using Gemini.Resource.Sound;
 using Gemini.ScenarioEditor;
 using GeServerAgent;
-using GeServerAgent.Model.Provider.Abstract;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

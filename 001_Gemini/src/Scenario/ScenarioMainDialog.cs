@@ -5,7 +5,6 @@ namespace Gemini.Scenario
   using Gemini.Resource;
   using Gemini.Resource.Sound;
   using GeServerAgent;
-  using GeServerAgent.Model.Scenario;
   using GeServerAgent.Utility;
   using UniRx;
   using UnityEngine;

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Gemini;
 using Gemini.CameraEffect;
 using GeServerAgent.Model.Config;
-using GeServerAgent.Model.Entity.Common;
 using GeServerAgent.Model.Entity.ViewModel.Option;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Utility;

@@ -9,7 +9,6 @@ using GeServerClient.Extensions;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
 using UnityEngine.UI;
-using GeServerAgent.Const.Define;
 
 namespace Gemini.Gacha.Animation
 {

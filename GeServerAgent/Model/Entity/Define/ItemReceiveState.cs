@@ -1,14 +1,17 @@
 namespace GeServerAgent.Model.Entity.Define
 {
+    /// <summary>
+    /// Whether a present can be received; 0 (Receiving) means it can.
+    /// </summary>
     public enum ItemReceiveState
     {
-        Expired = 0,
-        DateExpired = 0,
-        ExpireDateExceeded = 0,
-        Expire = 0,
-        Surrender = 1,
-        FriendPointExceed = 2,
-        ItemNumberExceeded = 3,
-        Receiving = 4,
+        Receiving = 0,
+        Expired = 1,
+        DateExpired = 1,
+        ExpireDateExceeded = 1,
+        Expire = 1,
+        Surrender = 2,
+        FriendPointExceed = 3,
+        ItemNumberExceeded = 4,
     }
 }

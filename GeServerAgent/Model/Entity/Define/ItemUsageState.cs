@@ -1,19 +1,22 @@
 namespace GeServerAgent.Model.Entity.Define
 {
+    /// <summary>
+    /// Whether an item can be used now; 0 (Ok) means it can.
+    /// </summary>
     public enum ItemUsageState
     {
-        IsFullST = 0,
-        IsFullRP = 1,
-        UsageLimitExceeded = 2,
-        OverUseLimit = 2,
-        ExpiredTime = 3,
-        TimeOver = 3,
-        Expired = 3,
-        EXPIRE = 3,
-        LimitExpired = 3,
-        Expire = 3,
-        Expiration = 3,
-        Correct = 4,
-        Ok = 4,
+        Correct = 0,
+        Ok = 0,
+        IsFullST = 1,
+        IsFullRP = 2,
+        UsageLimitExceeded = 3,
+        OverUseLimit = 3,
+        ExpiredTime = 4,
+        TimeOver = 4,
+        Expired = 4,
+        EXPIRE = 4,
+        LimitExpired = 4,
+        Expire = 4,
+        Expiration = 4,
     }
 }

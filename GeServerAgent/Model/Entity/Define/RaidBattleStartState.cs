@@ -1,5 +1,8 @@
 namespace GeServerAgent.Model.Entity.Define
 {
+    /// <summary>
+    /// The answer to a raid battle start; 0 (Started) means the battle started.
+    /// </summary>
     public enum RaidBattleStartState
     {
         Started = 0,

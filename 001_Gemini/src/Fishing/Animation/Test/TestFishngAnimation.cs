@@ -1,5 +1,4 @@
 using System;
-using GeServerAgent.Globalization;
 using GeServerAgent.Model.Config;
 using GeServerAgent.Unity;
 using GeServerAgent.Unity.Injector;
