@@ -1,7 +1,11 @@
 namespace GeServerAgent.Model.Entity.Define
 {
-    public enum ConvertibleItemType
+    /// <summary>
+    /// Item types that an item entity stands for but that are shown as something else.
+    /// </summary>
+    public static class ConvertibleItemType
     {
-        sf = 0,
+        /// <summary>A unit, shown with a unit icon.</summary>
+        public const ItemType sf = ItemType.Unit;
     }
 }

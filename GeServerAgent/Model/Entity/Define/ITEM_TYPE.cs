@@ -1,8 +1,14 @@
 namespace GeServerAgent.Model.Entity.Define
 {
-    public enum ITEM_TYPE
+    /// <summary>
+    /// The item types under the names the shop list uses.
+    /// </summary>
+    public static class ITEM_TYPE
     {
-        EXTEND_DEVICE_STORAGE_LIMIT = 0,
-        GACHA = 1,
+        /// <summary>An item that buys more slots (the expansion shop's item).</summary>
+        public const ItemType EXTEND_DEVICE_STORAGE_LIMIT = ItemType.Expansion;
+
+        /// <summary>A gacha ticket item, drawn when used at once.</summary>
+        public const ItemType GACHA = ItemType.GACHA;
     }
 }

@@ -1,7 +1,11 @@
 namespace GeServerAgent.Model.Entity.Define
 {
-    public enum SHOP_PAYMENT_METHOD_TYPE
+    /// <summary>
+    /// The payment methods under the names the shop list uses.
+    /// </summary>
+    public static class SHOP_PAYMENT_METHOD_TYPE
     {
-        IN_APP_BILLING = 0,
+        /// <summary>Paid with the platform's points through in-app billing.</summary>
+        public const ShopPaymentMethodType IN_APP_BILLING = ShopPaymentMethodType.Dmmpoint;
     }
 }

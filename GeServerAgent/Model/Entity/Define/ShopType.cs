@@ -1,10 +1,13 @@
 namespace GeServerAgent.Model.Entity.Define
 {
+    /// <summary>
+    /// Kind of shop an item is sold in; 4 is the expansion shop and 5 the exchange, as the shop screens compare them.
+    /// </summary>
     public enum ShopType
     {
-        Torvatra = 0,
-        Gem = 1,
-        Expansion = 2,
-        Exchange = 3,
+        Torvatra = 2,
+        Gem = 3,
+        Expansion = 4,
+        Exchange = 5,
     }
 }
