@@ -2,8 +2,6 @@ using System;
 using System.Threading.Tasks;
 using UnityEngine;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using Gemini.Managers;
-using Gemini.Constant;
 
 namespace Gemini
 {

@@ -4,10 +4,6 @@ using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 using Gemini.Resource.Sound;
-using Gemini.Constant;
-using Gemini.Factories;
-using Gemini.Gallery;
-using Gemini.Message;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using static GeServerAgent.ServerProvider.Model;
 

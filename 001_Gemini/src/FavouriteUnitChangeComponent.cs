@@ -1,4 +1,3 @@
-using Gemini.Scenes;
 using GeServerAgent;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;

@@ -4,9 +4,7 @@ using GeServerAgent.Model.Service;
 using System.Linq;
 using UnityEngine;
 using GeServerAgent.Model.Entity.Define;
-using Gemini.Menu.Gimmick.Filter;
 using System.Collections.Generic;
-using Gemini.Menu.Cards;
 using Gemini.Resource.Cache;
 using UniRx;
 

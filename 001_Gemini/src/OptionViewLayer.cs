@@ -1,13 +1,11 @@
 #region
 
-using GeClient;
 using GeServerAgent.Model;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Home;
 using GeServerAgent.Model.Service;
 using Gemini.Config;
-using Gemini.UI.Common;
-using Gemini.Util;
+using static Gemini.Util;
 using UnityEngine;
 
 #endregion

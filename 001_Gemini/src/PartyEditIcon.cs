@@ -10,9 +10,7 @@ namespace Gemini
     using Gemini.Resource.Cache;
     using GeServerAgent.Utility;
     using GeServerAgent.Model.Entity.Define;
-    using Gemini.Login;
     using GeServerAgent.Model.Entity;
-    using Gemini.UnitManagement;
     using Gemini.Party;
 
     [Obsolete("rename to UnitIcon")]

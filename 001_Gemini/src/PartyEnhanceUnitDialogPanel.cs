@@ -8,9 +8,6 @@ using UnityEngine.UI;
 using UniRx;
 using UniRx.Triggers;
 using Gemini.Party;
-using Gemini.Modules.BattleView;
-using Gemini.Modules.UnitDetailView.Presenter;
-using Gemini.Modules.UnitLimitBreakView.Presenter;
 using GeServerAgent.Model.Entity;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel;
@@ -19,8 +16,6 @@ using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using MessageProto;
-using WebAPIRequest;
 
 namespace Gemini
 {

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using GeServerAgent.Model.Entity.ViewModel.Accessory;
 using GeServerAgent.Model.Service;
-using Gemini.Util;
+using static Gemini.Util;
 
 namespace Gemini
 {

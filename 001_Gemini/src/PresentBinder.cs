@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
 using Gemini.Resource.Cache;
-using Gemini.UI.Component;
 using UniRx;
 using UnityEngine;
 

@@ -2,8 +2,6 @@ using System.Threading.Tasks;
 using GeServerAgent;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Shop;
-using Gemini.Common;
-using Gemini.DeviceListExpansion;
 using Gemini.Gacha;
 using Gemini.Quest;
 using Gemini.Resource.Cache;

@@ -10,13 +10,9 @@ using System.Linq;
 using UnityEngine.Assertions;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
-using Gemini.UI.Item;
-using Gemini.UI.Model;
 using GeServerAgent.Model.Service;
-using AnimationManager;
 using Gemini.Resource;
 using GeServerAgent.Model.Config;
-using Gemini.UI.Guardian;
 using Gemini.UI;
 
 namespace Gemini

@@ -4,11 +4,8 @@ using System.Threading.Tasks;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using Gemini.UiControl.Panel;
-using Gemini.Extend;
+using static Gemini.Config.BannerImageConfig;
 using Gemini.Config;
-using Gemini.Config.BannerImageConfig;
-using AssetLoadProvider.Download;
 
 namespace Gemini.Gacha
 {

@@ -1,6 +1,4 @@
 using GeServerAgent.Model.Service;
-using Gemini.Usher.Debugger;
-using Gemini.Scene;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,10 +1,7 @@
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Utility;
-using Gemini.Battle;
-using Gemini.Generic.Popup;
 using Gemini.Raid;
-using Gemini.Usher.Debugger;
 using System;
 using System.Collections.Generic;
 using UniRx;
