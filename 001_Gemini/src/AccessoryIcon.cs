@@ -1,10 +1,7 @@
 using Gemini.Config;
 using Gemini.Resource.Cache;
 using GeServerAgent;
-using GeServerAgent.Common;
-using GeServerAgent.Define;
 using GeServerAgent.Model;
-using GeServerAgent.Model.Define.Solid;
 using GeServerAgent.Model.Entity.ViewModel.Accessory;
 using GeServerAgent.Model.Entity.ViewModel.Ability;
 using GeServerAgent.Model.Entity.ViewModel.Item;

@@ -5,7 +5,6 @@ using GeServerAgent.Model.Entity.ViewModel.Loading;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.SaveLoad;
 using GeServerAgent.Utility;
-using GeServerAgent.Requests.Utility;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using GeServerAgent.Utility;
 using Gemini.Resource;
 using Gemini.Resource.Cache;
-using GeServerAgent.Request.Cache;
 using UnityEngine;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using UnityEngine.SceneManagement;

@@ -5,8 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Gemini.Resource.Sound;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.Services;
-using GeServerAgent.Model.Entity.Component;
 using static GeServerAgent.ServerProvider.Model;
 
 namespace Gemini

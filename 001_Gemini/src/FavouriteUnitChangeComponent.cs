@@ -1,5 +1,4 @@
 using GeServerAgent;
-using GeServerAgent.Model.DataAccess.Entity;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using static GeServerAgent.ServerProvider;

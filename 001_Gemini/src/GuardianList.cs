@@ -7,7 +7,6 @@ using GeServerAgent.Model.Entity.Define;
 using System.Collections.Generic;
 using Gemini.Resource.Cache;
 using UniRx;
-using GeServerAgent.Resource;
 
 namespace Gemini
 {

@@ -1,10 +1,7 @@
 #region
 
-using GeServerAgent.Common;
-using GeServerAgent.Infrastructure;
 using GeServerAgent.Model;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Request;
 using GeServerAgent.Model.Entity.ViewModel.Home;
 using GeServerAgent.Model.Service;
 using Gemini.Config;

@@ -8,7 +8,6 @@ using UnityEngine.UI;
 using UniRx;
 using UniRx.Triggers;
 using Gemini.Party;
-using GeServerAgent.ConstEnum;
 using GeServerAgent.Model.Entity;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel;
@@ -17,7 +16,6 @@ using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Resource.Utility;
 
 namespace Gemini
 {

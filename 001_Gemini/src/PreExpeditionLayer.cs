@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Define.Expedition;
 using GeServerAgent.Model.Entity.ViewModel.Expedition;
 using GeServerAgent.Model.Service;
 using Gemini.Expedition;

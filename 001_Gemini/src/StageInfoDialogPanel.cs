@@ -9,7 +9,6 @@ using UnityEngine.UI;
 using System.Threading.Tasks;
 using System.Collections;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
-using GeServerAgent.Model.Entity.Dictionary;
 using GeServerAgent.Model.Entity.ViewModel.Mission;
 using GeServerAgent.Utility;
 using ServerProvider = GeServerAgent.ServerProvider;

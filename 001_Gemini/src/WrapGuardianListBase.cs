@@ -1,12 +1,10 @@
 using GeServerAgent.Model;
-using GeServerAgent.Model.Response.Misc;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Service;
 using Gemini.Resource.Cache;
-using GeServerAgent.Model.RequestResponse;
 using UnityEngine;
 using GeServerAgent.Model.Entity.Define;
 

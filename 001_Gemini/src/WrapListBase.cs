@@ -12,9 +12,6 @@ using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Service;
 using Gemini.Resource;
-using GeServerAgent.Model.Master.Entity;
-using GeServerAgent.Model.Response.Inventory;
-using GeServerAgent.Model.Repository;
 using GeServerAgent.Model.Config;
 using Gemini.UI;
 

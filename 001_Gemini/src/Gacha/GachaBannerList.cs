@@ -4,10 +4,8 @@ using System.Threading.Tasks;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using GeServerAgent.Model.Entity.View;
 using static Gemini.Config.BannerImageConfig;
 using Gemini.Config;
-using GeServerAgent.Model.Entity.DefineExtension;
 
 namespace Gemini.Gacha
 {

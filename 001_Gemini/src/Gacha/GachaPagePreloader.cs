@@ -3,8 +3,6 @@ using GeServerAgent.Utility;
 using Gemini.Config;
 using Gemini.Resource;
 using System.Threading.Tasks;
-using GeServerAgent.Model.Entity.DefineExtension;
-using GeServerAgent.Model.Entity.View;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using UnityEngine;
 using UnityEngine.UI;

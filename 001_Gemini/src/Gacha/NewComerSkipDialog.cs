@@ -5,7 +5,6 @@ using UniRx;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.ResultModel.Gacha;
 
 namespace Gemini.Gacha
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Gemini.Resource.Cache;
-using GeServerAgent.Model.Define;
 using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.Define.User;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using UniRx;

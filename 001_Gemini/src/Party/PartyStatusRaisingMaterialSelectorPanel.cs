@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Item;
-using GeServerAgent.Model.Extension;
 using GeServerAgent.Model.Service;
 using UniRx;
 using UnityEngine;

@@ -4,7 +4,6 @@ using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.ServerAgent.Api;
 using GeServerAgent.Security;
-using GeServerAgent.Util;
 using Gemini.Resource.Cache;
 using static Gemini.Util;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
 using UnityEngine.UI;
-using GeServerAgent.Const.Define;
 
 namespace Gemini.Gacha.Animation
 {
