@@ -79,6 +79,15 @@ namespace GeServerAgent.Model.Entity.ViewModel.Squad
             return GetAllUnits().Sum(unit => (int)unit.TotalPower()) + (guardian?.TotalPower ?? 0);
         }
 
+        /// <summary>A copy the party editor may change freely: its own slot and unit tables.</summary>
+        public SquadEntity DeepClone()
+        {
+            var clone = (SquadEntity)MemberwiseClone();
+            clone.SquadPlayerUnitIds = new Dictionary<int, long?>(SquadPlayerUnitIds);
+            clone.Units = new Dictionary<long, UnitEntity>(Units);
+            return clone;
+        }
+
         /// <summary>The squad's activity: the mean of its units' activity, rounded down.</summary>
         public int GetActivityAdjust()
         {
