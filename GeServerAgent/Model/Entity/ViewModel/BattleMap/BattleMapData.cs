@@ -1,9 +1,11 @@
+using System;
 using System.Collections.Generic;
 using GeServerAgent.Model.Entity.Define;
 
 namespace GeServerAgent.Model.Entity.ViewModel.BattleMap
 {
     /// <summary>The layout of a battle map as the map editor keeps it: nodes, edges, events and lighting presets.</summary>
+    [Serializable]
     public class BattleMapData
     {
         public List<NodeData> NodeList = new List<NodeData>();
@@ -12,16 +14,19 @@ namespace GeServerAgent.Model.Entity.ViewModel.BattleMap
         public List<EnvironmentData> EnvironmentList = new List<EnvironmentData>();
 
         /// <summary>A point of the map.</summary>
+        [Serializable]
         public class NodeData
         {
         }
 
         /// <summary>A way between two points.</summary>
+        [Serializable]
         public class EdgeData
         {
         }
 
         /// <summary>An event placed on the map.</summary>
+        [Serializable]
         public class EventData
         {
             public EventData()
@@ -37,6 +42,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.BattleMap
         }
 
         /// <summary>The lighting and colour grading of the map (the values of its environment shader).</summary>
+        [Serializable]
         public class EnvironmentData
         {
             public float lighting;
