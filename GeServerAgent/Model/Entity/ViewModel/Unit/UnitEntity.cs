@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using GeServerAgent.Model.Config;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Ability;
 using GeServerAgent.Model.Entity.ViewModel.Accessory;
+using GeServerAgent.Model.Entity.ViewModel.BattleMedal;
 using GeServerAgent.Security;
 
 namespace GeServerAgent.Model.Entity.ViewModel.Unit
@@ -29,6 +31,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Unit
         public SecretLong UnitId { get; set; } = 0;
         public SecretLong PlayerUnitId { get; set; } = 0;
         public long? PlayerId { get; set; }
+        public UnitConfig.UnitOwner Owner { get; set; }
         public string UnitName { get; set; }
         public Rarity Rarity { get; set; }
         public BattleAttribute BattleAttribute { get; set; }
@@ -70,10 +73,14 @@ namespace GeServerAgent.Model.Entity.ViewModel.Unit
 
         public List<AccessoryEntity> Accessories { get; set; } = new List<AccessoryEntity>();
         public List<AbilityEntity> UsableAbilities { get; set; } = new List<AbilityEntity>();
+        public List<MedalEntity> UsableSkillMedals { get; set; } = new List<MedalEntity>();
         /// <summary>Treasures the unit can open or gather on the battle map.</summary>
         public List<BattleMapTreasureType> TreasureAbilities { get; set; } = new List<BattleMapTreasureType>();
         /// <summary>Blockades the unit can pass on the battle map.</summary>
         public List<BattleMapBlockadeType> BlockadeAbilities { get; set; } = new List<BattleMapBlockadeType>();
+
+        /// <summary>A unit of the player's own box, not a friend's or a guest's.</summary>
+        public bool IsPlayerOwnUnit => Owner == UnitConfig.UnitOwner.Own && PlayerUnitId.Value != 0;
 
         public bool IsBurstLevelMax => BurstMedalLevel >= MaxBurstMedalLevel;
 
@@ -90,6 +97,17 @@ namespace GeServerAgent.Model.Entity.ViewModel.Unit
 
         public bool IsMaxLevel() => Level >= MaxLevel;
 
+        /// <summary>How far the unit has come from its level to the next, 0 to 1; 1 at the level cap.</summary>
+        public float ExpToNextLevelRate
+        {
+            get
+            {
+                if (IsMaxLevel() || NextLevelInitialExp <= CurrentLevelInitialExp) return 1f;
+                var rate = (float)(Exp - CurrentLevelInitialExp) / (NextLevelInitialExp - CurrentLevelInitialExp);
+                return Math.Clamp(rate, 0f, 1f);
+            }
+        }
+
         /// <summary>The sum of the four status values.</summary>
         public SecretInt TotalPower() => HitPoint + Attack + Defense + Activity;
 
@@ -100,6 +118,15 @@ namespace GeServerAgent.Model.Entity.ViewModel.Unit
         public int GetDefenseBaseParameter() => Defense - statusRaising.DefensePlus;
 
         public int GetActivityBaseParameter() => Activity - statusRaising.ActivityPlus;
+
+        /// <summary>Every status has been raised as far as the unit's rarity allows.</summary>
+        public bool IsStatusRaisingAllMax()
+        {
+            return statusRaising.HitPointPlus >= UnitConfig.GetLimitStatusRaising(StatusRaisingType.HitPoint, Rarity)
+                && statusRaising.AttackPlus >= UnitConfig.GetLimitStatusRaising(StatusRaisingType.Attack, Rarity)
+                && statusRaising.DefensePlus >= UnitConfig.GetLimitStatusRaising(StatusRaisingType.Defense, Rarity)
+                && statusRaising.ActivityPlus >= UnitConfig.GetLimitStatusRaising(StatusRaisingType.Activity, Rarity);
+        }
 
         public bool HasTreasureAbility(BattleMapTreasureType type) => TreasureAbilities.Contains(type);
 
