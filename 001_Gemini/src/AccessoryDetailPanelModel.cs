@@ -1,3 +1,4 @@
+using System;
 using GeServerAgent.Model.Entity.ViewModel.Accessory;
 using UniRx;
 

@@ -1,3 +1,4 @@
+using System;
 using UniRx;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 
