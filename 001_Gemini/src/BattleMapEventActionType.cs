@@ -1,0 +1,14 @@
+namespace Gemini
+{
+    /// <summary>
+    /// バトルマップのイベントの進行状態
+    /// </summary>
+    public enum BattleMapEventActionType
+    {
+        Working,
+        MoveEvent,
+        Reached,
+        Success,
+        Failure,
+    }
+}
