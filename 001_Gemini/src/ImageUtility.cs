@@ -146,7 +146,7 @@ namespace Gemini
         /// <returns>The enemy face async.</returns>
         /// <param name="unitType">Unit type.</param>
         /// <param name="resourceId">Resource id.</param>
-        public static async Task<Sprite> LoadEnemyFaceAsync(UnitType unitType, string resourceId)
+        public static async Task<Sprite> LoadEnemyFaceAsync(this UnitType unitType, string resourceId)
         {
             switch (unitType)
             {
