@@ -3,6 +3,6 @@ namespace UnityEngine
 {
     public class AnimationClip : Object
     {
-        public float length { get; set; }
+        public float length { get; }
     }
 }

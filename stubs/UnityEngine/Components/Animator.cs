@@ -11,7 +11,6 @@ namespace UnityEngine
         private readonly HashSet<string> m_Triggers = new HashSet<string>();
 
         public float speed { get; set; } = 1f;
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
         public void SetFloat(string name, float value)
         {
@@ -40,24 +39,21 @@ namespace UnityEngine
             m_Triggers.Add(name);
         }
 
-        /// <summary>The state last played on each layer and where in it (normalized time).</summary>
-        private readonly Dictionary<int, KeyValuePair<string, float>> m_Playing = new Dictionary<int, KeyValuePair<string, float>>();
+        /// <summary>The state last played on each layer.</summary>
+        private readonly Dictionary<int, string> m_Playing = new Dictionary<int, string>();
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
-            m_Playing[layer < 0 ? 0 : layer] = new KeyValuePair<string, float>(stateName, float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime);
+            m_Playing[layer < 0 ? 0 : layer] = stateName;
         }
 
-        /// <summary>The clips playing on a layer: the controller's clip named as the state last played.</summary>
+        /// <summary>The clip playing on a layer. No animator controller ships with the project, so it is a
+        /// blank placeholder clip, named as the state last played, of no length.</summary>
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
-            KeyValuePair<string, float> playing;
-            if (runtimeAnimatorController == null || !m_Playing.TryGetValue(layerIndex, out playing)) return new AnimatorClipInfo[0];
-            foreach (var clip in runtimeAnimatorController.animationClips)
-            {
-                if (clip != null && clip.name == playing.Key) return new[] { new AnimatorClipInfo(clip, 1f) };
-            }
-            return new AnimatorClipInfo[0];
+            string state;
+            m_Playing.TryGetValue(layerIndex, out state);
+            return new[] { new AnimatorClipInfo(new AnimationClip { name = state ?? string.Empty }) };
         }
     }
 }

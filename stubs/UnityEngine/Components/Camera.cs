@@ -5,9 +5,11 @@ namespace UnityEngine
     /// them (orthographic or perspective); renders nothing.</summary>
     public class Camera : Behaviour
     {
+        /// <summary>The vertical view angle of a perspective camera, in degrees (Unity's default).</summary>
+        private const float FieldOfView = 60f;
+
         public float orthographicSize { get; set; } = 5f;
         public bool orthographic { get; set; }
-        public float fieldOfView { get; set; } = 60f;
         public float depth { get; set; }
         public Color backgroundColor { get; set; }
         public RenderTexture targetTexture { get; set; }
@@ -44,7 +46,7 @@ namespace UnityEngine
         /// <summary>Half the height of the view at a distance along the view direction.</summary>
         private float HalfHeight(float distance)
         {
-            return orthographic ? orthographicSize : distance * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            return orthographic ? orthographicSize : distance * Mathf.Tan(FieldOfView * 0.5f * Mathf.Deg2Rad);
         }
 
         public Vector3 ViewportToWorldPoint(Vector3 position)
@@ -58,7 +60,7 @@ namespace UnityEngine
                 + t.forward * position.z;
         }
 
-        public Vector3 WorldToViewportPoint(Vector3 position)
+        private Vector3 WorldToViewportPoint(Vector3 position)
         {
             var t = transform;
             Vector3 offset = position - t.position;

@@ -11,7 +11,7 @@ namespace UnityEngine.UI
         public float colorMultiplier;
         public float fadeDuration;
 
-        public static ColorBlock defaultColorBlock
+        internal static ColorBlock defaultColorBlock
         {
             get
             {

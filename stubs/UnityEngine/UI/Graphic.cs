@@ -52,7 +52,6 @@ namespace UnityEngine.UI
             {
                 if (m_Material == value) return;
                 m_Material = value;
-                SetMaterialDirty();
             }
         }
 
@@ -63,21 +62,11 @@ namespace UnityEngine.UI
 
         public virtual void SetAllDirty()
         {
-            SetLayoutDirty();
             SetVerticesDirty();
-            SetMaterialDirty();
-        }
-
-        public virtual void SetLayoutDirty()
-        {
         }
 
         /// <summary>Nothing is drawn, so there is no mesh to rebuild.</summary>
         public virtual void SetVerticesDirty()
-        {
-        }
-
-        public virtual void SetMaterialDirty()
         {
         }
 

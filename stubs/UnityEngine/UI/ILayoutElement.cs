@@ -7,9 +7,7 @@ namespace UnityEngine.UI
         void CalculateLayoutInputVertical();
         float minWidth { get; }
         float preferredWidth { get; }
-        float flexibleWidth { get; }
         float minHeight { get; }
         float preferredHeight { get; }
-        float flexibleHeight { get; }
     }
 }

@@ -8,9 +8,6 @@ namespace UnityEngine.UI
     public class LayoutElement : UIBehaviour, ILayoutElement
     {
         [SerializeField]
-        private bool m_IgnoreLayout;
-
-        [SerializeField]
         private float m_MinWidth = -1;
 
         [SerializeField]
@@ -21,18 +18,6 @@ namespace UnityEngine.UI
 
         [SerializeField]
         private float m_PreferredHeight = -1;
-
-        [SerializeField]
-        private float m_FlexibleWidth = -1;
-
-        [SerializeField]
-        private float m_FlexibleHeight = -1;
-
-        public virtual bool ignoreLayout
-        {
-            get { return m_IgnoreLayout; }
-            set { m_IgnoreLayout = value; }
-        }
 
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
@@ -59,18 +44,6 @@ namespace UnityEngine.UI
         {
             get { return m_PreferredHeight; }
             set { m_PreferredHeight = value; }
-        }
-
-        public virtual float flexibleWidth
-        {
-            get { return m_FlexibleWidth; }
-            set { m_FlexibleWidth = value; }
-        }
-
-        public virtual float flexibleHeight
-        {
-            get { return m_FlexibleHeight; }
-            set { m_FlexibleHeight = value; }
         }
     }
 }

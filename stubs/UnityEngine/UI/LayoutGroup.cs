@@ -28,7 +28,6 @@ namespace UnityEngine.UI
 
         private Vector2 m_TotalMinSize = Vector2.zero;
         private Vector2 m_TotalPreferredSize = Vector2.zero;
-        private Vector2 m_TotalFlexibleSize = Vector2.zero;
 
         private readonly List<RectTransform> m_RectChildren = new List<RectTransform>();
 
@@ -66,8 +65,6 @@ namespace UnityEngine.UI
             {
                 var child = rt.GetChild(i) as RectTransform;
                 if (child == null || !child.gameObject.activeInHierarchy) continue;
-                var element = child.GetComponent<LayoutElement>();
-                if (element != null && element.enabled && element.ignoreLayout) continue;
                 m_RectChildren.Add(child);
             }
             m_Tracker.Clear();
@@ -79,10 +76,8 @@ namespace UnityEngine.UI
 
         public virtual float minWidth { get { return GetTotalMinSize(0); } }
         public virtual float preferredWidth { get { return GetTotalPreferredSize(0); } }
-        public virtual float flexibleWidth { get { return GetTotalFlexibleSize(0); } }
         public virtual float minHeight { get { return GetTotalMinSize(1); } }
         public virtual float preferredHeight { get { return GetTotalPreferredSize(1); } }
-        public virtual float flexibleHeight { get { return GetTotalFlexibleSize(1); } }
 
         protected float GetTotalMinSize(int axis)
         {
@@ -92,11 +87,6 @@ namespace UnityEngine.UI
         protected float GetTotalPreferredSize(int axis)
         {
             return axis == 0 ? m_TotalPreferredSize.x : m_TotalPreferredSize.y;
-        }
-
-        protected float GetTotalFlexibleSize(int axis)
-        {
-            return axis == 0 ? m_TotalFlexibleSize.x : m_TotalFlexibleSize.y;
         }
 
         /// <summary>Where the children start along an axis: after the padding, shifted by the alignment's
@@ -121,13 +111,11 @@ namespace UnityEngine.UI
             {
                 m_TotalMinSize.x = totalMin;
                 m_TotalPreferredSize.x = totalPreferred;
-                m_TotalFlexibleSize.x = totalFlexible;
             }
             else
             {
                 m_TotalMinSize.y = totalMin;
                 m_TotalPreferredSize.y = totalPreferred;
-                m_TotalFlexibleSize.y = totalFlexible;
             }
         }
 

@@ -3,16 +3,8 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    /// <summary>Nothing is drawn, so nothing is clipped; the component keeps its setting.</summary>
+    /// <summary>Nothing is drawn, so nothing is clipped.</summary>
     public class Mask : UIBehaviour
     {
-        [SerializeField]
-        private bool m_ShowMaskGraphic = true;
-
-        public bool showMaskGraphic
-        {
-            get { return m_ShowMaskGraphic; }
-            set { m_ShowMaskGraphic = value; }
-        }
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine.UI
                 if (m_Texture == value) return;
                 m_Texture = value;
                 SetVerticesDirty();
-                SetMaterialDirty();
             }
         }
 

@@ -76,18 +76,12 @@ namespace UnityEngine.UI
 
         public Vector2 normalizedPosition
         {
-            get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
+            get { return new Vector2(GetNormalizedPosition(0), verticalNormalizedPosition); }
             set
             {
                 SetNormalizedPosition(value.x, 0);
                 SetNormalizedPosition(value.y, 1);
             }
-        }
-
-        public float horizontalNormalizedPosition
-        {
-            get { return GetNormalizedPosition(0); }
-            set { SetNormalizedPosition(value, 0); }
         }
 
         public float verticalNormalizedPosition

@@ -4,7 +4,7 @@ using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
-    /// <summary>Keeps a value clamped to [minValue, maxValue]; a change invokes onValueChanged.</summary>
+    /// <summary>Keeps a value clamped to [0, maxValue]; a change invokes onValueChanged.</summary>
     public class Slider : Selectable
     {
         [Serializable]
@@ -13,13 +13,7 @@ namespace UnityEngine.UI
         }
 
         [SerializeField]
-        private float m_MinValue;
-
-        [SerializeField]
         private float m_MaxValue = 1f;
-
-        [SerializeField]
-        private bool m_WholeNumbers;
 
         [SerializeField]
         protected float m_Value;
@@ -27,27 +21,15 @@ namespace UnityEngine.UI
         [SerializeField]
         private SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public float minValue
-        {
-            get { return m_MinValue; }
-            set { m_MinValue = value; Set(m_Value, true); }
-        }
-
         public float maxValue
         {
             get { return m_MaxValue; }
             set { m_MaxValue = value; Set(m_Value, true); }
         }
 
-        public bool wholeNumbers
-        {
-            get { return m_WholeNumbers; }
-            set { m_WholeNumbers = value; Set(m_Value, true); }
-        }
-
         public virtual float value
         {
-            get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
+            get { return m_Value; }
             set { Set(value, true); }
         }
 
@@ -59,8 +41,7 @@ namespace UnityEngine.UI
 
         protected virtual void Set(float input, bool sendCallback)
         {
-            float newValue = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            if (m_WholeNumbers) newValue = Mathf.Round(newValue);
+            float newValue = Mathf.Clamp(input, 0f, m_MaxValue);
             if (m_Value == newValue) return;
             m_Value = newValue;
             if (sendCallback) m_OnValueChanged.Invoke(newValue);

@@ -35,7 +35,6 @@ namespace UnityEngine.UI
                 if (m_Text == value) return;
                 m_Text = value;
                 SetVerticesDirty();
-                SetLayoutDirty();
             }
         }
 

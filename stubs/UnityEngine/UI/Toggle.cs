@@ -38,7 +38,7 @@ namespace UnityEngine.UI
             set { Set(value, true); }
         }
 
-        public void SetIsOnWithoutNotify(bool value)
+        internal void SetIsOnWithoutNotify(bool value)
         {
             Set(value, false);
         }

@@ -19,7 +19,7 @@ namespace UnityEngine.UI
             set { m_AllowSwitchOff = value; }
         }
 
-        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
+        internal void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
         {
             foreach (var other in m_Toggles.ToList())
             {
@@ -29,17 +29,17 @@ namespace UnityEngine.UI
             }
         }
 
-        public void UnregisterToggle(Toggle toggle)
+        internal void UnregisterToggle(Toggle toggle)
         {
             m_Toggles.Remove(toggle);
         }
 
-        public void RegisterToggle(Toggle toggle)
+        internal void RegisterToggle(Toggle toggle)
         {
             if (!m_Toggles.Contains(toggle)) m_Toggles.Add(toggle);
         }
 
-        public bool AnyTogglesOn()
+        internal bool AnyTogglesOn()
         {
             return m_Toggles.Any(t => t.isOn);
         }

@@ -10,11 +10,6 @@ namespace UnityEngine.UI
         private readonly List<UIVertex> m_Vertices = new List<UIVertex>();
         private readonly List<int> m_Indices = new List<int>();
 
-        public int currentVertCount
-        {
-            get { return m_Vertices.Count; }
-        }
-
         public void Clear()
         {
             m_Vertices.Clear();
