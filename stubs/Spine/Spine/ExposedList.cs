@@ -17,7 +17,7 @@ namespace Spine
 
 		public void Add(T item)
 		{
-			EnsureSize(Count + 1);
+			EnsureCapacity(Count + 1);
 			Items[Count++] = item;
 		}
 
@@ -26,13 +26,18 @@ namespace Spine
 		/// </summary>
 		internal void EnsureSize(int size)
 		{
+			EnsureCapacity(size);
+			if (Count < size) { Count = size; }
+		}
+
+		void EnsureCapacity(int size)
+		{
 			if (Items.Length < size)
 			{
 				var items = new T[System.Math.Max(size, Items.Length * 2)];
 				System.Array.Copy(Items, items, Count);
 				Items = items;
 			}
-			if (Count < size) { Count = size; }
 		}
 
 		public void Clear()
