@@ -1,7 +1,6 @@
 using GeServerAgent.Model.Service;
 using Gemini;
-using Gemini.Component;
-using Gemini.Event;
+using static Gemini.Event;
 using Gemini.Resource.Sound;
 using UniRx;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Gemini.Models;
 
 namespace Gemini.Config
 {

@@ -23,8 +23,6 @@ namespace UnityEngine
         internal virtual string GetName() => m_Name ?? "";
         internal virtual void SetName(string value) => m_Name = value;
 
-        public HideFlags hideFlags { get; set; }
-
         public int GetInstanceID() => m_InstanceID;
 
         public override int GetHashCode() => m_InstanceID;
@@ -161,8 +159,8 @@ namespace UnityEngine
         }
 
         static bool IsSerialized(FieldInfo f) =>
-            !f.IsInitOnly && !f.IsNotSerialized &&
-            (f.IsPublic || f.IsDefined(typeof(SerializeField), true) || f.IsDefined(typeof(SerializeReference), true));
+            !f.IsInitOnly && (f.Attributes & FieldAttributes.NotSerialized) == 0 &&
+            (f.IsPublic || f.IsDefined(typeof(SerializeField), true));
 
         static void CopyFields(Component src, Component dst, Dictionary<Object, Object> map)
         {
@@ -190,13 +188,13 @@ namespace UnityEngine
                 return copy;
             }
             if (type.IsValueType) return value;
-            if (type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null
+            if ((type.Attributes & TypeAttributes.Serializable) != 0 && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null
                 && type.Assembly != typeof(object).Assembly)
             {
                 var copy = Activator.CreateInstance(type);
                 for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (!f.IsInitOnly && !f.IsNotSerialized) f.SetValue(copy, CopyValue(f.GetValue(value), map, depth + 1));
+                        if (!f.IsInitOnly && (f.Attributes & FieldAttributes.NotSerialized) == 0) f.SetValue(copy, CopyValue(f.GetValue(value), map, depth + 1));
                 return copy;
             }
             return value;
@@ -242,19 +240,5 @@ namespace UnityEngine
             foreach (var so in ScriptableObject.AllLive())
                 if (type.IsInstanceOfType(so)) yield return so;
         }
-    }
-
-    [Flags]
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61,
     }
 }

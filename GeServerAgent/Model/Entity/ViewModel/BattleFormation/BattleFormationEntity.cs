@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+namespace GeServerAgent.Model.Entity.ViewModel.BattleFormation
+{
+    /// <summary>A battle formation: the panel position of each of the six slots, its abilities by link level, and whether the player owns it.</summary>
+    public class BattleFormationEntity
+    {
+        public long BattleFormationId { get; set; }
+        public string BattleFormationName { get; set; }
+        public string BattleFormationDescription { get; set; }
+        public int Level { get; set; }
+        public long Price { get; set; }
+        public bool IsHaving { get; set; }
+        /// <summary>Index is the slot number less one; the value is the place on the 3x3 panel.</summary>
+        public List<int> Positions { get; set; } = new List<int>();
+        public List<BattleFormationAbilityEntity> Abilities { get; set; } = new List<BattleFormationAbilityEntity>();
+    }
+}
