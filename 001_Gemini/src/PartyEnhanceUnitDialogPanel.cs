@@ -8,9 +8,6 @@ using UnityEngine.UI;
 using UniRx;
 using UniRx.Triggers;
 using Gemini.Party;
-using Gemini.Modules.BattleView;
-using Gemini.Modules.UnitDetailView.Presenter;
-using Gemini.Modules.UnitLimitBreakView.Presenter;
 using GeServerAgent.ConstEnum;
 using GeServerAgent.Model.Entity;
 using GeServerAgent.Model.Entity.Define;
@@ -21,8 +18,6 @@ using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Resource.Utility;
-using MessageProto;
-using WebAPIRequest;
 
 namespace Gemini
 {

@@ -12,6 +12,10 @@ namespace GeServerAgent.Model.Entity.ViewModel.Gacha
         public GachaTabType GachaTabType { get; set; }
         public GachaTabType2 GachaTabType2 { get; set; }
         public string MenuResourceId { get; set; }
+        /// <summary>The banner shown when the gacha has no pages.</summary>
+        public string BannerResourceId { get; set; }
+        public string WarningText { get; set; }
+        public List<GachaPageEntity> Pages { get; set; } = new List<GachaPageEntity>();
         public string SingleButtonResourceId { get; set; }
         public string MultipleButtonResourceId { get; set; }
         public string SingleButtonDiscountResourceId { get; set; }
@@ -20,10 +24,10 @@ namespace GeServerAgent.Model.Entity.ViewModel.Gacha
         public long GachaStepUpId { get; set; }
         /// <summary>The step-up progress, set by the page once it has been loaded.</summary>
         public GachaStepUpEntity GachaStepUpEntity { get; set; }
-        public Shop.NHourProductEntity NHourProduct { get; set; }
+        public NHourProductEntity NHourProduct { get; set; }
 
         public bool IsStepUpGacha => GachaType == GachaType.Step;
 
-        public Shop.NHourProductEntity GetNHourProduct() => NHourProduct;
+        public NHourProductEntity GetNHourProduct() => NHourProduct;
     }
 }
