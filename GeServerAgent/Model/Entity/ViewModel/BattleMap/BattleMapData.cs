@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using GeServerAgent.Model.Entity.Define;
+using GeServerAgent.Utility;
 
 namespace GeServerAgent.Model.Entity.ViewModel.BattleMap
 {
@@ -14,11 +15,18 @@ namespace GeServerAgent.Model.Entity.ViewModel.BattleMap
         /// <summary>A point of the map.</summary>
         public class NodeData
         {
+            public Int2 Position;
+            /// <summary>Drawn as a hidden way until it is found.</summary>
+            public bool hide;
         }
 
         /// <summary>A way between two points.</summary>
         public class EdgeData
         {
+            /// <summary>Index of a node in NodeList; the way runs both ways.</summary>
+            public int from;
+            public int to;
+            public bool hide;
         }
 
         /// <summary>An event placed on the map.</summary>
@@ -34,6 +42,16 @@ namespace GeServerAgent.Model.Entity.ViewModel.BattleMap
             }
 
             public BattleMapEventType eventType;
+            public BattleMapEventSubType eventSubType;
+            /// <summary>Index of the node in NodeList that the event stands on.</summary>
+            public int node;
+            public string spotKey;
+            public string resourceId;
+            public string iconResourceId;
+            public string balloonResourceId;
+            public string completedResourceId;
+
+            public BattleMapEventType EventType => eventType;
         }
 
         /// <summary>The lighting and colour grading of the map (the values of its environment shader).</summary>
