@@ -23,5 +23,11 @@ namespace GeServerAgent.Model.Entity.ViewModel.BattleMap
         {
             return Graph.Nodes.FirstOrDefault(n => (n.Value.Event ?? n.Value.CompletedEvent)?.SpotKey == spotKey);
         }
+
+        /// <summary>The start of a route (numbered from 1): the start event keyed スタート0 belongs to route 1, and so on.</summary>
+        public BattleMapGraph.INode GetStartNode(int routeNumber)
+        {
+            return FindEventNode("スタート" + (routeNumber - 1));
+        }
     }
 }
