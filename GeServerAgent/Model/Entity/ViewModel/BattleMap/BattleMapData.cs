@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using GeServerAgent.Model.Entity.Define;
+using GeServerAgent.Utility;
 
 namespace GeServerAgent.Model.Entity.ViewModel.BattleMap
 {
@@ -17,12 +18,19 @@ namespace GeServerAgent.Model.Entity.ViewModel.BattleMap
         [Serializable]
         public class NodeData
         {
+            public Int2 Position;
+            /// <summary>Drawn as a hidden way until it is found.</summary>
+            public bool hide;
         }
 
         /// <summary>A way between two points.</summary>
         [Serializable]
         public class EdgeData
         {
+            /// <summary>Index of a node in NodeList; the way runs both ways.</summary>
+            public int from;
+            public int to;
+            public bool hide;
         }
 
         /// <summary>An event placed on the map.</summary>
@@ -39,6 +47,16 @@ namespace GeServerAgent.Model.Entity.ViewModel.BattleMap
             }
 
             public BattleMapEventType eventType;
+            public BattleMapEventSubType eventSubType;
+            /// <summary>Index of the node in NodeList that the event stands on.</summary>
+            public int node;
+            public string spotKey;
+            public string resourceId;
+            public string iconResourceId;
+            public string balloonResourceId;
+            public string completedResourceId;
+
+            public BattleMapEventType EventType => eventType;
         }
 
         /// <summary>The lighting and colour grading of the map (the values of its environment shader).</summary>
