@@ -21,6 +21,7 @@ namespace UnityEngine.EventSystems
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
+        public Vector2 scrollDelta { get; set; }
         public InputButton button { get; set; }
     }
 }
