@@ -2,7 +2,6 @@ using Gemini.Resource.Cache;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
-using ExpansionLimitMessageDialogContent = Gemini.Shop.ExpansionLimitMessageDialogContent;
 using GemAndExpantionShopDialog = Gemini.Shop.GemAndExpantionShopDialog;
 using System.Collections.Generic;
 using GeServerAgent.Utility;
