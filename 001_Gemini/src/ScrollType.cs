@@ -1,0 +1,12 @@
+namespace Gemini
+{
+    /// <summary>
+    /// CommonScrollbar のボタンでのスクロールの向き
+    /// </summary>
+    public enum ScrollType
+    {
+        Neutral,
+        Up,
+        Down,
+    }
+}
