@@ -271,19 +271,6 @@ namespace UnityEngine.Networking
         public static string GetContent(UnityWebRequest www) => www.downloadHandler?.text;
     }
 
-    public sealed partial class DownloadHandlerFile : DownloadHandler
-    {
-        readonly string m_Path;
-
-        public bool removeFileOnAbort { get; set; }
-
-        protected override void OnReceived(byte[] body)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(m_Path)));
-            File.WriteAllBytes(m_Path, body);
-        }
-    }
-
     public sealed partial class DownloadHandlerTexture : DownloadHandler
     {
         readonly bool m_Readable;
