@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Net.Http;
-using System.Threading;
 using System.Threading.Tasks;
 using GameServer;
 using GeServerAgent;
@@ -10,11 +7,6 @@ using GeServerAgent.Core;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Config;
 using GeServerAgent.Model.Service.Internal;
-using GeServerAgent.Unity.Component;
-using GeServerAgent.Unity.Injector;
-using GeServerAgent.Utility;
-using Newtonsoft.Json.Linq;
-using UnityEngine;
 using Xunit;
 
 namespace Gemini.Tests
@@ -27,55 +19,23 @@ namespace Gemini.Tests
     [Collection("EngineLoop")]
     public class ServerAgentTests : IDisposable
     {
-        static readonly HttpClient Http = new HttpClient();
+        readonly ServerSession _session = new ServerSession();
 
-        readonly LocalGameServer _server = new LocalGameServer();
-        readonly SynchronizationContext _previousContext = SynchronizationContext.Current;
-        readonly string _cacheRoot = Path.Combine(Path.GetTempPath(), "ServerAgentTests", Guid.NewGuid().ToString("N"));
-
-        public ServerAgentTests()
-        {
-            Environment.SetEnvironmentVariable(EnvironmentConfig.ServerUrlVariable, _server.Url);
-            SynchronizationContext.SetSynchronizationContext(EngineLoop.SynchronizationContext);
-            GePoster.Instance.SetContext();
-            GeZip.Initialize();
-            FileInjector.Inject();
-            // Each test downloads into a cache of its own, so the download is always exercised.
-            GeFileCache.SetPathRoot(_cacheRoot);
-            JsonInjector.Inject();
-            ExternalInterfaceInjector.Inject();
-            WebRequestInjector.Inject();
-            // Until DownloaderInjector builds (it waits for ObservableWWW), downloads go by HttpClient.
-            GeDownloader.DownloadToMemoryImpl = async (url, onProgress, withTimestamp) => new MemoryStream(await Http.GetByteArrayAsync(url));
-        }
+        LocalGameServer _server => _session.Server;
 
         public void Dispose()
         {
-            SynchronizationContext.SetSynchronizationContext(_previousContext);
-            _server.Dispose();
-            if (Directory.Exists(_cacheRoot))
-            {
-                Directory.Delete(_cacheRoot, true);
-            }
+            _session.Dispose();
         }
 
-        /// <summary>The token as the game's AndroidAPI asks for it.</summary>
         void AskToken()
         {
-            var answer = Http.PostAsync(RestApiConfig.Instance.BaseEndpoint + "/api/token", new StringContent("{}")).Result;
-            RestApiConfig.Instance.CurrentToken = JObject.Parse(answer.Content.ReadAsStringAsync().Result)["payload"].Value<string>("token");
+            _session.AskToken();
         }
 
-        /// <summary>Runs frames until the task ends; they take no game time, as only real I/O is awaited.</summary>
         static void RunFrames(Task task)
         {
-            var until = DateTime.UtcNow.AddSeconds(20);
-            while (!task.IsCompleted && DateTime.UtcNow < until)
-            {
-                EngineLoop.RunFrame(0f);
-                Thread.Sleep(1);
-            }
-            task.GetAwaiter().GetResult();
+            ServerSession.RunFrames(task);
         }
 
         [Fact]
