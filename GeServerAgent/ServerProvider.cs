@@ -114,6 +114,7 @@ namespace GeServerAgent
             public static RaidService Raid => RaidService.Instance;
             public static RecipeService Recipe => RecipeService.Instance;
             public static ResourceService Resource => ResourceService.Instance;
+            public static ScenarioService Scenario => ScenarioService.Instance;
             public static SerialCodeService SerialCode => SerialCodeService.Instance;
             public static ShopService Shop => ShopService.Instance;
             public static StatusRaisingService StatusRaising => StatusRaisingService.Instance;

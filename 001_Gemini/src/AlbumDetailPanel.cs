@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Assets.Plugins.GeServerAgent.GeServerAgentProject.Model.Entity.ViewModel.UiSceneScenario;
 using Gemini.Config;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Event;

@@ -1,4 +1,3 @@
-using Assets.Plugins.GeServerAgent.GeServerAgentProject.Model.Entity.ViewModel.UiSceneScenario;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Event;
 using System;

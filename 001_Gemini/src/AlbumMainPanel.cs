@@ -9,7 +9,6 @@ using GeServerAgent.Model.Entity.ViewModel.Event;
 using GeServerAgent.Model.Service;
 using UnityEngine.UI;
 using UniRx;
-using Assets.Plugins.GeServerAgent.GeServerAgentProject.Model.Entity.ViewModel.UiSceneScenario;
 
 namespace Gemini
 {

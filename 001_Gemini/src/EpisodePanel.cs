@@ -96,7 +96,7 @@ namespace Gemini
         /// The overlay shows when the episode is unreleased or R-rated (no18). Only one of the
         /// three message states below applies at a time.
         /// </summary>
-        public static void ShowButtonGuard(GameObject filter_obj, Text message, GameObject r18_lock, int need_friendship, bool isReleased, bool no18)
+        public static void ShowButtonGuard(GameObject filter_obj, Text message, GameObject r18_lock, int need_friendship, bool isReleased, bool no18 = false)
         {
             const string R18UnlockWord = "R指定版コンテンツです";
             var is_not_unlocked_rule = !isReleased | no18;
@@ -210,7 +210,7 @@ namespace Gemini
 
                         }
                     }
-                }, waitDuration: 0.5f);
+                }, interval: 0.5f);
             }
 
             ShowButtonGuard(guard, guardDescription, R18Lock,scenario.Friendship, scenario.IsReleased, scenario.IsProhibited);
@@ -255,7 +255,7 @@ namespace Gemini
             episodeButton.OnClick(_ =>
             {
                 OnClick?.Invoke();
-            }, waitDuration: 0.5f);
+            }, interval: 0.5f);
         }
 
         /// <summary>

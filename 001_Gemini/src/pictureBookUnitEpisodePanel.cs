@@ -106,7 +106,7 @@ namespace Gemini
 
                 // シナリオを再生
                 var scenarioMainDialog = await ScenarioDialogPrefabCache.Instance.DeployScenarioMainDialog(this);
-                scenarioMainDialog.Show(new ScenarioMainDialog.ShowParameterType(isBackSceneFlag: true)
+                scenarioMainDialog.Show(new ScenarioMainDialog.ShowParameterType(isAudio: true)
                 {
                     ScenarioResourceId = scenario.ResourceId,
                     IsBackSceneFlag = true,

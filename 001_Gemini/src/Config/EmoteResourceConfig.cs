@@ -10,7 +10,7 @@ namespace Gemini.Config
             return string.Format("animation/emote396/{0}.ab", unitId);
         }
 
-        public static string GetEmoteType2AssetName(long unitId, int variationNo, string quality)
+        public static string GetEmoteType2AssetName(long unitId, int variationNo, string quality = "mid")
         {
             // variationNo pads to two digits and quality is lower-cased. Example: 100, 3, "High"
             // gives "100_03_high".

@@ -1,6 +1,6 @@
 namespace Gemini.Scenario
 {
-    public class CharacterSortOrder
+    public partial class CharacterSortOrder
     {
         private ScenarioMainModel _scenarioMainModel;
 

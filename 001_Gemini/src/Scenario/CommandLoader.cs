@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using UniRx;
 using UnityEngine;
-using ILine = TsvData.ILine;
+using ILine = Gemini.Scenario.TsvData.ILine;
 
 namespace Gemini.Scenario
 {
@@ -993,7 +993,7 @@ namespace Gemini.Scenario
         /// <summary>
         /// キャッシュデータを取得する
         /// </summary>
-        public PreloadCacheCounter GetCacheData(string resourceName, bool isEmote)
+        public PreloadCacheCounter GetCacheData(string resourceName, bool isEmote = false)
         {
             var array = PreloaderCacheDataList;
             return array?.FirstOrDefault(d => d.IsMatch(resourceName, isEmote));

@@ -8,7 +8,7 @@ namespace Gemini.Scenario
 	/// <summary>
 	/// Moves an emote character's transform by an offset over time, using the scenario clock.
 	/// </summary>
-	public class EmoteCharacterMove
+	public class EmoteCharacterMove : CharacterMoveAnimationBase
 	{
 
 		private ScenarioMainModel _scenarioMainModel;
@@ -24,7 +24,7 @@ namespace Gemini.Scenario
 		/// <summary>
 		/// A null transform completes at once. While a move is running, further calls are ignored.
 		/// </summary>
-		public void MoveCharacter(Transform transform,float moveTime,Vector2 movePos)
+		public override void MoveCharacter(Transform transform,float moveTime,Vector2 movePos)
 		{
 			if(transform == null)
 			{

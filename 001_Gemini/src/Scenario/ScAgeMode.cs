@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Gemini.ScenarioEditor;
 using UnityEngine;
+using ILine = Gemini.Scenario.TsvData.ILine;
 
 namespace Gemini.Scenario
 {

@@ -134,7 +134,7 @@ namespace Gemini.Scenario
                 rt.localPosition = new Vector3(0, 0);
                 rt.anchoredPosition = new Vector2(0.0f, 0.0f);
                 // NOTE : ストーリーのみ、上部中央へ
-                if (this.isR18)
+                if (this.gml)
                 {
                     imageResizer.SetResizeType(BackgroundImageResizeType.FitWidth).Resize();
                     rt.pivot = ScenarioBackgroundPivotType.Top.GetPivot();

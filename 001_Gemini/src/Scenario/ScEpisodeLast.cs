@@ -29,7 +29,7 @@ namespace Gemini.Scenario
 			// them as they are.
 			if (TutorialInfo.Instance.IsTutorialActive() && TutorialInfo.Instance.GetNextTutorial().StepNumber >= 6)
 			{
-				commandLoader.ScenarioMainModel.ScenarioMainButtonPanel.ShowAllButtons(active: false);
+				commandLoader.ScenarioMainModel.ScenarioMainButtonPanel.ShowAllButtons(show: false);
 				// When the window is showing, the end sequence runs twice, the first time with a
 				// text refresh.
 				if (commandLoader.ScenarioMainModel.ScenarioMainMessageWindowPanel.IsVisibleMessageWindow())
@@ -41,7 +41,7 @@ namespace Gemini.Scenario
 				commandLoader.ScenarioMainModel.ScenarioMainMessageWindowPanel.EndScenario();
 				commandLoader.ScenarioMainModel.ScenarioMainMessageWindowPanel.InvokeSystem();
 				commandLoader.ScenarioMainModel.ScenarioMainLogPanel.gameObject.SetActive(value: false);
-				commandLoader.ScenarioMainModel.ScenarioMainMessageWindowPanel.ShowMessageWindow(active: false);
+				commandLoader.ScenarioMainModel.ScenarioMainMessageWindowPanel.ShowMessageWindow(show: false);
 				commandLoader.ScenarioMainModel.ScenarioMainMessageWindowPanel.CanProceedMessage = true;
 			}
 		}

@@ -136,7 +136,7 @@ namespace Gemini.Scenario
                 {
                     // Falls back to a zero pivot when no sprite loaded; the window is still shown,
                     // with a warning.
-                    var resourceViewSetting = ServerProvider.Model?.Resource?.GetUnitResourceViewSetting(this.unitId, this.variationNo);
+                    var resourceViewSetting = ServerProvider.Model.Resource?.GetUnitResourceViewSetting(this.unitId, this.variationNo);
                     if (this._sprite == null)
                     {
                         GeLogger.Warning("ScenarioCommand : [faceWindow] StandSprite is null. CharacterPath => " + this.characterPath);

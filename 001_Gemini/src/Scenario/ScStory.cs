@@ -365,7 +365,7 @@ namespace Gemini.Scenario
                 callBack?.Invoke();
                 yield break;
             }
-            var skeletonAnimation = targetEnemy.Node.GetSkeletonAnimation();
+            var skeletonAnimation = targetEnemy.Node.GetSkeletonAnimation(0);
             if (skeletonAnimation == null)
             {
                 callBack?.Invoke();

@@ -119,7 +119,7 @@ namespace Gemini.Scenario
                         setBurstGageAct(slot, burstVal);
                         setMedalAct(slot, BattleMedalType.Power);
                         battleModel.UpdateData();
-                        battleModel.View.UpdateMedalBoard();
+                        battleModel.View.UpdateMedalBoard(false);
                         break;
                     }
 
@@ -128,7 +128,7 @@ namespace Gemini.Scenario
                         setBurstGageAct(slot, burstVal);
                         setMedalAct(slot, BattleMedalType.Technic);
                         battleModel.UpdateData();
-                        battleModel.View.UpdateMedalBoard();
+                        battleModel.View.UpdateMedalBoard(false);
                         break;
                     }
 
@@ -138,7 +138,7 @@ namespace Gemini.Scenario
                         setBurstGageAct(slot, burstVal);
                         setMedalAct(slot, BattleMedalType.Luck);
                         battleModel.UpdateData();
-                        battleModel.View.UpdateMedalBoard();
+                        battleModel.View.UpdateMedalBoard(false);
                         break;
                     }
                 // An unknown medalType changes nothing, not even the burst gauge, and refreshes

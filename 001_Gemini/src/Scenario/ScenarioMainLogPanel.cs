@@ -20,7 +20,7 @@ namespace Gemini.Scenario
         
         public Action OnClickBack { get; set; }
 
-        public void AddLogIcon(string characterName, string scenario, bool isChoice, Action onPlayVoice = null)
+        public void AddLogIcon(string characterName, string scenario, bool isChoice = false, Action onPlayVoice = null)
         {
             // Log entries added before the list finishes deploying, or after undeploy, are
             // dropped.

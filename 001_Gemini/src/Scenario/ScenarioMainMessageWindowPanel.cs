@@ -153,7 +153,7 @@ namespace Gemini.Scenario
             messageWindow.sprite = messageWindowFrames[index];
         }
 
-        public void SetScenarioText(Sprite characterSprite, string characterName, string scenario)
+        public void SetScenarioText(Sprite characterSprite = null, string characterName = "", string scenario = "")
         {
             if (characterSprite != null)
             {

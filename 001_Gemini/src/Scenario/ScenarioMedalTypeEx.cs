@@ -9,7 +9,7 @@ namespace Gemini.Scenario
         /// </summary>
         /// <param name="str"></param>
         /// <returns></returns>
-        public static ScenarioMedalType ConvertStringToScenarioMedalType(string str)
+        public static ScenarioMedalType ConvertStringToScenarioMedalType(this string str)
         {
             // Unmatched strings, including null, fall back to burst.
             foreach (ScenarioMedalType type in System.Enum.GetValues(typeof(ScenarioMedalType)))

@@ -77,7 +77,7 @@ namespace Gemini.Scenario
                     var rect      = image.rectTransform;
                     var direction = rect.up;
                     // Vertical also moves X. Every type moves Y, scaled by the rect's up vector.
-                    if (animationMessage.AnimationType == ScenarioFocusAnimationManager.AnimationType.Vertical)
+                    if (animationMessage.AnimationType == ScenarioFocusAnimationType.VerticalMove)
                     {
                         rect.SetLocalX(basePos.x + x * direction.x);
                     }

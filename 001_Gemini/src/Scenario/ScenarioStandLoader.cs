@@ -99,7 +99,7 @@ namespace Gemini.Scenario
         /// <summary>
         /// The R18 path uses its own image setting and never reads or writes the sprite cache.
         /// </summary>
-        public void LoadUnitStand(long unitId, int variationNo, bool isR18)
+        public void LoadUnitStand(long unitId, int variationNo, bool isR18 = false)
         {
             if (!isR18)
             {
@@ -139,7 +139,7 @@ namespace Gemini.Scenario
                 {
                     if (this == null || _scenarioMainModel == null || _scenarioMainModel.CommandLoader == null) return;
                     OnCompleted?.Invoke();
-                    var resourceSetting = GeServerAgent.ServerProvider.Model?.Resource?.GetUnitResourceViewSetting(unitId, variationNo);
+                    var resourceSetting = GeServerAgent.ServerProvider.Model.Resource?.GetUnitResourceViewSetting(unitId, variationNo);
                     var imgStand = _scenarioMainModel.ScenarioMainCharacterStandPanel.StandImages[slot];
                     var mat = new MonoSepiaMaterial(imgStand.material);
                     var col = mat.GetColor();

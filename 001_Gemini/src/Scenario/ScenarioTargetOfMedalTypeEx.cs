@@ -4,7 +4,7 @@ namespace Gemini.Scenario
 {
 	public static class ScenarioTargetOfMedalTypeEx
 	{
-		public static ScenarioTargetOfMedalType ConvertStringToScenarioTargetOfMedalType(string str)
+		public static ScenarioTargetOfMedalType ConvertStringToScenarioTargetOfMedalType(this string str)
 		{
 			foreach (ScenarioTargetOfMedalType type in System.Enum.GetValues(typeof(ScenarioTargetOfMedalType)))
 			{

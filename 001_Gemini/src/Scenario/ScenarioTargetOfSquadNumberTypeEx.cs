@@ -4,7 +4,7 @@ namespace Gemini.Scenario
 {
 	public static class ScenarioTargetOfSquadNumberTypeEx
 	{
-		public static ScenarioTargetOfSquadNumber ConvertStringToScenarioTargetOfSquadNumber(string str)
+		public static ScenarioTargetOfSquadNumber ConvertStringToScenarioTargetOfSquadNumber(this string str)
 		{
 			foreach (ScenarioTargetOfSquadNumber type in System.Enum.GetValues(typeof(ScenarioTargetOfSquadNumber)))
 			{

@@ -17,11 +17,11 @@ namespace Gemini.Scenario
         public void UpdateMedal(BattleModel battleModel, ScenarioTargetOfSquadNumber targetSquad, ScenarioMedalType medalType, int burstVal, ScenarioTargetOfMedalType target)
         {
             // Both delegates are chosen up front so that each medal case below is the same code
-            // for either side; any target other than doll goes to the enemy setters.
+            // for either side; any target other than Unit goes to the enemy setters.
             System.Action<int, int> setBurstAction = null;
             System.Action<int, GeServerAgent.Model.Entity.Define.BattleMedalType> setSkillMedalAction = null;
 
-            if (target == ScenarioTargetOfMedalType.doll)
+            if (target == ScenarioTargetOfMedalType.Unit)
             {
                 setBurstAction = BattleService.Instance.SetTutorialBurstGage;
                 setSkillMedalAction = BattleService.Instance.SetTutorialSkillMedal;

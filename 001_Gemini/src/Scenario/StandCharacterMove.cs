@@ -8,7 +8,7 @@ namespace Gemini.Scenario
 	/// <summary>
 	/// Moves a stand RectTransform by an offset over time. Its behaviour matches the emote move.
 	/// </summary>
-	public class StandCharacterMove
+	public partial class StandCharacterMove : CharacterMoveAnimationBase
 	{
 		private ScenarioMainModel _scenarioMainModel;
 

@@ -1,0 +1,47 @@
+using System.Linq;
+using System.Threading.Tasks;
+using GeServerAgent.Model.Service;
+using Xunit;
+
+namespace Gemini.Tests
+{
+    [Collection("EngineLoop")]
+    public class ScenarioTests
+    {
+        static T Run<T>(Task<T> task)
+        {
+            ServerSession.RunFrames(task);
+            return task.Result;
+        }
+
+        [Fact]
+        public void UnitEpisodeOpensByFriendshipAndIsNoLongerNewOnceViewed()
+        {
+            using var session = new ServerSession().Initialize();
+            var service = ScenarioService.Instance;
+
+            var episodes = Run(service.GetUnitScenarios(1001));
+            Assert.Equal(new long[] { 101, 102, 103 }, episodes.Select(e => e.Id));
+            Assert.Equal(new[] { true, true, false }, episodes.Select(e => e.IsReleased));
+            Assert.Equal(new[] { false, true, false }, episodes.Select(e => e.IsNew));
+            Assert.True(episodes[2].IsProhibited);
+
+            Assert.True(Run(service.ViewUnitScenario(102)));
+            Assert.False(Run(service.GetUnitScenarios(1001))[1].IsNew);
+            Assert.False(Run(service.ViewUnitScenario(103)));
+        }
+
+        [Fact]
+        public void AlbumListsBegunStoriesAndOnlyTheChaptersRead()
+        {
+            using var session = new ServerSession().Initialize();
+            var service = ScenarioService.Instance;
+
+            Assert.Equal(new long[] { 1, 2 }, service.GetMainStoryTitles().Select(t => t.Id));
+            Assert.Equal(new long[] { 12, 11 }, service.GetEventStoryTitles().Select(t => t.Id));
+            Assert.Equal(new[] { "main_01_001", "main_01_002" }, service.GetMainStoryScenarios(2).Select(s => s.ScenarioResourceId));
+            Assert.Equal(new[] { "prologue_001", "prologue_002" }, service.GetTutorialScenarios().Select(s => s.ScenarioResourceId));
+            Assert.Equal(new[] { "ui_quest_001", "ui_quest_002" }, service.GetPlaybackUiSceneStories().Single(s => (int)s.UiSceneType == 39).ScenarioResourceIds);
+        }
+    }
+}
