@@ -37,8 +37,8 @@ public class EmotePlayer : MonoBehaviour
 	/// <summary>
 	/// The name of the data loaded and the data itself (null when the bundle did not hold it).
 	/// </summary>
-	public string dataName { get; private set; }
-	public TextAsset data { get; private set; }
+	string _dataName;
+	TextAsset _data;
 
 	public string mainTimelineLabel { get => _mainTimelineLabel; set => _mainTimelineLabel = Play(_mainTimelineLabel, value); }
 	public string diffTimelineLabel { get => _diffTimelineLabel; set => _diffTimelineLabel = Play(_diffTimelineLabel, value); }
@@ -52,8 +52,8 @@ public class EmotePlayer : MonoBehaviour
 	/// </summary>
 	public void LoadData(string name, AssetBundle bundle)
 	{
-		dataName = name;
-		data = bundle != null ? bundle.LoadAsset<TextAsset>(name) : null;
+		_dataName = name;
+		_data = bundle != null ? bundle.LoadAsset<TextAsset>(name) : null;
 		_playing.Clear();
 	}
 
@@ -62,8 +62,8 @@ public class EmotePlayer : MonoBehaviour
 	/// </summary>
 	public void UnloadData()
 	{
-		dataName = null;
-		data = null;
+		_dataName = null;
+		_data = null;
 		_playing.Clear();
 	}
 
