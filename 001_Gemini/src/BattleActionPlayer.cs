@@ -280,8 +280,8 @@ public class BattleActionPlayer : BaseActionPlayer
                 .Where(unit => unit.IsAlive);
 
         results.AddRange(targets.Select(unit => ActionEffectDataPlayerUtility.MakeColorLerp(
-            from: () => unit.EffectColor,
-            apply: (Color color) => unit.EffectColor = color,
+            getter: () => unit.EffectColor,
+            setter: (Color color) => unit.EffectColor = color,
             to: to)));
 
         return results;

@@ -39,7 +39,7 @@ namespace Gemini
         /// Enabled buttons get their red or blue outline, disabled ones the black colour; this call
         /// does not check for a null button.
         /// </summary>
-        public static void SetInteractable(Button button, ButtonColor buttonColor, bool interactable)
+        public static void SetInteractable(this Button button, ButtonColor buttonColor, bool interactable)
         {
             button.interactable = interactable;
             SetOutlineColor(button, interactable ? buttonColor == ButtonColor.Red ? RedButtonOutlineColor : BlueButtonOutlineColor

@@ -210,7 +210,7 @@ namespace Gemini
 
                         }
                     }
-                }, waitDuration: 0.5f);
+                }, interval: 0.5f);
             }
 
             ShowButtonGuard(guard, guardDescription, R18Lock,scenario.Friendship, scenario.IsReleased, scenario.IsProhibited);
@@ -255,7 +255,7 @@ namespace Gemini
             episodeButton.OnClick(_ =>
             {
                 OnClick?.Invoke();
-            }, waitDuration: 0.5f);
+            }, interval: 0.5f);
         }
 
         /// <summary>

@@ -71,7 +71,7 @@ namespace Gemini
 			cancelButton.OnClick(_ =>
 			{
 				_parentDialog.Hide();
-			}, throttleTime: 0.5f);
+			}, interval: 0.5f);
 
 			guestSquadSceneButton.OnClick(async _ =>
 			{
@@ -81,7 +81,7 @@ namespace Gemini
 				SceneModel.FindModel<PartyPageModel>().InitializeTabType = PartyTabType.GuestEdit;
 				await SceneModel.Loader.Load(SceneModel, SceneFlag.PartyEdit, ViewLayerFlagName.PartyGuestEditMain, true);
 
-			}, throttleTime: 0.5f);
+			}, interval: 0.5f);
 		}
 
 		protected override void OnPanelUndeploy()
@@ -119,7 +119,7 @@ namespace Gemini
 				param.OnReflectMainPanel?.Invoke(currentSelectNumber);
 				_parentDialog.Hide();
 
-			}, throttleTime: 0.5f);
+			}, interval: 0.5f);
 		}
 
 		/// <summary>

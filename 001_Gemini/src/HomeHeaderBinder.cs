@@ -201,7 +201,7 @@ namespace Gemini
                     }
                     
                 }
-            }, duration: 0.5f);
+            }, interval: 0.5f);
 
             menuButton.OnClick(async _ =>
             {
@@ -214,12 +214,12 @@ namespace Gemini
 
                 homeMenuDialog.Show(showParameter);
 
-            }, duration: 0.5f);
+            }, interval: 0.5f);
 
             optionButton.OnClick(x =>
             {
                 model.View.ShowDialog(new OptionDialogArgs());
-            }, duration: 0.5f);
+            }, interval: 0.5f);
 
             // The emote player is reloaded only when the options dialog closes on Home and asked
             // for a reload.
@@ -251,23 +251,23 @@ namespace Gemini
                         else this.SceneModel.FindModel<ShopPageModel>().TabMenu.CurrentTab = ShopTabType.Point;
                     }, () => { }
                 );
-            }, duration: 0.5f);
+            }, interval: 0.5f);
 
             plusStaminaButton.OnClick( async _ =>
             {
                 await ShowRecoveryItemDialogAsync();
-            }, duration: 0.5f);
+            }, interval: 0.5f);
 
             displayRemingStaminaTime.OnClick(_ =>
             {
                 // Toggles the visibility of the stamina timer area.
                 this.remingStaminaArea.SetActive(this.remingStaminaArea.activeSelf ? false : true);
-            }, duration: 0.5f);
+            }, interval: 0.5f);
 
             displayRemingRaidPointTime.OnClick(_ =>
             {
                 this.remingRaidPointArea.SetActive(this.remingRaidPointArea.activeSelf ? false : true);
-            }, duration: 0.5f);
+            }, interval: 0.5f);
 
             headerShowPos = new Vector2(headerBase.anchoredPosition.x, headerBase.anchoredPosition.y);
             // The hidden position sits two header heights above the shown one. Example: y 0 and

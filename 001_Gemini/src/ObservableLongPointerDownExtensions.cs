@@ -20,7 +20,7 @@ namespace Gemini
         /// <summary>
         /// objの子要素が持っているObservableLongPointerDownTriggerを有効/無効設定する
         /// </summary>
-        public static void SetLongPointerEnable(GameObject obj, bool val)
+        public static void SetLongPointerEnable(this GameObject obj, bool val)
         {
             if (obj != null)
             {

@@ -101,7 +101,7 @@ namespace Gemini
 			CancelButton.OnClick(_ =>
 				{
 					this.gameObject.SetActive(false);
-				}, throttleTime: 0.5f);
+				}, interval: 0.5f);
 
 			OkButton.OnClick(_ =>
 			{
@@ -120,7 +120,7 @@ namespace Gemini
 				{
 					ExceptionHandler.Instance.Handle(ex);
 				}
-			}, throttleTime: 0.5f);
+			}, interval: 0.5f);
 			// The dimmer is created only once; later deploys keep the existing one and its
 			// handler.
 			if (_dimmer == null)

@@ -66,7 +66,7 @@ namespace Gemini
 			closeButton.OnClick(_ =>
 					   {
 						   _parentDialog.Hide();
-					   }, throttleTime: 0.5f);
+					   }, interval: 0.5f);
 		}
 
 		/// <summary>

@@ -83,7 +83,7 @@ namespace Gemini
         }
 
         // Resize transform scale for wider screen.
-        public static void TryResizeForWiderScreen(Transform tansform, Vector3? fallbackScale = null)
+        public static void TryResizeForWiderScreen(this Transform tansform, Vector3? fallbackScale = null)
         {
             if (ScreenIsWiderAspectThanDefault())
             {
@@ -96,7 +96,7 @@ namespace Gemini
         }
 
         // Resize transform scale based on WebGL canvas size.
-        public static void TryResizeForWiderScreenBasedOnWebGL(Transform tansform)
+        public static void TryResizeForWiderScreenBasedOnWebGL(this Transform tansform)
         {
             if (ScreenIsWiderAspectThan(webGLScreenWidth, webGLScreenHeight))
             {

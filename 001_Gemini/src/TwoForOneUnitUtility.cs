@@ -1,3 +1,4 @@
+using Gemini;
 using System;
 using Spine.Unity;
 using UnityEngine;

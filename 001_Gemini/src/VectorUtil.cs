@@ -1,11 +1,11 @@
 using UnityEngine;
 
-public class VectorUtil
+public static class VectorUtil
 {
 	/// <summary>
 	/// Builds a 3D point from a 2D position and a depth.
 	/// </summary>
-	public static Vector3 Make(Vector2 xy, float z)
+	public static Vector3 Make(this Vector2 xy, float z)
 	{
 		return new Vector3(xy.x, xy.y, z);
 	}

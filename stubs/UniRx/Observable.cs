@@ -178,6 +178,7 @@ namespace UniRx
         public static IObservable<TR> Select<T, TR>(this IObservable<T> source, Func<T, TR> selector) => Rx.Select(source, selector);
         public static IObservable<TR> SelectMany<T, TR>(this IObservable<T> source, Func<T, IObservable<TR>> selector) => Rx.SelectMany(source, selector);
         public static IObservable<TR> SelectMany<T, TR>(this IObservable<T> source, IObservable<TR> other) => Rx.SelectMany(source, other);
+        public static IObservable<TR> SelectMany<T, TR>(this IObservable<T> source, Func<T, IEnumerable<TR>> selector) => Rx.SelectMany(source, selector);
         public static IObservable<TR> SelectMany<T, TC, TR>(this IObservable<T> source, Func<T, IObservable<TC>> collectionSelector, Func<T, TC, TR> resultSelector) => Rx.SelectMany(source, collectionSelector, resultSelector);
         public static IObservable<T> AsObservable<T>(this IObservable<T> source) => Rx.AsObservable(source);
 
@@ -327,6 +328,7 @@ namespace UniRx
         public bool IsCompleted => subject.IsCompleted;
         public T GetResult() => subject.GetResult();
         public void OnCompleted(Action continuation) => subject.OnCompleted(continuation);
+        public ObservableAwaiter<T> GetAwaiter() => this;
     }
 
     /// <summary>Lets a coroutine wait (yield return) until an observable ends.</summary>

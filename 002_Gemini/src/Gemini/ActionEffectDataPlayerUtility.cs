@@ -174,19 +174,19 @@ namespace Gemini
             return new FuncColorProperty(getter, setter);
         }
 
-        public static Action<float> MakeColorLerp(SkeletonAnimation p, Color to)
+        public static Action<float> MakeColorLerp(this SkeletonAnimation p, Color to)
         {
             return MakeColorProperty(p).MakeLerp(to);
         }
-        public static Action<float> MakeColorLerp(SpriteRenderer p, Color to)
+        public static Action<float> MakeColorLerp(this SpriteRenderer p, Color to)
         {
             return MakeColorProperty(p).MakeLerp(to);
         }
-        public static Action<float> MakeColorLerp(MeshRenderer p, Color to)
+        public static Action<float> MakeColorLerp(this MeshRenderer p, Color to)
         {
             return MakeColorProperty(p).MakeLerp(to);
         }
-        public static Action<float> MakeColorLerp(ParticleSystem p, Color to)
+        public static Action<float> MakeColorLerp(this ParticleSystem p, Color to)
         {
             return MakeColorProperty(p).MakeLerp(to);
         }

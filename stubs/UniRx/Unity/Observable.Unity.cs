@@ -60,6 +60,45 @@ namespace UniRx
             return source.SelectMany(x => FromCoroutine(() => selector(x)));
         }
 
+        /// <summary>Runs the coroutine for each value; emits once as each run ends.</summary>
+        public static IObservable<Unit> SelectMany<T>(this IObservable<T> source, IEnumerator coroutine, bool publishEveryYield = false)
+        {
+            return source.SelectMany(_ => FromCoroutine(() => coroutine, publishEveryYield));
+        }
+
+        /// <summary>Runs the coroutine on the dispatcher when subscribed; emits once when it ends (or at each yield).</summary>
+        public static IObservable<Unit> ToObservable(this IEnumerator coroutine, bool publishEveryYield = false)
+        {
+            return FromCoroutine(() => coroutine, publishEveryYield);
+        }
+
+        /// <summary>Starts the coroutine at once; the instruction lets a caller wait (yield or await) until it ends.</summary>
+        public static ObservableYieldInstruction<Unit> ToYieldInstruction(this IEnumerator coroutine)
+        {
+            return coroutine.ToObservable().ToYieldInstruction();
+        }
+
+        /// <summary>Resubscribes each time the source ends, until the component's GameObject is destroyed.</summary>
+        public static IObservable<T> RepeatUntilDestroy<T>(this IObservable<T> source, Component target)
+        {
+            return target == null ? Empty<T>() : source.RepeatUntilDestroy(target.gameObject);
+        }
+
+        public static IObservable<T> RepeatUntilDestroy<T>(this IObservable<T> source, GameObject target)
+        {
+            if (target == null) return Empty<T>();
+            return Rx.Create<T>(observer =>
+            {
+                var subscription = Rx.Repeat(source).Subscribe(observer);
+                ObservableTriggerExtensions.GetOrAdd<UniRx.Triggers.ObservableDestroyTrigger>(target).AddDisposableOnDestroy(Disposable.Create(() =>
+                {
+                    subscription.Dispose();
+                    observer.OnCompleted();
+                }));
+                return subscription;
+            });
+        }
+
         /// <summary>Runs the observable to its end as a coroutine that another coroutine can yield on.</summary>
         public static Coroutine StartAsCoroutine<T>(this IObservable<T> source)
         {
@@ -67,6 +106,8 @@ namespace UniRx
         }
 
         public static TaskAwaiter GetAwaiter(this Coroutine coroutine) => Await(coroutine).GetAwaiter();
+        /// <summary>Starts the coroutine on the dispatcher; the awaiter completes when it ends.</summary>
+        public static TaskAwaiter GetAwaiter(this IEnumerator coroutine) => Await(coroutine).GetAwaiter();
         public static TaskAwaiter GetAwaiter(this YieldInstruction instruction) => Await(instruction).GetAwaiter();
         public static TaskAwaiter GetAwaiter(this CustomYieldInstruction instruction) => Await(instruction).GetAwaiter();
 

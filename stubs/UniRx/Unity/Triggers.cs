@@ -71,6 +71,12 @@ namespace UniRx.Triggers
             onDisable?.OnCompleted();
         }
     }
+}
+
+// The extensions stand in namespace UniRx, where the game's files find them with `using UniRx;` alone.
+namespace UniRx
+{
+    using UniRx.Triggers;
 
     public static class ObservableTriggerExtensions
     {

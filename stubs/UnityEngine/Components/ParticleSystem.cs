@@ -17,6 +17,8 @@ namespace UnityEngine
         private float m_LastTime;
         private bool m_TextureSheetAnimation;
         private ParticleSystemAnimationMode m_TextureSheetMode = ParticleSystemAnimationMode.Grid;
+        private int m_TextureSheetTilesX = 1;
+        private int m_TextureSheetTilesY = 1;
         private bool m_Collision;
 
         public MainModule main
@@ -152,6 +154,18 @@ namespace UnityEngine
             {
                 get { return m_System.m_TextureSheetMode; }
                 set { m_System.m_TextureSheetMode = value; }
+            }
+
+            public int numTilesX
+            {
+                get { return m_System.m_TextureSheetTilesX; }
+                set { m_System.m_TextureSheetTilesX = value; }
+            }
+
+            public int numTilesY
+            {
+                get { return m_System.m_TextureSheetTilesY; }
+                set { m_System.m_TextureSheetTilesY = value; }
             }
         }
 

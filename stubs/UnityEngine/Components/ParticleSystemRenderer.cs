@@ -3,5 +3,6 @@ namespace UnityEngine
 {
     public class ParticleSystemRenderer : Renderer
     {
+        public Material trailMaterial { get; set; }
     }
 }

@@ -20,6 +20,13 @@ namespace UnityEngine
             set { m_Materials = new[] { value }; }
         }
 
+        /// <summary>The renderer's own material (here the same object as the shared one).</summary>
+        public Material material
+        {
+            get { return sharedMaterial; }
+            set { sharedMaterial = value; }
+        }
+
         public Material[] sharedMaterials
         {
             get { return (Material[])m_Materials.Clone(); }

@@ -7,5 +7,6 @@ namespace UnityEngine.Timeline
     public class ControlPlayableAsset : PlayableAsset
     {
         public ExposedReference<GameObject> sourceGameObject;
+        public GameObject prefabGameObject;
     }
 }

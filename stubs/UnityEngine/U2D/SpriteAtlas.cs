@@ -9,5 +9,16 @@ namespace UnityEngine.U2D
         {
             return Sprite.Placeholder(name);
         }
+
+        /// <summary>A blank atlas lists no sprites of its own.</summary>
+        public int spriteCount
+        {
+            get { return 0; }
+        }
+
+        public int GetSprites(Sprite[] sprites)
+        {
+            return 0;
+        }
     }
 }

@@ -59,6 +59,12 @@ namespace UniRx.Triggers
         public IObservable<PointerEventData> OnEndDragAsObservable() => onEndDrag ?? (onEndDrag = new Subject<PointerEventData>());
         protected override void RaiseOnCompletedOnDestroy() => onEndDrag?.OnCompleted();
     }
+}
+
+// The extensions stand in namespace UniRx, where the game's files find them with `using UniRx;` alone.
+namespace UniRx
+{
+    using UniRx.Triggers;
 
     public static class ObservablePointerTriggerExtensions
     {
