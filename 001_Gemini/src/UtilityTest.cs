@@ -443,13 +443,13 @@ namespace Gemini
             var node = TimeNode.Root.MakeNode(nameof(CanvasGroupExtensionsCoroutineTest));
 
             // At the end of the animation, the curve is evaluated at s=1, so alpha ends at 0.75.
-            yield return target.Fade((float s) => 0.75f * s, time: time, node: node);
+            yield return target.Fade((float s) => 0.75f * s, time: time, timeNode: node);
             AssertExtensions.Is(target.alpha, 0.75f);
-            yield return target.FadeTo(0.25f, time: time, node: node);
+            yield return target.FadeTo(0.25f, time: time, timeNode: node);
             AssertExtensions.Is(target.alpha, 0.25f);
             // Fading to the value it already has must leave alpha exactly there, with or without
             // an easing curve.
-            yield return target.FadeTo(0.25f, (float s) => CurveUtil.CubicEaseIn(s), time: time, node: node);
+            yield return target.FadeTo(0.25f, (float s) => CurveUtil.CubicEaseIn(s), time: time, timeNode: node);
             AssertExtensions.Is(target.alpha, 0.25f);
 
             TimeNode.Root.RemoveNode(nameof(CanvasGroupExtensionsCoroutineTest));
@@ -477,15 +477,15 @@ namespace Gemini
             var time = 0.05f;
             var node = TimeNode.Root.MakeNode(nameof(ImageExtensionsCoroutineTest));
 
-            yield return target.Tint((float s) => new Color(s * 0.2f, s * 0.3f, s * 0.4f, s * 0.5f), time: time, node: node);
+            yield return target.Tint((float s) => new Color(s * 0.2f, s * 0.3f, s * 0.4f, s * 0.5f), time: time, timeNode: node);
             AssertExtensions.Is(target.color, new Color(0.2f, 0.3f, 0.4f, 0.5f));
-            yield return target.TintTo(new Color(0.9f, 0.8f, 0.7f, 0.6f), time: time, node: node);
+            yield return target.TintTo(new Color(0.9f, 0.8f, 0.7f, 0.6f), time: time, timeNode: node);
             AssertExtensions.Is(target.color, new Color(0.9f, 0.8f, 0.7f, 0.6f));
 
-            yield return target.Fade((float s) => s * 0.75f, time: time, node: node);
+            yield return target.Fade((float s) => s * 0.75f, time: time, timeNode: node);
             // Fade changes only alpha; the tinted RGB is left as it was.
             AssertExtensions.Is(target.color.a, 0.75f);
-            yield return target.FadeTo(0.35f, time: time, node: node);
+            yield return target.FadeTo(0.35f, time: time, timeNode: node);
             AssertExtensions.Is(target.color.a, 0.35f);
 
             TimeNode.Root.RemoveNode(nameof(ImageExtensionsCoroutineTest));
@@ -608,34 +608,34 @@ namespace Gemini
             var time = 0.1f;
             var node = TimeNode.Root.MakeNode(nameof(RectTransformExtensionsCoroutineTest));
 
-            yield return target.Move((float x) => new Vector2(1f + x, 2f + x), time: time, node: node);
+            yield return target.Move((float x) => new Vector2(1f + x, 2f + x), time: time, timeNode: node);
             // Move evaluates the curve at s=1 at the end: (1+1, 2+1).
             AssertExtensions.Is(target.anchoredPosition, new Vector2(2f, 3f));
-            yield return target.Move((float x) => new Vector2(2f + x, 3f + x), (float s) => CurveUtil.CubicEaseIn(s), time: time, node: node);
+            yield return target.Move((float x) => new Vector2(2f + x, 3f + x), (float s) => CurveUtil.CubicEaseIn(s), time: time, timeNode: node);
             AssertExtensions.Is(target.anchoredPosition, new Vector2(3f, 4f));
-            yield return target.MoveTo(new Vector2(5f, 6f), time: time, node: node);
+            yield return target.MoveTo(new Vector2(5f, 6f), time: time, timeNode: node);
             AssertExtensions.Is(target.anchoredPosition, new Vector2(5f, 6f));
-            yield return target.MoveTo(new Vector2(7f, 8f), (float s) => CurveUtil.CubicEaseIn(s), time: time, node: node);
+            yield return target.MoveTo(new Vector2(7f, 8f), (float s) => CurveUtil.CubicEaseIn(s), time: time, timeNode: node);
             AssertExtensions.Is(target.anchoredPosition, new Vector2(7f, 8f));
 
-            yield return target.MoveScale((float x) => new Vector2(0.5f * x, 0.3f * x), time: time, node: node);
+            yield return target.MoveScale((float x) => new Vector2(0.5f * x, 0.3f * x), time: time, timeNode: node);
             // The Vector2 scale animations leave z at its initial 1.
             AssertExtensions.Is(target.localScale, new Vector3(0.5f, 0.3f, 1f));
-            yield return target.MoveScale((float x) => new Vector2(0.2f * x, 0.8f * x), (float s) => CurveUtil.CubicEaseIn(s), time: time, node: node);
+            yield return target.MoveScale((float x) => new Vector2(0.2f * x, 0.8f * x), (float s) => CurveUtil.CubicEaseIn(s), time: time, timeNode: node);
             AssertExtensions.Is(target.localScale, new Vector3(0.2f, 0.8f, 1f));
-            yield return target.MoveScaleTo(new Vector2(1.2f, 1.5f), time: time, node: node);
+            yield return target.MoveScaleTo(new Vector2(1.2f, 1.5f), time: time, timeNode: node);
             AssertExtensions.Is(target.localScale, new Vector3(1.2f, 1.5f, 1f));
-            yield return target.MoveScaleTo(new Vector2(1.2f, 1.5f), (float s) => CurveUtil.CubicEaseIn(s), time: time, node: node);
+            yield return target.MoveScaleTo(new Vector2(1.2f, 1.5f), (float s) => CurveUtil.CubicEaseIn(s), time: time, timeNode: node);
             AssertExtensions.Is(target.localScale, new Vector3(1.2f, 1.5f, 1f));
 
             // MoveAngle takes radians: π/2 ends at 90° about z.
-            yield return target.MoveAngle((float x) => x * Mathf.PI * 0.5f, time: time, node: node);
+            yield return target.MoveAngle((float x) => x * Mathf.PI * 0.5f, time: time, timeNode: node);
             AssertExtensions.IsApproximately(target.localRotation.eulerAngles.z, 90f, 0.00001f);
-            yield return target.MoveAngle((float x) => x * Mathf.PI / 3f, (float s) => CurveUtil.CubicEaseIn(s), time: time, node: node);
+            yield return target.MoveAngle((float x) => x * Mathf.PI / 3f, (float s) => CurveUtil.CubicEaseIn(s), time: time, timeNode: node);
             AssertExtensions.IsApproximately(target.localRotation.eulerAngles.z, 60f, 0.00001f);
-            yield return target.MoveAngleTo(Mathf.PI * 0.25f, time: time, node: node);
+            yield return target.MoveAngleTo(Mathf.PI * 0.25f, time: time, timeNode: node);
             AssertExtensions.IsApproximately(target.localRotation.eulerAngles.z, 45f, 0.00001f);
-            yield return target.MoveAngleTo(Mathf.PI / 6f, (float s) => CurveUtil.CubicEaseIn(s), time: time, node: node);
+            yield return target.MoveAngleTo(Mathf.PI / 6f, (float s) => CurveUtil.CubicEaseIn(s), time: time, timeNode: node);
             AssertExtensions.IsApproximately(target.localRotation.eulerAngles.z, 30f, 0.00001f);
 
             TimeNode.Root.RemoveNode(nameof(RectTransformExtensionsCoroutineTest));
@@ -654,14 +654,14 @@ namespace Gemini
             var time = 0.1f;
             var node = TimeNode.Root.MakeNode(nameof(SpriteRendererExtensionsCoroutineTest));
 
-            yield return target.Tint((float s) => s * new Color(0.2f, 0.3f, 0.4f, 0.5f), time: time, node: node);
+            yield return target.Tint((float s) => s * new Color(0.2f, 0.3f, 0.4f, 0.5f), time: time, timeNode: node);
             AssertExtensions.Is(target.color, new Color(0.2f, 0.3f, 0.4f, 0.5f));
-            yield return target.TintTo(new Color(0.5f, 0.4f, 0.3f, 0.2f), time: time, node: node);
+            yield return target.TintTo(new Color(0.5f, 0.4f, 0.3f, 0.2f), time: time, timeNode: node);
             AssertExtensions.Is(target.color, new Color(0.5f, 0.4f, 0.3f, 0.2f));
 
-            yield return target.Fade((float s) => s * 0.876f, time: time, node: node);
+            yield return target.Fade((float s) => s * 0.876f, time: time, timeNode: node);
             AssertExtensions.Is(target.color.a, 0.876f);
-            yield return target.FadeTo(0.123f, time: time, node: node);
+            yield return target.FadeTo(0.123f, time: time, timeNode: node);
             AssertExtensions.Is(target.color.a, 0.123f);
 
             TimeNode.Root.RemoveNode(nameof(SpriteRendererExtensionsCoroutineTest));
@@ -705,15 +705,15 @@ namespace Gemini
             var time = 0.05f;
             var node = TimeNode.Root.MakeNode(nameof(TransformExtensionsCoroutineTest));
 
-            yield return tr.Move((float s) => new Vector3(s + 1f, s + 2f, s + 3f), time: time, node: node);
+            yield return tr.Move((float s) => new Vector3(s + 1f, s + 2f, s + 3f), time: time, timeNode: node);
             AssertExtensions.Is(tr.position, new Vector3(2f, 3f, 4f));
-            yield return tr.Move((float s) => new Vector3(s + 4f, s + 5f, s + 6f), (float s) => CurveUtil.CubicEaseInOut(s), time: time, node: node);
+            yield return tr.Move((float s) => new Vector3(s + 4f, s + 5f, s + 6f), (float s) => CurveUtil.CubicEaseInOut(s), time: time, timeNode: node);
             AssertExtensions.Is(tr.position, new Vector3(5f, 6f, 7f));
 
             // Positional form: the third argument is the duration, 0.2 here.
             yield return tr.MoveTo(new Vector3(6f, 5f, 4f), 0.2f, node);
             AssertExtensions.Is(tr.position, new Vector3(6f, 5f, 4f));
-            yield return tr.MoveTo(new Vector3(8f, 7f, 6f), (float s) => CurveUtil.CubicEaseInOut(s), time: time, node: node);
+            yield return tr.MoveTo(new Vector3(8f, 7f, 6f), (float s) => CurveUtil.CubicEaseInOut(s), time: time, timeNode: node);
             AssertExtensions.Is(tr.position, new Vector3(8f, 7f, 6f));
 
             // JumpTo must end exactly on the target, whatever arc the 5f parameter gives it in
