@@ -99,6 +99,7 @@ namespace GeServerAgent
             public static CommonQuestService CommonQuest => CommonQuestService.Instance;
             public static DungeonService Dungeon => DungeonService.Instance;
             public static EnhanceUnitService EnhanceUnit => EnhanceUnitService.Instance;
+            public static EventService Event => EventService.Instance;
             public static FriendService Friend => FriendService.Instance;
             public static GachaService Gacha => GachaService.Instance;
             public static GuardianService Guardian => GuardianService.Instance;
@@ -112,6 +113,7 @@ namespace GeServerAgent
             public static PlayerService Player => PlayerService.Instance;
             public static QuestService Quest => QuestService.Instance;
             public static RaidService Raid => RaidService.Instance;
+            public static RaidEventService RaidEvent => RaidEventService.Instance;
             public static RecipeService Recipe => RecipeService.Instance;
             public static ResourceService Resource => ResourceService.Instance;
             public static SerialCodeService SerialCode => SerialCodeService.Instance;
@@ -119,6 +121,7 @@ namespace GeServerAgent
             public static StatusRaisingService StatusRaising => StatusRaisingService.Instance;
             public static TutorialUiSceneService TutorialUiScene => TutorialUiSceneService.Instance;
             public static UnitService Unit => UnitService.Instance;
+            public static VoteEventService VoteEvent => VoteEventService.Instance;
 
             /// <summary>The server's clock (a type, so that the game can name it in a using alias).</summary>
             public static class Time

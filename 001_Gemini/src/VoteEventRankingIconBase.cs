@@ -44,6 +44,7 @@ namespace Gemini
         {
             Left,
             Middle,
+            Center = Middle,
             Right,
         }
 

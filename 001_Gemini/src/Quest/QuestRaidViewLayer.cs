@@ -2,7 +2,6 @@ using GeServerAgent;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Model.Service.ServerAgent.Api;
 using GeServerAgent.Security;
 using Gemini.Resource.Cache;
 using static Gemini.Util;

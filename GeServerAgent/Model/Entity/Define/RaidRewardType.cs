@@ -11,10 +11,12 @@ namespace GeServerAgent.Model.Entity.Define
         PrivateAreaReward = 6,
         PublicBossReward = 7,
         PublicAreaReward = 8,
-        BATTLE_PERSONAL_REWARD = 9,
-        BOSS_PERSONAL_REWARD = 10,
-        BATTLE_PUBLIC_REWARD = 11,
-        BOSS_STAGE_REWARD = 12,
+        // A raid event's rewards, as the event's reward list names them: a battle event's
+        // rewards are those of its areas, a boss event's those of its boss.
+        BATTLE_PERSONAL_REWARD = PrivateAreaReward,
+        BOSS_PERSONAL_REWARD = PrivateBossReward,
+        BATTLE_PUBLIC_REWARD = PublicAreaReward,
+        BOSS_STAGE_REWARD = PublicBossReward,
         Last = 13,
         Discover = 14,
     }

@@ -8,5 +8,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Event
         public string BannerResourceId { get; set; }
         public DestinationPageType? DestinationPageType { get; set; }
         public long DestinationId { get; set; }
+        /// <summary>The exchange an ended event's banner leads to.</summary>
+        public long? ExchangeId { get; set; }
     }
 }

@@ -10,6 +10,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Event
         public string Name { get; set; }
         public DateTime StartAt { get; set; }
         public DateTime EndAt { get; set; }
+        public string BannerResourcePath { get; set; }
         public ReprintRegularYearType? ReprintRegularYearType { get; set; }
     }
 }

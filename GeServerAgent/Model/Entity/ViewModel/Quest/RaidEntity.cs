@@ -4,7 +4,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest
     public class RaidEntity
     {
         public long Id { get; set; }
-        public string Name { get; set; }
+        public string RaidName { get; set; }
         public string BannerResourceId { get; set; }
         public int Priority { get; set; }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.Define;
+using GeServerAgent.Security;
 
 namespace GeServerAgent.Model.Entity.ViewModel.Quest
 {
@@ -10,7 +11,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest
         /// <summary>Sends a request for help with a raid boss to the server; set by the service that owns raids.</summary>
         public static Func<RaidQuestEntity, RaidReliefType, Task> ReliefRequester { get; set; }
 
-        public long PlayerRaidId { get; set; }
+        public SecretLong PlayerRaidId { get; set; }
         public long RaidQuestId { get; set; }
         public long RaidId { get; set; }
         public RaidEntity Raid { get; set; }
@@ -23,12 +24,12 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest
         public Rarity Rarity { get; set; }
         public long Level { get; set; }
         public BattleAttribute WeakAttribute { get; set; }
-        public long EnemyMaxHp { get; set; }
+        public SecretLong EnemyMaxHp { get; set; }
         public long DealtDamage { get; set; }
-        /// <summary>Minutes left to fight the boss.</summary>
+        /// <summary>Seconds left to fight the boss.</summary>
         public int TimeLimit { get; set; }
         /// <summary>Minutes a summoned boss stays; set for a boss not summoned yet.</summary>
-        public int? ExpireMinutes { get; set; }
+        public SecretInt ExpireMinutes { get; set; }
         public DateTime FinishedAt { get; set; }
         public bool IsChallengingQuest { get; set; }
         public bool IsFriendRescue { get; set; }
@@ -37,6 +38,8 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest
         /// <summary>Whether the player may ask for help with the boss.</summary>
         public RaidReliefPermitType ReliefPermitType { get; set; }
         public bool IsUnSummonQuest { get; set; }
+        /// <summary>The turns a squad may fight the boss for; null when the raid is not limited by turns.</summary>
+        public int? LimitationTurn { get; set; }
         /// <summary>The boss costs one raid point less to fight.</summary>
         public bool LessUsePoint { get; set; }
 

@@ -11,5 +11,6 @@ namespace GeServerAgent.Model.Entity.ViewModel.Vote
         public string SectionName { get; set; }
         public VoteSectionType SectionType { get; set; }
         public DateTime EndAt { get; set; }
+        public string BackgroundResouceId { get; set; }
     }
 }

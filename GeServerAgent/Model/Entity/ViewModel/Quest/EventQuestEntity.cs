@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 
-namespace GeServerAgent.Model.Entity.ViewModel.Event
+namespace GeServerAgent.Model.Entity.ViewModel.Quest
 {
     /// <summary>The quest of an event, listed by priority with its banner.</summary>
     public class EventQuestEntity

@@ -1,0 +1,100 @@
+using System.Linq;
+using GeServerAgent.Core.ApiTask;
+using GeServerAgent.Model.Entity.Define;
+using GeServerAgent.Model.Service;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Gemini.Tests
+{
+    /// <summary>Raid events, raids, votes and the event list against the game server stand-in.</summary>
+    [Collection("EngineLoop")]
+    public class EventServiceTests
+    {
+        [Fact]
+        public void RaidEventPanelOpensABossForTheEventsItems()
+        {
+            using var session = new ServerSession().Initialize();
+            var service = RaidEventService.Instance;
+            var raidEvent = service.GetRaidEventEntity(EventService.Instance.GetEvent(EventType.Raid).Id);
+
+            var info = Run(service.GetCurrentEventQuest(raidEvent.RaidEventId));
+            Assert.Equal(1, info.AcceptableDiscoverDefeatRewardQuantity);
+            Assert.Equal(1, info.AcceptableTotalDamageRewardQuantity);
+            Assert.Equal(RaidQuestStateType.Lose, service.CurrentRaidEventQuest.State);
+
+            ServerSession.RunFrames(service.OpenRaidEventQuest());
+            Assert.Equal(RaidQuestStateType.Call, service.CurrentRaidEventQuest.State);
+            Assert.True(service.CurrentRaidEventQuest.TimeLimit > 0);
+            Assert.Equal(2, raidEvent.QuestOpenItem.Quantity);
+            // Two keys left of the five a boss asks for.
+            Assert.Throws<ApiError>(() => ServerSession.RunFrames(service.OpenRaidEventQuest()));
+        }
+
+        [Fact]
+        public void RaidEventRewardsFollowTheScoresAndTheLeastDamage()
+        {
+            using var session = new ServerSession().Initialize();
+            var service = RaidEventService.Instance;
+            Run(service.GetCurrentEventQuest(1));
+
+            var personal = Run(service.BuldReceiveReward(RaidRewardType.BOSS_PERSONAL_REWARD, 1));
+            Assert.Equal(new long[] { 3 }, personal.RewardItems.Select(i => i.item_id));
+            Assert.Equal(new[] { true, true, false }, personal.RaidEventRewardStateList.Select(s => s.Received));
+            Assert.DoesNotContain(personal.RaidEventRewardStateList, s => s.Receivable);
+
+            var publicTiers = Run(service.GetEventRewardState(RaidRewardType.BOSS_STAGE_REWARD, 1));
+            Assert.Equal(60, publicTiers.PublicScore);
+            Assert.Equal(new[] { true, false }, publicTiers.RaidEventRewardStateList.Select(s => s.receivable));
+
+            session.Server.PlayerData["raid_events"][0]["total_damage"] = "0";
+            publicTiers = Run(service.GetEventRewardState(RaidRewardType.BOSS_STAGE_REWARD, 1));
+            Assert.False(publicTiers.HasDoMinimalDamage);
+            Assert.DoesNotContain(publicTiers.RaidEventRewardStateList, s => s.receivable);
+        }
+
+        [Fact]
+        public void RaidBattleWonHandsOutTheBossRewards()
+        {
+            using var session = new ServerSession().Initialize();
+            var service = RaidService.Instance;
+            Assert.True(Run(service.ExistActiveQuest()));
+            var golem = service.GetRaidQuestAppearingListByRaidId(1).Single();
+
+            var start = Run(service.StartRaidBattle(golem, 2, 1, null, null));
+            Assert.Equal(RaidBattleStartState.Started, start.State);
+            Assert.Same(golem, service.Raid.RaidQuest);
+            Assert.Equal(3, session.Server.Player.Value<int>("raid_point"));
+
+            // The battle brings the boss down.
+            session.Server.PlayerData["raid_quests"][0]["dealt_damage"] = "50000";
+            var result = Run(service.EndRaidBattle());
+            Assert.Equal(new[] { RaidRewardType.Defeat, RaidRewardType.Find, RaidRewardType.Damage, RaidRewardType.LastAttack }, result.GetRewards().Keys);
+            Assert.Null(service.Raid.RaidQuest);
+            Assert.DoesNotContain(service.GetRaidQuestAppearingList(), q => q.PlayerRaidId == golem.PlayerRaidId);
+        }
+
+        [Fact]
+        public void VoteSpendsTicketsOnlyWhileTheSectionIsOpen()
+        {
+            using var session = new ServerSession().Initialize();
+            var service = VoteEventService.Instance;
+            var ticketId = service.GetTicketId(11).Value;
+
+            var voted = Run(service.Vote(11, 1102, ticketId, 3));
+            Assert.Equal(7, voted.PlayerTotalVoteValue);
+            Assert.Equal(7, voted.ItemEntity.Quantity);
+            var ranking = Run(service.GetVoteData()).VoteRankingList.Single(r => r.ContentId == 1102);
+            Assert.Equal(987, ranking.Quantity);
+
+            Assert.Throws<ApiError>(() => ServerSession.RunFrames(service.Vote(11, 1102, ticketId, 8)));
+            Assert.Throws<ApiError>(() => ServerSession.RunFrames(service.Vote(14, 1401, service.GetTicketId(14).Value, 1)));
+        }
+
+        static T Run<T>(System.Threading.Tasks.Task<T> task)
+        {
+            ServerSession.RunFrames(task);
+            return task.Result;
+        }
+    }
+}
