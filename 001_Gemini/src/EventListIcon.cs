@@ -20,9 +20,9 @@ namespace Gemini
                 BannerImageConfig.BannerType.Home,
                 EventDestination.BannerResourceId);
 
-            // reLoad forces a fresh load rather than a cached sprite; the object is activated only
+            // Caching is off, forcing a fresh load rather than a cached sprite; the object is activated only
             // after the await, so no empty banner is shown.
-            bunnerImage.sprite = await eventBanner.Load(reLoad: true);
+            bunnerImage.sprite = await eventBanner.Load(enableCache: false);
             gameObject.SetActive(true);
         }
 

@@ -7,7 +7,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using GeServerAgent.Utility;
 using static UnityEngine.Mathf;
-using static GeServerAgent.Model.Service.AssetsService;
 using GeServerAgent.Model.Entity.ViewModel.Profile;
 
 namespace Gemini

@@ -121,7 +121,7 @@ namespace Gemini
     protected void ApplySort(PlayerDataSortType sortType)
     {
       // Name ascending is passed along with the chosen sort type.
-      _guardianList.ApplyMutipleSort(PlayerDataSortType.NameAsc, sortType);
+      _guardianList.ApplyMutipleSort(new[] { PlayerDataSortType.NameAsc, sortType });
       foreach (var data in _guardianList.GetAllData())
       {
         data.SortType = sortType;

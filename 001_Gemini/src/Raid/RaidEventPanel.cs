@@ -433,10 +433,10 @@ namespace Gemini.Raid
             FlowTextPanel.OutLineData outLineData2 = new FlowTextPanel.OutLineData(new Color32(13, 26, 110, 184), new Vector2(0.8f, 0.8f));
             var outLineDatas = new FlowTextPanel.OutLineData[] { outLineData1, outLineData2 };
 
-            text.AddTextLine($"所持数 {Param.RaidEvent.QuestOpenItem.Quantity}個 → ", 22, outLine: outLineDatas, color: Color.white);
+            text.AddTextLine($"所持数 {Param.RaidEvent.QuestOpenItem.Quantity}個 → ", 22, outlines: outLineDatas, color: Color.white);
             // Shows the count left after spending, e.g. 7 held and 5 required shows 2.
-            text.AddTextLine((Param.RaidEvent.QuestOpenItem.Quantity - item1quantity).ToString() + "", 22, outLine: outLineDatas, color: Color.yellow);
-            text.AddTextLine($"個", 22, outLine: outLineDatas, color: Color.white);
+            text.AddTextLine((Param.RaidEvent.QuestOpenItem.Quantity - item1quantity).ToString() + "", 22, outlines: outLineDatas, color: Color.yellow);
+            text.AddTextLine($"個", 22, outlines: outLineDatas, color: Color.white);
 
             SceneModel.View.ShowConfirmDialog(continueLabel, text, async () =>
             {
@@ -466,7 +466,7 @@ namespace Gemini.Raid
             var page = SceneModel.FindModel<ShopPageModel>();
             // Repeat events go to the training ticket exchange, others to the raid ticket
             // exchange.
-            await SceneModel.Loader.LoadShopAsync(SceneModel, tabType: ShopTabType.Exchange, exchangeType: Param.RaidEvent.IsAgain ? ExchangeType.EventTicketTraining : ExchangeType.EventTicketRaid);
+            await SceneModel.Loader.LoadShopAsync(SceneModel, shopType: ShopTabType.Exchange, exchangeType: Param.RaidEvent.IsAgain ? ExchangeType.EventTicketTraining : ExchangeType.EventTicketRaid);
 
             _parentDialog.Hide();
         }
