@@ -60,6 +60,8 @@ namespace Gemini.Tests
             var service = RaidService.Instance;
             Assert.True(Run(service.ExistActiveQuest()));
             var golem = service.GetRaidQuestAppearingListByRaidId(1).Single();
+            ServerSession.RunFrames(golem.RequestRelief(RaidReliefType.Take));
+            Assert.Equal("1", session.Server.PlayerData["raid_quests"][0].Value<string>("is_relief_requested"));
 
             var start = Run(service.StartRaidBattle(golem, 2, 1, null, null));
             Assert.Equal(RaidBattleStartState.Started, start.State);
