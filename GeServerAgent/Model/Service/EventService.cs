@@ -36,10 +36,10 @@ namespace GeServerAgent.Model.Service
             return MasterData.GetRows("event").Where(r => r.GetLong("event_id") == eventId).Select(MakeEvent).FirstOrDefault();
         }
 
-        /// <summary>The event that an event quest (master "event_quest": event_quest_id, event_id) belongs to.</summary>
+        /// <summary>The event that a quest (master "quest": quest_id, event_id) belongs to.</summary>
         public EventEntity GetEventByQuestId(long questId)
         {
-            var quest = MasterData.GetRows("event_quest").FirstOrDefault(r => r.GetLong("event_quest_id") == questId);
+            var quest = MasterData.GetRows("quest").FirstOrDefault(r => r.GetLong("quest_id") == questId && r.Has("event_id"));
             return quest == null ? null : GetEventById(quest.GetLong("event_id"));
         }
 

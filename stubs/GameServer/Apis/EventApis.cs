@@ -1,7 +1,7 @@
 // Stand-in for the game server's handling of events, raids, raid events and votes (see GameServer.cs
-// for the protocol). Masters: event, event_quest, raid, raid_quest, raid_reward, raid_event,
+// for the protocol). Masters: event, raid, raid_quest, raid_reward, raid_event,
 // raid_event_reward, vote_event, vote_event_section, vote_event_content. The player's sections:
-// raid_quests, raid_joins, raid_events, raid_event_rewards, vote_tickets, votes, and items for
+// raid_quests, raid_joins, raid_events, raid_event_rewards, votes, and items for
 // what is spent and handed out.
 using System;
 using System.Collections.Generic;
