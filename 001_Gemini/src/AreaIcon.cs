@@ -6,7 +6,6 @@ using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using GeServerAgent.Model.Entity.ViewModel.Party;
-using GeServerAgent.Model.Entity.ViewModel.Party.PartySlot;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;

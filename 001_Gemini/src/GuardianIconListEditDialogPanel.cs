@@ -80,7 +80,7 @@ namespace Gemini
       // deploy as well as on paging.
       CurrentSquadNumber.Subscribe(number =>
       {
-        squadNumber.text = Party.GetSquadName(number, isGuest);
+        squadNumber.text = PartyService.Instance.GetSquadName(number, isGuest);
         RefreshList();
       });
       guardianIconListEditDetailPanel.DetailButtonOnClick = guardian =>
@@ -168,8 +168,8 @@ namespace Gemini
       }
       else
       {
-        int activePartyNumber = Party.ActivePartyNumber;
-        squadEntityList = Party.GetSquads(activePartyNumber);
+        int activePartyNumber = PartyService.Instance.ActivePartyNumber;
+        squadEntityList = PartyService.Instance.GetSquads(activePartyNumber);
       }
       foreach (GeServerAgent.Model.Entity.ViewModel.Squad.SquadEntity squadEntity in squadEntityList)
       {
@@ -242,8 +242,8 @@ namespace Gemini
         squads = GuestSquad.GetGuestSquads();
       else
       {
-        int activePartyNumber = Party.ActivePartyNumber;
-        squads = Party.GetSquads(activePartyNumber);
+        int activePartyNumber = PartyService.Instance.ActivePartyNumber;
+        squads = PartyService.Instance.GetSquads(activePartyNumber);
         // Guardian kinds already placed in this party's squads, excluding the kind being replaced,
         // so that kind can still be picked.
         guardianIds = squads.Where<SquadEntity>((Func<SquadEntity, bool>) (s => s.PlayerGuardianId.HasValue)).Select<SquadEntity, long>((Func<SquadEntity, long>) (s =>  GuardianService.Instance.GetGuarianId(s.PlayerGuardianId.Value))).Distinct<long>().ToList<long>();

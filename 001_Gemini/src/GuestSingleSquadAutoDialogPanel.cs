@@ -54,6 +54,6 @@ public class GuestSingleSquadAutoDialogPanel : DialogPanelBase<GuestSingleSquadA
     public void Initialize(GuestSingleSquadAutoDialog.DialogArgs param)
     {
         Param = param;
-        HeadingText.text = Party.GetSquadName(Param.SquadNumber, true);
+        HeadingText.text = Model.Party.GetSquadName(Param.SquadNumber, true);
     }
 }

@@ -16,7 +16,7 @@ using GeServerAgent.Model.Entity.ViewModel.Quest.Battle;
 using Newtonsoft.Json;
 using static Gemini.BadgeOpenGuide;
 using GeServerAgent.Model.Entity.ViewModel.Profile;
-using static GeServerAgent.ServerProvider.Model;
+using static GeServerAgent.ServerProvider;
 using GeServerAgent.Model.Entity.ViewModel.Resource;
 
 

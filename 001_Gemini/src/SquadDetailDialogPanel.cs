@@ -125,7 +125,7 @@ namespace Gemini {
 					}
 					else
 					{
-						_squads = Party.GetSquads(dialogArgs.partyNumber).ToArray();
+						_squads = PartyService.Instance.GetSquads(dialogArgs.partyNumber).ToArray();
 					}
 				    // The formation callback is only replaced for party loads; stage loads leave
 				    // the previous one as it was.

@@ -97,7 +97,7 @@ namespace Gemini
         /// number. A null unit hides the icon area and returns early, so the crown and click
         /// handler are only set when a unit is present.
         /// </summary>
-        public void Refresh(int slotNumber, UnitEntity unit, bool isSelected, bool isLeader)
+        public void Refresh(int slotNumber, UnitEntity unit, bool isSelected = false, bool isLeader = false)
         {
             if (0 < slotNumber)
             {

@@ -311,7 +311,7 @@ namespace Gemini
                     _unitInfoText.fontSize = 67;
                     UnitInfoText = Data.SquadSlotNumber.ToString();
                 }
-                else if (IsSupportUnit(this.Unit, Party.ActivePartyNumber))
+                else if (IsSupportUnit(this.Unit, PartyService.Instance.ActivePartyNumber))
                 {
                     _leaderIcon.SetActive(false);
                     _squadInfo.SetActive(false);
@@ -645,7 +645,7 @@ namespace Gemini
             // A result of -1 means the unit is in no squad.
             int squadNumber = -1;
 
-            foreach (var squad in Party.GetAllSquads())
+            foreach (var squad in PartyService.Instance.GetAllSquads())
             {
                 foreach (var u in squad.GetAllUnits())
                 {
@@ -668,7 +668,7 @@ namespace Gemini
         private bool IsSupportUnit(UnitEntity unit)
         {
             bool isSupportUnit = false;
-            var maxPartyCount = Party.GetMaxPartyNumber();
+            var maxPartyCount = PartyService.Instance.GetMaxPartyNumber();
             // Party numbers start at 1 and include GetMaxPartyNumber.
             for (int i = 1; i <= maxPartyCount; i++)
             {
@@ -688,7 +688,7 @@ namespace Gemini
             bool isSupportUnit = false;
 
             // サポートユニットかどうかをチェック
-            var supportUnits = Party.GetSupportUnits(partyNo);
+            var supportUnits = PartyService.Instance.GetSupportUnits(partyNo);
             foreach (var u in supportUnits)
             {
                 if (u.PlayerUnitId == unit.PlayerUnitId)

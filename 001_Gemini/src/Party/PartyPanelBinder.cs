@@ -7,8 +7,6 @@ using UniRx;
 using GeServerAgent.Model.Service;
 
 using static System.String;
-using static SquadPanelModel;
-using Mode = Gemini.Party.PartyEditModel.Mode;
 
 using GeServerAgent.Model.Entity;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
@@ -57,7 +55,7 @@ namespace Gemini.Party
                     case ListHeader.ButtonType.Unit:
                         // The unit tab maps to GuestEdit only while the guest edit tab is current,
                         // so the same button serves both normal and guest squads.
-                        var mode = PartyPageModel.TabMenu.CurrentTab == PartyTabType.GuestEdit ? Mode.GuestEdit : Mode.Normal;
+                        var mode = PartyPageModel.TabMenu.CurrentTab == PartyTabType.GuestEdit ? Mode.GuestUnits : Mode.MemberUnits;
                         PartyEditModel.PanelTabMode.Value = mode;
                         break;
                     case ListHeader.ButtonType.Support:

@@ -19,7 +19,6 @@ using ServerProvider = GeServerAgent.ServerProvider;
 namespace Gemini.Party
 {
     using static SquadPanelModel;
-    using Mode = Gemini.Party.PartyEditModel.Mode;
 
     public class SquadPanel : DeployableComponentBase
     {
@@ -154,11 +153,11 @@ namespace Gemini.Party
             }
             else
             {
-                // Members and formation show in Normal and GuestUnits modes; the guardian panel
+                // Members and formation show in MemberUnits and GuestUnits modes; the guardian panel
                 // only in Guardian mode.
-                memberUnitsPanel?.gameObject.SetActive( mode == SquadPanelMode.Normal || mode == SquadPanelMode.GuestUnits );
+                memberUnitsPanel?.gameObject.SetActive( mode == SquadPanelMode.MemberUnits || mode == SquadPanelMode.GuestUnits );
                 _guardianPanel?.gameObject.SetActive( mode == SquadPanelMode.Guardian );
-                battleFormationIconArea.gameObject.SetActive( mode == SquadPanelMode.Normal || mode == SquadPanelMode.GuestUnits );
+                battleFormationIconArea.gameObject.SetActive( mode == SquadPanelMode.MemberUnits || mode == SquadPanelMode.GuestUnits );
             }
         }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using GeServerAgent.Model.Entity.Define;
 
 namespace GeServerAgent.Model.Entity.ViewModel.BattleFormation
 {
@@ -12,7 +13,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.BattleFormation
         public long Price { get; set; }
         public bool IsHaving { get; set; }
         /// <summary>Index is the slot number less one; the value is the place on the 3x3 panel.</summary>
-        public List<int> Positions { get; set; } = new List<int>();
+        public List<BattleFormationPosition> Positions { get; set; } = new List<BattleFormationPosition>();
         public List<BattleFormationAbilityEntity> Abilities { get; set; } = new List<BattleFormationAbilityEntity>();
     }
 }

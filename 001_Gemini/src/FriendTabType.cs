@@ -1,4 +1,4 @@
-namespace GeServerAgent.Model.Entity.ViewModel.Friend
+namespace Gemini
 {
     /// <summary>The tabs of the friend screen.</summary>
     public enum FriendTabType
