@@ -21,7 +21,7 @@ namespace Gemini
 			public System.Action OnConfirm { get; set; }
 			public bool IsGuestSquad { get; set; }
 
-			public ShowParameter(Action onConfirm, bool isGuestSquad)
+			public ShowParameter(Action onConfirm, bool isGuestSquad = false)
 			{
 				this.OnConfirm = onConfirm;
 				this.IsGuestSquad = isGuestSquad;

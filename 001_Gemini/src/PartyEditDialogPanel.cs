@@ -167,7 +167,7 @@ namespace Gemini
                     if (_currentSquad.Value.LeaderPlayerUnitId.HasValue)
                     {
                         VoiceManager.Instance.StopVoice();
-                        VoiceSetting.CreateInstance(Unit.GetUnit(_currentSquad.Value.LeaderPlayerUnitId.Value).UnitId.ToString(), GeServerAgent.Model.Entity.Define.VoiceType.StampUnitIntimacy5).PlayVoice();
+                        VoiceSetting.CreateInstance(UnitService.Instance.GetUnit(_currentSquad.Value.LeaderPlayerUnitId.Value).UnitId.ToString(), GeServerAgent.Model.Entity.Define.VoiceType.StampUnitIntimacy5).PlayVoice();
                     }
 
                     EditFix?.Invoke();
@@ -236,7 +236,7 @@ namespace Gemini
                 var dialog = await PartyPagePrefabCache.Instance.DeployLeaderSelectDialog(this);
                 dialog.Show(new LeaderSelectDialog.ShowParameter(_currentSquad.Value, playerUnitId =>
                 {
-                    VoiceSetting.CreateInstance(Unit.GetUnit(playerUnitId).UnitId.ToString(), GeServerAgent.Model.Entity.Define.VoiceType.StampUnitIntimacy5).PlayVoice();
+                    VoiceSetting.CreateInstance(UnitService.Instance.GetUnit(playerUnitId).UnitId.ToString(), GeServerAgent.Model.Entity.Define.VoiceType.StampUnitIntimacy5).PlayVoice();
 
                     var squad = _currentSquad.Value;
                     squad.LeaderPlayerUnitId = playerUnitId;
@@ -503,7 +503,7 @@ namespace Gemini
             }
             ApplyUnitSort(sortType);
 
-            var allUnits = Unit.GetAllUnits();
+            var allUnits = UnitService.Instance.GetAllUnits();
             _unitList.SetExpeditionInfoAnimation(true);
             var data = _unitList.InitializeUnits(allUnits, isGuest ? Gemini.WrapUnitListViewData.UsingSituationEnum.PartyEdit_Guest : Gemini.WrapUnitListViewData.UsingSituationEnum.PartyEdit, true);
             foreach (var item in data)
@@ -720,7 +720,7 @@ namespace Gemini
                     {
                         if (null != playerUnitId.Value)
                         {
-                            if (Unit.GetUnit((long)playerUnitId.Value).UnitId == nextUnit.UnitId)
+                            if (UnitService.Instance.GetUnit((long)playerUnitId.Value).UnitId == nextUnit.UnitId)
                             {
                                 _unitList.GetData((long)playerUnitId.Value).RemoveSqaudInfo();
                                 // 分隊編成情報消
@@ -749,7 +749,7 @@ namespace Gemini
                     {
                         if (null != playerUnitId.Value)
                         {
-                            if (Unit.GetUnit((long)playerUnitId.Value).UnitId == nextUnit.UnitId)
+                            if (UnitService.Instance.GetUnit((long)playerUnitId.Value).UnitId == nextUnit.UnitId)
                             {
                                 _unitList.GetData((long)playerUnitId.Value).RemoveSqaudInfo();
                                 // 分隊編成情報消

@@ -134,7 +134,7 @@ namespace Gemini.Party
                 var partyIcon = UnityEngine.Object.Instantiate(partyIconPrefab);
                 partyIcon.Initialize(partyNumber, party.Name);
                 // Each icon is keyed by its party number as a string, e.g. party 3 under "3".
-                list.AddIcon(partyIcon, partyNumber.ToString());
+                list.AddIcon<PartyCopyPartyIcon>(partyIcon, partyNumber.ToString());
             }
         }
 
