@@ -421,7 +421,7 @@ namespace Gemini.Quest
 					|| (QuestService.Instance.IsVsNumbers(PageModel.SelectedQuestType, PageModel.currentStage.Value?.ParentId) && PageModel.currentStage.Value?.LimitedSquadCount < 5))
 				{
 					SquadMessageIcon squadMessage = Instantiate<SquadMessageIcon>(this.squadMessageIcon);
-					squadMessage.SwitchMessage((PageModel.SelectedQuestType == QuestType.Raid) ? (SquadMessageIcon.MessageType.SummonMessage) : (SquadMessageIcon.MessageType.DefenseMessage));
+					squadMessage.SwitchMessage((PageModel.SelectedQuestType == QuestType.Raid) ? (SquadMessageIcon.MessageType.summonRaid) : (SquadMessageIcon.MessageType.vsNumbers));
 					addIcons.Add(squadMessage);
 				}
 
