@@ -107,5 +107,20 @@ namespace Gemini.Tests
             ServerSession.RunFrames(friends.UpdateFriendCheckedAt(FriendRequestStatusType.Approve));
             Assert.False(friends.IsExistsUncheckedFriend(approved.Result, FriendRequestStatusType.Approve));
         }
+
+        [Fact]
+        public void ProfileSavesOnlyItemsThePlayerHolds()
+        {
+            var profiles = ProfileService.Instance;
+            Assert.Throws<ApiError>(() => ServerSession.RunFrames(profiles.SaveProfile(2, 11, 31, null, 33, ProfileDegreeWordColorType.Red, 21, "Hi", 1, 1002, 0, 1001)));
+
+            ServerSession.RunFrames(profiles.SaveProfile(1, 11, 32, 34, 33, ProfileDegreeWordColorType.Red, 22, "Hi", 2, 1002, 0, 1001));
+            var mine = profiles.GetMyProfileInfo();
+            ServerSession.RunFrames(mine);
+            Assert.Equal("Wanderingof the SeaKnight", mine.Result.FirstDegreeWord.Word + mine.Result.SecondDegreeWord.Word + mine.Result.ThirdDegreeWord.Word);
+            Assert.Equal("Thank You", mine.Result.Stamp.Name);
+            Assert.Equal(902, GuestSquadService.Instance.GetSelectedGuestSquadId());
+            Assert.Equal(1002, PlayerDataService.Instance.Core.GetLong("favorite_unit_id"));
+        }
     }
 }

@@ -17,7 +17,7 @@ namespace GeServerAgent.Model.Service
     /// The player's parties, each of squads numbered from 1, and the support units of each party.
     ///
     /// Player data: "parties" (party_number, name), "squads" (SquadParameter's fields) and
-    /// "support_units" (party_number, slot_number, player_unit_id). Masters: "squad"
+    /// "support_units" (party_number, player_unit_id, in slot order). Masters: "squad"
     /// (squad_number, required_level) and "support_unit_capacity" (capacity,
     /// required_temple_level); the player's temple level is the core field temple_level.
     /// </summary>
@@ -99,7 +99,6 @@ namespace GeServerAgent.Model.Service
         {
             return PlayerDataService.Instance.GetSection("support_units")
                 .Where(r => r.GetInt("party_number") == partyNumber)
-                .OrderBy(r => r.GetInt("slot_number"))
                 .Select(r => SquadEntity.UnitLookup?.Invoke(r.GetLong("player_unit_id")))
                 .Where(unit => unit != null)
                 .ToList();

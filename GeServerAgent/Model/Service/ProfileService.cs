@@ -90,8 +90,9 @@ namespace GeServerAgent.Model.Service
         }
 
         /// <summary>
-        /// Saves the player's profile, the guest squad it shows and the favorite unit that takes
-        /// the place of the current one ("profile/save"). A title without a second word sends none.
+        /// Saves the player's profile, the guest squad it shows and the favorite unit (the player's
+        /// favorite_unit_id and favorite_variation_number) that takes the place of the current one
+        /// ("profile/save"). A title without a second word sends none.
         /// </summary>
         public async Task SaveProfile(long themeId, long degreePlateId, long degreeFirstWordId, long? degreeSecondWordId, long degreeThirdWordId,
             ProfileDegreeWordColorType degreeWordColorType, long stampId, string selfIntroduction, int guestSquadNumber,

@@ -234,9 +234,9 @@ namespace GameServer
             {
                 old.Remove();
             }
-            for (var i = 0; i < chosen.Count; i++)
+            foreach (var unit in chosen)
             {
-                supports.Add(new JObject { ["party_number"] = party, ["slot_number"] = (i + 1).ToString(CultureInfo.InvariantCulture), ["player_unit_id"] = Text(chosen[i], "player_unit_id") });
+                supports.Add(new JObject { ["party_number"] = party, ["player_unit_id"] = Text(unit, "player_unit_id") });
             }
             return WithPlayer(Answer(new JObject()), new[] { "support_units" });
         }
@@ -542,18 +542,9 @@ namespace GameServer
             {
                 profile[field] = Text(request, field);
             }
-            foreach (JObject unit in Section("units"))
-            {
-                if (Text(unit, "unit_id") == Text(request, "current_favorite_unit_id"))
-                {
-                    unit["is_favorite"] = "0";
-                }
-                if (Text(unit, "unit_id") == Text(request, "favorite_unit_id"))
-                {
-                    unit["is_favorite"] = "1";
-                }
-            }
-            return WithPlayer(Answer(new JObject()), new[] { "profile", "units" });
+            Player["favorite_unit_id"] = Text(request, "favorite_unit_id");
+            Player["favorite_variation_number"] = Text(request, "favorite_variation_no");
+            return WithPlayer(Answer(new JObject()), new[] { "profile" });
         }
     }
 }
