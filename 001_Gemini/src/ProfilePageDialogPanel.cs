@@ -14,7 +14,6 @@ using GeServerAgent.Model.Entity.ViewModel.Squad;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Quest.Battle;
 using Newtonsoft.Json;
-using static Gemini.BadgeOpenGuide;
 using GeServerAgent.Model.Entity.ViewModel.Profile;
 using static GeServerAgent.ServerProvider;
 using GeServerAgent.Model.Entity.ViewModel.Resource;

@@ -589,7 +589,7 @@ namespace Gemini
 			string title,
 			string text,
 			Action ok,
-			Action cancel,
+			Action cancel = null,
 			string okButtonText = null,
 			string cancelButtonText = null,
 			bool isAnim = true,
