@@ -93,6 +93,7 @@ namespace GeServerAgent
         {
             public static AccessoryService Accessory => AccessoryService.Instance;
             public static AreaService Area => AreaService.Instance;
+            public static AuthService Auth => AuthService.Instance;
             public static BattleService Battle => BattleService.Instance;
             public static BattleFormationService BattleFormation => BattleFormationService.Instance;
             public static BattleMapService BattleMap => BattleMapService.Instance;
@@ -107,7 +108,10 @@ namespace GeServerAgent
             public static HomeService Home => HomeService.Instance;
             public static ItemService Item => ItemService.Instance;
             public static LimitInfoService LimitInfo => LimitInfoService.Instance;
+            public static LoadingScreenService LoadingScreen => LoadingScreenService.Instance;
+            public static LoginPopupService LoginPopup => LoginPopupService.Instance;
             public static MoneyService Money => MoneyService.Instance;
+            public static OptionService Option => OptionService.Instance;
             public static PartyService Party => PartyService.Instance;
             public static PlayerService Player => PlayerService.Instance;
             public static QuestService Quest => QuestService.Instance;
@@ -117,6 +121,8 @@ namespace GeServerAgent
             public static SerialCodeService SerialCode => SerialCodeService.Instance;
             public static ShopService Shop => ShopService.Instance;
             public static StatusRaisingService StatusRaising => StatusRaisingService.Instance;
+            public static TitleService Title => TitleService.Instance;
+            public static TutorialService Tutorial => TutorialService.Instance;
             public static TutorialUiSceneService TutorialUiScene => TutorialUiSceneService.Instance;
             public static UnitService Unit => UnitService.Instance;
 

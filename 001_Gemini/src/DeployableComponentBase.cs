@@ -46,9 +46,12 @@ namespace Gemini
 
 		public virtual async Task<PrefabType> Deploy<PrefabType>(PrefabType original
 			, IDeployerComponent deployer
-			, LayoutOption layoutOption
+			, LayoutOption layoutOption = null
 			, Transform parentTransform = null) where PrefabType : Component, IDeployableComponent, IDeployerComponent
 		{
+			// 指定が無ければPrefabの大きさのまま配置する
+			layoutOption = layoutOption ?? new LayoutOption();
+
 			// The deployer's SceneModel is copied onto this component here and later passed to the
 			// clone, so the clone inherits its deployer's scene.
 			this.SceneModel = deployer.SceneModel;

@@ -8,5 +8,7 @@ namespace Gemini
     public interface ISceneAsyncModel
     {
         Task InitializeAsync(SceneModel model);
+
+        Task LoadAsync(SceneModel model);
     }
 }

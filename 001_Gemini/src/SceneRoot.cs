@@ -335,7 +335,7 @@ namespace Gemini
         }
 
         /// <summary>
-        /// Only FullLoad is reloaded. For other types, and on the title screen, this does nothing.
+        /// Only DiffLoad is reloaded. For other types, and on the title screen, this does nothing.
         /// Passing null as one side of each diff removes and then re-adds every layer of the
         /// current scene.
         /// </summary>
@@ -358,7 +358,7 @@ namespace Gemini
 
                 switch (type)
                 {
-                    case LoaderData.TransitionType.FullLoad:
+                    case LoaderData.TransitionType.DiffLoad:
                         // ローディング画面に遷移
                         await MoveToLoadingScene(type, false);
 

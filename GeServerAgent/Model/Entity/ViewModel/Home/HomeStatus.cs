@@ -26,5 +26,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Home
         public bool IsCampaign { get; set; }
         public bool IsUnitEnhanceCampaign { get; set; }
         public bool IsHeldFishingEvent { get; set; }
+        /// <summary>The limited-hour products on sale now.</summary>
+        public List<long> NHPIdsOnSale { get; set; } = new List<long>();
     }
 }

@@ -3,7 +3,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.LoginPopup
     /// <summary>An image shown in a popup when the player logs in.</summary>
     public class PopupImageEntity
     {
-        public long Id { get; set; }
+        public long PopupImageId { get; set; }
         public string ImageResourceId { get; set; }
     }
 }

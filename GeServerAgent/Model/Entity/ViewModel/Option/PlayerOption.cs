@@ -16,6 +16,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Option
         public int MessageWindowOpacity { get; set; }
         public bool IsWaitingVoiceInAutoMode { get; set; }
         public bool IsContinuedAutoModeAfterChoices { get; set; }
+        public bool IsVisibleSummary { get; set; }
 
         public bool IsEnabledLeavingVoice { get; set; }
         public bool IsEnabledRandomCharacter { get; set; }
@@ -25,5 +26,8 @@ namespace GeServerAgent.Model.Entity.ViewModel.Option
         public int QualityLevel { get; set; }
         public int ScreenSizeLevel { get; set; }
         public bool IsFullScreen { get; set; }
+
+        /// <summary>Enhancement's auto-select takes the strongest material first.</summary>
+        public bool EnhanceAutoSelectDesc { get; set; }
     }
 }

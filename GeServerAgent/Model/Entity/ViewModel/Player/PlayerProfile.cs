@@ -3,7 +3,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Player
     /// <summary>The player's profile on the platform the game runs on.</summary>
     public class PlayerProfile
     {
-        public PlayerProfile(string id, string nickname, string aboutMe, string birthday, string address,
+        public PlayerProfile(string id, string nickname, string aboutMe, System.DateTime? birthday, string address,
             string gender, int? age, string bloodType, string userType)
         {
             Id = id;
@@ -20,7 +20,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Player
         public string Id { get; }
         public string Nickname { get; }
         public string AboutMe { get; }
-        public string Birthday { get; }
+        public System.DateTime? Birthday { get; }
         public string Address { get; }
         public string Gender { get; }
         public int? Age { get; }

@@ -1,0 +1,10 @@
+namespace Gemini
+{
+    /// <summary>
+    /// Unity のレイヤ番号
+    /// </summary>
+    public enum Layer
+    {
+        Default = 0,
+    }
+}
