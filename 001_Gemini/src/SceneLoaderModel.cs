@@ -32,7 +32,7 @@ namespace Gemini
 
 		public IObservable<SceneFlag> OnLastScene => _lastScene;
 
-		public async Task Load(SceneFlag flag, bool forHistory = true, ViewLayerFlagName? layer = null, float? cameraSize = null, bool isBgEnable = false)
+		public async Task Load(SceneFlag flag, bool isAddToHistory = true, ViewLayerFlagName? viewLayerFlagName = null, float? cameraSize = null, bool isBgEnable = false)
 		{
 			// Reloading the screen already shown does nothing: no history entry, no voice stop, no
 			// completion event.
@@ -40,15 +40,15 @@ namespace Gemini
 			{
 				return;
 			}
-			if (forHistory)
+			if (isAddToHistory)
 			{
 				if (_sceneHistories.Count > 0)
 				{
 					// If the top entry already names this screen, it is not pushed again, so
 					// repeated loads leave a single entry.
-					forHistory = _sceneHistories.Peek().BackSceneFlag != flag;
+					isAddToHistory = _sceneHistories.Peek().BackSceneFlag != flag;
 				}
-				if (forHistory)
+				if (isAddToHistory)
 				{
 					_sceneHistories.Push(new SceneHistory(flag, null));
 				}
@@ -67,7 +67,7 @@ namespace Gemini
 					SingletonMonoBehaviour<VoiceManager>.Instance.StopVoice();
 					_loadCompleted.OnNext(flag);
 					_lastLoadedTime = Time.realtimeSinceStartup;
-				}, cameraSize, isBgEnable, layer);
+				}, cameraSize, isBgEnable, viewLayerFlagName);
 			}
 			catch (Exception e)
 			{

@@ -786,7 +786,7 @@ namespace Gemini
 			commonDialogHide.OnNext(UniRx.Unit.Default);
 		}
 
-		public void ShowExceptionDialog(string title, string message, Action close, string buttonLabel = null)
+		public void ShowExceptionDialog(string title, string message, Action close = null, string buttonLabel = null)
 		{
 			showExceptionDialog.OnNext(new ExceptionDialogArgs()
 			{

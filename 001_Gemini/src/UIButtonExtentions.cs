@@ -74,6 +74,7 @@ namespace Gemini
 			return btn;
 		}
 
+		[System.Runtime.CompilerServices.OverloadResolutionPriority(1)] // OnClick(action, 0.5f) is this one, not OnClick<float>
 		public static Button OnClick( this Button btn, Action<Button> action, float interval = 0.5f, CompositeDisposable disposables = null )
 		{
 			var onNext = MakeClickEvent( btn, action, btn, true, SystemSE.Button );
@@ -81,6 +82,7 @@ namespace Gemini
 			return BaseOnClick( btn, onNext, interval, disposables );
 		}
 
+		[System.Runtime.CompilerServices.OverloadResolutionPriority(1)] // OnClick(action, 0.5f) is this one, not OnClick<float>
 		public static Button OnClick( this Button btn, Func<Button, Task> asyncAction, float interval = 0.5f, CompositeDisposable disposables = null )
 		{
 			var onNext = MakeClickEvent( btn, asyncAction, btn, true, SystemSE.Button );
