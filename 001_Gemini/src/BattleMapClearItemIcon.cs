@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Threading;
-using TimeNode;
+using static Gemini.TimeNode;
 using UniRx;
 using UnityEngine;
 using Gemini.UI.Anim;

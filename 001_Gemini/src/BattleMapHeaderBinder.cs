@@ -11,7 +11,7 @@ using GeServerAgent.Security;
 using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Utility;
 using Newtonsoft.Json;
-using ParagraphLayout;
+using static Gemini.ParagraphLayout;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -11,7 +11,7 @@ using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Utility;
 using General;
-using ParagraphLayout;
+using static Gemini.ParagraphLayout;
 using System;
 using System.Collections.Generic;
 using System.Linq;

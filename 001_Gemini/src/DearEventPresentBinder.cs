@@ -13,7 +13,7 @@ using Gemini.Config;
 using UnityEngine.UI;
 using Gemini.Resource.Sound;
 using Gemini.Tutorial;
-using TimeNode;
+using static Gemini.TimeNode;
 using static Gemini.Resource.Cache.ListPrefabCache;
 using Gemini.Resource;
 using Gemini.Resource.Cache;

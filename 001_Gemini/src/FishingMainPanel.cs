@@ -7,7 +7,7 @@ using UniRx;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Service.FishService;
-using ParagraphLayout;
+using static Gemini.ParagraphLayout;
 using GeServerAgent.Model.Entity.ViewModel.Fishing;
 using GeServerAgent.Utility;
 using GeServerAgent.Model.Entity.Define;

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
-using CurveUtil;
+using static Gemini.CurveUtil;
 using Gemini.UI.Anim;
 
 namespace Gemini

@@ -1,7 +1,7 @@
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
 using Gemini.Quest;
-using ParagraphLayout;
+using static Gemini.ParagraphLayout;
 using System;
 using System.Linq;
 using UniRx;

@@ -12,6 +12,7 @@ using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
 using Gemini.UI;
 using Gemini.UI.Anim;
+using static Gemini.UI.Anim.UIAnimationExtensions;
 using General;
 using UniRx;
 using UniRx.Triggers;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using GeServerAgent.Model.Entity.Define;
-using ParagraphLayout;
+using static Gemini.ParagraphLayout;
 using Spine.Unity.Gemini;
 using UnityEngine;
 using UnityEngine.Rendering;

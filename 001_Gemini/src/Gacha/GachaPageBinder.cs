@@ -10,7 +10,7 @@ using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using GeServerAgent.Model.Entity.ViewModel.Money;
 using GeServerAgent.Model.Entity.ViewModel.Friend;
 using GeServerAgent.Model.Entity.Define;
-using ParagraphLayout;
+using static Gemini.ParagraphLayout;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel;
 using GeServerAgent.Model.Service;

@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using Gemini.Resource.Cache;
-using ParagraphLayout;
+using static Gemini.ParagraphLayout;
 using UnityEngine;
 using UniRx;
 

@@ -1,0 +1,72 @@
+using System;
+using GeServerAgent.Core.ApiTask;
+using GeServerAgent.Model.Config;
+using GeServerAgent.Model.Entity.Define;
+using GeServerAgent.Model.Service;
+using Xunit;
+
+namespace Gemini.Tests
+{
+    /// <summary>The home area's services against the game server stand-in.</summary>
+    [Collection("EngineLoop")]
+    public class HomeServiceTests : IDisposable
+    {
+        readonly ServerSession _session = new ServerSession().Initialize();
+
+        public void Dispose()
+        {
+            _session.Dispose();
+        }
+
+        [Fact]
+        public void TutorialStepIsSavedOnTheServer()
+        {
+            _session.Server.Player["tutorial_step"] = 1;
+            ServerSession.RunFrames(ApiClient.Post("player/load"));
+            var tutorial = TutorialInfo.Instance;
+            Assert.Equal(2, tutorial.GetNextTutorial().StepNumber);
+
+            tutorial.ProgressTutorial();
+            ServerSession.RunFrames(tutorial.SaveTutorial());
+
+            Assert.Equal(2, (int)_session.Server.Player["tutorial_step"]);
+            Assert.Equal(3, tutorial.GetNextTutorial().StepNumber);
+        }
+
+        [Fact]
+        public void HeaderFiguresCountTheExperienceStillNeeded()
+        {
+            // level 12 with 3400 exp; level 13 begins at 3900
+            var parameter = HomeService.Instance.GetCachedHomeStatusParameter();
+
+            Assert.Equal(12, parameter.Level);
+            Assert.Equal(3900, parameter.NextLevelExpTarget);
+            Assert.Equal(500, parameter.NextLevelExp);
+        }
+
+        [Fact]
+        public void UiTutorialPlaysWhatIsUnseenInOrder()
+        {
+            var service = TutorialUiSceneService.Instance;
+            Assert.True(service.IsCompleted(UiSceneType.Fishing));
+            Assert.Equal(new long[] { 1, 2 }, service.GetTutorialUiSceneOrderEntity(UiSceneType.Gacha).ConvertAll(o => o.TutorialUiSceneId));
+
+            ServerSession.RunFrames(service.SaveTutorialUiScene(1));
+
+            Assert.Equal("ui_tutorial_gacha_02", service.GetTutorialUiSceneOrderEntity(UiSceneType.Gacha)[0].TutorialUiScene.ScenarioResourceId);
+        }
+
+        [Fact]
+        public void TokenTheServerDidNotGiveIsRefused()
+        {
+            var valid = AuthService.Instance.ValidateApiToken();
+            ServerSession.RunFrames(valid);
+            Assert.True(valid.Result);
+
+            RestApiConfig.Instance.CurrentToken = "not-given";
+            var refused = AuthService.Instance.ValidateApiToken();
+            ServerSession.RunFrames(refused);
+            Assert.False(refused.Result);
+        }
+    }
+}
