@@ -107,9 +107,11 @@ namespace GeServerAgent
             public static HomeService Home => HomeService.Instance;
             public static ItemService Item => ItemService.Instance;
             public static LimitInfoService LimitInfo => LimitInfoService.Instance;
+            public static MissionService Mission => MissionService.Instance;
             public static MoneyService Money => MoneyService.Instance;
             public static PartyService Party => PartyService.Instance;
             public static PlayerService Player => PlayerService.Instance;
+            public static PresentService Present => PresentService.Instance;
             public static QuestService Quest => QuestService.Instance;
             public static RaidService Raid => RaidService.Instance;
             public static RecipeService Recipe => RecipeService.Instance;

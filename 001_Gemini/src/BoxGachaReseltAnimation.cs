@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace Gemini
 {
-    public class BoxGachaReseltAnimation : MonoBehaviour
+    public partial class BoxGachaReseltAnimation : MonoBehaviour
     {
         [SerializeField]
         Animator boxAnim1;

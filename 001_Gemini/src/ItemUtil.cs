@@ -197,21 +197,21 @@ namespace Gemini
         /// <summary>
         /// ショップのアイテムの画像を設定する
         /// </summary>
-        public static void LoadShopItemImage(Image image, ShopItemEntity shopItem, Action callback = null)
+        public static void LoadShopItemImage(Image itemImage, ShopItemEntity shopItem, Action loadFinishAction = null)
         {
             // ShopItem 管理の ResourceId が空だったらItem マスターの ResourceId を使う
             if (string.IsNullOrEmpty(shopItem.ResourceId))
             {
                 // Assumes the master item exists; a null result throws at the next line.
                 var masterItem = Model.Item.GetMasterItem(shopItem.ItemType, shopItem.SubId);
-                LoadItemImage(image, masterItem.ItemType, masterItem.ResourceId);
+                LoadItemImage(itemImage, masterItem.ItemType, masterItem.ResourceId);
                 // Atlas loads are synchronous, so the callback fires immediately here but only
                 // after the lazy load on the other path.
-                callback?.Invoke();
+                loadFinishAction?.Invoke();
                 return;
             }
             var setting = ShopItemIconImageSetting.CreateInstance(shopItem.ResourceId);
-            setting.LazyLoadTo(image, true, _ => callback?.Invoke());
+            setting.LazyLoadTo(itemImage, true, _ => loadFinishAction?.Invoke());
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace Gemini {
         /// <summary>
         /// Fills one mission row; the two callbacks are accepted but not used here.
         /// </summary>
-        public void Initialize(MissionEntity e, Action<MissionEntity> takeRewardCallback, Action<MissionEntity> challengeCallback)
+        public void Initialize(MissionEntity e, Action<MissionEntity> takeRewardCallback = null, Action<MissionEntity> challengeCallback = null)
         {
             missionText.text = e.Description;
             progressText.text =

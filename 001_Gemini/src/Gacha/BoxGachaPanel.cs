@@ -249,14 +249,14 @@ namespace Gemini.Gacha
                 {
                     var treasure = Instantiate(treasureBoxIconPrefab);
 
-                    // Only the box matching the target content id gets its state from stock: Done
-                    // when empty, otherwise Open. Boxes before it keep Open, and every box after
-                    // it is marked UnOpen.
+                    // Only the box matching the target content id gets its state from stock: Open
+                    // (opened up) when empty, otherwise Current. Boxes before it keep Open, and
+                    // every box after it is marked UnOpen.
                     if (lineup.GachaBoxContentId == currentBox.TargetGachaBoxContentId)
                     {
                         state = lineup.CurrentTotalContainedQuantity == 0
-                            ? BoxGachaTreasureBoxIcon.BoxGachaTreasureState.Done
-                            : BoxGachaTreasureBoxIcon.BoxGachaTreasureState.Open;
+                            ? BoxGachaTreasureBoxIcon.BoxGachaTreasureState.Open
+                            : BoxGachaTreasureBoxIcon.BoxGachaTreasureState.Current;
                         remainingCount.text =
                             lineup.CurrentTotalContainedQuantity.ToString() + "/" + lineup.TotalContainedQuantity.ToString();
                         treasure.Refresh(orderIndex, state);

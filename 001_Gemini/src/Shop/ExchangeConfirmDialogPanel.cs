@@ -2,7 +2,6 @@ using GeServerAgent.Model.Config;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Shop;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Model.Service.Custom.Shop.Create;
 using Gemini.Resource.Cache;
 using UniRx;
 using GeServerAgent;

@@ -10,7 +10,11 @@ namespace GeServerAgent.Model.Entity.ViewModel.Gacha
         public long GachaId { get; set; }
         public ItemType RequiredItemType { get; set; }
         public long RequiredItemId { get; set; }
+        /// <summary>How many of the required item one draw takes.</summary>
+        public int Price { get; set; }
         public bool IsResettable { get; set; }
+        /// <summary>When the boxes may be reset; the box page words its message by it.</summary>
+        public GachaBoxResettableTimingType GachaBoxResettableTimingType { get; set; }
         public long TargetGachaBoxContentId { get; set; }
         public List<CurrentGachaBoxContentEntity> PlayerGachaBoxContents { get; set; } = new List<CurrentGachaBoxContentEntity>();
 

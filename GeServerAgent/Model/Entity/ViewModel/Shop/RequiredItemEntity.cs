@@ -8,7 +8,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Shop
         public ItemType RequiredItemType { get; set; }
         public long RequiredSubId { get; set; }
         public int RequiredPlusValue { get; set; }
-        public long Price { get; set; }
+        public int Price { get; set; }
         public long PossessionQuantity { get; set; }
 
         public bool hasEquipmentPlusValue() => RequiredItemType == ItemType.Accessory && RequiredPlusValue > 0;

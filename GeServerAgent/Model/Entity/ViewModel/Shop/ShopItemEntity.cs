@@ -7,7 +7,8 @@ namespace GeServerAgent.Model.Entity.ViewModel.Shop
     public class ShopItemEntity
     {
         public long Id { get; set; }
-        public ShopType ShopType { get; set; }
+        /// <summary>A ShopType value.</summary>
+        public int ShopType { get; set; }
         public ItemType ItemType { get; set; }
         public long SubId { get; set; }
         public int Quantity { get; set; }

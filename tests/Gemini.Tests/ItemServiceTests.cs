@@ -1,0 +1,100 @@
+using System.Linq;
+using System.Threading.Tasks;
+using GeServerAgent.Core.ApiTask;
+using GeServerAgent.Model.Entity.Define;
+using GeServerAgent.Model.Service;
+using Xunit;
+
+namespace Gemini.Tests
+{
+    /// <summary>Items, money, the shop, gachas, presents and missions against the game server stand-in.</summary>
+    [Collection("EngineLoop")]
+    public class ItemServiceTests
+    {
+        static T Run<T>(Task<T> task)
+        {
+            ServerSession.RunFrames(task);
+            return task.Result;
+        }
+
+        [Fact]
+        public void DrawTakesThePaymentAndHandsOutWhatWasDrawn()
+        {
+            using var session = new ServerSession().Initialize();
+            var gacha = Run(GachaService.Instance.LoadCurrentGacha()).Gachas.First(g => g.GachaId == 1);
+            var gems = MoneyService.Instance.GetMoneyEntity().TotalGems;
+            var units = session.Server.PlayerData["units"].Count;
+            var stones = ItemService.Instance.GetItem(ItemType.EnhanceItem, 2).Quantity + ItemService.Instance.GetItem(ItemType.EnhanceItem, 3).Quantity;
+
+            var result = Run(GachaService.Instance.DrawGacha(gacha.GachaPayment.First(p => p.DrawCount == 1), 1));
+
+            Assert.Equal(gems - 300, MoneyService.Instance.GetMoneyEntity().TotalGems);
+            var drawn = Assert.Single(result.ResultItems);
+            Assert.Equal(units + (drawn.UnitId.HasValue ? 1 : 0), session.Server.PlayerData["units"].Count);
+            Assert.Equal(stones + (drawn.Quantity ?? 0), ItemService.Instance.GetItem(ItemType.EnhanceItem, 2).Quantity + ItemService.Instance.GetItem(ItemType.EnhanceItem, 3).Quantity);
+
+            // 1,200 gems are left: the ten-draw (3,000) is refused and nothing is taken.
+            Assert.Throws<ApiError>(() => Run(GachaService.Instance.DrawGacha(gacha.GachaPayment.First(p => p.DrawCount == 10 && p.Price == 3000), 10)));
+            Assert.Equal(gems - 300, MoneyService.Instance.GetMoneyEntity().TotalGems);
+        }
+
+        [Fact]
+        public void PlatformPaymentStaysUnpaid()
+        {
+            using var session = new ServerSession().Initialize();
+            var payment = Run(GachaService.Instance.LoadCurrentGacha()).Gachas.SelectMany(g => g.GachaPayment).First(p => p.ItemPrice != null);
+            Assert.False(Run(GachaService.Instance.CheckWaitingPayment(payment)));
+
+            ServerSession.RunFrames(ShopService.Instance.RegisterPaymentId("payment-1", payment.ItemPrice.Id, payment.ItemPrice.ItemName, payment.ItemPrice.Price, 1));
+
+            Assert.True(Run(GachaService.Instance.CheckWaitingPayment(payment)));
+            Assert.Throws<ApiError>(() => Run(ShopService.Instance.PaymentResult("payment-1")));
+            Assert.Throws<ApiError>(() => Run(GachaService.Instance.DrawGacha(payment, 10)));
+        }
+
+        [Fact]
+        public void ExchangeSpendsTheRequiredItemsWithinTheLimit()
+        {
+            using var session = new ServerSession().Initialize();
+            var ticket = Run(ShopService.Instance.LoadExchangeItems(1)).First(i => i.ItemType == ItemType.Ticket);
+
+            var result = Run(ShopService.Instance.Exchange(ticket.Id, 2));
+
+            Assert.Equal(2, result.BeforeQuantity);
+            Assert.Equal(4, result.AfterQuantity);
+            Assert.Equal(120 - 2 * ticket.Price, ItemService.Instance.GetItem(ItemType.Exchangeable, 11).Quantity);
+            // Three may be bought in all.
+            Assert.Throws<ApiError>(() => Run(ShopService.Instance.Exchange(ticket.Id, 2)));
+        }
+
+        [Fact]
+        public void OpeningPresentsLeavesTheExpiredOnes()
+        {
+            using var session = new ServerSession().Initialize();
+            var waiting = Run(PresentService.Instance.UnOpendList());
+            var gems = MoneyService.Instance.GetMoneyEntity().FreeGems;
+
+            var result = Run(PresentService.Instance.Open(waiting.Select(p => p.PlayerPresentId.Value).ToList(), false));
+
+            Assert.Equal(gems + 100, MoneyService.Instance.GetMoneyEntity().FreeGems);
+            Assert.True(result.HasAvailableGachaTicket);
+            Assert.Contains("expired", result.ReceivedMessage);
+            Assert.Equal("Old reward", Assert.Single(Run(PresentService.Instance.UnOpendList())).PresentTitle);
+        }
+
+        [Fact]
+        public void MissionRewardIsTakenOnceAndLockedMissionsAreNotFound()
+        {
+            using var session = new ServerSession().Initialize();
+            var stones = ItemService.Instance.GetItem(ItemType.EnhanceItem, 2).Quantity;
+
+            Assert.Equal(ItemReceiveState.Receiving, Run(MissionService.Instance.TakeReward(2)));
+
+            Assert.Equal(stones + 5, ItemService.Instance.GetItem(ItemType.EnhanceItem, 2).Quantity);
+            Assert.Equal(MissionState.Received, MissionService.Instance.FindMission(2).State);
+            Assert.Throws<ApiError>(() => Run(MissionService.Instance.TakeReward(2)));
+            Assert.Null(MissionService.Instance.FindMission(6));
+            Assert.Equal(20, MissionService.Instance.GetRequiredPlayerLevel(6));
+        }
+    }
+}
