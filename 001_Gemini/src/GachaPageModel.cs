@@ -95,7 +95,7 @@ namespace Gemini
             _refreshGachaDrawButton.OnNext(Unit.Default);
         }
 
-        public void InvokeGachaDrawCompleted(bool isRefreshNHourNotation)
+        public void InvokeGachaDrawCompleted(bool isRefreshNHourNotation = false)
         {
             _gachaDrawCompleted.OnNext(Unit.Default);
             // Banner hour labels are refreshed only when the caller asks; the draw-completed event

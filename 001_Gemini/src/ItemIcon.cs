@@ -212,7 +212,7 @@ namespace Gemini
             this.necessaryText.gameObject.SetActive(true);
         }
 
-        public void ShowItemQuantity(bool isShow)
+        public void ShowItemQuantity(bool isShow = true)
         {
             this.quantityText.gameObject.SetActive(isShow);
         }

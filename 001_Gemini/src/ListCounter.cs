@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
-using ExpansionLimitMessageDialogContent = Gemini.Shop.ExpansionLimitMessageDialogContent;
+using ExpansionLimitMessageDialogContent = Gemini.ExpansionLimitMessageDialogContent;
 using GemAndExpantionShopDialog = Gemini.Shop.GemAndExpantionShopDialog;
 using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;

@@ -8,7 +8,7 @@ namespace Gemini
     /// <summary>
     /// ショップページのモデル。開くときのタブと交換所、購入完了・交換所選択の通知を持つ。
     /// </summary>
-    public class ShopPageModel : PageModelBase
+    public partial class ShopPageModel : PageModelBase
     {
         public ShopPageTabMenuModel TabMenu { get; } = new ShopPageTabMenuModel();
 

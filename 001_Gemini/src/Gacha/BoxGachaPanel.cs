@@ -10,7 +10,6 @@ using GeServerAgent.Utility;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using ToastType = Gemini.Common.Toast.ToastSystem.ToastView.ToastInfo.ToastType;
 
 namespace Gemini.Gacha
 {

@@ -174,7 +174,7 @@ namespace GeServerAgent.Model.Service
                     ItemType = i["item_type"] == null || i["item_type"].Type == JTokenType.Null ? (ItemType?)null : (ItemType)System.Enum.Parse(typeof(ItemType), i.Value<string>("item_type")),
                     ItemId = i.Value<long?>("item_id"),
                     Quantity = i.Value<int?>("quantity"),
-                    PlusValue = i.Value<int?>("plus_value"),
+                    PlusValue = i.Value<int?>("plus_value") ?? 0,
                 }).ToList(),
                 NewUnitIds = (data["new_unit_ids"] as JArray ?? new JArray()).Values<long>().ToList(),
                 GainedRainbowCoin = data.Value<int?>("gained_rainbow_coin") ?? 0,

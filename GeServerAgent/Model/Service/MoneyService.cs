@@ -21,8 +21,8 @@ namespace GeServerAgent.Model.Service
                 Gold = core.GetLong("gold"),
                 GoldCoins = core.GetLong("gold_coins"),
                 SilverCoins = core.GetLong("silver_coins"),
-                FreeGems = core.GetLong("gems"),
-                PaidGems = core.GetLong("paid_gems"),
+                FreeGems = core.GetInt("gems"),
+                PaidGems = core.GetInt("paid_gems"),
             };
         }
 

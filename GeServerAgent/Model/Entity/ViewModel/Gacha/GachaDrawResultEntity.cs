@@ -22,7 +22,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Gacha
             public ItemType? ItemType { get; set; }
             public long? ItemId { get; set; }
             public int? Quantity { get; set; }
-            public int? PlusValue { get; set; }
+            public int PlusValue { get; set; }
 
             public bool hasEquipmentPlusValue() => ItemType == Define.ItemType.Accessory && PlusValue > 0;
         }

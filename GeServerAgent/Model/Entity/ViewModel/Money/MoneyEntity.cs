@@ -6,9 +6,9 @@ namespace GeServerAgent.Model.Entity.ViewModel.Money
         public long Gold { get; set; }
         public long GoldCoins { get; set; }
         public long SilverCoins { get; set; }
-        public long FreeGems { get; set; }
-        public long PaidGems { get; set; }
+        public int FreeGems { get; set; }
+        public int PaidGems { get; set; }
 
-        public long TotalGems => FreeGems + PaidGems;
+        public int TotalGems => FreeGems + PaidGems;
     }
 }
