@@ -12,8 +12,10 @@ namespace GeServerAgent.Model.Service
 {
     /// <summary>
     /// The gachas. Masters: "gacha" (gacha_id, name, gacha_type, tab_type, tab_type2,
-    /// menu_resource_id, banner_resource_id, warning_text, gacha_step_up_id, box_resettable_timing,
-    /// is_tutorial, start_at, end_at), "gacha_payment" (payment_id, gacha_id, payment_method_type,
+    /// menu_resource_id, banner_resource_id, warning_text, single_button_resource_id,
+    /// multiple_button_resource_id, gacha_step_up_id, box_resettable_timing, is_tutorial, start_at,
+    /// end_at), "gacha_page" (gacha_id, priority, resource_id, unit_id: the banner pager's pages),
+    /// "gacha_payment" (payment_id, gacha_id, payment_method_type,
     /// item_type, item_id, price, draw_count, step, guaranteed_rarity, shop_item_id),
     /// "gacha_content" (gacha_id, rarity, weight, unit_id, item_type, item_id, quantity, is_pickup)
     /// and "gacha_box" (gacha_id, box_content_id, name, detail_id, item_type, item_id, quantity,
@@ -195,6 +197,14 @@ namespace GeServerAgent.Model.Service
                 MenuResourceId = r.GetString("menu_resource_id"),
                 BannerResourceId = r.GetString("banner_resource_id"),
                 WarningText = r.GetString("warning_text"),
+                Pages = MasterData.GetRows("gacha_page").Where(p => p.GetLong("gacha_id") == gachaId).OrderBy(p => p.GetInt("priority")).Select(p => new GachaPageEntity
+                {
+                    Priority = p.GetInt("priority"),
+                    ResourceId = p.GetString("resource_id"),
+                    UnitId = p.GetNullableLong("unit_id"),
+                }).ToList(),
+                SingleButtonResourceId = r.GetString("single_button_resource_id"),
+                MultipleButtonResourceId = r.GetString("multiple_button_resource_id"),
                 GachaPayment = Payments(gachaId).ToList(),
                 GachaStepUpId = r.GetLong("gacha_step_up_id"),
             };

@@ -25,6 +25,7 @@ namespace GeServerAgent.Model.Service
         static readonly Dictionary<ItemType, string[]> CurrencyFields = new Dictionary<ItemType, string[]>
         {
             { ItemType.Gold, new[] { "gold" } },
+            { ItemType.MONEY, new[] { "gold" } },
             { ItemType.FreeGem, new[] { "gems" } },
             { ItemType.Paid, new[] { "paid_gems" } },
             { ItemType.Paymantcoin, new[] { "paid_gems" } },

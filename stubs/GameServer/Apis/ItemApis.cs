@@ -29,6 +29,7 @@ namespace GameServer
         static readonly Dictionary<string, string[]> CurrencyFields = new Dictionary<string, string[]>
         {
             { "Gold", new[] { "gold" } },
+            { "MONEY", new[] { "gold" } },
             { "FreeGem", new[] { "gems" } },
             { "Paid", new[] { "paid_gems" } },
             { "Paymantcoin", new[] { "paid_gems" } },
