@@ -39,6 +39,21 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void RecoveryItemIsKeptWhileStaminaIsFull()
+        {
+            using var session = new ServerSession().Initialize();
+            session.Server.Player["stamina"] = 60;
+
+            Assert.Equal(ItemUsageState.IsFullST, Run(ItemService.Instance.UseRecoveryItem(ItemType.Recovery, 1, 1)));
+            Assert.Equal(5, ItemService.Instance.GetItem(ItemType.Recovery, 1).Quantity);
+
+            session.Server.Player["stamina"] = 5;
+            Assert.Equal(ItemUsageState.Ok, Run(ItemService.Instance.UseRecoveryItem(ItemType.Recovery, 1, 1)));
+            Assert.Equal(4, ItemService.Instance.GetItem(ItemType.Recovery, 1).Quantity);
+            Assert.Equal(55, GeServerAgent.Model.Service.Internal.PlayerDataService.Instance.Core.GetInt("stamina"));
+        }
+
+        [Fact]
         public void PlatformPaymentStaysUnpaid()
         {
             using var session = new ServerSession().Initialize();

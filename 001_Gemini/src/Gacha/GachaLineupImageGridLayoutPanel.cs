@@ -41,11 +41,12 @@ namespace Gemini.Gacha
 		    return icon;
 		}
 
-	    public void LoadItemImage(BaseItemEntity item)
+	    public ItemIcon LoadItemImage(BaseItemEntity item)
 	    {
 			ItemIcon itemIcon = CommonComponentPrefabCache.Instance.MakeItemIcon(this.transform, item);
 		    itemIcon.ShowItemQuantity(true);
 			this._itemIcons.Add(itemIcon);
+		    return itemIcon;
 	    }
 
 	    protected override void OnSelect()
