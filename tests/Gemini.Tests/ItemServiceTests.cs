@@ -77,7 +77,7 @@ namespace Gemini.Tests
 
             Assert.Equal(2, result.BeforeQuantity);
             Assert.Equal(4, result.AfterQuantity);
-            Assert.Equal(120 - 2 * ticket.Price, ItemService.Instance.GetItem(ItemType.Exchangeable, 11).Quantity);
+            Assert.Equal(120 - 2 * ticket.Price, ItemService.Instance.GetItem(ItemType.Exchangeable, 206).Quantity);
             // Three may be bought in all.
             Assert.Throws<ApiError>(() => Run(ShopService.Instance.Exchange(ticket.Id, 2)));
         }
