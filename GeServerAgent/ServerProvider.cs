@@ -111,10 +111,12 @@ namespace GeServerAgent
             public static LimitInfoService LimitInfo => LimitInfoService.Instance;
             public static LoadingScreenService LoadingScreen => LoadingScreenService.Instance;
             public static LoginPopupService LoginPopup => LoginPopupService.Instance;
+            public static MissionService Mission => MissionService.Instance;
             public static MoneyService Money => MoneyService.Instance;
             public static OptionService Option => OptionService.Instance;
             public static PartyService Party => PartyService.Instance;
             public static PlayerService Player => PlayerService.Instance;
+            public static PresentService Present => PresentService.Instance;
             public static QuestService Quest => QuestService.Instance;
             public static RaidService Raid => RaidService.Instance;
             public static RaidEventService RaidEvent => RaidEventService.Instance;
