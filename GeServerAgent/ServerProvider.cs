@@ -93,12 +93,15 @@ namespace GeServerAgent
         {
             public static AccessoryService Accessory => AccessoryService.Instance;
             public static AreaService Area => AreaService.Instance;
+            public static AreaGroupService AreaGroup => AreaGroupService.Instance;
             public static BattleService Battle => BattleService.Instance;
             public static BattleFormationService BattleFormation => BattleFormationService.Instance;
             public static BattleMapService BattleMap => BattleMapService.Instance;
             public static CommonQuestService CommonQuest => CommonQuestService.Instance;
             public static DungeonService Dungeon => DungeonService.Instance;
             public static EnhanceUnitService EnhanceUnit => EnhanceUnitService.Instance;
+            public static ExpeditionService Expedition => ExpeditionService.Instance;
+            public static FishService Fish => FishService.Instance;
             public static FriendService Friend => FriendService.Instance;
             public static GachaService Gacha => GachaService.Instance;
             public static GuardianService Guardian => GuardianService.Instance;
@@ -115,6 +118,7 @@ namespace GeServerAgent
             public static RecipeService Recipe => RecipeService.Instance;
             public static ResourceService Resource => ResourceService.Instance;
             public static SerialCodeService SerialCode => SerialCodeService.Instance;
+            public static ShootingService Shooting => ShootingService.Instance;
             public static ShopService Shop => ShopService.Instance;
             public static StatusRaisingService StatusRaising => StatusRaisingService.Instance;
             public static TutorialUiSceneService TutorialUiScene => TutorialUiSceneService.Instance;

@@ -3,8 +3,8 @@ namespace Gemini
 	using GeServerAgent.Model.Entity.Define;
     using GeServerAgent.Model.Entity.ViewModel.Area;
     using static GeServerAgent.Model.Service.AreaService;
-    using GeServerAgent.Model.Service.AreaGroupService;
-    using GeServerAgent.Model.Service.FishService;
+    using static GeServerAgent.Model.Service.AreaGroupService;
+    using static GeServerAgent.Model.Service.FishService;
     using Gemini.Resource.Cache;
     using UniRx;
     using UnityEngine;

@@ -2,8 +2,8 @@ namespace Gemini
 {
     using GeServerAgent.Model.Entity.ViewModel.Area;
     using GeServerAgent.Model.Entity.ViewModel.Fishing;
-    using static GeServerAgent.Model.Service.AreaService;
-	using GeServerAgent.Model.Service.FishService;
+    using AreaService = GeServerAgent.Model.Service.AreaService;
+	using FishService = GeServerAgent.Model.Service.FishService;
 	using Gemini;
     using Gemini.Resource.Cache;
     using System;

@@ -3,8 +3,8 @@ namespace Gemini
     using Extension;
     using GeServerAgent.Model.Entity.ViewModel.Area;
     using static GeServerAgent.Model.Service.AreaService;
-    using GeServerAgent.Model.Service.AreaGroupService;
-    using GeServerAgent.Model.Service.FishService;
+    using static GeServerAgent.Model.Service.AreaGroupService;
+    using FishService = GeServerAgent.Model.Service.FishService;
     using static Gemini.SceneModel;
     using System;
     using System.Linq;

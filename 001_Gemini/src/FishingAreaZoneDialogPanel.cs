@@ -1,9 +1,8 @@
 namespace Gemini
 {
     using System.Threading.Tasks;
-    using Extension;
     using GeServerAgent.Model.Entity.Define;
-    using GeServerAgent.Model.Service.FishService;
+    using FishService = GeServerAgent.Model.Service.FishService;
     using Gemini.Resource.Cache;
     using UniRx;
 

@@ -1,7 +1,7 @@
 namespace Gemini
 {
     using GeServerAgent.Model.Entity.ViewModel.Fishing;
-	using GeServerAgent.Model.Service.FishService;
+	using FishService = GeServerAgent.Model.Service.FishService;
 	using System;
     using System.Threading.Tasks;
     using UnityEngine;

@@ -1,7 +1,7 @@
 namespace Gemini
 {
 	using GeServerAgent.Model.Entity.Define;
-	using GeServerAgent.Model.Service.FishService;
+	using static GeServerAgent.Model.Service.FishService;
 	using Gemini.Resource.Cache;
     using UnityEngine;
 

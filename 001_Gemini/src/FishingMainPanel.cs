@@ -6,7 +6,7 @@ using UniRx;
 
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Entity.ViewModel.Item;
-using GeServerAgent.Model.Service.FishService;
+using static GeServerAgent.Model.Service.FishService;
 using ParagraphLayout;
 using GeServerAgent.Model.Entity.ViewModel.Fishing;
 using GeServerAgent.Utility;

@@ -2,7 +2,7 @@ using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Fishing;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Model.Service.FishService;
+using static GeServerAgent.Model.Service.FishService;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,7 +3,7 @@ using GeServerAgent.Model.Config;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Fishing;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Model.Service.FishService;
+using static GeServerAgent.Model.Service.FishService;
 using UnityEngine;
 using UnityEngine.UI;
 using System;

@@ -2,7 +2,7 @@ using Gemini.Resource.Sound;
 using GeServerAgent.Model.Config;
 using GeServerAgent.Model.Entity.ViewModel.Fishing;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Model.Service.FishService;
+using static GeServerAgent.Model.Service.FishService;
 using UnityEngine;
 using UnityEngine.UI;
 

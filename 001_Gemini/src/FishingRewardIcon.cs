@@ -1,7 +1,7 @@
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Item;
-using GeServerAgent.Model.Service.FishService;
+using static GeServerAgent.Model.Service.FishService;
 using UnityEngine;
 using UnityEngine.UI;
 

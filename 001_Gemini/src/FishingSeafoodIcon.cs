@@ -1,7 +1,7 @@
 using Gemini.Resource.Sound;
 using GeServerAgent.Model.Entity.ViewModel.Fishing;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Model.Service.FishService;
+using static GeServerAgent.Model.Service.FishService;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using GeServerAgent.Model.Service.ApiTask.Galleries;
 using Spine;
 using Spine.Unity;
 using UnityEngine;

@@ -7,6 +7,6 @@ namespace GeServerAgent.Model.Entity.ViewModel.HeadQuarter
     {
         public ItemType ItemType { get; set; }
         public long? ItemId { get; set; }
-        public long Count { get; set; }
+        public int Count { get; set; }
     }
 }

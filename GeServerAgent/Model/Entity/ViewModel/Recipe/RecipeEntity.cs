@@ -20,6 +20,8 @@ namespace GeServerAgent.Model.Entity.ViewModel.Recipe
         public List<Material> MaterialList { get; set; } = new List<Material>();
         /// <summary>Chance (0 to 1) of each result.</summary>
         public Dictionary<RecipeResultType, float> Probabilities { get; set; } = new Dictionary<RecipeResultType, float>();
+        /// <summary>The item each result type gives.</summary>
+        public List<Result> ResultList { get; set; } = new List<Result>();
         public bool IsPossessed { get; set; }
         /// <summary>What the player must do to learn the recipe.</summary>
         public string UnlockCondition { get; set; }
@@ -38,6 +40,12 @@ namespace GeServerAgent.Model.Entity.ViewModel.Recipe
             public int accessoryPlusValue { get; set; }
 
             public bool hasEquipmentPlusValue() => item != null && item.ItemType == ItemType.Accessory && accessoryPlusValue > 0;
+        }
+
+        public class Result
+        {
+            public RecipeResultType type { get; set; }
+            public BaseItemEntity item { get; set; }
         }
     }
 }

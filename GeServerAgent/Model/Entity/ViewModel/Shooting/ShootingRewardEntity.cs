@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using GeServerAgent.Model.Entity.ViewModel.Item;
+
 namespace GeServerAgent.Model.Entity.ViewModel.Shooting
 {
     /// <summary>A reward of the shooting game and the total score it needs.</summary>
@@ -5,5 +8,6 @@ namespace GeServerAgent.Model.Entity.ViewModel.Shooting
     {
         public long rewardId { get; set; }
         public long requireScore { get; set; }
+        public List<BaseItemEntity> ItemList { get; set; } = new List<BaseItemEntity>();
     }
 }
