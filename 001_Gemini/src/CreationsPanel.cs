@@ -19,7 +19,6 @@ using System.Threading.Tasks;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using NewDialogNoticeManager = Gemini.Dialog.NewDialogNoticeManager;
 
 namespace Gemini
 {
