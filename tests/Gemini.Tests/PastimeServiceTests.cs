@@ -45,6 +45,18 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void TheRankingPanelMeasuresThePlayersGapToTheNextRewardBorder()
+        {
+            using var session = new ServerSession().Initialize();
+            var ranking = Run(FishService.Instance.GetCurrentFishEventRanking());
+            var panel = new GameObject("ranking").AddComponent<FishingRankingPanel>();
+
+            Assert.Equal(3, ranking.MyRank.Rank);
+            Assert.Equal(2, panel.GetBorder(ranking));
+            Assert.Equal(4820, panel.GetBorderScore(ranking));
+        }
+
+        [Fact]
         public void TheFishingLevelBarPassesEachLevelReached()
         {
             using var session = new ServerSession().Initialize();

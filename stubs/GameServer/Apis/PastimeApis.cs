@@ -74,7 +74,8 @@ namespace GameServer
             });
 
             // fishing/ranking  event_id -> {my_rank, top_rankers, borders, border_scores}: the event's
-            //                  other anglers (fishing_event_ranker) and the player's best catch, by score.
+            //                  other anglers (fishing_event_ranker) and the player's best catch, by
+            //                  score; the borders are the last ranks of the event's reward ranges.
             SetApi("fishing/ranking", request =>
             {
                 var eventId = request.Value<string>("event_id");
@@ -109,7 +110,8 @@ namespace GameServer
                 {
                     entries[i]["rank"] = i + 1;
                 }
-                var borders = new[] { 1, 3, 10 }.Where(b => b <= entries.Count).ToList();
+                var borders = MasterRows("fishing_event_reward").Where(r => (string)r["event_id"] == eventId).Select(r => Int(r, "rank_to"))
+                    .Distinct().OrderBy(b => b).Where(b => b <= entries.Count).ToList();
                 return Answer(new JObject
                 {
                     ["my_rank"] = mine,
