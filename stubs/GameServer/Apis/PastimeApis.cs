@@ -336,30 +336,32 @@ namespace GameServer
                 return WithPlayer(Answer(new JObject()), new[] { "hq_places", "items" });
             });
 
-            // expedition/check_open  -> the player's expedition sections; a new day resets the
-            //                  spots' challenge counts and the units' bonuses.
+            // expedition/check_open  -> the player's expedition sections. Counts restart at 05:00: a
+            //                  spot's challenges each day, week (from Monday) or month as its
+            //                  reset_type says, the units' bonuses each day.
             SetApi("expedition/check_open", request =>
             {
                 var status = ExpeditionStatus();
-                var today = DateTime.Now.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+                var today = ExpeditionPeriod("Day", DateTime.Now);
                 if ((string)status["day"] != today)
                 {
                     status["day"] = today;
-                    foreach (var spot in Section("expedition_spots").Children<JObject>())
-                    {
-                        spot["challenge_count"] = "0";
-                    }
                     foreach (var unit in Section("expedition_units").Children<JObject>().Where(u => string.IsNullOrEmpty((string)u["progress_id"])).ToList())
                     {
                         unit.Remove();
                     }
+                }
+                foreach (var record in Section("expedition_spots").Children<JObject>().ToList())
+                {
+                    ExpeditionSpotRecord((string)record["spot_id"]);
                 }
                 return WithPlayer(Answer(new JObject()), ExpeditionSections);
             });
 
             // expedition/start spot_id, squad_number, player_unit_ids ("1;2"), meal_id, meal_quantity: sends
             //                  the squad for the spot's time and takes its gold; the squad must be
-            //                  at home and unlocked, the units the player's and not out.
+            //                  at home and unlocked, the units the player's and not out, the spot
+            //                  with challenges left. A unit's bonus is spent for the day.
             SetApi("expedition/start", request =>
             {
                 var spot = MasterRows("expedition_spot").FirstOrDefault(s => (string)s["spot_id"] == request.Value<string>("spot_id"));
@@ -375,6 +377,11 @@ namespace GameServer
                 {
                     return Refuse(CodeApiApplicationError, "expedition cannot start");
                 }
+                var record = ExpeditionSpotRecord((string)spot["spot_id"]);
+                if (!string.IsNullOrEmpty((string)spot["limit_count"]) && Int(record, "challenge_count") >= Int(spot, "limit_count"))
+                {
+                    return Refuse(CodeApiApplicationError, "no challenges left");
+                }
                 var gold = Long(Player, "gold") - Long(spot, "required_gold");
                 if (gold < 0)
                 {
@@ -383,6 +390,8 @@ namespace GameServer
                 Player["gold"] = gold;
                 var now = DateTime.Now;
                 var unitIds = playerUnitIds.Select(id => (string)owned.First(u => (string)u["player_unit_id"] == id)["unit_id"]).ToList();
+                var dailyBonus = ((string)ExpeditionStatus()["daily_bonus_unit_ids"] ?? string.Empty).Split(';');
+                var bonus = unitIds.Any(id => dailyBonus.Contains(id)) || playerUnitIds.Any(id => !units.Children<JObject>().Any(u => (string)u["player_unit_id"] == id));
                 var progressId = Text(squads.Children<JObject>().Select(s => Long(s, "progress_id")).DefaultIfEmpty(0).Max() + squadNumber * 1000 + now.Second);
                 squads.Add(new JObject
                 {
@@ -394,6 +403,7 @@ namespace GameServer
                     ["start_at"] = now.ToString(TimeFormat, CultureInfo.InvariantCulture),
                     ["end_at"] = now.AddMinutes(Int(spot, "required_minutes")).ToString(TimeFormat, CultureInfo.InvariantCulture),
                     ["is_shortening"] = "0",
+                    ["bonus"] = bonus ? "1" : "0",
                     ["meal_id"] = request.Value<string>("meal_id"),
                     ["meal_quantity"] = request.Value<string>("meal_quantity"),
                 });
@@ -402,15 +412,13 @@ namespace GameServer
                     var unit = units.Children<JObject>().FirstOrDefault(u => (string)u["player_unit_id"] == playerUnitIds[i]);
                     if (unit == null)
                     {
-                        units.Add(new JObject { ["player_unit_id"] = playerUnitIds[i], ["unit_id"] = unitIds[i], ["progress_id"] = progressId, ["is_bonus"] = "1" });
+                        units.Add(new JObject { ["player_unit_id"] = playerUnitIds[i], ["unit_id"] = unitIds[i], ["progress_id"] = progressId, ["is_bonus"] = "0" });
                     }
                     else
                     {
                         unit["progress_id"] = progressId;
-                        unit["is_bonus"] = "0";
                     }
                 }
-                var record = ExpeditionSpotRecord((string)spot["spot_id"]);
                 record["challenge_count"] = Text(Int(record, "challenge_count") + 1);
                 return WithPlayer(Answer(new JObject()), ExpeditionSections);
             });
@@ -449,10 +457,10 @@ namespace GameServer
 
             // expedition/result squad_number -> {success_type, items, meal_id, meal_quantity}: for a squad
             //                  whose time is over. A roll of ten (three more with a meal along) makes
-            //                  a Success, GreatSuccess (5 up) or SuperSuccess (8 up); BonusRepair
-            //                  rewards come always, Great ones from a great success, Super ones from
-            //                  a super success. Items go to the player's items, the spot's points to
-            //                  the expedition points.
+            //                  a Success, GreatSuccess (5 up) or SuperSuccess (8 up). Great rewards
+            //                  come from a great success or better, Super ones from a super
+            //                  success, BonusRepair ones when a unit still had its bonus. Items go
+            //                  to the player's items, the spot's points to the expedition points.
             SetApi("expedition/result", request =>
             {
                 var squad = ExpeditionSquad(request);
@@ -469,7 +477,7 @@ namespace GameServer
                 foreach (var reward in MasterRows("expedition_spot_reward").Where(r => (string)r["spot_id"] == spotId))
                 {
                     var type = (string)reward["reward_type"];
-                    if ((type == "Super" && !super) || (type == "Great" && !great))
+                    if ((type == "Super" && !super) || (type == "Great" && !great) || (type == "BonusRepair" && (string)squad["bonus"] != "1"))
                     {
                         continue;
                     }
@@ -591,6 +599,7 @@ namespace GameServer
             return Section("expedition_squads").Children<JObject>().FirstOrDefault(s => (string)s["squad_number"] == request.Value<string>("squad_number"));
         }
 
+        /// <summary>The player's record of a spot; its challenges restart when the spot's reset period has turned.</summary>
         JObject ExpeditionSpotRecord(string spotId)
         {
             var record = Section("expedition_spots").Children<JObject>().FirstOrDefault(s => (string)s["spot_id"] == spotId);
@@ -599,7 +608,31 @@ namespace GameServer
                 record = new JObject { ["spot_id"] = spotId, ["challenge_count"] = "0", ["great_count"] = "0", ["super_count"] = "0" };
                 Section("expedition_spots").Add(record);
             }
+            var spot = MasterRows("expedition_spot").First(s => (string)s["spot_id"] == spotId);
+            var period = ExpeditionPeriod((string)spot["reset_type"], DateTime.Now);
+            if ((string)record["period"] != period)
+            {
+                record["period"] = period;
+                record["challenge_count"] = "0";
+            }
             return record;
+        }
+
+        /// <summary>The reset period the time falls in; periods turn at 05:00 (empty: never reset).</summary>
+        static string ExpeditionPeriod(string resetType, DateTime time)
+        {
+            var shifted = time.AddHours(-5);
+            switch (resetType)
+            {
+                case "Day":
+                    return shifted.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+                case "Week":
+                    return shifted.AddDays(-((7 + (shifted.DayOfWeek - DayOfWeek.Monday)) % 7)).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+                case "Month":
+                    return shifted.ToString("yyyy-MM", CultureInfo.InvariantCulture);
+                default:
+                    return string.Empty;
+            }
         }
 
         /// <summary>The squad comes home: its units are no longer out.</summary>
