@@ -359,7 +359,7 @@ namespace GameServer
             });
 
             // expedition/start spot_id, squad_number, player_unit_ids ("1;2"), meal_id, meal_quantity: sends
-            //                  the squad for the spot's time and takes its gold; the squad must be
+            //                  the squad for the spot's time and takes its gold, item and meal; the squad must be
             //                  at home and unlocked, the units the player's and not out, the spot
             //                  with challenges left. A unit's bonus is spent for the day.
             SetApi("expedition/start", request =>
@@ -382,12 +382,19 @@ namespace GameServer
                 {
                     return Refuse(CodeApiApplicationError, "no challenges left");
                 }
-                var gold = Long(Player, "gold") - Long(spot, "required_gold");
-                if (gold < 0)
+                var cost = "MONEY:0:" + (string)spot["required_gold"];
+                if (!string.IsNullOrEmpty((string)spot["required_item_type"]))
                 {
-                    return Refuse(CodeApiApplicationError, "not enough gold");
+                    cost += ";" + (string)spot["required_item_type"] + ":" + (string)spot["required_item_id"] + ":" + (string)spot["required_item_quantity"];
                 }
-                Player["gold"] = gold;
+                if (!string.IsNullOrEmpty(request.Value<string>("meal_id")) && request.Value<string>("meal_quantity") != "0")
+                {
+                    cost += ";Dish:" + request.Value<string>("meal_id") + ":" + request.Value<string>("meal_quantity");
+                }
+                if (!TakeMaterials(cost))
+                {
+                    return Refuse(CodeApiApplicationError, "not enough gold or items");
+                }
                 var now = DateTime.Now;
                 var unitIds = playerUnitIds.Select(id => (string)owned.First(u => (string)u["player_unit_id"] == id)["unit_id"]).ToList();
                 var dailyBonus = ((string)ExpeditionStatus()["daily_bonus_unit_ids"] ?? string.Empty).Split(';');
@@ -404,6 +411,7 @@ namespace GameServer
                     ["end_at"] = now.AddMinutes(Int(spot, "required_minutes")).ToString(TimeFormat, CultureInfo.InvariantCulture),
                     ["is_shortening"] = "0",
                     ["bonus"] = bonus ? "1" : "0",
+                    ["cost"] = cost,
                     ["meal_id"] = request.Value<string>("meal_id"),
                     ["meal_quantity"] = request.Value<string>("meal_quantity"),
                 });
@@ -420,10 +428,11 @@ namespace GameServer
                     }
                 }
                 record["challenge_count"] = Text(Int(record, "challenge_count") + 1);
-                return WithPlayer(Answer(new JObject()), ExpeditionSections);
+                return WithPlayer(Answer(new JObject()), ExpeditionSections.Concat(new[] { "items" }));
             });
 
-            // expedition/cancel squad_number: calls the squad home without a result.
+            // expedition/cancel squad_number: calls the squad home without a result; what its start
+            //                  took (gold, item, meal) comes back.
             SetApi("expedition/cancel", request =>
             {
                 var squad = ExpeditionSquad(request);
@@ -431,8 +440,9 @@ namespace GameServer
                 {
                     return Refuse(CodeApiApplicationError, "no such squad");
                 }
+                GiveItems((string)squad["cost"]);
                 ReleaseSquad(squad);
-                return WithPlayer(Answer(new JObject()), ExpeditionSections);
+                return WithPlayer(Answer(new JObject()), ExpeditionSections.Concat(new[] { "items" }));
             });
 
             // expedition/shortening squad_number: ends the squad's time now for a gem a minute left.
