@@ -94,6 +94,7 @@ namespace GeServerAgent
             public static AccessoryService Accessory => AccessoryService.Instance;
             public static AreaService Area => AreaService.Instance;
             public static AuthService Auth => AuthService.Instance;
+            public static AreaGroupService AreaGroup => AreaGroupService.Instance;
             public static BattleService Battle => BattleService.Instance;
             public static BattleFormationService BattleFormation => BattleFormationService.Instance;
             public static BattleMapService BattleMap => BattleMapService.Instance;
@@ -101,6 +102,8 @@ namespace GeServerAgent
             public static DungeonService Dungeon => DungeonService.Instance;
             public static EnhanceUnitService EnhanceUnit => EnhanceUnitService.Instance;
             public static EventService Event => EventService.Instance;
+            public static ExpeditionService Expedition => ExpeditionService.Instance;
+            public static FishService Fish => FishService.Instance;
             public static FriendService Friend => FriendService.Instance;
             public static GachaService Gacha => GachaService.Instance;
             public static GuardianService Guardian => GuardianService.Instance;
@@ -124,6 +127,7 @@ namespace GeServerAgent
             public static ResourceService Resource => ResourceService.Instance;
             public static ScenarioService Scenario => ScenarioService.Instance;
             public static SerialCodeService SerialCode => SerialCodeService.Instance;
+            public static ShootingService Shooting => ShootingService.Instance;
             public static ShopService Shop => ShopService.Instance;
             public static StatusRaisingService StatusRaising => StatusRaisingService.Instance;
             public static TitleService Title => TitleService.Instance;
