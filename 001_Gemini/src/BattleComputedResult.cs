@@ -45,7 +45,7 @@ namespace Gemini
                     Unit,
                     eResust,
                     BurstGage,
-                    Hp > 0 ? reaction : BattleUnitReactions.Type.Die
+                    Hp > 0 ? reaction : BattleUnitReactions.Type.Death
                     );
             }
 

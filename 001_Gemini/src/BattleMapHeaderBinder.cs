@@ -21,7 +21,7 @@ using UniRx;
 using UniRx.Triggers;
 using UnityEngine;
 using UnityEngine.UI;
-using DungeonPullBackDialog = Gemini.Quest.DungeonPullBackDialog;
+using DungeonPullBackDialog = Gemini.DungeonPullBackDialog;
 
 namespace Gemini
 {

@@ -56,7 +56,7 @@ namespace Gemini
             {
                 // In the VsNumbers context both placeholders show the restriction message instead
                 // of the usual empty-slot text.
-                var isVsNumbers = Context.IsVsNumbers;
+                var isVsNumbers = QuestService.Instance.Context.IsVsNumbers;
 
                 squadNullText.text = isVsNumbers ? forVsNumbersText : defaultSquadNullText;
                 notInRouteText.text = isVsNumbers ? forVsNumbersText : defaultNotInRouteText;

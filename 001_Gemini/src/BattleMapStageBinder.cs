@@ -275,7 +275,7 @@ namespace Gemini
 			var nodePosList = new List<Vector3>();
 			// In battle, the first light goes at the average position of all enemy events. The
 			// other event types follow in a fixed order.
-			if( map.State == BattleMapModel.StageState.Battle ) {
+			if( map.State == BattleMapState.Battle ) {
 				var enemyEvents = map.Graph.EventNodes(BattleMapEventType.Enemy).Select(n => map.Resource.GetNodePosition(n.Value.Position.toUnity()));
 				nodePosList.Add(enemyEvents.Aggregate((sum, p) => sum + p) / enemyEvents.Count());
 			}

@@ -4,7 +4,7 @@ using UnityEngine;
 using Spine.Unity;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
-using SceneWorld;
+using static Gemini.SceneWorld;
 using Spine.Unity.Gemini;
 using UniRx;
 using UniRx.Triggers;

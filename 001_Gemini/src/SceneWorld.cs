@@ -54,6 +54,10 @@ namespace Gemini {
             DialogCanvasEffect,
             Cache,
             Default = 99,
+            // The names the unit nodes use for the acting and the resting characters.
+            PlayerMotion = ActiveCharacter,
+            UnitActive = ActiveCharacter,
+            UnitDeactive = Character,
         }
 
         /// <summary>

@@ -1322,6 +1322,11 @@ namespace Gemini
             Front,
             UIFront,
             Target,
+            // The layers the action players name after the world's groups.
+            BackgroundEffect,
+            Effect,
+            MainCanvasEffect,
+            Character,
         }
 
         public enum LocationType
@@ -1344,6 +1349,10 @@ namespace Gemini
 
             Character,
             CharacterLocal,
+
+            // Behind the dot, and behind the relative location.
+            DotBack,
+            RelativeBack,
         }
 
         public enum TargetType
@@ -1396,6 +1405,8 @@ namespace Gemini
             TriggerSe,
             QuadMeshLoop,
             Layer,
+            // Shakes the target.
+            Viberation,
         }
 
         /// <summary>

@@ -3,7 +3,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using System.Collections.Generic;
-using static ActionEffectData;
+using static Gemini.ActionEffectData;
 
 namespace Gemini
 {

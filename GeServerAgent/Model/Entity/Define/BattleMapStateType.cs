@@ -5,5 +5,7 @@ namespace GeServerAgent.Model.Entity.Define
         UnitGroupIsRunning01 = 0,
         UnitGroupIsRunning02 = 1,
         Goal = 2,
+        /// <summary>The squads stopped at an event.</summary>
+        Event = 3,
     }
 }

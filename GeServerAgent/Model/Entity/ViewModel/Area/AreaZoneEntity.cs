@@ -14,6 +14,8 @@ namespace GeServerAgent.Model.Entity.ViewModel.Area
         public string Name { get; set; }
         public StageDifficulty Difficulty { get; set; }
         public string IconResourceId { get; set; }
+        /// <summary>The animation the map plays when the zone newly opens.</summary>
+        public string NewZoneAnimationName { get; set; }
         public int PositionX { get; set; }
         public int PositionY { get; set; }
         public bool IsChallengeable { get; set; }

@@ -50,6 +50,8 @@ namespace GeServerAgent.Model.Entity.ViewModel.BattleMap
             public BattleMapEventSubType eventSubType;
             /// <summary>Index of the node in NodeList that the event stands on.</summary>
             public int node;
+            /// <summary>Where the node of the event lies.</summary>
+            public Int2 Position;
             public string spotKey;
             public string resourceId;
             public string iconResourceId;
@@ -57,6 +59,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.BattleMap
             public string completedResourceId;
 
             public BattleMapEventType EventType => eventType;
+            public string SpotKey => spotKey;
         }
 
         /// <summary>The lighting and colour grading of the map (the values of its environment shader).</summary>

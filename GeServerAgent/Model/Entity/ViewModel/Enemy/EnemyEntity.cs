@@ -9,6 +9,8 @@ namespace GeServerAgent.Model.Entity.ViewModel.Enemy
         public UnitType UnitType { get; set; }
         public string ResourceId { get; set; }
         public string Name { get; set; }
+        /// <summary>The scale the enemy's art is drawn at.</summary>
+        public float ResourceScale { get; set; } = 1f;
         public BattleAttribute BattleAttribute { get; set; }
         /// <summary>The monster has a Spine animation; otherwise a flat battle sprite is drawn.</summary>
         public bool IsSpineAnimationExist { get; set; }

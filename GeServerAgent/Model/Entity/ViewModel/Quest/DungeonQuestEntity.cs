@@ -14,6 +14,9 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest
         public long? SelectedSectionId { get; set; }
         public List<QuestStageEntity> Stages { get; set; } = new List<QuestStageEntity>();
 
+        /// <summary>Every floor of every section is cleared.</summary>
+        public bool IsCleared => Stages.Count > 0 && Stages.All(s => s.IsCleared);
+
         /// <summary>The stages whose start time has come.</summary>
         public List<QuestStageEntity> GetStartableStages() => Stages.Where(s => s.StartAt <= DateTime.Now).ToList();
     }

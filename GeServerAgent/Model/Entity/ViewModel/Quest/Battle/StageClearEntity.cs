@@ -23,11 +23,11 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest.Battle
         /// <summary>The total experience each player level starts at; index 0 is level 1.</summary>
         public List<long> PlayerLevelExps { get; set; } = new List<long>();
 
-        /// <summary>The total experience the level starts at; 0 below level 1, the last entry above the table.</summary>
-        public long GetRequiredExp(int level)
+        /// <summary>The total experience the level starts at; null outside the table.</summary>
+        public long? GetRequiredExp(int level)
         {
-            if (level < 1 || PlayerLevelExps.Count == 0) return 0;
-            return PlayerLevelExps[System.Math.Min(level, PlayerLevelExps.Count) - 1];
+            if (level < 1 || level > PlayerLevelExps.Count) return null;
+            return PlayerLevelExps[level - 1];
         }
 
         /// <summary>The level a player with this total experience is at.</summary>

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using GeServerAgent.Model.Entity.ViewModel.BattleFormation;
+using GeServerAgent.Model.Entity.ViewModel.Unit;
 
 namespace GeServerAgent.Model.Entity.ViewModel.Quest.Battle
 {
@@ -19,6 +20,9 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest.Battle
         public Dictionary<int, long?> SquadPlayerUnitIds { get; set; } = new Dictionary<int, long?>();
         public List<StageUnitEntity> Units { get; set; } = new List<StageUnitEntity>();
         public StageUnitEntity Guardian { get; set; }
+
+        /// <summary>The unit of the first slot.</summary>
+        public UnitEntity LeaderUnit => Units.FirstOrDefault(u => u?.Unit != null)?.Unit;
 
         public string GetName() => IsGuest ? "ゲスト" : $"第{SquadNumber}部隊";
 

@@ -58,6 +58,9 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest.Battle
 
         public Lazy<long?> ResourceUnitId => new Lazy<long?>(() => EnemyResourceUnitId);
 
+        /// <summary>The unit's place in its squad (its slot).</summary>
+        public int SquadMemberId => Key?.SlotNumber ?? 0;
+
         public bool IsAlive => CurrentHitPoint.GetValueOrDefault() > 0;
 
         public UnitEntity GetUnit() => Unit;
