@@ -83,7 +83,7 @@ namespace Gemini
 		public bool IsDisposed { get; private set; } = false;
 		public bool IsAudioEnabled { get; set; } = true;
 
-		public void Stop(float fadeOutTime)
+		public void Stop(float fadeOutTime = 0)
 		{
 			if (players.Count == 0)
 			{

@@ -275,13 +275,13 @@ public class BattleActionPlayer : BaseActionPlayer
                     targetType: targetType,
                     user: battle.GetUnit(userIndex),
                     target: target,
-                    users: units,
+                    allies: units,
                     enemies: enemies)
                 .Where(unit => unit.IsAlive);
 
         results.AddRange(targets.Select(unit => ActionEffectDataPlayerUtility.MakeColorLerp(
-            from: () => unit.EffectColor,
-            apply: (Color color) => unit.EffectColor = color,
+            getter: () => unit.EffectColor,
+            setter: (Color color) => unit.EffectColor = color,
             to: to)));
 
         return results;
@@ -502,14 +502,14 @@ public class BattleActionPlayer : BaseActionPlayer
 
         return ActionEffectDataPlayerUtility.GetLocation(
             locType: locType,
-            userOrigin: userOrigin,
-            userPosition: userPosition,
-            userCenter: userCenter,
-            targetPosition: targetPosition,
-            targetCenter: targetCenter,
-            userGroupCenter: userGroupCenter,
-            targetGroupCenter: targetGroupCenter,
-            fieldCenter: fieldCenter,
+            origin: userOrigin,
+            user: userPosition,
+            userCenterOffset: userCenter,
+            target: targetPosition,
+            targetCenterOffset: targetCenter,
+            groupCenter: userGroupCenter,
+            enemyGroupCenter: targetGroupCenter,
+            center: fieldCenter,
             offset: offset);
     }
 

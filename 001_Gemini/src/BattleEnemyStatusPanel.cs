@@ -192,7 +192,7 @@ namespace Gemini
 			SetBurstGaugeLine (width, height, currentEnemy.burstGaugePartitionRect);
 		}
 
-		public void SetVisible(bool visible, bool hpBarOnly)
+		public void SetVisible(bool visible, bool hpBarOnly = false)
 		{
 			// info is shown only when the panel is visible and not limited to the HP bar. The
 			// burst gauge depends only on hpBarOnly.

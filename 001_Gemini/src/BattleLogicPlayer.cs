@@ -290,7 +290,7 @@ namespace Gemini
 						cmd.User.BattleAttribute, 
 						() => { lastHits[index] = true; }, 
 						cmd.User.Timer, 
-						flags: new BattleActionPlayer.TwoForOneActionFlags(false, true, false), 
+						twoForOneActionFlags: new BattleActionPlayer.TwoForOneActionFlags(false, true, false), 
 						token: token));
 					var subAction = Observable.FromCoroutine(_ => subPlayer.Play(
 						cmd.User.Index, 
@@ -298,7 +298,7 @@ namespace Gemini
 						cmd.User.BattleAttribute, 
 						null, 
 						cmd.User.Timer, 
-						flags: new BattleActionPlayer.TwoForOneActionFlags(false, true, true), 
+						twoForOneActionFlags: new BattleActionPlayer.TwoForOneActionFlags(false, true, true), 
 						token: token));
 
 					// The main and sub actions of a two-for-one unit run at the same time; only

@@ -654,7 +654,7 @@ namespace Gemini
 		/// player has enough items and presses OK. On a shortfall it returns false, and if toShop
 		/// is true and the player presses the shop button, it first opens the shop.
 		/// </summary>
-		public async Task<bool> UseKeyItemAsync(int quantity, bool toShop, string itemName, int needNum)
+		public async Task<bool> UseKeyItemAsync(int quantity, bool toShop, string itemName, int needNum = 1)
 		{
 			bool isBreak = false;
 			bool isCancel = false;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using GeServerAgent.Model.Entity.ViewModel.Battle;
 
 namespace GeServerAgent.Model.Entity.ViewModel.Quest.Battle
 {

@@ -1,6 +1,7 @@
 using GeServerAgent.Model.Entity.ViewModel.BattleMedal;
+using GeServerAgent.Model.Entity.ViewModel.Quest.Battle;
 
-namespace GeServerAgent.Model.Entity.ViewModel.Quest.Battle
+namespace GeServerAgent.Model.Entity.ViewModel.Battle
 {
     /// <summary>A medal a unit uses in a battle turn.</summary>
     public class BattleCommandEntity
