@@ -87,7 +87,7 @@ namespace Gemini.Tests
 
             // The deep section takes two keys; the player holds two, picks the key, and starts once.
             session.Server.Player["stamina"] = stamina;
-            var deep = DungeonService.Instance.GetDungeonQuestStages(501).Single(s => s.SectionNumber == 2);
+            var deep = DungeonService.Instance.GetDungeonQuestStages(601).Single(s => s.SectionNumber == 2);
             DungeonService.Instance.SelectSectionKey(deep.SectionId, DungeonService.Instance.GetSectionChallengeKey(deep.SectionId).Single());
             var first = DungeonService.Instance.StartDungeonStage(deep);
             ServerSession.RunFrames(first);

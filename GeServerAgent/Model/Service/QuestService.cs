@@ -12,6 +12,7 @@ using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
 using GeServerAgent.Model.Service.Internal;
 using GeServerAgent.Model.Service.Internal.Context;
+using Newtonsoft.Json.Linq;
 
 namespace GeServerAgent.Model.Service
 {
@@ -202,7 +203,8 @@ namespace GeServerAgent.Model.Service
                 },
             };
             Context.Stage.CurrentMap = BattleMapService.Instance.MakeMap(stage, data["squads"]);
-            Context.SupportUnits = Context.Squads.SelectMany(s => s.Units).Select(u => u.Unit).Where(u => u != null).ToList();
+            Context.SupportUnits = (data["support_units"]?.Children<JObject>() ?? Enumerable.Empty<JObject>())
+                .Select(u => BattleService.MakeStageUnit(u, true).Unit).ToList();
             Context.InitialSupportUnitCount = Context.SupportUnits.Count;
             return state;
         }

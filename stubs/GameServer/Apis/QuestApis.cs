@@ -163,6 +163,10 @@ namespace GameServer
                 if (units.Count == 0) continue;
                 squads.Add(new JObject { ["key"] = "party" + partyNumber + ":" + squad.Item1, ["party_number"] = partyNumber, ["squad_number"] = squad.Item1, ["is_guest"] = false, ["units"] = units });
             }
+            // The party's support units (section "support_units": party_number, player_unit_id).
+            var supportUnits = new JArray(QuestSection("support_units").Children<JObject>().Where(s => QuestLong(s, "party_number") == partyNumber)
+                .Select(s => QuestSection("units").Children<JObject>().FirstOrDefault(u => u.Value<string>("player_unit_id") == s.Value<string>("player_unit_id")))
+                .Where(u => u != null).Select(u => BattleUnit(QuestLong(u, "unit_id"), QuestLong(u, "level"), QuestLong(u, "player_unit_id"))));
             var guestKey = request.Value<string>("guest_key") ?? string.Empty;
             var friend = QuestSection("friends").Children<JObject>().FirstOrDefault(f => "friend:" + f.Value<string>("friend_player_id") == guestKey);
             if (friend != null && QuestLong(friend, "leader_unit_id") != 0)
@@ -190,7 +194,7 @@ namespace GameServer
             }
             _quest = new JObject { ["stage"] = stage, ["quest_type"] = questType, ["squads"] = squads, ["battle_gold"] = 0 };
             _battle = null;
-            return WithPlayer(Answer(QuestAnswer(new JObject { ["squads"] = squads.DeepClone() }, "Success")), sections);
+            return WithPlayer(Answer(QuestAnswer(new JObject { ["squads"] = squads.DeepClone(), ["support_units"] = supportUnits }, "Success")), sections);
         }
 
         /// <summary>A unit of a fight from the unit master: its stats grow by a tenth of the base for each level above the first.</summary>

@@ -142,8 +142,10 @@ namespace GeServerAgent.Model.Entity.ViewModel.BattleMap
                 }
             }
 
+            // With every squad down the quest has failed: the map does not reach its goal.
             var living = Squads.Where(s => s.IsAlive).ToList();
-            State = living.Count == 0 || living.All(s => s.IsReachedGoal)
+            if (living.Count == 0) return;
+            State = living.All(s => s.IsReachedGoal)
                 ? BattleMapStateType.Goal
                 : (++steps % 2 == 0 ? BattleMapStateType.UnitGroupIsRunning01 : BattleMapStateType.UnitGroupIsRunning02);
             OnUpdateFlag?.Invoke(steps);
