@@ -73,6 +73,8 @@ namespace Gemini.Tests
             ServerSession.RunFrames(clear);
             Assert.Equal(gold + 140 + 650, PlayerDataService.Instance.Core.GetLong("gold"));
             Assert.True(AreaService.Instance.IsChallengeableStage(20101));
+            // The result screen reads a first clear from the stage under way.
+            Assert.Equal(1, QuestService.Instance.Context.Stage.CurrentState.Entity.ClearCount);
         }
 
         [Fact]

@@ -106,6 +106,13 @@ namespace GeServerAgent.Model.Service
         public async Task<StageClearEntity> ClearStage()
         {
             var data = await ApiClient.Post("quest/clear", new Dictionary<string, string> { ["spots"] = PickedUpSpots() });
+            // The stage under way now counts this clear.
+            var stage = QuestService.Instance.Context.Stage?.CurrentState?.Entity;
+            if (stage != null)
+            {
+                stage.ClearCount = QuestData.GetClearCount(stage.StageId);
+                stage.IsCleared = stage.ClearCount > 0;
+            }
             return MakeStageClear(data);
         }
 

@@ -43,7 +43,8 @@ namespace GeServerAgent.Model.Service
         public string GetOpenConditionDescription(DungeonQuestEntity dungeon, bool isEmpty = false)
         {
             if (dungeon == null) return isEmpty ? "挑戦できるダンジョンがありません" : string.Empty;
-            var stage = QuestData.FindStageRow(QuestData.FindQuest(dungeon.DungeonQuestId).GetLong("open_stage_id"));
+            var quest = QuestData.FindQuest(dungeon.DungeonQuestId);
+            var stage = quest == null ? null : QuestData.FindStageRow(quest.GetLong("open_stage_id"));
             return stage == null ? string.Empty : "「" + stage.GetString("name") + "」をクリアすると開放されます";
         }
 
