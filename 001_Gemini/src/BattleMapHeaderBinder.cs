@@ -1,4 +1,3 @@
-using static Gemini.Popup;
 using Gemini.Quest;
 using Gemini.Resource.Cache;
 using Gemini.Scenario;

@@ -6,7 +6,6 @@ using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Utility;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
-using GeServerAgent.Model.Service.Player;
 
 namespace Gemini {
 

@@ -77,6 +77,27 @@ namespace Gemini
         public System.IObservable<ButtonType> OnActiveTabIndex => _activeButtonType;
 
         /// <summary>
+        /// Lists the tabs in ButtonType order and wires the tabs, the paging buttons and the group
+        /// index; called once, after the header is made.
+        /// </summary>
+        public void initialize()
+        {
+            _tabList = new System.Collections.Generic.List<HorizontalTabButton>
+            {
+                Year2018_01Tab, Year2019_01Tab, Year2019_02Tab, Year2020_01Tab,
+                Year2020_02Tab, Year2021_01Tab, Year2021_02Tab, Year2022_01Tab,
+            };
+            for (int i = 0; i < _tabList.Count; i++)
+            {
+                var index = i;
+                _tabList[i].Button.OnClick(_ => OnTabClick(index));
+            }
+            LeftButton.Button.OnClick(OnLeftButtonClick);
+            RightButton.Button.OnClick(OnRightButtonClick);
+            CurrentTabGroupIndex.Subscribe(OnCurrentTabGroupIndexChanged).AddTo(this);
+        }
+
+        /// <summary>
         /// タブ選択トグルクリック時
         /// </summary>
         /// <param name="index">タブのインデックス</param>

@@ -20,7 +20,7 @@ namespace Gemini
         protected override void MakeNode(Graph<BattleMapNodeValue, BattleMapEdgeValue>.INode node)
         {
             var nodeView = Instantiate(chipPrefab, chipParent);
-            nodeView.Initialize(node, resource, isDisplayValues: true);
+            nodeView.Initialize(node, resource, isStageInfoBattleMap: true);
             nodes.Add(nodeView);
 
             if (node.Value.Event != null)
@@ -32,7 +32,7 @@ namespace Gemini
         protected override void MakeEdge(Graph<BattleMapNodeValue, BattleMapEdgeValue>.IEdge edge)
         {
             var edgeView = Instantiate(edgePrefab, chipParent);
-            edgeView.Initialize(edge, resource, isDisplayValues: true);
+            edgeView.Initialize(edge, resource, isAdjustMapSize: true);
             edges.Add(edgeView);
         }
 

@@ -995,7 +995,7 @@ namespace Gemini.Quest
                 itemType,
                 staminaRecoverPanelPrefab,
                 required: required,
-                onClickToStone: () =>
+                goToShop: () =>
                 {
                     goToShop = true;
                 });

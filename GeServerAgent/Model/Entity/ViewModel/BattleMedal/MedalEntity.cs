@@ -17,7 +17,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.BattleMedal
         public string ShortEffectResourceId { get; set; }
         public BattleMedalType BattleMedalType { get; set; }
         public bool IsBurstMedal { get; set; }
-        /// <summary>How the screen darkens while a burst medal's skill plays.</summary>
+        /// <summary>What a burst medal darkens while it is played.</summary>
         public BurstSkillBlackoutType BlackoutType { get; set; }
         public List<MedalEffectEntity> Effects { get; set; } = new List<MedalEffectEntity>();
 
