@@ -275,7 +275,7 @@ public class BattleActionPlayer : BaseActionPlayer
                     targetType: targetType,
                     user: battle.GetUnit(userIndex),
                     target: target,
-                    users: units,
+                    allies: units,
                     enemies: enemies)
                 .Where(unit => unit.IsAlive);
 
@@ -502,14 +502,14 @@ public class BattleActionPlayer : BaseActionPlayer
 
         return ActionEffectDataPlayerUtility.GetLocation(
             locType: locType,
-            userOrigin: userOrigin,
-            userPosition: userPosition,
-            userCenter: userCenter,
-            targetPosition: targetPosition,
-            targetCenter: targetCenter,
-            userGroupCenter: userGroupCenter,
-            targetGroupCenter: targetGroupCenter,
-            fieldCenter: fieldCenter,
+            origin: userOrigin,
+            user: userPosition,
+            userCenterOffset: userCenter,
+            target: targetPosition,
+            targetCenterOffset: targetCenter,
+            groupCenter: userGroupCenter,
+            enemyGroupCenter: targetGroupCenter,
+            center: fieldCenter,
             offset: offset);
     }
 

@@ -1,4 +1,3 @@
-using static Gemini.Popup;
 using Gemini.Quest;
 using Gemini.Resource.Cache;
 using Gemini.Scenario;
@@ -21,7 +20,7 @@ using UniRx;
 using UniRx.Triggers;
 using UnityEngine;
 using UnityEngine.UI;
-using DungeonPullBackDialog = Gemini.Quest.DungeonPullBackDialog;
+using DungeonPullBackDialog = Gemini.DungeonPullBackDialog;
 
 namespace Gemini
 {
