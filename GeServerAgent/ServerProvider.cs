@@ -91,6 +91,7 @@ namespace GeServerAgent
         /// <summary>Each area's service, as ServerProvider.Model.Party, ServerProvider.Model.Unit...</summary>
         public static class Model
         {
+            public static AbilityService Ability => AbilityService.Instance;
             public static AccessoryService Accessory => AccessoryService.Instance;
             public static AreaService Area => AreaService.Instance;
             public static BattleService Battle => BattleService.Instance;
@@ -98,6 +99,8 @@ namespace GeServerAgent
             public static BattleMapService BattleMap => BattleMapService.Instance;
             public static CommonQuestService CommonQuest => CommonQuestService.Instance;
             public static DungeonService Dungeon => DungeonService.Instance;
+            public static EnhanceAccessoryService EnhanceAccessory => EnhanceAccessoryService.Instance;
+            public static EnhanceGuardianService EnhanceGuardian => EnhanceGuardianService.Instance;
             public static EnhanceUnitService EnhanceUnit => EnhanceUnitService.Instance;
             public static FriendService Friend => FriendService.Instance;
             public static GachaService Gacha => GachaService.Instance;
@@ -106,7 +109,9 @@ namespace GeServerAgent
             public static HeadQuarterService HeadQuarter => HeadQuarterService.Instance;
             public static HomeService Home => HomeService.Instance;
             public static ItemService Item => ItemService.Instance;
+            public static LimitBreakService LimitBreak => LimitBreakService.Instance;
             public static LimitInfoService LimitInfo => LimitInfoService.Instance;
+            public static MedalService Medal => MedalService.Instance;
             public static MoneyService Money => MoneyService.Instance;
             public static PartyService Party => PartyService.Instance;
             public static PlayerService Player => PlayerService.Instance;

@@ -4,7 +4,6 @@ using GeServerAgent.Model.Entity;
 using GeServerAgent.Model.Entity.ViewModel.Accessory;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Model.Service.ApiTask.Enhance;
 using System;
 using System.Collections.Generic;
 using System.Linq;

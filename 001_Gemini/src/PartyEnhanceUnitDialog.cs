@@ -9,7 +9,6 @@ using GeServerAgent.Model;
 using GeServerAgent.Model.Entity;
 using Gemini.Resource.Cache;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Model.Service.ApiTask.Enhance;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Entity.ViewModel.Accessory;

@@ -7,7 +7,6 @@ using GeServerAgent.Model.Entity;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Model.Service.ApiTask.Enhance;
 using GeServerAgent.Security;
 using static GeServerAgent.ServerProvider.Model;
 using UniRx;

@@ -404,7 +404,7 @@ namespace Gemini
 		/// </summary>
 		/// <param name="unit">Unit.</param>
 		/// <param name="positionType">Position type.</param>
-		public void Refresh(UnitEntity unit, UnitAbilityIconPositionType positionType)
+		public void Refresh(UnitEntity unit, UnitAbilityIconPositionType positionType = UnitAbilityIconPositionType.LeftUp)
 		{
 
 			if (bottomTextGraphics.Count <= 0)

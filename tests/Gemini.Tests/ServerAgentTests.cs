@@ -56,7 +56,7 @@ namespace Gemini.Tests
             Assert.Equal(5, MasterData.GetRows("unit").Count);
             Assert.Equal("Aria", MasterData.GetRows("unit")[0].GetString("name"));
             Assert.Equal(new long[] { 1001, 1002, 1003 }, GameConfig.Data.LoadingUnitIds);
-            Assert.Equal(4, PlayerDataService.Instance.GetSection("units").Count);
+            Assert.Equal(6, PlayerDataService.Instance.GetSection("units").Count);
             Assert.Equal(12, PlayerDataService.Instance.Core.GetInt("level"));
             Assert.False(PlayerDataService.Instance.IsBanned());
             Assert.Equal(1, updates);

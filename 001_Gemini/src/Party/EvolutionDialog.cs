@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using GeServerAgent.Utility;
 using UnityEngine;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.Model.Service.ApiTask.Party;
 
 namespace Gemini.Party
 {

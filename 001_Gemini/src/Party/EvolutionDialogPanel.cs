@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Text;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.Model.Service.ApiTask.Party;
 using GeServerAgent.Utility;
 
 namespace Gemini.Party

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using UnityEngine;
 using GeServerAgent.Utility;
-using GeServerAgent.Model.Service.ApiTask.Party;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 
 namespace Gemini.Party

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
+using GeServerAgent.Model.Service;
 using ServerProvider = GeServerAgent.ServerProvider;
 using Gemini.Resource.Cache;
 using UnityEngine;

@@ -4,7 +4,6 @@ using ViewLayer.Enhance;
 using GeServerAgent.Model;
 using GeServerAgent.Model.Entity;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
-using GeServerAgent.Model.Service.ApiTask.Enhance;
 using UniRx;
 
 namespace Gemini.Party {

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using GeServerAgent.Model;
-using GeServerAgent.Model.Service.ApiTask.Enhance;
 using UnityEngine;
 
 namespace Gemini.Party {

@@ -7,8 +7,6 @@ using Gemini.Resource.Sound;
 using Gemini.Voice;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Model.Service.ApiTask.Party;
-using GeServerAgent.Model.Service.ApiTask.Enhance;
 using GeServerAgent.Model.Entity.ViewModel.Resource;
 using GeServerAgent.Utility;
 

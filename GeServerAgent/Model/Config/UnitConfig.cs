@@ -1,6 +1,7 @@
 using System.Linq;
 using GeServerAgent.Core;
 using GeServerAgent.Model.Entity.Define;
+using GeServerAgent.Model.Service.Internal;
 
 namespace GeServerAgent.Model.Config
 {
@@ -24,9 +25,9 @@ namespace GeServerAgent.Model.Config
         /// </summary>
         public static int GetLimitStatusRaising(StatusRaisingType statusType, Rarity rarity)
         {
-            var status = Normalize(statusType).ToString();
+            var status = Normalize(statusType);
             var row = MasterData.GetRows("status_raising_limit")
-                .FirstOrDefault(r => r.GetString("status_type") == status && r.GetString("rarity") == rarity.ToString());
+                .FirstOrDefault(r => r.GetEnum<StatusRaisingType>("status_type") == status && r.GetEnum<Rarity>("rarity") == rarity);
             return row?.GetInt("limit") ?? 0;
         }
 

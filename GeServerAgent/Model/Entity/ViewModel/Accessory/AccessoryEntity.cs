@@ -13,7 +13,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Accessory
     /// </summary>
     public class AccessoryEntity : IEnhanceableEntity
     {
-        public long AccessoryId { get; set; }
+        public SecretLong AccessoryId { get; set; } = 0;
         public SecretLong PlayerAccessoryId { get; set; } = 0;
         /// <summary>The player unit that has it equipped; null while unequipped.</summary>
         public long? PlayerUnitId { get; set; }
@@ -56,6 +56,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Accessory
         public AccessoryEntity DeepClone()
         {
             var clone = (AccessoryEntity)MemberwiseClone();
+            clone.AccessoryId = AccessoryId.Value;
             clone.PlayerAccessoryId = PlayerAccessoryId.Value;
             clone.Quantity = Quantity.Value;
             clone.PlusValue = PlusValue.Value;

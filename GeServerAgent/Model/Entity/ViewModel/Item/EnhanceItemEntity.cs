@@ -5,7 +5,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Item
     /// <summary>A material that gives a unit experience when it is enhanced.</summary>
     public class EnhanceItemEntity : BaseItemEntity
     {
-        public int Exp { get; set; }
+        public int ExpValue { get; set; }
         public EnhanceItemAttribute EnhanceItemAttribute { get; set; }
     }
 }
