@@ -424,12 +424,12 @@ namespace Gemini
             {
                 if (blinkSwitchTextComponent.IsRunning)
                 {
-                    blinkSwitchTextComponent.StopAtVisible();
+                    blinkSwitchTextComponent.StopAtVisible(0);
                     return;
                 }
                 else
                 {
-                    blinkSwitchTextComponent.ResetOneVisible();
+                    blinkSwitchTextComponent.ResetOneVisible(0);
                     return;
                 }
             }

@@ -110,7 +110,7 @@ namespace Gemini
         sortType,
         list => list.OrderBy(x => {
           var viewData = (WrapAccessoryListViewData)x;
-          if (viewData.UsingSituation == WrapAccessoryListViewData.UsingSituationEnum.IconDisplay)
+          if (viewData.UsingSituation == WrapAccessoryListViewData.UsingSituationEnum.RemoveButton)
           {
             return -1;
           }
@@ -176,10 +176,10 @@ namespace Gemini
     async Task CreateEquipmentIcons(AccessoryEntity baseEquipment, IEnumerable<AccessoryEntity> equipmentEntities, UnitEntity unit, PlayerDataSortType sortType) 
     {
       // The last argument is true when a base item exists, so the list can add the "remove" icon
-      // that shows up as IconDisplay.
+      // that shows up as RemoveButton.
       foreach (var data in _accessoryList.InitializeAccessories(equipmentEntities, WrapAccessoryListViewData.UsingSituationEnum.EquipSelect, baseEquipment != null))
       {
-        if (data.UsingSituation == WrapAccessoryListViewData.UsingSituationEnum.IconDisplay)
+        if (data.UsingSituation == WrapAccessoryListViewData.UsingSituationEnum.RemoveButton)
         {
           // The remove icon sends null through OnRefresh, meaning unequip, under the same
           // expedition rule as OK.

@@ -254,7 +254,7 @@ namespace Gemini
       GuardianIcons.Clear();
       await ownerGuardians.BufferEach((entity, _) =>
       {
-          var icon = _guardianList.AddIcon(entity, isGuest ? GuardianIcon.UsingSituation.GuestSquad : GuardianIcon.UsingSituation.Default);
+          var icon = _guardianList.AddIcon(entity, isGuest ? GuardianIcon.UsingSituation.EquipGuest : GuardianIcon.UsingSituation.EquipSelect);
           icon.UseWideFrameOnSelect = true;
           // Another copy of a kind already used elsewhere is disabled, but the exact guardian
           // sitting in a squad stays clickable.

@@ -45,7 +45,7 @@ namespace Gemini
         /// <summary>
         /// キャラ立ち絵 UIにセットする ResourceViewSettingを設定
         /// </summary>
-        public static void SetStandImage(Image standImage, Sprite standSprite, ResourceViewSettingEntity unitResourceViewSetting, bool isAnotherOffset, bool allowResourceUnload = true, Vector2? pivot = null, bool isProfileOffset= false)
+        public static void SetStandImage(Image standImage, Sprite standSprite, ResourceViewSettingEntity unitResourceViewSetting, bool isAnotherOffset = false, bool allowResourceUnload = true, Vector2? pivot = null, bool isProfileOffset= false)
         {
             // A null sprite falls back to the one already on the image. If both are null, the
             // method logs and returns without resizing or counting toward an unload.

@@ -79,7 +79,7 @@ namespace Gemini
 					return false;
 				}
 
-				var icon = _unitList.AddIcon(unit, showUnitAbility : true);
+				var icon = _unitList.AddIcon(unit);
 				icon.UseFrameOnSelect = true;
 
 				// Units that are already support units stay clickable and are marked for removal,
@@ -158,7 +158,7 @@ namespace Gemini
 					return false;
 				}
 
-				var icon = _unitList.AddIcon(unit, showUnitAbility: true);
+				var icon = _unitList.AddIcon(unit);
 				icon.SetUnitAbilityFadeMode(UnitAbilityIconFadeMode.DoNotFade);
 				icon.ShowExpedition(unit.existExpeditionForUnit);
 				return true;
@@ -172,7 +172,7 @@ namespace Gemini
 
 		public UnitIcon AddIcon(UnitEntity unit)
 		{
-			return _unitList?.AddIcon(unit, showUnitAbility: true);
+			return _unitList?.AddIcon(unit);
 		}
 
 		/// <summary>

@@ -76,7 +76,7 @@ namespace Gemini
             {
                 // Each tap deploys a new description popup; closing it undeploys only that popup.
                 var burstMedalInfo = await this.unitDetailSkillMedalInfoDialogPanelPrefab.Deploy(unitDetailSkillMedalInfoDialogPanelPrefab, this, new LayoutOption(), transform as RectTransform);
-                var component = burstMedalInfo.Component;
+                var component = burstMedalInfo;
                 component.Bind();
                 component.OnClickClose = () =>
                 {
@@ -144,7 +144,7 @@ namespace Gemini
                     {
                         // Unlike the burst popup, this one is laid out with Fill set.
                         var burstMedalInfo = await this.unitDetailSkillMedalInfoDialogPanelPrefab.Deploy(unitDetailSkillMedalInfoDialogPanelPrefab, this, new LayoutOption() { Fill = true }, transform as RectTransform);
-                        var component = burstMedalInfo.Component;
+                        var component = burstMedalInfo;
                         component.Bind();
                         component.OnClickClose = () =>
                         {

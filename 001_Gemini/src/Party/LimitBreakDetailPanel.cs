@@ -6,7 +6,6 @@ using ServerProvider = GeServerAgent.ServerProvider;
 using Gemini.Resource.Cache;
 using UnityEngine;
 using UnityEngine.UI;
-using static Gemini.Resource.Cache.ItemCategoryUtil;
 using UniRx;
 
 namespace Gemini.Party

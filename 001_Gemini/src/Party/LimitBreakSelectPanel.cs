@@ -1,6 +1,5 @@
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Model.Service.Entity;
 using static GeServerAgent.ServerProvider;
 using System;
 using System.Linq;

@@ -244,10 +244,8 @@ namespace Gemini.Party {
 			}
 
 			this.unitIcon = UnitIcon.GetInstance(
-				entity: baseUnit,
-				parent: this.unitIconParent,
-				showLevel: true,
-				isMine: true
+				unit: baseUnit,
+				parent: this.unitIconParent
 			);
 
 			//ユニットパラメータの反映.

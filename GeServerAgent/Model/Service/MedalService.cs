@@ -10,7 +10,7 @@ namespace GeServerAgent.Model.Service
     /// <summary>
     /// The skill and burst medals of units and guardians: master medal (medal_id, name,
     /// description, battle_medal_type, is_burst, is_wide_range, icon_resource_id,
-    /// effect_resource_id) and which unit has which, master unit_medal (unit_id, medal_id).
+    /// effect_resource_id, blackout_type) and which unit has which, master unit_medal (unit_id, medal_id).
     /// </summary>
     public partial class MedalService
     {
@@ -77,6 +77,7 @@ namespace GeServerAgent.Model.Service
                 EffectResourceId = row.GetString("effect_resource_id"),
                 BattleMedalType = row.GetEnum<BattleMedalType>("battle_medal_type"),
                 IsBurstMedal = row.GetBool("is_burst"),
+                BlackoutType = row.GetEnum<BurstSkillBlackoutType>("blackout_type"),
             };
         }
     }

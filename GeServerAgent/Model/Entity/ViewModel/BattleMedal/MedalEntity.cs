@@ -17,6 +17,8 @@ namespace GeServerAgent.Model.Entity.ViewModel.BattleMedal
         public string ShortEffectResourceId { get; set; }
         public BattleMedalType BattleMedalType { get; set; }
         public bool IsBurstMedal { get; set; }
+        /// <summary>What a burst medal darkens while it is played.</summary>
+        public BurstSkillBlackoutType BlackoutType { get; set; }
         public List<MedalEffectEntity> Effects { get; set; } = new List<MedalEffectEntity>();
 
         /// <summary>The icons of the medal's effects, in effect order, each once.</summary>
