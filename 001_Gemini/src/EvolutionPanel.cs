@@ -32,7 +32,7 @@ namespace Gemini
         bool isAnimationFinished = false;
 
         #endregion field
-        public override Task OnDeploy(global::IDeployerComponent deployer, LayoutOption layoutOption)
+        public override Task OnDeploy(IDeployerComponent deployer, LayoutOption layoutOption)
         {
             return Task.CompletedTask;
         }

@@ -78,7 +78,7 @@ namespace Gemini {
                 // rarity dialog's confirm opens the second warning and only hides its own dimmer,
                 // so the rarity dialog stays underneath.
                 if (ContainsHighRarity()) {
-                    var dialog = await rarityConfirmDialog.DeployAsDialog<UnitEnhanceRarityConfirmDialog>(this);
+                    var dialog = await DialogComponentBase<UnitEnhanceRarityConfirmDialog.ShowParameter>.DeployAsDialog(rarityConfirmDialog, this);
                     dialog.Show(new UnitEnhanceRarityConfirmDialog.ShowParameter(async () => {
                         if (EnhanceTargetType == EnhanceTargetType.Unit && existsStatusRaisingUnit()) {
                             dialog.Dimmer.gameObject.SetActive(false);
@@ -129,24 +129,24 @@ namespace Gemini {
 
             // The warning dialog is deployed once and then reused on later confirms.
             if (this._statusRaisingUnitUseConfirmDialog == null) {
-                this._statusRaisingUnitUseConfirmDialog = await this.doubleDescriptionConfirmDialogPrefab.DeployAsDialog(this);
+                this._statusRaisingUnitUseConfirmDialog = await DialogComponentBase<DoubleDescriptionConfirmDialog.ShowParameter>.DeployAsDialog(this.doubleDescriptionConfirmDialogPrefab, this);
             }
 
             this._statusRaisingUnitUseConfirmDialog.Show(
                 new DoubleDescriptionConfirmDialog.ShowParameter(
-                    onExecuteButtonClick: async () => {
+                    onOk: async () => {
                         partyModel.IsTransitionInFrame(false);
                         await this.ShowUnitResultDialog();
                     },
-                    onCancelButtonClick: () => {
+                    onClose: () => {
                         this._okButton.interactable = true;
                         this.okButtonHolder.ChangeIntaractableButtonTextColor(ButtonColor.Red);
                         partyModel.EnhancePanel.SwitchDialog(PartyEnhanceUnitDialog.UnitDialogEnum.Select);
                         this.disposables.Dispose();
                     },
-                    title: "注意",
-                    explanation: "「神気の雫」を使用した強化済みのユニットが\n素材として含まれています。",
-                    question: "強化を実行しますか？",
+                    titleText: "注意",
+                    firstDescription: "「神気の雫」を使用した強化済みのユニットが\n素材として含まれています。",
+                    secondDescription: "強化を実行しますか？",
                     executeButtonType: DoubleDescriptionConfirmDialog.ShowParameter.ExecuteButtonType.Enhance));
             
             this._statusRaisingUnitUseConfirmDialog.Refresh();

@@ -612,17 +612,17 @@ namespace Gemini
                 case EnhanceTargetType.Unit:
                     partyModel.EnhancePanel.ShowUnitDetailPanel(materialInfo);
                     materialSelector.UpdateMaterialPanels();
-                    Deployer.UpdateUnitEnhanceCommand();
+                    ((PartyEnhanceUnitDialog)Deployer).UpdateUnitEnhanceCommand();
                     break;
                 case EnhanceTargetType.Guardian:
                     partyModel.EnhancePanel.ShowNotUnitDetailPanel(materialInfo);
                     // Guardians and accessories pass their own max-plus state; units let the
                     // deployer decide.
-                    Deployer.UpdateEnhanceCommand(((GuardianEntity)BaseEntity).IsMaxPlusValue());
+                    ((PartyEnhanceUnitDialog)Deployer).UpdateEnhanceCommand(((GuardianEntity)BaseEntity).IsMaxPlusValue());
                     break;
                 case EnhanceTargetType.Accessory:
                     partyModel.EnhancePanel.ShowNotUnitDetailPanel(materialInfo);
-                    Deployer.UpdateEnhanceCommand(((AccessoryEntity)BaseEntity).IsMaxPlusValue());
+                    ((PartyEnhanceUnitDialog)Deployer).UpdateEnhanceCommand(((AccessoryEntity)BaseEntity).IsMaxPlusValue());
                     break;
             }
             UpdateList();

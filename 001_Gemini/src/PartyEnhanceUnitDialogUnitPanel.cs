@@ -101,7 +101,7 @@ namespace Gemini
         /// </summary>
         private bool HasMaxSelected { get { return selectedUnits.Count + selectedMaterials.Count >= MaxSelectedCount; } }
 
-        protected override Task OnPanelDeploy(global::IDeployerComponent deployer, LayoutOption layoutOption)
+        protected override Task OnPanelDeploy(IDeployerComponent deployer, LayoutOption layoutOption)
         {
             // On wider-than-default screens the panel is shrunk and moved right to x 910.
             if (ScreenUtil.ScreenIsWiderAspectThanDefault())

@@ -569,7 +569,7 @@ namespace Gemini
         /// ソート一括
         /// </summary>
         /// <param name="sortType"></param>
-        public void ApplyMutipleSort(PlayerDataSortType[] sortType)
+        public void ApplyMutipleSort(params PlayerDataSortType[] sortType)
         {
             ApplyMutipleSort(sortType.Select(s => GetSortFunctionBySortType(s)));
         }
