@@ -203,14 +203,22 @@ namespace GeServerAgent.Model.Service
             return ReloadAccessories(unit);
         }
 
-        /// <summary>The accessories the player unit has equipped, as the player's data now holds them.</summary>
+        /// <summary>
+        /// The accessories the player unit has equipped, as the player's data now holds them, and
+        /// the status they and the rest of GetUnitPlusValue add.
+        /// </summary>
         public UnitEntity ReloadAccessories(UnitEntity unit)
         {
             unit.Accessories = AccessoryService.Instance.GetAllAccessoryInEntity().Where(a => a.PlayerUnitId == unit.PlayerUnitId.Value).ToList();
+            unit.PlusValue = GetUnitPlusValue(unit);
             return unit;
         }
 
-        /// <summary>The unit's abilities that its uncap count has opened (master unit_ability).</summary>
+        /// <summary>
+        /// The unit's abilities that its uncap count has opened (master unit_ability), and the
+        /// treasures and blockades their battle map effects (ability_spec treasure_type,
+        /// blockade_type) let it handle.
+        /// </summary>
         public void SetUnitAbilities(UnitEntity unit)
         {
             unit.UsableAbilities = MasterData.GetRows("unit_ability")
@@ -218,6 +226,10 @@ namespace GeServerAgent.Model.Service
                 .Select(r => AbilityService.Instance.GetAbility(r.GetLong("ability_id")))
                 .Where(a => a != null)
                 .ToList();
+            var abilityIds = unit.UsableAbilities.Select(a => a.AbilityId).ToList();
+            var specs = MasterData.GetRows("ability_spec").Where(r => abilityIds.Contains(r.GetLong("ability_id"))).ToList();
+            unit.TreasureAbilities = specs.Where(r => r.Has("treasure_type")).Select(r => r.GetEnum<BattleMapTreasureType>("treasure_type")).ToList();
+            unit.BlockadeAbilities = specs.Where(r => r.Has("blockade_type")).Select(r => r.GetEnum<BattleMapBlockadeType>("blockade_type")).ToList();
         }
 
         public bool IsTwoForOneUnit(long? unitId)

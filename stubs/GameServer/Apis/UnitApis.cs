@@ -280,12 +280,16 @@ namespace GameServer
             return WithPlayer(Answer(new JObject { ["item_usage_state"] = "Correct" }), new[] { "units", "items" });
         }
 
-        /// <summary>Guardians and accessories grow by copies of their own kind: one plus value and the copy's own each.</summary>
+        /// <summary>
+        /// Guardians and accessories grow by copies of their own kind: one plus value and the
+        /// copy's own each. A locked, equipped or organized copy is not used up.
+        /// </summary>
         JObject EnhanceByCopies(JObject request, string section, string idField, string masterIdField, string masterName)
         {
             var target = FindRow(section, idField, long.Parse(Text(request, idField), CultureInfo.InvariantCulture));
             var materials = Ids(request, "material_ids").Select(id => FindRow(section, idField, id)).ToList();
-            if (target == null || materials.Any(m => m == null || m == target || Long(m, masterIdField) != Long(target, masterIdField) || Int(m, "is_lock") == 1 || Int(m, "equipped_unit_id") != 0))
+            if (target == null || materials.Any(m => m == null || m == target || Long(m, masterIdField) != Long(target, masterIdField) || Int(m, "is_lock") == 1 || Int(m, "equipped_unit_id") != 0
+                || Section("parties").Children<JObject>().Any(p => section == "guardians" && Long(p, "guardian_id") == Long(m, idField))))
             {
                 return Refuse(CodeApiApplicationError, "a material cannot be used");
             }
