@@ -19,8 +19,6 @@ namespace GameServer
 {
     public partial class LocalGameServer
     {
-        const string TimeFormat = "yyyy-MM-dd HH:mm:ss";
-
         // ItemUsageState / ItemReceiveState / SerialCodeResultStatus values, as the library reads them.
         const int UsageOk = 0, UsageFullStamina = 1, UsageFullRaidPoint = 2, UsageExpired = 4;
         const int ReceiveOk = 0, ReceiveExpired = 1, ReceiveFriendPointExceed = 3;
@@ -697,16 +695,6 @@ namespace GameServer
 
         // ---- reading ----
 
-        JArray Section(string name)
-        {
-            JArray section;
-            if (!PlayerData.TryGetValue(name, out section))
-            {
-                PlayerData[name] = section = new JArray();
-            }
-            return section;
-        }
-
         /// <summary>The sections named, each made (empty) when the player has none yet.</summary>
         string[] Sections(params string[] names)
         {
@@ -746,12 +734,6 @@ namespace GameServer
         static string Str(JObject row, string field)
         {
             return row.Value<string>(field) ?? string.Empty;
-        }
-
-        static long Long(JObject row, string field)
-        {
-            long value;
-            return long.TryParse(Str(row, field), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : 0;
         }
 
         static string Now()

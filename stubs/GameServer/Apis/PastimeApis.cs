@@ -592,8 +592,6 @@ namespace GameServer
         }
 
         static readonly string[] ExpeditionSections = { "expedition_status", "expedition_squads", "expedition_units", "expedition_spots" };
-        const string TimeFormat = "yyyy-MM-dd HH:mm:ss";
-
         JObject ExpeditionStatus()
         {
             var section = Section("expedition_status");
@@ -664,35 +662,6 @@ namespace GameServer
                 section.Add(new JObject { ["fishing_zone_id"] = first["fishing_zone_id"], ["fishing_bait_id"] = "0", ["exp"] = "0" });
             }
             return (JObject)section[0];
-        }
-
-        /// <summary>A section of the player's data, made empty when the player has none yet.</summary>
-        JArray Section(string name)
-        {
-            JArray section;
-            if (!PlayerData.TryGetValue(name, out section))
-            {
-                section = PlayerData[name] = new JArray();
-            }
-            return section;
-        }
-
-        List<JObject> MasterRows(string name)
-        {
-            string csv;
-            return Masters.TryGetValue(name, out csv) ? ReadSection(csv).Children<JObject>().ToList() : new List<JObject>();
-        }
-
-        static int Int(JObject row, string field)
-        {
-            var value = (string)row[field];
-            return string.IsNullOrEmpty(value) ? 0 : int.Parse(value, CultureInfo.InvariantCulture);
-        }
-
-        static long Long(JObject row, string field)
-        {
-            var value = (string)row[field];
-            return string.IsNullOrEmpty(value) ? 0 : long.Parse(value, CultureInfo.InvariantCulture);
         }
 
         static string Text(long value)
