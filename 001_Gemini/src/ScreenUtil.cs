@@ -15,7 +15,7 @@ namespace Gemini
         public static int webGLScreenHeight = 720;
 
         // Sets position and anchor offset.
-        public static void SetPosition(GameObject obj, Vector3? pos, Vector2? offsetLeftBottom, Vector2? offsetRightTop)
+        public static void SetPosition(GameObject obj, Vector3? pos = null, Vector2? offsetLeftBottom = null, Vector2? offsetRightTop = null)
         {
             SetPosition(obj.GetComponent<RectTransform>(), pos, offsetLeftBottom, offsetRightTop);
         }

@@ -484,7 +484,7 @@ namespace Gemini
             if (ScreenUtil.ScreenIsWiderAspectThanDefault())
             {
                 this.gameObject.transform.localScale = ScreenUtil.SCALE_FOR_WIDE_SCREEN;
-                ScreenUtil.SetPosition(gameObject, anchoredPosition: new Vector2(-14, 0f));
+                ScreenUtil.SetPosition(gameObject, offsetLeftBottom: new Vector2(-14, 0f));
             }
             return Task.CompletedTask;
         }

@@ -38,7 +38,7 @@ namespace Gemini.Party
             if (ScreenUtil.ScreenIsWiderAspectThanDefault())
             {
                 gameObject.transform.localScale = ScreenUtil.SCALE_FOR_WIDE_SCREEN;
-                ScreenUtil.SetPosition(gameObject, position: new Vector2(190, 50));
+                ScreenUtil.SetPosition(gameObject, pos: new Vector2(190, 50));
             }
             return Task.CompletedTask;
         }
