@@ -58,6 +58,10 @@ namespace Gemini.Tests
                         ServerSession.RunFrames(turn);
                     }
                     Assert.True(battle.IsFinished());
+                    // The map shown again after the fight routes its squads anew; they keep their place.
+                    var at = map.CurrentEventSquad.EventNode;
+                    map.Squads.ForEach(squad => squad.SetRoute(0));
+                    Assert.Same(at, map.CurrentEventSquad.EventNode);
                     map.CurrentEventNode.Value.Event.Complete();
                 }
                 map.EndEvent();

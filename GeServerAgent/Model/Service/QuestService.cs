@@ -196,7 +196,13 @@ namespace GeServerAgent.Model.Service
                 BattleAutoMenu = previous.BattleAutoMenu,
                 BattleSpeed = previous.BattleSpeed,
                 BattleMapSpeed = previous.BattleMapSpeed,
-                Retry = new QuestRetryInfo { useMeal = meal != null, meal = meal },
+                // A retry sets the squads out on the routes they took before.
+                Retry = new QuestRetryInfo
+                {
+                    useMeal = meal != null,
+                    meal = meal,
+                    InitialRouteNumbers = isRetry ? previous.Stage?.CurrentMap?.Squads.Select(s => s.RouteIndex).ToArray() : null,
+                },
                 Stage = new QuestStageContext
                 {
                     CurrentState = new QuestStageState { Entity = QuestData.MakeStage(QuestData.FindStageRow(stage.StageId)) },

@@ -41,6 +41,8 @@ namespace GeServerAgent.Model.Entity.ViewModel.BattleMap
         public BattleMapGraph.INode EventNode { get; private set; }
         public BattleMapSquadPath Path { get; private set; }
         public int RouteNumber { get; private set; }
+        /// <summary>The route's place in the map's order, from 0; -1 before the squad is given one.</summary>
+        public int RouteIndex { get; private set; } = -1;
 
         public int CurrentHitPoint => Units.Sum(u => u.CurrentHitPoint.GetValueOrDefault());
         public int MaxHitPoint => Units.Sum(u => u.MaxHitPoint);
@@ -58,11 +60,15 @@ namespace GeServerAgent.Model.Entity.ViewModel.BattleMap
             waitTotal = seconds;
         }
 
-        /// <summary>Puts the squad at the start of a route (numbered from 0 in the map's order).</summary>
+        /// <summary>
+        /// Puts the squad at the start of a route (numbered from 0 in the map's order). Given the
+        /// route it is already on, as when the map is shown again after a fight, it keeps its place.
+        /// </summary>
         public void SetRoute(int routeIndex)
         {
             var routes = map.Entity.Routes.OrderBy(r => r.Number).ToList();
-            if (routeIndex < 0 || routeIndex >= routes.Count) return;
+            if (routeIndex < 0 || routeIndex >= routes.Count || routeIndex == RouteIndex) return;
+            RouteIndex = routeIndex;
             RouteNumber = routes[routeIndex].Number;
             route = map.FindRoutePath(RouteNumber);
             routePosition = 0;
