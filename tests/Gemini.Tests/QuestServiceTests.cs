@@ -42,6 +42,7 @@ namespace Gemini.Tests
             map.Squads.ForEach(squad => squad.SetRoute(0));
 
             var fights = 0;
+            var turns = 0;
             for (var step = 0; step < 2000 && map.State != BattleMapStateType.Goal; step++)
             {
                 map.Move(1f / 30f);
@@ -56,6 +57,7 @@ namespace Gemini.Tests
                     {
                         var turn = BattleService.Instance.TurnStart(BattleService.Instance.MakeAutoCommand(BattleAutoBurstType.Mannual, default));
                         ServerSession.RunFrames(turn);
+                        turns++;
                     }
                     Assert.True(battle.IsFinished());
                     // The map shown again after the fight routes its squads anew; they keep their place.
@@ -69,6 +71,8 @@ namespace Gemini.Tests
 
             Assert.Equal(BattleMapStateType.Goal, map.State);
             Assert.Equal(2, fights);
+            // The next battle turn of the quest follows every turn fought so far.
+            Assert.Equal(turns + 1, (int)QuestService.Instance.Context.TotalTurn);
             // The treasure box on the way and both fights' gold count towards what was picked up.
             var acquired = CommonQuestService.Instance.GetAcquiredTreasures();
             Assert.Equal(50 + 100 + 500, acquired.GoldQuantity);

@@ -158,6 +158,15 @@ namespace GeServerAgent.Model.Service
             var types = commands.Commands.Select(c => c.Medal?.BattleMedalType ?? BattleMedalType.None).Distinct().ToList();
             result.LinkType = commands.Commands.Count >= 3 && types.Count == 1 && (int)types[0] >= 1 && (int)types[0] <= 3
                 ? (BattleLinkType)types[0] : BattleLinkType.None;
+            var quest = QuestService.Instance.Context;
+            if (api == "battle/turn")
+            {
+                quest.TotalTurn = quest.TotalTurn + 1;
+            }
+            if (result.LinkType != BattleLinkType.None)
+            {
+                quest.LinkPoint = quest.LinkPoint + 1;
+            }
             current.Won = data.Value<bool?>("is_win") ?? false;
             current.Lost = data.Value<bool?>("is_lose") ?? false;
             if (current.Won)

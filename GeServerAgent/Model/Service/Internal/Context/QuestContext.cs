@@ -23,8 +23,9 @@ namespace GeServerAgent.Model.Service.Internal.Context
         public QuestStageContext Stage { get; set; }
         public List<UnitEntity> SupportUnits { get; set; } = new List<UnitEntity>();
         public SecretInt InitialSupportUnitCount { get; set; } = new SecretInt(0);
-        /// <summary>Map moves made so far (one per turn of the map).</summary>
-        public SecretInt TotalTurn { get; set; } = new SecretInt(0);
+        /// <summary>The number of the quest's next battle turn: 1 at the start, one more after each turn.</summary>
+        public SecretInt TotalTurn { get; set; } = new SecretInt(1);
+        /// <summary>How many turns of the quest linked their medals.</summary>
         public SecretInt LinkPoint { get; set; } = new SecretInt(0);
         /// <summary>How the quest was started, for the retry button; null before any start.</summary>
         public QuestRetryInfo Retry { get; set; }
