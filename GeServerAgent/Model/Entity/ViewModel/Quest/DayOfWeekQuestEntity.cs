@@ -14,6 +14,6 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest
         public List<DayOfWeek> OpenDaysOfWeek { get; set; } = new List<DayOfWeek>();
         public List<BaseItemEntity> QuestOpenItems { get; set; } = new List<BaseItemEntity>();
 
-        public bool IsChallengeableNow => OpenDaysOfWeek.Contains(DateTime.Now.DayOfWeek);
+        public bool IsChallengeableNow => OpenDaysOfWeek.Contains(GeServerAgent.Core.ServerClock.Now.DayOfWeek);
     }
 }

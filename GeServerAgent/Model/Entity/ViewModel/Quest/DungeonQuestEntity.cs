@@ -18,6 +18,6 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest
         public bool IsCleared => Stages.Count > 0 && Stages.All(s => s.IsCleared);
 
         /// <summary>The stages whose start time has come.</summary>
-        public List<QuestStageEntity> GetStartableStages() => Stages.Where(s => s.StartAt <= DateTime.Now).ToList();
+        public List<QuestStageEntity> GetStartableStages() => Stages.Where(s => s.StartAt <= GeServerAgent.Core.ServerClock.Now).ToList();
     }
 }
