@@ -80,7 +80,7 @@ namespace Gemini
       // deploy as well as on paging.
       CurrentSquadNumber.Subscribe(number =>
       {
-        squadNumber.text = Party.GetSquadName(number, isGuest);
+        squadNumber.text = PartyService.Instance.GetSquadName(number, isGuest);
         RefreshList();
       });
       guardianIconListEditDetailPanel.DetailButtonOnClick = guardian =>
@@ -168,8 +168,8 @@ namespace Gemini
       }
       else
       {
-        int activePartyNumber = Party.ActivePartyNumber;
-        squadEntityList = Party.GetSquads(activePartyNumber);
+        int activePartyNumber = PartyService.Instance.ActivePartyNumber;
+        squadEntityList = PartyService.Instance.GetSquads(activePartyNumber);
       }
       foreach (GeServerAgent.Model.Entity.ViewModel.Squad.SquadEntity squadEntity in squadEntityList)
       {
@@ -242,8 +242,8 @@ namespace Gemini
         squads = GuestSquad.GetGuestSquads();
       else
       {
-        int activePartyNumber = Party.ActivePartyNumber;
-        squads = Party.GetSquads(activePartyNumber);
+        int activePartyNumber = PartyService.Instance.ActivePartyNumber;
+        squads = PartyService.Instance.GetSquads(activePartyNumber);
         // Guardian kinds already placed in this party's squads, excluding the kind being replaced,
         // so that kind can still be picked.
         guardianIds = squads.Where<SquadEntity>((Func<SquadEntity, bool>) (s => s.PlayerGuardianId.HasValue)).Select<SquadEntity, long>((Func<SquadEntity, long>) (s =>  GuardianService.Instance.GetGuarianId(s.PlayerGuardianId.Value))).Distinct<long>().ToList<long>();
@@ -254,7 +254,7 @@ namespace Gemini
       GuardianIcons.Clear();
       await ownerGuardians.BufferEach((entity, _) =>
       {
-          var icon = _guardianList.AddIcon(entity, isGuest ? GuardianIcon.UsingSituation.GuestSquad : GuardianIcon.UsingSituation.Default);
+          var icon = _guardianList.AddIcon(entity, isGuest ? GuardianIcon.UsingSituation.EquipGuest : GuardianIcon.UsingSituation.EquipSelect);
           icon.UseWideFrameOnSelect = true;
           // Another copy of a kind already used elsewhere is disabled, but the exact guardian
           // sitting in a squad stays clickable.
