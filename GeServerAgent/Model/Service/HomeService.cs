@@ -62,7 +62,7 @@ namespace GeServerAgent.Model.Service
                 NextLevelExp = next - core.GetLong("exp"),
                 NextLevelExpTarget = next,
                 Gold = core.GetLong("gold"),
-                Gems = core.GetLong("gems"),
+                Gems = core.GetInt("gems"),
                 Stamina = core.GetInt("stamina"),
                 StaminaMax = core.GetInt("stamina_max"),
                 StaminaRecoveryLimit = core.GetInt("stamina_recovery_limit"),

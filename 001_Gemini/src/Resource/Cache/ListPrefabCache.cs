@@ -271,11 +271,11 @@ namespace Gemini.Resource.Cache
         public async Task<PresentEntityList> DeployPresentEntityList(IDeployerComponent deployer, LayoutOption layoutOption, Transform parent = null)
             => await presentEntityListPrefab.Deploy(presentEntityListPrefab, deployer, layoutOption, parent);
 
-        public async Task<ShopItemList> DeployShopItemList(IDeployerComponent deployer, LayoutOption layoutOption, Transform parent = null)
-            => await shopItemListPrefab.Deploy(shopItemListPrefab, deployer, layoutOption, parent);
+        public async Task<ShopItemList> DeployShopItemList(IDeployerComponent deployer, LayoutOption defaultListLayoutOption, Transform parent = null)
+            => await shopItemListPrefab.Deploy(shopItemListPrefab, deployer, defaultListLayoutOption, parent);
         
-        public async Task<ExchangeList> DeployExchangeList(IDeployerComponent deployer, LayoutOption layoutOption, Transform parent = null)
-            => await exchangeListPrefab.Deploy(exchangeListPrefab, deployer, layoutOption, parent);
+        public async Task<ExchangeList> DeployExchangeList(IDeployerComponent deployer, LayoutOption defaultListLayoutOption, Transform parent = null)
+            => await exchangeListPrefab.Deploy(exchangeListPrefab, deployer, defaultListLayoutOption, parent);
 
         public async Task<FriendIconList> DeployFriendIconList(IDeployerComponent deployer, LayoutOption layoutOption, Transform parent = null)
             => await friendIconListPrefab.Deploy(friendIconListPrefab, deployer, layoutOption, parent);

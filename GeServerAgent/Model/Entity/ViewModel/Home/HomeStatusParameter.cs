@@ -11,7 +11,7 @@ namespace GeServerAgent.Model.Entity.ViewModel.Home
         public long NextLevelExp { get; set; }
         public long NextLevelExpTarget { get; set; }
         public long Gold { get; set; }
-        public long Gems { get; set; }
+        public int Gems { get; set; }
         public int Stamina { get; set; }
         public int StaminaMax { get; set; }
         /// <summary>How high items may raise the stamina, over its maximum.</summary>
