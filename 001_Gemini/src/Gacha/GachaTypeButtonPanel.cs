@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using System.Threading;
 using GeServerAgent.Model.Entity.ViewModel.Gacha;
 using GeServerAgent.Model.Entity.Define;
+using GeServerAgent;
 
 namespace Gemini.Gacha
 {

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Service;
+using GeServerAgent;
 using GeServerAgent.Security;
 using GeServerAgent.Utility;
 using UniRx;

@@ -20,7 +20,7 @@ namespace GameServer
                 var hidden = PlayerData["hidden_popups"].Select(p => (string)p["popup_image_id"]).ToList();
                 return Answer(new JObject
                 {
-                    ["UnopenedCount"] = PlayerData["presents"].Count,
+                    ["UnopenedCount"] = PlayerData["presents"].Count(p => (string)p["received"] != "1"),
                     ["AchievedCommonMissionCount"] = PlayerData["missions"].Count(m => (string)m["state"] == "Finished"),
                     ["PopupImages"] = new JArray(OpenNow("login_popup")
                         .Where(p => !hidden.Contains((string)p["popup_image_id"]))
