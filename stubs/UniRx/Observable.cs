@@ -297,6 +297,8 @@ namespace UniRx
         /// <summary>Subscribes at once and lets a coroutine wait (yield return) until the source ends.</summary>
         public static ObservableYieldInstruction<T> ToYieldInstruction<T>(this IObservable<T> source) => new ObservableYieldInstruction<T>(source, true);
         public static ObservableYieldInstruction<T> ToYieldInstruction<T>(this IObservable<T> source, bool throwOnError) => new ObservableYieldInstruction<T>(source, throwOnError);
+        /// <summary>As ToYieldInstruction; cancelling the token stops the wait and unsubscribes.</summary>
+        public static ObservableYieldInstruction<T> ToYieldInstruction<T>(this IObservable<T> source, CancellationToken cancel) => new ObservableYieldInstruction<T>(source, true, cancel);
     }
 
     public static class ObservableExtensions
@@ -338,10 +340,11 @@ namespace UniRx
         readonly bool reThrowOnError;
         bool done;
 
-        public ObservableYieldInstruction(IObservable<T> source, bool reThrowOnError)
+        public ObservableYieldInstruction(IObservable<T> source, bool reThrowOnError, CancellationToken cancel = default(CancellationToken))
         {
             this.reThrowOnError = reThrowOnError;
             subscription = source.Subscribe(x => { HasResult = true; Result = x; }, e => { Error = e; done = true; }, () => done = true);
+            cancel.Register(() => { done = true; subscription.Dispose(); });
         }
 
         public bool HasResult { get; private set; }
