@@ -60,13 +60,14 @@ namespace Gemini.Tests
             var service = RaidService.Instance;
             Assert.True(Run(service.ExistActiveQuest()));
             var golem = service.GetRaidQuestAppearingListByRaidId(1).Single();
+            var raidPoint = session.Server.Player.Value<int>("raid_point");
             ServerSession.RunFrames(golem.RequestRelief(RaidReliefType.Take));
             Assert.Equal("1", session.Server.PlayerData["raid_quests"][0].Value<string>("is_relief_requested"));
 
             var start = Run(service.StartRaidBattle(golem, 2, 1, null, null));
             Assert.Equal(RaidBattleStartState.Started, start.State);
             Assert.Same(golem, service.Raid.RaidQuest);
-            Assert.Equal(3, session.Server.Player.Value<int>("raid_point"));
+            Assert.Equal(raidPoint - 2, session.Server.Player.Value<int>("raid_point"));
 
             // The battle brings the boss down.
             session.Server.PlayerData["raid_quests"][0]["dealt_damage"] = "50000";

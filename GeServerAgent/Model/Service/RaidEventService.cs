@@ -19,7 +19,7 @@ namespace GeServerAgent.Model.Service
     /// Masters: "raid_event" (raid_event_id, event_id, raid_event_type, is_again, target_value,
     /// minimal_damage, quest_open_item_id, gathering_item_id, open_required_quantity,
     /// raid_quest_id) and "raid_event_reward" (event_reward_id, raid_event_id, reward_type,
-    /// required_score, reward_id, item_type, item_id, quantity). The player's sections
+    /// required_score, reward_id: the items of the master "reward"). The player's sections
     /// "raid_events" (raid_event_id, private_score, public_score, total_damage) and
     /// "raid_event_rewards" (event_reward_id: the tiers received) come with each raid event answer,
     /// with the bosses ("raid_quests", RaidService) and the items.

@@ -1,6 +1,6 @@
 // Stand-in for the game server's handling of events, raids, raid events and votes (see GameServer.cs
 // for the protocol). Masters: event, raid, raid_quest, raid_reward, raid_event,
-// raid_event_reward, vote_event, vote_event_section, vote_event_content. The player's sections:
+// raid_event_reward (with reward), vote_event, vote_event_section, vote_event_content. The player's sections:
 // raid_quests, raid_joins, raid_events, raid_event_rewards, votes, and items for
 // what is spent and handed out.
 using System;
@@ -13,8 +13,6 @@ namespace GameServer
 {
     public partial class LocalGameServer
     {
-        const string EventTimeFormat = "yyyy-MM-dd HH:mm:ss";
-
         partial void RegisterEventApis()
         {
             SetApi("raid/load", _ => WithPlayer(Answer(new JObject()), new[] { "raid_quests" }));
@@ -60,44 +58,13 @@ namespace GameServer
 
         JObject FindMasterRow(string master, string field, string value)
         {
-            return ReadSection(Masters[master]).Children<JObject>().FirstOrDefault(r => r.Value<string>(field) == value);
+            return MasterRows(master).FirstOrDefault(r => r.Value<string>(field) == value);
         }
 
         static DateTime ReadEventTime(JObject row, string field)
         {
             var text = row.Value<string>(field);
-            return string.IsNullOrEmpty(text) ? DateTime.MaxValue : DateTime.ParseExact(text, EventTimeFormat, CultureInfo.InvariantCulture);
-        }
-
-        static long ReadEventNumber(JObject row, string field)
-        {
-            var text = row.Value<string>(field);
-            return string.IsNullOrEmpty(text) ? 0 : long.Parse(text, CultureInfo.InvariantCulture);
-        }
-
-        /// <summary>The count of an item the player holds.</summary>
-        long CountEventItem(string itemId)
-        {
-            var held = PlayerData["items"].Children<JObject>().FirstOrDefault(i => i.Value<string>("item_id") == itemId);
-            return held == null ? 0 : ReadEventNumber(held, "count");
-        }
-
-        /// <summary>Adds to (or, with a negative quantity, takes from) what the player holds: gold and gems in the core fields, the rest in items.</summary>
-        void GiveEventItem(string itemType, string itemId, long quantity)
-        {
-            if (itemType == "Gold" || itemType == "Gem")
-            {
-                var field = itemType == "Gold" ? "gold" : "gems";
-                Player[field] = Player.Value<long>(field) + quantity;
-                return;
-            }
-            var held = PlayerData["items"].Children<JObject>().FirstOrDefault(i => i.Value<string>("item_id") == itemId);
-            if (held == null)
-            {
-                held = new JObject { ["item_id"] = itemId, ["count"] = "0" };
-                PlayerData["items"].Add(held);
-            }
-            held["count"] = (ReadEventNumber(held, "count") + quantity).ToString(CultureInfo.InvariantCulture);
+            return string.IsNullOrEmpty(text) ? DateTime.MaxValue : DateTime.ParseExact(text, TimeFormat, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -112,7 +79,7 @@ namespace GameServer
                 return Refuse(CodeApiApplicationError, "no such raid boss");
             }
             var master = FindMasterRow("raid_quest", "raid_quest_id", raid.Value<string>("raid_quest_id"));
-            if (ReadEventNumber(raid, "dealt_damage") >= ReadEventNumber(master, "enemy_max_hp") || raid.Value<string>("state") == "Win")
+            if (Long(raid, "dealt_damage") >= Long(master, "enemy_max_hp") || raid.Value<string>("state") == "Win")
             {
                 return Answer(new JObject { ["state"] = "Defeated" });
             }
@@ -128,11 +95,10 @@ namespace GameServer
             var mealItemId = request.Value<string>("meal_item_id");
             if (mealItemId != null)
             {
-                if (CountEventItem(mealItemId) < 1)
+                if (!Spend("Dish", long.Parse(mealItemId, CultureInfo.InvariantCulture), 1))
                 {
                     return Refuse(CodeApiApplicationError, "no such dish held");
                 }
-                GiveEventItem("Dish", mealItemId, -1);
             }
             Player["raid_point"] = Player.Value<long>("raid_point") - usePoint;
             raid["state"] = "Challenging";
@@ -153,27 +119,27 @@ namespace GameServer
             }
             var master = FindMasterRow("raid_quest", "raid_quest_id", raid.Value<string>("raid_quest_id"));
             var rewards = new JArray();
-            if (ReadEventNumber(raid, "dealt_damage") < ReadEventNumber(master, "enemy_max_hp"))
+            if (Long(raid, "dealt_damage") < Long(master, "enemy_max_hp"))
             {
                 raid["state"] = "Call";
             }
             else
             {
                 raid["state"] = "Win";
-                foreach (var reward in ReadSection(Masters["raid_reward"]).Children<JObject>().Where(r => r.Value<string>("raid_quest_id") == master.Value<string>("raid_quest_id")))
+                foreach (var reward in MasterRows("raid_reward").Where(r => r.Value<string>("raid_quest_id") == master.Value<string>("raid_quest_id")))
                 {
                     if (reward.Value<string>("reward_type") == "Find" && raid.Value<string>("is_own") != "1")
                     {
                         continue;
                     }
-                    GiveEventItem(reward.Value<string>("item_type"), reward.Value<string>("item_id"), ReadEventNumber(reward, "quantity"));
+                    Give(reward.Value<string>("item_type"), Long(reward, "item_id"), Long(reward, "quantity"));
                     rewards.Add(reward);
                 }
                 var scores = PlayerData["raid_events"].Children<JObject>().FirstOrDefault(e => e.Value<string>("raid_event_id") == raid.Value<string>("raid_event_id") && !string.IsNullOrEmpty(e.Value<string>("raid_event_id")));
                 if (scores != null)
                 {
-                    scores["private_score"] = (ReadEventNumber(scores, "private_score") + 1).ToString(CultureInfo.InvariantCulture);
-                    scores["public_score"] = (ReadEventNumber(scores, "public_score") + 1).ToString(CultureInfo.InvariantCulture);
+                    scores["private_score"] = (Long(scores, "private_score") + 1).ToString(CultureInfo.InvariantCulture);
+                    scores["public_score"] = (Long(scores, "public_score") + 1).ToString(CultureInfo.InvariantCulture);
                 }
             }
             return WithPlayer(Answer(new JObject
@@ -194,21 +160,20 @@ namespace GameServer
                 return Refuse(CodeApiApplicationError, "no such raid event");
             }
             var itemId = raidEvent.Value<string>("quest_open_item_id");
-            var required = ReadEventNumber(raidEvent, "open_required_quantity");
-            if (CountEventItem(itemId) < required)
+            var required = Long(raidEvent, "open_required_quantity");
+            if (!Spend("Gatherable", long.Parse(itemId, CultureInfo.InvariantCulture), required))
             {
                 return Refuse(CodeApiApplicationError, "open items short");
             }
-            GiveEventItem("Gatherable", itemId, -required);
             var quest = FindMasterRow("raid_quest", "raid_quest_id", raidEvent.Value<string>("raid_quest_id"));
             var raids = PlayerData["raid_quests"];
             raids.Add(new JObject
             {
-                ["player_raid_id"] = (raids.Children<JObject>().Select(r => ReadEventNumber(r, "player_raid_id")).DefaultIfEmpty(0).Max() + 1).ToString(CultureInfo.InvariantCulture),
+                ["player_raid_id"] = (raids.Children<JObject>().Select(r => Long(r, "player_raid_id")).DefaultIfEmpty(0).Max() + 1).ToString(CultureInfo.InvariantCulture),
                 ["raid_quest_id"] = quest.Value<string>("raid_quest_id"),
                 ["state"] = "Call",
                 ["dealt_damage"] = "0",
-                ["finished_at"] = DateTime.Now.AddMinutes(ReadEventNumber(quest, "time_limit_minutes")).ToString(EventTimeFormat, CultureInfo.InvariantCulture),
+                ["finished_at"] = DateTime.Now.AddMinutes(Long(quest, "time_limit_minutes")).ToString(TimeFormat, CultureInfo.InvariantCulture),
                 ["is_own"] = "1",
                 ["raid_event_id"] = raidEvent.Value<string>("raid_event_id"),
             });
@@ -248,14 +213,17 @@ namespace GameServer
                         continue;
                     }
                     var isPublic = publicTypes.Contains(tier.Value<string>("reward_type"));
-                    var score = ReadEventNumber(scores, isPublic ? "public_score" : "private_score");
-                    if (score < ReadEventNumber(tier, "required_score") || (isPublic && ReadEventNumber(scores, "total_damage") < ReadEventNumber(raidEvent, "minimal_damage")))
+                    var score = Long(scores, isPublic ? "public_score" : "private_score");
+                    if (score < Long(tier, "required_score") || (isPublic && Long(scores, "total_damage") < Long(raidEvent, "minimal_damage")))
                     {
                         continue;
                     }
-                    GiveEventItem(tier.Value<string>("item_type"), tier.Value<string>("item_id"), ReadEventNumber(tier, "quantity"));
+                    foreach (var item in MasterRows("reward").Where(r => r.Value<string>("reward_id") == tier.Value<string>("reward_id")))
+                    {
+                        Give(item.Value<string>("item_type"), Long(item, "item_id"), Long(item, "quantity"));
+                        items.Add(new JObject { ["item_type"] = item.Value<string>("item_type"), ["item_id"] = item.Value<string>("item_id"), ["quantity"] = item.Value<string>("quantity") });
+                    }
                     received.Add(new JObject { ["event_reward_id"] = id });
-                    items.Add(new JObject { ["item_type"] = tier.Value<string>("item_type"), ["item_id"] = tier.Value<string>("item_id"), ["quantity"] = tier.Value<string>("quantity") });
                 }
             }
             return WithPlayer(Answer(new JObject { ["item_receive_state"] = state, ["reward_items"] = items }), new[] { "raid_event_rewards", "items" });
@@ -264,18 +232,18 @@ namespace GameServer
         /// <summary>Everyone's votes for each content of a vote event: the others' (other_votes) and the player's.</summary>
         JObject LoadVotes(JObject request)
         {
-            var sections = ReadSection(Masters["vote_event_section"]).Children<JObject>()
+            var sections = MasterRows("vote_event_section")
                 .Where(s => s.Value<string>("vote_event_id") == request.Value<string>("vote_event_id"))
                 .Select(s => s.Value<string>("section_id"))
                 .ToList();
-            var ranking = ReadSection(Masters["vote_event_content"]).Children<JObject>()
+            var ranking = MasterRows("vote_event_content")
                 .Where(c => sections.Contains(c.Value<string>("section_id")))
                 .Select(c => new JObject
                 {
                     ["content_id"] = c.Value<string>("content_id"),
-                    ["quantity"] = ReadEventNumber(c, "other_votes") + PlayerData["votes"].Children<JObject>()
+                    ["quantity"] = Long(c, "other_votes") + PlayerData["votes"].Children<JObject>()
                         .Where(v => v.Value<string>("content_id") == c.Value<string>("content_id"))
-                        .Sum(v => ReadEventNumber(v, "quantity")),
+                        .Sum(v => Long(v, "quantity")),
                 })
                 .OrderByDescending(c => c.Value<long>("quantity"));
             return WithPlayer(Answer(new JObject { ["ranking"] = new JArray(ranking) }), new[] { "votes", "items" });
@@ -300,18 +268,17 @@ namespace GameServer
             {
                 return Refuse(CodeApiApplicationError, "no such vote");
             }
-            if (CountEventItem(ticketId) < quantity)
+            if (!Spend("Ticket", long.Parse(ticketId, CultureInfo.InvariantCulture), quantity))
             {
                 return Refuse(CodeApiApplicationError, "tickets short");
             }
-            GiveEventItem("Ticket", ticketId, -quantity);
             var voted = PlayerData["votes"].Children<JObject>().FirstOrDefault(v => v.Value<string>("section_id") == sectionId && v.Value<string>("content_id") == content.Value<string>("content_id"));
             if (voted == null)
             {
                 voted = new JObject { ["section_id"] = sectionId, ["content_id"] = content.Value<string>("content_id"), ["quantity"] = "0" };
                 PlayerData["votes"].Add(voted);
             }
-            voted["quantity"] = (ReadEventNumber(voted, "quantity") + quantity).ToString(CultureInfo.InvariantCulture);
+            voted["quantity"] = (Long(voted, "quantity") + quantity).ToString(CultureInfo.InvariantCulture);
             return WithPlayer(Answer(new JObject()), new[] { "votes", "items" });
         }
     }
