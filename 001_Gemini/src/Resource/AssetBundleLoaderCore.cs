@@ -7,7 +7,6 @@ using System.Threading;
 using UnityEngine;
 using Gemini.Config;
 using GeServerAgent.Utility;
-using GeServerAgent.Model.Service.ApiTask.RestApi;
 using UniRx;
 
 namespace Gemini.Resource
