@@ -13,7 +13,6 @@ using GeServerAgent.Model.Entity.ViewModel.HeadQuarter;
 using GeServerAgent.Model.Entity.ViewModel.Recipe;
 using GeServerAgent.Model.Entity.ViewModel.Raid;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Model.Service.Exceptions;
 using GeServerAgent.Utility;
 using Gemini.Resource.Cache;
 using Gemini.Tutorial;

@@ -12,6 +12,7 @@ using System;
 using System.Threading.Tasks;
 using UniRx;
 using UnityEngine;
+using Time = UnityEngine.Time;
 using UnityEngine.UI;
 using static GeServerAgent.Utility.DateTimeUtil;
 using static UniRx.Observable;

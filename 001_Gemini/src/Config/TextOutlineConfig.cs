@@ -3,7 +3,6 @@ using UnityEngine.UI;
 
 namespace Gemini.Config
 {
-    using Common.Models.Param;
 
     /// <summary>
     /// テキスト・アウトライン設定値を扱うクラス

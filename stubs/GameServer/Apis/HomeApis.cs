@@ -40,6 +40,15 @@ namespace GameServer
                 return WithPlayer(Answer(new JObject()), new[] { "hidden_popups" });
             });
 
+            // Every unit of the master, and the other files of the master by group.
+            SetApi("batch_download/files", request => Answer(new JObject
+            {
+                ["UnitIdArray"] = new JArray(ReadSection(Masters["unit"]).Select(u => long.Parse((string)u["unit_id"], CultureInfo.InvariantCulture))),
+                ["FilePathDictionary"] = new JObject(ReadSection(Masters["batch_download_file"])
+                    .GroupBy(f => (string)f["group"])
+                    .Select(g => new JProperty(g.Key, new JArray(g.Select(f => f["path"]))))),
+            }));
+
             // A token that reached a handler has been checked already.
             SetApi("auth/validate", request => Answer(new JObject()));
             SetApi("title/click", request => Answer(new JObject()));

@@ -1,4 +1,4 @@
-namespace GeServerAgent.Model.Entity.Define
+namespace Gemini
 {
     public enum HomeState
     {
