@@ -184,6 +184,7 @@ namespace GeServerAgent.Model.Service
                 DestinationId = r.Has("destination_id") ? r.GetLong("destination_id") : (long?)null,
                 StartAt = ParseTime(r.GetString("start_at")),
                 EndAt = ParseTime(r.GetString("end_at")),
+                Priority = r.GetInt("priority"),
             }).ToList();
         }
 

@@ -12,5 +12,7 @@ namespace GeServerAgent.Model.Entity.ViewModel
         public long? DestinationId { get; set; }
         public DateTime StartAt { get; set; }
         public DateTime EndAt { get; set; }
+        /// <summary>Products with a higher priority are shown first.</summary>
+        public int Priority { get; set; }
     }
 }
