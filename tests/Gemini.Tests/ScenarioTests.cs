@@ -1,6 +1,9 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Gemini.Scenario;
 using GeServerAgent.Model.Service;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Gemini.Tests
@@ -42,6 +45,34 @@ namespace Gemini.Tests
             Assert.Equal(new[] { "main_01_001", "main_01_002" }, service.GetMainStoryScenarios(2).Select(s => s.ScenarioResourceId));
             Assert.Equal(new[] { "prologue_001", "prologue_002" }, service.GetTutorialScenarios().Select(s => s.ScenarioResourceId));
             Assert.Equal(new[] { "ui_quest_001", "ui_quest_002" }, service.GetPlaybackUiSceneStories().Single(s => (int)s.UiSceneType == 39).ScenarioResourceIds);
+        }
+
+        [Fact]
+        public void MessageShowsRubyBasesCharacterByCharacterAndAutoPlayWaitsForTheVoice()
+        {
+            var go = new GameObject("message");
+            var text = go.AddComponent<Text>();
+            var message = go.AddComponent<RubyModifyManager>();
+            var completed = 0;
+            message.OnComplete += () => completed++;
+            message.WaitTime = 0.1f;
+            message.SetPlayingVoiceFlagFromTo(true);
+            message.OnPlayScenarioText(true);
+            message.SetAutoPlayFlag(true);
+            EngineLoop.RunFrame(0f);
+
+            message.SetText("【剣:つるぎ】を");
+            EngineLoop.RunFrame(0.1f);
+            Assert.Equal("剣", text.text);
+            EngineLoop.RunFrame(0.1f);
+            EngineLoop.RunFrame(0.1f);
+            Assert.Equal("剣を", text.text);
+            Assert.Equal(0, completed);
+
+            message.OnPlayScenarioText(false);
+            EngineLoop.RunFrame(0.1f);
+            Assert.Equal(1, completed);
+            Object.DestroyImmediate(go);
         }
     }
 }
