@@ -215,6 +215,7 @@ namespace UniRx
         public static IObservable<T> StartWith<T>(this IObservable<T> source, T value) => Rx.StartWith(source, ImmediateScheduler.Instance, value);
         public static IObservable<IList<T>> Buffer<T>(this IObservable<T> source, int count, int skip) => Rx.Buffer(source, count, skip);
         public static IObservable<TR> CombineLatest<T, TO, TR>(this IObservable<T> left, IObservable<TO> right, Func<T, TO, TR> selector) => Rx.CombineLatest(left, right, selector);
+        public static IObservable<TR> CombineLatest<T1, T2, T3, TR>(this IObservable<T1> source1, IObservable<T2> source2, IObservable<T3> source3, Func<T1, T2, T3, TR> selector) => Rx.CombineLatest(source1, source2, source3, selector);
 
         // ---- errors ----
 

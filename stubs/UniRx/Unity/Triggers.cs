@@ -110,6 +110,12 @@ namespace UniRx
             return GetOrAdd<ObservableEnableTrigger>(component.gameObject).OnEnableAsObservable();
         }
 
+        public static IObservable<Unit> OnEnableAsObservable(this GameObject gameObject)
+        {
+            if (gameObject == null) return Observable.Empty<Unit>();
+            return GetOrAdd<ObservableEnableTrigger>(gameObject).OnEnableAsObservable();
+        }
+
         public static IObservable<Unit> OnDisableAsObservable(this Component component)
         {
             if (component == null || component.gameObject == null) return Observable.Empty<Unit>();
