@@ -246,7 +246,7 @@ namespace GameServer
                     : 0;
                 var inSquads = Section("squads").Cast<JObject>().Where(s => Text(s, "party_number") == party).SelectMany(Slots).Where(id => id.Length > 0).ToList();
                 var unitIdOf = Section("units").Cast<JObject>().ToDictionary(u => Text(u, "player_unit_id"), u => Text(u, "unit_id"));
-                var chosen = ChooseUnits(Text(request, "attribute"), new HashSet<string>(inSquads), new HashSet<string>(inSquads.Select(id => unitIdOf[id]))).Take(capacity).ToList();
+                var chosen = ChooseUnits(Text(request, "attribute"), new HashSet<string>(inSquads), new HashSet<string>(inSquads.Where(unitIdOf.ContainsKey).Select(id => unitIdOf[id]))).Take(capacity).ToList();
 
                 var supports = Section("support_units");
                 foreach (var old in supports.Cast<JObject>().Where(s => Text(s, "party_number") == party).ToList())
