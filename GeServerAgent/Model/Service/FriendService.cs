@@ -149,9 +149,8 @@ namespace GeServerAgent.Model.Service
         {
             var data = await ApiClient.Post("friend/player_unit", new Dictionary<string, string> { ["player_unit_id"] = playerUnitId.ToString(CultureInfo.InvariantCulture) });
             var unit = data["unit"] as JObject;
-            return unit == null
-                ? new UnitEntity { Owner = UnitConfig.UnitOwner.Friend }
-                : ToOtherPlayersUnit(unit.Value<long>("unit_id"), unit.Value<long>("player_unit_id"), unit.Value<int>("level"), UnitConfig.UnitOwner.Friend);
+            return (unit == null ? null : ToOtherPlayersUnit(unit.Value<long>("unit_id"), unit.Value<long>("player_unit_id"), unit.Value<int>("level"), UnitConfig.UnitOwner.Friend))
+                ?? new UnitEntity { Owner = UnitConfig.UnitOwner.Friend };
         }
 
         async Task<string> PostFriend(string api, long friendId)
@@ -227,18 +226,17 @@ namespace GeServerAgent.Model.Service
             return guest;
         }
 
-        /// <summary>Another player's unit as far as the unit master and the answer tell it.</summary>
+        /// <summary>Another player's unit at its level; null when the unit master has no such unit.</summary>
         static UnitEntity ToOtherPlayersUnit(long unitId, long playerUnitId, int level, UnitConfig.UnitOwner owner)
         {
-            var master = MasterData.GetRows("unit").FirstOrDefault(r => r.GetLong("unit_id") == unitId);
-            return new UnitEntity
+            var unit = UnitService.Instance.CreateEmptyUnitEntity(unitId);
+            if (unit == null)
             {
-                UnitId = unitId,
-                PlayerUnitId = playerUnitId,
-                Level = level,
-                Owner = owner,
-                UnitName = master?.GetString("name"),
-            };
+                return null;
+            }
+            unit.PlayerUnitId = playerUnitId;
+            unit.Owner = owner;
+            return UnitService.Instance.MakeUnitEntity(unit, level);
         }
 
         internal static DataRecord ToRecord(JObject item)

@@ -19,7 +19,7 @@ namespace GeServerAgent.Model.Service
     /// Player data: "parties" (party_number, name), "squads" (SquadParameter's fields) and
     /// "support_units" (party_number, player_unit_id, in slot order). Masters: "squad"
     /// (squad_number, required_level) and "support_unit_capacity" (capacity,
-    /// required_temple_level); the player's temple level is the core field temple_level.
+    /// required_temple_level), against the temple level of the player's headquarters.
     /// </summary>
     public partial class PartyService
     {
@@ -97,11 +97,7 @@ namespace GeServerAgent.Model.Service
         /// <summary>The support units of a party in slot order.</summary>
         public List<UnitEntity> GetSupportUnits(int partyNumber)
         {
-            return PlayerDataService.Instance.GetSection("support_units")
-                .Where(r => r.GetInt("party_number") == partyNumber)
-                .Select(r => SquadEntity.UnitLookup?.Invoke(r.GetLong("player_unit_id")))
-                .Where(unit => unit != null)
-                .ToList();
+            return UnitService.Instance.GetSupportUnits(partyNumber);
         }
 
         /// <summary>The player units that support any party.</summary>
@@ -270,7 +266,7 @@ namespace GeServerAgent.Model.Service
 
         static int GetTempleLevel()
         {
-            return PlayerDataService.Instance.Core.GetInt("temple_level");
+            return HeadQuarterService.Instance.GetTempleLevel();
         }
 
         /// <summary>The squads built from the player's data, built again when the server sent new data.</summary>
@@ -301,7 +297,7 @@ namespace GeServerAgent.Model.Service
         internal static List<UnitEntity> ChooseUnits(HashSet<long> takenPlayerUnitIds, HashSet<long> takenUnitIds, OrganizationAttributeType attribute)
         {
             return PlayerDataService.Instance.GetSection("units")
-                .Select(r => SquadEntity.UnitLookup?.Invoke(r.GetLong("player_unit_id")))
+                .Select(r => UnitService.Instance.GetUnit(r.GetLong("player_unit_id")))
                 .Where(unit => unit != null && !takenPlayerUnitIds.Contains(unit.PlayerUnitId.Value) && !takenUnitIds.Contains(unit.UnitId.Value))
                 .OrderByDescending(unit => Score(unit, attribute))
                 .GroupBy(unit => unit.UnitId.Value)

@@ -27,8 +27,8 @@ namespace GeServerAgent.Model.Service
     /// Player sections: units (player_unit_id, unit_id, level, exp, uncap_count,
     /// burst_medal_level, is_lock, is_unevolution_sd_display, hp_plus, attack_plus, defense_plus,
     /// activity_plus, created_at), friendships (unit_id, point), support_units (party_number,
-    /// player_unit_id), parties (party_number, unit_ids); the player's favorite_unit_id,
-    /// favorite_variation_number and active_party_number.
+    /// player_unit_id), squads (party_number, player_unit_ids); the player's favorite_unit_id and
+    /// favorite_variation_number.
     /// </summary>
     public partial class UnitService
     {
@@ -104,6 +104,7 @@ namespace GeServerAgent.Model.Service
             {
                 return null;
             }
+            unit.Owner = UnitConfig.UnitOwner.Guest;
             if (unitRank > 0)
             {
                 unit.VariationNumber = unitRank;
@@ -538,10 +539,10 @@ namespace GeServerAgent.Model.Service
                 .ToList();
         }
 
-        /// <summary>The support units of the active party (the player's active_party_number).</summary>
+        /// <summary>The support units of the active party (PartyService.ActivePartyNumber).</summary>
         public List<UnitEntity> GetActiveSupportUnits()
         {
-            return GetSupportUnits(Player.Core.GetInt("active_party_number"));
+            return GetSupportUnits(PartyService.Instance.ActivePartyNumber);
         }
 
         public async Task SaveSupportUnits(int partyNumber, HashSet<long> playerUnitIds)
@@ -553,12 +554,13 @@ namespace GeServerAgent.Model.Service
             });
         }
 
-        /// <summary>The parties whose members include the player unit.</summary>
+        /// <summary>The parties whose squads include the player unit.</summary>
         public List<int> GetUnitBelongsPartyNumbers(long playerUnitId)
         {
-            return Player.GetSection("parties")
-                .Where(r => r.GetIds("unit_ids").Contains(playerUnitId))
+            return Player.GetSection("squads")
+                .Where(r => r.GetIds("player_unit_ids").Contains(playerUnitId))
                 .Select(r => r.GetInt("party_number"))
+                .Distinct()
                 .ToList();
         }
 

@@ -239,7 +239,10 @@ namespace GameServer
             JObject AutoSupport(JObject request)
             {
                 var party = Text(request, "party_number");
-                var templeLevel = _server.Player.Value<int?>("temple_level") ?? 0;
+                var temples = new HashSet<string>(_server.MasterRows("hq_facility").Where(f => Text(f, "facility_type") == "Temple").Select(f => Text(f, "facility_id")));
+                var templeLevel = Section("hq_places").Cast<JObject>()
+                    .Where(p => Text(p, "state") == "Opened" && temples.Contains(Text(p, "facility_id")))
+                    .Select(p => int.Parse(Text(p, "facility_level"), CultureInfo.InvariantCulture)).DefaultIfEmpty(0).Max();
                 var capacity = _server.Masters.ContainsKey("support_unit_capacity")
                     ? ReadSection(_server.Masters["support_unit_capacity"]).Children<JObject>()
                         .Where(r => int.Parse(Text(r, "required_temple_level")) <= templeLevel).Select(r => int.Parse(Text(r, "capacity"))).DefaultIfEmpty(0).Max()

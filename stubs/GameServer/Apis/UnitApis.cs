@@ -83,18 +83,18 @@ namespace GameServer
             SetApi("unit/status_raising", RaiseStatus);
             SetApi("guardian/set", request =>
             {
-                var party = FindRow("parties", "party_number", long.Parse(Text(request, "party_number"), CultureInfo.InvariantCulture));
-                if (party == null)
+                var squad = Section("squads").Children<JObject>().FirstOrDefault(s => Text(s, "party_number") == Text(request, "party_number") && Text(s, "squad_number") == Text(request, "squad_number"));
+                if (squad == null)
                 {
-                    return Refuse(CodeApiApplicationError, "no party " + Text(request, "party_number"));
+                    return Refuse(CodeApiApplicationError, "no squad " + Text(request, "squad_number") + " in party " + Text(request, "party_number"));
                 }
                 var guardianId = Text(request, "player_guardian_id");
                 if (guardianId.Length > 0 && FindRow("guardians", "player_guardian_id", long.Parse(guardianId, CultureInfo.InvariantCulture)) == null)
                 {
                     return Refuse(CodeApiApplicationError, "no guardian " + guardianId);
                 }
-                party["guardian_id"] = guardianId.Length > 0 ? guardianId : "0";
-                return WithPlayer(Answer(new JObject()), new[] { "parties" });
+                squad["player_guardian_id"] = guardianId;
+                return WithPlayer(Answer(new JObject()), new[] { "squads" });
             });
             SetApi("guardian/enhance", request => EnhanceByCopies(request, "guardians", "player_guardian_id", "guardian_id", "guardian"));
             SetApi("accessory/equip", EquipAccessory);
@@ -289,7 +289,7 @@ namespace GameServer
             var target = FindRow(section, idField, long.Parse(Text(request, idField), CultureInfo.InvariantCulture));
             var materials = Ids(request, "material_ids").Select(id => FindRow(section, idField, id)).ToList();
             if (target == null || materials.Any(m => m == null || m == target || Long(m, masterIdField) != Long(target, masterIdField) || Int(m, "is_lock") == 1 || Int(m, "equipped_unit_id") != 0
-                || Section("parties").Children<JObject>().Any(p => section == "guardians" && Long(p, "guardian_id") == Long(m, idField))))
+                || Section("squads").Children<JObject>().Any(p => section == "guardians" && Long(p, "player_guardian_id") == Long(m, idField))))
             {
                 return Refuse(CodeApiApplicationError, "a material cannot be used");
             }
@@ -335,7 +335,7 @@ namespace GameServer
             var id = Long(unit, "player_unit_id");
             return Int(unit, "is_lock") == 0
                 && !(Long(unit, "unit_id") == Player.Value<long>("favorite_unit_id") && Section("units").Children<JObject>().Count(u => Long(u, "unit_id") == Long(unit, "unit_id")) == 1)
-                && !Section("parties").Children<JObject>().Any(p => Ids(p, "unit_ids").Contains(id))
+                && !Section("squads").Children<JObject>().Any(p => Ids(p, "player_unit_ids").Contains(id))
                 && !Section("support_units").Children<JObject>().Any(s => Long(s, "player_unit_id") == id);
         }
 
