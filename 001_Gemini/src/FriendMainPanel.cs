@@ -92,8 +92,7 @@ namespace Gemini
 			if (_tabMenu == null) {
 				var tabMenu = await Gemini.Resource.Cache.CommonComponentPrefabCache.Instance.DeployHorizontalTabMenu(
 					deployer: this,
-					layoutOption: new LayoutOption { MarginTop = 41, MarginLeft = 41 },
-					onResourceNotFound: null
+					layoutOption: new LayoutOption { MarginTop = 41, MarginLeft = 41 }
 				);
 				_tabMenu = tabMenu;
 				// The order of these labels sets the tab indices used by Panels and the index 3

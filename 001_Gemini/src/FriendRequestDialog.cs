@@ -26,7 +26,7 @@ namespace Gemini
                 this._friendRequestPanel = await friendRequestPanelPrefab.Deploy<FriendRequestPanel>(friendRequestPanelPrefab, this);
 
                 // Resizing is applied only when the panel is newly created, not on every deploy.
-                base.ScreenUtil.TryResizeForWiderScreenBasedOnWebGL(this._friendRequestPanel.transform);
+                ScreenUtil.TryResizeForWiderScreenBasedOnWebGL(this._friendRequestPanel.transform);
             }
         }
         

@@ -58,7 +58,7 @@ namespace Gemini
         //--------------------------------------------------------
         // Deployable
         public override Task OnDeploy(
-            IDeployerComponent deployer, LayoutOption layoutOption)
+            IDeployerComponent deployer, LayoutOption layoutOption = null)
         {
             // Button clicks go through the subject so opening the panel runs asynchronously
             // outside the click handler.
@@ -74,7 +74,7 @@ namespace Gemini
         }
 
         // デフォルト値 etcをセット。必ず設定する
-        public PlayerDataSortType GetCurrentSortType(string toSaveKey, PlayerDataSortType defaultSort)
+        public PlayerDataSortType GetCurrentSortType(string toSaveKey, PlayerDataSortType defaultSortType = PlayerDataSortType.None)
         {
             // Stores the key even when a saved value exists; the default is saved only the first
             // time, so later defaults for the same key are ignored.
@@ -84,8 +84,8 @@ namespace Gemini
             {
                 return result;
             }
-            _memoriedSortInfo.Add(toSaveKey, defaultSort);
-            return defaultSort;
+            _memoriedSortInfo.Add(toSaveKey, defaultSortType);
+            return defaultSortType;
         }
         public static string GetSortTypeKey(PlayerDataType dataType)
         {

@@ -505,7 +505,7 @@ namespace Gemini
 
             var allUnits = UnitService.Instance.GetAllUnits();
             _unitList.SetExpeditionInfoAnimation(true);
-            var data = _unitList.InitializeUnits(allUnits, isGuest ? Gemini.WrapUnitListViewData.UsingSituationEnum.PartyEdit_Guest : Gemini.WrapUnitListViewData.UsingSituationEnum.PartyEdit, true);
+            var data = _unitList.InitializeUnits(allUnits, isGuest ? Gemini.WrapUnitListViewData.UsingSituationEnum.EditGuest : Gemini.WrapUnitListViewData.UsingSituationEnum.EditSelect, true);
             foreach (var item in data)
             {
                 // ソート項目のセット
@@ -513,12 +513,11 @@ namespace Gemini
 
                 switch (item.UsingSituation)
                 {
-                    case WrapUnitListViewData.UsingSituationEnum.None:
+                    case WrapUnitListViewData.UsingSituationEnum.RemoveButton:
                         {
                             item.OnClick = (WrapUnitListViewData d) =>
                             {
-                                // Clicking a unit that is not in any squad removes the unit in the
-                                // active slot.
+                                // Clicking the remove button removes the unit in the active slot.
                                 if (_squadBattleFormationPanel.ActiveSlotNumber != null)
                                 {
                                     // 部隊編成から削除

@@ -215,7 +215,7 @@ namespace Gemini.Party
 
                             var partyNumber = sourceSquad.PartyNumber;
 
-                            SquadPanelIcon dropTo = status.HoverElement.GetComponentInParent<SquadPanelIcon>();
+                            SquadPanelIcon dropTo = status.HoverElement.ElementTransform.GetComponentInParent<SquadPanelIcon>();
                             var dropToSlotNumber = dropTo.SlotNumber;
                             SquadPanel dropToSquadPanel = dropTo.GetComponentInParent<SquadPanel>();
                             SquadEntity dropToSquad = dropToSquadPanel.Model.Squad.Value;
