@@ -22,7 +22,8 @@ namespace GeServerAgent.Model.Service
     /// good_activity_type, good_medal_type, favorite_gift_item_type, two_for_one, is_event),
     /// unit_exp (exp_table_type, level, exp at which the level begins), unit_uncap (rarity,
     /// uncap_count, max_level, slot_count, variation_number, gold, item_id, item_quantity),
-    /// unit_material (rarity, exp, money, sell_price), friendship_bonus, temple_bonus, unit_profile,
+    /// unit_material (rarity, exp, money, sell_price), friendship_bonus, hq_facility and
+    /// hq_facility_spec (the temples' bonus), unit_profile,
     /// unit_voice, unit_body_touch, gift_item, monster.
     /// Player sections: units (player_unit_id, unit_id, level, exp, uncap_count,
     /// burst_medal_level, is_lock, is_unevolution_sd_display, hp_plus, attack_plus, defense_plus,
@@ -390,35 +391,33 @@ namespace GeServerAgent.Model.Service
             return plus;
         }
 
-        /// <summary>The bonus of the player's temples (player section head_quarter_places) to the unit.</summary>
+        /// <summary>The bonus of the player's opened temples (player section hq_places) to the unit.</summary>
         public UnitPlusValueEntity GetUnitPlusValueFromFacility(long unitId)
         {
-            var places = Player.GetSection("head_quarter_places").Select(r => new HeadQuarterPlaceEntity
+            var places = Player.GetSection("hq_places").Where(r => r.GetString("state") == "Opened").Select(r => new HeadQuarterPlaceEntity
             {
-                FacilityId = r.GetLong("facility_id"),
+                FacilityId = r.Has("facility_id") ? r.GetLong("facility_id") : (long?)null,
                 FacilityLevel = r.GetInt("facility_level"),
             });
             return GetUnitPlusValueFromTempleList(unitId, places);
         }
 
-        /// <summary>The bonus that temples at their levels give a unit of their attribute (master temple_bonus).</summary>
+        /// <summary>
+        /// The bonus that temples (facilities of type Temple in master hq_facility) give every
+        /// unit at their levels: hp_bonus, attack_bonus, defence_bonus, activity_bonus of master
+        /// hq_facility_spec.
+        /// </summary>
         public UnitPlusValueEntity GetUnitPlusValueFromTempleList(long unitId, IEnumerable<HeadQuarterPlaceEntity> temples)
         {
             var plus = new UnitPlusValueEntity();
-            var master = FindMasterUnit(unitId);
-            if (master == null)
-            {
-                return plus;
-            }
-            var attribute = master.GetEnum<BattleAttribute>("attribute");
             foreach (var temple in temples.Where(t => t.FacilityId.HasValue))
             {
-                var row = MasterData.GetRows("temple_bonus").FirstOrDefault(r => r.GetLong("facility_id") == temple.FacilityId.Value
-                    && r.GetInt("facility_level") == temple.FacilityLevel
-                    && r.GetEnum<BattleAttribute>("attribute") == attribute);
-                if (row != null)
+                var isTemple = MasterData.GetRows("hq_facility").Any(r => r.GetLong("facility_id") == temple.FacilityId.Value
+                    && r.GetEnum<HeadQuarterFacilityType>("facility_type") == HeadQuarterFacilityType.Temple);
+                var spec = MasterData.GetRows("hq_facility_spec").FirstOrDefault(r => r.GetLong("facility_id") == temple.FacilityId.Value && r.GetInt("level") == temple.FacilityLevel);
+                if (isTemple && spec != null)
                 {
-                    plus.Add(row.GetInt("hp"), row.GetInt("attack"), row.GetInt("defense"), row.GetInt("activity"));
+                    plus.Add(spec.GetInt("hp_bonus"), spec.GetInt("attack_bonus"), spec.GetInt("defence_bonus"), spec.GetInt("activity_bonus"));
                 }
             }
             return plus;
