@@ -28,7 +28,8 @@ namespace GeServerAgent.Model.Service
     /// Player sections: units (player_unit_id, unit_id, level, exp, uncap_count,
     /// burst_medal_level, is_lock, is_unevolution_sd_display, hp_plus, attack_plus, defense_plus,
     /// activity_plus, created_at), friendships (unit_id, point), support_units (party_number,
-    /// player_unit_id), parties (party_number, unit_ids); the player's favorite_unit_id,
+    /// player_unit_id), parties (party_number, unit_ids), expedition_units (player_unit_id,
+    /// unit_id); the player's favorite_unit_id,
     /// favorite_variation_number and active_party_number.
     /// </summary>
     public partial class UnitService
@@ -189,6 +190,9 @@ namespace GeServerAgent.Model.Service
             unit.IsLock = row.GetBool("is_lock");
             unit.IsUnevolutionSDDisplay = row.GetBool("is_unevolution_sd_display");
             unit.CreatedAt = row.GetDate("created_at") ?? DateTime.MinValue;
+            var expedition = Player.GetSection("expedition_units");
+            unit.isExpeditionForPlayerUnit = expedition.Any(r => r.GetLong("player_unit_id") == unit.PlayerUnitId.Value);
+            unit.existExpeditionForUnit = expedition.Any(r => r.GetLong("unit_id") == unit.UnitId.Value);
             unit.statusRaising = new UnitEntity.StatusRaisingEntity
             {
                 HitPointPlus = row.GetInt("hp_plus"),
@@ -567,12 +571,16 @@ namespace GeServerAgent.Model.Service
             return Player.GetSection("units").Any(r => r.GetLong("unit_id") == unitId && r.GetLong("player_unit_id") != playerUnitId);
         }
 
-        /// <summary>A unit may be sold or used up as a material unless it is locked, the favorite, in a party or a support unit.</summary>
+        /// <summary>
+        /// A unit may be sold or used up as a material unless it is locked, the favorite, on an
+        /// expedition, in a party or a support unit.
+        /// </summary>
         public bool IsSellableUnit(UnitEntity unit)
         {
             var playerUnitId = unit.PlayerUnitId.Value;
             return unit.IsPlayerOwnUnit
                 && !unit.IsLock
+                && !unit.isExpeditionForPlayerUnit
                 && !IsFavoriteCopy(unit)
                 && !GetUnitBelongsPartyNumbers(playerUnitId).Any()
                 && !Player.GetSection("support_units").Any(r => r.GetLong("player_unit_id") == playerUnitId);

@@ -329,14 +329,15 @@ namespace GameServer
             return WithPlayer(Answer(new JObject()), new[] { "accessories" });
         }
 
-        /// <summary>A unit may be used up unless it is locked, the favorite's only copy, in a party or a support unit.</summary>
+        /// <summary>A unit may be used up unless it is locked, the favorite's only copy, on an expedition, in a party or a support unit.</summary>
         bool IsDisposable(JObject unit)
         {
             var id = Long(unit, "player_unit_id");
             return Int(unit, "is_lock") == 0
                 && !(Long(unit, "unit_id") == Player.Value<long>("favorite_unit_id") && Section("units").Children<JObject>().Count(u => Long(u, "unit_id") == Long(unit, "unit_id")) == 1)
                 && !Section("parties").Children<JObject>().Any(p => Ids(p, "unit_ids").Contains(id))
-                && !Section("support_units").Children<JObject>().Any(s => Long(s, "player_unit_id") == id);
+                && !Section("support_units").Children<JObject>().Any(s => Long(s, "player_unit_id") == id)
+                && !Section("expedition_units").Children<JObject>().Any(e => Long(e, "player_unit_id") == id);
         }
 
         bool IsEvolvedAndAtLevelCap(long unitId)
