@@ -1,4 +1,3 @@
-using static Gemini.Popup;
 using Gemini.Quest;
 using Gemini.Resource.Cache;
 using Gemini.Scenario;
@@ -11,7 +10,7 @@ using GeServerAgent.Security;
 using static GeServerAgent.ServerProvider.Model;
 using GeServerAgent.Utility;
 using Newtonsoft.Json;
-using ParagraphLayout;
+using static Gemini.ParagraphLayout;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,7 +20,7 @@ using UniRx;
 using UniRx.Triggers;
 using UnityEngine;
 using UnityEngine.UI;
-using DungeonPullBackDialog = Gemini.Quest.DungeonPullBackDialog;
+using DungeonPullBackDialog = Gemini.DungeonPullBackDialog;
 
 namespace Gemini
 {

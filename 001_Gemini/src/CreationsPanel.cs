@@ -11,7 +11,7 @@ using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Utility;
 using General;
-using ParagraphLayout;
+using static Gemini.ParagraphLayout;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,7 +19,6 @@ using System.Threading.Tasks;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using NewDialogNoticeManager = Gemini.Dialog.NewDialogNoticeManager;
 
 namespace Gemini
 {
