@@ -160,5 +160,23 @@ namespace Gemini.Tests
             Assert.True(after.Attack > undine.Attack);
             Assert.Null(GuardianService.Instance.GetGuardian(3));
         }
+
+        [Fact]
+        public void AGiftOfTheFavoriteKindCountsHalfAgainUpToTheLimit()
+        {
+            _session.Initialize();
+            var units = UnitService.Instance;
+            // Aria is past 100% and not evolved: no gift is taken.
+            Assert.False(units.CanGiftItem(1001, 203));
+            Assert.True(units.CanGiftItem(1002, 203));
+
+            // Bel likes books: three picture books of 300 give 450 each.
+            var task = units.GiftItem(1002, 203, 3);
+            ServerSession.RunFrames(task);
+
+            Assert.Equal(3, task.Result.UseItemQuantity);
+            Assert.Equal(3000 + 3 * 450, units.GetFriendshipPoint(1002));
+            Assert.Equal(0, ItemCount(203));
+        }
     }
 }

@@ -24,7 +24,7 @@ namespace GeServerAgent.Model.Service
     /// uncap_count, max_level, slot_count, variation_number, gold, item_id, item_quantity),
     /// unit_material (rarity, exp, money, sell_price), friendship_bonus, hq_facility and
     /// hq_facility_spec (the temples' bonus), unit_profile,
-    /// unit_voice, unit_body_touch, gift_item, monster.
+    /// unit_voice, unit_body_touch, monster; a gift is an item whose master names a gift_type.
     /// Player sections: units (player_unit_id, unit_id, level, exp, uncap_count,
     /// burst_medal_level, is_lock, is_unevolution_sd_display, hp_plus, attack_plus, defense_plus,
     /// activity_plus, created_at), friendships (unit_id, point), support_units (party_number,
@@ -351,7 +351,7 @@ namespace GeServerAgent.Model.Service
         /// <summary>Whether the item is a gift the player holds and the unit's friendship is below its limit.</summary>
         public bool CanGiftItem(long unitId, long itemId)
         {
-            return MasterData.GetRows("gift_item").Any(r => r.GetLong("item_id") == itemId)
+            return MasterData.GetRows("item").Any(r => r.GetLong("item_id") == itemId && r.Has("gift_type"))
                 && Player.GetSection("items").Any(r => r.GetLong("item_id") == itemId && r.GetInt("count") > 0)
                 && GetFriendshipPoint(unitId) < GetFriendshipPointLimit(unitId);
         }

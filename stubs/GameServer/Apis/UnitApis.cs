@@ -3,8 +3,9 @@
 //   unit/favorite               unit_id, variation_number, home_unit_id -> the player's favorite
 //   unit/lock                   player_unit_id, is_lock (0/1)
 //   unit/sd_display             player_unit_id, is_unevolution_sd_display (0/1)
-//   unit/gift, unit/gift_tutorial  unit_id, item_id, quantity -> friendship (gift_item point, half
-//                               again for the unit's favorite gift type) up to its limit; data:
+//   unit/gift, unit/gift_tutorial  unit_id, item_id, quantity -> friendship (the item master's
+//                               value for a gift_type, half again for the unit's favorite gift
+//                               type) up to its limit; data:
 //                               item_usage_state, use_item_quantity
 //   unit/support/save           party_number, player_unit_ids "a;b"
 //   unit/sell                   player_unit_ids -> gold by unit_material sell_price; data: sold_count
@@ -117,14 +118,14 @@ namespace GameServer
             var unitId = long.Parse(Text(request, "unit_id"), CultureInfo.InvariantCulture);
             var itemId = long.Parse(Text(request, "item_id"), CultureInfo.InvariantCulture);
             var quantity = int.Parse(Text(request, "quantity"), CultureInfo.InvariantCulture);
-            var gift = MasterTable("gift_item").FirstOrDefault(r => Long(r, "item_id") == itemId);
+            var gift = MasterTable("item").FirstOrDefault(r => Long(r, "item_id") == itemId && r.ContainsKey("gift_type") && r["gift_type"].Length > 0);
             var unit = MasterTable("unit").FirstOrDefault(r => Long(r, "unit_id") == unitId);
             if (gift == null || unit == null || quantity <= 0 || ItemCount(itemId) < quantity)
             {
                 return Refuse(CodeApiApplicationError, "cannot give item " + itemId + " to unit " + unitId);
             }
-            var point = Int(gift, "point");
-            if (string.Equals(gift["gift_item_type"], unit["favorite_gift_item_type"], StringComparison.OrdinalIgnoreCase))
+            var point = Int(gift, "value");
+            if (string.Equals(gift["gift_type"], unit["favorite_gift_item_type"], StringComparison.OrdinalIgnoreCase))
             {
                 point = point * 3 / 2;
             }
