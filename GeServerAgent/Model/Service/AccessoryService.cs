@@ -34,6 +34,12 @@ namespace GeServerAgent.Model.Service
             return PlayerDataService.Instance.GetSection("accessories").Select(MakePlayerAccessory).Where(a => a != null).ToList();
         }
 
+        /// <summary>The accessories a player unit has equipped.</summary>
+        internal List<AccessoryEntity> GetEquippedAccessories(long playerUnitId)
+        {
+            return PlayerDataService.Instance.GetSection("accessories").Where(r => r.GetLong("equipped_unit_id") == playerUnitId).Select(MakePlayerAccessory).Where(a => a != null).ToList();
+        }
+
         public List<AccessoryEntity> GetAllWeapon()
         {
             return GetAllAccessoryInEntity().Where(a => a.AccessoryType == AccessoryType.Weapon).ToList();

@@ -214,7 +214,7 @@ namespace GeServerAgent.Model.Service
         /// </summary>
         public UnitEntity ReloadAccessories(UnitEntity unit)
         {
-            unit.Accessories = AccessoryService.Instance.GetAllAccessoryInEntity().Where(a => a.PlayerUnitId == unit.PlayerUnitId.Value).ToList();
+            unit.Accessories = AccessoryService.Instance.GetEquippedAccessories(unit.PlayerUnitId.Value);
             unit.PlusValue = GetUnitPlusValue(unit);
             return unit;
         }
@@ -586,10 +586,14 @@ namespace GeServerAgent.Model.Service
                 && !Player.GetSection("support_units").Any(r => r.GetLong("player_unit_id") == playerUnitId);
         }
 
+        /// <summary>Whether the unit is the copy GetFavoriteUnit shows: of the favorite's kind, the highest uncap count, then level.</summary>
         bool IsFavoriteCopy(UnitEntity unit)
         {
-            var favorite = GetFavoriteUnit();
-            return favorite != null && favorite.PlayerUnitId.Value == unit.PlayerUnitId.Value;
+            var favorite = Player.GetSection("units")
+                .Where(r => r.GetLong("unit_id") == Player.Core.GetLong("favorite_unit_id"))
+                .OrderByDescending(r => r.GetInt("uncap_count")).ThenByDescending(r => r.GetInt("level"))
+                .FirstOrDefault();
+            return favorite != null && favorite.GetLong("player_unit_id") == unit.PlayerUnitId.Value;
         }
 
         /// <summary>The units that may be sold; those of SR and above only when asked for.</summary>
