@@ -109,12 +109,13 @@ namespace Gemini.Tests
             _session.Initialize();
             var units = UnitService.Instance;
             Assert.False(units.IsSellableUnit(units.GetUnit(1)));
+            Assert.False(units.IsSellableUnit(units.GetUnit(2)));
             Assert.True(units.IsSellableUnit(units.GetUnit(5)));
             var sales = units.EstimateUnits(new List<long> { 5, 6 });
             Assert.Equal(1200, sales.sellPrice);
             Assert.True(sales.hasHighRarity && sales.hasEventUnit);
 
-            Assert.Throws<ApiError>(() => ServerSession.RunFrames(units.SellUnits(new List<long> { 1, 5 })));
+            Assert.Throws<ApiError>(() => ServerSession.RunFrames(units.SellUnits(new List<long> { 2, 5 })));
             Assert.NotNull(units.GetUnit(5));
 
             var task = units.SellUnits(new List<long> { 5, 6 });

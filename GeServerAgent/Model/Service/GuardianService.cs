@@ -16,8 +16,7 @@ namespace GeServerAgent.Model.Service
     /// The player's guardians and the guardian master (guardian_id, name, rarity, attribute, hp,
     /// attack, defense, activity, max_plus_value, burst_medal_id, description). Player sections:
     /// guardians (player_guardian_id, guardian_id, plus_value, is_lock, created_at); the guardian a
-    /// party's squad takes is guardian_id of section parties, a guest squad's player_guardian_id
-    /// of section guest_squads. Each plus value adds a tenth of the base status.
+    /// squad takes is player_guardian_id of sections squads and guest_squads. Each plus value adds a tenth of the base status.
     /// </summary>
     public partial class GuardianService
     {
@@ -105,10 +104,10 @@ namespace GeServerAgent.Model.Service
             return guardian;
         }
 
-        /// <summary>Whether one of the player's parties takes the guardian.</summary>
+        /// <summary>Whether a squad of one of the player's parties takes the guardian.</summary>
         public bool IsOrganizedGardianInSquad(long playerGuardianId)
         {
-            return Player.GetSection("parties").Any(r => r.GetLong("guardian_id") == playerGuardianId);
+            return Player.GetSection("squads").Any(r => r.GetLong("player_guardian_id") == playerGuardianId);
         }
 
         /// <summary>Whether one of the player's guest squads takes the guardian.</summary>

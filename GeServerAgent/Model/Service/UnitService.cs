@@ -28,7 +28,7 @@ namespace GeServerAgent.Model.Service
     /// Player sections: units (player_unit_id, unit_id, level, exp, uncap_count,
     /// burst_medal_level, is_lock, is_unevolution_sd_display, hp_plus, attack_plus, defense_plus,
     /// activity_plus, created_at), friendships (unit_id, point), support_units (party_number,
-    /// player_unit_id), parties (party_number, unit_ids), expedition_units (player_unit_id,
+    /// player_unit_id), squads and guest_squads (player_unit_ids), expedition_units (player_unit_id,
     /// unit_id); the player's favorite_unit_id,
     /// favorite_variation_number and active_party_number.
     /// </summary>
@@ -556,12 +556,13 @@ namespace GeServerAgent.Model.Service
             });
         }
 
-        /// <summary>The parties whose members include the player unit.</summary>
+        /// <summary>The parties with a squad (section squads) whose members include the player unit.</summary>
         public List<int> GetUnitBelongsPartyNumbers(long playerUnitId)
         {
-            return Player.GetSection("parties")
-                .Where(r => r.GetIds("unit_ids").Contains(playerUnitId))
+            return Player.GetSection("squads")
+                .Where(r => r.GetIds("player_unit_ids").Contains(playerUnitId))
                 .Select(r => r.GetInt("party_number"))
+                .Distinct()
                 .ToList();
         }
 
@@ -573,7 +574,7 @@ namespace GeServerAgent.Model.Service
 
         /// <summary>
         /// A unit may be sold or used up as a material unless it is locked, the favorite, on an
-        /// expedition, in a party or a support unit.
+        /// expedition, in a squad of a party or a guest squad, or a support unit.
         /// </summary>
         public bool IsSellableUnit(UnitEntity unit)
         {
@@ -583,6 +584,7 @@ namespace GeServerAgent.Model.Service
                 && !unit.isExpeditionForPlayerUnit
                 && !IsFavoriteCopy(unit)
                 && !GetUnitBelongsPartyNumbers(playerUnitId).Any()
+                && !Player.GetSection("guest_squads").Any(r => r.GetIds("player_unit_ids").Contains(playerUnitId))
                 && !Player.GetSection("support_units").Any(r => r.GetLong("player_unit_id") == playerUnitId);
         }
 

@@ -84,18 +84,18 @@ namespace GameServer
             SetApi("unit/status_raising", RaiseStatus);
             SetApi("guardian/set", request =>
             {
-                var party = FindRow("parties", "party_number", long.Parse(Text(request, "party_number"), CultureInfo.InvariantCulture));
-                if (party == null)
+                var squad = Section("squads").Children<JObject>().FirstOrDefault(r => Text(r, "party_number") == Text(request, "party_number") && Text(r, "squad_number") == Text(request, "squad_number"));
+                if (squad == null)
                 {
-                    return Refuse(CodeApiApplicationError, "no party " + Text(request, "party_number"));
+                    return Refuse(CodeApiApplicationError, "no squad " + Text(request, "party_number") + "-" + Text(request, "squad_number"));
                 }
                 var guardianId = Text(request, "player_guardian_id");
                 if (guardianId.Length > 0 && FindRow("guardians", "player_guardian_id", long.Parse(guardianId, CultureInfo.InvariantCulture)) == null)
                 {
                     return Refuse(CodeApiApplicationError, "no guardian " + guardianId);
                 }
-                party["guardian_id"] = guardianId.Length > 0 ? guardianId : "0";
-                return WithPlayer(Answer(new JObject()), new[] { "parties" });
+                squad["player_guardian_id"] = guardianId;
+                return WithPlayer(Answer(new JObject()), new[] { "squads" });
             });
             SetApi("guardian/enhance", request => EnhanceByCopies(request, "guardians", "player_guardian_id", "guardian_id", "guardian"));
             SetApi("accessory/equip", EquipAccessory);
@@ -290,7 +290,7 @@ namespace GameServer
             var target = FindRow(section, idField, long.Parse(Text(request, idField), CultureInfo.InvariantCulture));
             var materials = Ids(request, "material_ids").Select(id => FindRow(section, idField, id)).ToList();
             if (target == null || materials.Any(m => m == null || m == target || Long(m, masterIdField) != Long(target, masterIdField) || Int(m, "is_lock") == 1 || Int(m, "equipped_unit_id") != 0
-                || Section("parties").Children<JObject>().Any(p => section == "guardians" && Long(p, "guardian_id") == Long(m, idField))))
+                || (section == "guardians" && Section("squads").Children<JObject>().Concat(Section("guest_squads").Children<JObject>()).Any(q => Long(q, "player_guardian_id") == Long(m, idField)))))
             {
                 return Refuse(CodeApiApplicationError, "a material cannot be used");
             }
@@ -330,13 +330,13 @@ namespace GameServer
             return WithPlayer(Answer(new JObject()), new[] { "accessories" });
         }
 
-        /// <summary>A unit may be used up unless it is locked, the favorite's only copy, on an expedition, in a party or a support unit.</summary>
+        /// <summary>A unit may be used up unless it is locked, the favorite's only copy, on an expedition, in a squad or a support unit.</summary>
         bool IsDisposable(JObject unit)
         {
             var id = Long(unit, "player_unit_id");
             return Int(unit, "is_lock") == 0
                 && !(Long(unit, "unit_id") == Player.Value<long>("favorite_unit_id") && Section("units").Children<JObject>().Count(u => Long(u, "unit_id") == Long(unit, "unit_id")) == 1)
-                && !Section("parties").Children<JObject>().Any(p => Ids(p, "unit_ids").Contains(id))
+                && !Section("squads").Children<JObject>().Concat(Section("guest_squads").Children<JObject>()).Any(q => Ids(q, "player_unit_ids").Contains(id))
                 && !Section("support_units").Children<JObject>().Any(s => Long(s, "player_unit_id") == id)
                 && !Section("expedition_units").Children<JObject>().Any(e => Long(e, "player_unit_id") == id);
         }
