@@ -30,7 +30,7 @@ namespace GeServerAgent.Model.Service
     /// activity_plus, created_at), friendships (unit_id, point), support_units (party_number,
     /// player_unit_id), squads and guest_squads (player_unit_ids), expedition_units (player_unit_id,
     /// unit_id); the player's favorite_unit_id,
-    /// favorite_variation_number and active_party_number.
+    /// favorite_variation_number.
     /// </summary>
     public partial class UnitService
     {
@@ -541,10 +541,10 @@ namespace GeServerAgent.Model.Service
                 .ToList();
         }
 
-        /// <summary>The support units of the active party (the player's active_party_number).</summary>
+        /// <summary>The support units of the party the player has chosen (PartyService.ActivePartyNumber).</summary>
         public List<UnitEntity> GetActiveSupportUnits()
         {
-            return GetSupportUnits(Player.Core.GetInt("active_party_number"));
+            return GetSupportUnits(PartyService.Instance.ActivePartyNumber);
         }
 
         public async Task SaveSupportUnits(int partyNumber, HashSet<long> playerUnitIds)
