@@ -109,12 +109,13 @@ namespace Gemini.Tests
             _session.Initialize();
             var units = UnitService.Instance;
             Assert.False(units.IsSellableUnit(units.GetUnit(1)));
+            Assert.False(units.IsSellableUnit(units.GetUnit(2)));
             Assert.True(units.IsSellableUnit(units.GetUnit(5)));
             var sales = units.EstimateUnits(new List<long> { 5, 6 });
             Assert.Equal(1200, sales.sellPrice);
             Assert.True(sales.hasHighRarity && sales.hasEventUnit);
 
-            Assert.Throws<ApiError>(() => ServerSession.RunFrames(units.SellUnits(new List<long> { 1, 5 })));
+            Assert.Throws<ApiError>(() => ServerSession.RunFrames(units.SellUnits(new List<long> { 2, 5 })));
             Assert.NotNull(units.GetUnit(5));
 
             var task = units.SellUnits(new List<long> { 5, 6 });
@@ -159,6 +160,24 @@ namespace Gemini.Tests
             Assert.Equal(foreseen, (int)after.PlusValue);
             Assert.True(after.Attack > undine.Attack);
             Assert.Null(GuardianService.Instance.GetGuardian(3));
+        }
+
+        [Fact]
+        public void AGiftOfTheFavoriteKindCountsHalfAgainUpToTheLimit()
+        {
+            _session.Initialize();
+            var units = UnitService.Instance;
+            // Aria is past 100% and not evolved: no gift is taken.
+            Assert.False(units.CanGiftItem(1001, 203));
+            Assert.True(units.CanGiftItem(1002, 203));
+
+            // Bel likes books: three picture books of 300 give 450 each.
+            var task = units.GiftItem(1002, 203, 3);
+            ServerSession.RunFrames(task);
+
+            Assert.Equal(3, task.Result.UseItemQuantity);
+            Assert.Equal(3000 + 3 * 450, units.GetFriendshipPoint(1002));
+            Assert.Equal(0, ItemCount(203));
         }
     }
 }

@@ -22,12 +22,14 @@ namespace GeServerAgent.Model.Service
     /// good_activity_type, good_medal_type, favorite_gift_item_type, two_for_one, is_event),
     /// unit_exp (exp_table_type, level, exp at which the level begins), unit_uncap (rarity,
     /// uncap_count, max_level, slot_count, variation_number, gold, item_id, item_quantity),
-    /// unit_material (rarity, exp, money, sell_price), friendship_bonus, temple_bonus, unit_profile,
-    /// unit_voice, unit_body_touch, gift_item, monster.
+    /// unit_material (rarity, exp, money, sell_price), friendship_bonus, hq_facility and
+    /// hq_facility_spec (the temples' bonus), unit_profile,
+    /// unit_voice, unit_body_touch, monster; a gift is an item whose master names a gift_type.
     /// Player sections: units (player_unit_id, unit_id, level, exp, uncap_count,
     /// burst_medal_level, is_lock, is_unevolution_sd_display, hp_plus, attack_plus, defense_plus,
     /// activity_plus, created_at), friendships (unit_id, point), support_units (party_number,
-    /// player_unit_id), squads (party_number, player_unit_ids); the player's favorite_unit_id and
+    /// player_unit_id), squads and guest_squads (player_unit_ids), expedition_units (player_unit_id,
+    /// unit_id); the player's favorite_unit_id,
     /// favorite_variation_number.
     /// </summary>
     public partial class UnitService
@@ -189,6 +191,9 @@ namespace GeServerAgent.Model.Service
             unit.IsLock = row.GetBool("is_lock");
             unit.IsUnevolutionSDDisplay = row.GetBool("is_unevolution_sd_display");
             unit.CreatedAt = row.GetDate("created_at") ?? DateTime.MinValue;
+            var expedition = Player.GetSection("expedition_units");
+            unit.isExpeditionForPlayerUnit = expedition.Any(r => r.GetLong("player_unit_id") == unit.PlayerUnitId.Value);
+            unit.existExpeditionForUnit = expedition.Any(r => r.GetLong("unit_id") == unit.UnitId.Value);
             unit.statusRaising = new UnitEntity.StatusRaisingEntity
             {
                 HitPointPlus = row.GetInt("hp_plus"),
@@ -210,7 +215,7 @@ namespace GeServerAgent.Model.Service
         /// </summary>
         public UnitEntity ReloadAccessories(UnitEntity unit)
         {
-            unit.Accessories = AccessoryService.Instance.GetAllAccessoryInEntity().Where(a => a.PlayerUnitId == unit.PlayerUnitId.Value).ToList();
+            unit.Accessories = AccessoryService.Instance.GetEquippedAccessories(unit.PlayerUnitId.Value);
             unit.PlusValue = GetUnitPlusValue(unit);
             return unit;
         }
@@ -347,7 +352,7 @@ namespace GeServerAgent.Model.Service
         /// <summary>Whether the item is a gift the player holds and the unit's friendship is below its limit.</summary>
         public bool CanGiftItem(long unitId, long itemId)
         {
-            return MasterData.GetRows("gift_item").Any(r => r.GetLong("item_id") == itemId)
+            return MasterData.GetRows("item").Any(r => r.GetLong("item_id") == itemId && r.Has("gift_type"))
                 && Player.GetSection("items").Any(r => r.GetLong("item_id") == itemId && r.GetInt("count") > 0)
                 && GetFriendshipPoint(unitId) < GetFriendshipPointLimit(unitId);
         }
@@ -391,35 +396,33 @@ namespace GeServerAgent.Model.Service
             return plus;
         }
 
-        /// <summary>The bonus of the player's temples (player section head_quarter_places) to the unit.</summary>
+        /// <summary>The bonus of the player's opened temples (player section hq_places) to the unit.</summary>
         public UnitPlusValueEntity GetUnitPlusValueFromFacility(long unitId)
         {
-            var places = Player.GetSection("head_quarter_places").Select(r => new HeadQuarterPlaceEntity
+            var places = Player.GetSection("hq_places").Where(r => r.GetString("state") == "Opened").Select(r => new HeadQuarterPlaceEntity
             {
-                FacilityId = r.GetLong("facility_id"),
+                FacilityId = r.Has("facility_id") ? r.GetLong("facility_id") : (long?)null,
                 FacilityLevel = r.GetInt("facility_level"),
             });
             return GetUnitPlusValueFromTempleList(unitId, places);
         }
 
-        /// <summary>The bonus that temples at their levels give a unit of their attribute (master temple_bonus).</summary>
+        /// <summary>
+        /// The bonus that temples (facilities of type Temple in master hq_facility) give every
+        /// unit at their levels: hp_bonus, attack_bonus, defence_bonus, activity_bonus of master
+        /// hq_facility_spec.
+        /// </summary>
         public UnitPlusValueEntity GetUnitPlusValueFromTempleList(long unitId, IEnumerable<HeadQuarterPlaceEntity> temples)
         {
             var plus = new UnitPlusValueEntity();
-            var master = FindMasterUnit(unitId);
-            if (master == null)
-            {
-                return plus;
-            }
-            var attribute = master.GetEnum<BattleAttribute>("attribute");
             foreach (var temple in temples.Where(t => t.FacilityId.HasValue))
             {
-                var row = MasterData.GetRows("temple_bonus").FirstOrDefault(r => r.GetLong("facility_id") == temple.FacilityId.Value
-                    && r.GetInt("facility_level") == temple.FacilityLevel
-                    && r.GetEnum<BattleAttribute>("attribute") == attribute);
-                if (row != null)
+                var isTemple = MasterData.GetRows("hq_facility").Any(r => r.GetLong("facility_id") == temple.FacilityId.Value
+                    && r.GetEnum<HeadQuarterFacilityType>("facility_type") == HeadQuarterFacilityType.Temple);
+                var spec = MasterData.GetRows("hq_facility_spec").FirstOrDefault(r => r.GetLong("facility_id") == temple.FacilityId.Value && r.GetInt("level") == temple.FacilityLevel);
+                if (isTemple && spec != null)
                 {
-                    plus.Add(row.GetInt("hp"), row.GetInt("attack"), row.GetInt("defense"), row.GetInt("activity"));
+                    plus.Add(spec.GetInt("hp_bonus"), spec.GetInt("attack_bonus"), spec.GetInt("defence_bonus"), spec.GetInt("activity_bonus"));
                 }
             }
             return plus;
@@ -539,7 +542,7 @@ namespace GeServerAgent.Model.Service
                 .ToList();
         }
 
-        /// <summary>The support units of the active party (PartyService.ActivePartyNumber).</summary>
+        /// <summary>The support units of the party the player has chosen (PartyService.ActivePartyNumber).</summary>
         public List<UnitEntity> GetActiveSupportUnits()
         {
             return GetSupportUnits(PartyService.Instance.ActivePartyNumber);
@@ -554,7 +557,7 @@ namespace GeServerAgent.Model.Service
             });
         }
 
-        /// <summary>The parties whose squads include the player unit.</summary>
+        /// <summary>The parties with a squad (section squads) whose members include the player unit.</summary>
         public List<int> GetUnitBelongsPartyNumbers(long playerUnitId)
         {
             return Player.GetSection("squads")
@@ -570,21 +573,30 @@ namespace GeServerAgent.Model.Service
             return Player.GetSection("units").Any(r => r.GetLong("unit_id") == unitId && r.GetLong("player_unit_id") != playerUnitId);
         }
 
-        /// <summary>A unit may be sold or used up as a material unless it is locked, the favorite, in a party or a support unit.</summary>
+        /// <summary>
+        /// A unit may be sold or used up as a material unless it is locked, the favorite, on an
+        /// expedition, in a squad of a party or a guest squad, or a support unit.
+        /// </summary>
         public bool IsSellableUnit(UnitEntity unit)
         {
             var playerUnitId = unit.PlayerUnitId.Value;
             return unit.IsPlayerOwnUnit
                 && !unit.IsLock
+                && !unit.isExpeditionForPlayerUnit
                 && !IsFavoriteCopy(unit)
                 && !GetUnitBelongsPartyNumbers(playerUnitId).Any()
+                && !Player.GetSection("guest_squads").Any(r => r.GetIds("player_unit_ids").Contains(playerUnitId))
                 && !Player.GetSection("support_units").Any(r => r.GetLong("player_unit_id") == playerUnitId);
         }
 
+        /// <summary>Whether the unit is the copy GetFavoriteUnit shows: of the favorite's kind, the highest uncap count, then level.</summary>
         bool IsFavoriteCopy(UnitEntity unit)
         {
-            var favorite = GetFavoriteUnit();
-            return favorite != null && favorite.PlayerUnitId.Value == unit.PlayerUnitId.Value;
+            var favorite = Player.GetSection("units")
+                .Where(r => r.GetLong("unit_id") == Player.Core.GetLong("favorite_unit_id"))
+                .OrderByDescending(r => r.GetInt("uncap_count")).ThenByDescending(r => r.GetInt("level"))
+                .FirstOrDefault();
+            return favorite != null && favorite.GetLong("player_unit_id") == unit.PlayerUnitId.Value;
         }
 
         /// <summary>The units that may be sold; those of SR and above only when asked for.</summary>

@@ -3,8 +3,9 @@
 //   unit/favorite               unit_id, variation_number, home_unit_id -> the player's favorite
 //   unit/lock                   player_unit_id, is_lock (0/1)
 //   unit/sd_display             player_unit_id, is_unevolution_sd_display (0/1)
-//   unit/gift, unit/gift_tutorial  unit_id, item_id, quantity -> friendship (gift_item point, half
-//                               again for the unit's favorite gift type) up to its limit; data:
+//   unit/gift, unit/gift_tutorial  unit_id, item_id, quantity -> friendship (the item master's
+//                               value for a gift_type, half again for the unit's favorite gift
+//                               type) up to its limit; data:
 //                               item_usage_state, use_item_quantity
 //   unit/support/save           party_number, player_unit_ids "a;b"
 //   unit/sell                   player_unit_ids -> gold by unit_material sell_price; data: sold_count
@@ -83,10 +84,10 @@ namespace GameServer
             SetApi("unit/status_raising", RaiseStatus);
             SetApi("guardian/set", request =>
             {
-                var squad = Section("squads").Children<JObject>().FirstOrDefault(s => Text(s, "party_number") == Text(request, "party_number") && Text(s, "squad_number") == Text(request, "squad_number"));
+                var squad = Section("squads").Children<JObject>().FirstOrDefault(r => Text(r, "party_number") == Text(request, "party_number") && Text(r, "squad_number") == Text(request, "squad_number"));
                 if (squad == null)
                 {
-                    return Refuse(CodeApiApplicationError, "no squad " + Text(request, "squad_number") + " in party " + Text(request, "party_number"));
+                    return Refuse(CodeApiApplicationError, "no squad " + Text(request, "party_number") + "-" + Text(request, "squad_number"));
                 }
                 var guardianId = Text(request, "player_guardian_id");
                 if (guardianId.Length > 0 && FindRow("guardians", "player_guardian_id", long.Parse(guardianId, CultureInfo.InvariantCulture)) == null)
@@ -117,14 +118,14 @@ namespace GameServer
             var unitId = long.Parse(Text(request, "unit_id"), CultureInfo.InvariantCulture);
             var itemId = long.Parse(Text(request, "item_id"), CultureInfo.InvariantCulture);
             var quantity = int.Parse(Text(request, "quantity"), CultureInfo.InvariantCulture);
-            var gift = MasterTable("gift_item").FirstOrDefault(r => Long(r, "item_id") == itemId);
+            var gift = MasterTable("item").FirstOrDefault(r => Long(r, "item_id") == itemId && r.ContainsKey("gift_type") && r["gift_type"].Length > 0);
             var unit = MasterTable("unit").FirstOrDefault(r => Long(r, "unit_id") == unitId);
             if (gift == null || unit == null || quantity <= 0 || ItemCount(itemId) < quantity)
             {
                 return Refuse(CodeApiApplicationError, "cannot give item " + itemId + " to unit " + unitId);
             }
-            var point = Int(gift, "point");
-            if (string.Equals(gift["gift_item_type"], unit["favorite_gift_item_type"], StringComparison.OrdinalIgnoreCase))
+            var point = Int(gift, "value");
+            if (string.Equals(gift["gift_type"], unit["favorite_gift_item_type"], StringComparison.OrdinalIgnoreCase))
             {
                 point = point * 3 / 2;
             }
@@ -289,7 +290,7 @@ namespace GameServer
             var target = FindRow(section, idField, long.Parse(Text(request, idField), CultureInfo.InvariantCulture));
             var materials = Ids(request, "material_ids").Select(id => FindRow(section, idField, id)).ToList();
             if (target == null || materials.Any(m => m == null || m == target || Long(m, masterIdField) != Long(target, masterIdField) || Int(m, "is_lock") == 1 || Int(m, "equipped_unit_id") != 0
-                || Section("squads").Children<JObject>().Any(p => section == "guardians" && Long(p, "player_guardian_id") == Long(m, idField))))
+                || (section == "guardians" && Section("squads").Children<JObject>().Concat(Section("guest_squads").Children<JObject>()).Any(q => Long(q, "player_guardian_id") == Long(m, idField)))))
             {
                 return Refuse(CodeApiApplicationError, "a material cannot be used");
             }
@@ -329,14 +330,15 @@ namespace GameServer
             return WithPlayer(Answer(new JObject()), new[] { "accessories" });
         }
 
-        /// <summary>A unit may be used up unless it is locked, the favorite's only copy, in a party or a support unit.</summary>
+        /// <summary>A unit may be used up unless it is locked, the favorite's only copy, on an expedition, in a squad or a support unit.</summary>
         bool IsDisposable(JObject unit)
         {
             var id = Long(unit, "player_unit_id");
             return Int(unit, "is_lock") == 0
                 && !(Long(unit, "unit_id") == Player.Value<long>("favorite_unit_id") && Section("units").Children<JObject>().Count(u => Long(u, "unit_id") == Long(unit, "unit_id")) == 1)
-                && !Section("squads").Children<JObject>().Any(p => Ids(p, "player_unit_ids").Contains(id))
-                && !Section("support_units").Children<JObject>().Any(s => Long(s, "player_unit_id") == id);
+                && !Section("squads").Children<JObject>().Concat(Section("guest_squads").Children<JObject>()).Any(q => Ids(q, "player_unit_ids").Contains(id))
+                && !Section("support_units").Children<JObject>().Any(s => Long(s, "player_unit_id") == id)
+                && !Section("expedition_units").Children<JObject>().Any(e => Long(e, "player_unit_id") == id);
         }
 
         bool IsEvolvedAndAtLevelCap(long unitId)
