@@ -114,7 +114,7 @@ namespace Gemini {
 			var BatchDownloder = SingletonMonoBehaviour<BatchDownloadForAndroid>.Instance;
 			await MoviePlayerDialog.ShowDialog(
 				new MoviePlayerDialog.DialogArgs(
-					onPlay: () => {
+					onMovieStart: () => {
 						playMovie?.Invoke();
 						playMovie = null;
 						// The panel is hidden while the movie plays, and the download begins in
@@ -122,7 +122,7 @@ namespace Gemini {
 						this.gameObject.SetActive(false);
 						BatchDownloder.TryDownload(true);
 					},
-					onStop: async () => {
+					onMovieEnd: async () => {
 						// Once the movie stops, the progress dialog opens and its bar is driven
 						// from the downloader's progress stream.
 						this._dialogArgs?.OnDownloadStart?.Invoke();
@@ -155,12 +155,12 @@ namespace Gemini {
 			var playMovie = this._dialogArgs?.OnMovieStart;
 			await MoviePlayerDialog.ShowDialog(
 				new MoviePlayerDialog.DialogArgs(
-					onPlay: () => {
+					onMovieStart: () => {
 						playMovie?.Invoke();
 						playMovie = null;
 						this.gameObject.SetActive(false);
 					},
-					onStop: () => {
+					onMovieEnd: () => {
 						this._dialogArgs?.OnComplete?.Invoke();
                         this._parentDialog.FadeOut();
                     }

@@ -21,7 +21,7 @@ namespace Gemini {
 
 		public BatchDownloadDialogPanel dialogPanel;
 
-		internal MonoBehaviour Parent => this.Deployer;
+		internal MonoBehaviour Parent => (MonoBehaviour)this.Deployer;
 
 		static BatchDownloadDialog _dialogInstance;
 		public static async Task<BatchDownloadDialog> ShowDialog(BatchDownloadDialog.DialogArgs args, IDeployerComponent deployer) {

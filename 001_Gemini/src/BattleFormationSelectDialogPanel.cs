@@ -194,19 +194,19 @@ namespace Gemini
 				{
 					SceneModel.View.ShowConfirmDialog("確認", 
 					$"陣形[{battleFormation.BattleFormationName}]を{battleFormation.Price}{"GP"}で購入しますか？", 
-					onOk: async () => {
+					ok: async () => {
 						try {
 							var result = await ServerProvider.Model.BattleFormation.PurchaseBattleFormation(battleFormation.BattleFormationId);
 							if(result is null) {
-								SceneModel.View.ShowMessageDialog("", "陣形の購入に失敗しました", onOk: () => {}, autoCloseByClick: true);
+								SceneModel.View.ShowMessageDialog("", "陣形の購入に失敗しました", ok: () => {}, blockClose: false);
 							}
 							else {
-								SceneModel.View.ShowMessageDialog("", $"陣形[{battleFormation.BattleFormationName}]を購入しました", onOk: () => {
+								SceneModel.View.ShowMessageDialog("", $"陣形[{battleFormation.BattleFormationName}]を購入しました", ok: () => {
 									var purchasedFormation = ServerProvider.Model.BattleFormation.GetBattleFormation(battleFormation.BattleFormationId);
 									// The item is redrawn from the model after purchase so it
 									// shows the owned state.
 									item.Refresh(purchasedFormation);
-								}, autoCloseByClick: true);
+								}, blockClose: false);
 							}
 						} catch (Exception e) {
 							SingletonMonoBehaviour<ExceptionHandler>.Instance.Handle(e);

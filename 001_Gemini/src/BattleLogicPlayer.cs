@@ -516,7 +516,7 @@ namespace Gemini
 				return Observable.FromCoroutine(_ =>
 				{
 					var curve = new CurveUtil.Curve<Color>(t => Color.Lerp(from, to, t));
-					return CoroutineUtil.Move(color => u.EffectColor = color, curve, 0.5f, timeScale: () => TimeNode.Battle.Delta, token: token);
+					return CoroutineUtil.Move(color => u.EffectColor = color, curve, 0.5f, timer: () => TimeNode.Battle.Delta, token: token);
 				});
 			});
 

@@ -602,7 +602,7 @@ namespace Gemini
 
                 character.CrossFadeAlpha(1, 0.25f, true);
                 character.sprite = sprite;
-                character.rectTransform.pivot = ImageUtilityConfig.GetImagePivot(setting, sprite, isCharacter: true);
+                character.rectTransform.pivot = ImageUtilityConfig.GetImagePivot(setting, sprite, isAnotherOffset: true);
                 character.rectTransform.anchoredPosition = Vector2.zero;
                 character.SetNativeSize();
             }).AddTo(Disposables);

@@ -19,7 +19,7 @@ namespace Gemini
         [SerializeField] private BattleMapMenuDialogPanel dialogPanelPrefab;
         private BattleMapMenuDialogPanel _dialogPanel;
 
-        internal MonoBehaviour Parent => Deployer;
+        internal MonoBehaviour Parent => (MonoBehaviour)Deployer;
 
         public class DialogArgs
         {

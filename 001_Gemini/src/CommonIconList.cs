@@ -21,7 +21,7 @@ namespace Gemini
     /// <summary>
     /// Same as AddIcon, but the list body adds the icon through AddToNotScaling.
     /// </summary>
-    public T AddIconToNotScaling<T>(IconBase icon, string key) where T : IconBase
+    public T AddIconToNotScaling<T>(T icon, string key) where T : IconBase
     {
       _listBody.AddToNotScaling(key, icon);
       return (T)icon;

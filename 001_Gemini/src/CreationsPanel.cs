@@ -180,12 +180,12 @@ namespace Gemini
                 
                 // isCreationEmpty is true when opened from the start button and false when opened
                 // from the break-up button; the dialog is deployed once and reused.
-                _creationDialog.Show(new CreationDialog.ShowParameter(isCreationEmpty: true, type));
+                _creationDialog.Show(new CreationDialog.ShowParameter(isCreation: true, type));
             }); // RecipeType = 1:料理 2:Craft);
 
             cancelButton.OnClick(_ =>
             {
-                SceneModel.View.ShowConfirmDialog("中止", CreationConfig.GetCancelDescription(creationModel.recipeType), onOk: async () =>
+                SceneModel.View.ShowConfirmDialog("中止", CreationConfig.GetCancelDescription(creationModel.recipeType), ok: async () =>
                 {
                     try
                     {
@@ -256,7 +256,7 @@ namespace Gemini
                     _creationDialog = await DialogComponentBase<CreationDialog.ShowParameter>.DeployAsDialog<CreationDialog>(creationDialogPrefab, this);
                 }
                 
-                _creationDialog.Show(new CreationDialog.ShowParameter(isCreationEmpty: false, type));
+                _creationDialog.Show(new CreationDialog.ShowParameter(isCreation: false, type));
             });
 
             creationModel.OnStartCreation.Subscribe(async progress =>
@@ -593,7 +593,7 @@ namespace Gemini
                         SceneModel.View.ShowMessageDialog(
                             "レシピ解放",
                             CreationConfig.GetOpenedRecipeDescription(rewardItem.Name),
-                            onClick: activeDialogCorrection
+                            ok: activeDialogCorrection
                         );
                         
                         await TaskUtil.WaitUntil("activeDialog",() => !activeDialog);
@@ -792,7 +792,7 @@ namespace Gemini
                     SceneModel.View.ShowMessageDialog(
                         "陣形習得",
                         CreationConfig.GetFormationDescription(recipeResult.NewBattleFormation.BattleFormationName),
-                        onClick: () =>
+                        ok: () =>
                         {
                             ShowResultDialog(progress, recipeResult);
                         }
@@ -854,7 +854,7 @@ namespace Gemini
 
                     SceneModel.View.HideCommonDialog();
                 },
-                onInitialized: (go, a) =>
+                onInstantiate: (go, a) =>
                 {
                     go.GetComponent<CreationsSuccessDialogContent>().Init(recipeResult2.item, progress.Quantity,
                         recipeResult2.type == RecipeResultType.Admin);

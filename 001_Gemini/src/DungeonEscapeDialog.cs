@@ -30,7 +30,7 @@ namespace Gemini {
             public int TotalTurn { get; set; }
         }
 
-        internal MonoBehaviour Parent => Deployer;
+        internal MonoBehaviour Parent => (MonoBehaviour)Deployer;
 
         public override bool Animation => true;
 

@@ -24,7 +24,7 @@ namespace Gemini
         static DungeonNextActionDialog _dialogInstance;
         public class DialogArgs { }
 
-        internal MonoBehaviour Parent => Deployer;
+        internal MonoBehaviour Parent => (MonoBehaviour)Deployer;
 
         public override bool Animation => true;
 

@@ -26,7 +26,7 @@ namespace Gemini {
 
 		private DungeonPullBackDialogPanel _dialogPanel;
 
-		internal MonoBehaviour Parent => this.Deployer;
+		internal MonoBehaviour Parent => (MonoBehaviour)this.Deployer;
 
 		static DungeonPullBackDialog _dialogInstance;
 

@@ -163,7 +163,7 @@ namespace Gemini
                 CommonComponentPrefabCache.Instance.MakeItemIcon(
                     rewardIcon,
                     pointItem,
-                    isOwnedNum: true);
+                    quantityDisplay: true);
             }
 
             expeditionPoint.text = pointInfo.RequiredPoint.ToString();
@@ -193,7 +193,7 @@ namespace Gemini
             CommonComponentPrefabCache.Instance.MakeItemIcon(
                 rewardIcon,
                 pointItem,
-                isOwnedNum: true);
+                quantityDisplay: true);
 
             //報酬の進捗状況を遠征時点の最も早く取れる報酬に変更更新する
             expeditionPoint.text = pointInfo.RequiredPoint.ToString();

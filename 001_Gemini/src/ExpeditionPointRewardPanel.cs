@@ -64,7 +64,7 @@ namespace Gemini
 
                 // Display-only icons: no button behaviour, rarity frame shown, quantity label
                 // switched on below.
-                var itemIcon = CommonComponentPrefabCache.Instance.MakeItemIcon(resultScroll.content, itemEntity, isIconButton: false, rarityVisible: true);
+                var itemIcon = CommonComponentPrefabCache.Instance.MakeItemIcon(resultScroll.content, itemEntity, buttonEnabled: false, rarityVisible: true);
                 itemIcon.ShowItemQuantity(true);
             }
 

@@ -146,7 +146,7 @@ namespace Gemini
             yield return TimeNode.UI.Wait(delay, token);
 
             BaseItemEntity itemEntity = ItemService.Instance.GetMasterItem(item.ItemType, item.SubID, item.Quantity);
-            var itemIcon = CommonComponentPrefabCache.Instance.MakeItemIcon(resultScroll.content, itemEntity, isIconButton: false, rarityVisible: true);
+            var itemIcon = CommonComponentPrefabCache.Instance.MakeItemIcon(resultScroll.content, itemEntity, buttonEnabled: false, rarityVisible: true);
             itemIcon.ShowItemQuantity(true);
 
             // ボーナスならボーナスアイコンを表示する
@@ -173,7 +173,7 @@ namespace Gemini
 
             // アイテムアイコンをスケールインで表示する
             yield return rectTransform.Anim()
-                .ScaleIn(5 * Vector2.one, 0.2f, ease: CurveUtil.Easing.CubicEaseInOut)
+                .ScaleIn(5 * Vector2.one, 0.2f, easing: CurveUtil.Easing.CubicEaseInOut)
                 .ToYieldInstruction(token);
 
             // On cancel the particle is removed so a skipped animation leaves no lingering effect.
@@ -210,7 +210,7 @@ namespace Gemini
             SetPointRewardInfo(pointRewardInfo, squadInfo.AddExpeditionPoint);
 
             iconItemInfo = ItemService.Instance.GetMasterItem(pointRewardInfo.ItemType, pointRewardInfo.SubID, pointRewardInfo.Quantity);
-            var itemIcon = CommonComponentPrefabCache.Instance.MakeItemIcon(pointRewardIcon, iconItemInfo, isIconButton: false, rarityVisible: true);
+            var itemIcon = CommonComponentPrefabCache.Instance.MakeItemIcon(pointRewardIcon, iconItemInfo, buttonEnabled: false, rarityVisible: true);
             itemIcon.ShowItemQuantity(true);
 
             // Starts the gauge at the pre-result fill; the coroutine animates from here.
@@ -296,7 +296,7 @@ namespace Gemini
                 {
                     pointRewardIcon.DestroyChildren();
                     BaseItemEntity nextRewardItemInfo = ItemService.Instance.GetMasterItem(nextEntity.ItemType, nextEntity.SubID, nextEntity.Quantity);
-                    var itemIcon = CommonComponentPrefabCache.Instance.MakeItemIcon(pointRewardIcon, nextRewardItemInfo, isIconButton: false, rarityVisible: true);
+                    var itemIcon = CommonComponentPrefabCache.Instance.MakeItemIcon(pointRewardIcon, nextRewardItemInfo, buttonEnabled: false, rarityVisible: true);
                 }
             }
 
@@ -390,7 +390,7 @@ namespace Gemini
                     {
                         pointRewardIcon.DestroyChildren();
                     }
-                    var itemIcon = CommonComponentPrefabCache.Instance.MakeItemIcon(pointRewardIcon, itemEntity, isIconButton: false, rarityVisible: true);
+                    var itemIcon = CommonComponentPrefabCache.Instance.MakeItemIcon(pointRewardIcon, itemEntity, buttonEnabled: false, rarityVisible: true);
                     itemIcon.ShowItemQuantity(true);
                     iconItemInfo = itemIcon.ItemEntity;
                 }

@@ -369,7 +369,7 @@ namespace Gemini
       /// </summary>
       private void CreateNeedItemIcon(BaseItemEntity item, RectTransform rect, Text text)
       {
-         var icon= SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.MakeItemIcon(rect, item, quantityDisplay: true, longClickDisplay: true) ;
+         var icon= SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.MakeItemIcon(rect, item, quantityDisplay: true, useLongClick: true) ;
          icon.IsLongClickable = false;
          float width = rect.sizeDelta.x;
          float height = rect.sizeDelta.y;
@@ -444,7 +444,7 @@ namespace Gemini
                SimpleRecipeIconFactory.InstantiateUnknownRecipeItemIcon(this.rewardScroll.content, item);
             }
             else{
-               var itemIcon = SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.MakeItemIcon(this.rewardScroll.content, item, quantityDisplay: true, longClickDisplay: true);
+               var itemIcon = SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.MakeItemIcon(this.rewardScroll.content, item, quantityDisplay: true, useLongClick: true);
                itemIcon.IsLongClickable = true;
                if (reward.RewardType == ExpeditionAreaSpotRewardType.BonusRepair)
                {

@@ -45,7 +45,7 @@ namespace Gemini
         /// LineFeed blocks after the line, each using brAnchorX.
         /// </summary>
         public void AddTextLine(string text,
-            int fontSize, 
+            int fontSize = 0, 
             ParagraphLayout.AnchorY anchorY = ParagraphLayout.AnchorY.Top,
             TextAnchor alignment = TextAnchor.MiddleLeft, 
             Color? color = null,

@@ -190,7 +190,7 @@ namespace Gemini
             // confirmation dialog is still shown with it.
             if (isGemShort)
             {
-                _ = SceneModel.View.ShowConfirmDialog("確認", "冥霊石が足りません。冥霊石を購入しますか？", async () =>
+                SceneModel.View.ShowConfirmDialog("確認", "冥霊石が足りません。冥霊石を購入しますか？", async () =>
                 {
                     // ショップの初期表示タブ指定
                     var model1 = SceneModel.FindModel<ShopPageModel>();
@@ -200,7 +200,7 @@ namespace Gemini
                     // ショップへ
                     await SceneModel.Loader.Load(SceneModel, SceneFlag.Shop, ViewLayerFlagName.ShopMain, is_disp_soundviewer: true);
 
-                }, yesButtonLabel: "ショップへ");
+                }, okButtonText: "ショップへ");
             }
             else
             {
@@ -519,7 +519,7 @@ namespace Gemini
                         if (drawResult.ItemUsageState == ItemUsageState.Expire)
                         {
                             
-                            SceneModel.View.ShowMessageDialog("確認", "アイテムの使用期限が過ぎています。", onYesAction: null);
+                            SceneModel.View.ShowMessageDialog("確認", "アイテムの使用期限が過ぎています。", ok: null);
                             return;
                         }
                         

@@ -442,11 +442,11 @@ namespace Gemini
             moveheader?.Dispose();
             if (IsNotHidden)
             {
-                moveheader = Observable.WhenAll(headerBase.Anim().MoveTo(headerShowPos, duration: duration, easing: easing)).Subscribe();
+                moveheader = Observable.WhenAll(headerBase.Anim().MoveTo(headerShowPos, time: duration, easing: easing)).Subscribe();
             }
             else
             {
-                moveheader = Observable.WhenAll(headerBase.Anim().MoveTo(headerHidePos, duration: duration, easing: easing)).Subscribe();
+                moveheader = Observable.WhenAll(headerBase.Anim().MoveTo(headerHidePos, time: duration, easing: easing)).Subscribe();
             }
         }
 

@@ -16,6 +16,9 @@ namespace Gemini
 
         Task OnDeploy(IDeployerComponent deployer, LayoutOption layoutOption);
 
+        Task<PrefabType> Deploy<PrefabType>(PrefabType original, IDeployerComponent deployer, LayoutOption layoutOption = null,
+            Transform parentTransform = null) where PrefabType : Component, IDeployableComponent, IDeployerComponent;
+
         void Undeploy(bool removeFromDeployer = false);
     }
 }

@@ -142,7 +142,7 @@ namespace Gemini
         /// <summary>
         /// Always reads from a bundle, whatever Loading is set to.
         /// </summary>
-        public IEnumerator LoadOnCoroutine(bool enableCache)
+        public IEnumerator LoadOnCoroutine(bool enableCache = true)
         {
             var bundlePath = GetAssetBundleName();
             if (string.IsNullOrEmpty(bundlePath))

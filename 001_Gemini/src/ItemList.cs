@@ -20,7 +20,7 @@ namespace Gemini
         public override string DefaultEmptyText => "アイテムがありません";
         protected List<IItemEntity> _itemList = new List<IItemEntity>();
 
-        public ItemIcon AddIcon(IItemEntity itemEntity, bool visibleNew)
+        public ItemIcon AddIcon(IItemEntity itemEntity, bool visibleNew = false)
         {
             var icon = SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.MakeItemIcon(null, itemEntity, visibleNew);
 

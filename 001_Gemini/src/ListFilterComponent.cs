@@ -58,7 +58,7 @@ namespace Gemini
         //--------------------------------------------------------
         // Deployable
         public override Task OnDeploy(
-            IDeployerComponent deployer, LayoutOption layoutOption)
+            IDeployerComponent deployer, LayoutOption layoutOption = null)
         {
             // Button clicks go through the subject so opening the panel runs asynchronously
             // outside the click handler.
@@ -74,7 +74,7 @@ namespace Gemini
         }
 
         // デフォルト値 etcをセット。必ず設定する
-        public PlayerDataSortType GetCurrentSortType(string toSaveKey, PlayerDataSortType defaultSort)
+        public PlayerDataSortType GetCurrentSortType(string toSaveKey, PlayerDataSortType defaultSort = PlayerDataSortType.None)
         {
             // Stores the key even when a saved value exists; the default is saved only the first
             // time, so later defaults for the same key are ignored.

@@ -65,7 +65,7 @@ namespace Gemini
         /// 保存してあるSortTypeを返します
         /// なければ初期設定に上書きされます
         /// </summary>
-        public PlayerDataSortType GetCurrentSortType(string toSaveKey, PlayerDataSortType defaultSort)
+        public PlayerDataSortType GetCurrentSortType(string toSaveKey, PlayerDataSortType defaultSort = PlayerDataSortType.None)
         {
             _savedSortTypeKey = toSaveKey;
             PlayerDataSortType playerDataSortType;

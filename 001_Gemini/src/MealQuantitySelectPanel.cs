@@ -80,7 +80,7 @@ namespace Gemini
         //Meal情報をUIに反映
         private void SetDisplayInfo(BaseItemEntity itemInfo)
         {
-            CommonComponentPrefabCache.Instance.MakeItemIcon(mealPos, itemInfo, isOwnedNum: true);
+            CommonComponentPrefabCache.Instance.MakeItemIcon(mealPos, itemInfo, quantityDisplay: true);
             mealName.text = itemInfo.Name;
             // mealCountNum is not reset here, so a reused panel shows the previous count.
             mealCountText.text = mealCountNum.ToString();

@@ -388,7 +388,7 @@ namespace Gemini
                 // The voice line is chosen by the home model's CharacterUnitId and plays before
                 // the dialog is deployed.
                 VoiceSetting.CreateInstance(
-                    fileCode: model.CharacterUnitId.ToString(),
+                    unitId: model.CharacterUnitId.ToString(),
                     voiceType: VoiceType.MissionSet).PlayVoice();
             }
 

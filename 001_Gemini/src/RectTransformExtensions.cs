@@ -108,7 +108,7 @@ namespace Gemini
             tr.pivot = pivot;
         }
 
-        public static void SetStretchAnchor(this RectTransform tr, Vector2 padding)
+        public static void SetStretchAnchor(this RectTransform tr, Vector2 padding = default)
         {
             tr.pivot = new Vector2(0.5f, 0.5f);
             // Under full-stretch anchors sizeDelta acts as growth beyond the parent, so a negative

@@ -332,7 +332,7 @@ namespace Gemini
             await LoadQuestAsync(loader, model, questType, section.firstStage, isAppearNewZone,destId);
         }
 
-        public static async Task LoadShopAsync(this SceneLoaderModel loader, SceneModel model, ShopTabType shopType,
+        public static async Task LoadShopAsync(this SceneLoaderModel loader, SceneModel model, ShopTabType shopType = ShopTabType.Point,
             ExchangeType exchangeType = ExchangeType.ShopItem, long? exchangeId = null)
         {
             // Input is blocked while the shop scene loads so the initial tab values set below

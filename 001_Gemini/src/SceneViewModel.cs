@@ -553,7 +553,7 @@ namespace Gemini
 		public void ShowImportantMessageDialog(
 			string title,
 			string text,
-			Action ok,
+			Action ok = null,
 			string cancelButtonText = null,
 			bool isHide = true
 		)
@@ -588,7 +588,7 @@ namespace Gemini
 		public void ShowConfirmDialog(
 			string title,
 			string text,
-			Action ok,
+			Action ok = null,
 			Action cancel = null,
 			string okButtonText = null,
 			string cancelButtonText = null,

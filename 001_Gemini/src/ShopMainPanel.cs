@@ -101,7 +101,7 @@ public class ShopMainPanel : DeployableComponentBase
         TermsOfServiceButton.OnClick(_ =>
         {
             SceneModel.View.ShowMessageDialog("利用規約", TermsOfServiceDialogContentPrefab.gameObject,
-                onClose: () => { }, onSetCloseButton: (gameObject, close) => { });
+                ok: () => { }, onInstantiate: (gameObject, close) => { });
         });
 
         //トグルの初期化
@@ -313,7 +313,7 @@ public class ShopMainPanel : DeployableComponentBase
         // The list widgets are deployed once and reused on later refreshes.
         if (_shopItemList == null)
         {
-            _shopItemList = await ListPrefabCache.Instance.DeployShopItemList(deployer: this, defaultListLayoutOption: DefaultListLayoutOption);
+            _shopItemList = await ListPrefabCache.Instance.DeployShopItemList(deployer: this, layoutOption: DefaultListLayoutOption);
         }
 
         _torvatraShopItemList = new List<ShopItemEntity>();
@@ -322,7 +322,7 @@ public class ShopMainPanel : DeployableComponentBase
 
         if (_exchangeList == null)
         {
-            _exchangeList = await ListPrefabCache.Instance.DeployExchangeList(deployer: this, defaultListLayoutOption: DefaultListLayoutOption);
+            _exchangeList = await ListPrefabCache.Instance.DeployExchangeList(deployer: this, layoutOption: DefaultListLayoutOption);
         }
 
         _normalExchangeList = new List<ExchangeEntity>();

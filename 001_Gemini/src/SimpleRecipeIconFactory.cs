@@ -19,7 +19,7 @@ namespace Gemini
 
         public static ItemIcon InstantiateRecipeItemIcon(RectTransform parentTransform, IItemEntity itemEntity)
         {
-            var itemIcon = SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.MakeItemIcon(parentTransform, itemEntity, isNew: false, useLongClick: false, rarityOverride: RarityAtUnknown);
+            var itemIcon = SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.MakeItemIcon(parentTransform, itemEntity, visibleNew: false, useLongClick: false, fallbackRarity: RarityAtUnknown);
 
             DisableIconInteraction(itemIcon, itemEntity);
 

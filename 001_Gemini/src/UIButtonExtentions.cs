@@ -134,6 +134,14 @@ namespace Gemini
 			return btn;
 		}
 
+		/// <summary>
+		/// The same as OnClick(action, value), for callers that give the value first.
+		/// </summary>
+		public static Button OnClick<T>( this Button btn, T value, Action<T> action, CompositeDisposable disposables = null )
+		{
+			return OnClick( btn, action, value, disposables );
+		}
+
 		public static Button OnClick<T>( this Button btn, Func<T, Task> action, T value, CompositeDisposable disposables = null )
 		{
 			var onNext = MakeClickEvent( btn, action, value, true, SystemSE.Button );

@@ -33,7 +33,7 @@ namespace Gemini
             // Kept inactive while the child item icon is built and scaled, then shown at the end.
             this.gameObject.SetActive(false);
 
-            var icon = CommonComponentPrefabCache.Instance.MakeItemIcon(this.iconArea, itemBase, includeName: false, includeQuantity: true, iconSize: null, enableClick: true);
+            var icon = CommonComponentPrefabCache.Instance.MakeItemIcon(this.iconArea, itemBase, includeName: false, quantityDisplay: true, iconSize: null, buttonEnabled: true);
 
             var iconPanel = icon.gameObject.GetComponent<RectTransform>();
 

@@ -121,7 +121,7 @@ namespace Gemini
                     if (item == null) { return; }
 
 
-                    var itemInstance = CommonComponentPrefabCache.Instance.MakeItemIcon(IconRoot, item, includeName: false, includeQuantity: true, iconSize: null, enableClick: true);
+                    var itemInstance = CommonComponentPrefabCache.Instance.MakeItemIcon(IconRoot, item, includeName: false, quantityDisplay: true, iconSize: null, buttonEnabled: true);
 
                     itemInstance.GetComponent<RectTransform>().sizeDelta = GetIconSize(rank);
 

@@ -18,7 +18,7 @@ namespace Gemini
         
         public override string DefaultEmptyText => defaultEmptyText;
         
-        public IEnumerable<WrapAccessoryListViewData> InitializeAccessories(IEnumerable<AccessoryEntity> accessoryList, WrapAccessoryListViewData.UsingSituationEnum usingSituation, bool hasRemoveButton)
+        public IEnumerable<WrapAccessoryListViewData> InitializeAccessories(IEnumerable<AccessoryEntity> accessoryList, WrapAccessoryListViewData.UsingSituationEnum usingSituation, bool hasRemoveButton = false)
         {
             //Removeボタンを特殊な配置で挿入する
             if (hasRemoveButton)

@@ -7,7 +7,7 @@ namespace Gemini.Config
     /// <summary>
     /// Imageユーティリティ設定値を扱うクラス
     /// </summary>
-    public class ImageUtilityConfig
+    public static class ImageUtilityConfig
     {
         /// <summary>
         /// ユニット表示設定の管理画面のウィンドウの横サイズ
@@ -121,7 +121,7 @@ namespace Gemini.Config
             // infinite or NaN pivot.
             return new Vector2(center.x / textureWidth, 1.0f - center.y / textureHeight);
         }
-        public static Vector2 GetImagePivot(ResourceViewSettingEntity unitViewEntity, Sprite sprite, bool isAnotherOffset)
+        public static Vector2 GetImagePivot(this ResourceViewSettingEntity unitViewEntity, Sprite sprite, bool isAnotherOffset = false)
         {
             // Uses the full texture size, not the sprite rect, so a sprite that is packed into a
             // larger texture gets a pivot measured against that texture.

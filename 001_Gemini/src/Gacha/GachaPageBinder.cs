@@ -701,7 +701,7 @@ namespace Gemini.Gacha
             SceneModel.View.ShowMessageDialog(
                 "確認", 
                 "エラーにより実行されなかったガチャがある為、\r\nガチャを実行します",
-                action: async () =>
+                ok: async () =>
                 {
                     try
                     {

@@ -604,7 +604,7 @@ namespace Gemini.Gacha
         {
             SceneModel.View.ShowMessageDialog(
                 title: "アイテム獲得",
-                dialogPanel: bonusPanel,
+                prefab: bonusPanel,
                 () =>
                 {
                     // The follow-up action waits half a second after the bonus dialog closes.

@@ -367,7 +367,7 @@ namespace Gemini.Party
                             SingletonMonoBehaviour<AudioManager>.Instance.PlaySe(SystemSE.Button);
                             SceneModel.View.ShowMessageDialog(
                                 title: "レシピ",
-                                message: "該当のレシピは存在しません"
+                                text: "該当のレシピは存在しません"
                             );
                         });
                     }
@@ -380,7 +380,7 @@ namespace Gemini.Party
                             SingletonMonoBehaviour<AudioManager>.Instance.PlaySe(SystemSE.Button);
                             SceneModel.View.ShowMessageDialog(
                                 title: "レシピ",
-                                message: "該当のレシピを入手していません"
+                                text: "該当のレシピを入手していません"
                             );
                         });
                     }

@@ -336,7 +336,7 @@ namespace Gemini.Party
                 // The negative margins put the 850 by 700 frame in the upper-left area, which is
                 // why it is shown only for the left-only window type.
                 var layoutOption = new LayoutOption { Width = 850, Height = 700, MarginTop = -350, MarginLeft = -638, StretchHeight = false };
-                _frameWindowPanel = await frameWindowPanelPrefab.Deploy(parent: this, layoutOption: layoutOption);
+                _frameWindowPanel = await frameWindowPanelPrefab.Deploy(deployer: this, layoutOption: layoutOption);
                 _frameWindowPanel.Refresh(FrameWindowType.None);
             }
             else

@@ -537,7 +537,7 @@ namespace Gemini.Party
 			_unitList.ScrollToTop();
 
 			// ソート
-			PlayerDataSortType sortType = _listFilter.GetCurrentSortType(GetType().Name, defaultSortType: PlayerDataSortType.RarityAsc);
+			PlayerDataSortType sortType = _listFilter.GetCurrentSortType(GetType().Name, defaultSort: PlayerDataSortType.RarityAsc);
 			ApplyUnitSort(sortType);
 
 			// ユニットリストデータ

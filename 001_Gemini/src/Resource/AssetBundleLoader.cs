@@ -158,7 +158,7 @@ namespace Gemini.Resource
         /// chosen from the storage prefix, and that prefix is stripped so the loader gets a path
         /// relative to its own root.
         /// </summary>
-        public async Task DirectDownload(string filePath, AssetType? assetType, bool encrypted, Action onFinally)
+        public async Task DirectDownload(string filePath, AssetType? assetType, bool encrypted, Action onFinally = null)
         {
             GeLogger.Debug("filePath:" + filePath);
             if (assetType.HasValue)

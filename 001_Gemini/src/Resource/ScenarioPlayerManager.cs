@@ -216,7 +216,7 @@ namespace Gemini.Resource
         /// shows its scenario. canNotPlayedScenario runs when no scenario is played.
         /// completedPlayedScenario runs after the scenario ends normally.
         /// </summary>
-        public async Task PlayTutorial(Func<Task> canNotPlayedScenario, Func<Task> completedPlayedScenario, bool isAudioStop)
+        public async Task PlayTutorial(Func<Task> canNotPlayedScenario, Func<Task> completedPlayedScenario, bool isAudioStop = true)
         {
             // 他のシナリオが再生されている場合は再生しない
             if (_scenarioMainDialog != null)

@@ -32,7 +32,7 @@ namespace Gemini.Resource
 		/// <summary>
 		/// ユニットIDと衣装番号からユニットアニメーションを取得する
 		/// </summary>
-		public async Task<GameObject> LoadUnitAnimationAsync(long unitId, int variationNo)
+		public async Task<GameObject> LoadUnitAnimationAsync(long unitId, int variationNo = 0)
 		{
 			// Falls back to the default unit (variation 0) when the requested unit and variation
 			// cannot be loaded, so callers get null only when the fallback also fails.
@@ -45,7 +45,7 @@ namespace Gemini.Resource
 		/// <summary>
 		/// 2in1対応のアニメーションを含む、ユニットアニメーションを取得する
 		/// </summary>
-		public async Task<GameObject[]> LoadUnitAnimationsAsync(long unitId, int variationNo)
+		public async Task<GameObject[]> LoadUnitAnimationsAsync(long unitId, int variationNo = 0)
 		{
 			var result = await LoadUnitAnimationAsync(unitId, variationNo, fallbackUnitId);
 			return GetArray(result);
@@ -251,7 +251,7 @@ namespace Gemini.Resource
 			string animationName = null;
 			GameObject animation = null;
 
-			yield return LoadFromAssetBundleOnCoroutine<GameObject>(assetBundleName, assetName, isAutoAddToCache: false, null,
+			yield return LoadFromAssetBundleOnCoroutine<GameObject>(assetBundleName, assetName, unloadAssetBundleImmediately: false, null,
 				result =>
 				{
 					animation = result;

@@ -91,7 +91,7 @@ namespace Gemini.Shop
                 default:
                     {
                         var item = ItemService.Instance.GetMasterItem(shopItem.ItemType, shopItem.SubId, shopItem.Quantity);
-                        var itemicon = SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.MakeItemIcon(exchangeItemIconArea.transform, item, needSmallLimitIcon: false, isClickDetailTransition: true);
+                        var itemicon = SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.MakeItemIcon(exchangeItemIconArea.transform, item, isSetLimitedDate: false, isClickDetailTransition: true);
 
                         // The icon area is made visible only after the image finishes loading, so
                         // an icon with no image is never shown.

@@ -71,7 +71,7 @@ namespace Gemini.Shop
                     break;
                 default:
                     var item = ItemService.Instance.GetMasterItem(shopItem.ItemType, shopItem.SubId, shopItem.Quantity);
-                    var itemIcon = SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.MakeItemIcon(itemIconArea.transform, item, needSmallLimitIcon: false, isClickDetailTransition: true);
+                    var itemIcon = SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.MakeItemIcon(itemIconArea.transform, item, isSetLimitedDate: false, isClickDetailTransition: true);
 
                     // The area becomes visible only once the shop image has loaded.
                     ItemUtil.LoadShopItemImage(

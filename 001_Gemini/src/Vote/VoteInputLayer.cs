@@ -285,7 +285,7 @@ namespace Gemini.Vote
 
             ItemIcon icon = CommonComponentPrefabCache.Instance.MakeItemIcon(candidate.transform,
                     showArg.Content.ItemEntity,
-                    _isUseCountDisplay: false, _isSpriteCached: true);
+                    quantityDisplay: false, _isSpriteCached: true);
 
             icon.IsLongClickable = false;
             icon.transform.SetParent(candidate.transform, false);

@@ -18,15 +18,19 @@ namespace Gemini.Resource.Cache
         /// <summary>
         /// fallbackRarity and isSetLimitedDate are passed through unchanged to ItemIcon.Initialize.
         /// </summary>
-        public ItemIcon MakeItemIcon(Transform parent, GeServerAgent.Model.Entity.ViewModel.Item.IItemEntity itemEntity, bool visibleNew = false, bool buttonEnabled = true, GeServerAgent.Model.Entity.Define.Rarity? fallbackRarity = null, bool isSetLimitedDate = true)
+        public ItemIcon MakeItemIcon(Transform parent, GeServerAgent.Model.Entity.ViewModel.Item.IItemEntity itemEntity, bool visibleNew = false, bool buttonEnabled = true, GeServerAgent.Model.Entity.Define.Rarity? fallbackRarity = null, bool isSetLimitedDate = true,
+            bool useLongClick = true, bool quantityDisplay = false, bool rarityVisible = true, bool isClickDetailTransition = false)
         {
             // Instantiated synchronously, unlike the async Deploy methods, so the icon exists
             // under the parent before returning.
             var icon = GameObject.Instantiate(ItemIconPrefab, parent);
             icon.Initialize(itemEntity, visibleNew, buttonEnabled, fallbackRarity, isSetLimitedDate);
-            // Set after Initialize, so long-click is always enabled on the returned icon whatever
-            // Initialize configured.
-            icon.IsLongClickable = true;
+            // Set after Initialize, so long-click follows useLongClick whatever Initialize
+            // configured.
+            icon.IsLongClickable = useLongClick;
+            if (quantityDisplay) icon.ShowItemQuantity();
+            if (!rarityVisible) icon.Frame.gameObject.SetActive(false);
+            if (isClickDetailTransition) icon.OnClick = _ => icon.ShowItemDetailDialog();
             return icon;
         }
 

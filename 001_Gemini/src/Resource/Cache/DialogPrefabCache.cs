@@ -146,7 +146,7 @@ namespace Gemini.Resource.Cache
 		/// Unlike its neighbours, viewLayer has no default here, so every caller must pass one,
 		/// even if it is null.
 		/// </summary>
-		public async Task<Gemini.Quest.ItemAbilityDetailDialog> DeployItemAbilityDetailDialog(IDeployerComponent deployer, PageDialogViewLayer viewLayer)
+		public async Task<Gemini.Quest.ItemAbilityDetailDialog> DeployItemAbilityDetailDialog(IDeployerComponent deployer, PageDialogViewLayer viewLayer = null)
 		{
 			return await DialogComponentBase<Gemini.Quest.ItemAbilityDetailDialog.ShowParameter>.DeployAsDialog(itemAbilityDetailDialogPrefab, deployer, viewLayer);
 		}

@@ -110,7 +110,7 @@ namespace Gemini.Resource.Sound
         /// Download errors are logged and swallowed, and onFinally runs whether the download
         /// succeeds or fails.
         /// </summary>
-        public async Task DownloadToLocalCache(string url, Action onFinally)
+        public async Task DownloadToLocalCache(string url, Action onFinally = null)
         {
             try
             {
