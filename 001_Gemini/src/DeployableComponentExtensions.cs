@@ -7,10 +7,11 @@ namespace Gemini
     /// </summary>
     public static class DeployableComponentExtensions
     {
-        public static Task<PrefabType> Deploy<PrefabType>(this PrefabType prefab, IDeployerComponent deployer, LayoutOption layoutOption = null)
+        public static Task<PrefabType> Deploy<PrefabType>(this PrefabType prefab, IDeployerComponent deployer, LayoutOption layoutOption = null,
+            UnityEngine.Transform parentTransform = null)
             where PrefabType : DeployableComponentBase
         {
-            return prefab.Deploy(prefab, deployer, layoutOption);
+            return prefab.Deploy(prefab, deployer, layoutOption, parentTransform);
         }
 
         public static Task<PrefabType> DeployAsDialog<PrefabType>(this PrefabType prefab, IDeployerComponent deployer)

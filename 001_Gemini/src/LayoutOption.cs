@@ -6,6 +6,11 @@ namespace Gemini
     public class LayoutOption
     {
         /// <summary>
+        /// No layout given: Deploy places a prefab at its own size when it receives null.
+        /// </summary>
+        public const LayoutOption Default = null;
+
+        /// <summary>
         /// 横幅
         /// </summary>
         public int Width { get; set; }
