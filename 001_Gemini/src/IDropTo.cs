@@ -14,5 +14,7 @@ namespace Gemini
 
         void OnDraggingHoverEnter(DraggingStatus status);
         void OnDraggingHoverExit(DraggingStatus status);
+
+        T GetComponentInParent<T>();
     }
 }

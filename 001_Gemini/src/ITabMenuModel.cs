@@ -12,5 +12,7 @@ namespace Gemini
         int CurrentTabIndex { get; }
 
         void ChangeTab(ViewLayerFlagName layerFlag);
+
+        System.Action<int> OnTabClick { get; set; }
     }
 }
