@@ -74,7 +74,7 @@ namespace Gemini
         }
 
         // デフォルト値 etcをセット。必ず設定する
-        public PlayerDataSortType GetCurrentSortType(string toSaveKey, PlayerDataSortType defaultSortType = PlayerDataSortType.None)
+        public PlayerDataSortType GetCurrentSortType(string toSaveKey, PlayerDataSortType defaultSort = PlayerDataSortType.None)
         {
             // Stores the key even when a saved value exists; the default is saved only the first
             // time, so later defaults for the same key are ignored.
