@@ -30,7 +30,8 @@ namespace GameServer
             });
 
             // fishing/catch    is_tutorial -> {item_usage_state, seafood_id, size, is_new, update_max_size,
-            //                  acquisition_score}; takes one bait of the status, draws a seafood of the
+            //                  acquisition_score}; takes one bait of the status (none in the
+            //                  tutorial), draws a seafood of the
             //                  status's zone by weight and a size in its range, adds score to exp.
             SetApi("fishing/catch", request =>
             {
@@ -40,7 +41,10 @@ namespace GameServer
                 {
                     return Refuse(CodeApiApplicationError, "no bait");
                 }
-                bait["count"] = Text(Int(bait, "count") - 1);
+                if (request.Value<string>("is_tutorial") != "1")
+                {
+                    bait["count"] = Text(Int(bait, "count") - 1);
+                }
                 var candidates = MasterRows("fishing_seafood").Where(s => (string)s["fishing_zone_id"] == (string)status["fishing_zone_id"]).ToList();
                 var data = new JObject { ["item_usage_state"] = "Ok", ["seafood_id"] = null };
                 var pick = _pastimeRandom.Next(Math.Max(1, candidates.Sum(s => Int(s, "weight"))));
@@ -120,6 +124,7 @@ namespace GameServer
                     ["border_scores"] = new JArray(borders.Select(b => entries[b - 1].Value<long>("score"))),
                 });
             });
+
             // shooting/load         -> the player's shooting_units, shooting_stage_scores and shooting_group_scores.
             SetApi("shooting/load", request => WithPlayer(Answer(new JObject()), ShootingSections));
 
