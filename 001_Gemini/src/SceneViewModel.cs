@@ -589,7 +589,7 @@ namespace Gemini
 			string title,
 			string text,
 			Action ok,
-			Action cancel,
+			Action cancel = null,
 			string okButtonText = null,
 			string cancelButtonText = null,
 			bool isAnim = true,
@@ -786,7 +786,7 @@ namespace Gemini
 			commonDialogHide.OnNext(UniRx.Unit.Default);
 		}
 
-		public void ShowExceptionDialog(string title, string message, Action close, string buttonLabel = null)
+		public void ShowExceptionDialog(string title, string message, Action close = null, string buttonLabel = null)
 		{
 			showExceptionDialog.OnNext(new ExceptionDialogArgs()
 			{
