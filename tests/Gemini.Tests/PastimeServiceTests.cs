@@ -105,7 +105,8 @@ namespace Gemini.Tests
             using var session = new ServerSession().Initialize();
             var hq = HeadQuarterService.Instance;
             Assert.True(hq.IsConstructable(1020, 1));
-            Assert.False(hq.IsAffordConstructCount(1001));
+            Assert.False(hq.IsAffordConstructCount(11));
+            Assert.False(hq.IsConstructable(12, 1));
 
             ServerSession.RunFrames(hq.ConstructFacility(3, 1020, 1));
             Assert.Equal(HeadQuarterPlaceState.Constructing, hq.FindPlace(0, 1).State);

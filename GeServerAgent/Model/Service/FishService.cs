@@ -14,7 +14,8 @@ using Newtonsoft.Json.Linq;
 namespace GeServerAgent.Model.Service
 {
     /// <summary>
-    /// Fishing: zones, baits and seafoods from the masters (fishing_zone, fishing_bait,
+    /// Fishing: zones (open once the story opens their quest zone and the fishing level reaches
+    /// theirs), baits and seafoods from the masters (fishing_zone, fishing_bait,
     /// fishing_seafood, fishing_event, fishing_event_reward, fishing_level, fishing_crown) and the
     /// player's sections (fishing_status, fishing_baits, fishing_seafoods). Casting, changing the
     /// zone or bait and the event ranking go to the server ("fishing/...").
@@ -203,7 +204,7 @@ namespace GeServerAgent.Model.Service
                 AreaZoneId = row.GetLong("area_zone_id"),
                 Chapter = row.GetLong("chapter"),
                 BackgroundResourceId = row.GetString("background_resource_id"),
-                IsChallengeable = level >= row.GetInt("required_fishing_level"),
+                IsChallengeable = level >= row.GetInt("required_fishing_level") && AreaService.Instance.IsChallengeableZone(row.GetLong("area_zone_id")),
             }).ToList();
         }
 

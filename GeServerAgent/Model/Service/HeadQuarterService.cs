@@ -13,9 +13,10 @@ using Newtonsoft.Json.Linq;
 namespace GeServerAgent.Model.Service
 {
     /// <summary>
-    /// The headquarters: the player's plots (section hq_places) and the facilities built on them.
+    /// The headquarters: the player's plots (section head_quarter_places) and the facilities built on them.
     /// Facilities, their specs per level, what building and pulling down each level takes and
-    /// gives are masters (hq_facility, hq_facility_spec, hq_construction, hq_destruction); a list
+    /// gives are masters (hq_facility, hq_facility_spec, temple_bonus, hq_construction,
+    /// hq_destruction); a list
     /// of items there is written "ItemType:id:count;...". Building, finishing and pulling down go
     /// to the server.
     /// </summary>
@@ -25,7 +26,7 @@ namespace GeServerAgent.Model.Service
 
         public List<HeadQuarterPlaceEntity> GetAllPlaces()
         {
-            return PlayerDataService.Instance.GetSection("hq_places").Select(ToPlace).ToList();
+            return PlayerDataService.Instance.GetSection("head_quarter_places").Select(ToPlace).ToList();
         }
 
         static HeadQuarterPlaceEntity ToPlace(DataRecord row)
@@ -68,7 +69,7 @@ namespace GeServerAgent.Model.Service
             };
         }
 
-        /// <summary>What the facility gives at the level; a temple's spec also carries its bonuses.</summary>
+        /// <summary>What the facility gives at the level; a temple's spec also carries the bonuses it gives units of its attribute (master temple_bonus).</summary>
         public HeadQuarterFacilitySpecEntity FindFacilitySpec(long facilityId, int level)
         {
             var row = MasterData.GetRows("hq_facility_spec").FirstOrDefault(s => s.GetLong("facility_id") == facilityId && s.GetInt("level") == level);
@@ -77,13 +78,14 @@ namespace GeServerAgent.Model.Service
             {
                 return null;
             }
+            var bonus = MasterData.GetRows("temple_bonus").FirstOrDefault(b => b.GetLong("facility_id") == facilityId && b.GetInt("facility_level") == level);
             var spec = facility.FacilityType == HeadQuarterFacilityType.Temple
                 ? new HeadQuarterTempleFacilitySpecEntity
                 {
-                    HpBonus = row.GetInt("hp_bonus"),
-                    AttackBonus = row.GetInt("attack_bonus"),
-                    DefenceBonus = row.GetInt("defence_bonus"),
-                    ActivityBonus = row.GetInt("activity_bonus"),
+                    HpBonus = bonus == null ? 0 : bonus.GetInt("hp"),
+                    AttackBonus = bonus == null ? 0 : bonus.GetInt("attack"),
+                    DefenceBonus = bonus == null ? 0 : bonus.GetInt("defense"),
+                    ActivityBonus = bonus == null ? 0 : bonus.GetInt("activity"),
                 }
                 : new HeadQuarterFacilitySpecEntity();
             spec.FacilityId = facilityId;
@@ -147,11 +149,12 @@ namespace GeServerAgent.Model.Service
             return GetPlayerConstructCount(facilityId) < GetConstructMaxCount(facilityId);
         }
 
-        /// <summary>Whether the player's level reaches the one the construction asks.</summary>
+        /// <summary>Whether the player's level reaches the one the construction asks, and the story has opened its area.</summary>
         public bool IsLevelAndQuestEnouph(HeadQuarterConstructionEntity construction)
         {
             var row = MasterData.GetRows("hq_construction").First(c => c.GetLong("facility_id") == construction.FacilityId && c.GetInt("level") == construction.Level);
-            return PlayerDataService.Instance.Core.GetInt("level") >= row.GetInt("required_player_level");
+            return PlayerDataService.Instance.Core.GetInt("level") >= row.GetInt("required_player_level")
+                && AreaService.Instance.IsChallengeableArea(construction.RequiredAreaId, StageDifficulty.None);
         }
 
         /// <summary>Whether the facility the construction asks for stands at its level or above.</summary>

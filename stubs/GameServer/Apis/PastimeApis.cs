@@ -253,8 +253,8 @@ namespace GameServer
                 return WithPlayer(Answer(new JObject { ["disassembled"] = true }), RecipeSections.Concat(new[] { "items" }));
             });
 
-            // headquarter/places  -> the player's hq_places.
-            SetApi("headquarter/places", request => WithPlayer(Answer(new JObject()), new[] { "hq_places" }));
+            // headquarter/places  -> the player's head_quarter_places.
+            SetApi("headquarter/places", request => WithPlayer(Answer(new JObject()), new[] { "head_quarter_places" }));
 
             // headquarter/temples player_id -> {temples}: the player's opened temples, or another
             //                  player's (hq_other_temple).
@@ -262,7 +262,7 @@ namespace GameServer
             {
                 var playerId = request.Value<string>("player_id");
                 var temples = playerId == (string)Player["player_id"]
-                    ? Section("hq_places").Children<JObject>().Where(p => (string)p["state"] == "Opened" && IsTempleFacility((string)p["facility_id"]))
+                    ? Section("head_quarter_places").Children<JObject>().Where(p => (string)p["state"] == "Opened" && IsTempleFacility((string)p["facility_id"]))
                     : MasterRows("hq_other_temple").Where(t => (string)t["player_id"] == playerId);
                 return Answer(new JObject
                 {
@@ -271,7 +271,8 @@ namespace GameServer
             });
 
             // headquarter/construct place_id, facility_id, level: builds the facility on an open plot
-            //                  (level 1) or raises the one standing there (the next level), taking
+            //                  or unlocks the locked temple of a plot (level 1), or raises the one
+            //                  standing there (the next level), taking
             //                  the construction's gold and items.
             SetApi("headquarter/construct", request =>
             {
@@ -280,7 +281,8 @@ namespace GameServer
                 var level = int.Parse(request.Value<string>("level"), CultureInfo.InvariantCulture);
                 var construction = MasterRows("hq_construction").FirstOrDefault(c => (string)c["facility_id"] == facilityId && Int(c, "level") == level);
                 var raising = level > 1 && place != null && (string)place["facility_id"] == facilityId && Int(place, "facility_level") == level - 1 && (string)place["state"] == "Opened";
-                var building = level == 1 && place != null && string.IsNullOrEmpty((string)place["facility_id"]) && (string)place["state"] == "Opened";
+                var building = level == 1 && place != null && ((string.IsNullOrEmpty((string)place["facility_id"]) && (string)place["state"] == "Opened")
+                    || ((string)place["facility_id"] == facilityId && (string)place["state"] == "Locked"));
                 if (construction == null || !(raising || building) || Long(Player, "level") < Long(construction, "required_player_level"))
                 {
                     return Refuse(CodeApiApplicationError, "cannot construct");
@@ -294,7 +296,7 @@ namespace GameServer
                 place["facility_id"] = facilityId;
                 place["start_at"] = now.ToString(TimeFormat, CultureInfo.InvariantCulture);
                 place["end_at"] = now.AddSeconds(Long(construction, "construction_seconds")).ToString(TimeFormat, CultureInfo.InvariantCulture);
-                return WithPlayer(Answer(new JObject()), new[] { "hq_places", "items" });
+                return WithPlayer(Answer(new JObject()), new[] { "head_quarter_places", "items" });
             });
 
             // headquarter/complete place_id, forced -> {completed}: a building whose time is over opens
@@ -312,13 +314,13 @@ namespace GameServer
                     var gems = Long(Player, "gems") - (long)Math.Ceiling(left.TotalMinutes);
                     if (request.Value<string>("forced") != "1" || gems < 0)
                     {
-                        return WithPlayer(Answer(new JObject { ["completed"] = false }), new[] { "hq_places" });
+                        return WithPlayer(Answer(new JObject { ["completed"] = false }), new[] { "head_quarter_places" });
                     }
                     Player["gems"] = gems;
                 }
                 place["facility_level"] = Text(Int(place, "facility_level") + 1);
                 place["state"] = "Opened";
-                return WithPlayer(Answer(new JObject { ["completed"] = true }), new[] { "hq_places" });
+                return WithPlayer(Answer(new JObject { ["completed"] = true }), new[] { "head_quarter_places" });
             });
 
             // headquarter/destruct place_id: pulls down the facility of an opened plot that is not
@@ -338,7 +340,7 @@ namespace GameServer
                 }
                 place["facility_id"] = string.Empty;
                 place["facility_level"] = "0";
-                return WithPlayer(Answer(new JObject()), new[] { "hq_places", "items" });
+                return WithPlayer(Answer(new JObject()), new[] { "head_quarter_places", "items" });
             });
 
             // expedition/check_open  -> the player's expedition sections. Counts restart at 05:00: a
@@ -542,7 +544,7 @@ namespace GameServer
 
         JObject HqPlace(JObject request)
         {
-            return Section("hq_places").Children<JObject>().FirstOrDefault(p => (string)p["place_id"] == request.Value<string>("place_id"));
+            return Section("head_quarter_places").Children<JObject>().FirstOrDefault(p => (string)p["place_id"] == request.Value<string>("place_id"));
         }
 
         bool IsTempleFacility(string facilityId)
