@@ -190,7 +190,7 @@ namespace GeServerAgent.Model.Service
                     MissionId = m.GetLong("mission_id"),
                     Name = m.GetString("name"),
                     Progresss = mine == null ? 0 : mine.GetLong("progress"),
-                    MaxProgress = m.GetLong("target_count"),
+                    MaxProgress = m.GetLong("max_progress"),
                 };
             }).ToList();
         }

@@ -207,13 +207,14 @@ namespace GeServerAgent.Model.Service
         /// <summary>An item as the item master names it.</summary>
         static BaseItemEntity Item(string itemType, long itemId, int quantity)
         {
-            var master = MasterData.GetRows("item").FirstOrDefault(i => i.GetLong("item_id") == itemId);
+            var master = MasterData.GetRows("item").FirstOrDefault(i => i.GetLong("item_id") == itemId && i.GetString("item_type") == itemType);
             return new BaseItemEntity
             {
                 Id = itemId,
                 ItemType = ParseEnum<ItemType>(itemType),
                 Name = master == null ? null : master.GetString("name"),
                 Description = master == null ? null : master.GetString("description"),
+                ResourceId = master == null ? null : master.GetString("resource_id"),
                 Quantity = quantity,
             };
         }
