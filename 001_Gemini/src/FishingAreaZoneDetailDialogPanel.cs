@@ -1,6 +1,5 @@
 namespace Gemini
 {
-    using Extension;
     using GeServerAgent.Model.Entity.ViewModel.Area;
     using static GeServerAgent.Model.Service.AreaService;
     using static GeServerAgent.Model.Service.AreaGroupService;
@@ -15,8 +14,7 @@ namespace Gemini
 	using GeServerAgent.Model.Entity.ViewModel.Fishing;
 	using UnityEngine.Events;
 	using static GeServerAgent.Model.Service.QuestService;
-	using global::Gemini.UIPanel.SlidePanel;
-    using static global::Gemini.Panel.FishingRegionDetailPanel;
+    using GeServerAgent.Model.Entity.Define;
 
     public class FishingAreaZoneDetailDialogPanel
         : DialogPanelBase<FishingAreaDialog, FishingAreaDialog.ShowParameter>

@@ -114,7 +114,7 @@ namespace Gemini {
       OnApplyFishingSort(sortType);
 
       foreach (var seafood in seafoods) {
-        if (seafood.ItemType == Gemini.Slot.ItemType.FishingSeafood) {
+        if (seafood.ItemType == GeServerAgent.Model.Entity.Define.ItemType.Seafood) {
           if (!isAll && !seafood.IsFished()) {
             continue;
           }

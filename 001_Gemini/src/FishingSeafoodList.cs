@@ -52,7 +52,7 @@ namespace Gemini
             return _seafoodList
                 .GroupBy(seafood => seafood.Id)
                 .Select(group => group.First())
-                    .Where(seafood => seafood.ItemType == ServerDefine.ServerHelper.ItemType.FishingSeafood)
+                    .Where(seafood => seafood.ItemType == GeServerAgent.Model.Entity.Define.ItemType.Seafood)
                         .ToList();
         }
 
