@@ -455,7 +455,7 @@ namespace Gemini
 					if (resultItemInfo == null)
 					{
 						// 必須ジェム数チェック
-						if (requidGem > GeServerAgentAsm.ServerProvider.Model.Home.GetCachedHomeStatusParameter().Gems)
+						if (requidGem > GeServerAgent.ServerProvider.Model.Home.GetCachedHomeStatusParameter().Gems)
 						{
 							sceneModel.View.ShowMessageDialog("確認", "所持している冥界石の数では\n短縮を行う事が出来ません。");
 						}
