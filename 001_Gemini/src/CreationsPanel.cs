@@ -178,9 +178,9 @@ namespace Gemini
                     _creationDialog = await DialogComponentBase<CreationDialog.ShowParameter>.DeployAsDialog<CreationDialog>(creationDialogPrefab, this);
                 }
                 
-                // isCreationEmpty is true when opened from the start button and false when opened
+                // isCreation is true when opened from the start button and false when opened
                 // from the break-up button; the dialog is deployed once and reused.
-                _creationDialog.Show(new CreationDialog.ShowParameter(isCreationEmpty: true, type));
+                _creationDialog.Show(new CreationDialog.ShowParameter(isCreation: true, type));
             }); // RecipeType = 1:料理 2:Craft);
 
             cancelButton.OnClick(_ =>
@@ -256,7 +256,7 @@ namespace Gemini
                     _creationDialog = await DialogComponentBase<CreationDialog.ShowParameter>.DeployAsDialog<CreationDialog>(creationDialogPrefab, this);
                 }
                 
-                _creationDialog.Show(new CreationDialog.ShowParameter(isCreationEmpty: false, type));
+                _creationDialog.Show(new CreationDialog.ShowParameter(isCreation: false, type));
             });
 
             creationModel.OnStartCreation.Subscribe(async progress =>
@@ -406,7 +406,7 @@ namespace Gemini
                     StartCoroutine(_createAnimation.PlayCreationResultAnimation(CreationState.Success));
                 };
                 // タイマーが0になるまで待つ
-                StartCoroutine(_createAnimation.PlayCreationTimeAnimation(isStart: false));
+                StartCoroutine(_createAnimation.PlayCreationTimeAnimation(isFromTheStart: false));
             };
             var recipeMaterials = progress.Recipe.MaterialList;
             var iteams = new List<Image>();
@@ -544,7 +544,7 @@ namespace Gemini
                     // is started only if it still exists.
                     if (this != null && gameObject != null)
                     {
-                        StartCoroutine(_createAnimation.PlayCreationTimeAnimation(isStart: true));
+                        StartCoroutine(_createAnimation.PlayCreationTimeAnimation(isFromTheStart: true));
                     }
 
                     await Refresh(progress);
