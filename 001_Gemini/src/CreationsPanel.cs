@@ -178,7 +178,7 @@ namespace Gemini
                     _creationDialog = await DialogComponentBase<CreationDialog.ShowParameter>.DeployAsDialog<CreationDialog>(creationDialogPrefab, this);
                 }
                 
-                // isCreationEmpty is true when opened from the start button and false when opened
+                // isCreation is true when opened from the start button and false when opened
                 // from the break-up button; the dialog is deployed once and reused.
                 _creationDialog.Show(new CreationDialog.ShowParameter(isCreation: true, type));
             }); // RecipeType = 1:料理 2:Craft);
@@ -406,7 +406,7 @@ namespace Gemini
                     StartCoroutine(_createAnimation.PlayCreationResultAnimation(CreationState.Success));
                 };
                 // タイマーが0になるまで待つ
-                StartCoroutine(_createAnimation.PlayCreationTimeAnimation(isStart: false));
+                StartCoroutine(_createAnimation.PlayCreationTimeAnimation(isFromTheStart: false));
             };
             var recipeMaterials = progress.Recipe.MaterialList;
             var iteams = new List<Image>();
@@ -544,7 +544,7 @@ namespace Gemini
                     // is started only if it still exists.
                     if (this != null && gameObject != null)
                     {
-                        StartCoroutine(_createAnimation.PlayCreationTimeAnimation(isStart: true));
+                        StartCoroutine(_createAnimation.PlayCreationTimeAnimation(isFromTheStart: true));
                     }
 
                     await Refresh(progress);

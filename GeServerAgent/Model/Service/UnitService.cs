@@ -399,7 +399,7 @@ namespace GeServerAgent.Model.Service
         /// <summary>The bonus of the player's opened temples (player section hq_places) to the unit.</summary>
         public UnitPlusValueEntity GetUnitPlusValueFromFacility(long unitId)
         {
-            var places = Player.GetSection("hq_places").Where(r => r.GetString("state") == "Opened").Select(r => new HeadQuarterPlaceEntity
+            var places = Player.GetSection("head_quarter_places").Where(r => r.GetString("state") == "Opened").Select(r => new HeadQuarterPlaceEntity
             {
                 FacilityId = r.Has("facility_id") ? r.GetLong("facility_id") : (long?)null,
                 FacilityLevel = r.GetInt("facility_level"),

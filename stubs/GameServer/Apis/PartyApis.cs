@@ -240,7 +240,7 @@ namespace GameServer
             {
                 var party = Text(request, "party_number");
                 var temples = new HashSet<string>(_server.MasterRows("hq_facility").Where(f => Text(f, "facility_type") == "Temple").Select(f => Text(f, "facility_id")));
-                var templeLevel = Section("hq_places").Cast<JObject>()
+                var templeLevel = Section("head_quarter_places").Cast<JObject>()
                     .Where(p => Text(p, "state") == "Opened" && temples.Contains(Text(p, "facility_id")))
                     .Select(p => int.Parse(Text(p, "facility_level"), CultureInfo.InvariantCulture)).DefaultIfEmpty(0).Max();
                 var capacity = _server.Masters.ContainsKey("support_unit_capacity")
