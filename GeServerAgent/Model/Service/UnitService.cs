@@ -396,7 +396,7 @@ namespace GeServerAgent.Model.Service
             return plus;
         }
 
-        /// <summary>The bonus of the player's opened temples (player section hq_places) to the unit.</summary>
+        /// <summary>The bonus of the player's opened temples (player section head_quarter_places) to the unit.</summary>
         public UnitPlusValueEntity GetUnitPlusValueFromFacility(long unitId)
         {
             var places = Player.GetSection("head_quarter_places").Where(r => r.GetString("state") == "Opened").Select(r => new HeadQuarterPlaceEntity
