@@ -371,7 +371,7 @@ namespace Gemini
 			GameObject go = new GameObject(sprite.name);
 			var renderer = go.AddComponent<SpriteRenderer>();
 			renderer.sprite = sprite;
-			renderer.sharedMaterial = alpha == ActionEffectData.AlphaCompositingType.ADD ? resource.alphaMaterial : resource.addAlphaMaterial;
+			renderer.sharedMaterial = alpha == ActionEffectData.AlphaCompositingType.Add ? resource.alphaMaterial : resource.addAlphaMaterial;
 			model.World.SetGroup(go.transform, GetWorldGroup(layer), parent == null);
 			if (parent != null)
 			{
@@ -526,7 +526,7 @@ namespace Gemini
 			model.World.SetGroup(trail.transform, GetWorldGroup(layer), false);
 
 			var renderer = trail.GetComponent<MeshRenderer>() as Renderer;
-			renderer.sharedMaterial = alpha == ActionEffectData.AlphaCompositingType.ADD ? resource.alphaMaterial : resource.addAlphaMaterial;
+			renderer.sharedMaterial = alpha == ActionEffectData.AlphaCompositingType.Add ? resource.alphaMaterial : resource.addAlphaMaterial;
 			// This writes to the shared material, so the colour and texture change every renderer
 			// that uses it, not just this trail.
 			renderer.sharedMaterial.color = Color.white;

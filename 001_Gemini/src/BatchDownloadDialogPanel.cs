@@ -3,7 +3,6 @@ using Gemini;
 using GeServerAgent;
 using GeServerAgent.Model.Entity.ViewModel.Loading;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Model.Service.SaveLoad;
 using GeServerAgent.Utility;
 using System;
 using System.Collections;

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using GeServerAgent.Model.Entity.ViewModel.Squad;
+using Gemini.Resource.Cache;
 using UniRx;
 using UnityEngine;
 

@@ -938,7 +938,7 @@ namespace Gemini
             bool isValue1 = string.IsNullOrEmpty(entity.ConditionValue1);
             var value = isValue1 ? entity.ConditionValue2 : entity.ConditionValue1;
 
-            var rarity = int.Parse(value);
+            var rarity = (Rarity)int.Parse(value);
             if (!isValue1)
             {
                rtnTotal = this._expeditionUnits.Where(unit => rarity <= unit.Unit.Rarity).Count();
@@ -953,8 +953,8 @@ namespace Gemini
          }
          else
          {
-            var lowRarity = int.Parse(entity.ConditionValue1);
-            var highRarity = int.Parse(entity.ConditionValue2);
+            var lowRarity = (Rarity)int.Parse(entity.ConditionValue1);
+            var highRarity = (Rarity)int.Parse(entity.ConditionValue2);
             var rtnTotal = this._expeditionUnits.Where(unit => lowRarity <= unit.Unit.Rarity && unit.Unit.Rarity <= highRarity).Count();
             this.QuantityConditionClear(entity.QuantityCompareType, entity.ConditionCategory, rtnTotal, entity.Quantity, index);
          }
@@ -1034,7 +1034,7 @@ namespace Gemini
          if (string.IsNullOrEmpty(entity.ConditionValue1) || string.IsNullOrEmpty(entity.ConditionValue2))
          {
             var value = string.IsNullOrEmpty(entity.ConditionValue1) ? entity.ConditionValue2 : entity.ConditionValue1;
-            var rarity = int.Parse(value);
+            var rarity = (Rarity)int.Parse(value);
             // Rarity is matched exactly; with two values a unit matching either counts.
             var rtnTotal = this._expeditionUnits.Where(unit => rarity == unit.Unit.Rarity).Count();
             this.QuantityConditionClear(entity.QuantityCompareType, entity.ConditionCategory, rtnTotal, entity.Quantity, index);
@@ -1042,8 +1042,8 @@ namespace Gemini
          }
          else
          {
-            var rarity1 = int.Parse(entity.ConditionValue1);
-            var rarity2 = int.Parse(entity.ConditionValue2);
+            var rarity1 = (Rarity)int.Parse(entity.ConditionValue1);
+            var rarity2 = (Rarity)int.Parse(entity.ConditionValue2);
             var rtnTotal = this._expeditionUnits.Where(unit => rarity1 == unit.Unit.Rarity || rarity2 == unit.Unit.Rarity).Count();
             this.QuantityConditionClear(entity.QuantityCompareType, entity.ConditionCategory, rtnTotal, entity.Quantity, index);
          }
@@ -1410,7 +1410,7 @@ namespace Gemini
          {
             bool isValue1 = string.IsNullOrEmpty(condition.ConditionValue1);
             var value = isValue1 ? condition.ConditionValue2 : condition.ConditionValue1;
-            var rarity = int.Parse(value);
+            var rarity = (Rarity)int.Parse(value);
 
             if (!isValue1)
             {
@@ -1433,8 +1433,8 @@ namespace Gemini
          }
          else
          {
-            var lowRarity = int.Parse(condition.ConditionValue1);
-            var highRarity = int.Parse(condition.ConditionValue2);
+            var lowRarity = (Rarity)int.Parse(condition.ConditionValue1);
+            var highRarity = (Rarity)int.Parse(condition.ConditionValue2);
 
             foreach (var unit in allUnits.Where(unit => lowRarity > unit.Rarity || unit.Rarity > highRarity).ToList())
             {
@@ -1603,7 +1603,7 @@ namespace Gemini
          {
             var value = string.IsNullOrEmpty(condition.ConditionValue1) ? condition.ConditionValue2 : condition.ConditionValue1;
 
-            var rarity = int.Parse(value);
+            var rarity = (Rarity)int.Parse(value);
 
             foreach (var unit in allUnits.Where(unit => rarity != unit.Rarity).ToList())
             {
@@ -1613,8 +1613,8 @@ namespace Gemini
          }
          else
          {
-            var rarity1 = int.Parse(condition.ConditionValue1);
-            var rarity2 = int.Parse(condition.ConditionValue2);
+            var rarity1 = (Rarity)int.Parse(condition.ConditionValue1);
+            var rarity2 = (Rarity)int.Parse(condition.ConditionValue2);
 
             // With two values only units matching neither rarity are hidden.
             foreach (var unit in allUnits.Where(unit => rarity1 != unit.Rarity && rarity2 != unit.Rarity).ToList())

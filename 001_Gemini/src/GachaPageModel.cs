@@ -198,7 +198,7 @@ namespace Gemini
                     model1.InitialShopTabType = ShopTabType.Point;
 
                     // ショップへ
-                    await SceneModel.Loader.Load(SceneModel, SceneFlag.Shop, ViewLayerFlagName.ShopMain, is_disp_soundviewer: true);
+                    await SceneModel.Loader.Load(SceneModel, SceneFlag.Shop, ViewLayerFlagName.ShopMain, forHistory: true);
 
                 }, okButtonText: "ショップへ");
             }

@@ -12,7 +12,6 @@ using GeServerAgent.Model.Entity.ViewModel.Home;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Utility;
 using Gemini;
-using static Gemini.Item;
 using Gemini.Office;
 using Gemini.Raid;
 using Gemini.Resource.Cache;

@@ -1,6 +1,5 @@
 using GeServerAgent.Model.Service;
 using Gemini;
-using static Gemini.Event;
 using Gemini.Resource.Sound;
 using UniRx;
 using UnityEngine;

@@ -84,8 +84,8 @@ namespace Gemini
             {
                 return result;
             }
-            _memoriedSortInfo.Add(toSaveKey, defaultSortType);
-            return defaultSortType;
+            _memoriedSortInfo.Add(toSaveKey, defaultSort);
+            return defaultSort;
         }
         public static string GetSortTypeKey(PlayerDataType dataType)
         {

@@ -6,7 +6,6 @@ namespace Gemini
 	using GeServerAgent.Security;
 	using static GeServerAgent.ServerProvider.Model;
 	using Gemini.Resource.Cache;
-	using Runtime.Library.Utility;
 	using System.Collections;
 	using System.Collections.Generic;
 	using System.Linq;

@@ -4,7 +4,6 @@ using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Accessory;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using GeServerAgent.Model.Service;
-using GeServerAgent.Model.Service.Master;
 using GeServerAgent.Security;
 using System;
 using System.Collections.Generic;
@@ -14,7 +13,6 @@ using UnityEngine;
 using UnityEngine.Timeline;
 using UnityEngine.UI;
 using Gemini.Party;
-using static Gemini.Resource.Asset;
 using Gemini.Resource.Sound;
 
 namespace Gemini

@@ -25,6 +25,7 @@ namespace UniRx
         public static IObservable<Unit> Start(Action action, IScheduler scheduler) => Rx.Start(action, ((SchedulerHandle)scheduler).Rx).Select(_ => Unit.Default);
 
         public static IObservable<long> Timer(TimeSpan dueTime) => Rx.Timer(dueTime, Scheduler.MainThreadRx);
+        public static IObservable<long> Timer(TimeSpan dueTime, TimeSpan period) => Rx.Timer(dueTime, period, Scheduler.MainThreadRx);
         public static IObservable<long> Interval(TimeSpan period) => Rx.Interval(period, Scheduler.MainThreadRx);
 
         /// <summary>Emits the frame count since subscription once a frame, from the next frame on.</summary>

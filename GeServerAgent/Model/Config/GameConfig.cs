@@ -18,7 +18,14 @@ namespace GeServerAgent.Model.Config
 
         public long LoadingUnitId => LoadingUnitIds.FirstOrDefault();
 
-        public string[] LoadingTips { get; private set; } = new string[0];
+        /// <summary>A tip shown while loading (master loading_tip: title, content).</summary>
+        public class LoadingTip
+        {
+            public string Title { get; set; }
+            public string Content { get; set; }
+        }
+
+        public LoadingTip[] LoadingTips { get; private set; } = new LoadingTip[0];
 
         /// <summary>Squads allowed in a raid, by raid points spent (RaidConfig).</summary>
         public int[] RaidSquadCountByPoint { get; private set; } = new int[0];
@@ -31,7 +38,7 @@ namespace GeServerAgent.Model.Config
             {
                 RequiredGemsToRecoverStamina = rows.TryGetValue("required_gems_to_recover_stamina", out value) ? int.Parse(value) : 0,
                 LoadingUnitIds = rows.TryGetValue("loading_unit_ids", out value) ? SplitList(value).Select(long.Parse).ToArray() : new long[0],
-                LoadingTips = rows.TryGetValue("loading_tips", out value) ? SplitList(value) : new string[0],
+                LoadingTips = MasterData.GetRows("loading_tip").Select(r => new LoadingTip { Title = r.GetString("title"), Content = r.GetString("content") }).ToArray(),
                 RaidSquadCountByPoint = rows.TryGetValue("raid_squad_count_by_point", out value) ? SplitList(value).Select(int.Parse).ToArray() : new int[0],
             };
         }

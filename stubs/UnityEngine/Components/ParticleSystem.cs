@@ -57,6 +57,12 @@ namespace UnityEngine
             m_Paused = false;
         }
 
+        /// <summary>Stops this system (children are not tracked here); how the particles go is not drawn.</summary>
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
+        {
+            Stop();
+        }
+
         public void Pause()
         {
             Advance();
@@ -244,5 +250,11 @@ namespace UnityEngine
     {
         Grid,
         Sprites
+    }
+
+    public enum ParticleSystemStopBehavior
+    {
+        StopEmittingAndClear = 0,
+        StopEmitting = 1,
     }
 }

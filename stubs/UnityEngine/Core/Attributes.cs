@@ -4,7 +4,6 @@ using System;
 
 namespace UnityEngine
 {
-    [AttributeUsage(AttributeTargets.Field)]
     public sealed partial class SerializeField : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field)]
