@@ -28,7 +28,7 @@ namespace Gemini.Gacha
         private Dictionary<string, GachaLineupImageGridLayoutPanel> gachaLineupImageDataMap;     // ラインナップの画像表示領域のデータマップ
 
         public override string DefaultEmptyText { get { return string.Empty; } }
-        protected override ListBase.BodyType UseBodyType { get { return ListBase.BodyType.VericalLayoutGroup; } }
+        protected override BodyType UseBodyType { get { return BodyType.VericalLayoutGroup; } }
         
         /// <summary>
         /// ユニットアイテムクリック時のイベント
