@@ -89,11 +89,11 @@ namespace GameServer
                 return Refuse(CodeApiApplicationError, "not enough of item " + itemId);
             }
             var master = ItemMaster(itemId);
-            if (master != null && IsPast(Str(master, "end_at")))
+            if (master != null && IsPast(Text(master, "end_at")))
             {
                 return UsageAnswer(UsageExpired, "items");
             }
-            var raidPoint = Str(spec, "recovery_item_type") == "RP" || Str(spec, "recovery_item_type") == "RaidPoint";
+            var raidPoint = Text(spec, "recovery_item_type") == "RP" || Text(spec, "recovery_item_type") == "RaidPoint";
             var field = raidPoint ? "raid_point" : "stamina";
             if (Long(Player, field) >= Long(Player, field + "_max"))
             {
@@ -115,7 +115,7 @@ namespace GameServer
             {
                 return UsageAnswer(UsageFullStamina);
             }
-            var price = Long(Rows("game_config").First(r => Str(r, "key") == "required_gems_to_recover_stamina"), "value") * count;
+            var price = Long(Rows("game_config").First(r => Text(r, "key") == "required_gems_to_recover_stamina"), "value") * count;
             if (!Spend("Gem", 0, price))
             {
                 return Refuse(CodeApiApplicationError, "not enough gems");
@@ -141,11 +141,11 @@ namespace GameServer
             {
                 return Refuse(CodeApiApplicationError, "no such product " + shopItemId);
             }
-            var itemType = Str(product, "item_type");
+            var itemType = Text(product, "item_type");
             var itemId = Long(product, "item_id");
             var before = Held(itemType, itemId);
             var answer = new JObject { ["before_quantity"] = before, ["after_quantity"] = before, ["item_receive_state"] = ReceiveOk };
-            if (IsPast(Str(product, "end_at")))
+            if (IsPast(Text(product, "end_at")))
             {
                 answer["item_usage_state"] = UsageExpired;
                 return Answer(answer);
@@ -158,10 +158,10 @@ namespace GameServer
             }
             var price = Long(product, "price") * count;
             var paid = exchange
-                ? Spend(Str(product, "required_item_type"), Long(product, "required_item_id"), price)
-                : Str(product, "payment_method_type") == "Dmmpoint"
+                ? Spend(Text(product, "required_item_type"), Long(product, "required_item_id"), price)
+                : Text(product, "payment_method_type") == "Dmmpoint"
                     ? false
-                    : Spend(Str(product, "payment_method_type") == "FreeGem" ? "FreeGem" : "Gem", 0, price);
+                    : Spend(Text(product, "payment_method_type") == "FreeGem" ? "FreeGem" : "Gem", 0, price);
             if (!paid)
             {
                 return Refuse(CodeApiApplicationError, "cannot pay for product " + shopItemId);
@@ -182,7 +182,7 @@ namespace GameServer
 
         JObject RegisterPayment(JObject request)
         {
-            var paymentId = Str(request, "payment_id");
+            var paymentId = Text(request, "payment_id");
             if (string.IsNullOrEmpty(paymentId))
             {
                 return Refuse(CodeApiApplicationError, "no payment id");
@@ -193,7 +193,7 @@ namespace GameServer
 
         JObject PaymentResult(JObject request)
         {
-            var paymentId = Str(request, "payment_id");
+            var paymentId = Text(request, "payment_id");
             return _platformPayments.ContainsKey(paymentId)
                 ? Refuse(CodeApiApplicationError, "payment " + paymentId + " has not been settled by the platform")
                 : Refuse(CodeApiApplicationError, "unknown payment " + paymentId);
@@ -215,11 +215,11 @@ namespace GameServer
                 return Refuse(CodeApiApplicationError, "no such gacha payment");
             }
             var gacha = Rows("gacha").First(r => Long(r, "gacha_id") == Long(payment, "gacha_id"));
-            if (IsPast(Str(gacha, "end_at")))
+            if (IsPast(Text(gacha, "end_at")))
             {
                 return Answer(new JObject { ["item_usage_state"] = UsageExpired });
             }
-            var method = Str(payment, "payment_method_type");
+            var method = Text(payment, "payment_method_type");
             if (method == "TorvatraPoint" || method == "PLATFORM" || method == "TORVATRAPoint")
             {
                 return Refuse(CodeApiApplicationError, "the draw needs a settled platform payment");
@@ -241,7 +241,7 @@ namespace GameServer
             {
                 return Refuse(CodeApiApplicationError, "the box holds fewer prizes than draws");
             }
-            if (method != "Free" && !Spend(Str(payment, "item_type"), Long(payment, "item_id"), Long(payment, "price") * times))
+            if (method != "Free" && !Spend(Text(payment, "item_type"), Long(payment, "item_id"), Long(payment, "price") * times))
             {
                 return Refuse(CodeApiApplicationError, "cannot pay for the draw");
             }
@@ -259,8 +259,8 @@ namespace GameServer
 
         JObject DrawTutorialGacha(JObject request)
         {
-            var gacha = Rows("gacha").FirstOrDefault(r => Str(r, "is_tutorial") == "1");
-            if (gacha == null || Str(Player, "tutorial_gacha_drawn") == "1")
+            var gacha = Rows("gacha").FirstOrDefault(r => Text(r, "is_tutorial") == "1");
+            if (gacha == null || Text(Player, "tutorial_gacha_drawn") == "1")
             {
                 return Refuse(CodeApiApplicationError, "the tutorial's draw has been made");
             }
@@ -275,25 +275,25 @@ namespace GameServer
             var gachaId = Long(gacha, "gacha_id");
             var chosen = SectionRow("gacha_pickups", "gacha_id", gachaId);
             var contents = Rows("gacha_content").Where(r => Long(r, "gacha_id") == gachaId)
-                .Where(r => chosen == null || Str(r, "is_pickup") != "1" || Long(r, "unit_id") == Long(chosen, "unit_id"))
+                .Where(r => chosen == null || Text(r, "is_pickup") != "1" || Long(r, "unit_id") == Long(chosen, "unit_id"))
                 .ToList();
-            var guaranteed = Str(payment, "guaranteed_rarity");
+            var guaranteed = Text(payment, "guaranteed_rarity");
             var drawn = new List<JObject>();
             for (var i = 0; i < drawCount; i++)
             {
                 var pool = contents;
-                if (i == drawCount - 1 && drawCount > 1 && guaranteed.Length > 0 && !drawn.Any(d => RarityRank(Str(d, "rarity")) >= RarityRank(guaranteed)))
+                if (i == drawCount - 1 && drawCount > 1 && guaranteed.Length > 0 && !drawn.Any(d => RarityRank(Text(d, "rarity")) >= RarityRank(guaranteed)))
                 {
-                    pool = contents.Where(r => RarityRank(Str(r, "rarity")) >= RarityRank(guaranteed)).ToList();
+                    pool = contents.Where(r => RarityRank(Text(r, "rarity")) >= RarityRank(guaranteed)).ToList();
                 }
                 drawn.Add(PickByWeight(pool));
             }
             return drawn.Select(d => new JObject
             {
-                ["unit_id"] = Str(d, "unit_id"),
-                ["item_type"] = Str(d, "item_type"),
-                ["item_id"] = Str(d, "item_id"),
-                ["quantity"] = Str(d, "quantity"),
+                ["unit_id"] = Text(d, "unit_id"),
+                ["item_type"] = Text(d, "item_type"),
+                ["item_id"] = Text(d, "item_id"),
+                ["quantity"] = Text(d, "quantity"),
             }).ToList();
         }
 
@@ -339,10 +339,10 @@ namespace GameServer
                 var draw = Section("gacha_box_draws").Children<JObject>().FirstOrDefault(d => Long(d, "detail_id") == Long(prize, "detail_id"));
                 if (draw == null)
                 {
-                    Section("gacha_box_draws").Add(draw = new JObject { ["gacha_id"] = gachaId.ToString(), ["detail_id"] = Str(prize, "detail_id"), ["acquired_quantity"] = "0" });
+                    Section("gacha_box_draws").Add(draw = new JObject { ["gacha_id"] = gachaId.ToString(), ["detail_id"] = Text(prize, "detail_id"), ["acquired_quantity"] = "0" });
                 }
                 draw["acquired_quantity"] = (Long(draw, "acquired_quantity") + 1).ToString();
-                drawn.Add(new JObject { ["unit_id"] = "", ["item_type"] = Str(prize, "item_type"), ["item_id"] = Str(prize, "item_id"), ["quantity"] = Str(prize, "quantity") });
+                drawn.Add(new JObject { ["unit_id"] = "", ["item_type"] = Text(prize, "item_type"), ["item_id"] = Text(prize, "item_id"), ["quantity"] = Text(prize, "quantity") });
             }
             return drawn;
         }
@@ -366,8 +366,8 @@ namespace GameServer
                 }
                 else
                 {
-                    Give(Str(d, "item_type"), Long(d, "item_id"), Long(d, "quantity"));
-                    items.Add(new JObject { ["item_type"] = Str(d, "item_type"), ["item_id"] = Long(d, "item_id"), ["quantity"] = Long(d, "quantity") });
+                    Give(Text(d, "item_type"), Long(d, "item_id"), Long(d, "quantity"));
+                    items.Add(new JObject { ["item_type"] = Text(d, "item_type"), ["item_id"] = Long(d, "item_id"), ["quantity"] = Long(d, "quantity") });
                 }
             }
             var answer = Answer(new JObject { ["item_usage_state"] = UsageOk, ["result_items"] = items, ["new_unit_ids"] = newUnitIds });
@@ -384,8 +384,8 @@ namespace GameServer
                 return Refuse(CodeApiApplicationError, "no box gacha " + gachaId);
             }
             var remaining = BoxRemaining(gachaId);
-            var done = Str(gacha, "box_resettable_timing") == "ReFeatured"
-                ? remaining.Where(r => Str(r.Key, "is_featured") == "1").All(r => r.Value <= 0)
+            var done = Text(gacha, "box_resettable_timing") == "ReFeatured"
+                ? remaining.Where(r => Text(r.Key, "is_featured") == "1").All(r => r.Value <= 0)
                 : remaining.All(r => r.Value <= 0);
             var index = boxIds.IndexOf(Long(remaining[0].Key, "box_content_id"));
             if (!done || index == boxIds.Count - 1)
@@ -405,7 +405,7 @@ namespace GameServer
         {
             var gachaId = Long(request, "gacha_id");
             var unitId = Long(request, "unit_id");
-            if (!Rows("gacha_content").Any(r => Long(r, "gacha_id") == gachaId && Long(r, "unit_id") == unitId && Str(r, "is_pickup") == "1"))
+            if (!Rows("gacha_content").Any(r => Long(r, "gacha_id") == gachaId && Long(r, "unit_id") == unitId && Text(r, "is_pickup") == "1"))
             {
                 return Refuse(CodeApiApplicationError, "unit " + unitId + " is no pick-up of gacha " + gachaId);
             }
@@ -422,29 +422,29 @@ namespace GameServer
 
         JObject OpenPresents(JObject request)
         {
-            var ids = Str(request, "player_present_ids").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(long.Parse).ToList();
-            var autoSell = Str(request, "auto_sell") == "1";
+            var ids = Text(request, "player_present_ids").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(long.Parse).ToList();
+            var autoSell = Text(request, "auto_sell") == "1";
             var notes = new List<string>();
             foreach (var id in ids)
             {
                 var present = SectionRow("presents", "player_present_id", id);
-                if (present == null || Str(present, "received") == "1")
+                if (present == null || Text(present, "received") == "1")
                 {
                     return Refuse(CodeApiApplicationError, "no present " + id + " to receive");
                 }
-                if (IsPast(Str(present, "limit_at")))
+                if (IsPast(Text(present, "limit_at")))
                 {
-                    notes.Add(Str(present, "title") + ": expired");
+                    notes.Add(Text(present, "title") + ": expired");
                     continue;
                 }
-                var itemType = Str(present, "item_type");
+                var itemType = Text(present, "item_type");
                 var itemId = Long(present, "item_id");
                 var quantity = Long(present, "quantity");
                 var master = CurrencyFields.ContainsKey(itemType) ? null : ItemMaster(itemId);
                 var room = master == null || Long(master, "max_count") == 0 ? quantity : Math.Max(0, Long(master, "max_count") - Held(itemType, itemId));
                 if (room < quantity && !autoSell)
                 {
-                    notes.Add(Str(present, "title") + ": cannot hold more");
+                    notes.Add(Text(present, "title") + ": cannot hold more");
                     continue;
                 }
                 Give(itemType, itemId, Math.Min(room, quantity));
@@ -452,13 +452,13 @@ namespace GameServer
                 {
                     var gold = (quantity - room) * Long(master, "sell_price");
                     Give("Gold", 0, gold);
-                    notes.Add(Str(present, "title") + ": " + (quantity - room) + " sold for " + gold + " gold");
+                    notes.Add(Text(present, "title") + ": " + (quantity - room) + " sold for " + gold + " gold");
                 }
                 present["received"] = "1";
                 present["received_at"] = Now();
             }
-            var openTickets = Rows("gacha_payment").Where(p => Str(p, "payment_method_type") == "Ticket"
-                && !IsPast(Str(Rows("gacha").First(g => Long(g, "gacha_id") == Long(p, "gacha_id")), "end_at")));
+            var openTickets = Rows("gacha_payment").Where(p => Text(p, "payment_method_type") == "Ticket"
+                && !IsPast(Text(Rows("gacha").First(g => Long(g, "gacha_id") == Long(p, "gacha_id")), "end_at")));
             var answer = Answer(new JObject
             {
                 ["has_available_gacha_ticket"] = openTickets.Any(p => Held("Item", Long(p, "item_id")) > 0),
@@ -472,12 +472,12 @@ namespace GameServer
         /// <summary>Missions that follow a core field (master "sync_field") take its value as progress.</summary>
         JObject SyncMissions(JObject request)
         {
-            foreach (var mission in Rows("mission").Where(r => Str(r, "sync_field").Length > 0))
+            foreach (var mission in Rows("mission").Where(r => Text(r, "sync_field").Length > 0))
             {
                 var state = MissionState(Long(mission, "mission_id"));
-                if (Str(state, "state") == "Started")
+                if (Text(state, "state") == "Started")
                 {
-                    state["progress"] = Math.Min(Long(Player, Str(mission, "sync_field")), Long(mission, "max_progress")).ToString();
+                    state["progress"] = Math.Min(Long(Player, Text(mission, "sync_field")), Long(mission, "max_progress")).ToString();
                     if (Long(state, "progress") >= Long(mission, "max_progress"))
                     {
                         state["state"] = AchievedState(mission);
@@ -489,9 +489,9 @@ namespace GameServer
 
         JObject TakeMissionRewards(JObject request)
         {
-            var ids = Str(request, "mission_ids").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(long.Parse).ToList();
+            var ids = Text(request, "mission_ids").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(long.Parse).ToList();
             var missions = ids.Select(id => Rows("mission").FirstOrDefault(r => Long(r, "mission_id") == id)).ToList();
-            if (missions.Count == 0 || missions.Any(m => m == null || Str(MissionState(Long(m, "mission_id")), "state") != AchievedState(m)))
+            if (missions.Count == 0 || missions.Any(m => m == null || Text(MissionState(Long(m, "mission_id")), "state") != AchievedState(m)))
             {
                 return Refuse(CodeApiApplicationError, "a mission's reward cannot be received");
             }
@@ -505,7 +505,7 @@ namespace GameServer
                     MissionState(Long(mission, "mission_id"))["state"] = "Received";
                 }
                 var sheetId = Long(mission, "mission_sheet_id");
-                if (sheetId != 0 && Rows("mission").Where(r => Long(r, "mission_sheet_id") == sheetId).All(r => Str(MissionState(Long(r, "mission_id")), "state") == "Received"))
+                if (sheetId != 0 && Rows("mission").Where(r => Long(r, "mission_sheet_id") == sheetId).All(r => Text(MissionState(Long(r, "mission_id")), "state") == "Received"))
                 {
                     SheetState(sheetId)["state"] = "Completed";
                 }
@@ -516,7 +516,7 @@ namespace GameServer
         JObject TakeSheetReward(JObject request)
         {
             var sheet = Rows("mission_sheet").FirstOrDefault(r => Long(r, "mission_sheet_id") == Long(request, "mission_sheet_id"));
-            if (sheet == null || Str(SheetState(Long(sheet, "mission_sheet_id")), "state") != "Completed")
+            if (sheet == null || Text(SheetState(Long(sheet, "mission_sheet_id")), "state") != "Completed")
             {
                 return Refuse(CodeApiApplicationError, "the sheet is not completed");
             }
@@ -531,7 +531,7 @@ namespace GameServer
         /// <summary>The state a mission reaches when its progress is full (master "achieved_state", else Finished).</summary>
         static string AchievedState(JObject mission)
         {
-            var state = Str(mission, "achieved_state");
+            var state = Text(mission, "achieved_state");
             return state.Length > 0 ? state : "Finished";
         }
 
@@ -559,14 +559,14 @@ namespace GameServer
         int GiveReward(long rewardId)
         {
             var rows = Rows("reward").Where(r => Long(r, "reward_id") == rewardId).ToList();
-            var friendPoints = rows.Where(r => Str(r, "item_type") == "FriendPoint").Sum(r => Long(r, "quantity"));
+            var friendPoints = rows.Where(r => Text(r, "item_type") == "FriendPoint").Sum(r => Long(r, "quantity"));
             if (friendPoints > 0 && Long(Player, "friend_point") + friendPoints > Long(Player, "friend_point_max"))
             {
                 return ReceiveFriendPointExceed;
             }
             foreach (var row in rows)
             {
-                Give(Str(row, "item_type"), Long(row, "item_id"), Long(row, "quantity"));
+                Give(Text(row, "item_type"), Long(row, "item_id"), Long(row, "quantity"));
             }
             return ReceiveOk;
         }
@@ -575,16 +575,16 @@ namespace GameServer
 
         JObject InputSerialCode(JObject request)
         {
-            var code = Str(request, "code").Trim();
+            var code = Text(request, "code").Trim();
             var path = Path.Combine(AppContext.BaseDirectory, "data", "server", "serial_code.csv");
             var codes = File.Exists(path) ? ReadSection(File.ReadAllText(path, Encoding.UTF8)) : new JArray();
-            var campaign = codes.Children<JObject>().FirstOrDefault(c => Str(c, "code") == code);
+            var campaign = codes.Children<JObject>().FirstOrDefault(c => Text(c, "code") == code);
             var answer = new JObject { ["result_status"] = SerialEmpty, ["campaign_name"] = string.Empty, ["reward_items"] = new JArray() };
             if (campaign == null)
             {
                 return Answer(answer);
             }
-            answer["campaign_name"] = Str(campaign, "campaign_name");
+            answer["campaign_name"] = Text(campaign, "campaign_name");
             if (!IsOpen(campaign))
             {
                 answer["result_status"] = SerialTimeOut;
@@ -604,17 +604,17 @@ namespace GameServer
                 presents.Add(new JObject
                 {
                     ["player_present_id"] = (nextId++).ToString(),
-                    ["item_type"] = Str(row, "item_type"),
-                    ["item_id"] = Str(row, "item_id"),
-                    ["quantity"] = Str(row, "quantity"),
-                    ["title"] = Str(campaign, "campaign_name"),
-                    ["description"] = Str(campaign, "campaign_name"),
+                    ["item_type"] = Text(row, "item_type"),
+                    ["item_id"] = Text(row, "item_id"),
+                    ["quantity"] = Text(row, "quantity"),
+                    ["title"] = Text(campaign, "campaign_name"),
+                    ["description"] = Text(campaign, "campaign_name"),
                     ["limit_at"] = DateTime.Now.AddDays(30).ToString(TimeFormat, CultureInfo.InvariantCulture),
                     ["received"] = "0",
                 });
                 rewards.Add(new JObject
                 {
-                    ["item_type"] = Str(row, "item_type"),
+                    ["item_type"] = Text(row, "item_type"),
                     ["item_id"] = Long(row, "item_id"),
                     ["quantity"] = Long(row, "quantity"),
                 });
@@ -712,7 +712,7 @@ namespace GameServer
 
         JObject SectionRow(string section, string field, string value)
         {
-            return Section(section).Children<JObject>().FirstOrDefault(r => Str(r, field) == value);
+            return Section(section).Children<JObject>().FirstOrDefault(r => Text(r, field) == value);
         }
 
         IEnumerable<JObject> Rows(string master)
@@ -731,11 +731,6 @@ namespace GameServer
             return Rows("item").FirstOrDefault(r => Long(r, "item_id") == itemId);
         }
 
-        static string Str(JObject row, string field)
-        {
-            return row.Value<string>(field) ?? string.Empty;
-        }
-
         static string Now()
         {
             return DateTime.Now.ToString(TimeFormat, CultureInfo.InvariantCulture);
@@ -748,8 +743,8 @@ namespace GameServer
 
         static bool IsOpen(JObject row)
         {
-            var start = Str(row, "start_at");
-            return (start.Length == 0 || DateTime.ParseExact(start, TimeFormat, CultureInfo.InvariantCulture) <= DateTime.Now) && !IsPast(Str(row, "end_at"));
+            var start = Text(row, "start_at");
+            return (start.Length == 0 || DateTime.ParseExact(start, TimeFormat, CultureInfo.InvariantCulture) <= DateTime.Now) && !IsPast(Text(row, "end_at"));
         }
     }
 }

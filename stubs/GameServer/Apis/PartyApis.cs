@@ -102,18 +102,7 @@ namespace GameServer
 
             JArray Section(string name)
             {
-                JArray section;
-                if (!_server.PlayerData.TryGetValue(name, out section))
-                {
-                    section = new JArray();
-                    _server.PlayerData[name] = section;
-                }
-                return section;
-            }
-
-            static string Text(JObject item, string field)
-            {
-                return item.Value<string>(field) ?? string.Empty;
+                return _server.Section(name);
             }
 
             static string[] List(string value)

@@ -392,11 +392,6 @@ namespace GameServer
                 .ToDictionary(f => f.field, f => f.value)).ToList();
         }
 
-        static string Text(JObject row, string field)
-        {
-            return row.Value<string>(field) ?? string.Empty;
-        }
-
         static long Long(Dictionary<string, string> row, string field)
         {
             string text;
