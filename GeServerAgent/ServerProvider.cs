@@ -94,19 +94,14 @@ namespace GeServerAgent
             public static AbilityService Ability => AbilityService.Instance;
             public static AccessoryService Accessory => AccessoryService.Instance;
             public static AreaService Area => AreaService.Instance;
-            public static AuthService Auth => AuthService.Instance;
-            public static AreaGroupService AreaGroup => AreaGroupService.Instance;
             public static BattleService Battle => BattleService.Instance;
             public static BattleFormationService BattleFormation => BattleFormationService.Instance;
             public static BattleMapService BattleMap => BattleMapService.Instance;
             public static CommonQuestService CommonQuest => CommonQuestService.Instance;
             public static DungeonService Dungeon => DungeonService.Instance;
-            public static EnhanceAccessoryService EnhanceAccessory => EnhanceAccessoryService.Instance;
-            public static EnhanceGuardianService EnhanceGuardian => EnhanceGuardianService.Instance;
             public static EnhanceUnitService EnhanceUnit => EnhanceUnitService.Instance;
             public static EventService Event => EventService.Instance;
             public static ExpeditionService Expedition => ExpeditionService.Instance;
-            public static FishService Fish => FishService.Instance;
             public static FriendService Friend => FriendService.Instance;
             public static GachaService Gacha => GachaService.Instance;
             public static GuardianService Guardian => GuardianService.Instance;
@@ -114,9 +109,7 @@ namespace GeServerAgent
             public static HeadQuarterService HeadQuarter => HeadQuarterService.Instance;
             public static HomeService Home => HomeService.Instance;
             public static ItemService Item => ItemService.Instance;
-            public static LimitBreakService LimitBreak => LimitBreakService.Instance;
             public static LimitInfoService LimitInfo => LimitInfoService.Instance;
-            public static LoadingScreenService LoadingScreen => LoadingScreenService.Instance;
             public static LoginPopupService LoginPopup => LoginPopupService.Instance;
             public static MissionService Mission => MissionService.Instance;
             public static MedalService Medal => MedalService.Instance;
@@ -127,10 +120,8 @@ namespace GeServerAgent
             public static PresentService Present => PresentService.Instance;
             public static QuestService Quest => QuestService.Instance;
             public static RaidService Raid => RaidService.Instance;
-            public static RaidEventService RaidEvent => RaidEventService.Instance;
             public static RecipeService Recipe => RecipeService.Instance;
             public static ResourceService Resource => ResourceService.Instance;
-            public static ScenarioService Scenario => ScenarioService.Instance;
             public static SerialCodeService SerialCode => SerialCodeService.Instance;
             public static ShootingService Shooting => ShootingService.Instance;
             public static ShopService Shop => ShopService.Instance;
@@ -139,7 +130,6 @@ namespace GeServerAgent
             public static TutorialService Tutorial => TutorialService.Instance;
             public static TutorialUiSceneService TutorialUiScene => TutorialUiSceneService.Instance;
             public static UnitService Unit => UnitService.Instance;
-            public static VoteEventService VoteEvent => VoteEventService.Instance;
 
             /// <summary>The server's clock (a type, so that the game can name it in a using alias).</summary>
             public static class Time
