@@ -38,7 +38,6 @@ namespace GameServer
 
         /// <summary>Platform payments registered by the game: payment id to the shop item it pays for.</summary>
         readonly Dictionary<string, long> _platformPayments = new Dictionary<string, long>();
-        readonly Dictionary<string, JArray> _masterRows = new Dictionary<string, JArray>();
         readonly Random _random = new Random();
 
         partial void RegisterItemApis()
@@ -79,7 +78,7 @@ namespace GameServer
         {
             var itemId = Long(request, "item_id");
             var count = (int)Long(request, "count");
-            var spec = Rows("recover_item_spec").FirstOrDefault(r => Long(r, "item_id") == itemId);
+            var spec = MasterRows("recover_item_spec").FirstOrDefault(r => Long(r, "item_id") == itemId);
             if (spec == null || count <= 0)
             {
                 return Refuse(CodeApiApplicationError, "item " + itemId + " recovers nothing");
@@ -115,7 +114,7 @@ namespace GameServer
             {
                 return UsageAnswer(UsageFullStamina);
             }
-            var price = Long(Rows("game_config").First(r => Text(r, "key") == "required_gems_to_recover_stamina"), "value") * count;
+            var price = Long(MasterRows("game_config").First(r => Text(r, "key") == "required_gems_to_recover_stamina"), "value") * count;
             if (!Spend("Gem", 0, price))
             {
                 return Refuse(CodeApiApplicationError, "not enough gems");
@@ -136,7 +135,7 @@ namespace GameServer
         {
             var shopItemId = Long(request, "shop_item_id");
             var count = exchange ? (int)Long(request, "count") : 1;
-            var product = Rows("shop_item").FirstOrDefault(r => Long(r, "shop_item_id") == shopItemId);
+            var product = MasterRows("shop_item").FirstOrDefault(r => Long(r, "shop_item_id") == shopItemId);
             if (product == null || count <= 0 || exchange != (Long(product, "exchange_id") != 0))
             {
                 return Refuse(CodeApiApplicationError, "no such product " + shopItemId);
@@ -208,13 +207,13 @@ namespace GameServer
 
         JObject DrawGacha(JObject request)
         {
-            var payment = Rows("gacha_payment").FirstOrDefault(r => Long(r, "payment_id") == Long(request, "payment_id"));
+            var payment = MasterRows("gacha_payment").FirstOrDefault(r => Long(r, "payment_id") == Long(request, "payment_id"));
             var drawCount = (int)Long(request, "draw_count");
             if (payment == null || drawCount <= 0)
             {
                 return Refuse(CodeApiApplicationError, "no such gacha payment");
             }
-            var gacha = Rows("gacha").First(r => Long(r, "gacha_id") == Long(payment, "gacha_id"));
+            var gacha = MasterRows("gacha").First(r => Long(r, "gacha_id") == Long(payment, "gacha_id"));
             if (IsPast(Text(gacha, "end_at")))
             {
                 return Answer(new JObject { ["item_usage_state"] = UsageExpired });
@@ -236,7 +235,7 @@ namespace GameServer
                 }
             }
             var times = Math.Max(1, drawCount / Math.Max(1, (int)Long(payment, "draw_count")));
-            var isBox = Rows("gacha_box").Any(r => Long(r, "gacha_id") == Long(gacha, "gacha_id"));
+            var isBox = MasterRows("gacha_box").Any(r => Long(r, "gacha_id") == Long(gacha, "gacha_id"));
             if (isBox && BoxRemaining(Long(gacha, "gacha_id")).Sum(r => r.Value) < drawCount)
             {
                 return Refuse(CodeApiApplicationError, "the box holds fewer prizes than draws");
@@ -259,12 +258,12 @@ namespace GameServer
 
         JObject DrawTutorialGacha(JObject request)
         {
-            var gacha = Rows("gacha").FirstOrDefault(r => Text(r, "is_tutorial") == "1");
+            var gacha = MasterRows("gacha").FirstOrDefault(r => Text(r, "is_tutorial") == "1");
             if (gacha == null || Text(Player, "tutorial_gacha_drawn") == "1")
             {
                 return Refuse(CodeApiApplicationError, "the tutorial's draw has been made");
             }
-            var payment = Rows("gacha_payment").First(r => Long(r, "gacha_id") == Long(gacha, "gacha_id"));
+            var payment = MasterRows("gacha_payment").First(r => Long(r, "gacha_id") == Long(gacha, "gacha_id"));
             Player["tutorial_gacha_drawn"] = "1";
             return DrawAnswer(DrawContents(gacha, payment, (int)Long(payment, "draw_count")));
         }
@@ -274,7 +273,7 @@ namespace GameServer
         {
             var gachaId = Long(gacha, "gacha_id");
             var chosen = SectionRow("gacha_pickups", "gacha_id", gachaId);
-            var contents = Rows("gacha_content").Where(r => Long(r, "gacha_id") == gachaId)
+            var contents = MasterRows("gacha_content").Where(r => Long(r, "gacha_id") == gachaId)
                 .Where(r => chosen == null || Text(r, "is_pickup") != "1" || Long(r, "unit_id") == Long(chosen, "unit_id"))
                 .ToList();
             var guaranteed = Text(payment, "guaranteed_rarity");
@@ -320,7 +319,7 @@ namespace GameServer
         /// <summary>Each prize of the player's current box and how many of it are left.</summary>
         List<KeyValuePair<JObject, long>> BoxRemaining(long gachaId)
         {
-            var boxes = Rows("gacha_box").Where(r => Long(r, "gacha_id") == gachaId).ToList();
+            var boxes = MasterRows("gacha_box").Where(r => Long(r, "gacha_id") == gachaId).ToList();
             var target = SectionRow("gacha_boxes", "gacha_id", gachaId);
             var boxId = target == null ? Long(boxes[0], "box_content_id") : Long(target, "box_content_id");
             return boxes.Where(r => Long(r, "box_content_id") == boxId).Select(r => new KeyValuePair<JObject, long>(r,
@@ -377,8 +376,8 @@ namespace GameServer
         JObject GachaBoxProgress(JObject request)
         {
             var gachaId = Long(request, "gacha_id");
-            var gacha = Rows("gacha").FirstOrDefault(r => Long(r, "gacha_id") == gachaId);
-            var boxIds = Rows("gacha_box").Where(r => Long(r, "gacha_id") == gachaId).Select(r => Long(r, "box_content_id")).Distinct().ToList();
+            var gacha = MasterRows("gacha").FirstOrDefault(r => Long(r, "gacha_id") == gachaId);
+            var boxIds = MasterRows("gacha_box").Where(r => Long(r, "gacha_id") == gachaId).Select(r => Long(r, "box_content_id")).Distinct().ToList();
             if (gacha == null || boxIds.Count == 0)
             {
                 return Refuse(CodeApiApplicationError, "no box gacha " + gachaId);
@@ -405,7 +404,7 @@ namespace GameServer
         {
             var gachaId = Long(request, "gacha_id");
             var unitId = Long(request, "unit_id");
-            if (!Rows("gacha_content").Any(r => Long(r, "gacha_id") == gachaId && Long(r, "unit_id") == unitId && Text(r, "is_pickup") == "1"))
+            if (!MasterRows("gacha_content").Any(r => Long(r, "gacha_id") == gachaId && Long(r, "unit_id") == unitId && Text(r, "is_pickup") == "1"))
             {
                 return Refuse(CodeApiApplicationError, "unit " + unitId + " is no pick-up of gacha " + gachaId);
             }
@@ -457,8 +456,8 @@ namespace GameServer
                 present["received"] = "1";
                 present["received_at"] = Now();
             }
-            var openTickets = Rows("gacha_payment").Where(p => Text(p, "payment_method_type") == "Ticket"
-                && !IsPast(Text(Rows("gacha").First(g => Long(g, "gacha_id") == Long(p, "gacha_id")), "end_at")));
+            var openTickets = MasterRows("gacha_payment").Where(p => Text(p, "payment_method_type") == "Ticket"
+                && !IsPast(Text(MasterRows("gacha").First(g => Long(g, "gacha_id") == Long(p, "gacha_id")), "end_at")));
             var answer = Answer(new JObject
             {
                 ["has_available_gacha_ticket"] = openTickets.Any(p => Held("Item", Long(p, "item_id")) > 0),
@@ -472,7 +471,7 @@ namespace GameServer
         /// <summary>Missions that follow a core field (master "sync_field") take its value as progress.</summary>
         JObject SyncMissions(JObject request)
         {
-            foreach (var mission in Rows("mission").Where(r => Text(r, "sync_field").Length > 0))
+            foreach (var mission in MasterRows("mission").Where(r => Text(r, "sync_field").Length > 0))
             {
                 var state = MissionState(Long(mission, "mission_id"));
                 if (Text(state, "state") == "Started")
@@ -490,7 +489,7 @@ namespace GameServer
         JObject TakeMissionRewards(JObject request)
         {
             var ids = Text(request, "mission_ids").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(long.Parse).ToList();
-            var missions = ids.Select(id => Rows("mission").FirstOrDefault(r => Long(r, "mission_id") == id)).ToList();
+            var missions = ids.Select(id => MasterRows("mission").FirstOrDefault(r => Long(r, "mission_id") == id)).ToList();
             if (missions.Count == 0 || missions.Any(m => m == null || Text(MissionState(Long(m, "mission_id")), "state") != AchievedState(m)))
             {
                 return Refuse(CodeApiApplicationError, "a mission's reward cannot be received");
@@ -505,7 +504,7 @@ namespace GameServer
                     MissionState(Long(mission, "mission_id"))["state"] = "Received";
                 }
                 var sheetId = Long(mission, "mission_sheet_id");
-                if (sheetId != 0 && Rows("mission").Where(r => Long(r, "mission_sheet_id") == sheetId).All(r => Text(MissionState(Long(r, "mission_id")), "state") == "Received"))
+                if (sheetId != 0 && MasterRows("mission").Where(r => Long(r, "mission_sheet_id") == sheetId).All(r => Text(MissionState(Long(r, "mission_id")), "state") == "Received"))
                 {
                     SheetState(sheetId)["state"] = "Completed";
                 }
@@ -515,7 +514,7 @@ namespace GameServer
 
         JObject TakeSheetReward(JObject request)
         {
-            var sheet = Rows("mission_sheet").FirstOrDefault(r => Long(r, "mission_sheet_id") == Long(request, "mission_sheet_id"));
+            var sheet = MasterRows("mission_sheet").FirstOrDefault(r => Long(r, "mission_sheet_id") == Long(request, "mission_sheet_id"));
             if (sheet == null || Text(SheetState(Long(sheet, "mission_sheet_id")), "state") != "Completed")
             {
                 return Refuse(CodeApiApplicationError, "the sheet is not completed");
@@ -558,7 +557,7 @@ namespace GameServer
         /// <summary>Hands out a reward; friend points over the player's cap are not received.</summary>
         int GiveReward(long rewardId)
         {
-            var rows = Rows("reward").Where(r => Long(r, "reward_id") == rewardId).ToList();
+            var rows = MasterRows("reward").Where(r => Long(r, "reward_id") == rewardId).ToList();
             var friendPoints = rows.Where(r => Text(r, "item_type") == "FriendPoint").Sum(r => Long(r, "quantity"));
             if (friendPoints > 0 && Long(Player, "friend_point") + friendPoints > Long(Player, "friend_point_max"))
             {
@@ -599,7 +598,7 @@ namespace GameServer
             var presents = Section("presents");
             var nextId = presents.Children<JObject>().Select(p => Long(p, "player_present_id")).DefaultIfEmpty(0).Max() + 1;
             var rewards = new JArray();
-            foreach (var row in Rows("reward").Where(r => Long(r, "reward_id") == Long(campaign, "reward_id")))
+            foreach (var row in MasterRows("reward").Where(r => Long(r, "reward_id") == Long(campaign, "reward_id")))
             {
                 presents.Add(new JObject
                 {
@@ -715,20 +714,10 @@ namespace GameServer
             return Section(section).Children<JObject>().FirstOrDefault(r => Text(r, field) == value);
         }
 
-        IEnumerable<JObject> Rows(string master)
-        {
-            JArray rows;
-            if (!_masterRows.TryGetValue(master, out rows))
-            {
-                string csv;
-                _masterRows[master] = rows = Masters.TryGetValue(master, out csv) ? ReadSection(csv) : new JArray();
-            }
-            return rows.Children<JObject>();
-        }
 
         JObject ItemMaster(long itemId)
         {
-            return Rows("item").FirstOrDefault(r => Long(r, "item_id") == itemId);
+            return MasterRows("item").FirstOrDefault(r => Long(r, "item_id") == itemId);
         }
 
         static string Now()
