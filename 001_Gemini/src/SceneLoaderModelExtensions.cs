@@ -159,8 +159,13 @@ namespace Gemini
         }
 
         public static async Task LoadQuestAsync(this SceneLoaderModel loader, SceneModel model,
-            GeServerAgent.Model.Entity.Define.QuestType questType, QuestStageEntity stage, bool isAppearNewZone = false,long? destId = null)
+            GeServerAgent.Model.Entity.Define.QuestType questType, QuestStageEntity stage, bool isAppearNewZone = false,long? destId = null, bool clickable = true)
         {
+            // An unclickable load blocks input until the quest screen has loaded.
+            if (!clickable)
+            {
+                model.View.Block = true;
+            }
             // Layer history always starts at the quest main screen; each branch below appends
             // deeper layers so back navigation returns through them in order.
             List<ViewLayerFlagName> layerHistory = new List<ViewLayerFlagName>
@@ -322,14 +327,18 @@ namespace Gemini
                 // ステップ5は手動で開始（チュートリアル中にもクエストのダンジョン未選択で開いてほしいため）
                 await loader.LoadWithHistory(model, SceneFlag.Quest, layerHistory.ToArray(), true, 3.5f, true);
             }
+            if (!clickable)
+            {
+                model.View.Block = false;
+            }
         }
         /// <summary>
         /// Opens the quest screen at the first stage of the given dungeon section; section must not
         /// be null.
         /// </summary>
-        public static async Task LoadQuestAsync(this SceneLoaderModel loader, SceneModel model, GeServerAgent.Model.Entity.Define.QuestType questType,  DungeonQuestSectionEntity section, bool isAppearNewZone = false,long? destId = null)
+        public static async Task LoadQuestAsync(this SceneLoaderModel loader, SceneModel model, GeServerAgent.Model.Entity.Define.QuestType questType,  DungeonQuestSectionEntity section, bool isAppearNewZone = false,long? destId = null, bool clickable = true)
         {
-            await LoadQuestAsync(loader, model, questType, section.firstStage, isAppearNewZone,destId);
+            await LoadQuestAsync(loader, model, questType, section.firstStage, isAppearNewZone,destId, clickable);
         }
 
         public static async Task LoadShopAsync(this SceneLoaderModel loader, SceneModel model, ShopTabType shopType = ShopTabType.Point,

@@ -313,7 +313,7 @@ public class ShopMainPanel : DeployableComponentBase
         // The list widgets are deployed once and reused on later refreshes.
         if (_shopItemList == null)
         {
-            _shopItemList = await ListPrefabCache.Instance.DeployShopItemList(deployer: this, layoutOption: DefaultListLayoutOption);
+            _shopItemList = await ListPrefabCache.Instance.DeployShopItemList(deployer: this, defaultListLayoutOption: DefaultListLayoutOption);
         }
 
         _torvatraShopItemList = new List<ShopItemEntity>();
@@ -322,7 +322,7 @@ public class ShopMainPanel : DeployableComponentBase
 
         if (_exchangeList == null)
         {
-            _exchangeList = await ListPrefabCache.Instance.DeployExchangeList(deployer: this, layoutOption: DefaultListLayoutOption);
+            _exchangeList = await ListPrefabCache.Instance.DeployExchangeList(deployer: this, defaultListLayoutOption: DefaultListLayoutOption);
         }
 
         _normalExchangeList = new List<ExchangeEntity>();

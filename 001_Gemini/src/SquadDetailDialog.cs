@@ -25,7 +25,7 @@ namespace Gemini {
 			/// Only set by the party constructor; the stage-squad constructor leaves it null.
 			/// </summary>
 			public Action<SquadEntity, long, Dictionary<int, long?>> changeBattleFormation;
-			public DialogArgs (int partyNumber, int squadNumber, Action<SquadEntity, long, Dictionary<int, long?>> changeBattleFormation) {
+			public DialogArgs (int partyNumber, int squadNumber, Action<SquadEntity, long, Dictionary<int, long?>> changeBattleFormation = null) {
 				this.partyNumber = partyNumber;
 				// squadNumber counts from 1, while index counts from 0; squad 1 becomes index 0.
 				index = squadNumber - 1;

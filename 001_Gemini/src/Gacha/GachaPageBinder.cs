@@ -711,10 +711,10 @@ namespace Gemini.Gacha
                         var payment = PageModel.CurrentGacha.GetFailedGachaTicketList().First().GachaPayment;
                         var drawResult = await PageModel.DrawGachaAsync(
                             payment, 
-                            count:1, 
-                            priceTotalAmount: null, 
+                            drawCount:1, 
+                            unitId: null, 
                             //Panelと同じ。mainGachaStepNumberもcurrentに持ってる和むステップアップのIdを
-                            mainGachaSettingStepUpId: PageModel.CurrentGachaViewEntity.IsStepUpGacha
+                            gachaStepUpId: PageModel.CurrentGachaViewEntity.IsStepUpGacha
                                 ? (long?)PageModel.CurrentGachaViewEntity.GachaStepUpId
                                 : null
                         );
@@ -743,7 +743,7 @@ namespace Gemini.Gacha
                                     DrawCount = 1,
                                     ConfirmDialogParam = new GachaConfirmationDialog.ShowParameterType(
                                         payment: payment, 
-                                        gachaPageModel: PageModel
+                                        pageModel: PageModel
                                     )
                                 }
                             );

@@ -39,7 +39,7 @@ namespace Gemini.Scenario
         /// Builds the command from code; reverse is not stored, and offset is set here because
         /// InitializeConstructor may not run for instances built this way.
         /// </summary>
-        public ScStand(int slot, string standUnitId, string positionType, float offsetX, float offsetY, string reverse, string sortOrder)
+        public ScStand(int slot, string standUnitId, string positionType, float offsetX = 0f, float offsetY = 0f, string reverse = "off", string sortOrder = "front")
         {
             this.slot = slot;
             this.standImagePath = standUnitId;

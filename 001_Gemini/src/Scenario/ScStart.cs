@@ -36,8 +36,8 @@ namespace Gemini.Scenario
 
         public ScStart() { }
 
-        public ScStart(string inColName, string inBGName, string inBgmName,
-            float inFadeInTime,
+        public ScStart(string inColName, string inBGName, string inBgmName = "",
+            float inFadeInTime = 1000f,
             string inAgeMode = "all")
         {
             colorName = inColName;

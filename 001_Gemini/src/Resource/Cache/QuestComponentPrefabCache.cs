@@ -89,7 +89,7 @@ namespace Gemini.Resource.Cache
         /// </summary>
         public async Task<QuestIconListPanel> DeployQuestListPanel(QuestListLayerBase deployer,
             LayoutOption layoutOption,
-            ListLayoutOption listLayoutOption, LayoutOption headerLayoutOption)
+            ListLayoutOption listLayoutOption, LayoutOption headerLayoutOption = null)
         {
             var instance = await questIconListPanel.Deploy(questIconListPanel, deployer, layoutOption,
                 listLayoutOption, headerLayoutOption);
