@@ -440,7 +440,7 @@ namespace Gemini
                 if (i < items.Count)
                 {
                     CommonComponentPrefabCache.Instance.MakeItemIcon(_itemIconRoot, items[i].Entity.Item,
-                        showMissionIcon: false, showRarityText: true, null, showDropIcon: true);
+                        visibleNew: false, buttonEnabled: true, null, isSetLimitedDate: true);
 
                 }
 

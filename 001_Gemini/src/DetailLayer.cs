@@ -385,7 +385,7 @@ namespace Gemini
                 {
                     await unitAbilityComponent.Refresh();
                 };
-                unitRightComponent.Panel.SpineAnimationSortName = nameof(SortingModeTypes.MiddleCanvas);
+                unitRightComponent.Panel.SpineAnimationSortName = nameof(SortingLayerNameType.MiddleCanvas);
             }
 
             //コンポーネント作成

@@ -199,7 +199,7 @@ namespace Gemini
             });
         }
 
-        public void ApplyMultiSort(PlayerDataSortType[] sortTypes)
+        public void ApplyMultiSort(params PlayerDataSortType[] sortTypes)
         {
             // Each pass re-sorts the whole list with its own full ordering, so only the last sort
             // type decides the final order. The earlier passes only change the sibling order and

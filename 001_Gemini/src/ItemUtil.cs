@@ -21,15 +21,15 @@ namespace Gemini
         /// <summary>
         /// アイテムの画像を設定する
         /// </summary>
-        public static void LoadItemImage(Image image, IItemEntity item)
+        public static void LoadItemImage(Image image, IItemEntity item, bool enableCache = true)
         {
-            LoadItemImage(image, item.ItemType, item.ResourceId);
+            LoadItemImage(image, item.ItemType, item.ResourceId, enableCache);
         }
 
         /// <summary>
         /// アイテムの画像を設定する
         /// </summary>
-        public static void LoadItemImage(Image image, ItemType itemType, string resourceId)
+        public static void LoadItemImage(Image image, ItemType itemType, string resourceId, bool enableCache = true)
         {
             // Cleared first so an item whose sprite is not found never keeps the previous item's
             // icon.
@@ -49,7 +49,7 @@ namespace Gemini
             // アトラスが無い場合は個別の画像設定を取得
             var setting = GetImageSetting(itemType, resourceId);
             // GetImageSetting returns null for every type, so this line currently loads nothing.
-            setting?.LazyLoadTo(image, true, null);
+            setting?.LazyLoadTo(image, enableCache, null);
         }
 
         public static async Task<Sprite> LoadItemImageAsync(ItemType itemType, string resourceId)

@@ -189,7 +189,27 @@ namespace Gemini
         /// </summary>
         /// <param name="parent"></param>
         /// <returns></returns>
-        public static UnitIcon GetInstance(UnitEntity unit, Transform parent, bool refresh = true, bool isClickable = true)
+        /// <param name="showInformationButton">false: a long press opens no unit detail</param>
+        /// <param name="isBadge">false: the good-medal badge is hidden</param>
+        /// <param name="isJewel">false: the element jewel is hidden</param>
+        /// <param name="isNewIcon">true: the new mark is shown</param>
+        /// <param name="isFriendPanel">true: the unit is another player's (a guest unit)</param>
+        /// <param name="useFavoriteFrame">true: selecting the icon shows the emphasis frame</param>
+        public static UnitIcon GetInstance(UnitEntity unit, Transform parent, bool refresh = true, bool isClickable = true,
+            bool showInformationButton = true, bool isBadge = true, bool isJewel = true, bool isNewIcon = false,
+            bool isFriendPanel = false, bool useFavoriteFrame = false)
+        {
+            var icon = GetInstance(unit, parent, refresh, isClickable);
+            if (!showInformationButton) icon.IsLongClickable = false;
+            if (!isBadge) icon.goodMedalIconImage.gameObject.SetActive(false);
+            if (!isJewel) icon.elementalIconImage.gameObject.SetActive(false);
+            if (isNewIcon) icon.ShowNewIcon(true);
+            if (isFriendPanel) icon.isGuestUnit = true;
+            if (useFavoriteFrame) icon.UseFrameOnSelect = true;
+            return icon;
+        }
+
+        private static UnitIcon GetInstance(UnitEntity unit, Transform parent, bool refresh, bool isClickable)
         {
             UnitIcon instance;
             if (SingletonMonoBehaviour<UnitIconResourceCache>.Instance.TryGetIconInstance(unit.PrimaryKey, out instance))

@@ -35,9 +35,9 @@ namespace Gemini {
 		/// <summary>
 		/// Builds the path from a unit ID and a voice type instead of taking a file name directly.
 		/// </summary>
-		public static VoiceSetting CreateInstance(string fileCode, VoiceType voiceType) {
+		public static VoiceSetting CreateInstance(string unitId, VoiceType voiceType) {
 			var obj = ScriptableObject.CreateInstance<VoiceSetting>();
-			obj.voicePath = VoiceConfig.GetAssetPath(fileCode, voiceType);
+			obj.voicePath = VoiceConfig.GetAssetPath(unitId, voiceType);
 			return obj;
 		}
 

@@ -193,8 +193,8 @@ namespace Gemini
             return (data) =>
             {
                 var accessoryData = data as WrapAccessoryListViewData;
-                // Entries whose UsingSituation is Null skip every condition and are always shown.
-                if (accessoryData.UsingSituation == WrapAccessoryListViewData.UsingSituationEnum.Null)
+                // The remove-button entry (no accessory) skips every condition and is always shown.
+                if (accessoryData.UsingSituation == WrapAccessoryListViewData.UsingSituationEnum.RemoveButton)
                 {
                     return true;
                 }

@@ -201,7 +201,7 @@ namespace Gemini
                 // other type gives null here.
                 var guardianData = data as WrapGuardianListViewData;
                 // ガーディアンが編成済で、編成済ガーディアン同士の入れ替え時は常に表示するとする
-                if (guardianData.UsingSituation == WrapGuardianListViewData.UsingSituationEnum.OrganizedSwapping)
+                if (guardianData.UsingSituation == WrapGuardianListViewData.UsingSituationEnum.RemoveButton)
                 {
                     return true;
                 }

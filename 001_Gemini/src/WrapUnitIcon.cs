@@ -160,9 +160,9 @@ namespace Gemini
 
             _data = data;
             // 表示状況
-            if (data.UsingSituation == WrapUnitListViewData.UsingSituationEnum.Other)
+            if (data.UsingSituation == WrapUnitListViewData.UsingSituationEnum.RemoveButton)
             {
-                // The Other situation shows only the remove button. It returns early, so none of
+                // The RemoveButton situation shows only the remove button. It returns early, so none of
                 // the icon state below is touched.
                 _asRemoveButton.SetActive(true);
                 _asUnitIcon.SetActive(false);

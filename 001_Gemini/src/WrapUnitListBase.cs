@@ -440,7 +440,7 @@ namespace Gemini
                          * ボーナス対象外の遠征ユニットID
                          */
                         var noBonusUnitList = ExpeditionService.Instance.GetAllExpditionSquad().Where(unit => !unit.IsBonus && !ExpeditionService.Instance.IsDailyBonusUnit(unit)).Select(x => x.UnitId).ToList();
-                        var unitIdList = Unit.GetAllUnits().Select(x => (long)x.UnitId).ToList();
+                        var unitIdList = GeServerAgent.ServerProvider.Model.Unit.GetAllUnits().Select(x => (long)x.UnitId).ToList();
                         // This duplicates every ID in the list. Contains gives the same result
                         // either way; the only effect is that the list is twice as long.
                         unitIdList.AddRange(unitIdList);
@@ -500,14 +500,14 @@ namespace Gemini
                 whereConditions.Add(unit => rarities.Contains(unit.Rarity));
             }
 
-            // Rows marked Simulator pass every filter. Any other row must pass all the collected
+            // The remove-button row (no unit) passes every filter. Any other row must pass all the collected
             // conditions, which AND together; with none collected, All returns true and every row
             // passes.
             return data =>
             {
                 // A row of any other type leaves c null and makes the next line throw.
                 var c = data as WrapUnitListViewData;
-                if (c.UsingSituation == WrapUnitListViewData.UsingSituationEnum.Simulator)
+                if (c.UsingSituation == WrapUnitListViewData.UsingSituationEnum.RemoveButton)
                 {
                     return true;
                 }

@@ -208,9 +208,9 @@ namespace GeServerAgent.Model.Service
         }
 
         /// <summary>A player's temples, as the server tells them (the player's own or another's).</summary>
-        public async Task<List<HeadQuarterPlaceEntity>> GetTempleList(long playerId)
+        public async Task<List<HeadQuarterPlaceEntity>> GetTempleList(long? playerId)
         {
-            var data = await ApiClient.Post("headquarter/temples", new Dictionary<string, string> { ["player_id"] = playerId.ToString(CultureInfo.InvariantCulture) });
+            var data = await ApiClient.Post("headquarter/temples", new Dictionary<string, string> { ["player_id"] = playerId.Value.ToString(CultureInfo.InvariantCulture) });
             return data["temples"].Children<JObject>().Select(temple => new HeadQuarterPlaceEntity
             {
                 PlaceId = temple.Value<long>("place_id"),

@@ -19,7 +19,8 @@ namespace Gemini.Resource.Cache
         /// fallbackRarity and isSetLimitedDate are passed through unchanged to ItemIcon.Initialize.
         /// </summary>
         public ItemIcon MakeItemIcon(Transform parent, GeServerAgent.Model.Entity.ViewModel.Item.IItemEntity itemEntity, bool visibleNew = false, bool buttonEnabled = true, GeServerAgent.Model.Entity.Define.Rarity? fallbackRarity = null, bool isSetLimitedDate = true,
-            bool useLongClick = true, bool quantityDisplay = false, bool rarityVisible = true, bool isClickDetailTransition = false)
+            bool useLongClick = true, bool quantityDisplay = false, bool rarityVisible = true, bool isClickDetailTransition = false,
+            bool includeName = false, Vector2? iconSize = null, bool _isSpriteCached = true)
         {
             // Instantiated synchronously, unlike the async Deploy methods, so the icon exists
             // under the parent before returning.
@@ -31,6 +32,11 @@ namespace Gemini.Resource.Cache
             if (quantityDisplay) icon.ShowItemQuantity();
             if (!rarityVisible) icon.Frame.gameObject.SetActive(false);
             if (isClickDetailTransition) icon.OnClick = _ => icon.ShowItemDetailDialog();
+            // The icon's object takes the item's name.
+            if (includeName) icon.name = itemEntity.Name;
+            if (iconSize.HasValue) icon.GetComponent<RectTransform>().sizeDelta = iconSize.Value;
+            // Initialize loads the image through the cache; without it the image is loaded again uncached.
+            if (!_isSpriteCached) ItemUtil.LoadItemImage(icon.ItemImage, itemEntity, enableCache: false);
             return icon;
         }
 
