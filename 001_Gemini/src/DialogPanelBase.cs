@@ -14,7 +14,7 @@ namespace Gemini
     {
         protected DialogFrame _dialogFrame;
 
-        protected IPageDialogComponent<ShowParameterType> _parentDialog;
+        protected ParentDialogType _parentDialog;
 
         public string Title
         {

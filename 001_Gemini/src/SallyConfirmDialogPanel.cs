@@ -51,7 +51,7 @@ namespace Gemini
         {
         }
 
-        protected override Task OnPanelDeploy(global::IDeployerComponent deployer, LayoutOption layoutOption)
+        protected override Task OnPanelDeploy(IDeployerComponent deployer, LayoutOption layoutOption)
         {
             Title = "出撃前確認";
             return Task.CompletedTask;

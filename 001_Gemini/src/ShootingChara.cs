@@ -125,12 +125,12 @@ namespace Gemini
 			if (charaImage == null)
 			{
 				var finishCount = 0;
-				StartCoroutine(SpineAnimationManager.Instance.LoadUnitAnimationCoroutine(unitId, (int)Unit.AnimeType.CharaOnly, result =>
+				StartCoroutine(SpineAnimationManager.Instance.LoadUnitAnimationCoroutine(unitId, (int)UnitAnimeType.CharaOnly, result =>
 				{
 					charaObject = result;
 				}
 				, () =>{finishCount++;}));
-				StartCoroutine(SpineAnimationManager.Instance.LoadUnitAnimationCoroutine(unitId, (int)Unit.AnimeType.LimitOver, result =>
+				StartCoroutine(SpineAnimationManager.Instance.LoadUnitAnimationCoroutine(unitId, (int)UnitAnimeType.LimitOver, result =>
 				{
 					charaGodObject = result;
 				}
