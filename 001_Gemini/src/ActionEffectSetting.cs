@@ -51,7 +51,7 @@ namespace Gemini
         /// Returns null without calling the manager when the bundle or asset name is empty. Other
         /// failures are logged and rethrown.
         /// </summary>
-        public async Task<ActionEffectData> Load(bool unloadAssetBundle = true)
+        public async Task<ActionEffectData> Load(bool unloadAssetBundle = true, bool containEffect = true)
         {
             try
             {
@@ -66,6 +66,12 @@ namespace Gemini
                 if (string.IsNullOrEmpty(assetName))
                 {
                     return null;
+                }
+                // Without its effect only the settings are read: the effect cache and shader fixing
+                // are skipped and the bundle stays loaded for the caller, which unloads it.
+                if (!containEffect)
+                {
+                    return await SingletonMonoBehaviour<ActionEffectManager>.Instance.LoadFromAssetBundle<ActionEffectData>(assetBundleName, assetName, false);
                 }
                 return await SingletonMonoBehaviour<ActionEffectManager>.Instance.LoadActionEffect(assetBundleName, assetName, unloadAssetBundle);
             }

@@ -89,6 +89,31 @@ namespace Gemini
                 titleImage.gameObject.SetActive(false);
             }
 
+            if (args.isAnchorsUnderLeftClick)
+            {
+                var closeRect = closeButton.GetComponent<RectTransform>();
+                closeRect.anchorMin = Vector2.zero;
+                closeRect.anchorMax = Vector2.zero;
+                closeRect.pivot = Vector2.zero;
+                closeRect.anchoredPosition = Vector2.zero;
+            }
+
+            if (args.isTransparentBackground)
+            {
+                var color = baseTexture.color;
+                baseTexture.color = new Color(color.r, color.g, color.b, 0f);
+            }
+
+            if (args.isCenterPositionForSmartPhone &&
+                (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer))
+            {
+                var center = new Vector2(0.5f, 0.5f);
+                dialog.anchorMin = center;
+                dialog.anchorMax = center;
+                dialog.pivot = center;
+                dialog.anchoredPosition = Vector2.zero;
+            }
+
             var rectTransform = flowTextPanel.GetComponent<RectTransform>();
             // Margin is the dialog's height minus the scroll view's height (plus 5), so the text
             // area plus this margin gives the dialog height.
@@ -137,6 +162,19 @@ namespace Gemini
                 else if (args.flowText != null)
                 {
                     flowTextPanel.Add(args.flowText);
+                }
+
+                if (args.isEnableTextOutline)
+                {
+                    foreach (var text in flowTextPanel.GetComponentsInChildren<Text>(true))
+                    {
+                        var outline = text.GetComponent<Outline>();
+                        if (outline == null)
+                        {
+                            outline = text.gameObject.AddComponent<Outline>();
+                        }
+                        outline.enabled = true;
+                    }
                 }
 
                 flowTextPanel.DoLayout();

@@ -35,6 +35,10 @@ namespace Gemini
             model.View.OnCommonDialog.Subscribe(args =>
             {
                 layer.Show();
+                if (args.isDialogDisplayAwaysInFront)
+                {
+                    transform.SetAsLastSibling();
+                }
 
                 var commonDialog = Instantiate(commonDialogPrefab, transform);
                 commonDialog.Initialize(model, args);

@@ -80,8 +80,16 @@ namespace Gemini
 			image.sprite = sprite;
 		}
 
-		public async Task<Sprite> Load( bool enableCache = true ) {
-			return await LoadToBase(enableCache);
+		/// <summary>
+		/// A temporary load keeps the sprite out of the shared cache; the caller holds it for as
+		/// long as it needs it.
+		/// </summary>
+		public async Task<Sprite> Load( bool enableCache = true, bool isTemporaryCache = false ) {
+			return await LoadToBase(enableCache && !isTemporaryCache);
+		}
+
+		Task<Sprite> IImageSetting.Load(bool enableCache) {
+			return Load(enableCache);
 		}
 
 		/// <summary>
@@ -142,7 +150,7 @@ namespace Gemini
         /// <summary>
         /// Always reads from a bundle, whatever Loading is set to.
         /// </summary>
-        public IEnumerator LoadOnCoroutine(bool enableCache = true)
+        public IEnumerator LoadOnCoroutine(bool enableCache = true, bool isLowQuality = false)
         {
             var bundlePath = GetAssetBundleName();
             if (string.IsNullOrEmpty(bundlePath))
@@ -155,6 +163,12 @@ namespace Gemini
                 yield break;
             }
             yield return ImageManager.Instance.LoadSpriteCoroutine(bundlePath, path, enableCache, GetTextureType());
+            // A low-quality load samples the cached texture by nearest point instead of filtering it.
+            var sprite = isLowQuality ? GetCachedSprite() : null;
+            if (sprite != null && sprite.texture != null)
+            {
+                sprite.texture.filterMode = FilterMode.Point;
+            }
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using GeServerAgent.Model.Service;
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
+using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -32,8 +32,17 @@ namespace Gemini
 
 		public IObservable<SceneFlag> OnLastScene => _lastScene;
 
-		public async Task Load(SceneFlag flag, bool isAddToHistory = true, ViewLayerFlagName? viewLayerFlagName = null, float? cameraSize = null, bool isBgEnable = false)
+		/// <summary>
+		/// The load now running, if any; a load with wait set starts only after it has ended.
+		/// </summary>
+		private Task _runningLoad;
+
+		public async Task Load(SceneFlag flag, bool isAddToHistory = true, ViewLayerFlagName? viewLayerFlagName = null, float? cameraSize = null, bool isBgEnable = false, bool wait = false)
 		{
+			while (wait && _runningLoad != null && !_runningLoad.IsCompleted)
+			{
+				await _runningLoad;
+			}
 			// Reloading the screen already shown does nothing: no history entry, no voice stop, no
 			// completion event.
 			if (flag == CurrentScene)
@@ -56,7 +65,7 @@ namespace Gemini
 			SceneRoot root = GetComponentInParent<SceneRoot>();
 			try
 			{
-				await root.Load(flag, delegate
+				await (_runningLoad = root.Load(flag, delegate
 				{
 					// Runs before the current screen changes, so LastScene holds the screen being
 					// left.
@@ -67,7 +76,7 @@ namespace Gemini
 					SingletonMonoBehaviour<VoiceManager>.Instance.StopVoice();
 					_loadCompleted.OnNext(flag);
 					_lastLoadedTime = Time.realtimeSinceStartup;
-				}, cameraSize, isBgEnable, viewLayerFlagName);
+				}, cameraSize, isBgEnable, viewLayerFlagName));
 			}
 			catch (Exception e)
 			{

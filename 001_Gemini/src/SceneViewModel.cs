@@ -461,7 +461,10 @@ namespace Gemini
 			bool isAnim = true,
 			bool blockClose = false,
 			bool important = false,
-			int? dialogWidth = null
+			int? dialogWidth = null,
+			bool isEnableTextOutline = false,
+			bool displayClose = true,
+			bool isAnchorsUnderLeftClick = false
 		)
 		{
 			var args = new CommonDialogArgs() {
@@ -475,6 +478,9 @@ namespace Gemini
 				isBlockClose = blockClose,
 				isImportant = important,
 				dialogWidth = dialogWidth,
+				isEnableTextOutline = isEnableTextOutline,
+				isNotCloseActive = !displayClose,
+				isAnchorsUnderLeftClick = isAnchorsUnderLeftClick,
 			};
 			// The defaults in CommonDialogArgs (MiddleCenter, Center) apply unless a value is
 			// given.
@@ -534,7 +540,12 @@ namespace Gemini
 			string cancelButtonText = null,
 			bool isHide = true,
 			bool isAnim = true,
-			bool isBlockClose = false
+			bool isBlockClose = false,
+			bool isFixedClose = false,
+			bool isShowCloseButton = true,
+			bool isTransparentBackground = false,
+			bool isDialogDisplayAwaysInFront = false,
+			bool isCenterPositionForSmartPhone = false
 		)
 		{
 			commonDialog.OnNext(new CommonDialogArgs() {
@@ -546,7 +557,12 @@ namespace Gemini
 				cancelButtonText = cancelButtonText,
 				isHide = isHide,
 				animation = isAnim,
-				isBlockClose = isBlockClose,
+				// A fixed close leaves the dialog to its own buttons: taps on the dimmer do nothing.
+				isBlockClose = isBlockClose || isFixedClose,
+				isNotCloseActive = !isShowCloseButton,
+				isTransparentBackground = isTransparentBackground,
+				isDialogDisplayAwaysInFront = isDialogDisplayAwaysInFront,
+				isCenterPositionForSmartPhone = isCenterPositionForSmartPhone,
 			});
 		}
 
@@ -835,6 +851,20 @@ namespace Gemini
 			public bool isImportant = false;
 			public bool isNotCloseActive = false;
 			public bool isNotTitle = false;
+			public bool isEnableTextOutline = false;
+			/// <summary>
+			/// Puts the close button at the dialog's lower-left corner.
+			/// </summary>
+			public bool isAnchorsUnderLeftClick = false;
+			public bool isTransparentBackground = false;
+			/// <summary>
+			/// Brings the dialog layer in front of every other layer when the dialog opens.
+			/// </summary>
+			public bool isDialogDisplayAwaysInFront = false;
+			/// <summary>
+			/// On a phone the dialog is placed at the centre of the screen.
+			/// </summary>
+			public bool isCenterPositionForSmartPhone = false;
 			public TextAnchor textAnchor = TextAnchor.MiddleCenter;
 			public ParagraphLayout.AnchorX anchorX = ParagraphLayout.AnchorX.Center;
 		}

@@ -215,12 +215,21 @@ namespace Gemini.Resource
         /// Plays the next main tutorial step. It first moves to that step's screen or battle, then
         /// shows its scenario. canNotPlayedScenario runs when no scenario is played.
         /// completedPlayedScenario runs after the scenario ends normally.
+        /// onStart runs as the play starts; runBeforeTutorialMovie just before the scenario shows,
+        /// runAfterTutorialMovie as soon as it ends normally, and onComplete after
+        /// completedPlayedScenario. Outside opening-movie mode the voice keeps playing when the
+        /// scenario closes, as when play goes on into another scene.
         /// </summary>
-        public async Task PlayTutorial(Func<Task> canNotPlayedScenario, Func<Task> completedPlayedScenario, bool isAudioStop = true)
+        public async Task PlayTutorial(Func<Task> canNotPlayedScenario = null, Func<Task> completedPlayedScenario = null, bool isOpeningMovieMode = true,
+                                       Func<Task> onStart = null, Func<Task> onComplete = null,
+                                       Func<Task> runBeforeTutorialMovie = null, Func<Task> runAfterTutorialMovie = null)
         {
             // 他のシナリオが再生されている場合は再生しない
             if (_scenarioMainDialog != null)
                 return;
+
+            if (onStart != null)
+                await onStart();
 
             TutorialInfo tutorial = TutorialInfo.Instance;
 
@@ -283,10 +292,13 @@ namespace Gemini.Resource
             if (_scenarioMainDialog != null)
                 return;
 
+            if (runBeforeTutorialMovie != null)
+                await runBeforeTutorialMovie();
+
             // ここからチュートリアルシナリオ再生
             _scenarioMainDialog = await ScenarioDialogPrefabCache.Instance.DeployScenarioMainDialog(this);
             IsTutorial = true;
-            _scenarioMainDialog.Show(new ScenarioMainDialog.ShowParameterType(isAudioStop)
+            _scenarioMainDialog.Show(new ScenarioMainDialog.ShowParameterType(isOpeningMovieMode)
                                              {
                                                      ScenarioResourceId  = nextTutorial.ScenarioResourceId,
                                                      IsBackSceneFlag     = true,
@@ -299,6 +311,8 @@ namespace Gemini.Resource
 
                                                                                    if (isEventOccurs == false)
                                                                                    {
+                                                                                       if (runAfterTutorialMovie != null)
+                                                                                           await runAfterTutorialMovie();
                                                                                        // Step-specific follow-up, which may chain further
                                                                                        // PlayTutorial calls, runs before the shared
                                                                                        // subscription is disposed. That keeps those nested
@@ -308,6 +322,8 @@ namespace Gemini.Resource
                                                                                        _scenarioPlayStream = null;
                                                                                        if (completedPlayedScenario != null)
                                                                                            await completedPlayedScenario();
+                                                                                       if (onComplete != null)
+                                                                                           await onComplete();
                                                                                    }
                                                                                    canNotPlayedScenario = null;
                                                                                    completedPlayedScenario = null;
@@ -632,16 +648,21 @@ namespace Gemini.Resource
         /// 画面中央にローディングアイコンと半透明のBlockerを呼び出す
         /// BlockerScreenのタッチイベントが外部受け取れないので、ローディングアイコンのないBlocker表示をpublicにしています。
         /// </summary>
-        public void VisibleBlocker(bool isBlockOnly = false)
+        public void VisibleBlocker(bool isBlockOnly = false, bool isShowShadow = true)
         {
             if (isBlockOnly)
             {
                 // Block-only mode goes through a view method call by name, with no loading icon.
                 _sceneModel.View.InvokeBlockerForTutorial(new BlockerForTutorialInfo(){MethodName = "VisibleTutorialBlocker"});
             }
-            else
+            else if (isShowShadow)
             {
                 VisibleScreenLoader();
+            }
+            else
+            {
+                // Without its shadow the blocker only stops input; nothing darkens the screen.
+                _sceneModel.View.NonAnimationBlock = true;
             }
         }
 
@@ -653,15 +674,19 @@ namespace Gemini.Resource
         /// <summary>
         /// 呼び出したブロッカーを削除
         /// </summary>
-        public void HideBlocker(bool isBlockOnly = false)
+        public void HideBlocker(bool isBlockOnly = false, bool isHideShadow = true)
         {
             if (isBlockOnly)
             {
                 _sceneModel.View.InvokeBlockerForTutorial(new BlockerForTutorialInfo(){MethodName = "HideTutorialBlocker"});
             }
-            else
+            else if (isHideShadow)
             {
                 HideScreenLoader();
+            }
+            else
+            {
+                _sceneModel.View.NonAnimationBlock = false;
             }
         }
 

@@ -503,7 +503,7 @@ namespace Gemini.Resource
 		/// <returns></returns>
 		public IEnumerator LoadUnitAnimationsCoroutine(
 			long unitId,
-			int variationNo,
+			int spineType,
 			System.Action<GameObject[]> loadCallBack,
 			System.Action finishCallBack = null)
 		{
@@ -512,7 +512,7 @@ namespace Gemini.Resource
 			StartCoroutine(
 				LoadUnitAnimationsCoroutine(
 					unitId,
-					variationNo,
+					spineType,
 					fallbackUnitId,
 					getResult =>
 					{

@@ -415,6 +415,19 @@ namespace Gemini.UI.Anim
                     a => a.FadeIn(time, easing, timer),
                     a => a.Move(delta, time, easing, timer));
         }
+        /// <summary>
+        /// Fades in while moving from where the element stands to the anchored position given,
+        /// over MoveInTime seconds.
+        /// </summary>
+        public static IObservable<IAnimation> MoveIn(
+            this IObservable<IAnimation> ob,
+            Vector2 position)
+        {
+            return ob.WhenAll(
+                a => a.FadeIn(MoveInTime),
+                a => a.SelectMany(anim => Lerp(anim, p => anim.rectTransform.anchoredPosition = p, () => anim.rectTransform.anchoredPosition, from => position, MoveInTime, CurveUtil.Easing.None, null)));
+        }
+        private const float MoveInTime = 0.5f;
         public static IObservable<IAnimation> MoveOut(
             this IObservable<IAnimation> ob,
             Vector2 delta,
@@ -509,6 +522,19 @@ namespace Gemini.UI.Anim
                 .WhenAll(
                     a => a.FadeIn(time, easing, timer),
                     a => a.Scale(scale, time, easing, timer));
+        }
+        /// <summary>
+        /// Fades in while growing (or shrinking) from startScale of the element's size back to it,
+        /// over frame seconds. Callers name the arguments; startScale 0.5 is ScaleIn with scale 2.
+        /// </summary>
+        public static IObservable<IAnimation> ScaleIn(
+            this IObservable<IAnimation> ob,
+            float frame,
+            Vector2 startScale,
+            CurveUtil.Easing easing = CurveUtil.Easing.None,
+            TimeNode timer = null)
+        {
+            return ob.ScaleIn(new Vector2(1f / startScale.x, 1f / startScale.y), frame, easing, timer);
         }
         public static IObservable<IAnimation> ScaleOut(
             this IObservable<IAnimation> ob,
