@@ -96,7 +96,7 @@ namespace Player
             }
             if (info == null)
             {
-                throw new MissingFieldException(target.GetType().Name, field);
+                throw new System.MissingFieldException(target.GetType().Name, field);
             }
             info.SetValue(target, value);
         }
