@@ -2,11 +2,18 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Gemini;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.Internal;
+using GeServerAgent.Model.Entity.ViewModel.Recipe;
+using UniRx;
 using UnityEngine;
+using UnityEngine.U2D;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Gemini.Tests
@@ -100,63 +107,121 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void AFacilityIsBuiltForItsMaterialsAndOpensWhenFinished()
+        public void TheHeadquartersBuildsAFacilityForItsMaterialsAndOpensItWhenFinished()
         {
             using var session = new ServerSession().Initialize();
-            var hq = HeadQuarterService.Instance;
-            Assert.True(hq.IsConstructable(1020, 1));
-            Assert.False(hq.IsAffordConstructCount(11));
-            Assert.False(hq.IsConstructable(12, 1));
+            Assert.False(HeadQuarterService.Instance.IsAffordConstructCount(11));
+            Assert.False(HeadQuarterService.Instance.IsConstructable(12, 1));
+            var model = new GameObject("hq").AddComponent<HeadQuarterModel>();
+            model.StageData = ScriptableObject.CreateInstance<HeadQuarterStageData>();
+            foreach (var name in new[] { "facilityAtlasSetting", "facilityIconAtlasSetting" })
+            {
+                var atlas = ScriptableObject.CreateInstance<SpriteAtlasSetting>();
+                Set(atlas, "resource", new SpriteAtlas());
+                Set(model, name, atlas);
+            }
+            ServerSession.RunFrames(model.InitializeAsync(new GameObject("scene").AddComponent<SceneModel>()));
+            var place = model.Places.Single(p => p.Entity.PlaceId == 3);
 
-            ServerSession.RunFrames(hq.ConstructFacility(3, 1020, 1));
-            Assert.Equal(HeadQuarterPlaceState.Constructing, hq.FindPlace(0, 1).State);
+            ServerSession.RunFrames(model.Construct(place, 1020, 1));
+            Assert.True(place.IsConstructing);
             Assert.Equal(25000 - 1500, PlayerDataService.Instance.Core.GetLong("gold"));
-            Assert.False(Run(hq.CompleteProcess(3, false)));
+            Assert.Null(Complete(model, place, false));
 
-            Assert.True(Run(hq.CompleteProcess(3, true)));
-            Assert.Equal(HeadQuarterPlaceState.Opened, hq.FindPlace(0, 1).State);
-            Assert.Equal(1, hq.FindPlace(0, 1).FacilityLevel);
-            Assert.False(hq.IsAffordConstructCount(1020));
+            Assert.Same(place, Complete(model, place, true));
+            Assert.True(place.IsOpened);
+            Assert.Equal(1, place.Entity.FacilityLevel);
+            Assert.False(HeadQuarterService.Instance.IsAffordConstructCount(1020));
+        }
+
+        /// <summary>The place whose construction the model reports finished; null for one it reports unfinished.</summary>
+        static HeadQuarterPlace Complete(HeadQuarterModel model, HeadQuarterPlace place, bool forced)
+        {
+            var done = new TaskCompletionSource<HeadQuarterPlace>();
+            using (model.OnSuccessConstruction.Subscribe(p => done.TrySetResult(p)))
+            using (model.OnFailConstruction.Subscribe(p => done.TrySetResult(null)))
+            {
+                model.CompleteConstruction(place, forced);
+                ServerSession.RunFrames(Task.WhenAny(done.Task, Task.Delay(5000)));
+            }
+            Assert.True(done.Task.IsCompleted, "the model reported nothing");
+            return done.Task.Result;
         }
 
         [Fact]
-        public void ARecipeTakesItsMaterialsAndGivesItsItemWhenFinished()
+        public void TheCreationPanelStartsARecipeForItsMaterialsAndItGivesItsItemWhenFinished()
         {
             using var session = new ServerSession().Initialize();
-            var recipe = RecipeService.Instance;
+            var scene = new GameObject("scene").AddComponent<SceneModel>();
+            var creation = new GameObject("creation").AddComponent<CreationPageModel>();
+            scene.AddLayer(creation.gameObject);
+            creation.recipeType = RecipeType.Cook;
+            creation.SelectRecipe(Run(RecipeService.Instance.GetAllRecipes(RecipeType.Cook)).Single(r => r.Id == 1));
+            RecipeProgressEntity started = null;
+            creation.OnStartCreation.Subscribe(progress => started = progress);
+            var panel = Inactive<CreationRecipeCreationPanel>();
+            panel.SceneModel = scene;
+            Field<ReactiveProperty<int>>(panel, "quantity").Value = 2;
 
-            Assert.Equal(ItemUsageState.Ok, Run(recipe.CreateRecipe(1, 2)));
-            var progress = recipe.GetRecipeProgress(RecipeType.Cook);
-            Assert.Equal(TimeSpan.FromSeconds(120), progress.CompleteAt - progress.StartAt);
+            ServerSession.RunFrames(panel.StartRecipe());
+
+            Assert.Equal(TimeSpan.FromSeconds(120), started.CompleteAt - started.StartAt);
             Assert.Equal(3, Held("items", "item_id", 1, "count"));
             Assert.Equal(26, Held("items", "item_id", 2, "count"));
-            Assert.Null(Run(recipe.CompleteRecipe(1, false)));
+            Assert.Contains(session.Server.PlayerData["recipe_progress"], row => (string)row["recipe_id"] == "1" && (string)row["quantity"] == "2");
+            Assert.Null(Run(RecipeService.Instance.CompleteRecipe(1, false)));
 
-            var result = Run(recipe.CompleteRecipeImmediately(1));
+            var result = Run(RecipeService.Instance.CompleteRecipeImmediately(1));
 
             Assert.NotNull(result.RecipeResultType);
-            Assert.Null(recipe.GetRecipeProgress(RecipeType.Cook));
+            Assert.Null(RecipeService.Instance.GetRecipeProgress(RecipeType.Cook));
             Assert.True(Held("items", "item_id", 101, "count") >= 2);
         }
 
         [Fact]
-        public void TheTotalScoreAddsTheBestRunOfEachStageGroup()
+        public void ALostRunWritesItsStageScoreAndTheGroupTotalSoFar()
         {
             using var session = new ServerSession().Initialize();
-            var shooting = ShootingService.Instance;
-            shooting.CacheStageClear();
-            shooting.CacheStageScore(5000);
-            shooting.CacheStageScore(4000);
+            var score = new GameObject("score").AddComponent<ShootingScoreManager>();
+            score.scoreText = score.gameObject.AddComponent<Text>();
+            score.shootingManager = Inactive<ShootingManager>();
+            ShootingService.Instance.CacheStageClear();
+            ShootingService.Instance.CacheStageScore(5000);
+            score.AddScore(3000);
+            score.AddItemScore(1000);
 
-            var write = shooting.WriteCacheScore(2);
-            while (write.MoveNext())
-            {
-                EngineLoop.RunFrame(0f);
-                System.Threading.Thread.Sleep(1);
-            }
+            var write = new TaskCompletionSource<bool>();
+            score.StartCoroutine(Then(score.WriteLoseScore(5, 2), write));
+            ServerSession.RunFrames(write.Task);
 
-            Assert.Equal(12500 + 9000, Run(shooting.GetTotalScore()));
-            Assert.Equal(3, shooting.GetTotalStageCount());
+            Assert.Equal("4,000", score.scoreText.text);
+            Assert.Contains(session.Server.PlayerData["shooting_stage_scores"], row => (string)row["stage_id"] == "5" && (string)row["score"] == "4000");
+            Assert.Equal(12500 + 9000, Run(ShootingService.Instance.GetTotalScore()));
+            Assert.Equal(3, ShootingService.Instance.GetTotalStageCount());
+        }
+
+        static IEnumerator Then(IEnumerator routine, TaskCompletionSource<bool> done)
+        {
+            yield return routine;
+            done.SetResult(true);
+        }
+
+        /// <summary>A component on an inactive object, as a prefab holds it before it is shown.</summary>
+        static T Inactive<T>() where T : Component
+        {
+            var holder = new GameObject(typeof(T).Name);
+            holder.SetActive(false);
+            return holder.AddComponent<T>();
+        }
+
+        static void Set(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+        }
+
+        static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
         }
     }
 }
