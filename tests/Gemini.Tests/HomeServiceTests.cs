@@ -1,8 +1,13 @@
 using System;
+using System.Linq;
+using System.Reflection;
+using Gemini;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Config;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Gemini.Tests
@@ -31,6 +36,44 @@ namespace Gemini.Tests
 
             Assert.Equal(2, (int)_session.Server.Player["tutorial_step"]);
             Assert.Equal(3, tutorial.GetNextTutorial().StepNumber);
+        }
+
+        [Fact]
+        public void ALoginPopupCheckedNotToShowAgainIsLeftOutOfTheNextHomeStatus()
+        {
+            ServerSession.RunFrames(HomeService.Instance.LoadHomeStatus(1001, false));
+            var scene = new GameObject("scene").AddComponent<SceneModel>();
+            var home = new GameObject("home").AddComponent<HomeModel>();
+            scene.AddLayer(home.gameObject);
+            Set(home, "resource", new HomeModelResource());
+            home.Resource.Popups.AddRange(home.Status.PopupImages.Select(p => new HomeModelResource.Popup(p, null)));
+            var popup = new GameObject("popup").AddComponent<HomeLoginPopupBinder>();
+            var check = popup.gameObject.AddComponent<Toggle>();
+            Set(popup, "checkButton", check);
+            Set(popup, "closeButtons", new[] { new GameObject("close").AddComponent<Button>(), new GameObject("next").AddComponent<Button>() });
+            Set(popup, "popupImage", popup.gameObject.AddComponent<Image>());
+            Set(popup, "dialogAnim", popup.gameObject.AddComponent<Animator>());
+            popup.Bind(scene);
+            home.Initialize(scene);
+            home.GoToNextState();
+            home.GoToNextState();
+
+            check.isOn = true;
+            ServerSession.RunFrames(popup.Close());
+            popup.OnNext();
+            check.isOn = false;
+            ServerSession.RunFrames(popup.Close());
+            popup.OnNext();
+
+            Assert.Equal(HomeState.InRaidDefeat, home.CurrentState);
+            Assert.Equal(new[] { "1" }, _session.Server.PlayerData["hidden_popups"].Select(p => (string)p["popup_image_id"]));
+            ServerSession.RunFrames(HomeService.Instance.LoadHomeStatus(1001, false));
+            Assert.Equal(new long[] { 2 }, home.Status.PopupImages.Select(p => p.PopupImageId));
+        }
+
+        static void Set(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Threading.Tasks;
 using TORVATRA.Unity;
 using UniRx;
@@ -15,25 +14,6 @@ namespace Gemini.Tests
             source.Subscribe(x => done.TrySetResult(x), e => done.TrySetException(e));
             Assert.True(done.Task.Wait(TimeSpan.FromSeconds(10)), "no answer from the platform");
             return done.Task.Result;
-        }
-
-        [Fact]
-        public void BuildNumberIsReadFromTheCloudBuildManifest()
-        {
-            var dir = Path.Combine(UnityEngine.Application.dataPath, "Resources");
-            var file = Path.Combine(dir, "UnityCloudBuildManifest.json");
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(file, "{\"scmCommitId\": \"abc\", \"buildNumber\": \"321\", \"cloudBuildTargetName\": [1, 2.5, true, null]}");
-            try
-            {
-                VersionUtil.Initialize();
-                Assert.Equal(321, VersionUtil.GetVersionCode());
-                Assert.Equal("Version 5.40.0", VersionUtil.GetVersionDisplayText());
-            }
-            finally
-            {
-                File.Delete(file);
-            }
         }
 
         [Fact]

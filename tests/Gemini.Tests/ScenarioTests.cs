@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Gemini.Scenario;
 using GeServerAgent.Model.Service;
@@ -45,6 +46,28 @@ namespace Gemini.Tests
             Assert.Equal(new[] { "main_01_001", "main_01_002" }, service.GetMainStoryScenarios(2).Select(s => s.ScenarioResourceId));
             Assert.Equal(new[] { "prologue_001", "prologue_002" }, service.GetTutorialScenarios().Select(s => s.ScenarioResourceId));
             Assert.Equal(new[] { "ui_quest_001", "ui_quest_002" }, service.GetPlaybackUiSceneStories().Single(s => (int)s.UiSceneType == 39).ScenarioResourceIds);
+        }
+
+        [Fact]
+        public void ScenarioTextBecomesCommandsWithNumbersFittedToTheirFieldsAndBadEntriesSkipped()
+        {
+            var commands = ScenarioJsonFileHelper.CreateCommandListFromText(@"[
+{""$type"": ""Gemini.Scenario.ScTalk"", ""$path"": ""ep"", ""$guid"": ""a"", ""unitID"": 1001, ""slot"": 2, ""once"": true, ""voice"": null, ""scenario"": ""やあ""},
+{""$type"": ""Gemini.Scenario.ScTalk"", ""$path"": ""ep"", ""$guid"": ""b"", ""slot"": 1.5},
+{""$type"": ""Gemini.Scenario.ScEmStand"", ""$path"": ""ep"", ""$guid"": ""c"", ""offsetX"": 12.5, ""fadeinTime"": 300}
+]");
+
+            Assert.Equal(new[] { "a", "c" }, commands.Select(c => c.Guid));
+            var talk = (ScTalk)commands[0];
+            Assert.Equal((1001L, 2, "やあ", null), (talk.unitID, talk.slot, talk.scenario, talk.voice));
+            Assert.True((bool)Field(talk, "once"));
+            Assert.Equal(12.5f, Field(commands[1], "offsetX"));
+            Assert.Equal(300f, Field(commands[1], "fadeinTime"));
+        }
+
+        static object Field(object target, string name)
+        {
+            return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
         }
 
         [Fact]
