@@ -1,11 +1,13 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Gemini;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Config;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
+using GeServerAgent.Model.Service.Internal;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -69,6 +71,33 @@ namespace Gemini.Tests
             Assert.Equal(new[] { "1" }, _session.Server.PlayerData["hidden_popups"].Select(p => (string)p["popup_image_id"]));
             ServerSession.RunFrames(HomeService.Instance.LoadHomeStatus(1001, false));
             Assert.Equal(new long[] { 2 }, home.Status.PopupImages.Select(p => p.PopupImageId));
+        }
+
+        [Fact]
+        public void TheOptionBinderSavesTheSettingsWhenItsDialogCloses()
+        {
+            // The binder's handler is async void: its continuations run on the frame loop, as in the player.
+            SynchronizationContext.SetSynchronizationContext(EngineLoop.SynchronizationContext);
+            var scene = new GameObject("scene").AddComponent<SceneModel>();
+            Set(scene, "view", scene.gameObject.AddComponent<SceneViewModel>());
+            var layer = new GameObject("option");
+            layer.AddComponent<RectTransform>();
+            layer.AddComponent<ViewLayer>();
+            layer.AddComponent<OptionBinder>().Bind(scene);
+            var saved = _session.Server.PlayerData["option"][0];
+            OptionService.Instance.OptionData.BgmVolume = 35;
+            OptionService.Instance.OptionData.MasterMute = true;
+
+            scene.View.HideDialog(new OptionDialogArgs());
+            Func<bool> held = () => PlayerDataService.Instance.GetSection("option").Single().GetBool("MasterMute");
+            for (var frame = 0; frame < 3000 && !held(); frame++)
+            {
+                EngineLoop.RunFrame(0f);
+                Thread.Sleep(1);
+            }
+
+            Assert.True(held());
+            Assert.Equal(("35", "True"), ((string)saved["BgmVolume"], (string)saved["MasterMute"]));
         }
 
         static void Set(object target, string name, object value)
