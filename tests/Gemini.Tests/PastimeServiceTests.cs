@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Gemini;
+using Gemini.Expedition;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
@@ -93,6 +94,19 @@ namespace Gemini.Tests
             Assert.Null(expedition.GetAllExpditionSquad().Single(u => u.UnitId == 1001).PlayerExpeditionProgressId);
             Assert.Equal(points + 10, expedition.GetPreExPeditionInfo().Point);
             Assert.Equal(result.SuccessType != ExpeditionSuccessType.Success, expedition.GetSpotClearCount(101).GreatSuccessCount > 1);
+        }
+
+        [Fact]
+        public void OpeningTheExpeditionPageRestartsTheDaysChallenges()
+        {
+            using var session = new ServerSession().Initialize();
+            Assert.Equal(2, ExpeditionService.Instance.GetMapQuestInfo(101).RemainingCount);
+            var scene = new GameObject("scene").AddComponent<SceneModel>();
+            scene.AddLayer(new GameObject("expedition").AddComponent<ExpeditionModel>().gameObject);
+
+            ServerSession.RunFrames(Inactive<PreExpeditionPreloader>().Preload(scene));
+
+            Assert.Equal(3, ExpeditionService.Instance.GetMapQuestInfo(101).RemainingCount);
         }
 
         [Fact]
