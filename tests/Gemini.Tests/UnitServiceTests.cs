@@ -3,11 +3,15 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Gemini.Party;
+using Gemini.Resource.Sound;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity;
+using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.Internal;
+using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -54,8 +58,74 @@ namespace Gemini.Tests
             Assert.False(((GameObject)heartType.GetField("root").GetValue(hearts[1])).activeSelf);
         }
 
+        /// <summary>The party page's model in a scene model with its view, as the party scene holds them.</summary>
+        static PartyPageModel PartyPage()
+        {
+            var scene = new GameObject("Model").AddComponent<SceneModel>();
+            typeof(SceneModel).GetField("view", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(scene, scene.gameObject.AddComponent<SceneViewModel>());
+            var page = new GameObject("Party").AddComponent<PartyPageModel>();
+            scene.AddLayer(page.gameObject);
+            return page;
+        }
+
+        /// <summary>A panel with each of its serialized objects in place, as its prefab holds them.</summary>
+        static T Panel<T>(SceneModel scene) where T : DeployableComponentBase
+        {
+            var panel = new GameObject(typeof(T).Name).AddComponent<T>();
+            panel.SceneModel = scene;
+            foreach (var field in typeof(T).GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(f => f.IsDefined(typeof(SerializeField), false)))
+            {
+                if (field.FieldType == typeof(GameObject))
+                {
+                    field.SetValue(panel, new GameObject(field.Name));
+                }
+                else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
+                {
+                    field.SetValue(panel, new GameObject(field.Name, typeof(RectTransform)).AddComponent(field.FieldType));
+                }
+            }
+            return panel;
+        }
+
+        static void Set(object target, string field, object value) => target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+
+        /// <summary>The audio manager as its prefab holds it, with a silent button sound: a click plays it first.</summary>
+        static void ButtonSound()
+        {
+            var audio = SingletonMonoBehaviour<AudioManager>.Instance;
+            Set(audio, "seComponent", audio.gameObject.AddComponent<SoundComponent>());
+            var sounds = ScriptableObject.CreateInstance<SystemSESet>();
+            Set(sounds, "button", ScriptableObject.CreateInstance<SESetting>());
+            Set(audio, "systemSeSet", sounds);
+        }
+
+        /// <summary>
+        /// Acts on the engine's thread, as a click does, and runs frames until the observable's
+        /// first value, or fails after five seconds.
+        /// </summary>
+        static T FirstOf<T>(IObservable<T> source, Action act)
+        {
+            var first = new System.Threading.Tasks.TaskCompletionSource<T>();
+            var previous = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(EngineLoop.SynchronizationContext);
+            try
+            {
+                using (source.Subscribe(v => first.TrySetResult(v)))
+                {
+                    act();
+                    ServerSession.RunFrames(System.Threading.Tasks.Task.WhenAny(first.Task, System.Threading.Tasks.Task.Delay(5000)));
+                }
+            }
+            finally
+            {
+                System.Threading.SynchronizationContext.SetSynchronizationContext(previous);
+            }
+            Assert.True(first.Task.IsCompleted);
+            return first.Task.Result;
+        }
+
         [Fact]
-        public void EnhanceGivesTheExperienceTheClientForesawAndUsesUpTheMaterials()
+        public void EnhanceConfirmGivesTheForeseenExperienceAndUsesUpTheMaterials()
         {
             _session.Server.Masters["game_config"] = _session.Server.Masters["game_config"].Replace("enhance_great_success_percent,10", "enhance_great_success_percent,0");
             _session.Initialize();
@@ -66,13 +136,23 @@ namespace Gemini.Tests
             var foreseen = enhance.GetAcquiredExp(bel, new List<IEnhanceableEntity> { material }, items);
             Assert.Equal(600, enhance.GetNecessaryMaterialMoney(new List<long> { 5 }, items));
 
-            var task = enhance.EnhanceMaterials(2, new List<long> { 5 }, items);
-            ServerSession.RunFrames(task);
+            // The confirm panel as Show leaves it for Bel with unit 5 and two items 3.
+            var page = PartyPage();
+            var panel = Panel<PartyEnhanceUnitDialogConfirmPanel>(page.GetComponentInParent<SceneModel>());
+            panel.EnhanceTargetType = EnhanceTargetType.Unit;
+            Set(panel, "_baseEntity", bel);
+            Set(panel, "_materialPlayerEntityIds", new List<long> { 5 });
+            Set(panel, "_materialItems", items);
+            var deleted = new List<long>();
+            page.OnDeleteUnit.Subscribe(deleted.Add);
+
+            var result = FirstOf(page.EnhancePanel.OnShowUnitResultDialog, () => panel.ShowUnitResultDialog());
 
             Assert.Equal(1100, foreseen);
-            Assert.Equal(2900 + 1100, (long)task.Result.after.Exp);
-            Assert.Equal(enhance.GetLevel(bel, 4000), (int)task.Result.after.Level);
-            Assert.Equal(18, (int)task.Result.after.Level);
+            Assert.Equal(2900 + 1100, (long)result.after.Exp);
+            Assert.Equal(enhance.GetLevel(bel, 4000), (int)result.after.Level);
+            Assert.Equal(18, (int)result.after.Level);
+            Assert.Equal(new List<long> { 5 }, deleted);
             Assert.Null(UnitService.Instance.GetUnit(5));
             Assert.Equal(6, ItemCount(3));
             Assert.Equal(25000 - 600, Gold);
@@ -126,7 +206,7 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void StatusRaisingStopsAtTheRaritysLimit()
+        public void StatusRaisingConfirmShowsTheGainAndRaisesTheUnit()
         {
             _session.Initialize();
             var raising = StatusRaisingService.Instance;
@@ -134,12 +214,21 @@ namespace Gemini.Tests
             // HP is raised by 20 of 200; nineteen seeds of 10 would go 10 past the limit.
             Assert.Equal(10, raising.CalculateLimitOverPoint(aria, Enumerable.Repeat(7L, 19), GeServerAgent.Model.Entity.Define.StatusRaisingType.HitPoint));
 
-            var task = raising.DoStatusRaising(aria, new List<long> { 7, 7, 8 });
-            ServerSession.RunFrames(task);
+            var page = PartyPage();
+            var panel = Panel<PartyStatusRaisingDialogConfirmPanel>(page.GetComponentInParent<SceneModel>());
+            typeof(PartyStatusRaisingDialogConfirmPanel).GetMethod("OnPanelDeploy", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { null, null });
+            ServerSession.RunFrames(panel.Show(new List<GameObject>(), aria, new List<long> { 7, 7, 8 }));
+            var hitPoint = (Text)typeof(PartyStatusRaisingDialogConfirmPanel).GetField("hitPointPlusRightText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
+            Assert.Equal("<color=yellow>40</color>", hitPoint.text);
 
-            Assert.Equal(40, (int)task.Result.after.statusRaising.HitPointPlus);
-            Assert.Equal(5, (int)task.Result.after.statusRaising.AttackPlus);
-            Assert.Equal(aria.HitPoint + 20, (int)task.Result.after.HitPoint);
+            ButtonSound();
+            var okButton = (Button)typeof(PartyStatusRaisingDialogConfirmPanel).GetField("okButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
+            var result = FirstOf(page.StatusRaisingPanel.OnShowUnitResultDialog, () => okButton.onClick.Invoke());
+
+            Assert.Equal(40, (int)result.after.statusRaising.HitPointPlus);
+            Assert.Equal(5, (int)result.after.statusRaising.AttackPlus);
+            Assert.Equal(aria.HitPoint + 20, (int)result.after.HitPoint);
+            Assert.Equal(40, (int)UnitService.Instance.GetUnit(1).statusRaising.HitPointPlus);
             Assert.Equal(18, ItemCount(7));
         }
 
