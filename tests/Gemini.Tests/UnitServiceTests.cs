@@ -71,23 +71,42 @@ namespace Gemini.Tests
         /// <summary>A panel with each of its serialized objects in place, as its prefab holds them.</summary>
         static T Panel<T>(SceneModel scene) where T : DeployableComponentBase
         {
-            var panel = new GameObject(typeof(T).Name).AddComponent<T>();
+            var panel = Filled<T>();
             panel.SceneModel = scene;
-            foreach (var field in typeof(T).GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(f => f.IsDefined(typeof(SerializeField), false)))
-            {
-                if (field.FieldType == typeof(GameObject))
-                {
-                    field.SetValue(panel, new GameObject(field.Name));
-                }
-                else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
-                {
-                    field.SetValue(panel, new GameObject(field.Name, typeof(RectTransform)).AddComponent(field.FieldType));
-                }
-            }
             return panel;
         }
 
-        static void Set(object target, string field, object value) => target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+        static T Filled<T>() where T : Component
+        {
+            var component = new GameObject(typeof(T).Name, typeof(RectTransform)).AddComponent<T>();
+            for (var type = typeof(T); type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(f => f.IsDefined(typeof(SerializeField), false)))
+                {
+                    if (field.FieldType == typeof(GameObject))
+                    {
+                        field.SetValue(component, new GameObject(field.Name));
+                    }
+                    else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
+                    {
+                        field.SetValue(component, new GameObject(field.Name, typeof(RectTransform)).AddComponent(field.FieldType));
+                    }
+                }
+            }
+            return component;
+        }
+
+        static void Set(object target, string field, object value)
+        {
+            var type = target.GetType();
+            while (type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance) == null)
+            {
+                type = type.BaseType;
+            }
+            type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+        }
+
+        static object Get(object target, string field) => target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
 
         /// <summary>The audio manager as its prefab holds it, with a silent button sound: a click plays it first.</summary>
         static void ButtonSound()
@@ -218,11 +237,11 @@ namespace Gemini.Tests
             var panel = Panel<PartyStatusRaisingDialogConfirmPanel>(page.GetComponentInParent<SceneModel>());
             typeof(PartyStatusRaisingDialogConfirmPanel).GetMethod("OnPanelDeploy", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { null, null });
             ServerSession.RunFrames(panel.Show(new List<GameObject>(), aria, new List<long> { 7, 7, 8 }));
-            var hitPoint = (Text)typeof(PartyStatusRaisingDialogConfirmPanel).GetField("hitPointPlusRightText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
+            var hitPoint = (Text)Get(panel, "hitPointPlusRightText");
             Assert.Equal("<color=yellow>40</color>", hitPoint.text);
 
             ButtonSound();
-            var okButton = (Button)typeof(PartyStatusRaisingDialogConfirmPanel).GetField("okButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
+            var okButton = (Button)Get(panel, "okButton");
             var result = FirstOf(page.StatusRaisingPanel.OnShowUnitResultDialog, () => okButton.onClick.Invoke());
 
             Assert.Equal(40, (int)result.after.statusRaising.HitPointPlus);
@@ -233,20 +252,27 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void AGuardianGrowsByCopiesOfItsKind()
+        public void GuardianConfirmShowsThePlusAndGrowsItByCopiesOfItsKind()
         {
             _session.Initialize();
             var undine = GuardianService.Instance.GetGuardian(2);
             var copy = GuardianService.Instance.GetGuardian(3);
-            var foreseen = EnhanceGuardianService.Instance.GetPlusValue(undine, new List<IEnhanceableEntity> { copy });
             Assert.Throws<ApiError>(() => ServerSession.RunFrames(GuardianService.Instance.EnhanceGuardian(2, new List<long> { 1 })));
 
-            var task = GuardianService.Instance.EnhanceGuardian(2, new List<long> { 3 });
-            ServerSession.RunFrames(task);
+            // The confirm panel deployed with its OK button, shown for Undine with a copy of her.
+            var page = PartyPage();
+            var panel = Panel<PartyEnhanceNotUnitDialogConfirmPanel>(page.GetComponentInParent<SceneModel>());
+            panel.EnhanceTargetType = EnhanceTargetType.Guardian;
+            var okButton = Filled<BlueLongButton>();
+            Set(okButton, "_text", Get(okButton, "textForBlue"));
+            Set(Get(panel, "okButtonHolder"), "deployedButton", okButton);
+            Set(panel, "_okButton", okButton.Button);
+            ServerSession.RunFrames(panel.Show(new List<GameObject>(), undine, new List<IEnhanceableEntity> { copy }, new List<long> { 3 }, new Dictionary<long, int>()));
+            Assert.Equal("+2", ((Text)Get(panel, "afterPlusText")).text);
 
-            var after = (GuardianEntity)task.Result;
-            Assert.Equal(2, foreseen);
-            Assert.Equal(foreseen, (int)after.PlusValue);
+            var after = (GuardianEntity)FirstOf(page.EnhancePanel.OnShowGuardianResultDialog, panel.ShowNotUnitResultDialog);
+
+            Assert.Equal(2, (int)after.PlusValue);
             Assert.True(after.Attack > undine.Attack);
             Assert.Null(GuardianService.Instance.GetGuardian(3));
         }
