@@ -7,7 +7,11 @@ using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.Internal;
+using UniRx;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
+using static Gemini.Tests.ScenePieces;
 
 namespace Gemini.Tests
 {
@@ -43,14 +47,30 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void FirstSquadOfFirstPartyKeepsAUnit()
+        public void DissolutionBreaksUpTheChosenSquadsButTheFirstSquadKeepsAUnit()
         {
             var party = ServerProvider.Model.Party;
             party.ActivePartyNumber = 1;
-            ServerSession.RunFrames(party.BreakupSquads(new List<int> { 1, 2 }));
+            var scene = Scene();
+            var panel = Panel<DissolutionDialogPanel>(scene);
+            var toggles = Enumerable.Range(0, 5).Select(i => new GameObject("toggle" + i, typeof(RectTransform)).AddComponent<Toggle>()).ToArray();
+            Set(panel, "_toggles", toggles);
+            Deploy(panel);
+            ButtonSound();
+            var confirmed = new Subject<UniRx.Unit>();
+            panel.Show(() => confirmed.OnNext(UniRx.Unit.Default), null, false);
+            // Only squads 1 and 2 hold units.
+            Assert.Equal(new[] { true, true, false, false, false }, toggles.Select(t => t.isOn));
+
+            scene.View.OnCommonDialog.Subscribe(dialog => dialog.ok());
+            FirstOf(confirmed, () => ((Button)Get(panel, "_okButton")).onClick.Invoke());
+
             var squads = party.GetSquads(1, true);
             Assert.Equal(new long?[] { 1, null, null, null, null, null }, squads[0].SquadPlayerUnitIds.OrderBy(kv => kv.Key).Select(kv => kv.Value));
             Assert.Empty(squads[1].SquadPlayerUnitIds.Values.Where(id => id.HasValue));
+            // The first squad is down to its last unit: it is no more offered.
+            panel.Show(() => { }, null, false);
+            Assert.False(toggles[0].interactable);
 
             Assert.Empty(party.ExchangeSquadViewUnits(squads[0], 1, squads[1], 1));
             squads[0].SquadPlayerUnitIds[1] = null;
@@ -86,13 +106,19 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void AcceptedRequestBecomesAnUncheckedFriend()
+        public void AcceptedRequestShowsAsANewFriendUntilTheListIsChecked()
         {
-            var friends = FriendService.Instance;
-            var pending = friends.GetFriends(FriendRequestStatusType.Pending);
-            ServerSession.RunFrames(pending);
-            var kai = pending.Result.Single();
+            var scene = Scene();
+            var home = new GameObject("Home").AddComponent<HomeModel>();
+            scene.AddLayer(home.gameObject);
+            var model = new GameObject("Friend").AddComponent<FriendModel>();
+            scene.AddLayer(model.gameObject);
+            model.Initialize(scene);
+            ServerSession.RunFrames(model.InitializeAsync(scene));
+            ServerSession.RunFrames(model.LoadFriendsAsync());
+            var kai = model.pendingFriends.Single();
 
+            var friends = FriendService.Instance;
             var accepted = friends.Accept(kai.FriendId);
             ServerSession.RunFrames(accepted);
             Assert.Equal(string.Empty, accepted.Result);
@@ -100,12 +126,13 @@ namespace Gemini.Tests
             ServerSession.RunFrames(again);
             Assert.NotEmpty(again.Result);
 
-            var approved = friends.GetFriends(FriendRequestStatusType.close);
-            ServerSession.RunFrames(approved);
-            Assert.Equal(3, approved.Result.Count);
-            Assert.True(friends.IsExistsUncheckedFriend(approved.Result, FriendRequestStatusType.Approve));
-            ServerSession.RunFrames(friends.UpdateFriendCheckedAt(FriendRequestStatusType.Approve));
-            Assert.False(friends.IsExistsUncheckedFriend(approved.Result, FriendRequestStatusType.Approve));
+            ServerSession.RunFrames(model.LoadFriendsAsync());
+            Assert.Empty(model.pendingFriends);
+            Assert.Equal(3, model.myFriends.Count);
+            Assert.True(model.Notice.Value && home.FriendNotice);
+            ServerSession.RunFrames(model.CheckFriendAsync(FriendRequestStatusType.Approve));
+            Assert.False(model.Notice.Value || home.FriendNotice);
+            Assert.False(friends.IsExistsUncheckedFriend(model.myFriends, FriendRequestStatusType.Approve));
         }
 
         [Fact]

@@ -15,6 +15,7 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Gemini.Tests.ScenePieces;
 
 namespace Gemini.Tests
 {
@@ -56,91 +57,6 @@ namespace Gemini.Tests
             Assert.Equal("120", ((Text)heartType.GetField("value").GetValue(hearts[0])).text);
             Assert.True(((GameObject)heartType.GetField("root").GetValue(hearts[0])).activeSelf);
             Assert.False(((GameObject)heartType.GetField("root").GetValue(hearts[1])).activeSelf);
-        }
-
-        /// <summary>The party page's model in a scene model with its view, as the party scene holds them.</summary>
-        static PartyPageModel PartyPage()
-        {
-            var scene = new GameObject("Model").AddComponent<SceneModel>();
-            typeof(SceneModel).GetField("view", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(scene, scene.gameObject.AddComponent<SceneViewModel>());
-            var page = new GameObject("Party").AddComponent<PartyPageModel>();
-            scene.AddLayer(page.gameObject);
-            return page;
-        }
-
-        /// <summary>A panel with each of its serialized objects in place, as its prefab holds them.</summary>
-        static T Panel<T>(SceneModel scene) where T : DeployableComponentBase
-        {
-            var panel = Filled<T>();
-            panel.SceneModel = scene;
-            return panel;
-        }
-
-        static T Filled<T>() where T : Component
-        {
-            var component = new GameObject(typeof(T).Name, typeof(RectTransform)).AddComponent<T>();
-            for (var type = typeof(T); type != typeof(MonoBehaviour); type = type.BaseType)
-            {
-                foreach (var field in type.GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(f => f.IsDefined(typeof(SerializeField), false)))
-                {
-                    if (field.FieldType == typeof(GameObject))
-                    {
-                        field.SetValue(component, new GameObject(field.Name));
-                    }
-                    else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
-                    {
-                        field.SetValue(component, new GameObject(field.Name, typeof(RectTransform)).AddComponent(field.FieldType));
-                    }
-                }
-            }
-            return component;
-        }
-
-        static void Set(object target, string field, object value)
-        {
-            var type = target.GetType();
-            while (type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance) == null)
-            {
-                type = type.BaseType;
-            }
-            type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-        }
-
-        static object Get(object target, string field) => target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
-
-        /// <summary>The audio manager as its prefab holds it, with a silent button sound: a click plays it first.</summary>
-        static void ButtonSound()
-        {
-            var audio = SingletonMonoBehaviour<AudioManager>.Instance;
-            Set(audio, "seComponent", audio.gameObject.AddComponent<SoundComponent>());
-            var sounds = ScriptableObject.CreateInstance<SystemSESet>();
-            Set(sounds, "button", ScriptableObject.CreateInstance<SESetting>());
-            Set(audio, "systemSeSet", sounds);
-        }
-
-        /// <summary>
-        /// Acts on the engine's thread, as a click does, and runs frames until the observable's
-        /// first value, or fails after five seconds.
-        /// </summary>
-        static T FirstOf<T>(IObservable<T> source, Action act)
-        {
-            var first = new System.Threading.Tasks.TaskCompletionSource<T>();
-            var previous = System.Threading.SynchronizationContext.Current;
-            System.Threading.SynchronizationContext.SetSynchronizationContext(EngineLoop.SynchronizationContext);
-            try
-            {
-                using (source.Subscribe(v => first.TrySetResult(v)))
-                {
-                    act();
-                    ServerSession.RunFrames(System.Threading.Tasks.Task.WhenAny(first.Task, System.Threading.Tasks.Task.Delay(5000)));
-                }
-            }
-            finally
-            {
-                System.Threading.SynchronizationContext.SetSynchronizationContext(previous);
-            }
-            Assert.True(first.Task.IsCompleted);
-            return first.Task.Result;
         }
 
         [Fact]
@@ -235,7 +151,7 @@ namespace Gemini.Tests
 
             var page = PartyPage();
             var panel = Panel<PartyStatusRaisingDialogConfirmPanel>(page.GetComponentInParent<SceneModel>());
-            typeof(PartyStatusRaisingDialogConfirmPanel).GetMethod("OnPanelDeploy", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { null, null });
+            Deploy(panel);
             ServerSession.RunFrames(panel.Show(new List<GameObject>(), aria, new List<long> { 7, 7, 8 }));
             var hitPoint = (Text)Get(panel, "hitPointPlusRightText");
             Assert.Equal("<color=yellow>40</color>", hitPoint.text);
