@@ -1,8 +1,13 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
+using UniRx;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Gemini.Tests
@@ -17,6 +22,19 @@ namespace Gemini.Tests
             return task.Result;
         }
 
+        /// <summary>A scene model with its view, as the scene holds them.</summary>
+        static SceneModel MakeSceneModel()
+        {
+            var model = new GameObject("Model").AddComponent<SceneModel>();
+            Set(model, "view", model.gameObject.AddComponent<SceneViewModel>());
+            return model;
+        }
+
+        static void Set(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+        }
+
         [Fact]
         public void DrawTakesThePaymentAndHandsOutWhatWasDrawn()
         {
@@ -25,8 +43,9 @@ namespace Gemini.Tests
             var gems = MoneyService.Instance.GetMoneyEntity().TotalGems;
             var units = session.Server.PlayerData["units"].Count;
             var stones = ItemService.Instance.GetItem(ItemType.EnhanceItem, 2).Quantity + ItemService.Instance.GetItem(ItemType.EnhanceItem, 3).Quantity;
+            var page = new GameObject("GachaPage").AddComponent<GachaPageModel>();
 
-            var result = Run(GachaService.Instance.DrawGacha(gacha.GachaPayment.First(p => p.DrawCount == 1), 1));
+            var result = Run(page.DrawGachaAsync(gacha.GachaPayment.First(p => p.DrawCount == 1), 1));
 
             Assert.Equal(gems - 300, MoneyService.Instance.GetMoneyEntity().TotalGems);
             var drawn = Assert.Single(result.ResultItems);
@@ -34,7 +53,7 @@ namespace Gemini.Tests
             Assert.Equal(stones + (drawn.Quantity ?? 0), ItemService.Instance.GetItem(ItemType.EnhanceItem, 2).Quantity + ItemService.Instance.GetItem(ItemType.EnhanceItem, 3).Quantity);
 
             // 1,200 gems are left: the ten-draw (3,000) is refused and nothing is taken.
-            Assert.Throws<ApiError>(() => Run(GachaService.Instance.DrawGacha(gacha.GachaPayment.First(p => p.DrawCount == 10 && p.Price == 3000), 10)));
+            Assert.Throws<ApiError>(() => Run(page.DrawGachaAsync(gacha.GachaPayment.First(p => p.DrawCount == 10 && p.Price == 3000), 10)));
             Assert.Equal(gems - 300, MoneyService.Instance.GetMoneyEntity().TotalGems);
         }
 
@@ -95,6 +114,47 @@ namespace Gemini.Tests
             Assert.True(result.HasAvailableGachaTicket);
             Assert.Contains("expired", result.ReceivedMessage);
             Assert.Equal("Old reward", Assert.Single(Run(PresentService.Instance.UnOpendList())).PresentTitle);
+        }
+
+        [Fact]
+        public void CookingTakesTheRewardsOfTheCookMissionsAchieved()
+        {
+            using var session = new ServerSession().Initialize();
+            var points = ItemService.Instance.GetItem(ItemType.FriendPoint, 0).Quantity;
+            var panel = new GameObject("Creations").AddComponent<CreationsPanel>();
+            panel.SceneModel = MakeSceneModel();
+
+            ServerSession.RunFrames((Task)typeof(CreationsPanel).GetMethod("ConfirmMissionAchivements", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { RecipeType.Cook }));
+
+            Assert.Equal(MissionState.Received, MissionService.Instance.FindMission(7).State);
+            Assert.Equal(MissionState.Finished, MissionService.Instance.FindMission(2).State);
+            Assert.Equal(300, ItemService.Instance.GetItem(ItemType.FriendPoint, 0).Quantity - points);
+        }
+
+        [Fact]
+        public void SerialCodeSendsItsRewardsToThePresentsOnce()
+        {
+            using var session = new ServerSession().Initialize();
+            var model = MakeSceneModel();
+            var dialogs = new List<SceneViewModel.CommonDialogArgs>();
+            model.View.OnCommonDialog.Subscribe(dialogs.Add);
+            var panel = new GameObject("SerialCode").AddComponent<SerialCodeInputDialogPanel>();
+            var inputs = Enumerable.Range(0, 4).Select(i => new GameObject("Input" + i).AddComponent<InputField>()).ToList();
+            inputs.ForEach(i => i.text = "code");
+            Set(panel, "inputList", inputs);
+            Set(panel, "serialCodeSuccessDialog", new GameObject("Success").AddComponent<SerialCodeSuccessDialog>());
+            var presents = Run(PresentService.Instance.UnOpendList()).Count;
+
+            ServerSession.RunFrames(panel.Authenticate(model, "WELCOME2026"));
+
+            Assert.NotNull(Assert.Single(dialogs).prefab);
+            Assert.All(inputs, i => Assert.Equal("", i.text));
+            Assert.Equal(presents + 2, Run(PresentService.Instance.UnOpendList()).Count);
+
+            ServerSession.RunFrames(panel.Authenticate(model, "WELCOME2026"));
+
+            Assert.Equal(Config.SerialCodeDialogConfig.AlreadyUsedDescription, dialogs.Last().text);
+            Assert.Equal(presents + 2, Run(PresentService.Instance.UnOpendList()).Count);
         }
 
         [Fact]
