@@ -1,10 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
+using Gemini.Gacha;
+using TORVATRA.Unity;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
@@ -32,7 +35,12 @@ namespace Gemini.Tests
 
         static void Set(object target, string field, object value)
         {
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+            var type = target.GetType();
+            while (type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance) == null)
+            {
+                type = type.BaseType;
+            }
+            type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
         }
 
         [Fact]
@@ -58,6 +66,27 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void StepUpDrawMovesThePageOnToTheNextStepsPayment()
+        {
+            using var session = new ServerSession().Initialize();
+            var page = new GameObject("GachaPage").AddComponent<GachaPageModel>();
+            page.CurrentGacha = Run(GachaService.Instance.LoadCurrentGacha());
+            var stepUp = page.CurrentGacha.Gachas.First(g => g.GachaStepUpId == 41);
+
+            var second = Assert.Single(stepUp.GachaPayment);
+            Run(page.DrawGachaAsync(second, 10, null, 41));
+            page.LoadStepUpGachaEntities(41);
+            ServerSession.RunFrames(Task.Run(() => SpinWait.SpinUntil(() => stepUp.GachaStepUpEntity != null, 5000)));
+
+            Assert.Equal(3, stepUp.GachaStepUpEntity.CurrentStep);
+            Assert.Equal(43, Assert.Single(stepUp.GachaPayment).PaymentId);
+            // Only the player's step may be drawn, whatever the purse holds.
+            session.Server.Player["gems"] = 5000;
+            Assert.Throws<ApiError>(() => Run(page.DrawGachaAsync(second, 10, null, 41)));
+            Assert.Equal(5000L, (long)session.Server.Player["gems"]);
+        }
+
+        [Fact]
         public void RecoveryItemIsKeptWhileStaminaIsFull()
         {
             using var session = new ServerSession().Initialize();
@@ -76,14 +105,21 @@ namespace Gemini.Tests
         public void PlatformPaymentStaysUnpaid()
         {
             using var session = new ServerSession().Initialize();
+            SdkPlugin.Initialize();
             var payment = Run(GachaService.Instance.LoadCurrentGacha()).Gachas.SelectMany(g => g.GachaPayment).First(p => p.ItemPrice != null);
-            Assert.False(Run(GachaService.Instance.CheckWaitingPayment(payment)));
+            var page = new GameObject("GachaPage").AddComponent<GachaPageModel>();
+            page.SceneModel = MakeSceneModel();
+            var paid = false;
+            page.OnPlatformPointPaymentSuccess.Subscribe(_ => paid = true);
+            var panel = new GameObject("Limited").AddComponent<LimitedPanel>();
+            Set(panel, "_payment", payment);
 
-            ServerSession.RunFrames(ShopService.Instance.RegisterPaymentId("payment-1", payment.ItemPrice.Id, payment.ItemPrice.ItemName, payment.ItemPrice.Price, 1));
+            ServerSession.RunFrames(page.OnClickPlatFormGachaDrawButton(GachaButtonType.TorvatraPoint, panel));
 
+            Assert.False(paid);
+            // The payment was registered with the game server and waits there, unsettled.
             Assert.True(Run(GachaService.Instance.CheckWaitingPayment(payment)));
-            Assert.Throws<ApiError>(() => Run(ShopService.Instance.PaymentResult("payment-1")));
-            Assert.Throws<ApiError>(() => Run(GachaService.Instance.DrawGacha(payment, 10)));
+            Assert.Throws<ApiError>(() => Run(page.DrawGachaAsync(payment, 10)));
         }
 
         [Fact]
