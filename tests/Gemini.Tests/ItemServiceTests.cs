@@ -7,6 +7,7 @@ using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
 using Gemini.Gacha;
+using Gemini.Office;
 using TORVATRA.Unity;
 using UniRx;
 using UnityEngine;
@@ -135,6 +136,20 @@ namespace Gemini.Tests
             Assert.Equal(120 - 2 * ticket.Price, ItemService.Instance.GetItem(ItemType.Exchangeable, 206).Quantity);
             // Three may be bought in all.
             Assert.Throws<ApiError>(() => Run(ShopService.Instance.Exchange(ticket.Id, 2)));
+        }
+
+        [Fact]
+        public void ItemGainedIsNewInTheOfficeUntilClicked()
+        {
+            using var session = new ServerSession().Initialize();
+            var office = new OfficePageTabMenuModel();
+            Assert.False(office.CheckHasAnyNewItem());
+
+            Run(ShopService.Instance.Exchange(7, 1));
+
+            Assert.True(office.CheckHasAnyNewItem());
+            office.SetItemClicked(ItemService.Instance.GetItem(ItemType.Dish, 202));
+            Assert.False(office.HasAnyNewItem.Value);
         }
 
         [Fact]
