@@ -34,6 +34,24 @@ namespace Gemini.Tests
             return model;
         }
 
+        /// <summary>A component with each of its serialized parts in place, as the scene's prefab holds them.</summary>
+        static T MakePanel<T>() where T : Component
+        {
+            var panel = new GameObject(typeof(T).Name).AddComponent<T>();
+            foreach (var field in typeof(T).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => f.IsDefined(typeof(SerializeField))))
+            {
+                var part = new GameObject(field.Name);
+                part.transform.SetParent(panel.transform);
+                field.SetValue(panel, field.FieldType == typeof(GameObject) ? part : typeof(Component).IsAssignableFrom(field.FieldType) ? part.AddComponent(field.FieldType) : null);
+            }
+            return panel;
+        }
+
+        static T Field<T>(object target, string field)
+        {
+            return (T)target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
         static void Set(object target, string field, object value)
         {
             var type = target.GetType();
@@ -206,6 +224,21 @@ namespace Gemini.Tests
 
             Assert.Equal(Config.SerialCodeDialogConfig.AlreadyUsedDescription, dialogs.Last().text);
             Assert.Equal(presents + 2, Run(PresentService.Instance.UnOpendList()).Count);
+        }
+
+        [Fact]
+        public void MissionListOffersTheRewardOfAFinishedMission()
+        {
+            using var session = new ServerSession().Initialize();
+            var finished = MakePanel<MissionPanel>();
+            var started = MakePanel<MissionPanel>();
+
+            finished.Initialize(MakeSceneModel(), MissionService.Instance.FindMission(2), m => { }, null);
+            started.Initialize(MakeSceneModel(), MissionService.Instance.FindMission(1), m => { }, null);
+
+            Assert.True(Field<Button>(finished, "rewardButton").gameObject.activeSelf);
+            Assert.False(Field<Button>(started, "rewardButton").gameObject.activeSelf);
+            Assert.True(Field<Image>(started, "challengeIcon").gameObject.activeSelf);
         }
 
         [Fact]

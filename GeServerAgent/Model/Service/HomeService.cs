@@ -78,7 +78,7 @@ namespace GeServerAgent.Model.Service
         {
             if (Status != null)
             {
-                Status.AchievedCommonMissionCount = PlayerDataService.Instance.GetSection("missions").Count(m => m.GetString("state") == MissionState.Finished.ToString());
+                Status.AchievedCommonMissionCount = PlayerDataService.Instance.GetSection("missions").Count(m => m.GetString("state") == nameof(MissionState.Finished));
             }
         }
 

@@ -1,5 +1,10 @@
 namespace GeServerAgent.Model.Entity.Define
 {
+    /// <summary>
+    /// A mission's state. The mission list's panel names the same states of a mission otherwise:
+    /// UnEarned (Started), Earned (Finished: the reward waits) and Cleared (Received); the home
+    /// screen names a sheet whose reward waits CompleteNotReceive (Completed).
+    /// </summary>
     public enum MissionState
     {
         Finished = 0,
@@ -9,10 +14,10 @@ namespace GeServerAgent.Model.Entity.Define
         Accepted = 4,
         Clear = 5,
         Achieved = 6,
-        CompleteNotReceive = 7,
-        UnEarned = 8,
-        Cleared = 9,
-        Earned = 10,
+        CompleteNotReceive = Completed,
+        UnEarned = Started,
+        Cleared = Received,
+        Earned = Finished,
         Lock = 11,
         Active = 12,
         Challenging = 13,
