@@ -47,19 +47,19 @@ namespace Gemini.Tests
             return panel;
         }
 
+        static FieldInfo FieldOf(System.Type type, string field)
+        {
+            return type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance) ?? FieldOf(type.BaseType, field);
+        }
+
         static T Field<T>(object target, string field)
         {
-            return (T)target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+            return (T)FieldOf(target.GetType(), field).GetValue(target);
         }
 
         static void Set(object target, string field, object value)
         {
-            var type = target.GetType();
-            while (type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance) == null)
-            {
-                type = type.BaseType;
-            }
-            type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+            FieldOf(target.GetType(), field).SetValue(target, value);
         }
 
         [Fact]
