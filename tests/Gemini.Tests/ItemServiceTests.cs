@@ -211,7 +211,7 @@ namespace Gemini.Tests
             var inputs = Enumerable.Range(0, 4).Select(i => new GameObject("Input" + i).AddComponent<InputField>()).ToList();
             inputs.ForEach(i => i.text = "code");
             Set(panel, "inputList", inputs);
-            Set(panel, "serialCodeSuccessDialog", new GameObject("Success").AddComponent<SerialCodeSuccessDialog>());
+            Set(panel, "serialCodeSuccessDialog", MakePanel<SerialCodeSuccessDialog>());
             var presents = Run(PresentService.Instance.UnOpendList()).Count;
 
             ServerSession.RunFrames(panel.Authenticate(model, "WELCOME2026"));
