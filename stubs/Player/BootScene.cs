@@ -3,6 +3,7 @@
 // assets (LoaderData of each scene, layer prefabs, cameras' settings) are not here.
 using System.Reflection;
 using Gemini;
+using Gemini.Config;
 using UnityEngine;
 
 namespace Player
@@ -24,6 +25,10 @@ namespace Player
         /// </summary>
         public static BootScene Create(SceneFlag initialScene)
         {
+            // The game's initializer stands in the boot scene ahead of SceneRoot, so that its Start
+            // catches the main thread for the server requests that SceneRoot's start sends.
+            new GameObject("GameInitializer").AddComponent<Gemini.Bootstrap.GameInitializer>();
+            CreatePrefabs();
             var rootObject = new GameObject("SceneRoot");
             rootObject.SetActive(false);
             var root = rootObject.AddComponent<SceneRoot>();
@@ -75,6 +80,50 @@ namespace Player
 
             rootObject.SetActive(true);
             return new BootScene(root, model);
+        }
+
+        /// <summary>
+        /// The game's singletons that the boot brings from prefabs in Resources (engine assets), built
+        /// from the game's classes with the fields the prefabs set; each singleton finds its object in
+        /// the scene.
+        /// </summary>
+        static void CreatePrefabs()
+        {
+            var loaderObject = new GameObject("AssetBundleLoader");
+            var loader = loaderObject.AddComponent<Gemini.Resource.AssetBundleLoader>();
+            foreach (var (field, type) in new[]
+            {
+                ("loaderForDefaultAssets", AssetBundleConfig.AssetType.Default),
+                ("loaderForAnimationAssets", AssetBundleConfig.AssetType.Animation),
+                ("loaderForSoundAssets", AssetBundleConfig.AssetType.Sounds),
+                ("loaderForEncryptedDefaultAssets", AssetBundleConfig.AssetType.EncryptedDefault),
+                ("loaderForEncryptedAnimationAssets", AssetBundleConfig.AssetType.EncryptedAnimation),
+            })
+            {
+                var core = Child(loaderObject, field).AddComponent<Gemini.Resource.AssetBundleLoaderCore>();
+                Set(core, "assetType", type);
+                Set(loader, field, core);
+            }
+
+            var audioObject = new GameObject("AudioManager");
+            var audio = audioObject.AddComponent<Gemini.Resource.Sound.AudioManager>();
+            Set(audio, "bgmComponent", Child(audioObject, "Bgm").AddComponent<Gemini.Resource.Sound.SoundComponent>());
+            Set(audio, "seComponent", Child(audioObject, "Se").AddComponent<Gemini.Resource.Sound.SoundComponent>());
+            var voiceObject = new GameObject("VoiceManager");
+            Set(voiceObject.AddComponent<Gemini.Resource.Sound.VoiceManager>(), "voiceComponent", Child(voiceObject, "Voice").AddComponent<Gemini.Resource.Sound.SoundComponent>());
+            BlankAssets(new GameObject("SpriteAtlasCache").AddComponent<Gemini.Resource.Cache.SpriteAtlasCache>());
+        }
+
+        /// <summary>The prefab's settings assets (ScriptableObject), as blank placeholders: the art they name is not here.</summary>
+        static void BlankAssets(Component prefab)
+        {
+            foreach (var field in prefab.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
+            {
+                if (typeof(ScriptableObject).IsAssignableFrom(field.FieldType) && field.GetValue(prefab) as Object == null)
+                {
+                    field.SetValue(prefab, ScriptableObject.CreateInstance(field.FieldType));
+                }
+            }
         }
 
         static GameObject Child(GameObject parent, string name)

@@ -30,23 +30,49 @@ namespace Player
 
             using (var server = new LocalGameServer())
             {
-                Environment.SetEnvironmentVariable(EnvironmentConfig.ServerUrlVariable, server.Url);
+                UseServer(server);
                 Console.WriteLine("Player: game server stand-in at " + server.Url);
                 SynchronizationContext.SetSynchronizationContext(EngineLoop.SynchronizationContext);
 
                 var boot = BootScene.Create(SceneFlag.Title);
                 boot.Model.Loader.OnCurrnetScene.Subscribe(scene => Console.WriteLine("Player: scene " + scene));
+                boot.Model.View.OnShowExceptionDialog.Subscribe(e => Console.WriteLine("Player: the game shows an error: " + e.title + ": " + e.message.Trim()));
 
                 var frame = 0;
                 for (; frame < frames && !stop; frame++)
                 {
                     EngineLoop.RunFrame();
+                    KeepLogOn();
                     Thread.Sleep(1);
                 }
                 Console.WriteLine("Player: stopped after " + frame + " frames");
                 Console.WriteLine(Report(boot));
             }
             return 0;
+        }
+
+        /// <summary>Points the game's server setting, and its asset host, at the server stand-in.</summary>
+        public static void UseServer(LocalGameServer server)
+        {
+            Environment.SetEnvironmentVariable(EnvironmentConfig.ServerUrlVariable, server.Url);
+            Environment.SetEnvironmentVariable(UnityEngine.Networking.UnityWebRequest.HostMapVariable, Gemini.Config.AssetBundleConfig.GetCdnRoot() + "=" + server.Url.TrimEnd('/'));
+        }
+
+        /// <summary>
+        /// The game turns its log off at boot (LogInjector), as a release build does; the player, like
+        /// a development build's console, turns it back on and prints it.
+        /// </summary>
+        static void KeepLogOn()
+        {
+            if (Debug.unityLogger.logEnabled)
+            {
+                return;
+            }
+            Debug.unityLogger.logEnabled = true;
+            GeServerAgent.Utility.GeLogger.NoDebugLog = false;
+            GeServerAgent.Utility.GeLogger.DebugImplement = Debug.Log;
+            GeServerAgent.Utility.GeLogger.WarningLogImplement = Debug.LogWarning;
+            GeServerAgent.Utility.GeLogger.ErrorLogImplement = Debug.LogError;
         }
 
         /// <summary>How far the boot got, and what it cannot go on without.</summary>

@@ -41,8 +41,7 @@ namespace Gemini.Tests
             JsonInjector.Inject();
             ExternalInterfaceInjector.Inject();
             WebRequestInjector.Inject();
-            // Until DownloaderInjector builds (it waits for ObservableWWW), downloads go by HttpClient.
-            GeDownloader.DownloadToMemoryImpl = async (url, onProgress, withTimestamp) => new MemoryStream(await Http.GetByteArrayAsync(url));
+            DownloaderInjector.Inject();
         }
 
         /// <summary>The token as the game's AndroidAPI asks for it.</summary>

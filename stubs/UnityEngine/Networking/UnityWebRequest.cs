@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.Networking.UnityWebRequest: real HTTP through HttpClient (file:// URLs
 // read the file). The transfer runs in the background; the request is seen as done on the frame thread,
-// at the next frame, as in Unity.
+// at the next frame, as in Unity. Like a device's hosts file, the setting UNITY_HOST_MAP
+// ("https://a.example=http://127.0.0.1:8080;...") sends requests for a URL prefix to another address.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,6 +26,21 @@ namespace UnityEngine.Networking
         long m_Downloaded, m_Expected = -1;
 
         public UnityWebRequest() { }
+
+        public const string HostMapVariable = "UNITY_HOST_MAP";
+
+        static string MapHost(string url)
+        {
+            foreach (var entry in (Environment.GetEnvironmentVariable(HostMapVariable) ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries))
+            {
+                var pair = entry.Split('=', 2);
+                if (pair.Length == 2 && url.StartsWith(pair[0], StringComparison.OrdinalIgnoreCase))
+                {
+                    return pair[1] + url.Substring(pair[0].Length);
+                }
+            }
+            return url;
+        }
 
         public UnityWebRequest(string url) : this(url, kHttpVerbGET) { }
 
@@ -133,7 +149,7 @@ namespace UnityEngine.Networking
                     m_Result = Result.Success;
                     return;
                 }
-                using (var message = new HttpRequestMessage(new HttpMethod(method), url))
+                using (var message = new HttpRequestMessage(new HttpMethod(method), MapHost(url)))
                 {
                     if (uploadHandler?.data != null)
                     {
