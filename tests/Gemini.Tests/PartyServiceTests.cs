@@ -24,6 +24,7 @@ namespace Gemini.Tests
         public void Dispose()
         {
             _session.Dispose();
+            Clear();
         }
 
         [Fact]
@@ -53,7 +54,7 @@ namespace Gemini.Tests
             party.ActivePartyNumber = 1;
             var scene = Scene();
             var panel = Panel<DissolutionDialogPanel>(scene);
-            var toggles = Enumerable.Range(0, 5).Select(i => new GameObject("toggle" + i, typeof(RectTransform)).AddComponent<Toggle>()).ToArray();
+            var toggles = Enumerable.Range(0, 5).Select(i => Make("toggle" + i, typeof(RectTransform)).AddComponent<Toggle>()).ToArray();
             Set(panel, "_toggles", toggles);
             Deploy(panel);
             ButtonSound();
@@ -109,9 +110,9 @@ namespace Gemini.Tests
         public void AcceptedRequestShowsAsANewFriendUntilTheListIsChecked()
         {
             var scene = Scene();
-            var home = new GameObject("Home").AddComponent<HomeModel>();
+            var home = Make("Home").AddComponent<HomeModel>();
             scene.AddLayer(home.gameObject);
-            var model = new GameObject("Friend").AddComponent<FriendModel>();
+            var model = Make("Friend").AddComponent<FriendModel>();
             scene.AddLayer(model.gameObject);
             model.Initialize(scene);
             ServerSession.RunFrames(model.InitializeAsync(scene));

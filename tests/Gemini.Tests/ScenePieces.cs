@@ -17,10 +17,27 @@ namespace Gemini.Tests
     /// </summary>
     static class ScenePieces
     {
+        static readonly System.Collections.Generic.List<GameObject> Made = new System.Collections.Generic.List<GameObject>();
+
+        /// <summary>A game object that Clear destroys.</summary>
+        public static GameObject Make(string name, params Type[] components)
+        {
+            var made = new GameObject(name, components);
+            Made.Add(made);
+            return made;
+        }
+
+        /// <summary>Destroys what was made here, so that no later test (nor the boot) finds it.</summary>
+        public static void Clear()
+        {
+            Made.ForEach(UnityEngine.Object.DestroyImmediate);
+            Made.Clear();
+        }
+
         /// <summary>The party page's model in a scene model with its view, as the party scene holds them.</summary>
         public static PartyPageModel PartyPage()
         {
-            var page = new GameObject("Party").AddComponent<PartyPageModel>();
+            var page = Make("Party").AddComponent<PartyPageModel>();
             Scene().AddLayer(page.gameObject);
             return page;
         }
@@ -28,7 +45,7 @@ namespace Gemini.Tests
         /// <summary>The scene model with its view model, as the boot scene holds them.</summary>
         public static SceneModel Scene()
         {
-            var scene = new GameObject("Model").AddComponent<SceneModel>();
+            var scene = Make("Model").AddComponent<SceneModel>();
             Set(scene, "view", scene.gameObject.AddComponent<SceneViewModel>());
             return scene;
         }
@@ -50,18 +67,18 @@ namespace Gemini.Tests
         /// <summary>A component with each of its serialized objects in place.</summary>
         public static T Filled<T>() where T : Component
         {
-            var component = new GameObject(typeof(T).Name, typeof(RectTransform)).AddComponent<T>();
+            var component = Make(typeof(T).Name, typeof(RectTransform)).AddComponent<T>();
             for (var type = typeof(T); type != typeof(MonoBehaviour); type = type.BaseType)
             {
                 foreach (var field in type.GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(f => f.IsDefined(typeof(SerializeField), false)))
                 {
                     if (field.FieldType == typeof(GameObject))
                     {
-                        field.SetValue(component, new GameObject(field.Name));
+                        field.SetValue(component, Make(field.Name));
                     }
                     else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
                     {
-                        field.SetValue(component, new GameObject(field.Name, typeof(RectTransform)).AddComponent(field.FieldType));
+                        field.SetValue(component, Make(field.Name, typeof(RectTransform)).AddComponent(field.FieldType));
                     }
                 }
             }
@@ -80,14 +97,24 @@ namespace Gemini.Tests
 
         public static object Get(object target, string field) => target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
 
-        /// <summary>The audio manager as its prefab holds it, with a silent button sound: a click plays it first.</summary>
+        /// <summary>
+        /// The audio manager as its prefab holds it (the boot's, or one made here), with a silent
+        /// button sound: a click plays it first.
+        /// </summary>
         public static void ButtonSound()
         {
+            if (UnityEngine.Object.FindObjectOfType(typeof(AudioManager)) == null)
+            {
+                var made = Make("AudioManager");
+                Set(made.AddComponent<AudioManager>(), "seComponent", made.AddComponent<SoundComponent>());
+            }
             var audio = SingletonMonoBehaviour<AudioManager>.Instance;
-            Set(audio, "seComponent", audio.gameObject.AddComponent<SoundComponent>());
-            var sounds = ScriptableObject.CreateInstance<SystemSESet>();
-            Set(sounds, "button", ScriptableObject.CreateInstance<SESetting>());
-            Set(audio, "systemSeSet", sounds);
+            if (Get(audio, "systemSeSet") == null)
+            {
+                var sounds = ScriptableObject.CreateInstance<SystemSESet>();
+                Set(sounds, "button", ScriptableObject.CreateInstance<SESetting>());
+                Set(audio, "systemSeSet", sounds);
+            }
         }
 
         /// <summary>

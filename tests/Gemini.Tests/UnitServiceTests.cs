@@ -28,6 +28,7 @@ namespace Gemini.Tests
         public void Dispose()
         {
             _session.Dispose();
+            Clear();
         }
 
         static long Gold => PlayerDataService.Instance.Core.GetLong("gold");
