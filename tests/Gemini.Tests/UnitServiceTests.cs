@@ -168,6 +168,18 @@ namespace Gemini.Tests
             Assert.Equal(18, ItemCount(7));
         }
 
+        /// <summary>The confirm panel of a guardian's or accessory's enhance, deployed with its OK button.</summary>
+        static PartyEnhanceNotUnitDialogConfirmPanel EnhanceConfirm(PartyPageModel page, EnhanceTargetType target)
+        {
+            var panel = Panel<PartyEnhanceNotUnitDialogConfirmPanel>(page.GetComponentInParent<SceneModel>());
+            panel.EnhanceTargetType = target;
+            var okButton = Filled<BlueLongButton>();
+            Set(okButton, "_text", Get(okButton, "textForBlue"));
+            Set(Get(panel, "okButtonHolder"), "deployedButton", okButton);
+            Set(panel, "_okButton", okButton.Button);
+            return panel;
+        }
+
         [Fact]
         public void GuardianConfirmShowsThePlusAndGrowsItByCopiesOfItsKind()
         {
@@ -176,14 +188,9 @@ namespace Gemini.Tests
             var copy = GuardianService.Instance.GetGuardian(3);
             Assert.Throws<ApiError>(() => ServerSession.RunFrames(GuardianService.Instance.EnhanceGuardian(2, new List<long> { 1 })));
 
-            // The confirm panel deployed with its OK button, shown for Undine with a copy of her.
+            // The confirm panel shown for Undine with a copy of her.
             var page = PartyPage();
-            var panel = Panel<PartyEnhanceNotUnitDialogConfirmPanel>(page.GetComponentInParent<SceneModel>());
-            panel.EnhanceTargetType = EnhanceTargetType.Guardian;
-            var okButton = Filled<BlueLongButton>();
-            Set(okButton, "_text", Get(okButton, "textForBlue"));
-            Set(Get(panel, "okButtonHolder"), "deployedButton", okButton);
-            Set(panel, "_okButton", okButton.Button);
+            var panel = EnhanceConfirm(page, EnhanceTargetType.Guardian);
             ServerSession.RunFrames(panel.Show(new List<GameObject>(), undine, new List<IEnhanceableEntity> { copy }, new List<long> { 3 }, new Dictionary<long, int>()));
             Assert.Equal("+2", ((Text)Get(panel, "afterPlusText")).text);
 
@@ -192,6 +199,28 @@ namespace Gemini.Tests
             Assert.Equal(2, (int)after.PlusValue);
             Assert.True(after.Attack > undine.Attack);
             Assert.Null(GuardianService.Instance.GetGuardian(3));
+        }
+
+        [Fact]
+        public void AccessoryConfirmEnhancesTheEquippedAccessoryByACopy()
+        {
+            _session.Initialize();
+            var accessories = AccessoryService.Instance;
+            var equipped = accessories.GetPlayerAccessory(1, 1);
+            var copy = accessories.GetPlayerAccessory(3, null);
+            var page = PartyPage();
+            var panel = EnhanceConfirm(page, EnhanceTargetType.Accessory);
+            ServerSession.RunFrames(panel.Show(new List<GameObject>(), equipped, new List<IEnhanceableEntity> { copy }, new List<long> { 3 }, new Dictionary<long, int>()));
+            var changed = new List<GeServerAgent.Model.Entity.ViewModel.Accessory.AccessoryEntity>();
+            page.OnAccessoryChanged.Subscribe(changed.Add);
+
+            var result = FirstOf(page.EnhancePanel.OnShowAccessoryResultDialog, panel.ShowNotUnitResultDialog);
+
+            Assert.Equal("+" + result.after.PlusValue, ((Text)Get(panel, "afterPlusText")).text);
+            Assert.True(result.after.PlusValue > equipped.PlusValue);
+            Assert.Equal(1L, (long)result.after.PlayerUnitId);
+            Assert.Same(result.after, changed.Single());
+            Assert.Null(accessories.GetAllAccessories().FirstOrDefault(a => a.PlayerAccessoryId == 3));
         }
 
         [Fact]
