@@ -109,13 +109,16 @@ namespace Player
             var audio = audioObject.AddComponent<Gemini.Resource.Sound.AudioManager>();
             Set(audio, "bgmComponent", Child(audioObject, "Bgm").AddComponent<Gemini.Resource.Sound.SoundComponent>());
             Set(audio, "seComponent", Child(audioObject, "Se").AddComponent<Gemini.Resource.Sound.SoundComponent>());
+            var systemSounds = ScriptableObject.CreateInstance<SystemSESet>();
+            BlankAssets(systemSounds);
+            Set(audio, "systemSeSet", systemSounds);
             var voiceObject = new GameObject("VoiceManager");
             Set(voiceObject.AddComponent<Gemini.Resource.Sound.VoiceManager>(), "voiceComponent", Child(voiceObject, "Voice").AddComponent<Gemini.Resource.Sound.SoundComponent>());
             BlankAssets(new GameObject("SpriteAtlasCache").AddComponent<Gemini.Resource.Cache.SpriteAtlasCache>());
         }
 
         /// <summary>The prefab's settings assets (ScriptableObject), as blank placeholders: the art they name is not here.</summary>
-        static void BlankAssets(Component prefab)
+        static void BlankAssets(Object prefab)
         {
             foreach (var field in prefab.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
             {
