@@ -1,8 +1,13 @@
 using System.Linq;
+using System.Threading.Tasks;
+using Gemini;
+using Gemini.Resource.Cache;
+using Gemini.Vote;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
 using Newtonsoft.Json.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace Gemini.Tests
@@ -78,19 +83,45 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void TheVoteScreenSpendsTheChosenTicketsOnASong()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = QuestServiceTests.Scene();
+            var votes = QuestServiceTests.Layer<VotePageModel>(scene);
+            var input = QuestServiceTests.Layer<VoteInputLayer>(scene.transform.parent);
+            QuestServiceTests.Fill(input);
+            // The icons' atlas setting, as the atlas cache's prefab holds it (the atlas is not loaded).
+            var icons = ScriptableObject.CreateInstance<SpriteAtlasSetting>();
+            icons.path = "icon";
+            QuestServiceTests.Set(SpriteAtlasCache.Instance, "iconAtlasSetting", icons);
+            input.Bind(scene);
+            var (section, songs) = Run(votes.RegisterContents()).Single(s => s.Key.Id == 13);
+            var song = songs.Single(c => c.ContentId == 1302);
+            var result = default(VoteEventService.VoteTaskResult);
+            votes.ShowVoteInput(scene, new VoteInputLayer.ShowArg { Section = section, Content = song, TicketId = VoteEventService.Instance.GetTicketId(13).Value, VotedCount = song.PlayerVoteQuantity, OnTaskComplete = r => result = r });
+
+            // All three tickets held, as the max button picks them.
+            input.MaxUseableCount();
+            for (var vote = input.Vote(); vote.MoveNext();)
+            {
+                ServerSession.RunFrames(Task.Delay(1));
+            }
+
+            Assert.Equal(0, result.ItemEntity.Quantity);
+            Assert.Equal(0, session.Server.PlayerData["items"].Single(i => i.Value<string>("item_id") == "70060002").Value<int>("count"));
+            song = Run(votes.RegisterContents()).Single(s => s.Key.Id == 13).Value.Single(c => c.ContentId == 1302);
+            Assert.Equal(3, song.PlayerVoteQuantity);
+            Assert.Equal(410 + 3, song.VoteQuantity);
+        }
+
+        [Fact]
         public void VoteSpendsTicketsOnlyWhileTheSectionIsOpen()
         {
             using var session = new ServerSession().Initialize();
             var service = VoteEventService.Instance;
             var ticketId = service.GetTicketId(11).Value;
 
-            var voted = Run(service.Vote(11, 1102, ticketId, 3));
-            Assert.Equal(7, voted.PlayerTotalVoteValue);
-            Assert.Equal(7, voted.ItemEntity.Quantity);
-            var ranking = Run(service.GetVoteData()).VoteRankingList.Single(r => r.ContentId == 1102);
-            Assert.Equal(987, ranking.Quantity);
-
-            Assert.Throws<ApiError>(() => ServerSession.RunFrames(service.Vote(11, 1102, ticketId, 8)));
+            Assert.Throws<ApiError>(() => ServerSession.RunFrames(service.Vote(11, 1102, ticketId, 11)));
             Assert.Throws<ApiError>(() => ServerSession.RunFrames(service.Vote(14, 1401, service.GetTicketId(14).Value, 1)));
         }
 

@@ -1,8 +1,16 @@
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Gemini;
+using Gemini.Quest;
+using Gemini.Resource.Sound;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.BattleMap;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.Internal;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Gemini.Tests
@@ -12,18 +20,33 @@ namespace Gemini.Tests
     {
         static int Stamina() => PlayerDataService.Instance.Core.GetInt("stamina");
 
-        [Fact]
-        public void StartedStageSetsOutThePartyOnRoutesTheGameReads()
+        /// <summary>The party screen's sortie button, as its click calls it.</summary>
+        class SallyLayer : QuestPartyViewLayer
         {
-            using var session = new ServerSession().Initialize();
-            var stage = CommonQuestService.Instance.GetQuestStage(QuestType.Area, 10101);
+            public Task Click(Button button) => OnSallyButton(button);
+        }
+
+        [Fact]
+        public void TheSortieButtonStartsTheStageAndSetsOutThePartyOnRoutesTheGameReads()
+        {
+            using var session = new ServerSession();
+            // Every unit is home: with one away, the button asks first.
+            session.Server.PlayerData["expedition_units"].Children().ToList().ForEach(unit => unit.Remove());
+            session.Initialize();
+            var scene = Scene();
+            var quest = Layer<QuestModel>(scene);
+            quest.SelectedQuestType = QuestType.Main;
+            quest.currentStage.Value = CommonQuestService.Instance.GetQuestStage(QuestType.Area, 10101);
+            quest.selectedPartyNumber.Value = 1;
+            var party = Layer<SallyLayer>(scene.transform.parent);
+            Fill(party);
+            party.Bind(scene);
             var stamina = Stamina();
 
-            var state = CommonQuestService.Instance.StartQuest(stage, 1, "", null, false);
-            ServerSession.RunFrames(state);
+            ServerSession.RunFrames(party.Click(Field<Button>(party, "sallyButton")));
 
-            Assert.Equal(QuestStartState.Success, state.Result);
             Assert.Equal(stamina - 5, Stamina());
+            Assert.Equal(stamina - 5, session.Server.Player.Value<int>("stamina"));
             var map = QuestService.Instance.Context.Stage.CurrentMap;
             Assert.NotEmpty(map.Squads);
             Assert.All(map.Squads, squad => Assert.True(squad.IsAlive && !squad.Entity.IsGuest));
@@ -106,6 +129,64 @@ namespace Gemini.Tests
             var again = DungeonService.Instance.StartDungeonStage(deep);
             ServerSession.RunFrames(again);
             Assert.Null(again.Result);
+        }
+
+        /// <summary>
+        /// The scene's frame as the boot scene holds it (root, model, view and loader models), with
+        /// no loader data: the boot is not run and loading a scene brings up no layers.
+        /// </summary>
+        internal static SceneModel Scene()
+        {
+            var rootObject = new GameObject("SceneRoot");
+            rootObject.AddComponent<SceneRoot>().enabled = false;
+            var model = Layer<SceneModel>(rootObject.transform);
+            // The sound effects' player, as the audio manager's prefab holds it and the boot readies it.
+            var se = AudioManager.Instance.gameObject.AddComponent<SoundComponent>();
+            se.Initialize(0);
+            Set(AudioManager.Instance, "seComponent", se);
+            Set(model, "view", model.gameObject.AddComponent<SceneViewModel>());
+            Set(model, "loader", model.gameObject.AddComponent<SceneLoaderModel>());
+            return model;
+        }
+
+        /// <summary>A layer of the scene, a child of the scene model as the loader adds it.</summary>
+        internal static T Layer<T>(Component parent) where T : Component
+        {
+            var layer = new GameObject(typeof(T).Name);
+            layer.transform.SetParent(parent.transform, false);
+            return layer.AddComponent<T>();
+        }
+
+        /// <summary>Sets a serialized field, as the scene file does.</summary>
+        internal static void Set(object target, string name, object value) => FieldOf(target, name).SetValue(target, value);
+
+        /// <summary>Gives a layer its serialized objects, texts, images and buttons, as its prefab holds them.</summary>
+        internal static void Fill(Component layer)
+        {
+            for (var type = layer.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.GetCustomAttribute<SerializeField>() == null || field.GetValue(layer) != null) continue;
+                    var held = new GameObject(field.Name);
+                    held.AddComponent<RectTransform>();
+                    held.transform.SetParent(layer.transform, false);
+                    if (field.FieldType == typeof(GameObject)) field.SetValue(layer, held);
+                    else if (new[] { typeof(Text), typeof(Image), typeof(Button), typeof(RectTransform) }.Contains(field.FieldType)) field.SetValue(layer, held.AddComponent(field.FieldType));
+                }
+            }
+        }
+
+        internal static T Field<T>(object target, string name) => (T)FieldOf(target, name).GetValue(target);
+
+        static FieldInfo FieldOf(object target, string name)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (field != null) return field;
+            }
+            throw new System.MissingFieldException(target.GetType().Name, name);
         }
     }
 }
