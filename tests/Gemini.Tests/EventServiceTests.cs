@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Gemini;
 using Gemini.Resource.Cache;
@@ -59,7 +61,7 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void RaidBattleWonHandsOutTheBossRewards()
+        public void ARaidBattleWonOnTheBattleScreenHandsOutTheBossRewards()
         {
             using var session = new ServerSession().Initialize();
             var service = RaidService.Instance;
@@ -74,10 +76,22 @@ namespace Gemini.Tests
             Assert.Same(golem, service.Raid.RaidQuest);
             Assert.Equal(raidPoint - 2, session.Server.Player.Value<int>("raid_point"));
 
-            // The battle brings the boss down.
+            var scene = QuestServiceTests.Scene();
+            var quest = QuestServiceTests.Layer<QuestModel>(scene);
+            var battle = QuestServiceTests.Layer<BattleModel>(scene);
+            var end = QuestServiceTests.Layer<BattleEndBinder>(scene.transform.parent);
+            QuestServiceTests.Fill(end);
+            end.Bind(scene);
+            // The battle brings the boss down; the screen reports the raid's end after its victory.
             session.Server.PlayerData["raid_quests"][0]["dealt_damage"] = "50000";
-            var result = Run(service.EndRaidBattle());
-            Assert.Equal(new[] { RaidRewardType.Defeat, RaidRewardType.Find, RaidRewardType.Damage, RaidRewardType.LastAttack }, result.GetRewards().Keys);
+            battle.State = BattleLogicState.Win;
+            for (var until = DateTime.UtcNow.AddSeconds(10); quest.RaidRewardResult == null && DateTime.UtcNow < until;)
+            {
+                EngineLoop.RunFrame(0.1f);
+                Thread.Sleep(1);
+            }
+
+            Assert.Equal(new[] { RaidRewardType.Defeat, RaidRewardType.Find, RaidRewardType.Damage, RaidRewardType.LastAttack }, quest.RaidRewardResult.GetRewards().Keys);
             Assert.Null(service.Raid.RaidQuest);
             Assert.DoesNotContain(service.GetRaidQuestAppearingList(), q => q.PlayerRaidId == golem.PlayerRaidId);
         }

@@ -11,6 +11,7 @@ using GeServerAgent.Model.Entity.ViewModel.Quest;
 using GeServerAgent.Model.Entity.ViewModel.Raid;
 using GeServerAgent.Model.Service.ApiTask.Raid;
 using GeServerAgent.Model.Service.Internal;
+using GeServerAgent.Model.Service.Internal.Context;
 using GeServerAgent.Security;
 using Newtonsoft.Json.Linq;
 
@@ -193,6 +194,20 @@ namespace GeServerAgent.Model.Service
                 }
                 Raid.RaidQuest = ReadRaidQuests().FirstOrDefault(q => q.PlayerRaidId == raidQuest.PlayerRaidId);
                 Raid.SquadRemainingTurn = Raid.RaidQuest?.LimitationTurn;
+                // The raid is now the quest under way: the battle screens read its type from there.
+                var previous = QuestService.Instance.Context;
+                QuestService.Instance.Context = new QuestContext
+                {
+                    QuestType = QuestType.Raid,
+                    QuestName = raidQuest.BossName,
+                    PartyNo = partyNumber,
+                    BattleAuto = previous.BattleAuto,
+                    BattleAutoBurst = previous.BattleAutoBurst,
+                    BattleAutoGuardian = previous.BattleAutoGuardian,
+                    BattleAutoMenu = previous.BattleAutoMenu,
+                    BattleSpeed = previous.BattleSpeed,
+                    BattleMapSpeed = previous.BattleMapSpeed,
+                };
             }
             return result;
         }
