@@ -100,12 +100,23 @@ namespace Gemini.Tests
             var acquired = CommonQuestService.Instance.GetAcquiredTreasures();
             Assert.Equal(50 + 100 + 500, acquired.GoldQuantity);
             var gold = PlayerDataService.Instance.Core.GetLong("gold");
-            var clear = CommonQuestService.Instance.ClearStage();
-            ServerSession.RunFrames(clear);
+            // The map cleared, its result screen reports the clear.
+            var scene = Scene();
+            var quest = Layer<QuestModel>(scene);
+            var battleMap = Layer<BattleMapModel>(scene);
+            var result = Layer<BattleMapClearBinder>(scene.transform.parent);
+            Fill(result);
+            Field<ScrollRect>(result, "itemScroll").verticalScrollbar = new GameObject("scrollbar").AddComponent<Scrollbar>();
+            result.Bind(scene);
+            battleMap.State = BattleMapState.Clear;
+            for (var until = System.DateTime.UtcNow.AddSeconds(10); PlayerDataService.Instance.Core.GetLong("gold") == gold && System.DateTime.UtcNow < until;)
+            {
+                ServerSession.RunFrames(Task.Delay(1));
+            }
             Assert.Equal(gold + 140 + 650, PlayerDataService.Instance.Core.GetLong("gold"));
             Assert.True(AreaService.Instance.IsChallengeableStage(20101));
             // The result screen reads a first clear from the stage under way.
-            Assert.Equal(1, QuestService.Instance.Context.Stage.CurrentState.Entity.ClearCount);
+            Assert.True(quest.IsReleseQuest);
         }
 
         [Fact]
@@ -160,7 +171,7 @@ namespace Gemini.Tests
         /// <summary>Sets a serialized field, as the scene file does.</summary>
         internal static void Set(object target, string name, object value) => FieldOf(target, name).SetValue(target, value);
 
-        /// <summary>Gives a layer its serialized objects, texts, images and buttons, as its prefab holds them.</summary>
+        /// <summary>Gives a layer its serialized objects and components (prefabs as blanks of their kind), as its prefab holds them.</summary>
         internal static void Fill(Component layer)
         {
             for (var type = layer.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
@@ -172,7 +183,7 @@ namespace Gemini.Tests
                     held.AddComponent<RectTransform>();
                     held.transform.SetParent(layer.transform, false);
                     if (field.FieldType == typeof(GameObject)) field.SetValue(layer, held);
-                    else if (new[] { typeof(Text), typeof(Image), typeof(Button), typeof(RectTransform) }.Contains(field.FieldType)) field.SetValue(layer, held.AddComponent(field.FieldType));
+                    else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract) field.SetValue(layer, held.AddComponent(field.FieldType));
                 }
             }
         }
