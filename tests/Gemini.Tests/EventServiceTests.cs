@@ -3,12 +3,15 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Gemini;
+using Gemini.Raid;
 using Gemini.Resource.Cache;
 using Gemini.Vote;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
 using Newtonsoft.Json.Linq;
+using UniRx;
+using UnityEngine.UI;
 using UnityEngine;
 using Xunit;
 
@@ -18,19 +21,41 @@ namespace Gemini.Tests
     [Collection("EngineLoop")]
     public class EventServiceTests
     {
+        /// <summary>The raid event's panel, deployed as its dialog deploys it.</summary>
+        class DeployedRaidEventPanel : RaidEventPanel
+        {
+            public Task Deploy() => OnPanelDeploy(null, null);
+        }
+
         [Fact]
-        public void RaidEventPanelOpensABossForTheEventsItems()
+        public void TheRaidEventPanelsSummonButtonOpensABossForTheEventsItems()
         {
             using var session = new ServerSession().Initialize();
             var service = RaidEventService.Instance;
             var raidEvent = service.GetRaidEventEntity(EventService.Instance.GetEvent(EventType.Raid).Id);
-
             var info = Run(service.GetCurrentEventQuest(raidEvent.RaidEventId));
             Assert.Equal(1, info.AcceptableDiscoverDefeatRewardQuantity);
             Assert.Equal(1, info.AcceptableTotalDamageRewardQuantity);
-            Assert.Equal(RaidQuestStateType.Lose, service.CurrentRaidEventQuest.State);
+            Assert.Equal(RaidQuestStateType.Win, service.CurrentRaidEventQuest.State);
 
-            ServerSession.RunFrames(service.OpenRaidEventQuest());
+            var scene = QuestServiceTests.Scene();
+            QuestServiceTests.Layer<QuestModel>(scene);
+            var panel = QuestServiceTests.Layer<DeployedRaidEventPanel>(scene.transform.parent);
+            QuestServiceTests.Fill(panel);
+            panel.SceneModel = scene;
+            // What the panel was shown with, as its Initialize keeps it.
+            QuestServiceTests.Set(panel, "Param", new RaidEvent.ShowParameter { RaidEvent = raidEvent });
+            ServerSession.RunFrames(panel.Deploy());
+            // The player answers yes to the summon's confirmation.
+            scene.View.OnCommonDialog.Subscribe(dialog => dialog.ok());
+            QuestServiceTests.Field<Button>(panel, "summonButton").onClick.Invoke();
+            var held = QuestServiceTests.Field<Text>(panel, "openItemQuantity");
+            for (var until = DateTime.UtcNow.AddSeconds(10); held.text != "2" && DateTime.UtcNow < until;)
+            {
+                ServerSession.RunFrames(Task.Delay(1));
+            }
+
+            Assert.Equal("2", held.text);
             Assert.Equal(RaidQuestStateType.Call, service.CurrentRaidEventQuest.State);
             Assert.True(service.CurrentRaidEventQuest.TimeLimit > 0);
             Assert.Equal(2, raidEvent.QuestOpenItem.Quantity);

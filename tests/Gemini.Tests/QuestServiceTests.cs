@@ -151,10 +151,13 @@ namespace Gemini.Tests
             var rootObject = new GameObject("SceneRoot");
             rootObject.AddComponent<SceneRoot>().enabled = false;
             var model = Layer<SceneModel>(rootObject.transform);
-            // The sound effects' player, as the audio manager's prefab holds it and the boot readies it.
+            // The sound effects' player and the buttons' sound, as the audio manager's prefab holds them.
             var se = AudioManager.Instance.gameObject.AddComponent<SoundComponent>();
             se.Initialize(0);
             Set(AudioManager.Instance, "seComponent", se);
+            var systemSe = ScriptableObject.CreateInstance<SystemSESet>();
+            Set(systemSe, "button", ScriptableObject.CreateInstance<SESetting>());
+            Set(AudioManager.Instance, "systemSeSet", systemSe);
             Set(model, "view", model.gameObject.AddComponent<SceneViewModel>());
             Set(model, "loader", model.gameObject.AddComponent<SceneLoaderModel>());
             return model;

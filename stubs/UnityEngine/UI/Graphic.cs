@@ -45,9 +45,17 @@ namespace UnityEngine.UI
             get { return GetComponentInParent<Canvas>(); }
         }
 
+        static Material s_DefaultMaterial;
+
+        /// <summary>The material a graphic with none set is drawn with: the UI's default, one shared by all, as the engine's is.</summary>
+        public virtual Material defaultMaterial
+        {
+            get { return s_DefaultMaterial ?? (s_DefaultMaterial = new Material(Shader.Find("UI/Default"))); }
+        }
+
         public virtual Material material
         {
-            get { return m_Material; }
+            get { return m_Material != null ? m_Material : defaultMaterial; }
             set
             {
                 if (m_Material == value) return;
