@@ -100,6 +100,12 @@ namespace Gemini.Tests
             Assert.Equal(RaidBattleStartState.Started, start.State);
             Assert.Same(golem, service.Raid.RaidQuest);
             Assert.Equal(raidPoint - 2, session.Server.Player.Value<int>("raid_point"));
+            // The party's first squad fights the boss at the hit points it has left; the damage stays with the boss.
+            var fight = BattleService.Instance.GetCurrentBattleContext();
+            Assert.True(fight.IsRaid);
+            Assert.Equal(50000 - 12000, (int)fight.EnemyBattleSquad.Units.Single().CurrentHitPoint);
+            ServerSession.RunFrames(BattleService.Instance.TurnStart(BattleService.Instance.MakeAutoCommand(BattleAutoBurstType.Mannual, default)));
+            Assert.True(session.Server.PlayerData["raid_quests"][0].Value<int>("dealt_damage") > 12000);
 
             var scene = QuestServiceTests.Scene();
             var quest = QuestServiceTests.Layer<QuestModel>(scene);

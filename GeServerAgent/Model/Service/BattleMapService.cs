@@ -94,25 +94,31 @@ namespace GeServerAgent.Model.Service
             };
             foreach (var squad in squads?.Children<JObject>() ?? Enumerable.Empty<JObject>())
             {
-                var entity = new StageSquadEntity
-                {
-                    Key = squad.Value<string>("key"),
-                    PartyNumber = squad.Value<int>("party_number"),
-                    SquadNumber = squad.Value<int>("squad_number"),
-                    IsGuest = squad.Value<bool>("is_guest"),
-                };
-                var slot = 0;
-                foreach (var unit in squad["units"]?.Children<JObject>() ?? Enumerable.Empty<JObject>())
-                {
-                    var stageUnit = BattleService.MakeStageUnit(unit, true);
-                    stageUnit.Index = slot;
-                    stageUnit.Key = new StageUnitKey { SquadNumber = entity.SquadNumber, SlotNumber = ++slot };
-                    entity.SquadPlayerUnitIds[slot] = stageUnit.Id;
-                    entity.Units.Add(stageUnit);
-                }
-                map.Squads.Add(new BattleMapSquad(map, entity));
+                map.Squads.Add(new BattleMapSquad(map, MakeSquad(squad)));
             }
             return map;
+        }
+
+        /// <summary>A squad the server set out, with its units in slot order.</summary>
+        internal static StageSquadEntity MakeSquad(JObject squad)
+        {
+            var entity = new StageSquadEntity
+            {
+                Key = squad.Value<string>("key"),
+                PartyNumber = squad.Value<int>("party_number"),
+                SquadNumber = squad.Value<int>("squad_number"),
+                IsGuest = squad.Value<bool>("is_guest"),
+            };
+            var slot = 0;
+            foreach (var unit in squad["units"]?.Children<JObject>() ?? Enumerable.Empty<JObject>())
+            {
+                var stageUnit = BattleService.MakeStageUnit(unit, true);
+                stageUnit.Index = slot;
+                stageUnit.Key = new StageUnitKey { SquadNumber = entity.SquadNumber, SlotNumber = ++slot };
+                entity.SquadPlayerUnitIds[slot] = stageUnit.Id;
+                entity.Units.Add(stageUnit);
+            }
+            return entity;
         }
     }
 }

@@ -89,8 +89,13 @@ namespace GeServerAgent.Model.Service
         public async Task Ready(string squadKey, string spotKey)
         {
             var data = await ApiClient.Post("battle/ready", new Dictionary<string, string> { ["squad_key"] = squadKey, ["spot_key"] = spotKey });
-            var battle = data["battle"] as JObject ?? new JObject();
-            var squad = QuestService.Instance.Context.Squads.FirstOrDefault(s => s.Entity.Key == squadKey)?.Entity;
+            Open(spotKey, data["battle"] as JObject, QuestService.Instance.Context.Squads.FirstOrDefault(s => s.Entity.Key == squadKey)?.Entity);
+        }
+
+        /// <summary>The fight the server opened: the squad against the enemies of data.battle.</summary>
+        internal void Open(string spotKey, JObject battle, StageSquadEntity squad)
+        {
+            battle = battle ?? new JObject();
             var enemies = battle["enemies"]?.Children<JObject>().Select(e => MakeStageUnit(e, false)).ToList() ?? new List<StageUnitEntity>();
             for (var i = 0; i < enemies.Count; i++)
             {

@@ -208,6 +208,7 @@ namespace GeServerAgent.Model.Service
                     BattleSpeed = previous.BattleSpeed,
                     BattleMapSpeed = previous.BattleMapSpeed,
                 };
+                BattleService.Instance.Open(null, data["battle"] as JObject, data["squad"] is JObject squad ? BattleMapService.MakeSquad(squad) : null);
             }
             return result;
         }

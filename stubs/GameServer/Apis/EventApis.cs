@@ -102,7 +102,27 @@ namespace GameServer
             }
             Player["raid_point"] = Player.Value<long>("raid_point") - usePoint;
             raid["state"] = "Challenging";
-            return WithPlayer(Answer(new JObject { ["state"] = "Started" }), new[] { "raid_quests", "items" });
+            // The party's first squad fights the boss, at the hit points it has left.
+            var squad = PartySquads(Long(request, "party_number")).Children<JObject>().FirstOrDefault() ?? new JObject { ["units"] = new JArray() };
+            var boss = new JObject
+            {
+                ["enemy_id"] = Long(master, "boss_id"),
+                ["name"] = master.Value<string>("boss_name"),
+                ["unit_type"] = master.Value<string>("boss_unit_type"),
+                ["hit_point"] = Long(master, "enemy_max_hp") - Long(raid, "dealt_damage"),
+                ["max_hit_point"] = Long(master, "enemy_max_hp"),
+                ["attack"] = Long(master, "boss_attack"),
+                ["defense"] = Long(master, "boss_defense"),
+                ["is_boss"] = true,
+            };
+            _quest = new JObject { ["quest_type"] = "Raid", ["squads"] = new JArray(squad), ["battle_gold"] = 0 };
+            _battle = new JObject { ["squad"] = squad, ["enemies"] = new JArray(boss), ["player_raid_id"] = raid.Value<string>("player_raid_id") };
+            return WithPlayer(Answer(new JObject
+            {
+                ["state"] = "Started",
+                ["squad"] = squad.DeepClone(),
+                ["battle"] = new JObject { ["enemy_type"] = "BigBoss", ["enemies"] = new JArray(boss.DeepClone()) },
+            }), new[] { "raid_quests", "items" });
         }
 
         /// <summary>
@@ -118,6 +138,8 @@ namespace GameServer
                 return Refuse(CodeApiApplicationError, "no raid battle in progress");
             }
             var master = FindMasterRow("raid_quest", "raid_quest_id", raid.Value<string>("raid_quest_id"));
+            _quest = null;
+            _battle = null;
             var rewards = new JArray();
             if (Long(raid, "dealt_damage") < Long(master, "enemy_max_hp"))
             {

@@ -141,28 +141,8 @@ namespace GameServer
             }
             Player["stamina"] = QuestLong(Player, "stamina") - stamina;
 
-            // The party's squads: those of the "squads" section (player_unit_ids "1;2;;"), else
-            // the party's own unit_ids as one squad.
-            var squads = new JArray();
             var partyNumber = QuestLong(request, "party_number");
-            var partySquads = QuestSection("squads").Children<JObject>().Where(q => QuestLong(q, "party_number") == partyNumber)
-                .Select(q => Tuple.Create((int)QuestLong(q, "squad_number"), q.Value<string>("player_unit_ids"))).ToList();
-            if (partySquads.Count == 0)
-            {
-                partySquads = QuestSection("parties").Children<JObject>().Where(p => QuestLong(p, "party_number") == partyNumber)
-                    .Select(p => Tuple.Create(1, p.Value<string>("unit_ids"))).ToList();
-            }
-            foreach (var squad in partySquads)
-            {
-                var units = new JArray();
-                foreach (var id in (squad.Item2 ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
-                {
-                    var owned = QuestSection("units").Children<JObject>().FirstOrDefault(u => u.Value<string>("player_unit_id") == id);
-                    if (owned != null) units.Add(BattleUnit(QuestLong(owned, "unit_id"), QuestLong(owned, "level"), QuestLong(owned, "player_unit_id")));
-                }
-                if (units.Count == 0) continue;
-                squads.Add(new JObject { ["key"] = "party" + partyNumber + ":" + squad.Item1, ["party_number"] = partyNumber, ["squad_number"] = squad.Item1, ["is_guest"] = false, ["units"] = units });
-            }
+            var squads = PartySquads(partyNumber);
             // The party's support units (section "support_units": party_number, player_unit_id).
             var supportUnits = new JArray(QuestSection("support_units").Children<JObject>().Where(s => QuestLong(s, "party_number") == partyNumber)
                 .Select(s => QuestSection("units").Children<JObject>().FirstOrDefault(u => u.Value<string>("player_unit_id") == s.Value<string>("player_unit_id")))
@@ -195,6 +175,34 @@ namespace GameServer
             _quest = new JObject { ["stage"] = stage, ["quest_type"] = questType, ["squads"] = squads, ["battle_gold"] = 0 };
             _battle = null;
             return WithPlayer(Answer(QuestAnswer(new JObject { ["squads"] = squads.DeepClone(), ["support_units"] = supportUnits }, "Success")), sections);
+        }
+
+        /// <summary>
+        /// The party's squads set out to fight: those of the "squads" section (player_unit_ids
+        /// "1;2;;"), else the party's own unit_ids as one squad.
+        /// </summary>
+        JArray PartySquads(long partyNumber)
+        {
+            var squads = new JArray();
+            var partySquads = QuestSection("squads").Children<JObject>().Where(q => QuestLong(q, "party_number") == partyNumber)
+                .Select(q => Tuple.Create((int)QuestLong(q, "squad_number"), q.Value<string>("player_unit_ids"))).ToList();
+            if (partySquads.Count == 0)
+            {
+                partySquads = QuestSection("parties").Children<JObject>().Where(p => QuestLong(p, "party_number") == partyNumber)
+                    .Select(p => Tuple.Create(1, p.Value<string>("unit_ids"))).ToList();
+            }
+            foreach (var squad in partySquads)
+            {
+                var units = new JArray();
+                foreach (var id in (squad.Item2 ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    var owned = QuestSection("units").Children<JObject>().FirstOrDefault(u => u.Value<string>("player_unit_id") == id);
+                    if (owned != null) units.Add(BattleUnit(QuestLong(owned, "unit_id"), QuestLong(owned, "level"), QuestLong(owned, "player_unit_id")));
+                }
+                if (units.Count == 0) continue;
+                squads.Add(new JObject { ["key"] = "party" + partyNumber + ":" + squad.Item1, ["party_number"] = partyNumber, ["squad_number"] = squad.Item1, ["is_guest"] = false, ["units"] = units });
+            }
+            return squads;
         }
 
         /// <summary>A unit of a fight from the unit master: its stats grow by a tenth of the base for each level above the first.</summary>
@@ -310,6 +318,12 @@ namespace GameServer
             }
 
             var won = enemies.All(e => !standing(e));
+            // A raid boss keeps the damage dealt to it for the battles after this one.
+            var raid = _battle["player_raid_id"] == null ? null : FindPlayerRaid(_battle);
+            if (raid != null)
+            {
+                raid["dealt_damage"] = (QuestLong(enemies[0], "max_hit_point") - QuestLong(enemies[0], "hit_point")).ToString(CultureInfo.InvariantCulture);
+            }
             var answer = new JObject
             {
                 ["player_results"] = playerResults,
