@@ -119,6 +119,39 @@ namespace Gemini.Tests
             Assert.True(quest.IsReleseQuest);
         }
 
+        /// <summary>The dungeon's next-action panel, deployed as its dialog deploys it.</summary>
+        class DeployedNextActionPanel : DungeonNextActionDialogPanel
+        {
+            public Task Deploy() => OnPanelDeploy(null, null);
+        }
+
+        [Fact]
+        public void TheDungeonsNextButtonClearsTheFloorAndStartsTheNext()
+        {
+            using var session = new ServerSession().Initialize();
+            var floors = DungeonService.Instance.GetDungeonQuestStages(601).Where(s => s.SectionNumber == 1).ToList();
+            ServerSession.RunFrames(DungeonService.Instance.StartDungeonStage(floors[0]));
+            var gold = session.Server.Player.Value<long>("gold");
+
+            var scene = Scene();
+            var panel = Layer<DeployedNextActionPanel>(scene.transform.parent);
+            Fill(panel);
+            panel.SceneModel = scene;
+            // The dialog the panel sits in, as deploying it sets it.
+            Set(panel, "_parentDialog", Layer<DungeonNextActionDialog>(scene.transform.parent));
+            ServerSession.RunFrames(panel.Deploy());
+            Field<Button>(panel, "nextButton").onClick.Invoke();
+            for (var until = System.DateTime.UtcNow.AddSeconds(10); DungeonService.Instance.GetCurrentDungeonStage().StageId != floors[1].StageId && System.DateTime.UtcNow < until;)
+            {
+                ServerSession.RunFrames(Task.Delay(1));
+            }
+
+            Assert.Equal(floors[1].StageId, DungeonService.Instance.GetCurrentDungeonStage().StageId);
+            Assert.Equal(floors[1].StageId.ToString(), session.Server.PlayerData["dungeon"].Single().Value<string>("stage_id"));
+            // The first floor's gold came with its clear.
+            Assert.Equal(gold + 100, session.Server.Player.Value<long>("gold"));
+        }
+
         [Fact]
         public void AStartWithoutStaminaOrKeyIsRefusedAndTakesNothing()
         {
