@@ -85,6 +85,35 @@ namespace Gemini.Tests
             Assert.DoesNotContain(publicTiers.RaidEventRewardStateList, s => s.receivable);
         }
 
+        /// <summary>The relief dialog's panel, deployed as its dialog deploys it.</summary>
+        class DeployedReliefPanel : RaidReliefDialogPanel
+        {
+            public Task Deploy() => OnPanelDeploy(null, null);
+        }
+
+        [Fact]
+        public void TheReliefDialogAsksEveryoneToHelpWithTheBoss()
+        {
+            using var session = new ServerSession().Initialize();
+            Run(RaidService.Instance.ExistActiveQuest());
+            var panel = QuestServiceTests.Layer<DeployedReliefPanel>(QuestServiceTests.Scene());
+            QuestServiceTests.Fill(panel);
+            // The dialog the panel sits in, as deploying it sets it.
+            QuestServiceTests.Set(panel, "_parentDialog", QuestServiceTests.Layer<RaidReliefDialog>(panel));
+            panel.Raid = RaidService.Instance.GetRaidQuestAppearingListByRaidId(1).Single();
+            var asked = default(RaidReliefType?);
+            panel.Callback = type => { asked = type; return Task.CompletedTask; };
+            ServerSession.RunFrames(panel.Deploy());
+            QuestServiceTests.Field<Button>(panel, "allMembers").onClick.Invoke();
+            for (var until = DateTime.UtcNow.AddSeconds(10); asked == null && DateTime.UtcNow < until;)
+            {
+                ServerSession.RunFrames(Task.Delay(1));
+            }
+
+            Assert.Equal(RaidReliefType.Take, asked);
+            Assert.Equal("1", session.Server.PlayerData["raid_quests"][0].Value<string>("is_relief_requested"));
+        }
+
         [Fact]
         public void ARaidBattleWonOnTheBattleScreenHandsOutTheBossRewards()
         {
@@ -93,8 +122,6 @@ namespace Gemini.Tests
             Assert.True(Run(service.ExistActiveQuest()));
             var golem = service.GetRaidQuestAppearingListByRaidId(1).Single();
             var raidPoint = session.Server.Player.Value<int>("raid_point");
-            ServerSession.RunFrames(golem.RequestRelief(RaidReliefType.Take));
-            Assert.Equal("1", session.Server.PlayerData["raid_quests"][0].Value<string>("is_relief_requested"));
 
             var start = Run(service.StartRaidBattle(golem, 2, 1, null, null));
             Assert.Equal(RaidBattleStartState.Started, start.State);
