@@ -19,8 +19,10 @@ namespace Gemini.Tests
 {
     /// <summary>Raid events, raids, votes and the event list against the game server stand-in.</summary>
     [Collection("EngineLoop")]
-    public class EventServiceTests
+    public class EventServiceTests : IDisposable
     {
+        public void Dispose() => QuestServiceTests.Resume();
+
         /// <summary>The raid event's panel, deployed as its dialog deploys it.</summary>
         class DeployedRaidEventPanel : RaidEventPanel
         {

@@ -16,8 +16,20 @@ using Xunit;
 namespace Gemini.Tests
 {
     [Collection("EngineLoop")]
-    public class QuestServiceTests
+    public class QuestServiceTests : System.IDisposable
     {
+        public void Dispose() => Resume();
+
+        /// <summary>
+        /// An error the game meets stops it (the error handler's abort stops its clocks), as the
+        /// scenes' missing assets do after a job is done: each test starts and leaves it running.
+        /// </summary>
+        internal static void Resume()
+        {
+            Time.timeScale = 1f;
+            TimeNode.Root.Paused = false;
+        }
+
         static int Stamina() => PlayerDataService.Instance.Core.GetInt("stamina");
 
         /// <summary>The party screen's sortie button, as its click calls it.</summary>
@@ -193,6 +205,9 @@ namespace Gemini.Tests
             Set(AudioManager.Instance, "systemSeSet", systemSe);
             Set(model, "view", model.gameObject.AddComponent<SceneViewModel>());
             Set(model, "loader", model.gameObject.AddComponent<SceneLoaderModel>());
+            // As the root's start does first: errors are shown on this scene.
+            ExceptionHandler.Instance.Initialize(model);
+            Resume();
             return model;
         }
 
