@@ -22,11 +22,6 @@ namespace GeServerAgent.Model.Service
     {
         public static GuardianService Instance { get; } = new GuardianService();
 
-        static GuardianService()
-        {
-            SquadEntity.GuardianLookup = playerGuardianId => Instance.GetGuardian(playerGuardianId);
-        }
-
         static PlayerDataService Player => PlayerDataService.Instance;
 
         public List<GuardianEntity> GetAllGuardians()

@@ -50,11 +50,6 @@ namespace GeServerAgent.Model.Service
             public DateTime CreatedAt { get; set; }
         }
 
-        static UnitService()
-        {
-            SquadEntity.UnitLookup = playerUnitId => Instance.GetUnit(playerUnitId);
-        }
-
         static PlayerDataService Player => PlayerDataService.Instance;
 
         internal static DataRecord FindMasterUnit(long unitId)

@@ -14,10 +14,10 @@ namespace GeServerAgent.Model.Entity.ViewModel.Squad
     public class SquadEntity : ISquadEntity
     {
         /// <summary>Finds a player unit by its id for slots whose unit the squad does not hold.</summary>
-        public static Func<long, UnitEntity> UnitLookup { get; set; }
+        public static Func<long, UnitEntity> UnitLookup { get; set; } = playerUnitId => Service.UnitService.Instance.GetUnit(playerUnitId);
 
         /// <summary>Finds a player guardian by its id when the squad does not hold it.</summary>
-        public static Func<long, GuardianEntity> GuardianLookup { get; set; }
+        public static Func<long, GuardianEntity> GuardianLookup { get; set; } = playerGuardianId => Service.GuardianService.Instance.GetGuardian(playerGuardianId);
 
         public long? PlayerSquadId { get; set; }
         public int PartyNumber { get; set; }
