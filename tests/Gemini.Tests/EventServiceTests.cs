@@ -1,29 +1,63 @@
+using System;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Gemini;
+using Gemini.Raid;
+using Gemini.Resource.Cache;
+using Gemini.Vote;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
 using Newtonsoft.Json.Linq;
+using UniRx;
+using UnityEngine.UI;
+using UnityEngine;
 using Xunit;
 
 namespace Gemini.Tests
 {
     /// <summary>Raid events, raids, votes and the event list against the game server stand-in.</summary>
     [Collection("EngineLoop")]
-    public class EventServiceTests
+    public class EventServiceTests : IDisposable
     {
+        public void Dispose() => QuestServiceTests.Resume();
+
+        /// <summary>The raid event's panel, deployed as its dialog deploys it.</summary>
+        class DeployedRaidEventPanel : RaidEventPanel
+        {
+            public Task Deploy() => OnPanelDeploy(null, null);
+        }
+
         [Fact]
-        public void RaidEventPanelOpensABossForTheEventsItems()
+        public void TheRaidEventPanelsSummonButtonOpensABossForTheEventsItems()
         {
             using var session = new ServerSession().Initialize();
             var service = RaidEventService.Instance;
             var raidEvent = service.GetRaidEventEntity(EventService.Instance.GetEvent(EventType.Raid).Id);
-
             var info = Run(service.GetCurrentEventQuest(raidEvent.RaidEventId));
             Assert.Equal(1, info.AcceptableDiscoverDefeatRewardQuantity);
             Assert.Equal(1, info.AcceptableTotalDamageRewardQuantity);
-            Assert.Equal(RaidQuestStateType.Lose, service.CurrentRaidEventQuest.State);
+            Assert.Equal(RaidQuestStateType.Win, service.CurrentRaidEventQuest.State);
 
-            ServerSession.RunFrames(service.OpenRaidEventQuest());
+            var scene = QuestServiceTests.Scene();
+            QuestServiceTests.Layer<QuestModel>(scene);
+            var panel = QuestServiceTests.Layer<DeployedRaidEventPanel>(scene.transform.parent);
+            QuestServiceTests.Fill(panel);
+            panel.SceneModel = scene;
+            // What the panel was shown with, as its Initialize keeps it.
+            QuestServiceTests.Set(panel, "Param", new RaidEvent.ShowParameter { RaidEvent = raidEvent });
+            ServerSession.RunFrames(panel.Deploy());
+            // The player answers yes to the summon's confirmation.
+            scene.View.OnCommonDialog.Subscribe(dialog => dialog.ok());
+            QuestServiceTests.Field<Button>(panel, "summonButton").onClick.Invoke();
+            var held = QuestServiceTests.Field<Text>(panel, "openItemQuantity");
+            for (var until = DateTime.UtcNow.AddSeconds(10); held.text != "2" && DateTime.UtcNow < until;)
+            {
+                ServerSession.RunFrames(Task.Delay(1));
+            }
+
+            Assert.Equal("2", held.text);
             Assert.Equal(RaidQuestStateType.Call, service.CurrentRaidEventQuest.State);
             Assert.True(service.CurrentRaidEventQuest.TimeLimit > 0);
             Assert.Equal(2, raidEvent.QuestOpenItem.Quantity);
@@ -53,28 +87,105 @@ namespace Gemini.Tests
             Assert.DoesNotContain(publicTiers.RaidEventRewardStateList, s => s.receivable);
         }
 
+        /// <summary>The relief dialog's panel, deployed as its dialog deploys it.</summary>
+        class DeployedReliefPanel : RaidReliefDialogPanel
+        {
+            public Task Deploy() => OnPanelDeploy(null, null);
+        }
+
         [Fact]
-        public void RaidBattleWonHandsOutTheBossRewards()
+        public void TheReliefDialogAsksEveryoneToHelpWithTheBoss()
+        {
+            using var session = new ServerSession().Initialize();
+            Run(RaidService.Instance.ExistActiveQuest());
+            var panel = QuestServiceTests.Layer<DeployedReliefPanel>(QuestServiceTests.Scene());
+            QuestServiceTests.Fill(panel);
+            // The dialog the panel sits in, as deploying it sets it.
+            QuestServiceTests.Set(panel, "_parentDialog", QuestServiceTests.Layer<RaidReliefDialog>(panel));
+            panel.Raid = RaidService.Instance.GetRaidQuestAppearingListByRaidId(1).Single();
+            var asked = default(RaidReliefType?);
+            panel.Callback = type => { asked = type; return Task.CompletedTask; };
+            ServerSession.RunFrames(panel.Deploy());
+            QuestServiceTests.Field<Button>(panel, "allMembers").onClick.Invoke();
+            for (var until = DateTime.UtcNow.AddSeconds(10); asked == null && DateTime.UtcNow < until;)
+            {
+                ServerSession.RunFrames(Task.Delay(1));
+            }
+
+            Assert.Equal(RaidReliefType.Take, asked);
+            Assert.Equal("1", session.Server.PlayerData["raid_quests"][0].Value<string>("is_relief_requested"));
+        }
+
+        [Fact]
+        public void ARaidBattleWonOnTheBattleScreenHandsOutTheBossRewards()
         {
             using var session = new ServerSession().Initialize();
             var service = RaidService.Instance;
             Assert.True(Run(service.ExistActiveQuest()));
             var golem = service.GetRaidQuestAppearingListByRaidId(1).Single();
             var raidPoint = session.Server.Player.Value<int>("raid_point");
-            ServerSession.RunFrames(golem.RequestRelief(RaidReliefType.Take));
-            Assert.Equal("1", session.Server.PlayerData["raid_quests"][0].Value<string>("is_relief_requested"));
 
             var start = Run(service.StartRaidBattle(golem, 2, 1, null, null));
             Assert.Equal(RaidBattleStartState.Started, start.State);
             Assert.Same(golem, service.Raid.RaidQuest);
             Assert.Equal(raidPoint - 2, session.Server.Player.Value<int>("raid_point"));
+            // The party's first squad fights the boss at the hit points it has left; the damage stays with the boss.
+            var fight = BattleService.Instance.GetCurrentBattleContext();
+            Assert.True(fight.IsRaid);
+            Assert.Equal(50000 - 12000, (int)fight.EnemyBattleSquad.Units.Single().CurrentHitPoint);
+            ServerSession.RunFrames(BattleService.Instance.TurnStart(BattleService.Instance.MakeAutoCommand(BattleAutoBurstType.Mannual, default)));
+            Assert.True(session.Server.PlayerData["raid_quests"][0].Value<int>("dealt_damage") > 12000);
 
-            // The battle brings the boss down.
+            var scene = QuestServiceTests.Scene();
+            var quest = QuestServiceTests.Layer<QuestModel>(scene);
+            var battle = QuestServiceTests.Layer<BattleModel>(scene);
+            var end = QuestServiceTests.Layer<BattleEndBinder>(scene.transform.parent);
+            QuestServiceTests.Fill(end);
+            end.Bind(scene);
+            // The battle brings the boss down; the screen reports the raid's end after its victory.
             session.Server.PlayerData["raid_quests"][0]["dealt_damage"] = "50000";
-            var result = Run(service.EndRaidBattle());
-            Assert.Equal(new[] { RaidRewardType.Defeat, RaidRewardType.Find, RaidRewardType.Damage, RaidRewardType.LastAttack }, result.GetRewards().Keys);
+            battle.State = BattleLogicState.Win;
+            for (var until = DateTime.UtcNow.AddSeconds(10); quest.RaidRewardResult == null && DateTime.UtcNow < until;)
+            {
+                EngineLoop.RunFrame(0.1f);
+                Thread.Sleep(1);
+            }
+
+            Assert.Equal(new[] { RaidRewardType.Defeat, RaidRewardType.Find, RaidRewardType.Damage, RaidRewardType.LastAttack }, quest.RaidRewardResult.GetRewards().Keys);
             Assert.Null(service.Raid.RaidQuest);
             Assert.DoesNotContain(service.GetRaidQuestAppearingList(), q => q.PlayerRaidId == golem.PlayerRaidId);
+        }
+
+        [Fact]
+        public void TheVoteScreenSpendsTheChosenTicketsOnASong()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = QuestServiceTests.Scene();
+            var votes = QuestServiceTests.Layer<VotePageModel>(scene);
+            var input = QuestServiceTests.Layer<VoteInputLayer>(scene.transform.parent);
+            QuestServiceTests.Fill(input);
+            // The icons' atlas setting, as the atlas cache's prefab holds it (the atlas is not loaded).
+            var icons = ScriptableObject.CreateInstance<SpriteAtlasSetting>();
+            icons.path = "icon";
+            QuestServiceTests.Set(SpriteAtlasCache.Instance, "iconAtlasSetting", icons);
+            input.Bind(scene);
+            var (section, songs) = Run(votes.RegisterContents()).Single(s => s.Key.Id == 13);
+            var song = songs.Single(c => c.ContentId == 1302);
+            var result = default(VoteEventService.VoteTaskResult);
+            votes.ShowVoteInput(scene, new VoteInputLayer.ShowArg { Section = section, Content = song, TicketId = VoteEventService.Instance.GetTicketId(13).Value, VotedCount = song.PlayerVoteQuantity, OnTaskComplete = r => result = r });
+
+            // All three tickets held, as the max button picks them.
+            input.MaxUseableCount();
+            for (var vote = input.Vote(); vote.MoveNext();)
+            {
+                ServerSession.RunFrames(Task.Delay(1));
+            }
+
+            Assert.Equal(0, result.ItemEntity.Quantity);
+            Assert.Equal(0, session.Server.PlayerData["items"].Single(i => i.Value<string>("item_id") == "70060002").Value<int>("count"));
+            song = Run(votes.RegisterContents()).Single(s => s.Key.Id == 13).Value.Single(c => c.ContentId == 1302);
+            Assert.Equal(3, song.PlayerVoteQuantity);
+            Assert.Equal(410 + 3, song.VoteQuantity);
         }
 
         [Fact]
@@ -84,13 +195,7 @@ namespace Gemini.Tests
             var service = VoteEventService.Instance;
             var ticketId = service.GetTicketId(11).Value;
 
-            var voted = Run(service.Vote(11, 1102, ticketId, 3));
-            Assert.Equal(7, voted.PlayerTotalVoteValue);
-            Assert.Equal(7, voted.ItemEntity.Quantity);
-            var ranking = Run(service.GetVoteData()).VoteRankingList.Single(r => r.ContentId == 1102);
-            Assert.Equal(987, ranking.Quantity);
-
-            Assert.Throws<ApiError>(() => ServerSession.RunFrames(service.Vote(11, 1102, ticketId, 8)));
+            Assert.Throws<ApiError>(() => ServerSession.RunFrames(service.Vote(11, 1102, ticketId, 11)));
             Assert.Throws<ApiError>(() => ServerSession.RunFrames(service.Vote(14, 1401, service.GetTicketId(14).Value, 1)));
         }
 

@@ -1,8 +1,17 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
+using Gemini.Gacha;
+using Gemini.Office;
+using TORVATRA.Unity;
+using UniRx;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Gemini.Tests
@@ -17,6 +26,42 @@ namespace Gemini.Tests
             return task.Result;
         }
 
+        /// <summary>A scene model with its view, as the scene holds them.</summary>
+        static SceneModel MakeSceneModel()
+        {
+            var model = new GameObject("Model").AddComponent<SceneModel>();
+            Set(model, "view", model.gameObject.AddComponent<SceneViewModel>());
+            return model;
+        }
+
+        /// <summary>A component with each of its serialized parts in place, as the scene's prefab holds them.</summary>
+        static T MakePanel<T>() where T : Component
+        {
+            var panel = new GameObject(typeof(T).Name).AddComponent<T>();
+            foreach (var field in typeof(T).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => f.IsDefined(typeof(SerializeField))))
+            {
+                var part = new GameObject(field.Name);
+                part.transform.SetParent(panel.transform);
+                field.SetValue(panel, field.FieldType == typeof(GameObject) ? part : typeof(Component).IsAssignableFrom(field.FieldType) ? part.AddComponent(field.FieldType) : null);
+            }
+            return panel;
+        }
+
+        static FieldInfo FieldOf(System.Type type, string field)
+        {
+            return type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance) ?? FieldOf(type.BaseType, field);
+        }
+
+        static T Field<T>(object target, string field)
+        {
+            return (T)FieldOf(target.GetType(), field).GetValue(target);
+        }
+
+        static void Set(object target, string field, object value)
+        {
+            FieldOf(target.GetType(), field).SetValue(target, value);
+        }
+
         [Fact]
         public void DrawTakesThePaymentAndHandsOutWhatWasDrawn()
         {
@@ -25,8 +70,9 @@ namespace Gemini.Tests
             var gems = MoneyService.Instance.GetMoneyEntity().TotalGems;
             var units = session.Server.PlayerData["units"].Count;
             var stones = ItemService.Instance.GetItem(ItemType.EnhanceItem, 2).Quantity + ItemService.Instance.GetItem(ItemType.EnhanceItem, 3).Quantity;
+            var page = new GameObject("GachaPage").AddComponent<GachaPageModel>();
 
-            var result = Run(GachaService.Instance.DrawGacha(gacha.GachaPayment.First(p => p.DrawCount == 1), 1));
+            var result = Run(page.DrawGachaAsync(gacha.GachaPayment.First(p => p.DrawCount == 1), 1));
 
             Assert.Equal(gems - 300, MoneyService.Instance.GetMoneyEntity().TotalGems);
             var drawn = Assert.Single(result.ResultItems);
@@ -34,8 +80,29 @@ namespace Gemini.Tests
             Assert.Equal(stones + (drawn.Quantity ?? 0), ItemService.Instance.GetItem(ItemType.EnhanceItem, 2).Quantity + ItemService.Instance.GetItem(ItemType.EnhanceItem, 3).Quantity);
 
             // 1,200 gems are left: the ten-draw (3,000) is refused and nothing is taken.
-            Assert.Throws<ApiError>(() => Run(GachaService.Instance.DrawGacha(gacha.GachaPayment.First(p => p.DrawCount == 10 && p.Price == 3000), 10)));
+            Assert.Throws<ApiError>(() => Run(page.DrawGachaAsync(gacha.GachaPayment.First(p => p.DrawCount == 10 && p.Price == 3000), 10)));
             Assert.Equal(gems - 300, MoneyService.Instance.GetMoneyEntity().TotalGems);
+        }
+
+        [Fact]
+        public void StepUpDrawMovesThePageOnToTheNextStepsPayment()
+        {
+            using var session = new ServerSession().Initialize();
+            var page = new GameObject("GachaPage").AddComponent<GachaPageModel>();
+            page.CurrentGacha = Run(GachaService.Instance.LoadCurrentGacha());
+            var stepUp = page.CurrentGacha.Gachas.First(g => g.GachaStepUpId == 41);
+
+            var second = Assert.Single(stepUp.GachaPayment);
+            Run(page.DrawGachaAsync(second, 10, null, 41));
+            page.LoadStepUpGachaEntities(41);
+            ServerSession.RunFrames(Task.Run(() => SpinWait.SpinUntil(() => stepUp.GachaStepUpEntity != null, 5000)));
+
+            Assert.Equal(3, stepUp.GachaStepUpEntity.CurrentStep);
+            Assert.Equal(43, Assert.Single(stepUp.GachaPayment).PaymentId);
+            // Only the player's step may be drawn, whatever the purse holds.
+            session.Server.Player["gems"] = 5000;
+            Assert.Throws<ApiError>(() => Run(page.DrawGachaAsync(second, 10, null, 41)));
+            Assert.Equal(5000L, (long)session.Server.Player["gems"]);
         }
 
         [Fact]
@@ -57,14 +124,21 @@ namespace Gemini.Tests
         public void PlatformPaymentStaysUnpaid()
         {
             using var session = new ServerSession().Initialize();
+            SdkPlugin.Initialize();
             var payment = Run(GachaService.Instance.LoadCurrentGacha()).Gachas.SelectMany(g => g.GachaPayment).First(p => p.ItemPrice != null);
-            Assert.False(Run(GachaService.Instance.CheckWaitingPayment(payment)));
+            var page = new GameObject("GachaPage").AddComponent<GachaPageModel>();
+            page.SceneModel = MakeSceneModel();
+            var paid = false;
+            page.OnPlatformPointPaymentSuccess.Subscribe(_ => paid = true);
+            var panel = new GameObject("Limited").AddComponent<LimitedPanel>();
+            Set(panel, "_payment", payment);
 
-            ServerSession.RunFrames(ShopService.Instance.RegisterPaymentId("payment-1", payment.ItemPrice.Id, payment.ItemPrice.ItemName, payment.ItemPrice.Price, 1));
+            ServerSession.RunFrames(page.OnClickPlatFormGachaDrawButton(GachaButtonType.TorvatraPoint, panel));
 
+            Assert.False(paid);
+            // The payment was registered with the game server and waits there, unsettled.
             Assert.True(Run(GachaService.Instance.CheckWaitingPayment(payment)));
-            Assert.Throws<ApiError>(() => Run(ShopService.Instance.PaymentResult("payment-1")));
-            Assert.Throws<ApiError>(() => Run(GachaService.Instance.DrawGacha(payment, 10)));
+            Assert.Throws<ApiError>(() => Run(page.DrawGachaAsync(payment, 10)));
         }
 
         [Fact]
@@ -83,6 +157,20 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void ItemGainedIsNewInTheOfficeUntilClicked()
+        {
+            using var session = new ServerSession().Initialize();
+            var office = new OfficePageTabMenuModel();
+            Assert.False(office.CheckHasAnyNewItem());
+
+            Run(ShopService.Instance.Exchange(7, 1));
+
+            Assert.True(office.CheckHasAnyNewItem());
+            office.SetItemClicked(ItemService.Instance.GetItem(ItemType.Dish, 202));
+            Assert.False(office.HasAnyNewItem.Value);
+        }
+
+        [Fact]
         public void OpeningPresentsLeavesTheExpiredOnes()
         {
             using var session = new ServerSession().Initialize();
@@ -95,6 +183,62 @@ namespace Gemini.Tests
             Assert.True(result.HasAvailableGachaTicket);
             Assert.Contains("expired", result.ReceivedMessage);
             Assert.Equal("Old reward", Assert.Single(Run(PresentService.Instance.UnOpendList())).PresentTitle);
+        }
+
+        [Fact]
+        public void CookingTakesTheRewardsOfTheCookMissionsAchieved()
+        {
+            using var session = new ServerSession().Initialize();
+            var points = ItemService.Instance.GetItem(ItemType.FriendPoint, 0).Quantity;
+            var panel = new GameObject("Creations").AddComponent<CreationsPanel>();
+            panel.SceneModel = MakeSceneModel();
+
+            ServerSession.RunFrames((Task)typeof(CreationsPanel).GetMethod("ConfirmMissionAchivements", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { RecipeType.Cook }));
+
+            Assert.Equal(MissionState.Received, MissionService.Instance.FindMission(7).State);
+            Assert.Equal(MissionState.Finished, MissionService.Instance.FindMission(2).State);
+            Assert.Equal(300, ItemService.Instance.GetItem(ItemType.FriendPoint, 0).Quantity - points);
+        }
+
+        [Fact]
+        public void SerialCodeSendsItsRewardsToThePresentsOnce()
+        {
+            using var session = new ServerSession().Initialize();
+            var model = MakeSceneModel();
+            var dialogs = new List<SceneViewModel.CommonDialogArgs>();
+            model.View.OnCommonDialog.Subscribe(dialogs.Add);
+            var panel = new GameObject("SerialCode").AddComponent<SerialCodeInputDialogPanel>();
+            var inputs = Enumerable.Range(0, 4).Select(i => new GameObject("Input" + i).AddComponent<InputField>()).ToList();
+            inputs.ForEach(i => i.text = "code");
+            Set(panel, "inputList", inputs);
+            Set(panel, "serialCodeSuccessDialog", MakePanel<SerialCodeSuccessDialog>());
+            var presents = Run(PresentService.Instance.UnOpendList()).Count;
+
+            ServerSession.RunFrames(panel.Authenticate(model, "WELCOME2026"));
+
+            Assert.NotNull(Assert.Single(dialogs).prefab);
+            Assert.All(inputs, i => Assert.Equal("", i.text));
+            Assert.Equal(presents + 2, Run(PresentService.Instance.UnOpendList()).Count);
+
+            ServerSession.RunFrames(panel.Authenticate(model, "WELCOME2026"));
+
+            Assert.Equal(Config.SerialCodeDialogConfig.AlreadyUsedDescription, dialogs.Last().text);
+            Assert.Equal(presents + 2, Run(PresentService.Instance.UnOpendList()).Count);
+        }
+
+        [Fact]
+        public void MissionListOffersTheRewardOfAFinishedMission()
+        {
+            using var session = new ServerSession().Initialize();
+            var finished = MakePanel<MissionPanel>();
+            var started = MakePanel<MissionPanel>();
+
+            finished.Initialize(MakeSceneModel(), MissionService.Instance.FindMission(2), m => { }, null);
+            started.Initialize(MakeSceneModel(), MissionService.Instance.FindMission(1), m => { }, null);
+
+            Assert.True(Field<Button>(finished, "rewardButton").gameObject.activeSelf);
+            Assert.False(Field<Button>(started, "rewardButton").gameObject.activeSelf);
+            Assert.True(Field<Image>(started, "challengeIcon").gameObject.activeSelf);
         }
 
         [Fact]

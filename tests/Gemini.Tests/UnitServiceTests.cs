@@ -3,14 +3,19 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Gemini.Party;
+using Gemini.Resource.Sound;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity;
+using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Guardian;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.Internal;
+using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Gemini.Tests.ScenePieces;
 
 namespace Gemini.Tests
 {
@@ -23,6 +28,7 @@ namespace Gemini.Tests
         public void Dispose()
         {
             _session.Dispose();
+            Clear();
         }
 
         static long Gold => PlayerDataService.Instance.Core.GetLong("gold");
@@ -55,7 +61,7 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void EnhanceGivesTheExperienceTheClientForesawAndUsesUpTheMaterials()
+        public void EnhanceConfirmGivesTheForeseenExperienceAndUsesUpTheMaterials()
         {
             _session.Server.Masters["game_config"] = _session.Server.Masters["game_config"].Replace("enhance_great_success_percent,10", "enhance_great_success_percent,0");
             _session.Initialize();
@@ -66,13 +72,23 @@ namespace Gemini.Tests
             var foreseen = enhance.GetAcquiredExp(bel, new List<IEnhanceableEntity> { material }, items);
             Assert.Equal(600, enhance.GetNecessaryMaterialMoney(new List<long> { 5 }, items));
 
-            var task = enhance.EnhanceMaterials(2, new List<long> { 5 }, items);
-            ServerSession.RunFrames(task);
+            // The confirm panel as Show leaves it for Bel with unit 5 and two items 3.
+            var page = PartyPage();
+            var panel = Panel<PartyEnhanceUnitDialogConfirmPanel>(page.GetComponentInParent<SceneModel>());
+            panel.EnhanceTargetType = EnhanceTargetType.Unit;
+            Set(panel, "_baseEntity", bel);
+            Set(panel, "_materialPlayerEntityIds", new List<long> { 5 });
+            Set(panel, "_materialItems", items);
+            var deleted = new List<long>();
+            page.OnDeleteUnit.Subscribe(deleted.Add);
+
+            var result = FirstOf(page.EnhancePanel.OnShowUnitResultDialog, () => panel.ShowUnitResultDialog());
 
             Assert.Equal(1100, foreseen);
-            Assert.Equal(2900 + 1100, (long)task.Result.after.Exp);
-            Assert.Equal(enhance.GetLevel(bel, 4000), (int)task.Result.after.Level);
-            Assert.Equal(18, (int)task.Result.after.Level);
+            Assert.Equal(2900 + 1100, (long)result.after.Exp);
+            Assert.Equal(enhance.GetLevel(bel, 4000), (int)result.after.Level);
+            Assert.Equal(18, (int)result.after.Level);
+            Assert.Equal(new List<long> { 5 }, deleted);
             Assert.Null(UnitService.Instance.GetUnit(5));
             Assert.Equal(6, ItemCount(3));
             Assert.Equal(25000 - 600, Gold);
@@ -126,7 +142,7 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void StatusRaisingStopsAtTheRaritysLimit()
+        public void StatusRaisingConfirmShowsTheGainAndRaisesTheUnit()
         {
             _session.Initialize();
             var raising = StatusRaisingService.Instance;
@@ -134,32 +150,77 @@ namespace Gemini.Tests
             // HP is raised by 20 of 200; nineteen seeds of 10 would go 10 past the limit.
             Assert.Equal(10, raising.CalculateLimitOverPoint(aria, Enumerable.Repeat(7L, 19), GeServerAgent.Model.Entity.Define.StatusRaisingType.HitPoint));
 
-            var task = raising.DoStatusRaising(aria, new List<long> { 7, 7, 8 });
-            ServerSession.RunFrames(task);
+            var page = PartyPage();
+            var panel = Panel<PartyStatusRaisingDialogConfirmPanel>(page.GetComponentInParent<SceneModel>());
+            Deploy(panel);
+            ServerSession.RunFrames(panel.Show(new List<GameObject>(), aria, new List<long> { 7, 7, 8 }));
+            var hitPoint = (Text)Get(panel, "hitPointPlusRightText");
+            Assert.Equal("<color=yellow>40</color>", hitPoint.text);
 
-            Assert.Equal(40, (int)task.Result.after.statusRaising.HitPointPlus);
-            Assert.Equal(5, (int)task.Result.after.statusRaising.AttackPlus);
-            Assert.Equal(aria.HitPoint + 20, (int)task.Result.after.HitPoint);
+            ButtonSound();
+            var okButton = (Button)Get(panel, "okButton");
+            var result = FirstOf(page.StatusRaisingPanel.OnShowUnitResultDialog, () => okButton.onClick.Invoke());
+
+            Assert.Equal(40, (int)result.after.statusRaising.HitPointPlus);
+            Assert.Equal(5, (int)result.after.statusRaising.AttackPlus);
+            Assert.Equal(aria.HitPoint + 20, (int)result.after.HitPoint);
+            Assert.Equal(40, (int)UnitService.Instance.GetUnit(1).statusRaising.HitPointPlus);
             Assert.Equal(18, ItemCount(7));
         }
 
+        /// <summary>The confirm panel of a guardian's or accessory's enhance, deployed with its OK button.</summary>
+        static PartyEnhanceNotUnitDialogConfirmPanel EnhanceConfirm(PartyPageModel page, EnhanceTargetType target)
+        {
+            var panel = Panel<PartyEnhanceNotUnitDialogConfirmPanel>(page.GetComponentInParent<SceneModel>());
+            panel.EnhanceTargetType = target;
+            var okButton = Filled<BlueLongButton>();
+            Set(okButton, "_text", Get(okButton, "textForBlue"));
+            Set(Get(panel, "okButtonHolder"), "deployedButton", okButton);
+            Set(panel, "_okButton", okButton.Button);
+            return panel;
+        }
+
         [Fact]
-        public void AGuardianGrowsByCopiesOfItsKind()
+        public void GuardianConfirmShowsThePlusAndGrowsItByCopiesOfItsKind()
         {
             _session.Initialize();
             var undine = GuardianService.Instance.GetGuardian(2);
             var copy = GuardianService.Instance.GetGuardian(3);
-            var foreseen = EnhanceGuardianService.Instance.GetPlusValue(undine, new List<IEnhanceableEntity> { copy });
             Assert.Throws<ApiError>(() => ServerSession.RunFrames(GuardianService.Instance.EnhanceGuardian(2, new List<long> { 1 })));
 
-            var task = GuardianService.Instance.EnhanceGuardian(2, new List<long> { 3 });
-            ServerSession.RunFrames(task);
+            // The confirm panel shown for Undine with a copy of her.
+            var page = PartyPage();
+            var panel = EnhanceConfirm(page, EnhanceTargetType.Guardian);
+            ServerSession.RunFrames(panel.Show(new List<GameObject>(), undine, new List<IEnhanceableEntity> { copy }, new List<long> { 3 }, new Dictionary<long, int>()));
+            Assert.Equal("+2", ((Text)Get(panel, "afterPlusText")).text);
 
-            var after = (GuardianEntity)task.Result;
-            Assert.Equal(2, foreseen);
-            Assert.Equal(foreseen, (int)after.PlusValue);
+            var after = (GuardianEntity)FirstOf(page.EnhancePanel.OnShowGuardianResultDialog, panel.ShowNotUnitResultDialog);
+
+            Assert.Equal(2, (int)after.PlusValue);
             Assert.True(after.Attack > undine.Attack);
             Assert.Null(GuardianService.Instance.GetGuardian(3));
+        }
+
+        [Fact]
+        public void AccessoryConfirmEnhancesTheEquippedAccessoryByACopy()
+        {
+            _session.Initialize();
+            var accessories = AccessoryService.Instance;
+            var equipped = accessories.GetPlayerAccessory(1, 1);
+            var copy = accessories.GetPlayerAccessory(3, null);
+            var page = PartyPage();
+            var panel = EnhanceConfirm(page, EnhanceTargetType.Accessory);
+            ServerSession.RunFrames(panel.Show(new List<GameObject>(), equipped, new List<IEnhanceableEntity> { copy }, new List<long> { 3 }, new Dictionary<long, int>()));
+            var changed = new List<GeServerAgent.Model.Entity.ViewModel.Accessory.AccessoryEntity>();
+            page.OnAccessoryChanged.Subscribe(changed.Add);
+
+            var result = FirstOf(page.EnhancePanel.OnShowAccessoryResultDialog, panel.ShowNotUnitResultDialog);
+
+            Assert.Equal("+" + result.after.PlusValue, ((Text)Get(panel, "afterPlusText")).text);
+            Assert.True(result.after.PlusValue > equipped.PlusValue);
+            Assert.Equal(1L, (long)result.after.PlayerUnitId);
+            Assert.Same(result.after, changed.Single());
+            Assert.Null(accessories.GetAllAccessories().FirstOrDefault(a => a.PlayerAccessoryId == 3));
         }
 
         [Fact]
