@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Gemini;
 using GeServerAgent.Core.ApiTask;
@@ -22,6 +21,7 @@ namespace Gemini.Tests
 
         public void Dispose()
         {
+            ScenePieces.Clear();
             _session.Dispose();
         }
 
@@ -44,17 +44,17 @@ namespace Gemini.Tests
         public void ALoginPopupCheckedNotToShowAgainIsLeftOutOfTheNextHomeStatus()
         {
             ServerSession.RunFrames(HomeService.Instance.LoadHomeStatus(1001, false));
-            var scene = new GameObject("scene").AddComponent<SceneModel>();
-            var home = new GameObject("home").AddComponent<HomeModel>();
+            var scene = ScenePieces.Scene();
+            var home = ScenePieces.Make("home").AddComponent<HomeModel>();
             scene.AddLayer(home.gameObject);
-            Set(home, "resource", new HomeModelResource());
+            ScenePieces.Set(home, "resource", new HomeModelResource());
             home.Resource.Popups.AddRange(home.Status.PopupImages.Select(p => new HomeModelResource.Popup(p, null)));
-            var popup = new GameObject("popup").AddComponent<HomeLoginPopupBinder>();
+            var popup = ScenePieces.Make("popup").AddComponent<HomeLoginPopupBinder>();
             var check = popup.gameObject.AddComponent<Toggle>();
-            Set(popup, "checkButton", check);
-            Set(popup, "closeButtons", new[] { new GameObject("close").AddComponent<Button>(), new GameObject("next").AddComponent<Button>() });
-            Set(popup, "popupImage", popup.gameObject.AddComponent<Image>());
-            Set(popup, "dialogAnim", popup.gameObject.AddComponent<Animator>());
+            ScenePieces.Set(popup, "checkButton", check);
+            ScenePieces.Set(popup, "closeButtons", new[] { ScenePieces.Make("close").AddComponent<Button>(), ScenePieces.Make("next").AddComponent<Button>() });
+            ScenePieces.Set(popup, "popupImage", popup.gameObject.AddComponent<Image>());
+            ScenePieces.Set(popup, "dialogAnim", popup.gameObject.AddComponent<Animator>());
             popup.Bind(scene);
             home.Initialize(scene);
             home.GoToNextState();
@@ -78,10 +78,8 @@ namespace Gemini.Tests
         {
             // The binder's handler is async void: its continuations run on the frame loop, as in the player.
             SynchronizationContext.SetSynchronizationContext(EngineLoop.SynchronizationContext);
-            var scene = new GameObject("scene").AddComponent<SceneModel>();
-            Set(scene, "view", scene.gameObject.AddComponent<SceneViewModel>());
-            var layer = new GameObject("option");
-            layer.AddComponent<RectTransform>();
+            var scene = ScenePieces.Scene();
+            var layer = ScenePieces.Make("option", typeof(RectTransform));
             layer.AddComponent<ViewLayer>();
             layer.AddComponent<OptionBinder>().Bind(scene);
             var saved = _session.Server.PlayerData["option"][0];
@@ -100,10 +98,6 @@ namespace Gemini.Tests
             Assert.Equal(("35", "True"), ((string)saved["BgmVolume"], (string)saved["MasterMute"]));
         }
 
-        static void Set(object target, string name, object value)
-        {
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-        }
 
         [Fact]
         public void HeaderFiguresCountTheExperienceStillNeeded()

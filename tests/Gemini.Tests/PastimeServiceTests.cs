@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using Gemini;
 using Gemini.Expedition;
@@ -24,8 +23,13 @@ namespace Gemini.Tests
     /// their services, against the game server stand-in and its shipped data.
     /// </summary>
     [Collection("EngineLoop")]
-    public class PastimeServiceTests
+    public class PastimeServiceTests : IDisposable
     {
+        public void Dispose()
+        {
+            ScenePieces.Clear();
+        }
+
         static int Held(string section, string key, long id, string field)
         {
             return PlayerDataService.Instance.GetSection(section).Where(row => row.GetLong(key) == id).Sum(row => row.GetInt(field));
@@ -57,7 +61,7 @@ namespace Gemini.Tests
         {
             using var session = new ServerSession().Initialize();
             var ranking = Run(FishService.Instance.GetCurrentFishEventRanking());
-            var panel = new GameObject("ranking").AddComponent<FishingRankingPanel>();
+            var panel = ScenePieces.Make("ranking").AddComponent<FishingRankingPanel>();
 
             Assert.Equal(3, ranking.MyRank.Rank);
             Assert.Equal(2, panel.GetBorder(ranking));
@@ -101,8 +105,8 @@ namespace Gemini.Tests
         {
             using var session = new ServerSession().Initialize();
             Assert.Equal(2, ExpeditionService.Instance.GetMapQuestInfo(101).RemainingCount);
-            var scene = new GameObject("scene").AddComponent<SceneModel>();
-            scene.AddLayer(new GameObject("expedition").AddComponent<ExpeditionModel>().gameObject);
+            var scene = ScenePieces.Scene();
+            scene.AddLayer(ScenePieces.Make("expedition").AddComponent<ExpeditionModel>().gameObject);
 
             ServerSession.RunFrames(Inactive<PreExpeditionPreloader>().Preload(scene));
 
@@ -126,15 +130,15 @@ namespace Gemini.Tests
             using var session = new ServerSession().Initialize();
             Assert.False(HeadQuarterService.Instance.IsAffordConstructCount(11));
             Assert.False(HeadQuarterService.Instance.IsConstructable(12, 1));
-            var model = new GameObject("hq").AddComponent<HeadQuarterModel>();
+            var model = ScenePieces.Make("hq").AddComponent<HeadQuarterModel>();
             model.StageData = ScriptableObject.CreateInstance<HeadQuarterStageData>();
             foreach (var name in new[] { "facilityAtlasSetting", "facilityIconAtlasSetting" })
             {
                 var atlas = ScriptableObject.CreateInstance<SpriteAtlasSetting>();
-                Set(atlas, "resource", new SpriteAtlas());
-                Set(model, name, atlas);
+                ScenePieces.Set(atlas, "resource", new SpriteAtlas());
+                ScenePieces.Set(model, name, atlas);
             }
-            ServerSession.RunFrames(model.InitializeAsync(new GameObject("scene").AddComponent<SceneModel>()));
+            ServerSession.RunFrames(model.InitializeAsync(ScenePieces.Scene()));
             var place = model.Places.Single(p => p.Entity.PlaceId == 3);
 
             ServerSession.RunFrames(model.Construct(place, 1020, 1));
@@ -166,8 +170,8 @@ namespace Gemini.Tests
         public void TheCreationPanelStartsARecipeForItsMaterialsAndItGivesItsItemWhenFinished()
         {
             using var session = new ServerSession().Initialize();
-            var scene = new GameObject("scene").AddComponent<SceneModel>();
-            var creation = new GameObject("creation").AddComponent<CreationPageModel>();
+            var scene = ScenePieces.Scene();
+            var creation = ScenePieces.Make("creation").AddComponent<CreationPageModel>();
             scene.AddLayer(creation.gameObject);
             creation.recipeType = RecipeType.Cook;
             creation.SelectRecipe(Run(RecipeService.Instance.GetAllRecipes(RecipeType.Cook)).Single(r => r.Id == 1));
@@ -175,7 +179,7 @@ namespace Gemini.Tests
             creation.OnStartCreation.Subscribe(progress => started = progress);
             var panel = Inactive<CreationRecipeCreationPanel>();
             panel.SceneModel = scene;
-            Field<ReactiveProperty<int>>(panel, "quantity").Value = 2;
+            ((ReactiveProperty<int>)ScenePieces.Get(panel, "quantity")).Value = 2;
 
             ServerSession.RunFrames(panel.StartRecipe());
 
@@ -196,7 +200,7 @@ namespace Gemini.Tests
         public void ALostRunWritesItsStageScoreAndTheGroupTotalSoFar()
         {
             using var session = new ServerSession().Initialize();
-            var score = new GameObject("score").AddComponent<ShootingScoreManager>();
+            var score = ScenePieces.Make("score").AddComponent<ShootingScoreManager>();
             score.scoreText = score.gameObject.AddComponent<Text>();
             score.shootingManager = Inactive<ShootingManager>();
             ShootingService.Instance.CacheStageClear();
@@ -223,19 +227,10 @@ namespace Gemini.Tests
         /// <summary>A component on an inactive object, as a prefab holds it before it is shown.</summary>
         static T Inactive<T>() where T : Component
         {
-            var holder = new GameObject(typeof(T).Name);
+            var holder = ScenePieces.Make(typeof(T).Name);
             holder.SetActive(false);
             return holder.AddComponent<T>();
         }
 
-        static void Set(object target, string name, object value)
-        {
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-        }
-
-        static T Field<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-        }
     }
 }
