@@ -14,6 +14,8 @@ using UniRx;
 using UnityEngine.UI;
 using UnityEngine;
 using Xunit;
+using static Gemini.Tests.ScenePieces;
+using static Gemini.Tests.ServerSession;
 
 namespace Gemini.Tests
 {
@@ -21,13 +23,7 @@ namespace Gemini.Tests
     [Collection("EngineLoop")]
     public class EventServiceTests : IDisposable
     {
-        public void Dispose() => QuestServiceTests.Resume();
-
-        /// <summary>The raid event's panel, deployed as its dialog deploys it.</summary>
-        class DeployedRaidEventPanel : RaidEventPanel
-        {
-            public Task Deploy() => OnPanelDeploy(null, null);
-        }
+        public void Dispose() => Clear();
 
         [Fact]
         public void TheRaidEventPanelsSummonButtonOpensABossForTheEventsItems()
@@ -40,18 +36,17 @@ namespace Gemini.Tests
             Assert.Equal(1, info.AcceptableTotalDamageRewardQuantity);
             Assert.Equal(RaidQuestStateType.Win, service.CurrentRaidEventQuest.State);
 
-            var scene = QuestServiceTests.Scene();
-            QuestServiceTests.Layer<QuestModel>(scene);
-            var panel = QuestServiceTests.Layer<DeployedRaidEventPanel>(scene.transform.parent);
-            QuestServiceTests.Fill(panel);
+            var scene = Scene();
+            Layer<QuestModel>(scene);
+            var panel = Fill(Layer<RaidEventPanel>(scene.transform.parent));
             panel.SceneModel = scene;
             // What the panel was shown with, as its Initialize keeps it.
-            QuestServiceTests.Set(panel, "Param", new RaidEvent.ShowParameter { RaidEvent = raidEvent });
-            ServerSession.RunFrames(panel.Deploy());
+            Set(panel, "Param", new RaidEvent.ShowParameter { RaidEvent = raidEvent });
+            Deploy(panel);
             // The player answers yes to the summon's confirmation.
             scene.View.OnCommonDialog.Subscribe(dialog => dialog.ok());
-            QuestServiceTests.Field<Button>(panel, "summonButton").onClick.Invoke();
-            var held = QuestServiceTests.Field<Text>(panel, "openItemQuantity");
+            Field<Button>(panel, "summonButton").onClick.Invoke();
+            var held = Field<Text>(panel, "openItemQuantity");
             for (var until = DateTime.UtcNow.AddSeconds(10); held.text != "2" && DateTime.UtcNow < until;)
             {
                 ServerSession.RunFrames(Task.Delay(1));
@@ -87,26 +82,19 @@ namespace Gemini.Tests
             Assert.DoesNotContain(publicTiers.RaidEventRewardStateList, s => s.receivable);
         }
 
-        /// <summary>The relief dialog's panel, deployed as its dialog deploys it.</summary>
-        class DeployedReliefPanel : RaidReliefDialogPanel
-        {
-            public Task Deploy() => OnPanelDeploy(null, null);
-        }
-
         [Fact]
         public void TheReliefDialogAsksEveryoneToHelpWithTheBoss()
         {
             using var session = new ServerSession().Initialize();
             Run(RaidService.Instance.ExistActiveQuest());
-            var panel = QuestServiceTests.Layer<DeployedReliefPanel>(QuestServiceTests.Scene());
-            QuestServiceTests.Fill(panel);
+            var panel = Fill(Layer<RaidReliefDialogPanel>(Scene()));
             // The dialog the panel sits in, as deploying it sets it.
-            QuestServiceTests.Set(panel, "_parentDialog", QuestServiceTests.Layer<RaidReliefDialog>(panel));
+            Set(panel, "_parentDialog", Layer<RaidReliefDialog>(panel));
             panel.Raid = RaidService.Instance.GetRaidQuestAppearingListByRaidId(1).Single();
             var asked = default(RaidReliefType?);
             panel.Callback = type => { asked = type; return Task.CompletedTask; };
-            ServerSession.RunFrames(panel.Deploy());
-            QuestServiceTests.Field<Button>(panel, "allMembers").onClick.Invoke();
+            Deploy(panel);
+            Field<Button>(panel, "allMembers").onClick.Invoke();
             for (var until = DateTime.UtcNow.AddSeconds(10); asked == null && DateTime.UtcNow < until;)
             {
                 ServerSession.RunFrames(Task.Delay(1));
@@ -136,11 +124,10 @@ namespace Gemini.Tests
             ServerSession.RunFrames(BattleService.Instance.TurnStart(BattleService.Instance.MakeAutoCommand(BattleAutoBurstType.Mannual, default)));
             Assert.True(session.Server.PlayerData["raid_quests"][0].Value<int>("dealt_damage") > 12000);
 
-            var scene = QuestServiceTests.Scene();
-            var quest = QuestServiceTests.Layer<QuestModel>(scene);
-            var battle = QuestServiceTests.Layer<BattleModel>(scene);
-            var end = QuestServiceTests.Layer<BattleEndBinder>(scene.transform.parent);
-            QuestServiceTests.Fill(end);
+            var scene = Scene();
+            var quest = Layer<QuestModel>(scene);
+            var battle = Layer<BattleModel>(scene);
+            var end = Fill(Layer<BattleEndBinder>(scene.transform.parent));
             end.Bind(scene);
             // The battle brings the boss down; the screen reports the raid's end after its victory.
             session.Server.PlayerData["raid_quests"][0]["dealt_damage"] = "50000";
@@ -160,14 +147,13 @@ namespace Gemini.Tests
         public void TheVoteScreenSpendsTheChosenTicketsOnASong()
         {
             using var session = new ServerSession().Initialize();
-            var scene = QuestServiceTests.Scene();
-            var votes = QuestServiceTests.Layer<VotePageModel>(scene);
-            var input = QuestServiceTests.Layer<VoteInputLayer>(scene.transform.parent);
-            QuestServiceTests.Fill(input);
+            var scene = Scene();
+            var votes = Layer<VotePageModel>(scene);
+            var input = Fill(Layer<VoteInputLayer>(scene.transform.parent));
             // The icons' atlas setting, as the atlas cache's prefab holds it (the atlas is not loaded).
             var icons = ScriptableObject.CreateInstance<SpriteAtlasSetting>();
             icons.path = "icon";
-            QuestServiceTests.Set(SpriteAtlasCache.Instance, "iconAtlasSetting", icons);
+            Set(SpriteAtlasCache.Instance, "iconAtlasSetting", icons);
             input.Bind(scene);
             var (section, songs) = Run(votes.RegisterContents()).Single(s => s.Key.Id == 13);
             var song = songs.Single(c => c.ContentId == 1302);
@@ -197,12 +183,6 @@ namespace Gemini.Tests
 
             Assert.Throws<ApiError>(() => ServerSession.RunFrames(service.Vote(11, 1102, ticketId, 11)));
             Assert.Throws<ApiError>(() => ServerSession.RunFrames(service.Vote(14, 1401, service.GetTicketId(14).Value, 1)));
-        }
-
-        static T Run<T>(System.Threading.Tasks.Task<T> task)
-        {
-            ServerSession.RunFrames(task);
-            return task.Result;
         }
     }
 }

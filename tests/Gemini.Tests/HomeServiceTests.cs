@@ -76,8 +76,6 @@ namespace Gemini.Tests
         [Fact]
         public void TheOptionBinderSavesTheSettingsWhenItsDialogCloses()
         {
-            // The binder's handler is async void: its continuations run on the frame loop, as in the player.
-            SynchronizationContext.SetSynchronizationContext(EngineLoop.SynchronizationContext);
             var scene = ScenePieces.Scene();
             var layer = ScenePieces.Make("option", typeof(RectTransform));
             layer.AddComponent<ViewLayer>();

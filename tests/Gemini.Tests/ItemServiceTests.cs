@@ -13,54 +13,16 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Gemini.Tests.ScenePieces;
+using static Gemini.Tests.ServerSession;
 
 namespace Gemini.Tests
 {
     /// <summary>Items, money, the shop, gachas, presents and missions against the game server stand-in.</summary>
     [Collection("EngineLoop")]
-    public class ItemServiceTests
+    public class ItemServiceTests : System.IDisposable
     {
-        static T Run<T>(Task<T> task)
-        {
-            ServerSession.RunFrames(task);
-            return task.Result;
-        }
-
-        /// <summary>A scene model with its view, as the scene holds them.</summary>
-        static SceneModel MakeSceneModel()
-        {
-            var model = new GameObject("Model").AddComponent<SceneModel>();
-            Set(model, "view", model.gameObject.AddComponent<SceneViewModel>());
-            return model;
-        }
-
-        /// <summary>A component with each of its serialized parts in place, as the scene's prefab holds them.</summary>
-        static T MakePanel<T>() where T : Component
-        {
-            var panel = new GameObject(typeof(T).Name).AddComponent<T>();
-            foreach (var field in typeof(T).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => f.IsDefined(typeof(SerializeField))))
-            {
-                var part = new GameObject(field.Name);
-                part.transform.SetParent(panel.transform);
-                field.SetValue(panel, field.FieldType == typeof(GameObject) ? part : typeof(Component).IsAssignableFrom(field.FieldType) ? part.AddComponent(field.FieldType) : null);
-            }
-            return panel;
-        }
-
-        static FieldInfo FieldOf(System.Type type, string field)
-        {
-            return type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance) ?? FieldOf(type.BaseType, field);
-        }
-
-        static T Field<T>(object target, string field)
-        {
-            return (T)FieldOf(target.GetType(), field).GetValue(target);
-        }
-
-        static void Set(object target, string field, object value)
-        {
-            FieldOf(target.GetType(), field).SetValue(target, value);
-        }
+        public void Dispose() => Clear();
 
         [Fact]
         public void DrawTakesThePaymentAndHandsOutWhatWasDrawn()
@@ -127,7 +89,7 @@ namespace Gemini.Tests
             SdkPlugin.Initialize();
             var payment = Run(GachaService.Instance.LoadCurrentGacha()).Gachas.SelectMany(g => g.GachaPayment).First(p => p.ItemPrice != null);
             var page = new GameObject("GachaPage").AddComponent<GachaPageModel>();
-            page.SceneModel = MakeSceneModel();
+            page.SceneModel = Scene();
             var paid = false;
             page.OnPlatformPointPaymentSuccess.Subscribe(_ => paid = true);
             var panel = new GameObject("Limited").AddComponent<LimitedPanel>();
@@ -191,7 +153,7 @@ namespace Gemini.Tests
             using var session = new ServerSession().Initialize();
             var points = ItemService.Instance.GetItem(ItemType.FriendPoint, 0).Quantity;
             var panel = new GameObject("Creations").AddComponent<CreationsPanel>();
-            panel.SceneModel = MakeSceneModel();
+            panel.SceneModel = Scene();
 
             ServerSession.RunFrames((Task)typeof(CreationsPanel).GetMethod("ConfirmMissionAchivements", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { RecipeType.Cook }));
 
@@ -204,14 +166,14 @@ namespace Gemini.Tests
         public void SerialCodeSendsItsRewardsToThePresentsOnce()
         {
             using var session = new ServerSession().Initialize();
-            var model = MakeSceneModel();
+            var model = Scene();
             var dialogs = new List<SceneViewModel.CommonDialogArgs>();
             model.View.OnCommonDialog.Subscribe(dialogs.Add);
             var panel = new GameObject("SerialCode").AddComponent<SerialCodeInputDialogPanel>();
             var inputs = Enumerable.Range(0, 4).Select(i => new GameObject("Input" + i).AddComponent<InputField>()).ToList();
             inputs.ForEach(i => i.text = "code");
             Set(panel, "inputList", inputs);
-            Set(panel, "serialCodeSuccessDialog", MakePanel<SerialCodeSuccessDialog>());
+            Set(panel, "serialCodeSuccessDialog", Fill(Layer<SerialCodeSuccessDialog>()));
             var presents = Run(PresentService.Instance.UnOpendList()).Count;
 
             ServerSession.RunFrames(panel.Authenticate(model, "WELCOME2026"));
@@ -230,11 +192,11 @@ namespace Gemini.Tests
         public void MissionListOffersTheRewardOfAFinishedMission()
         {
             using var session = new ServerSession().Initialize();
-            var finished = MakePanel<MissionPanel>();
-            var started = MakePanel<MissionPanel>();
+            var finished = Fill(Layer<MissionPanel>());
+            var started = Fill(Layer<MissionPanel>());
 
-            finished.Initialize(MakeSceneModel(), MissionService.Instance.FindMission(2), m => { }, null);
-            started.Initialize(MakeSceneModel(), MissionService.Instance.FindMission(1), m => { }, null);
+            finished.Initialize(Scene(), MissionService.Instance.FindMission(2), m => { }, null);
+            started.Initialize(Scene(), MissionService.Instance.FindMission(1), m => { }, null);
 
             Assert.True(Field<Button>(finished, "rewardButton").gameObject.activeSelf);
             Assert.False(Field<Button>(started, "rewardButton").gameObject.activeSelf);

@@ -64,7 +64,7 @@ namespace Gemini.Tests
             Assert.Equal(new[] { true, true, false, false, false }, toggles.Select(t => t.isOn));
 
             scene.View.OnCommonDialog.Subscribe(dialog => dialog.ok());
-            FirstOf(confirmed, () => ((Button)Get(panel, "_okButton")).onClick.Invoke());
+            FirstOf(confirmed, () => Field<Button>(panel, "_okButton").onClick.Invoke());
 
             var squads = party.GetSquads(1, true);
             Assert.Equal(new long?[] { 1, null, null, null, null, null }, squads[0].SquadPlayerUnitIds.OrderBy(kv => kv.Key).Select(kv => kv.Value));

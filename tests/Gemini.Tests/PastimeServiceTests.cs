@@ -15,6 +15,7 @@ using UnityEngine;
 using UnityEngine.U2D;
 using UnityEngine.UI;
 using Xunit;
+using static Gemini.Tests.ServerSession;
 
 namespace Gemini.Tests
 {
@@ -33,12 +34,6 @@ namespace Gemini.Tests
         static int Held(string section, string key, long id, string field)
         {
             return PlayerDataService.Instance.GetSection(section).Where(row => row.GetLong(key) == id).Sum(row => row.GetInt(field));
-        }
-
-        static T Run<T>(System.Threading.Tasks.Task<T> task)
-        {
-            ServerSession.RunFrames(task);
-            return task.Result;
         }
 
         [Fact]
@@ -179,7 +174,7 @@ namespace Gemini.Tests
             creation.OnStartCreation.Subscribe(progress => started = progress);
             var panel = Inactive<CreationRecipeCreationPanel>();
             panel.SceneModel = scene;
-            ((ReactiveProperty<int>)ScenePieces.Get(panel, "quantity")).Value = 2;
+            ((ReactiveProperty<int>)ScenePieces.Field<ReactiveProperty<int>>(panel, "quantity")).Value = 2;
 
             ServerSession.RunFrames(panel.StartRecipe());
 

@@ -1,9 +1,7 @@
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using Gemini;
 using Gemini.Quest;
-using Gemini.Resource.Sound;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.BattleMap;
 using GeServerAgent.Model.Service;
@@ -12,23 +10,14 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Gemini.Tests.ScenePieces;
 
 namespace Gemini.Tests
 {
     [Collection("EngineLoop")]
     public class QuestServiceTests : System.IDisposable
     {
-        public void Dispose() => Resume();
-
-        /// <summary>
-        /// An error the game meets stops it (the error handler's abort stops its clocks), as the
-        /// scenes' missing assets do after a job is done: each test starts and leaves it running.
-        /// </summary>
-        internal static void Resume()
-        {
-            Time.timeScale = 1f;
-            TimeNode.Root.Paused = false;
-        }
+        public void Dispose() => Clear();
 
         static int Stamina() => PlayerDataService.Instance.Core.GetInt("stamina");
 
@@ -50,8 +39,7 @@ namespace Gemini.Tests
             quest.SelectedQuestType = QuestType.Main;
             quest.currentStage.Value = CommonQuestService.Instance.GetQuestStage(QuestType.Area, 10101);
             quest.selectedPartyNumber.Value = 1;
-            var party = Layer<SallyLayer>(scene.transform.parent);
-            Fill(party);
+            var party = Fill(Layer<SallyLayer>(scene.transform.parent));
             party.Bind(scene);
             var stamina = Stamina();
 
@@ -116,8 +104,7 @@ namespace Gemini.Tests
             var scene = Scene();
             var quest = Layer<QuestModel>(scene);
             var battleMap = Layer<BattleMapModel>(scene);
-            var result = Layer<BattleMapClearBinder>(scene.transform.parent);
-            Fill(result);
+            var result = Fill(Layer<BattleMapClearBinder>(scene.transform.parent));
             Field<ScrollRect>(result, "itemScroll").verticalScrollbar = new GameObject("scrollbar").AddComponent<Scrollbar>();
             result.Bind(scene);
             battleMap.State = BattleMapState.Clear;
@@ -131,12 +118,6 @@ namespace Gemini.Tests
             Assert.True(quest.IsReleseQuest);
         }
 
-        /// <summary>The dungeon's next-action panel, deployed as its dialog deploys it.</summary>
-        class DeployedNextActionPanel : DungeonNextActionDialogPanel
-        {
-            public Task Deploy() => OnPanelDeploy(null, null);
-        }
-
         [Fact]
         public void TheDungeonsNextButtonClearsTheFloorAndStartsTheNext()
         {
@@ -146,12 +127,11 @@ namespace Gemini.Tests
             var gold = session.Server.Player.Value<long>("gold");
 
             var scene = Scene();
-            var panel = Layer<DeployedNextActionPanel>(scene.transform.parent);
-            Fill(panel);
+            var panel = Fill(Layer<DungeonNextActionDialogPanel>(scene.transform.parent));
             panel.SceneModel = scene;
             // The dialog the panel sits in, as deploying it sets it.
             Set(panel, "_parentDialog", Layer<DungeonNextActionDialog>(scene.transform.parent));
-            ServerSession.RunFrames(panel.Deploy());
+            Deploy(panel);
             Field<Button>(panel, "nextButton").onClick.Invoke();
             for (var until = System.DateTime.UtcNow.AddSeconds(10); DungeonService.Instance.GetCurrentDungeonStage().StageId != floors[1].StageId && System.DateTime.UtcNow < until;)
             {
@@ -185,70 +165,6 @@ namespace Gemini.Tests
             var again = DungeonService.Instance.StartDungeonStage(deep);
             ServerSession.RunFrames(again);
             Assert.Null(again.Result);
-        }
-
-        /// <summary>
-        /// The scene's frame as the boot scene holds it (root, model, view and loader models), with
-        /// no loader data: the boot is not run and loading a scene brings up no layers.
-        /// </summary>
-        internal static SceneModel Scene()
-        {
-            var rootObject = new GameObject("SceneRoot");
-            rootObject.AddComponent<SceneRoot>().enabled = false;
-            var model = Layer<SceneModel>(rootObject.transform);
-            // The sound effects' player and the buttons' sound, as the audio manager's prefab holds them.
-            var se = AudioManager.Instance.gameObject.AddComponent<SoundComponent>();
-            se.Initialize(0);
-            Set(AudioManager.Instance, "seComponent", se);
-            var systemSe = ScriptableObject.CreateInstance<SystemSESet>();
-            Set(systemSe, "button", ScriptableObject.CreateInstance<SESetting>());
-            Set(AudioManager.Instance, "systemSeSet", systemSe);
-            Set(model, "view", model.gameObject.AddComponent<SceneViewModel>());
-            Set(model, "loader", model.gameObject.AddComponent<SceneLoaderModel>());
-            // As the root's start does first: errors are shown on this scene.
-            ExceptionHandler.Instance.Initialize(model);
-            Resume();
-            return model;
-        }
-
-        /// <summary>A layer of the scene, a child of the scene model as the loader adds it.</summary>
-        internal static T Layer<T>(Component parent) where T : Component
-        {
-            var layer = new GameObject(typeof(T).Name);
-            layer.transform.SetParent(parent.transform, false);
-            return layer.AddComponent<T>();
-        }
-
-        /// <summary>Sets a serialized field, as the scene file does.</summary>
-        internal static void Set(object target, string name, object value) => FieldOf(target, name).SetValue(target, value);
-
-        /// <summary>Gives a layer its serialized objects and components (prefabs as blanks of their kind), as its prefab holds them.</summary>
-        internal static void Fill(Component layer)
-        {
-            for (var type = layer.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
-            {
-                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (field.GetCustomAttribute<SerializeField>() == null || field.GetValue(layer) != null) continue;
-                    var held = new GameObject(field.Name);
-                    held.AddComponent<RectTransform>();
-                    held.transform.SetParent(layer.transform, false);
-                    if (field.FieldType == typeof(GameObject)) field.SetValue(layer, held);
-                    else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract) field.SetValue(layer, held.AddComponent(field.FieldType));
-                }
-            }
-        }
-
-        internal static T Field<T>(object target, string name) => (T)FieldOf(target, name).GetValue(target);
-
-        static FieldInfo FieldOf(object target, string name)
-        {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (field != null) return field;
-            }
-            throw new System.MissingFieldException(target.GetType().Name, name);
         }
     }
 }

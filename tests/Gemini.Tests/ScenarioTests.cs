@@ -1,23 +1,18 @@
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using Gemini.Scenario;
 using GeServerAgent.Model.Service;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Gemini.Tests.ScenePieces;
+using static Gemini.Tests.ServerSession;
 
 namespace Gemini.Tests
 {
     [Collection("EngineLoop")]
     public class ScenarioTests
     {
-        static T Run<T>(Task<T> task)
-        {
-            ServerSession.RunFrames(task);
-            return task.Result;
-        }
-
         [Fact]
         public void UnitEpisodeOpensByFriendshipAndIsNoLongerNewOnceViewed()
         {
@@ -60,14 +55,9 @@ namespace Gemini.Tests
             Assert.Equal(new[] { "a", "c" }, commands.Select(c => c.Guid));
             var talk = (ScTalk)commands[0];
             Assert.Equal((1001L, 2, "やあ", null), (talk.unitID, talk.slot, talk.scenario, talk.voice));
-            Assert.True((bool)Field(talk, "once"));
-            Assert.Equal(12.5f, Field(commands[1], "offsetX"));
-            Assert.Equal(300f, Field(commands[1], "fadeinTime"));
-        }
-
-        static object Field(object target, string name)
-        {
-            return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+            Assert.True(Field<bool>(talk, "once"));
+            Assert.Equal(12.5f, Field<float>(commands[1], "offsetX"));
+            Assert.Equal(300f, Field<float>(commands[1], "fadeinTime"));
         }
 
         [Fact]

@@ -1,5 +1,5 @@
 using System;
-using System.Linq;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -13,11 +13,12 @@ namespace Gemini.Tests
 {
     /// <summary>
     /// The pieces of a scene that a page's panels run in, set up as the scene and the prefabs hold
-    /// them (the engine's scenes and prefabs are not here).
+    /// them (the engine's scenes and prefabs are not here). Test classes that use them call Clear
+    /// when each test ends.
     /// </summary>
     static class ScenePieces
     {
-        static readonly System.Collections.Generic.List<GameObject> Made = new System.Collections.Generic.List<GameObject>();
+        static readonly List<GameObject> Made = new List<GameObject>();
 
         /// <summary>A game object that Clear destroys.</summary>
         public static GameObject Make(string name, params Type[] components)
@@ -27,11 +28,46 @@ namespace Gemini.Tests
             return made;
         }
 
-        /// <summary>Destroys what was made here, so that no later test (nor the boot) finds it.</summary>
+        /// <summary>
+        /// Destroys what was made here, so that no later test (nor the boot) finds it, and leaves the
+        /// game running.
+        /// </summary>
         public static void Clear()
         {
             Made.ForEach(UnityEngine.Object.DestroyImmediate);
             Made.Clear();
+            Resume();
+        }
+
+        /// <summary>
+        /// An error the game meets stops it (the error handler's abort stops its clocks), as the
+        /// scenes' missing assets do after a job is done: each test starts and leaves it running.
+        /// </summary>
+        public static void Resume()
+        {
+            Time.timeScale = 1f;
+            TimeNode.Root.Paused = false;
+        }
+
+        /// <summary>
+        /// The scene's frame as the boot scene holds it (root, model, view and loader models), with
+        /// no loader data: the boot is not run and loading a scene brings up no layers. The test goes
+        /// on on the engine's thread, as the player's scripts run: a game handler's continuations
+        /// come back on the frame loop (xunit restores its own context after the test).
+        /// </summary>
+        public static SceneModel Scene()
+        {
+            SynchronizationContext.SetSynchronizationContext(EngineLoop.SynchronizationContext);
+            var root = Make("SceneRoot");
+            root.AddComponent<SceneRoot>().enabled = false;
+            var model = Layer<SceneModel>(root.transform);
+            ButtonSound();
+            Set(model, "view", model.gameObject.AddComponent<SceneViewModel>());
+            Set(model, "loader", model.gameObject.AddComponent<SceneLoaderModel>());
+            // As the root's start does first: errors are shown on this scene.
+            ExceptionHandler.Instance.Initialize(model);
+            Resume();
+            return model;
         }
 
         /// <summary>The party page's model in a scene model with its view, as the party scene holds them.</summary>
@@ -42,74 +78,81 @@ namespace Gemini.Tests
             return page;
         }
 
-        /// <summary>The scene model with its view model, as the boot scene holds them.</summary>
-        public static SceneModel Scene()
+        /// <summary>A layer of the scene, a child of the given parent as the loader adds it.</summary>
+        public static T Layer<T>(Component parent = null) where T : Component
         {
-            var scene = Make("Model").AddComponent<SceneModel>();
-            Set(scene, "view", scene.gameObject.AddComponent<SceneViewModel>());
-            return scene;
+            var layer = Make(typeof(T).Name, typeof(RectTransform));
+            if (parent != null) layer.transform.SetParent(parent.transform, false);
+            return layer.AddComponent<T>();
         }
 
-        /// <summary>Deploys the panel's own part, as its dialog does once it is placed.</summary>
-        public static void Deploy(DeployableComponentBase panel)
+        /// <summary>
+        /// Gives a component its serialized objects and components (prefabs as blanks of their kind),
+        /// as its prefab holds them.
+        /// </summary>
+        public static T Fill<T>(T component) where T : Component
         {
-            panel.GetType().GetMethod("OnPanelDeploy", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { null, null });
-        }
-
-        /// <summary>A panel with each of its serialized objects in place, as its prefab holds them.</summary>
-        public static T Panel<T>(SceneModel scene) where T : DeployableComponentBase
-        {
-            var panel = Filled<T>();
-            panel.SceneModel = scene;
-            return panel;
-        }
-
-        /// <summary>A component with each of its serialized objects in place.</summary>
-        public static T Filled<T>() where T : Component
-        {
-            var component = Make(typeof(T).Name, typeof(RectTransform)).AddComponent<T>();
-            for (var type = typeof(T); type != typeof(MonoBehaviour); type = type.BaseType)
+            for (var type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
             {
-                foreach (var field in type.GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(f => f.IsDefined(typeof(SerializeField), false)))
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.FieldType == typeof(GameObject))
-                    {
-                        field.SetValue(component, Make(field.Name));
-                    }
-                    else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
-                    {
-                        field.SetValue(component, Make(field.Name, typeof(RectTransform)).AddComponent(field.FieldType));
-                    }
+                    if (field.GetCustomAttribute<SerializeField>() == null || field.GetValue(component) != null) continue;
+                    var held = Make(field.Name, typeof(RectTransform));
+                    held.transform.SetParent(component.transform, false);
+                    if (field.FieldType == typeof(GameObject)) field.SetValue(component, held);
+                    else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract) field.SetValue(component, held.AddComponent(field.FieldType));
                 }
             }
             return component;
         }
 
-        public static void Set(object target, string field, object value)
+        /// <summary>A panel with each of its serialized objects in place, as its prefab holds them.</summary>
+        public static T Panel<T>(SceneModel scene) where T : DeployableComponentBase
         {
-            var type = target.GetType();
-            while (type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance) == null)
-            {
-                type = type.BaseType;
-            }
-            type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+            var panel = Fill(Layer<T>());
+            panel.SceneModel = scene;
+            return panel;
         }
 
-        public static object Get(object target, string field) => target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        /// <summary>Deploys the panel's own part, as its dialog does once it is placed.</summary>
+        public static void Deploy(DeployableComponentBase panel)
+        {
+            ServerSession.RunFrames((Task)panel.GetType().GetMethod("OnPanelDeploy", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { null, null }));
+        }
+
+        /// <summary>Sets a serialized field, as the scene file does.</summary>
+        public static void Set(object target, string name, object value) => FieldOf(target, name).SetValue(target, value);
+
+        public static T Field<T>(object target, string name) => (T)FieldOf(target, name).GetValue(target);
+
+        static FieldInfo FieldOf(object target, string name)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (field != null) return field;
+            }
+            throw new MissingFieldException(target.GetType().Name, name);
+        }
 
         /// <summary>
-        /// The audio manager as its prefab holds it (the boot's, or one made here), with a silent
-        /// button sound: a click plays it first.
+        /// The audio manager as its prefab holds it (the boot's, or one made here), with its sound
+        /// effects' player and a silent button sound: a click plays it first.
         /// </summary>
         public static void ButtonSound()
         {
             if (UnityEngine.Object.FindObjectOfType(typeof(AudioManager)) == null)
             {
-                var made = Make("AudioManager");
-                Set(made.AddComponent<AudioManager>(), "seComponent", made.AddComponent<SoundComponent>());
+                Make("AudioManager").AddComponent<AudioManager>();
             }
-            var audio = SingletonMonoBehaviour<AudioManager>.Instance;
-            if (Get(audio, "systemSeSet") == null)
+            var audio = AudioManager.Instance;
+            if (Field<SoundComponent>(audio, "seComponent") == null)
+            {
+                var se = audio.gameObject.AddComponent<SoundComponent>();
+                se.Initialize(0);
+                Set(audio, "seComponent", se);
+            }
+            if (Field<SystemSESet>(audio, "systemSeSet") == null)
             {
                 var sounds = ScriptableObject.CreateInstance<SystemSESet>();
                 Set(sounds, "button", ScriptableObject.CreateInstance<SESetting>());
@@ -117,26 +160,14 @@ namespace Gemini.Tests
             }
         }
 
-        /// <summary>
-        /// Acts on the engine's thread, as a click does, and runs frames until the observable's
-        /// first value, or fails after five seconds.
-        /// </summary>
+        /// <summary>Acts, as a click does, and runs frames until the observable's first value, or fails after five seconds.</summary>
         public static T FirstOf<T>(IObservable<T> source, Action act)
         {
             var first = new TaskCompletionSource<T>();
-            var previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(EngineLoop.SynchronizationContext);
-            try
+            using (source.Subscribe(v => first.TrySetResult(v)))
             {
-                using (source.Subscribe(v => first.TrySetResult(v)))
-                {
-                    act();
-                    ServerSession.RunFrames(Task.WhenAny(first.Task, Task.Delay(5000)));
-                }
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(previous);
+                act();
+                ServerSession.RunFrames(Task.WhenAny(first.Task, Task.Delay(5000)));
             }
             Assert.True(first.Task.IsCompleted);
             return first.Task.Result;

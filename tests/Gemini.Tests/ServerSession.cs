@@ -71,6 +71,13 @@ namespace Gemini.Tests
             task.GetAwaiter().GetResult();
         }
 
+        /// <summary>Runs frames until the task ends and gives its result.</summary>
+        public static T Run<T>(Task<T> task)
+        {
+            RunFrames(task);
+            return task.Result;
+        }
+
         public void Dispose()
         {
             SynchronizationContext.SetSynchronizationContext(_previousContext);

@@ -154,11 +154,11 @@ namespace Gemini.Tests
             var panel = Panel<PartyStatusRaisingDialogConfirmPanel>(page.GetComponentInParent<SceneModel>());
             Deploy(panel);
             ServerSession.RunFrames(panel.Show(new List<GameObject>(), aria, new List<long> { 7, 7, 8 }));
-            var hitPoint = (Text)Get(panel, "hitPointPlusRightText");
+            var hitPoint = Field<Text>(panel, "hitPointPlusRightText");
             Assert.Equal("<color=yellow>40</color>", hitPoint.text);
 
             ButtonSound();
-            var okButton = (Button)Get(panel, "okButton");
+            var okButton = Field<Button>(panel, "okButton");
             var result = FirstOf(page.StatusRaisingPanel.OnShowUnitResultDialog, () => okButton.onClick.Invoke());
 
             Assert.Equal(40, (int)result.after.statusRaising.HitPointPlus);
@@ -173,9 +173,9 @@ namespace Gemini.Tests
         {
             var panel = Panel<PartyEnhanceNotUnitDialogConfirmPanel>(page.GetComponentInParent<SceneModel>());
             panel.EnhanceTargetType = target;
-            var okButton = Filled<BlueLongButton>();
-            Set(okButton, "_text", Get(okButton, "textForBlue"));
-            Set(Get(panel, "okButtonHolder"), "deployedButton", okButton);
+            var okButton = Fill(Layer<BlueLongButton>());
+            Set(okButton, "_text", Field<object>(okButton, "textForBlue"));
+            Set(Field<object>(panel, "okButtonHolder"), "deployedButton", okButton);
             Set(panel, "_okButton", okButton.Button);
             return panel;
         }
@@ -192,7 +192,7 @@ namespace Gemini.Tests
             var page = PartyPage();
             var panel = EnhanceConfirm(page, EnhanceTargetType.Guardian);
             ServerSession.RunFrames(panel.Show(new List<GameObject>(), undine, new List<IEnhanceableEntity> { copy }, new List<long> { 3 }, new Dictionary<long, int>()));
-            Assert.Equal("+2", ((Text)Get(panel, "afterPlusText")).text);
+            Assert.Equal("+2", Field<Text>(panel, "afterPlusText").text);
 
             var after = (GuardianEntity)FirstOf(page.EnhancePanel.OnShowGuardianResultDialog, panel.ShowNotUnitResultDialog);
 
@@ -216,7 +216,7 @@ namespace Gemini.Tests
 
             var result = FirstOf(page.EnhancePanel.OnShowAccessoryResultDialog, panel.ShowNotUnitResultDialog);
 
-            Assert.Equal("+" + result.after.PlusValue, ((Text)Get(panel, "afterPlusText")).text);
+            Assert.Equal("+" + result.after.PlusValue, Field<Text>(panel, "afterPlusText").text);
             Assert.True(result.after.PlusValue > equipped.PlusValue);
             Assert.Equal(1L, (long)result.after.PlayerUnitId);
             Assert.Same(result.after, changed.Single());
