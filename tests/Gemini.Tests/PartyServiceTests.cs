@@ -91,18 +91,37 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void BattleFormationIsBoughtOnlyWithEnoughGold()
+        public void TheFormationDialogsBuyButtonBuysTheFormationOnlyWithEnoughGold()
         {
-            var formations = ServerProvider.Model.BattleFormation;
+            ServerProvider.Model.Party.ActivePartyNumber = 1;
+            var scene = Scene();
+            IconCaches();
+            var cache = Fill(Make("PartyPagePrefabCache").AddComponent<Gemini.Resource.Cache.PartyPagePrefabCache>());
+            Fill(Fill(Field<SquadBattleFormationPanel>(cache, "squadBattleFormationPanelPrefab")).GetComponentInChildren<SquadMemberIcon>());
+            var panel = Panel<BattleFormationSelectDialogPanel>(scene);
+            panel.gameObject.AddComponent<DragAndDropSystem>();
+            var icon = Fill(Field<BattleFormationIcon>(Fill(Field<BattleFormationSelectDialogListItem>(panel, "listItemPrefab")), "battleFormationIconPrefab"));
+            Set(icon, "cells", Enumerable.Range(0, 9).Select(i => Make("cell" + i, typeof(RectTransform)).AddComponent<Image>()).ToArray());
+            Deploy(panel);
+            ServerSession.RunFrames(panel.Refresh(new BattleFormationSelectDialog.DialogArgs(ServerProvider.Model.Party.GetSquads(1, true)[0], null)));
+            var items = Field<List<BattleFormationSelectDialogListItem>>(panel, "items");
+            ButtonSound();
+            var messages = new List<string>();
+            scene.View.OnCommonDialog.Subscribe(dialog =>
+            {
+                messages.Add(dialog.text);
+                dialog.ok();
+            });
 
-            var tooDear = formations.PurchaseBattleFormation(4);
-            ServerSession.RunFrames(tooDear);
-            Assert.Null(tooDear.Result);
+            FirstOf(scene.View.OnCommonDialog.Skip(1), () => Field<Button>(items.Single(i => i.BattleFormation.BattleFormationId == 4), "buyButton").onClick.Invoke());
+            Assert.Equal("陣形の購入に失敗しました", messages.Last());
 
-            var bought = formations.PurchaseBattleFormation(3);
-            ServerSession.RunFrames(bought);
-            Assert.True(bought.Result.IsHaving);
-            Assert.Equal(BattleFormationPosition.BACK_2, bought.Result.Positions[5]);
+            var bought = items.Single(i => i.BattleFormation.BattleFormationId == 3);
+            FirstOf(scene.View.OnCommonDialog.Skip(1), () => Field<Button>(bought, "buyButton").onClick.Invoke());
+
+            Assert.True(bought.BattleFormation.IsHaving);
+            Assert.False(Field<Button>(bought, "buyButton").gameObject.activeSelf);
+            Assert.Equal(BattleFormationPosition.BACK_2, ServerProvider.Model.BattleFormation.GetBattleFormation(3).Positions[5]);
             Assert.Equal(17000, PlayerDataService.Instance.Core.GetLong("gold"));
         }
 

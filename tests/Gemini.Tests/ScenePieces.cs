@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Gemini.Party;
+using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
 using UniRx;
 using UnityEngine;
@@ -112,6 +114,37 @@ namespace Gemini.Tests
             var panel = Fill(Layer<T>());
             panel.SceneModel = scene;
             return panel;
+        }
+
+        /// <summary>
+        /// The icon caches as their prefabs hold them (icon prefabs, icon sets, and blank atlases
+        /// in the atlas settings: the art is not here).
+        /// </summary>
+        public static void IconCaches()
+        {
+            var atlases = BlankAssets(Make("SpriteAtlasCache").AddComponent<SpriteAtlasCache>());
+            foreach (var setting in typeof(SpriteAtlasCache).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Select(f => f.GetValue(atlases)).OfType<SpriteAtlasSetting>())
+            {
+                Set(setting, "resource", new UnityEngine.U2D.SpriteAtlas());
+            }
+            BlankAssets(Fill(BlankAssets(Fill(Make("UnitIconResourceCache").AddComponent<UnitIconResourceCache>())).UnitIconPrefab));
+            BlankAssets(Fill(Fill(Make("AccessoryIconResourceCache").AddComponent<AccessoryIconResourceCache>()).AccessoryIconPrefab));
+        }
+
+        /// <summary>A prefab's settings assets (ScriptableObject) as blank placeholders.</summary>
+        static T BlankAssets<T>(T prefab) where T : Component
+        {
+            for (var type = prefab.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                {
+                    if (typeof(ScriptableObject).IsAssignableFrom(field.FieldType) && field.GetValue(prefab) as UnityEngine.Object == null)
+                    {
+                        field.SetValue(prefab, ScriptableObject.CreateInstance(field.FieldType));
+                    }
+                }
+            }
+            return prefab;
         }
 
         /// <summary>Deploys the panel's own part, as its dialog does once it is placed.</summary>

@@ -224,30 +224,10 @@ namespace Gemini.Tests
             Assert.Null(accessories.GetAllAccessories().FirstOrDefault(a => a.PlayerAccessoryId == 3));
         }
 
-        /// <summary>A prefab's settings assets (atlases, icon sets) as blank placeholders, as the boot gives them: the art is not here.</summary>
-        static T BlankAssets<T>(T prefab) where T : Component
-        {
-            foreach (var field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
-            {
-                if (typeof(ScriptableObject).IsAssignableFrom(field.FieldType) && field.GetValue(prefab) as UnityEngine.Object == null)
-                {
-                    field.SetValue(prefab, ScriptableObject.CreateInstance(field.FieldType));
-                }
-            }
-            return prefab;
-        }
-
         /// <summary>The unit detail panel deployed in the scene, with the icon caches it draws from.</summary>
         static UnitDetailPanel DetailPanel(SceneModel scene)
         {
-            var atlases = BlankAssets(Make("SpriteAtlasCache").AddComponent<Gemini.Resource.Cache.SpriteAtlasCache>());
-            foreach (var setting in typeof(Gemini.Resource.Cache.SpriteAtlasCache).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Select(f => f.GetValue(atlases)).OfType<SpriteAtlasSetting>())
-            {
-                Set(setting, "resource", new UnityEngine.U2D.SpriteAtlas());
-            }
-            BlankAssets(Fill(Make("UnitIconResourceCache").AddComponent<Gemini.Resource.Cache.UnitIconResourceCache>()));
-            var accessoryIcons = Fill(Make("AccessoryIconResourceCache").AddComponent<Gemini.Resource.Cache.AccessoryIconResourceCache>());
-            BlankAssets(Fill(accessoryIcons.AccessoryIconPrefab));
+            IconCaches();
             var panel = Panel<UnitDetailPanel>(scene);
             ServerSession.RunFrames(panel.OnDeploy(null, null));
             return panel;
