@@ -224,22 +224,15 @@ namespace Gemini.Tests
             Assert.Null(accessories.GetAllAccessories().FirstOrDefault(a => a.PlayerAccessoryId == 3));
         }
 
-        /// <summary>The unit detail panel deployed in the scene, with the icon caches it draws from.</summary>
-        static UnitDetailPanel DetailPanel(SceneModel scene)
-        {
-            IconCaches();
-            var panel = Panel<UnitDetailPanel>(scene);
-            ServerSession.RunFrames(panel.OnDeploy(null, null));
-            return panel;
-        }
-
         [Fact]
         public void TheDetailPanelsLockToggleLocksTheUnitAgainstSale()
         {
             _session.Initialize();
-            var panel = DetailPanel(Scene());
+            // The unit detail panel deployed in the scene, with the icon caches it draws from.
+            IconCaches();
+            var panel = Panel<UnitDetailPanel>(Scene());
+            ServerSession.RunFrames(panel.OnDeploy(null, null));
             panel.Show(UnitService.Instance.GetUnit(5));
-            ServerSession.RunFrames(System.Threading.Tasks.Task.Delay(100));
             var toggle = Field<Toggle>(panel, "protectionToggle");
             Assert.False(toggle.isOn);
 
