@@ -1,8 +1,10 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Gemini.Resource.Cache;
 using Gemini.Scenario;
 using GeServerAgent.Model.Service;
 using UnityEngine;
+using UnityEngine.U2D;
 using UnityEngine.UI;
 using Xunit;
 using static Gemini.Tests.ScenePieces;
@@ -24,10 +26,36 @@ namespace Gemini.Tests
             Assert.Equal(new[] { true, true, false }, episodes.Select(e => e.IsReleased));
             Assert.Equal(new[] { false, true, false }, episodes.Select(e => e.IsNew));
             Assert.True(episodes[2].IsProhibited);
-
-            Assert.True(Run(service.ViewUnitScenario(102)));
-            Assert.False(Run(service.GetUnitScenarios(1001))[1].IsNew);
             Assert.False(Run(service.ViewUnitScenario(103)));
+        }
+
+        [Fact]
+        public void ClickingANewEpisodeMarksItViewed()
+        {
+            using var session = new ServerSession().Initialize();
+            try
+            {
+                var scene = Scene();
+                // The icons' atlas, as the atlas cache's prefab holds it once loaded (a blank atlas).
+                var icons = ScriptableObject.CreateInstance<SpriteAtlasSetting>();
+                Set(icons, "resource", new SpriteAtlas());
+                Set(SpriteAtlasCache.Instance, "iconAtlasSetting", icons);
+                var panel = Fill(Layer<EpisodePanel>());
+                panel.Show(scene, Run(ScenarioService.Instance.GetUnitScenarios(1001)).Single(e => e.Id == 102));
+                var newIcon = Field<Image>(panel, "newIcon").gameObject;
+                Assert.True(newIcon.activeSelf);
+
+                panel.episodeButton.onClick.Invoke();
+                Until(() => !newIcon.activeSelf);
+
+                Assert.False(newIcon.activeSelf);
+                Assert.Contains(session.Server.PlayerData["viewed_unit_scenarios"], v => (string)v["scenario_id"] == "102");
+                Assert.False(Run(ScenarioService.Instance.GetUnitScenarios(1001)).Single(e => e.Id == 102).IsNew);
+            }
+            finally
+            {
+                Clear();
+            }
         }
 
         [Fact]

@@ -160,6 +160,18 @@ namespace Gemini.Tests
             }
         }
 
+        /// <summary>Runs frames until the condition holds (a click's handler has done its work), or fails after five seconds.</summary>
+        public static void Until(Func<bool> done)
+        {
+            var until = DateTime.UtcNow.AddSeconds(5);
+            while (!done() && DateTime.UtcNow < until)
+            {
+                EngineLoop.RunFrame(0f);
+                Thread.Sleep(1);
+            }
+            Assert.True(done());
+        }
+
         /// <summary>Acts, as a click does, and runs frames until the observable's first value, or fails after five seconds.</summary>
         public static T FirstOf<T>(IObservable<T> source, Action act)
         {
