@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Gemini;
 using Gemini.Expedition;
@@ -182,12 +183,22 @@ namespace Gemini.Tests
             Assert.Equal(3, Held("items", "item_id", 1, "count"));
             Assert.Equal(26, Held("items", "item_id", 2, "count"));
             Assert.Contains(session.Server.PlayerData["recipe_progress"], row => (string)row["recipe_id"] == "1" && (string)row["quantity"] == "2");
-            Assert.Null(Run(RecipeService.Instance.CompleteRecipe(1, false)));
 
-            var result = Run(RecipeService.Instance.CompleteRecipeImmediately(1));
+            // The cooking page's panel, bound as its scene does; its countdown's end asks the
+            // server first, which keeps the unfinished recipe going.
+            var page = ScenePieces.Panel<CreationsPanel>(scene);
+            ScenePieces.Set(page, "buttonImages", new[] { ScenePieces.Make("cook").AddComponent<Image>(), ScenePieces.Make("craft").AddComponent<Image>() });
+            page.Bind(RecipeType.Cook);
+            creation.CompleteCreation();
+            ScenePieces.Until(() => !scene.View.NonAnimationBlock);
+            Assert.NotNull(RecipeService.Instance.GetRecipeProgress(RecipeType.Cook));
 
-            Assert.NotNull(result.RecipeResultType);
-            Assert.Null(RecipeService.Instance.GetRecipeProgress(RecipeType.Cook));
+            // Completing at once, as the gem dialog's OK does (the result's animation needs the
+            // scene's world and characters, which are not here).
+            typeof(CreationsPanel).GetMethod("Complete", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { true, null });
+            ScenePieces.Until(() => RecipeService.Instance.GetRecipeProgress(RecipeType.Cook) == null);
+
+            Assert.DoesNotContain(session.Server.PlayerData["recipe_progress"], row => (string)row["recipe_id"] == "1");
             Assert.True(Held("items", "item_id", 101, "count") >= 2);
         }
 
