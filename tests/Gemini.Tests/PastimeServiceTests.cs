@@ -88,12 +88,19 @@ namespace Gemini.Tests
             Assert.Equal(24900, PlayerDataService.Instance.Core.GetLong("gold"));
 
             ServerSession.RunFrames(expedition.ExpeditionShortening(1));
-            var result = Run(expedition.ExpeditionResult(1));
 
-            Assert.Null(expedition.GetExpeditionSquad(1));
+            // The squad's slot on the expedition page, whose result button asks for what it brought.
+            var scene = ScenePieces.Scene();
+            ScenePieces.Layer<HomeModel>(scene);
+            var slot = ScenePieces.Fill(ScenePieces.Layer<ExpeditionSquadObject>(scene));
+            ScenePieces.Set(slot, "sceneModel", scene);
+            slot.BindResultButton(1, Inactive<PreExpeditionLayer>());
+            ScenePieces.Field<Button>(slot, "resultButton").onClick.Invoke();
+            ScenePieces.Until(() => expedition.GetExpeditionSquad(1) == null);
+
             Assert.Null(expedition.GetAllExpditionSquad().Single(u => u.UnitId == 1001).PlayerExpeditionProgressId);
             Assert.Equal(points + 10, expedition.GetPreExPeditionInfo().Point);
-            Assert.Equal(result.SuccessType != ExpeditionSuccessType.Success, expedition.GetSpotClearCount(101).GreatSuccessCount > 1);
+            Assert.DoesNotContain(session.Server.PlayerData["expedition_squads"], row => (string)row["squad_number"] == "1");
         }
 
         [Fact]
