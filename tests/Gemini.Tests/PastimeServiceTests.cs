@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Gemini;
 using Gemini.Expedition;
+using Gemini.Resource.Cache;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
@@ -50,6 +51,35 @@ namespace Gemini.Tests
             Assert.Equal(exp + result.AcquisitionScore, fish.GetFishingStatus().Exp);
             Assert.Equal(fish.GetFishingStatus().Exp, result.TotalScore);
             Assert.Contains(result.ItemId, Run(fish.GetSeafoodsInFishingZone(1)).Select(s => s.Id));
+        }
+
+        [Fact]
+        public void PickingABaitInTheBaitDialogEquipsIt()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = ScenePieces.Scene();
+            var fishing = ScenePieces.Layer<FishingModel>(scene);
+            fishing.ReadPlayerFishingStatus();
+            // The caches as their prefabs hold them: the icons' atlases, a list body, the bait list
+            // and the item icon.
+            ScenePieces.Atlases("fishingBaitIconAtlasSetting", "iconAtlasSetting");
+            ScenePieces.Set(ListPrefabCache.Instance, "listBodyPrefab", ScenePieces.Fill(ScenePieces.Layer<ListBody>()));
+            var baits = ScenePieces.Fill(ScenePieces.Layer<FishingBaitList>());
+            ScenePieces.Fill(ScenePieces.Field<FishingBaitIcon>(baits, "fishingBaitIcon"));
+            ScenePieces.Set(ListPrefabCache.Instance, "fishingBaitListPrefab", baits);
+            ScenePieces.Set(CommonComponentPrefabCache.Instance, "itemIconPrefab", ScenePieces.Fill(ScenePieces.Layer<ItemIcon>()));
+            var panel = ScenePieces.Panel<FishingBaitDialogPanel>(scene);
+            var dialog = ScenePieces.Layer<FishingBaitDialog>();
+            ScenePieces.Set(panel, "_parentDialog", dialog);
+            ScenePieces.Deploy(panel);
+            var icon = ScenePieces.Field<FishingBaitList>(panel, "_fishingBaitList").FindIcon(2);
+
+            icon.OnClick(icon.FishingBaitEntity);
+            ScenePieces.Until(() => !dialog.gameObject.activeSelf);
+
+            Assert.Equal("2", (string)session.Server.PlayerData["fishing_status"][0]["fishing_bait_id"]);
+            Assert.Equal(2, fishing.fishingBaitId.Value);
+            Assert.Equal(3, fishing.CurrentFishingBait.Quantity);
         }
 
         [Fact]

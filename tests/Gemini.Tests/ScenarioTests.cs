@@ -1,10 +1,8 @@
 using System.Linq;
 using System.Threading.Tasks;
-using Gemini.Resource.Cache;
 using Gemini.Scenario;
 using GeServerAgent.Model.Service;
 using UnityEngine;
-using UnityEngine.U2D;
 using UnityEngine.UI;
 using Xunit;
 using static Gemini.Tests.ScenePieces;
@@ -36,10 +34,7 @@ namespace Gemini.Tests
             try
             {
                 var scene = Scene();
-                // The icons' atlas, as the atlas cache's prefab holds it once loaded (a blank atlas).
-                var icons = ScriptableObject.CreateInstance<SpriteAtlasSetting>();
-                Set(icons, "resource", new SpriteAtlas());
-                Set(SpriteAtlasCache.Instance, "iconAtlasSetting", icons);
+                Atlases("iconAtlasSetting");
                 var panel = Fill(Layer<EpisodePanel>());
                 panel.Show(scene, Run(ScenarioService.Instance.GetUnitScenarios(1001)).Single(e => e.Id == 102));
                 var newIcon = Field<Image>(panel, "newIcon").gameObject;

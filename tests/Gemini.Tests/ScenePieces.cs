@@ -4,9 +4,11 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Gemini.Party;
+using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
 using UniRx;
 using UnityEngine;
+using UnityEngine.U2D;
 using Xunit;
 
 namespace Gemini.Tests
@@ -157,6 +159,17 @@ namespace Gemini.Tests
                 var sounds = ScriptableObject.CreateInstance<SystemSESet>();
                 Set(sounds, "button", ScriptableObject.CreateInstance<SESetting>());
                 Set(audio, "systemSeSet", sounds);
+            }
+        }
+
+        /// <summary>Gives the atlas cache the named atlas, loaded, as a blank atlas (the sprites are not shipped).</summary>
+        public static void Atlases(params string[] settings)
+        {
+            foreach (var name in settings)
+            {
+                var atlas = ScriptableObject.CreateInstance<SpriteAtlasSetting>();
+                Set(atlas, "resource", new SpriteAtlas());
+                Set(SpriteAtlasCache.Instance, name, atlas);
             }
         }
 
