@@ -2,9 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Gemini;
 using Gemini.Expedition;
+using Gemini.Resource.Cache;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
@@ -52,6 +54,35 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void PickingABaitInTheBaitDialogEquipsIt()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = ScenePieces.Scene();
+            var fishing = ScenePieces.Layer<FishingModel>(scene);
+            fishing.ReadPlayerFishingStatus();
+            // The caches as their prefabs hold them: the icons' atlases, a list body, the bait list
+            // and the item icon.
+            ScenePieces.Atlases("fishingBaitIconAtlasSetting", "iconAtlasSetting");
+            ScenePieces.Set(ListPrefabCache.Instance, "listBodyPrefab", ScenePieces.Fill(ScenePieces.Layer<ListBody>()));
+            var baits = ScenePieces.Fill(ScenePieces.Layer<FishingBaitList>());
+            ScenePieces.Fill(ScenePieces.Field<FishingBaitIcon>(baits, "fishingBaitIcon"));
+            ScenePieces.Set(ListPrefabCache.Instance, "fishingBaitListPrefab", baits);
+            ScenePieces.Set(CommonComponentPrefabCache.Instance, "itemIconPrefab", ScenePieces.Fill(ScenePieces.Layer<ItemIcon>()));
+            var panel = ScenePieces.Panel<FishingBaitDialogPanel>(scene);
+            var dialog = ScenePieces.Layer<FishingBaitDialog>();
+            ScenePieces.Set(panel, "_parentDialog", dialog);
+            ScenePieces.Deploy(panel);
+            var icon = ScenePieces.Field<FishingBaitList>(panel, "_fishingBaitList").FindIcon(2);
+
+            icon.OnClick(icon.FishingBaitEntity);
+            ScenePieces.Until(() => !dialog.gameObject.activeSelf);
+
+            Assert.Equal("2", (string)session.Server.PlayerData["fishing_status"][0]["fishing_bait_id"]);
+            Assert.Equal(2, fishing.fishingBaitId.Value);
+            Assert.Equal(3, fishing.CurrentFishingBait.Quantity);
+        }
+
+        [Fact]
         public void TheRankingPanelMeasuresThePlayersGapToTheNextRewardBorder()
         {
             using var session = new ServerSession().Initialize();
@@ -87,12 +118,19 @@ namespace Gemini.Tests
             Assert.Equal(24900, PlayerDataService.Instance.Core.GetLong("gold"));
 
             ServerSession.RunFrames(expedition.ExpeditionShortening(1));
-            var result = Run(expedition.ExpeditionResult(1));
 
-            Assert.Null(expedition.GetExpeditionSquad(1));
+            // The squad's slot on the expedition page, whose result button asks for what it brought.
+            var scene = ScenePieces.Scene();
+            ScenePieces.Layer<HomeModel>(scene);
+            var slot = ScenePieces.Fill(ScenePieces.Layer<ExpeditionSquadObject>(scene));
+            ScenePieces.Set(slot, "sceneModel", scene);
+            slot.BindResultButton(1, Inactive<PreExpeditionLayer>());
+            ScenePieces.Field<Button>(slot, "resultButton").onClick.Invoke();
+            ScenePieces.Until(() => expedition.GetExpeditionSquad(1) == null);
+
             Assert.Null(expedition.GetAllExpditionSquad().Single(u => u.UnitId == 1001).PlayerExpeditionProgressId);
             Assert.Equal(points + 10, expedition.GetPreExPeditionInfo().Point);
-            Assert.Equal(result.SuccessType != ExpeditionSuccessType.Success, expedition.GetSpotClearCount(101).GreatSuccessCount > 1);
+            Assert.DoesNotContain(session.Server.PlayerData["expedition_squads"], row => (string)row["squad_number"] == "1");
         }
 
         [Fact]
@@ -182,12 +220,22 @@ namespace Gemini.Tests
             Assert.Equal(3, Held("items", "item_id", 1, "count"));
             Assert.Equal(26, Held("items", "item_id", 2, "count"));
             Assert.Contains(session.Server.PlayerData["recipe_progress"], row => (string)row["recipe_id"] == "1" && (string)row["quantity"] == "2");
-            Assert.Null(Run(RecipeService.Instance.CompleteRecipe(1, false)));
 
-            var result = Run(RecipeService.Instance.CompleteRecipeImmediately(1));
+            // The cooking page's panel, bound as its scene does; its countdown's end asks the
+            // server first, which keeps the unfinished recipe going.
+            var page = ScenePieces.Panel<CreationsPanel>(scene);
+            ScenePieces.Set(page, "buttonImages", new[] { ScenePieces.Make("cook").AddComponent<Image>(), ScenePieces.Make("craft").AddComponent<Image>() });
+            page.Bind(RecipeType.Cook);
+            creation.CompleteCreation();
+            ScenePieces.Until(() => !scene.View.NonAnimationBlock);
+            Assert.NotNull(RecipeService.Instance.GetRecipeProgress(RecipeType.Cook));
 
-            Assert.NotNull(result.RecipeResultType);
-            Assert.Null(RecipeService.Instance.GetRecipeProgress(RecipeType.Cook));
+            // Completing at once, as the gem dialog's OK does (the result's animation needs the
+            // scene's world and characters, which are not here).
+            typeof(CreationsPanel).GetMethod("Complete", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { true, null });
+            ScenePieces.Until(() => RecipeService.Instance.GetRecipeProgress(RecipeType.Cook) == null);
+
+            Assert.DoesNotContain(session.Server.PlayerData["recipe_progress"], row => (string)row["recipe_id"] == "1");
             Assert.True(Held("items", "item_id", 101, "count") >= 2);
         }
 

@@ -9,6 +9,7 @@ using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
 using UniRx;
 using UnityEngine;
+using UnityEngine.U2D;
 using Xunit;
 
 namespace Gemini.Tests
@@ -191,6 +192,29 @@ namespace Gemini.Tests
                 Set(sounds, "button", ScriptableObject.CreateInstance<SESetting>());
                 Set(audio, "systemSeSet", sounds);
             }
+        }
+
+        /// <summary>Gives the atlas cache the named atlas, loaded, as a blank atlas (the sprites are not shipped).</summary>
+        public static void Atlases(params string[] settings)
+        {
+            foreach (var name in settings)
+            {
+                var atlas = ScriptableObject.CreateInstance<SpriteAtlasSetting>();
+                Set(atlas, "resource", new SpriteAtlas());
+                Set(SpriteAtlasCache.Instance, name, atlas);
+            }
+        }
+
+        /// <summary>Runs frames until the condition holds (a click's handler has done its work), or fails after five seconds.</summary>
+        public static void Until(Func<bool> done)
+        {
+            var until = DateTime.UtcNow.AddSeconds(5);
+            while (!done() && DateTime.UtcNow < until)
+            {
+                EngineLoop.RunFrame(0f);
+                Thread.Sleep(1);
+            }
+            Assert.True(done());
         }
 
         /// <summary>Acts, as a click does, and runs frames until the observable's first value, or fails after five seconds.</summary>
