@@ -8,6 +8,7 @@ using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
 using Gemini.Gacha;
 using Gemini.Office;
+using Gemini.Resource.Cache;
 using TORVATRA.Unity;
 using UniRx;
 using UnityEngine;
@@ -68,6 +69,34 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void RecoveryDialogUsesAsManyItemsAsChosen()
+        {
+            using var session = new ServerSession().Initialize();
+            session.Server.Player["stamina"] = 5;
+            var scene = Scene();
+            Fill(Cache<CommonComponentPrefabCache>().ItemIconPrefab);
+            Atlases();
+            var prefab = Fill(Layer<RecoveryItemCountPanel>());
+            var messages = new List<SceneViewModel.CommonDialogArgs>();
+            scene.View.OnCommonDialog.Subscribe(dialog =>
+            {
+                if (dialog.prefab == prefab.gameObject) dialog.onInstantiate(prefab.gameObject, dialog.ok, dialog.cancel);
+                else { messages.Add(dialog); dialog.ok(); }
+            });
+            var used = false;
+
+            var shown = RecoveryItemCountPanel.ShowAsync(scene, RecoveryItemType.ST, ItemService.Instance.GetItem(ItemType.Recovery, 1), prefab, () => used = true);
+            Field<Button>(prefab, "maxButton").onClick.Invoke();
+            Field<Button>(prefab, "okButton").onClick.Invoke();
+            ServerSession.RunFrames(shown);
+
+            Assert.True(used);
+            Assert.Equal(Field<RecoveryResultPanel>(prefab, "recoveryResultPrefab").gameObject, Assert.Single(messages).prefab);
+            Assert.Equal(0, ItemService.Instance.GetItem(ItemType.Recovery, 1).Quantity);
+            Assert.Equal(255, GeServerAgent.Model.Service.Internal.PlayerDataService.Instance.Core.GetInt("stamina"));
+        }
+
+        [Fact]
         public void RecoveryItemIsKeptWhileStaminaIsFull()
         {
             using var session = new ServerSession().Initialize();
@@ -75,11 +104,6 @@ namespace Gemini.Tests
 
             Assert.Equal(ItemUsageState.IsFullST, Run(ItemService.Instance.UseRecoveryItem(ItemType.Recovery, 1, 1)));
             Assert.Equal(5, ItemService.Instance.GetItem(ItemType.Recovery, 1).Quantity);
-
-            session.Server.Player["stamina"] = 5;
-            Assert.Equal(ItemUsageState.Ok, Run(ItemService.Instance.UseRecoveryItem(ItemType.Recovery, 1, 1)));
-            Assert.Equal(4, ItemService.Instance.GetItem(ItemType.Recovery, 1).Quantity);
-            Assert.Equal(55, GeServerAgent.Model.Service.Internal.PlayerDataService.Instance.Core.GetInt("stamina"));
         }
 
         [Fact]

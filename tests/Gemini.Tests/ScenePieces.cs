@@ -4,9 +4,11 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Gemini.Party;
+using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
 using UniRx;
 using UnityEngine;
+using UnityEngine.U2D;
 using Xunit;
 
 namespace Gemini.Tests
@@ -104,6 +106,31 @@ namespace Gemini.Tests
                 }
             }
             return component;
+        }
+
+        /// <summary>
+        /// A prefab cache of the scene with its prefabs as blanks of their kind, the one the game's
+        /// code finds.
+        /// </summary>
+        public static T Cache<T>() where T : SingletonMonoBehaviour<T>
+        {
+            var cache = Fill(Make(typeof(T).Name).AddComponent<T>());
+            typeof(SingletonMonoBehaviour<T>).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, cache);
+            return cache;
+        }
+
+        /// <summary>The sprite atlas cache with each of its atlases loaded, as blank atlases.</summary>
+        public static SpriteAtlasCache Atlases()
+        {
+            var atlases = Cache<SpriteAtlasCache>();
+            foreach (var field in typeof(SpriteAtlasCache).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+            {
+                if (field.FieldType != typeof(SpriteAtlasSetting)) continue;
+                var setting = ScriptableObject.CreateInstance<SpriteAtlasSetting>();
+                Set(setting, "resource", new SpriteAtlas());
+                field.SetValue(atlases, setting);
+            }
+            return atlases;
         }
 
         /// <summary>A panel with each of its serialized objects in place, as its prefab holds them.</summary>
