@@ -157,17 +157,34 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void OpeningPresentsLeavesTheExpiredOnes()
+        public void ReceiveButtonOpensThePresentsOfThePageButTheExpiredOnes()
         {
             using var session = new ServerSession().Initialize();
-            var waiting = Run(PresentService.Instance.UnOpendList());
+            var scene = Scene();
+            var lists = Cache<ListPrefabCache>();
+            Fill(Field<ListBody>(lists, "listBodyPrefab"));
+            Fill(Field<PresentEntityList>(lists, "presentEntityListPrefab"));
+            Fill(Field<PresentEntityIcon>(Field<PresentEntityList>(lists, "presentEntityListPrefab"), "presentIcon"));
+            Fill(Field<ListFilterComponent>(lists, "listFilterComponentPrefab"));
+            Cache<FrameWindowPrefabCache>();
+            Fill(Cache<CommonComponentPrefabCache>().ItemIconPrefab);
+            Atlases();
+            var messages = new List<SceneViewModel.CommonDialogArgs>();
+            scene.View.OnCommonDialog.Subscribe(messages.Add);
+            var notice = false;
+            Layer<HomeModel>(scene).OnGachaNotice.Subscribe(n => notice = n);
+            var panel = Panel<PresentMainPanel>(scene);
+            ServerSession.RunFrames(panel.OnDeploy(null, null));
+            ServerSession.RunFrames(panel.Initialize());
+            panel.ChangeActive((int)PresentTabType.All, 1);
             var gems = MoneyService.Instance.GetMoneyEntity().FreeGems;
 
-            var result = Run(PresentService.Instance.Open(waiting.Select(p => p.PlayerPresentId.Value).ToList(), false));
+            ServerSession.RunFrames(panel.ClickReceiveButton(false));
 
             Assert.Equal(gems + 100, MoneyService.Instance.GetMoneyEntity().FreeGems);
-            Assert.True(result.HasAvailableGachaTicket);
-            Assert.Contains("expired", result.ReceivedMessage);
+            Assert.True(notice);
+            Assert.Contains("expired", Assert.Single(messages).text);
+            Assert.Equal("Old reward", Assert.Single(Field<PresentEntityList>(panel, "_presentList").Entities).PresentTitle);
             Assert.Equal("Old reward", Assert.Single(Run(PresentService.Instance.UnOpendList())).PresentTitle);
         }
 
