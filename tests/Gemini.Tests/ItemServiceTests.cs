@@ -9,6 +9,7 @@ using GeServerAgent.Model.Service;
 using Gemini.Gacha;
 using Gemini.Office;
 using Gemini.Resource.Cache;
+using Gemini.Shop;
 using TORVATRA.Unity;
 using UniRx;
 using UnityEngine;
@@ -140,6 +141,47 @@ namespace Gemini.Tests
             Assert.Equal(120 - 2 * ticket.Price, ItemService.Instance.GetItem(ItemType.Exchangeable, 206).Quantity);
             // Three may be bought in all.
             Assert.Throws<ApiError>(() => Run(ShopService.Instance.Exchange(ticket.Id, 2)));
+        }
+
+        [Fact]
+        public void GemPurchaseTheServerRefusesTakesNothing()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = Scene();
+            var errors = new List<SceneViewModel.ExceptionDialogArgs>();
+            scene.View.OnShowExceptionDialog.Subscribe(errors.Add);
+            var icons = Cache<CommonComponentPrefabCache>();
+            Fill(icons.ItemIconPrefab);
+            var button = Field<Button>(Fill(icons.MediumWideButton), "button");
+            button.image = button.gameObject.AddComponent<Image>();
+            Atlases();
+            // As the boot does: the shop's own product images are loaded by the image manager's worker.
+            if (Field<object>(Gemini.Resource.ImageManager.Instance, "_lazyWorker") == null) Gemini.Resource.ImageManager.Instance.Bind();
+            Fill(Field<ListBody>(Cache<ListPrefabCache>(), "listBodyPrefab"));
+            Fill(Field<DialogDimmerButton>(Cache<DialogPrefabCache>(), "dialogFrameDimmerButtonPrefab"));
+            DialogPrefabCache.Instance.SetPageDialogViewLayer(Layer<ViewLayer>(scene).gameObject.AddComponent<PageDialogViewLayer>());
+            var dialog = Field<GemAndExpantionShopDialog>(Cache<ShopPagePrefabCache>(), "gemAndExpantionShopDialogPrefab");
+            Fill(Field<GemAndExpantionShopDialogPanel>(Fill(dialog), "gemAndExpantionShopDialogPanelPrefab"));
+            Cache<FrameWindowPrefabCache>();
+            var list = Panel<ShopItemList>(scene);
+            Fill(Field<ButtonHolderMediumWide>(Fill(Field<ShopItemIcon>(list, "shopItemIcon")), "buttonHolder"));
+            ServerSession.RunFrames(list.OnDeploy(null, new ListLayoutOption()));
+            var product = Run(ShopService.Instance.LoadShopItems()).First(i => i.Id == 2);
+            list.AddIcon(product, Make("ShopPage").AddComponent<ShopPageModel>());
+            // The purse was spent elsewhere after the list was shown.
+            session.Server.Player["gems"] = 10;
+            session.Server.Player["paid_gems"] = 0;
+            var stones = ItemService.Instance.GetItem(ItemType.EnhanceItem, 3).Quantity;
+
+            ((ShopItemIcon)Field<ListBody>(list, "_listBody").Find("2")).OnClick();
+            ServerSession.RunFrames(Task.Delay(200));
+            var confirm = scene.GetComponentsInChildren<GemAndExpantionShopDialogPanel>(true).Single(p => Field<object>(p, "_param") != null);
+            Field<Button>(confirm, "okButton").onClick.Invoke();
+            ServerSession.RunFrames(Task.Run(() => SpinWait.SpinUntil(() => errors.Count > 0, 3000)));
+
+            Assert.Single(errors);
+            Assert.Equal(stones, ItemService.Instance.GetItem(ItemType.EnhanceItem, 3).Quantity);
+            Assert.Equal(10L, (long)session.Server.Player["gems"]);
         }
 
         [Fact]
