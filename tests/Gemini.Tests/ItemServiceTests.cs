@@ -129,18 +129,29 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void ExchangeSpendsTheRequiredItemsWithinTheLimit()
+        public void ExchangeFromTheShopListSpendsTheRequiredItemsForTheCountChosen()
         {
             using var session = new ServerSession().Initialize();
-            var ticket = Run(ShopService.Instance.LoadExchangeItems(1)).First(i => i.ItemType == ItemType.Ticket);
+            var scene = Scene();
+            var list = ShopList(scene);
+            var page = Make("ShopPage").AddComponent<ShopPageModel>();
+            var selected = 0L;
+            page.OnSelectExchange.Subscribe(id => selected = id);
+            list.AddIcon(Run(ShopService.Instance.LoadExchangeItems(1)).First(i => i.Id == 6), page);
+            var tickets = ItemService.Instance.GetItem(ItemType.Ticket, 4)?.Quantity ?? 0;
 
-            var result = Run(ShopService.Instance.Exchange(ticket.Id, 2));
+            ((ShopItemIcon)Field<ListBody>(list, "_listBody").Find("6")).OnClick();
+            var choose = Shown<ExchangeConfirmDialogPanel>(scene);
+            Field<Button>(choose, "plusButton").onClick.Invoke();
+            Field<Button>(choose, "okButton").onClick.Invoke();
+            var confirm = Shown<ShopConfirmDialogPanel>(scene);
+            FirstOf(page.OnPaymentComp, () => Field<Button>(confirm, "okButton").onClick.Invoke());
 
-            Assert.Equal(2, result.BeforeQuantity);
-            Assert.Equal(4, result.AfterQuantity);
-            Assert.Equal(120 - 2 * ticket.Price, ItemService.Instance.GetItem(ItemType.Exchangeable, 206).Quantity);
+            Assert.Equal(1L, selected);
+            Assert.Equal(120 - 2 * 20, ItemService.Instance.GetItem(ItemType.Exchangeable, 206).Quantity);
+            Assert.Equal(tickets + 2, ItemService.Instance.GetItem(ItemType.Ticket, 4).Quantity);
             // Three may be bought in all.
-            Assert.Throws<ApiError>(() => Run(ShopService.Instance.Exchange(ticket.Id, 2)));
+            Assert.Throws<ApiError>(() => Run(ShopService.Instance.Exchange(6, 2)));
         }
 
         [Fact]
@@ -150,6 +161,25 @@ namespace Gemini.Tests
             var scene = Scene();
             var errors = new List<SceneViewModel.ExceptionDialogArgs>();
             scene.View.OnShowExceptionDialog.Subscribe(errors.Add);
+            var list = ShopList(scene);
+            list.AddIcon(Run(ShopService.Instance.LoadShopItems()).First(i => i.Id == 2), Make("ShopPage").AddComponent<ShopPageModel>());
+            // The purse was spent elsewhere after the list was shown.
+            session.Server.Player["gems"] = 10;
+            session.Server.Player["paid_gems"] = 0;
+            var stones = ItemService.Instance.GetItem(ItemType.EnhanceItem, 3).Quantity;
+
+            ((ShopItemIcon)Field<ListBody>(list, "_listBody").Find("2")).OnClick();
+            Field<Button>(Shown<GemAndExpantionShopDialogPanel>(scene), "okButton").onClick.Invoke();
+            ServerSession.RunFrames(Task.Run(() => SpinWait.SpinUntil(() => errors.Count > 0, 3000)));
+
+            Assert.Single(errors);
+            Assert.Equal(stones, ItemService.Instance.GetItem(ItemType.EnhanceItem, 3).Quantity);
+            Assert.Equal(10L, (long)session.Server.Player["gems"]);
+        }
+
+        /// <summary>The shop's product list, deployed with the prefab caches its icons and dialogs come from.</summary>
+        static ShopItemList ShopList(SceneModel scene)
+        {
             var icons = Cache<CommonComponentPrefabCache>();
             Fill(icons.ItemIconPrefab);
             var button = Field<Button>(Fill(icons.MediumWideButton), "button");
@@ -159,29 +189,27 @@ namespace Gemini.Tests
             if (Field<object>(Gemini.Resource.ImageManager.Instance, "_lazyWorker") == null) Gemini.Resource.ImageManager.Instance.Bind();
             Fill(Field<ListBody>(Cache<ListPrefabCache>(), "listBodyPrefab"));
             Fill(Field<DialogDimmerButton>(Cache<DialogPrefabCache>(), "dialogFrameDimmerButtonPrefab"));
+            Fill(Field<DialogFrame>(DialogPrefabCache.Instance, "dialogFramePrefab"));
             DialogPrefabCache.Instance.SetPageDialogViewLayer(Layer<ViewLayer>(scene).gameObject.AddComponent<PageDialogViewLayer>());
-            var dialog = Field<GemAndExpantionShopDialog>(Cache<ShopPagePrefabCache>(), "gemAndExpantionShopDialogPrefab");
-            Fill(Field<GemAndExpantionShopDialogPanel>(Fill(dialog), "gemAndExpantionShopDialogPanelPrefab"));
+            var dialogs = Cache<ShopPagePrefabCache>();
+            Fill(Field<GemAndExpantionShopDialogPanel>(Fill(Field<GemAndExpantionShopDialog>(dialogs, "gemAndExpantionShopDialogPrefab")), "gemAndExpantionShopDialogPanelPrefab"));
+            Fill(Field<ExchangeConfirmMaterialIcon>(Fill(Field<ExchangeConfirmDialogPanel>(Fill(Field<ExchangeConfirmDialog>(dialogs, "exchangeConfirmDialogPrefab")), "exchangeConfirmDialogPanelPrefab")), "materialIcon"));
+            Fill(Field<ShopConfirmDialogPanel>(Fill(Field<ShopConfirmDialog>(dialogs, "shopConfirmDialogPrefab")), "shopConfirmDialogPanelPrefab"));
+            Fill(Field<ShopResultDialogPanel>(Fill(Field<ShopResultDialog>(dialogs, "shopResultDialogPrefab")), "shopResultDialogPanelPrefab"));
             Cache<FrameWindowPrefabCache>();
             var list = Panel<ShopItemList>(scene);
-            Fill(Field<ButtonHolderMediumWide>(Fill(Field<ShopItemIcon>(list, "shopItemIcon")), "buttonHolder"));
+            var icon = Fill(Field<ShopItemIcon>(list, "shopItemIcon"));
+            Fill(Field<ButtonHolderMediumWide>(icon, "buttonHolder"));
+            Fill(Field<ExchangeMaterialIcon>(icon, "exchangeMaterialIcon"));
             ServerSession.RunFrames(list.OnDeploy(null, new ListLayoutOption()));
-            var product = Run(ShopService.Instance.LoadShopItems()).First(i => i.Id == 2);
-            list.AddIcon(product, Make("ShopPage").AddComponent<ShopPageModel>());
-            // The purse was spent elsewhere after the list was shown.
-            session.Server.Player["gems"] = 10;
-            session.Server.Player["paid_gems"] = 0;
-            var stones = ItemService.Instance.GetItem(ItemType.EnhanceItem, 3).Quantity;
+            return list;
+        }
 
-            ((ShopItemIcon)Field<ListBody>(list, "_listBody").Find("2")).OnClick();
+        /// <summary>The dialog panel of the kind shown (the one given its parameters), after the frames it takes to deploy.</summary>
+        static T Shown<T>(SceneModel scene) where T : Component
+        {
             ServerSession.RunFrames(Task.Delay(200));
-            var confirm = scene.GetComponentsInChildren<GemAndExpantionShopDialogPanel>(true).Single(p => Field<object>(p, "_param") != null);
-            Field<Button>(confirm, "okButton").onClick.Invoke();
-            ServerSession.RunFrames(Task.Run(() => SpinWait.SpinUntil(() => errors.Count > 0, 3000)));
-
-            Assert.Single(errors);
-            Assert.Equal(stones, ItemService.Instance.GetItem(ItemType.EnhanceItem, 3).Quantity);
-            Assert.Equal(10L, (long)session.Server.Player["gems"]);
+            return scene.GetComponentsInChildren<T>(true).Single(p => Field<object>(p, "_param") != null);
         }
 
         [Fact]
