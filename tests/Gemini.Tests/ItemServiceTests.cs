@@ -8,6 +8,8 @@ using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
 using Gemini.Gacha;
 using Gemini.Office;
+using Gemini.Resource.Cache;
+using Gemini.Shop;
 using TORVATRA.Unity;
 using UniRx;
 using UnityEngine;
@@ -68,6 +70,34 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void RecoveryDialogUsesAsManyItemsAsChosen()
+        {
+            using var session = new ServerSession().Initialize();
+            session.Server.Player["stamina"] = 5;
+            var scene = Scene();
+            Fill(Cache<CommonComponentPrefabCache>().ItemIconPrefab);
+            Atlases();
+            var prefab = Fill(Layer<RecoveryItemCountPanel>());
+            var messages = new List<SceneViewModel.CommonDialogArgs>();
+            scene.View.OnCommonDialog.Subscribe(dialog =>
+            {
+                if (dialog.prefab == prefab.gameObject) dialog.onInstantiate(prefab.gameObject, dialog.ok, dialog.cancel);
+                else { messages.Add(dialog); dialog.ok(); }
+            });
+            var used = false;
+
+            var shown = RecoveryItemCountPanel.ShowAsync(scene, RecoveryItemType.ST, ItemService.Instance.GetItem(ItemType.Recovery, 1), prefab, () => used = true);
+            Field<Button>(prefab, "maxButton").onClick.Invoke();
+            Field<Button>(prefab, "okButton").onClick.Invoke();
+            ServerSession.RunFrames(shown);
+
+            Assert.True(used);
+            Assert.Equal(Field<RecoveryResultPanel>(prefab, "recoveryResultPrefab").gameObject, Assert.Single(messages).prefab);
+            Assert.Equal(0, ItemService.Instance.GetItem(ItemType.Recovery, 1).Quantity);
+            Assert.Equal(255, GeServerAgent.Model.Service.Internal.PlayerDataService.Instance.Core.GetInt("stamina"));
+        }
+
+        [Fact]
         public void RecoveryItemIsKeptWhileStaminaIsFull()
         {
             using var session = new ServerSession().Initialize();
@@ -75,11 +105,6 @@ namespace Gemini.Tests
 
             Assert.Equal(ItemUsageState.IsFullST, Run(ItemService.Instance.UseRecoveryItem(ItemType.Recovery, 1, 1)));
             Assert.Equal(5, ItemService.Instance.GetItem(ItemType.Recovery, 1).Quantity);
-
-            session.Server.Player["stamina"] = 5;
-            Assert.Equal(ItemUsageState.Ok, Run(ItemService.Instance.UseRecoveryItem(ItemType.Recovery, 1, 1)));
-            Assert.Equal(4, ItemService.Instance.GetItem(ItemType.Recovery, 1).Quantity);
-            Assert.Equal(55, GeServerAgent.Model.Service.Internal.PlayerDataService.Instance.Core.GetInt("stamina"));
         }
 
         [Fact]
@@ -104,18 +129,87 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void ExchangeSpendsTheRequiredItemsWithinTheLimit()
+        public void ExchangeFromTheShopListSpendsTheRequiredItemsForTheCountChosen()
         {
             using var session = new ServerSession().Initialize();
-            var ticket = Run(ShopService.Instance.LoadExchangeItems(1)).First(i => i.ItemType == ItemType.Ticket);
+            var scene = Scene();
+            var list = ShopList(scene);
+            var page = Make("ShopPage").AddComponent<ShopPageModel>();
+            var selected = 0L;
+            page.OnSelectExchange.Subscribe(id => selected = id);
+            list.AddIcon(Run(ShopService.Instance.LoadExchangeItems(1)).First(i => i.Id == 6), page);
+            var tickets = ItemService.Instance.GetItem(ItemType.Ticket, 4)?.Quantity ?? 0;
 
-            var result = Run(ShopService.Instance.Exchange(ticket.Id, 2));
+            ((ShopItemIcon)Field<ListBody>(list, "_listBody").Find("6")).OnClick();
+            var choose = Shown<ExchangeConfirmDialogPanel>(scene);
+            Field<Button>(choose, "plusButton").onClick.Invoke();
+            Field<Button>(choose, "okButton").onClick.Invoke();
+            var confirm = Shown<ShopConfirmDialogPanel>(scene);
+            FirstOf(page.OnPaymentComp, () => Field<Button>(confirm, "okButton").onClick.Invoke());
 
-            Assert.Equal(2, result.BeforeQuantity);
-            Assert.Equal(4, result.AfterQuantity);
-            Assert.Equal(120 - 2 * ticket.Price, ItemService.Instance.GetItem(ItemType.Exchangeable, 206).Quantity);
+            Assert.Equal(1L, selected);
+            Assert.Equal(120 - 2 * 20, ItemService.Instance.GetItem(ItemType.Exchangeable, 206).Quantity);
+            Assert.Equal(tickets + 2, ItemService.Instance.GetItem(ItemType.Ticket, 4).Quantity);
             // Three may be bought in all.
-            Assert.Throws<ApiError>(() => Run(ShopService.Instance.Exchange(ticket.Id, 2)));
+            Assert.Throws<ApiError>(() => Run(ShopService.Instance.Exchange(6, 2)));
+        }
+
+        [Fact]
+        public void GemPurchaseTheServerRefusesTakesNothing()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = Scene();
+            var errors = new List<SceneViewModel.ExceptionDialogArgs>();
+            scene.View.OnShowExceptionDialog.Subscribe(errors.Add);
+            var list = ShopList(scene);
+            list.AddIcon(Run(ShopService.Instance.LoadShopItems()).First(i => i.Id == 2), Make("ShopPage").AddComponent<ShopPageModel>());
+            // The purse was spent elsewhere after the list was shown.
+            session.Server.Player["gems"] = 10;
+            session.Server.Player["paid_gems"] = 0;
+            var stones = ItemService.Instance.GetItem(ItemType.EnhanceItem, 3).Quantity;
+
+            ((ShopItemIcon)Field<ListBody>(list, "_listBody").Find("2")).OnClick();
+            Field<Button>(Shown<GemAndExpantionShopDialogPanel>(scene), "okButton").onClick.Invoke();
+            ServerSession.RunFrames(Task.Run(() => SpinWait.SpinUntil(() => errors.Count > 0, 3000)));
+
+            Assert.Single(errors);
+            Assert.Equal(stones, ItemService.Instance.GetItem(ItemType.EnhanceItem, 3).Quantity);
+            Assert.Equal(10L, (long)session.Server.Player["gems"]);
+        }
+
+        /// <summary>The shop's product list, deployed with the prefab caches its icons and dialogs come from.</summary>
+        static ShopItemList ShopList(SceneModel scene)
+        {
+            var icons = Cache<CommonComponentPrefabCache>();
+            Fill(icons.ItemIconPrefab);
+            var button = Field<Button>(Fill(icons.MediumWideButton), "button");
+            button.image = button.gameObject.AddComponent<Image>();
+            Atlases();
+            // As the boot does: the shop's own product images are loaded by the image manager's worker.
+            if (Field<object>(Gemini.Resource.ImageManager.Instance, "_lazyWorker") == null) Gemini.Resource.ImageManager.Instance.Bind();
+            Fill(Field<ListBody>(Cache<ListPrefabCache>(), "listBodyPrefab"));
+            Fill(Field<DialogDimmerButton>(Cache<DialogPrefabCache>(), "dialogFrameDimmerButtonPrefab"));
+            Fill(Field<DialogFrame>(DialogPrefabCache.Instance, "dialogFramePrefab"));
+            DialogPrefabCache.Instance.SetPageDialogViewLayer(Layer<ViewLayer>(scene).gameObject.AddComponent<PageDialogViewLayer>());
+            var dialogs = Cache<ShopPagePrefabCache>();
+            Fill(Field<GemAndExpantionShopDialogPanel>(Fill(Field<GemAndExpantionShopDialog>(dialogs, "gemAndExpantionShopDialogPrefab")), "gemAndExpantionShopDialogPanelPrefab"));
+            Fill(Field<ExchangeConfirmMaterialIcon>(Fill(Field<ExchangeConfirmDialogPanel>(Fill(Field<ExchangeConfirmDialog>(dialogs, "exchangeConfirmDialogPrefab")), "exchangeConfirmDialogPanelPrefab")), "materialIcon"));
+            Fill(Field<ShopConfirmDialogPanel>(Fill(Field<ShopConfirmDialog>(dialogs, "shopConfirmDialogPrefab")), "shopConfirmDialogPanelPrefab"));
+            Fill(Field<ShopResultDialogPanel>(Fill(Field<ShopResultDialog>(dialogs, "shopResultDialogPrefab")), "shopResultDialogPanelPrefab"));
+            Cache<FrameWindowPrefabCache>();
+            var list = Panel<ShopItemList>(scene);
+            var icon = Fill(Field<ShopItemIcon>(list, "shopItemIcon"));
+            Fill(Field<ButtonHolderMediumWide>(icon, "buttonHolder"));
+            Fill(Field<ExchangeMaterialIcon>(icon, "exchangeMaterialIcon"));
+            ServerSession.RunFrames(list.OnDeploy(null, new ListLayoutOption()));
+            return list;
+        }
+
+        /// <summary>The dialog panel of the kind shown (the one given its parameters), after the frames it takes to deploy.</summary>
+        static T Shown<T>(SceneModel scene) where T : Component
+        {
+            ServerSession.RunFrames(Task.Delay(200));
+            return scene.GetComponentsInChildren<T>(true).Single(p => Field<object>(p, "_param") != null);
         }
 
         [Fact]
@@ -133,17 +227,34 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void OpeningPresentsLeavesTheExpiredOnes()
+        public void ReceiveButtonOpensThePresentsOfThePageButTheExpiredOnes()
         {
             using var session = new ServerSession().Initialize();
-            var waiting = Run(PresentService.Instance.UnOpendList());
+            var scene = Scene();
+            var lists = Cache<ListPrefabCache>();
+            Fill(Field<ListBody>(lists, "listBodyPrefab"));
+            Fill(Field<PresentEntityList>(lists, "presentEntityListPrefab"));
+            Fill(Field<PresentEntityIcon>(Field<PresentEntityList>(lists, "presentEntityListPrefab"), "presentIcon"));
+            Fill(Field<ListFilterComponent>(lists, "listFilterComponentPrefab"));
+            Cache<FrameWindowPrefabCache>();
+            Fill(Cache<CommonComponentPrefabCache>().ItemIconPrefab);
+            Atlases();
+            var messages = new List<SceneViewModel.CommonDialogArgs>();
+            scene.View.OnCommonDialog.Subscribe(messages.Add);
+            var notice = false;
+            Layer<HomeModel>(scene).OnGachaNotice.Subscribe(n => notice = n);
+            var panel = Panel<PresentMainPanel>(scene);
+            ServerSession.RunFrames(panel.OnDeploy(null, null));
+            ServerSession.RunFrames(panel.Initialize());
+            panel.ChangeActive((int)PresentTabType.All, 1);
             var gems = MoneyService.Instance.GetMoneyEntity().FreeGems;
 
-            var result = Run(PresentService.Instance.Open(waiting.Select(p => p.PlayerPresentId.Value).ToList(), false));
+            ServerSession.RunFrames(panel.ClickReceiveButton(false));
 
             Assert.Equal(gems + 100, MoneyService.Instance.GetMoneyEntity().FreeGems);
-            Assert.True(result.HasAvailableGachaTicket);
-            Assert.Contains("expired", result.ReceivedMessage);
+            Assert.True(notice);
+            Assert.Contains("expired", Assert.Single(messages).text);
+            Assert.Equal("Old reward", Assert.Single(Field<PresentEntityList>(panel, "_presentList").Entities).PresentTitle);
             Assert.Equal("Old reward", Assert.Single(Run(PresentService.Instance.UnOpendList())).PresentTitle);
         }
 
