@@ -62,7 +62,7 @@ namespace Gemini.Tests
             fishing.ReadPlayerFishingStatus();
             // The caches as their prefabs hold them: the icons' atlases, a list body, the bait list
             // and the item icon.
-            ScenePieces.Atlases("fishingBaitIconAtlasSetting", "iconAtlasSetting");
+            ScenePieces.Atlases();
             ScenePieces.Set(ListPrefabCache.Instance, "listBodyPrefab", ScenePieces.Fill(ScenePieces.Layer<ListBody>()));
             var baits = ScenePieces.Fill(ScenePieces.Layer<FishingBaitList>());
             ScenePieces.Fill(ScenePieces.Field<FishingBaitIcon>(baits, "fishingBaitIcon"));

@@ -34,7 +34,7 @@ namespace Gemini.Tests
             try
             {
                 var scene = Scene();
-                Atlases("iconAtlasSetting");
+                Atlases();
                 var panel = Fill(Layer<EpisodePanel>());
                 panel.Show(scene, Run(ScenarioService.Instance.GetUnitScenarios(1001)).Single(e => e.Id == 102));
                 var newIcon = Field<Image>(panel, "newIcon").gameObject;

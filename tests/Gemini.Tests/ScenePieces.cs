@@ -148,11 +148,7 @@ namespace Gemini.Tests
         /// </summary>
         public static void IconCaches()
         {
-            var atlases = BlankAssets(Make("SpriteAtlasCache").AddComponent<SpriteAtlasCache>());
-            foreach (var setting in typeof(SpriteAtlasCache).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Select(f => f.GetValue(atlases)).OfType<SpriteAtlasSetting>())
-            {
-                Set(setting, "resource", new UnityEngine.U2D.SpriteAtlas());
-            }
+            Atlases();
             BlankAssets(Fill(BlankAssets(Fill(Make("UnitIconResourceCache").AddComponent<UnitIconResourceCache>())).UnitIconPrefab));
             BlankAssets(Fill(Fill(Make("AccessoryIconResourceCache").AddComponent<AccessoryIconResourceCache>()).AccessoryIconPrefab));
         }
@@ -216,17 +212,6 @@ namespace Gemini.Tests
                 var sounds = ScriptableObject.CreateInstance<SystemSESet>();
                 Set(sounds, "button", ScriptableObject.CreateInstance<SESetting>());
                 Set(audio, "systemSeSet", sounds);
-            }
-        }
-
-        /// <summary>Gives the atlas cache the named atlas, loaded, as a blank atlas (the sprites are not shipped).</summary>
-        public static void Atlases(params string[] settings)
-        {
-            foreach (var name in settings)
-            {
-                var atlas = ScriptableObject.CreateInstance<SpriteAtlasSetting>();
-                Set(atlas, "resource", new SpriteAtlas());
-                Set(SpriteAtlasCache.Instance, name, atlas);
             }
         }
 
