@@ -118,15 +118,19 @@ namespace Player
         }
 
         /// <summary>The prefab's settings assets (ScriptableObject), as blank placeholders: the art they name is not here.</summary>
-        static void BlankAssets(Object prefab)
+        public static T BlankAssets<T>(T prefab) where T : Object
         {
-            foreach (var field in prefab.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
+            for (var type = prefab.GetType(); type != null; type = type.BaseType)
             {
-                if (typeof(ScriptableObject).IsAssignableFrom(field.FieldType) && field.GetValue(prefab) as Object == null)
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
                 {
-                    field.SetValue(prefab, ScriptableObject.CreateInstance(field.FieldType));
+                    if (typeof(ScriptableObject).IsAssignableFrom(field.FieldType) && field.GetValue(prefab) as Object == null)
+                    {
+                        field.SetValue(prefab, ScriptableObject.CreateInstance(field.FieldType));
+                    }
                 }
             }
+            return prefab;
         }
 
         static GameObject Child(GameObject parent, string name)

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Gemini.Party;
 using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
+using Player;
 using UniRx;
 using UnityEngine;
 using UnityEngine.U2D;
@@ -149,24 +150,8 @@ namespace Gemini.Tests
         public static void IconCaches()
         {
             Atlases();
-            BlankAssets(Fill(BlankAssets(Fill(Make("UnitIconResourceCache").AddComponent<UnitIconResourceCache>())).UnitIconPrefab));
-            BlankAssets(Fill(Fill(Make("AccessoryIconResourceCache").AddComponent<AccessoryIconResourceCache>()).AccessoryIconPrefab));
-        }
-
-        /// <summary>A prefab's settings assets (ScriptableObject) as blank placeholders.</summary>
-        static T BlankAssets<T>(T prefab) where T : Component
-        {
-            for (var type = prefab.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
-            {
-                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
-                {
-                    if (typeof(ScriptableObject).IsAssignableFrom(field.FieldType) && field.GetValue(prefab) as UnityEngine.Object == null)
-                    {
-                        field.SetValue(prefab, ScriptableObject.CreateInstance(field.FieldType));
-                    }
-                }
-            }
-            return prefab;
+            BootScene.BlankAssets(Fill(BootScene.BlankAssets(Fill(Make("UnitIconResourceCache").AddComponent<UnitIconResourceCache>())).UnitIconPrefab));
+            BootScene.BlankAssets(Fill(Fill(Make("AccessoryIconResourceCache").AddComponent<AccessoryIconResourceCache>()).AccessoryIconPrefab));
         }
 
         /// <summary>Deploys the panel's own part, as its dialog does once it is placed.</summary>
