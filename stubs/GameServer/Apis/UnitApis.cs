@@ -118,14 +118,14 @@ namespace GameServer
             var unitId = long.Parse(Text(request, "unit_id"), CultureInfo.InvariantCulture);
             var itemId = long.Parse(Text(request, "item_id"), CultureInfo.InvariantCulture);
             var quantity = int.Parse(Text(request, "quantity"), CultureInfo.InvariantCulture);
-            var gift = MasterTable("item").FirstOrDefault(r => Long(r, "item_id") == itemId && r.ContainsKey("gift_type") && r["gift_type"].Length > 0);
-            var unit = MasterTable("unit").FirstOrDefault(r => Long(r, "unit_id") == unitId);
+            var gift = MasterRows("item").FirstOrDefault(r => Long(r, "item_id") == itemId && Text(r, "gift_type").Length > 0);
+            var unit = MasterRows("unit").FirstOrDefault(r => Long(r, "unit_id") == unitId);
             if (gift == null || unit == null || quantity <= 0 || ItemCount(itemId) < quantity)
             {
                 return Refuse(CodeApiApplicationError, "cannot give item " + itemId + " to unit " + unitId);
             }
             var point = Int(gift, "value");
-            if (string.Equals(gift["gift_type"], unit["favorite_gift_item_type"], StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(Text(gift, "gift_type"), Text(unit, "favorite_gift_item_type"), StringComparison.OrdinalIgnoreCase))
             {
                 point = point * 3 / 2;
             }
@@ -159,8 +159,8 @@ namespace GameServer
             long price = 0;
             foreach (var unit in units)
             {
-                var master = MasterTable("unit").First(r => Long(r, "unit_id") == Long(unit, "unit_id"));
-                price += Long(MasterTable("unit_material").First(r => r["rarity"] == master["rarity"]), "sell_price");
+                var master = MasterRows("unit").First(r => Long(r, "unit_id") == Long(unit, "unit_id"));
+                price += Long(MasterRows("unit_material").First(r => Text(r, "rarity") == Text(master, "rarity")), "sell_price");
                 unit.Remove();
             }
             Player["gold"] = Player.Value<long>("gold") + price;
@@ -174,11 +174,11 @@ namespace GameServer
             {
                 return Refuse(CodeApiApplicationError, "no unit " + Text(request, "player_unit_id"));
             }
-            var master = MasterTable("unit").First(r => Long(r, "unit_id") == Long(unit, "unit_id"));
+            var master = MasterRows("unit").First(r => Long(r, "unit_id") == Long(unit, "unit_id"));
             var materials = Ids(request, "material_player_unit_ids").Select(id => FindRow("units", "player_unit_id", id)).ToList();
             var items = Ids(request, "material_items", ':');
             if (materials.Any(m => m == null || m == unit || !IsDisposable(m))
-                || items.Any(i => ItemCount(i.Key) < i.Value || MasterTable("enhance_item").All(r => Long(r, "item_id") != i.Key)))
+                || items.Any(i => ItemCount(i.Key) < i.Value || MasterRows("enhance_item").All(r => Long(r, "item_id") != i.Key)))
             {
                 return Refuse(CodeApiApplicationError, "a material cannot be used");
             }
@@ -188,8 +188,8 @@ namespace GameServer
             var burst = Int(unit, "burst_medal_level");
             foreach (var material in materials)
             {
-                var materialMaster = MasterTable("unit").First(r => Long(r, "unit_id") == Long(material, "unit_id"));
-                var row = MasterTable("unit_material").First(r => r["rarity"] == materialMaster["rarity"]);
+                var materialMaster = MasterRows("unit").First(r => Long(r, "unit_id") == Long(material, "unit_id"));
+                var row = MasterRows("unit_material").First(r => Text(r, "rarity") == Text(materialMaster, "rarity"));
                 exp += Long(row, "exp");
                 money += Long(row, "money");
                 if (Long(material, "unit_id") == Long(unit, "unit_id"))
@@ -199,9 +199,9 @@ namespace GameServer
             }
             foreach (var item in items)
             {
-                var row = MasterTable("enhance_item").First(r => Long(r, "item_id") == item.Key);
+                var row = MasterRows("enhance_item").First(r => Long(r, "item_id") == item.Key);
                 var value = Long(row, "exp_value");
-                if (ItemAttributeNumbers[row["attribute"]] == UnitAttributeNumbers[master["attribute"]])
+                if (ItemAttributeNumbers[Text(row, "attribute")] == UnitAttributeNumbers[Text(master, "attribute")])
                 {
                     value = value * 3 / 2;
                 }
@@ -218,11 +218,11 @@ namespace GameServer
             {
                 exp = exp * 3 / 2;
             }
-            var maxLevel = MaxLevel(master["rarity"], Int(unit, "uncap_count"));
+            var maxLevel = MaxLevel(Text(master, "rarity"), Int(unit, "uncap_count"));
             var table = Int(master, "exp_table_type");
             var newExp = Math.Min(Long(unit, "exp") + exp, LevelExp(table, maxLevel));
             unit["exp"] = newExp.ToString(CultureInfo.InvariantCulture);
-            unit["level"] = Math.Min(maxLevel, MasterTable("unit_exp").Where(r => Int(r, "exp_table_type") == table && Long(r, "exp") <= newExp).Max(r => Int(r, "level"))).ToString(CultureInfo.InvariantCulture);
+            unit["level"] = Math.Min(maxLevel, MasterRows("unit_exp").Where(r => Int(r, "exp_table_type") == table && Long(r, "exp") <= newExp).Max(r => Int(r, "level"))).ToString(CultureInfo.InvariantCulture);
             unit["burst_medal_level"] = Math.Min(burst, MaxBurstMedalLevel).ToString(CultureInfo.InvariantCulture);
             foreach (var material in materials)
             {
@@ -243,9 +243,9 @@ namespace GameServer
             {
                 return Refuse(CodeApiApplicationError, "no unit " + Text(request, "player_unit_id"));
             }
-            var rarity = MasterTable("unit").First(r => Long(r, "unit_id") == Long(unit, "unit_id"))["rarity"];
+            var rarity = Text(MasterRows("unit").First(r => Long(r, "unit_id") == Long(unit, "unit_id")), "rarity");
             var uncap = Int(unit, "uncap_count");
-            var next = MasterTable("unit_uncap").FirstOrDefault(r => r["rarity"] == rarity && Int(r, "uncap_count") == uncap + 1);
+            var next = MasterRows("unit_uncap").FirstOrDefault(r => Text(r, "rarity") == rarity && Int(r, "uncap_count") == uncap + 1);
             if (next == null || Int(unit, "level") < MaxLevel(rarity, uncap))
             {
                 return Refuse(CodeApiApplicationError, "the unit cannot break its limit");
@@ -264,17 +264,17 @@ namespace GameServer
         {
             var unit = FindRow("units", "player_unit_id", long.Parse(Text(request, "player_unit_id"), CultureInfo.InvariantCulture));
             var itemIds = Ids(request, "item_ids");
-            if (unit == null || itemIds.GroupBy(id => id).Any(g => ItemCount(g.Key) < g.Count() || MasterTable("status_raising_item").All(r => Long(r, "item_id") != g.Key)))
+            if (unit == null || itemIds.GroupBy(id => id).Any(g => ItemCount(g.Key) < g.Count() || MasterRows("status_raising_item").All(r => Long(r, "item_id") != g.Key)))
             {
                 return Refuse(CodeApiApplicationError, "the items cannot be used");
             }
-            var rarity = MasterTable("unit").First(r => Long(r, "unit_id") == Long(unit, "unit_id"))["rarity"];
+            var rarity = Text(MasterRows("unit").First(r => Long(r, "unit_id") == Long(unit, "unit_id")), "rarity");
             var fields = new Dictionary<string, string> { ["HitPoint"] = "hp_plus", ["Attack"] = "attack_plus", ["Defense"] = "defense_plus", ["Activity"] = "activity_plus" };
             foreach (var id in itemIds)
             {
-                var item = MasterTable("status_raising_item").First(r => Long(r, "item_id") == id);
-                var field = fields[item["status_type"]];
-                var limit = Int(MasterTable("status_raising_limit").First(r => r["status_type"] == item["status_type"] && r["rarity"] == rarity), "limit");
+                var item = MasterRows("status_raising_item").First(r => Long(r, "item_id") == id);
+                var field = fields[Text(item, "status_type")];
+                var limit = Int(MasterRows("status_raising_limit").First(r => Text(r, "status_type") == Text(item, "status_type") && Text(r, "rarity") == rarity), "limit");
                 unit[field] = Math.Min(limit, Int(unit, field) + Int(item, "value")).ToString(CultureInfo.InvariantCulture);
                 TakeItem(id, 1);
             }
@@ -294,7 +294,7 @@ namespace GameServer
             {
                 return Refuse(CodeApiApplicationError, "a material cannot be used");
             }
-            var master = MasterTable(masterName).First(r => Long(r, masterIdField) == Long(target, masterIdField));
+            var master = MasterRows(masterName).First(r => Long(r, masterIdField) == Long(target, masterIdField));
             var plusValue = Int(target, "plus_value") + materials.Sum(m => 1 + Int(m, "plus_value"));
             target["plus_value"] = Math.Min(plusValue, Int(master, "max_plus_value")).ToString(CultureInfo.InvariantCulture);
             foreach (var material in materials)
@@ -343,7 +343,7 @@ namespace GameServer
 
         bool IsEvolvedAndAtLevelCap(long unitId)
         {
-            var rarity = MasterTable("unit").First(r => Long(r, "unit_id") == unitId)["rarity"];
+            var rarity = Text(MasterRows("unit").First(r => Long(r, "unit_id") == unitId), "rarity");
             return Section("units").Children<JObject>().Any(u => Long(u, "unit_id") == unitId
                 && Int(u, "uncap_count") >= EvolutionUncapCount
                 && Int(u, "level") >= MaxLevel(rarity, Int(u, "uncap_count")));
@@ -351,17 +351,17 @@ namespace GameServer
 
         int MaxLevel(string rarity, int uncapCount)
         {
-            return Int(MasterTable("unit_uncap").First(r => r["rarity"] == rarity && Int(r, "uncap_count") == uncapCount), "max_level");
+            return Int(MasterRows("unit_uncap").First(r => Text(r, "rarity") == rarity && Int(r, "uncap_count") == uncapCount), "max_level");
         }
 
         long LevelExp(int expTableType, int level)
         {
-            return Long(MasterTable("unit_exp").First(r => Int(r, "exp_table_type") == expTableType && Int(r, "level") == level), "exp");
+            return Long(MasterRows("unit_exp").First(r => Int(r, "exp_table_type") == expTableType && Int(r, "level") == level), "exp");
         }
 
         int GreatSuccessPercent()
         {
-            var row = MasterTable("game_config").FirstOrDefault(r => r["key"] == "enhance_great_success_percent");
+            var row = MasterRows("game_config").FirstOrDefault(r => Text(r, "key") == "enhance_great_success_percent");
             return row == null ? 0 : Int(row, "value");
         }
 
@@ -385,24 +385,6 @@ namespace GameServer
         }
 
         /// <summary>A master's rows, field name to text.</summary>
-        List<Dictionary<string, string>> MasterTable(string name)
-        {
-            var lines = Masters[name].Replace("\r", string.Empty).Split('\n').Where(l => l.Length > 0).Select(l => l.Split(',')).ToList();
-            return lines.Skip(1).Select(line => lines[0].Select((field, i) => new { field, value = i < line.Length ? line[i] : string.Empty })
-                .ToDictionary(f => f.field, f => f.value)).ToList();
-        }
-
-        static long Long(Dictionary<string, string> row, string field)
-        {
-            string text;
-            return row.TryGetValue(field, out text) && text.Length > 0 ? long.Parse(text, CultureInfo.InvariantCulture) : 0;
-        }
-
-        static int Int(Dictionary<string, string> row, string field)
-        {
-            return (int)Long(row, field);
-        }
-
         /// <summary>The ids of a field written "a;b"; with a separator, "id:count" pairs.</summary>
         static List<long> Ids(JObject row, string field)
         {
