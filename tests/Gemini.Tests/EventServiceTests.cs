@@ -144,6 +144,30 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void ARaidBattleLostOnTheBattleScreenEndsTheRaidOnTheServer()
+        {
+            using var session = new ServerSession();
+            // The golem hits hard enough to bring down a unit a turn, and the party's first squad is one unit.
+            session.Server.Masters["raid_quest"] = session.Server.Masters["raid_quest"].Replace("Permit,300,200", "Permit,30000,200");
+            session.Server.PlayerData["squads"][0]["player_unit_ids"] = "1;;;;;";
+            session.Initialize();
+            Run(RaidService.Instance.ExistActiveQuest());
+            var golem = RaidService.Instance.GetRaidQuestAppearingListByRaidId(1).Single();
+            Assert.Equal(RaidBattleStartState.Started, Run(RaidService.Instance.StartRaidBattle(golem, 2, 1, null, null)).State);
+
+            var battle = Battle(Scene());
+            battle.State = BattleLogicState.Standby;
+            Play(() => battle.State == BattleLogicState.Command);
+            // The squad's medals picked on the board.
+            battle.ComputeCommand(BattleService.Instance.MakeAutoCommand(BattleAutoBurstType.Mannual, default));
+            Play(() => RaidService.Instance.Raid.RaidQuest == null);
+
+            Assert.Equal(BattleLogicState.Lose, battle.State);
+            Assert.Equal("Call", session.Server.PlayerData["raid_quests"][0].Value<string>("state"));
+            Assert.Contains(RaidService.Instance.GetRaidQuestAppearingList(), q => q.PlayerRaidId == golem.PlayerRaidId);
+        }
+
+        [Fact]
         public void TheVoteScreenSpendsTheChosenTicketsOnASong()
         {
             using var session = new ServerSession().Initialize();

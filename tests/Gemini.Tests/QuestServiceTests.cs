@@ -119,27 +119,64 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void TheDungeonsNextButtonClearsTheFloorAndStartsTheNext()
+        public void AQuestBattleOnTheBattleScreenGoesFromStandbyThroughCommandToAWinOverTheEnemiesOnTheField()
         {
             using var session = new ServerSession().Initialize();
-            var floors = DungeonService.Instance.GetDungeonQuestStages(601).Where(s => s.SectionNumber == 1).ToList();
-            ServerSession.RunFrames(DungeonService.Instance.StartDungeonStage(floors[0]));
-            var gold = session.Server.Player.Value<long>("gold");
+            ServerSession.RunFrames(CommonQuestService.Instance.StartQuest(CommonQuestService.Instance.GetQuestStage(QuestType.Area, 10101), 1, "", null, false));
+            // The squads take the lower route, whose first spot holds two slimes.
+            var map = QuestService.Instance.Context.Stage.CurrentMap;
+            map.Squads.ForEach(squad => squad.SetRoute(1));
+            while (map.State != BattleMapStateType.Event) map.Move(1f / 30f);
 
+            var battle = Battle(Scene());
+            Assert.Equal(new long[] { 2, 2 }, battle.Enemies.Select(e => e.Entity.UnitId));
+            battle.State = BattleLogicState.Standby;
+            Play(() => battle.State == BattleLogicState.Command);
+            // The auto button pressed once: auto play against all but bosses.
+            battle.AutoBattle = BattleAutoType.HalfMannual;
+            Play(() => battle.State == BattleLogicState.Win);
+
+            Assert.All(battle.Enemies, enemy => Assert.True(enemy.IsDead));
+        }
+
+        [Fact]
+        public void EnteringADungeonSectionFromThePartyScreenTakesItsKeyOnceAndTheNextFloorNone()
+        {
+            using var session = new ServerSession().Initialize();
+            int Keys() => session.Server.PlayerData["items"].Single(i => i.Value<string>("item_id") == "13").Value<int>("count");
+            var floors = DungeonService.Instance.GetDungeonQuestStages(601).Where(s => s.SectionNumber == 1).ToList();
             var scene = Scene();
+            var quest = Layer<QuestModel>(scene);
+            quest.SelectedQuestType = QuestType.ChapterDungeon;
+            quest.currentStage.Value = floors[0];
+            quest.selectedPartyNumber.Value = 1;
+            var party = Fill(Layer<SallyLayer>(scene.transform.parent));
+            // The party list the screen shows (no squad of it empty).
+            var list = Layer<QuestIconGridList>(party);
+            Set(list, "_listBody", Layer<ListBody>(list));
+            Set(party, "listPanel", Layer<QuestIconListPanel>(party));
+            Field<QuestIconListPanel>(party, "listPanel")._iconList = list;
+            party.Bind(scene);
+            // The key the player picked for the section, and the toggle that skips the confirmation.
+            DungeonService.Instance.SelectSectionKey(floors[0].SectionId, DungeonService.Instance.GetSectionChallengeKey(floors[0].SectionId).First());
+            Field<Toggle>(party, "skipSallyConfirm").isOn = true;
+
+            ServerSession.RunFrames(party.Click(Field<Button>(party, "sallyButton")));
+            Assert.Equal(floors[0].StageId, DungeonService.Instance.GetCurrentDungeonStage().StageId);
+            Assert.Equal(2 - 1, Keys());
+
+            // The floor cleared, the next action dialog's next button starts the next floor.
+            var gold = session.Server.Player.Value<long>("gold");
             var panel = Fill(Layer<DungeonNextActionDialogPanel>(scene.transform.parent));
             panel.SceneModel = scene;
             // The dialog the panel sits in, as deploying it sets it.
             Set(panel, "_parentDialog", Layer<DungeonNextActionDialog>(scene.transform.parent));
             Deploy(panel);
             Field<Button>(panel, "nextButton").onClick.Invoke();
-            for (var until = System.DateTime.UtcNow.AddSeconds(10); DungeonService.Instance.GetCurrentDungeonStage().StageId != floors[1].StageId && System.DateTime.UtcNow < until;)
-            {
-                ServerSession.RunFrames(Task.Delay(1));
-            }
+            Until(() => DungeonService.Instance.GetCurrentDungeonStage().StageId == floors[1].StageId);
 
-            Assert.Equal(floors[1].StageId, DungeonService.Instance.GetCurrentDungeonStage().StageId);
             Assert.Equal(floors[1].StageId.ToString(), session.Server.PlayerData["dungeon"].Single().Value<string>("stage_id"));
+            Assert.Equal(1, Keys());
             // The first floor's gold came with its clear.
             Assert.Equal(gold + 100, session.Server.Player.Value<long>("gold"));
         }
@@ -158,13 +195,13 @@ namespace Gemini.Tests
             session.Server.Player["stamina"] = stamina;
             var deep = DungeonService.Instance.GetDungeonQuestStages(601).Single(s => s.SectionNumber == 2);
             DungeonService.Instance.SelectSectionKey(deep.SectionId, DungeonService.Instance.GetSectionChallengeKey(deep.SectionId).Single());
-            var first = DungeonService.Instance.StartDungeonStage(deep);
+            var first = CommonQuestService.Instance.StartQuest(deep, 1, "", null, false);
             ServerSession.RunFrames(first);
-            Assert.NotNull(first.Result);
+            Assert.Equal(QuestStartState.Success, first.Result);
             Assert.Equal(deep.StageId, DungeonService.Instance.GetCurrentDungeonStage().StageId);
-            var again = DungeonService.Instance.StartDungeonStage(deep);
+            var again = CommonQuestService.Instance.StartQuest(deep, 1, "", null, false);
             ServerSession.RunFrames(again);
-            Assert.Null(again.Result);
+            Assert.Equal(QuestStartState.NotChallengeable, again.Result);
         }
     }
 }

@@ -212,6 +212,55 @@ namespace Gemini.Tests
             Assert.True(done());
         }
 
+        /// <summary>
+        /// The battle screen as its scene joins it, for the fight under way: the quest's model, the
+        /// battle model (its resources and field as the prefab holds them, blank) initialized, the
+        /// battle logic and the binders of units, link gauge and battle end bound, and the units
+        /// loaded onto the field.
+        /// </summary>
+        public static BattleModel Battle(SceneModel scene)
+        {
+            // The boot's asset loader and atlases: the art is not here, so every effect and unit loads blank.
+            Cache<Gemini.Resource.AssetBundleLoader>();
+            Atlases();
+            Make("mainCamera", typeof(Camera)).tag = "MainCamera";
+            // The voice manager as its prefab holds it (the boot's, or one made here).
+            if (UnityEngine.Object.FindObjectOfType(typeof(VoiceManager)) == null)
+            {
+                var voice = Make("VoiceManager").AddComponent<VoiceManager>();
+                Set(voice, "voiceComponent", voice.gameObject.AddComponent<SoundComponent>());
+                ServerSession.RunFrames(voice.Initialize());
+            }
+            Set(scene, "world", scene.gameObject.AddComponent<SceneWorldModel>());
+            Layer<QuestModel>(scene);
+            var battle = BootScene.BlankAssets(Layer<BattleModel>(scene));
+            var resource = new BattleResourceModel();
+            foreach (var field in typeof(BattleResourceModel).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => typeof(ScriptableObject).IsAssignableFrom(f.FieldType)))
+            {
+                field.SetValue(resource, BootScene.BlankAssets(ScriptableObject.CreateInstance(field.FieldType)));
+            }
+            Set(battle, "resource", resource);
+            battle.Initialize(scene);
+            ServerSession.RunFrames(battle.InitializeAsync(scene));
+            var characters = Fill(Layer<BattleCharactersBinder>(scene.transform.parent));
+            Field<GameObject>(characters, "pivotShadowPrefab").AddComponent<SpriteRenderer>();
+            var gauge = Fill(Layer<BattleLinkGaugeLayer>(scene.transform.parent));
+            Set(Field<BattleLinkGauge>(gauge, "gauge"), "contents", new UnityEngine.UI.Image[0]);
+            foreach (var binder in new DefaultBinder[] { characters, Layer<BattleLogic>(scene.transform.parent), gauge, Fill(Layer<BattleEndBinder>(scene.transform.parent)) })
+            {
+                binder.Bind(scene);
+            }
+            ServerSession.RunFrames(battle.LoadAsync(scene));
+            return battle;
+        }
+
+        /// <summary>As Until, with a tenth of a second of game time in each frame: the battle's animations and delays run out.</summary>
+        public static void Play(Func<bool> done) => Until(() =>
+        {
+            EngineLoop.RunFrame(0.1f);
+            return done();
+        });
+
         /// <summary>Acts, as a click does, and runs frames until the observable's first value, or fails after five seconds.</summary>
         public static T FirstOf<T>(IObservable<T> source, Action act)
         {

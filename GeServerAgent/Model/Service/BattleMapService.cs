@@ -99,7 +99,7 @@ namespace GeServerAgent.Model.Service
             return map;
         }
 
-        /// <summary>A squad the server set out, with its units in slot order.</summary>
+        /// <summary>A squad the server set out, in its formation, with its units in slot order.</summary>
         internal static StageSquadEntity MakeSquad(JObject squad)
         {
             var entity = new StageSquadEntity
@@ -108,7 +108,9 @@ namespace GeServerAgent.Model.Service
                 PartyNumber = squad.Value<int>("party_number"),
                 SquadNumber = squad.Value<int>("squad_number"),
                 IsGuest = squad.Value<bool>("is_guest"),
+                BattleFormationId = squad.Value<long?>("battle_formation_id") ?? 0,
             };
+            entity.BattleFormation = BattleFormationService.Instance.GetBattleFormation(entity.BattleFormationId);
             var slot = 0;
             foreach (var unit in squad["units"]?.Children<JObject>() ?? Enumerable.Empty<JObject>())
             {

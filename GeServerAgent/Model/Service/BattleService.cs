@@ -100,6 +100,7 @@ namespace GeServerAgent.Model.Service
             for (var i = 0; i < enemies.Count; i++)
             {
                 enemies[i].Index = i;
+                enemies[i].Id = i + 1;
                 enemies[i].Key = new StageUnitKey { SquadNumber = 0, SlotNumber = i + 1 };
             }
             current = new BattleContext
@@ -177,7 +178,7 @@ namespace GeServerAgent.Model.Service
             if (current.Won)
             {
                 var treasures = QuestService.Instance.Context.Stage?.BattleTreasures;
-                if (treasures != null)
+                if (treasures != null && current.SpotKey != null)
                 {
                     treasures[current.SpotKey] = new BattleTreasureCount { GoldCount = data.Value<int?>("gold") ?? 0, BoxCount = data.Value<int?>("boxes") ?? 0 };
                 }

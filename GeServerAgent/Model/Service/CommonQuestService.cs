@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using GeServerAgent.Core;
@@ -94,8 +95,13 @@ namespace GeServerAgent.Model.Service
             return QuestService.Instance.StartQuest(stage, partyNumber, startType == Constants.AreaStartType.AnotherUser ? guestKey : string.Empty, meal, false);
         }
 
-        public Task<QuestStartState> StartQuest(QuestStageEntity stage, int partyNumber, string guestKey, MealEntity meal, bool isRetry) =>
-            QuestService.Instance.StartQuest(stage, partyNumber, guestKey, meal, isRetry);
+        /// <summary>Starts a stage; entering a dungeon section spends the key picked for it.</summary>
+        public Task<QuestStartState> StartQuest(QuestStageEntity stage, int partyNumber, string guestKey, MealEntity meal, bool isRetry)
+        {
+            var key = DungeonService.Instance.GetSelectedSectionKey(stage.SectionId);
+            return QuestService.Instance.StartQuest(stage, partyNumber, guestKey, meal, isRetry,
+                key == null ? null : new Dictionary<string, string> { ["quest_open_item_id"] = key.QuestOpenItemId.ToString(CultureInfo.InvariantCulture) });
+        }
 
         public bool IsCurrentQuestOnDungeon() => QuestService.Instance.Context.Stage != null && QuestService.Instance.Context.IsDungeonQuest;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using GeServerAgent.Core;
@@ -131,17 +130,15 @@ namespace GeServerAgent.Model.Service
         }
 
         /// <summary>
-        /// Starts a floor: the first floor of a section with the key picked for it, a later one
-        /// as the dungeon goes on. Returns the quest under way, or null when the server did not
-        /// start it.
+        /// Starts a later floor as the dungeon goes on, or the floor the player is on again: the
+        /// section's key was spent on entering it. Returns the quest under way, or null when the
+        /// server did not start it.
         /// </summary>
         public async Task<QuestContext> StartDungeonStage(QuestStageEntity stage)
         {
             var context = QuestService.Instance.Context;
             var partyNumber = context.PartyNo > 0 ? (int)context.PartyNo : 1;
-            var key = GetSelectedSectionKey(stage.SectionId);
-            var state = await QuestService.Instance.StartQuest(stage, partyNumber, string.Empty, context.Retry?.meal, false,
-                key == null ? null : new Dictionary<string, string> { ["quest_open_item_id"] = key.QuestOpenItemId.ToString(CultureInfo.InvariantCulture) });
+            var state = await QuestService.Instance.StartQuest(stage, partyNumber, string.Empty, context.Retry?.meal, false);
             return state == QuestStartState.Success ? QuestService.Instance.Context : null;
         }
 

@@ -38,8 +38,8 @@ namespace GeServerAgent.Model.Service
         {
             /// <summary>The boss being fought; null when no raid battle is in progress.</summary>
             public RaidQuestEntity RaidQuest { get; set; }
-            /// <summary>Turns the squad has left in a raid limited by turns.</summary>
-            public int? SquadRemainingTurn { get; set; }
+            /// <summary>Turns the squad has left: the limit of a raid limited by turns, else one, the turn under way.</summary>
+            public int? SquadRemainingTurn => RaidQuest?.LimitationTurn ?? 1;
         }
 
         /// <summary>
@@ -193,8 +193,7 @@ namespace GeServerAgent.Model.Service
                     meal.Item.Quantity = EventService.MakeItem(meal.Item.Id).Quantity;
                 }
                 Raid.RaidQuest = ReadRaidQuests().FirstOrDefault(q => q.PlayerRaidId == raidQuest.PlayerRaidId);
-                Raid.SquadRemainingTurn = Raid.RaidQuest?.LimitationTurn;
-                // The raid is now the quest under way: the battle screens read its type from there.
+                // The raid is now the quest under way: the battle screens read its type and its squad from there.
                 var previous = QuestService.Instance.Context;
                 QuestService.Instance.Context = new QuestContext
                 {
@@ -207,8 +206,9 @@ namespace GeServerAgent.Model.Service
                     BattleAutoMenu = previous.BattleAutoMenu,
                     BattleSpeed = previous.BattleSpeed,
                     BattleMapSpeed = previous.BattleMapSpeed,
+                    Stage = new QuestStageContext { CurrentMap = BattleMapService.Instance.MakeMap(new QuestStageEntity(), new JArray(data["squad"])) },
                 };
-                BattleService.Instance.Open(null, data["battle"] as JObject, data["squad"] is JObject squad ? BattleMapService.MakeSquad(squad) : null);
+                BattleService.Instance.Open(null, data["battle"] as JObject, QuestService.Instance.Context.Squads.FirstOrDefault()?.Entity);
             }
             return result;
         }
@@ -219,7 +219,6 @@ namespace GeServerAgent.Model.Service
             var playerRaidId = Raid.RaidQuest.PlayerRaidId;
             var data = await ApiClient.Post("raid/end", new Dictionary<string, string> { { "player_raid_id", ToText(playerRaidId) } });
             Raid.RaidQuest = null;
-            Raid.SquadRemainingTurn = null;
             var result = new RaidRewardResult
             {
                 PlayerRaidId = playerRaidId,
@@ -242,7 +241,6 @@ namespace GeServerAgent.Model.Service
         {
             await ApiClient.Post("raid/withdraw", new Dictionary<string, string> { { "player_raid_id", ToText(Raid.RaidQuest.PlayerRaidId) } });
             Raid.RaidQuest = null;
-            Raid.SquadRemainingTurn = null;
         }
 
         async Task RequestRelief(RaidQuestEntity raidQuest, RaidReliefType reliefType)

@@ -107,14 +107,17 @@ namespace GameServer
                 return Answer(QuestAnswer(new JObject(), "NeedRecoverStamina"));
             }
 
-            // The items this start takes: a dungeon section's key, an event's key, a day-of-week
-            // quest's key outside its days.
+            // The items this start takes: a dungeon section's key on entering the section (its
+            // first floor; without one, only the player on that floor already starts it again), an
+            // event's key, a day-of-week quest's key outside its days.
             var takes = new List<Tuple<long, int>>();
             var questType = quest.Value<string>("quest_type");
-            if (questType == "Dungeon" && QuestLong(request, "quest_open_item_id") != 0)
+            if (questType == "Dungeon" && QuestLong(stage, "floor_number") == 1)
             {
-                var key = QuestRows("quest_open_item").FirstOrDefault(k => QuestLong(k, "quest_open_item_id") == QuestLong(request, "quest_open_item_id"));
+                var sectionId = QuestLong(stage, "quest_id") * 100 + QuestLong(stage, "section_number");
+                var key = QuestRows("quest_open_item").FirstOrDefault(k => QuestLong(k, "quest_open_item_id") == QuestLong(request, "quest_open_item_id") && QuestLong(k, "open_target_id") == sectionId);
                 if (key != null) takes.Add(Tuple.Create(QuestLong(key, "item_id"), (int)QuestLong(key, "need_quantity")));
+                else if (!QuestSection("dungeon").Any(d => d.Value<string>("stage_id") == stage.Value<string>("stage_id"))) return Answer(QuestAnswer(new JObject(), "NotChallengeable"));
             }
             var openDays = (quest.Value<string>("open_days") ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             var closedToday = openDays.Length > 0 && !openDays.Contains(DateTime.Now.DayOfWeek.ToString());
@@ -178,18 +181,18 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The party's squads set out to fight: those of the "squads" section (player_unit_ids
-        /// "1;2;;"), else the party's own unit_ids as one squad.
+        /// The party's squads set out to fight, each in its formation: those of the "squads" section
+        /// (player_unit_ids "1;2;;"), else the party's own unit_ids as one squad in the first formation.
         /// </summary>
         JArray PartySquads(long partyNumber)
         {
             var squads = new JArray();
             var partySquads = QuestSection("squads").Children<JObject>().Where(q => QuestLong(q, "party_number") == partyNumber)
-                .Select(q => Tuple.Create((int)QuestLong(q, "squad_number"), q.Value<string>("player_unit_ids"))).ToList();
+                .Select(q => Tuple.Create((int)QuestLong(q, "squad_number"), q.Value<string>("player_unit_ids"), QuestLong(q, "battle_formation_id"))).ToList();
             if (partySquads.Count == 0)
             {
                 partySquads = QuestSection("parties").Children<JObject>().Where(p => QuestLong(p, "party_number") == partyNumber)
-                    .Select(p => Tuple.Create(1, p.Value<string>("unit_ids"))).ToList();
+                    .Select(p => Tuple.Create(1, p.Value<string>("unit_ids"), 1L)).ToList();
             }
             foreach (var squad in partySquads)
             {
@@ -200,7 +203,7 @@ namespace GameServer
                     if (owned != null) units.Add(BattleUnit(QuestLong(owned, "unit_id"), QuestLong(owned, "level"), QuestLong(owned, "player_unit_id")));
                 }
                 if (units.Count == 0) continue;
-                squads.Add(new JObject { ["key"] = "party" + partyNumber + ":" + squad.Item1, ["party_number"] = partyNumber, ["squad_number"] = squad.Item1, ["is_guest"] = false, ["units"] = units });
+                squads.Add(new JObject { ["key"] = "party" + partyNumber + ":" + squad.Item1, ["party_number"] = partyNumber, ["squad_number"] = squad.Item1, ["is_guest"] = false, ["battle_formation_id"] = squad.Item3, ["units"] = units });
             }
             return squads;
         }

@@ -56,7 +56,8 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest.Battle
         /// <summary>For an enemy drawn with a unit's art, that unit's id.</summary>
         public long? EnemyResourceUnitId { get; set; }
 
-        public Lazy<long?> ResourceUnitId => new Lazy<long?>(() => EnemyResourceUnitId);
+        /// <summary>The unit whose art it is drawn with: a unit's own, else that of an enemy drawn with a unit's art.</summary>
+        public Lazy<long?> ResourceUnitId => new Lazy<long?>(() => Unit != null ? UnitId : EnemyResourceUnitId);
 
         /// <summary>The unit's place in its squad (its slot).</summary>
         public int SquadMemberId => Key?.SlotNumber ?? 0;
