@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Gemini.Scenario;
@@ -11,8 +12,10 @@ using static Gemini.Tests.ServerSession;
 namespace Gemini.Tests
 {
     [Collection("EngineLoop")]
-    public class ScenarioTests
+    public class ScenarioTests : System.IDisposable
     {
+        public void Dispose() => Clear();
+
         [Fact]
         public void UnitEpisodeOpensByFriendshipAndIsNoLongerNewOnceViewed()
         {
@@ -28,29 +31,23 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void ClickingANewEpisodeMarksItViewed()
+        public void ClickingANewEpisodeMarksItViewedAndRead()
         {
             using var session = new ServerSession().Initialize();
-            try
-            {
-                var scene = Scene();
-                Atlases();
-                var panel = Fill(Layer<EpisodePanel>());
-                panel.Show(scene, Run(ScenarioService.Instance.GetUnitScenarios(1001)).Single(e => e.Id == 102));
-                var newIcon = Field<Image>(panel, "newIcon").gameObject;
-                Assert.True(newIcon.activeSelf);
+            var scene = Scene();
+            Atlases();
+            var panel = Fill(Layer<EpisodePanel>());
+            panel.Show(scene, Run(ScenarioService.Instance.GetUnitScenarios(1001)).Single(e => e.Id == 102));
+            var newIcon = Field<Image>(panel, "newIcon").gameObject;
+            Assert.True(newIcon.activeSelf);
 
-                panel.episodeButton.onClick.Invoke();
-                Until(() => !newIcon.activeSelf);
+            panel.episodeButton.onClick.Invoke();
+            Until(() => !newIcon.activeSelf);
 
-                Assert.False(newIcon.activeSelf);
-                Assert.Contains(session.Server.PlayerData["viewed_unit_scenarios"], v => (string)v["scenario_id"] == "102");
-                Assert.False(Run(ScenarioService.Instance.GetUnitScenarios(1001)).Single(e => e.Id == 102).IsNew);
-            }
-            finally
-            {
-                Clear();
-            }
+            Assert.False(newIcon.activeSelf);
+            Assert.Contains(session.Server.PlayerData["viewed_unit_scenarios"], v => (string)v["scenario_id"] == "102");
+            Assert.Contains(session.Server.PlayerData["read_scenarios"], r => (string)r["scenario_resource_id"] == "unit_1001_ep2");
+            Assert.False(Run(ScenarioService.Instance.GetUnitScenarios(1001)).Single(e => e.Id == 102).IsNew);
         }
 
         [Fact]
@@ -81,6 +78,77 @@ namespace Gemini.Tests
             Assert.True(Field<bool>(talk, "once"));
             Assert.Equal(12.5f, Field<float>(commands[1], "offsetX"));
             Assert.Equal(300f, Field<float>(commands[1], "fadeinTime"));
+        }
+
+        const string Talks = @"[
+{""$type"": ""Gemini.Scenario.ScTalk"", ""$path"": ""talks"", ""$guid"": ""1"", ""imageId"": """", ""unitID"": 1001, ""name"": ""Aria"", ""scenario"": ""【剣:つるぎ】を""},
+{""$type"": ""Gemini.Scenario.ScWait"", ""$path"": ""talks"", ""$guid"": ""2"", ""waitTime"": 200},
+{""$type"": ""Gemini.Scenario.ScGotoLabel"", ""$path"": ""talks"", ""$guid"": ""3"", ""labelName"": ""after""},
+{""$type"": ""Gemini.Scenario.ScTalk"", ""$path"": ""talks"", ""$guid"": ""4"", ""imageId"": """", ""name"": ""Bel"", ""scenario"": ""not heard""},
+{""$type"": ""Gemini.Scenario.ScLabel"", ""$path"": ""talks"", ""$guid"": ""5"", ""labelName"": ""after""},
+{""$type"": ""Gemini.Scenario.ScTalk"", ""$path"": ""talks"", ""$guid"": ""6"", ""imageId"": """", ""name"": ""Bel"", ""scenario"": ""またね""}
+]";
+
+        /// <summary>Plays the commands on the scenario dialog of the scene, as a screen shows a story.</summary>
+        static ScenarioMainDialogPanel Play(List<ScenarioCommand> commands, System.Action onEnd)
+        {
+            var dialog = ScenarioDialog(Scene());
+            dialog.Show(new ScenarioMainDialog.ShowParameterType { CommandList = commands, IsBackSceneFlag = true, OnScenarioEnd = onEnd });
+            return Field<ScenarioMainDialogPanel>(dialog, "_scenarioMainDialogPanel");
+        }
+
+        [Fact]
+        public void TalksClickedThroughReachTheirEnd()
+        {
+            using var session = new ServerSession().Initialize();
+            var ended = false;
+            var window = Field<ScenarioMainMessageWindowPanel>(Play(ScenarioJsonFileHelper.CreateCommandListFromText(Talks), () => ended = true), "_scenarioMainMessageWindowPanel");
+            for (var i = 0; i < 100 && !ended; i++)
+            {
+                window.Blocker.onClick.Invoke();
+                EngineLoop.RunFrame(0.02f);
+                EngineLoop.RunFrame(0.02f);
+            }
+            Assert.True(ended);
+        }
+
+        [Fact]
+        public void TalksShownAtOnceInAutoPlayReachTheirEnd()
+        {
+            using var session = new ServerSession().Initialize();
+            var ended = false;
+            var commands = ScenarioJsonFileHelper.CreateCommandListFromText(Talks);
+            commands.Insert(0, new ScSysScenarioMessageSpeed("100"));
+            var buttons = Field<ScenarioMainButtonPanel>(Play(commands, () => ended = true), "_scenarioMainButtonPanel");
+            buttons.GetButtonPanel(ScenarioMainButtonPanel.ButtonPanelType.Auto).Button.onClick.Invoke();
+            for (var frame = 0; frame < 200 && !ended; frame++) EngineLoop.RunFrame(0.05f);
+            Assert.True(ended);
+        }
+
+        [Fact]
+        public void TheEditorGivesBackTheRowsItLoads()
+        {
+            var rows = ScenarioJsonFileHelper.CreateCommandListFromText(Talks).Select(ScenarioJsonFileHelper.ParseCommandToDictionary).ToList();
+            var editor = Make("ScenarioEditTool").AddComponent<Gemini.ScenarioEditor.ScenarioEditTool>();
+            editor.ProcessKeyValuesDictionary(rows);
+            Assert.Equal(rows, editor.GetKeyValuesDictionary());
+            Assert.Equal(1001L, rows[0]["unitID"]);
+        }
+
+        [Fact]
+        public void ThePictureBooksVoiceListForAUnitListsItsVoicesOpenByItsFriendship()
+        {
+            using var session = new ServerSession().Initialize();
+            Sounds();
+            var prefab = Panel<PictureBookUnitVoicePanel>(Scene());
+            FillDeep(Field<PlayerList>(Lists(), "playerListPrefab"), 1);
+            var voices = Run(prefab.Deploy(prefab, prefab));
+
+            voices.CreateUnitVoices(UnitService.Instance.GetUnitsByUnitId(1002).First());
+
+            var icons = Field<ListBody>(Field<PlayerList>(voices, "_playerList"), "_listBody").GetAllIcon();
+            Assert.Equal(new[] { "Touch", "Lock", "Birthday", "Party" }, icons.Select(i => Field<Text>(i, "episodeName").text));
+            Assert.Equal(new[] { true, true, false, false }, icons.Select(i => Field<CanvasGroup>(i, "buttonGroup").interactable));
         }
 
         [Fact]

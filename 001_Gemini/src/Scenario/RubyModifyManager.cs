@@ -8,8 +8,9 @@ namespace Gemini.Scenario
 {
 	/// <summary>
 	/// Shows a scenario text on its Text one character at a time, with rubies written
-	/// "【base:reading】" shown as their base. In auto play, a text that is all shown completes on
-	/// its own (OnComplete), after its voice when it waits for voices.
+	/// "【base:reading】" shown as their base. A text that is all shown, by time or by End, completes
+	/// (OnComplete) a frame later, once the talk that set it runs; in auto play, after its voice
+	/// when it waits for voices.
 	/// </summary>
 	public class RubyModifyManager : MonoBehaviour
 	{
@@ -59,11 +60,10 @@ namespace Gemini.Scenario
 		}
 
 		/// <summary>
-		/// Stops the running text and shows all of it.
+		/// Shows all of the running text at once.
 		/// </summary>
 		public void End()
 		{
-			Stop();
 			_shown = _fullText.Length;
 			Show();
 		}
@@ -136,7 +136,7 @@ namespace Gemini.Scenario
 		private IEnumerator Run()
 		{
 			var timer = 0f;
-			while (_shown < _fullText.Length)
+			do
 			{
 				if (WaitTime <= 0f)
 				{
@@ -151,14 +151,12 @@ namespace Gemini.Scenario
 					}
 				}
 				Show();
-				if (_shown < _fullText.Length)
-				{
-					yield return null;
-				}
+				yield return null;
 			}
-			while (_isAutoPlay && !_completed)
+			while (_shown < _fullText.Length);
+			while (!_completed)
 			{
-				if (_waitsForVoice && _isPlayingVoice)
+				if (_isAutoPlay && _waitsForVoice && _isPlayingVoice)
 				{
 					yield return null;
 					continue;

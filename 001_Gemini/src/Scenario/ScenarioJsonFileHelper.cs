@@ -246,7 +246,7 @@ namespace Gemini.Scenario
 			result.Add("$type", command.GetType().FullName);
 			foreach(var fieldInfo in fieldInfos)
 			{
-				if (fieldInfo.FieldType != typeof(string) && fieldInfo.FieldType != typeof(float) && fieldInfo.FieldType != typeof(int) && 
+				if (fieldInfo.FieldType != typeof(string) && fieldInfo.FieldType != typeof(float) && fieldInfo.FieldType != typeof(int) && fieldInfo.FieldType != typeof(long) && 
 					fieldInfo.FieldType != typeof(bool) && !fieldInfo.FieldType.IsEnum)
 				{
 						throw new Exception(string.Format("Not support type {0}", fieldInfo.FieldType));

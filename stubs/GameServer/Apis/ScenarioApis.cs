@@ -2,7 +2,8 @@
 //   POST /api/scenario/view_unit   scenario_id -> data {"viewed": true|false}; a unit's episode
 //                                  opens once the player's unit has its friendship
 //                                  ("unit_scenario".friendship <= "units".friendship), and is then
-//                                  kept in "viewed_unit_scenarios", which the answer carries.
+//                                  kept in "viewed_unit_scenarios" and its story (resource_id) in
+//                                  "read_scenarios", which the answer carries.
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
@@ -29,12 +30,14 @@ namespace GameServer
                 {
                     return Answer(new JObject { ["viewed"] = false });
                 }
-                var viewed = PlayerData["viewed_unit_scenarios"];
-                if (!viewed.Children<JObject>().Any(v => v.Value<string>("scenario_id") == scenarioId))
+                foreach (var (section, field, value) in new[] { ("viewed_unit_scenarios", "scenario_id", scenarioId), ("read_scenarios", "scenario_resource_id", scenario.Value<string>("resource_id")) })
                 {
-                    viewed.Add(new JObject { ["scenario_id"] = scenarioId });
+                    if (!PlayerData[section].Children<JObject>().Any(v => v.Value<string>(field) == value))
+                    {
+                        PlayerData[section].Add(new JObject { [field] = value });
+                    }
                 }
-                return WithPlayer(Answer(new JObject { ["viewed"] = true }), new[] { "viewed_unit_scenarios" });
+                return WithPlayer(Answer(new JObject { ["viewed"] = true }), new[] { "viewed_unit_scenarios", "read_scenarios" });
             });
         }
     }
