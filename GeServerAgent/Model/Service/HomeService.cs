@@ -137,12 +137,16 @@ namespace GeServerAgent.Model.Service
             return Task.FromResult(albums);
         }
 
-        /// <summary>Saves the tracks that play on the home screen and whether limited music comes first.</summary>
+        /// <summary>
+        /// Saves the tracks that play on the home screen, the ones set now with those switched
+        /// (trackIds) turned over, and whether limited music comes first.
+        /// </summary>
         public async Task WriteSoundAlbumTrackSetting(List<long> trackIds, bool isPriorityLimitedBgm)
         {
+            var homeTracks = SplitIds(Setting.GetString("track_ids")).ToList();
             await ApiClient.Post("home/sound_album_setting", new Dictionary<string, string>
             {
-                ["track_ids"] = string.Join(";", trackIds),
+                ["track_ids"] = string.Join(";", homeTracks.Except(trackIds).Concat(trackIds.Except(homeTracks))),
                 ["priority_limited_bgm"] = isPriorityLimitedBgm ? "1" : "0",
             });
         }

@@ -148,15 +148,7 @@ namespace GameServer
             else
             {
                 raid["state"] = "Win";
-                foreach (var reward in MasterRows("raid_reward").Where(r => r.Value<string>("raid_quest_id") == master.Value<string>("raid_quest_id")))
-                {
-                    if (reward.Value<string>("reward_type") == "Find" && raid.Value<string>("is_own") != "1")
-                    {
-                        continue;
-                    }
-                    Give(reward.Value<string>("item_type"), Long(reward, "item_id"), Long(reward, "quantity"));
-                    rewards.Add(reward);
-                }
+                rewards = GiveRaidRewards(raid, true);
                 var scores = PlayerData["raid_events"].Children<JObject>().FirstOrDefault(e => e.Value<string>("raid_event_id") == raid.Value<string>("raid_event_id") && !string.IsNullOrEmpty(e.Value<string>("raid_event_id")));
                 if (scores != null)
                 {
@@ -171,6 +163,25 @@ namespace GameServer
                 ["item_receive_state"] = "Receiving",
                 ["rewards"] = rewards,
             }), new[] { "raid_quests", "raid_events", "items" });
+        }
+
+        /// <summary>
+        /// Hands out a won boss's rewards (master raid_reward): the finder's reward only to its
+        /// finder, the last attack's only to the one who dealt it.
+        /// </summary>
+        JArray GiveRaidRewards(JObject raid, bool lastAttack)
+        {
+            var rewards = new JArray();
+            foreach (var reward in MasterRows("raid_reward").Where(r => r.Value<string>("raid_quest_id") == raid.Value<string>("raid_quest_id")))
+            {
+                if ((reward.Value<string>("reward_type") == "Find" && raid.Value<string>("is_own") != "1") || (reward.Value<string>("reward_type") == "LastAttack" && !lastAttack))
+                {
+                    continue;
+                }
+                Give(reward.Value<string>("item_type"), Long(reward, "item_id"), Long(reward, "quantity"));
+                rewards.Add(reward);
+            }
+            return rewards;
         }
 
         /// <summary>Summons the boss of a raid event for the event's open items; refused when the player holds too few.</summary>

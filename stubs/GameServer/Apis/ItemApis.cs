@@ -265,6 +265,7 @@ namespace GameServer
             }
             var payment = MasterRows("gacha_payment").First(r => Long(r, "gacha_id") == Long(gacha, "gacha_id"));
             Player["tutorial_gacha_drawn"] = "1";
+            CompleteTutorialStep(TutorialDrawStep);
             return DrawAnswer(DrawContents(gacha, payment, (int)Long(payment, "draw_count")));
         }
 
@@ -456,14 +457,20 @@ namespace GameServer
                 present["received"] = "1";
                 present["received_at"] = Now();
             }
-            var openTickets = MasterRows("gacha_payment").Where(p => Text(p, "payment_method_type") == "Ticket"
-                && !IsPast(Text(MasterRows("gacha").First(g => Long(g, "gacha_id") == Long(p, "gacha_id")), "end_at")));
             var answer = Answer(new JObject
             {
-                ["has_available_gacha_ticket"] = openTickets.Any(p => Held("Item", Long(p, "item_id")) > 0),
+                ["has_available_gacha_ticket"] = HasAvailableGachaTicket(),
                 ["received_message"] = string.Join("\n", notes),
             });
             return WithPlayer(answer, Sections("presents", "items", "units"));
+        }
+
+        /// <summary>Whether the player holds a ticket that pays for a gacha not ended.</summary>
+        bool HasAvailableGachaTicket()
+        {
+            return MasterRows("gacha_payment").Where(p => Text(p, "payment_method_type") == "Ticket"
+                && !IsPast(Text(MasterRows("gacha").First(g => Long(g, "gacha_id") == Long(p, "gacha_id")), "end_at")))
+                .Any(p => Held("Item", Long(p, "item_id")) > 0);
         }
 
         // ---- missions ----
@@ -595,22 +602,10 @@ namespace GameServer
                 return Answer(answer);
             }
             Section("serial_codes_used").Add(new JObject { ["code"] = code, ["used_at"] = Now() });
-            var presents = Section("presents");
-            var nextId = presents.Children<JObject>().Select(p => Long(p, "player_present_id")).DefaultIfEmpty(0).Max() + 1;
             var rewards = new JArray();
             foreach (var row in MasterRows("reward").Where(r => Long(r, "reward_id") == Long(campaign, "reward_id")))
             {
-                presents.Add(new JObject
-                {
-                    ["player_present_id"] = (nextId++).ToString(),
-                    ["item_type"] = Text(row, "item_type"),
-                    ["item_id"] = Text(row, "item_id"),
-                    ["quantity"] = Text(row, "quantity"),
-                    ["title"] = Text(campaign, "campaign_name"),
-                    ["description"] = Text(campaign, "campaign_name"),
-                    ["limit_at"] = DateTime.Now.AddDays(30).ToString(TimeFormat, CultureInfo.InvariantCulture),
-                    ["received"] = "0",
-                });
+                AddPresent(row, Text(campaign, "campaign_name"));
                 rewards.Add(new JObject
                 {
                     ["item_type"] = Text(row, "item_type"),
@@ -621,6 +616,23 @@ namespace GameServer
             answer["result_status"] = SerialInput;
             answer["reward_items"] = rewards;
             return WithPlayer(Answer(answer), Sections("presents", "serial_codes_used"));
+        }
+
+        /// <summary>Sends the item of a reward row (item_type, item_id, quantity) to the present box, for 30 days.</summary>
+        void AddPresent(JObject row, string title)
+        {
+            var presents = Section("presents");
+            presents.Add(new JObject
+            {
+                ["player_present_id"] = (presents.Children<JObject>().Select(p => Long(p, "player_present_id")).DefaultIfEmpty(0).Max() + 1).ToString(),
+                ["item_type"] = Text(row, "item_type"),
+                ["item_id"] = Text(row, "item_id"),
+                ["quantity"] = Text(row, "quantity"),
+                ["title"] = title,
+                ["description"] = title,
+                ["limit_at"] = DateTime.Now.AddDays(30).ToString(TimeFormat, CultureInfo.InvariantCulture),
+                ["received"] = "0",
+            });
         }
 
         // ---- holdings ----

@@ -6,10 +6,12 @@
 //   unit/gift, unit/gift_tutorial  unit_id, item_id, quantity -> friendship (the item master's
 //                               value for a gift_type, half again for the unit's favorite gift
 //                               type) up to its limit; data:
-//                               item_usage_state, use_item_quantity
+//                               item_usage_state, use_item_quantity; the tutorial's gift also
+//                               completes its step
 //   unit/support/save           party_number, player_unit_ids "a;b"
 //   unit/sell                   player_unit_ids -> gold by unit_material sell_price; data: sold_count
-//   unit/enhance/great_success_percent  data: percent (game_config enhance_great_success_percent)
+//   unit/enhance/great_success_percent  data: percent (game_config enhance_great_success_percent,
+//                               times the great_success_scale of a UnitEnhance campaign open now)
 //   unit/enhance                player_unit_id, material_player_unit_ids "a;b", material_items
 //                               "item:count;..." -> experience, level, burst medal level; data:
 //                               is_great_success, item_usage_state
@@ -58,7 +60,16 @@ namespace GameServer
             SetApi("unit/lock", request => SetUnitFlag(request, "is_lock"));
             SetApi("unit/sd_display", request => SetUnitFlag(request, "is_unevolution_sd_display"));
             SetApi("unit/gift", GiftItem);
-            SetApi("unit/gift_tutorial", GiftItem);
+            SetApi("unit/gift_tutorial", request =>
+            {
+                var answer = GiftItem(request);
+                if ((int)answer["code"] == CodeOk)
+                {
+                    CompleteTutorialStep(TutorialGiftStep);
+                    answer["player"] = Player.DeepClone();
+                }
+                return answer;
+            });
             SetApi("unit/support/save", request =>
             {
                 var partyNumber = Text(request, "party_number");
@@ -362,7 +373,8 @@ namespace GameServer
         int GreatSuccessPercent()
         {
             var row = MasterRows("game_config").FirstOrDefault(r => Text(r, "key") == "enhance_great_success_percent");
-            return row == null ? 0 : Int(row, "value");
+            var scale = OpenNow("campaign").Where(c => Text(c, "campaign_type") == "UnitEnhance").Select(c => double.Parse(Text(c, "great_success_scale"), CultureInfo.InvariantCulture)).DefaultIfEmpty(1).Max();
+            return row == null ? 0 : (int)(Int(row, "value") * scale);
         }
 
         int ItemCount(long itemId)
