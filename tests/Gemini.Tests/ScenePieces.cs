@@ -224,5 +224,119 @@ namespace Gemini.Tests
             Assert.True(first.Task.IsCompleted);
             return first.Task.Result;
         }
+
+        /// <summary>The boot's asset bundle loader: the art is not here, so what it is asked for loads blank.</summary>
+        public static void AssetLoader() => Made.Add(BootScene.AssetLoader().gameObject);
+
+        /// <summary>The audio manager as its prefab holds it (music beside the sound effects), initialized as the boot does it.</summary>
+        public static void Music()
+        {
+            ButtonSound();
+            if (Field<SoundComponent>(AudioManager.Instance, "bgmComponent") == null)
+            {
+                Set(AudioManager.Instance, "bgmComponent", AudioManager.Instance.gameObject.AddComponent<SoundComponent>());
+                ServerSession.RunFrames(AudioManager.Instance.Initialize());
+            }
+        }
+
+        /// <summary>Runs frames of the game's own length, as the time a player takes between clicks.</summary>
+        public static void Frames(int count)
+        {
+            for (var frame = 0; frame < count; frame++)
+            {
+                EngineLoop.RunFrame();
+                Thread.Sleep(10);
+            }
+        }
+
+        /// <summary>The voice manager as its prefab holds it (the boot's, or one made here).</summary>
+        public static void Voices()
+        {
+            if (UnityEngine.Object.FindObjectOfType(typeof(VoiceManager)) == null)
+            {
+                var voice = Make("VoiceManager").AddComponent<VoiceManager>();
+                Set(voice, "voiceComponent", voice.gameObject.AddComponent<SoundComponent>());
+                ServerSession.RunFrames(voice.Initialize());
+            }
+        }
+
+        /// <summary>
+        /// Fills a prefab as Fill does, and the prefabs and parts it holds of the game's own
+        /// kinds, to the depth given.
+        /// </summary>
+        public static T FillDeep<T>(T component, int depth) where T : Component
+        {
+            Fill(component);
+            for (var type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.GetCustomAttribute<SerializeField>() == null) continue;
+                    // An array of parts holds a blank part in each of its places.
+                    if (field.GetValue(component) is Component[] parts && !field.FieldType.GetElementType().IsAbstract)
+                    {
+                        for (var i = 0; i < parts.Length; i++)
+                        {
+                            if (parts[i] != null) continue;
+                            var held = Make(field.Name, typeof(RectTransform));
+                            held.transform.SetParent(component.transform, false);
+                            parts[i] = held.AddComponent(field.FieldType.GetElementType());
+                        }
+                    }
+                    if (depth > 0 && field.GetValue(component) is Component part && part.GetType().Assembly == typeof(SceneModel).Assembly && part != component)
+                    {
+                        FillDeep(part, depth - 1);
+                    }
+                }
+            }
+            return component;
+        }
+
+        /// <summary>
+        /// The scenario dialogs as the scenario player manager deploys them on the scene: the dialog
+        /// layer, the dialog prefab, its panel and the panels that it deploys as their prefabs hold
+        /// them, the scenario canvas that the scene view sends and the scene's cameras and world.
+        /// </summary>
+        public static Gemini.Resource.ScenarioPlayerManager ScenarioDialogs(SceneModel scene)
+        {
+            Set(scene, "camera", Fill(scene.gameObject.AddComponent<SceneCameraModel>()));
+            Set(scene, "world", scene.gameObject.AddComponent<SceneWorldModel>());
+            var canvas = Make("3_5-ScenarioUICanvas", typeof(RectTransform), typeof(Canvas)).GetComponent<Canvas>();
+            scene.View.OnCanvasSender.Subscribe(sender => sender.SendCanvas(canvas));
+            Make("CharacterGroup");
+            var layer = Make(nameof(PageDialogViewLayer), typeof(RectTransform), typeof(ViewLayer)).AddComponent<PageDialogViewLayer>();
+            FillDeep(Cache<DialogPrefabCache>(), 1).SetPageDialogViewLayer(layer);
+            var dialog = Field<Gemini.Scenario.ScenarioMainDialog>(FillDeep(Cache<Gemini.Resource.Cache.ScenarioDialogPrefabCache>(), 4), "scenarioMainDialogPrefab");
+            var panel = Field<Gemini.Scenario.ScenarioMainDialogPanel>(dialog, "scenarioMainDialogPanelPrefab");
+            // Each stand image sorts on a canvas of its own; each button shows an image.
+            var stands = Field<Gemini.Scenario.ScenarioMainCharacterStandPanel>(panel, "scenarioMainCharacterStandPanelPrefab");
+            foreach (var stand in Field<UnityEngine.UI.Image[]>(stands, "standImages").Concat(Field<UnityEngine.UI.Image[]>(stands, "backStandImages")))
+            {
+                stand.gameObject.AddComponent<Canvas>();
+            }
+            foreach (var button in Field<Gemini.Scenario.ScenarioMainButtonPanel>(panel, "scenarioMainButtonPanelPrefab").GetComponentsInChildren<UnityEngine.UI.Button>())
+            {
+                button.targetGraphic = button.gameObject.AddComponent<UnityEngine.UI.Image>();
+            }
+            Music();
+            Voices();
+            Lists();
+            // The materials that the fade material manager's prefab holds, as blank materials.
+            foreach (var field in typeof(Gemini.Scenario.ScenarioFadeMaterialManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(Material)))
+            {
+                field.SetValue(Gemini.Scenario.ScenarioFadeMaterialManager.Instance, new Material((Shader)null));
+            }
+            var manager = Cache<Gemini.Resource.ScenarioPlayerManager>();
+            manager.Initialized(scene);
+            return manager;
+        }
+
+        /// <summary>The list prefab cache, its list body as the prefab holds it.</summary>
+        public static ListPrefabCache Lists()
+        {
+            var lists = Cache<ListPrefabCache>();
+            FillDeep(lists.ListBodyPrefab, 1);
+            return lists;
+        }
     }
 }
