@@ -155,6 +155,8 @@ namespace Gemini.Tests
             var golem = RaidService.Instance.GetRaidQuestAppearingListByRaidId(1).Single();
             Assert.Equal(RaidBattleStartState.Started, Run(RaidService.Instance.StartRaidBattle(golem, 2, 1, null, null)).State);
 
+            // Played by hand (auto play is the player's choice, kept from an earlier battle).
+            QuestService.Instance.Context.BattleAuto = BattleAutoType.Mannual;
             var battle = Battle(Scene());
             battle.State = BattleLogicState.Standby;
             Play(() => battle.State == BattleLogicState.Command);

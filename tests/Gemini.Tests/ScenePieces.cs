@@ -116,9 +116,14 @@ namespace Gemini.Tests
         /// </summary>
         public static T Cache<T>() where T : SingletonMonoBehaviour<T>
         {
-            var cache = Fill(Make(typeof(T).Name).AddComponent<T>());
-            typeof(SingletonMonoBehaviour<T>).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, cache);
-            return cache;
+            return Singleton(Fill(Make(typeof(T).Name).AddComponent<T>()));
+        }
+
+        /// <summary>Makes the one given the singleton that the game's code finds, in place of any made before.</summary>
+        static T Singleton<T>(T made) where T : SingletonMonoBehaviour<T>
+        {
+            typeof(SingletonMonoBehaviour<T>).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, made);
+            return made;
         }
 
         /// <summary>The sprite atlas cache with each of its atlases loaded, as blank atlases.</summary>
@@ -224,13 +229,7 @@ namespace Gemini.Tests
             Cache<Gemini.Resource.AssetBundleLoader>();
             Atlases();
             Make("mainCamera", typeof(Camera)).tag = "MainCamera";
-            // The voice manager as its prefab holds it (the boot's, or one made here).
-            if (UnityEngine.Object.FindObjectOfType(typeof(VoiceManager)) == null)
-            {
-                var voice = Make("VoiceManager").AddComponent<VoiceManager>();
-                Set(voice, "voiceComponent", voice.gameObject.AddComponent<SoundComponent>());
-                ServerSession.RunFrames(voice.Initialize());
-            }
+            Voices();
             Set(scene, "world", scene.gameObject.AddComponent<SceneWorldModel>());
             Layer<QuestModel>(scene);
             var battle = BootScene.BlankAssets(Layer<BattleModel>(scene));
@@ -274,6 +273,44 @@ namespace Gemini.Tests
             return first.Task.Result;
         }
 
+        /// <summary>The boot's asset bundle loader: the art is not here, so what it is asked for loads blank.</summary>
+        public static void AssetLoader() => Made.Add(Singleton(BootScene.AssetLoader()).gameObject);
+
+        /// <summary>The audio manager as its prefab holds it (music beside the sound effects), initialized as the boot does it.</summary>
+        public static void Music()
+        {
+            ButtonSound();
+            if (Field<SoundComponent>(AudioManager.Instance, "bgmComponent") == null)
+            {
+                Set(AudioManager.Instance, "bgmComponent", AudioManager.Instance.gameObject.AddComponent<SoundComponent>());
+                ServerSession.RunFrames(AudioManager.Instance.Initialize());
+            }
+        }
+
+        /// <summary>Runs frames of the game's own length, as the time a player takes between clicks.</summary>
+        public static void Frames(int count)
+        {
+            for (var frame = 0; frame < count; frame++)
+            {
+                EngineLoop.RunFrame();
+                Thread.Sleep(10);
+            }
+        }
+
+        /// <summary>The voice manager with its voice player, as its prefab holds it (the boot's, or one made here), initialized as the boot does.</summary>
+        public static void Voices()
+        {
+            if (UnityEngine.Object.FindObjectOfType(typeof(VoiceManager)) == null)
+            {
+                Make("VoiceManager").AddComponent<VoiceManager>();
+            }
+            if (Field<SoundComponent>(VoiceManager.Instance, "voiceComponent") == null)
+            {
+                Set(VoiceManager.Instance, "voiceComponent", VoiceManager.Instance.gameObject.AddComponent<SoundComponent>());
+                ServerSession.RunFrames(VoiceManager.Instance.Initialize());
+            }
+        }
+
         /// <summary>
         /// Fills a prefab as Fill does, and the prefabs and parts it holds of the game's own
         /// kinds, to the depth given.
@@ -307,20 +344,19 @@ namespace Gemini.Tests
         }
 
         /// <summary>
-        /// The scenario dialog as the scenario player manager deploys it on the scene: the dialog
-        /// layer, the dialog, its panel and the panels that it deploys as their prefabs hold them,
-        /// the scenario canvas that the scene view sends and the scene's cameras.
+        /// The scenario dialogs as the scenario player manager deploys them on the scene: the dialog
+        /// layer, the dialog prefab, its panel and the panels that it deploys as their prefabs hold
+        /// them, the scenario canvas that the scene view sends and the scene's cameras and world.
         /// </summary>
-        public static Gemini.Scenario.ScenarioMainDialog ScenarioDialog(SceneModel scene)
+        public static Gemini.Resource.ScenarioPlayerManager ScenarioDialogs(SceneModel scene)
         {
             Set(scene, "camera", Fill(scene.gameObject.AddComponent<SceneCameraModel>()));
+            Set(scene, "world", scene.gameObject.AddComponent<SceneWorldModel>());
             var canvas = Make("3_5-ScenarioUICanvas", typeof(RectTransform), typeof(Canvas)).GetComponent<Canvas>();
             scene.View.OnCanvasSender.Subscribe(sender => sender.SendCanvas(canvas));
             Make("CharacterGroup");
             var layer = Make(nameof(PageDialogViewLayer), typeof(RectTransform), typeof(ViewLayer)).AddComponent<PageDialogViewLayer>();
-            var dialogs = Cache<DialogPrefabCache>();
-            dialogs.SetPageDialogViewLayer(layer);
-            Fill(Field<DialogDimmerButton>(dialogs, "dialogFrameDimmerButtonPrefab"));
+            FillDeep(Cache<DialogPrefabCache>(), 1).SetPageDialogViewLayer(layer);
             var dialog = Field<Gemini.Scenario.ScenarioMainDialog>(FillDeep(Cache<Gemini.Resource.Cache.ScenarioDialogPrefabCache>(), 4), "scenarioMainDialogPrefab");
             var panel = Field<Gemini.Scenario.ScenarioMainDialogPanel>(dialog, "scenarioMainDialogPanelPrefab");
             // Each stand image sorts on a canvas of its own; each button shows an image.
@@ -340,13 +376,21 @@ namespace Gemini.Tests
             {
                 field.SetValue(Gemini.Scenario.ScenarioFadeMaterialManager.Instance, new Material((Shader)null));
             }
-            Gemini.Resource.ScenarioPlayerManager.Instance.Initialized(scene);
-            return ServerSession.Run(Gemini.Resource.Cache.ScenarioDialogPrefabCache.Instance.DeployScenarioMainDialog(Gemini.Resource.ScenarioPlayerManager.Instance));
+            var manager = Cache<Gemini.Resource.ScenarioPlayerManager>();
+            manager.Initialized(scene);
+            return manager;
+        }
+
+        /// <summary>The scenario dialog deployed on the scene, as ScenarioDialogs sets it up.</summary>
+        public static Gemini.Scenario.ScenarioMainDialog ScenarioDialog(SceneModel scene)
+        {
+            var manager = ScenarioDialogs(scene);
+            return ServerSession.Run(Gemini.Resource.Cache.ScenarioDialogPrefabCache.Instance.DeployScenarioMainDialog(manager));
         }
 
         /// <summary>
         /// The audio manager's music player beside its sound effects (ButtonSound), and the voice
-        /// manager with its voice player, as their prefabs hold them, initialized as the boot does.
+        /// manager with its voice player, as their prefabs hold them.
         /// </summary>
         public static void Sounds()
         {
@@ -357,15 +401,7 @@ namespace Gemini.Tests
                 bgm.Initialize(0);
                 Set(AudioManager.Instance, "bgmComponent", bgm);
             }
-            if (UnityEngine.Object.FindObjectOfType(typeof(VoiceManager)) == null)
-            {
-                Make("VoiceManager").AddComponent<VoiceManager>();
-            }
-            if (Field<SoundComponent>(VoiceManager.Instance, "voiceComponent") == null)
-            {
-                Set(VoiceManager.Instance, "voiceComponent", VoiceManager.Instance.gameObject.AddComponent<SoundComponent>());
-                ServerSession.RunFrames(VoiceManager.Instance.Initialize());
-            }
+            Voices();
         }
 
         /// <summary>The list prefab cache, its list body as the prefab holds it.</summary>
