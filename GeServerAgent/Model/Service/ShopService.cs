@@ -66,7 +66,7 @@ namespace GeServerAgent.Model.Service
         public async Task<ShopItemEntity> LoadCheapestUnitExpansionItem()
         {
             var items = await LoadShopItems();
-            return items.Where(i => i.ShopType == (int)ShopType.Expansion && i.ItemType == ItemType.UNIT_SLOT)
+            return items.Where(i => i.ShopType == (int)ShopType.Expansion && i.ItemType == ItemType.Expansion)
                 .OrderBy(i => i.Price).FirstOrDefault();
         }
 

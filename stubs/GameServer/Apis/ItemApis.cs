@@ -659,6 +659,13 @@ namespace GameServer
                 }
                 return;
             }
+            if (itemType == "Expansion")
+            {
+                // An expansion is not kept: it widens the unit box by its value.
+                var expansion = MasterRows("expansion_item").First(r => Long(r, "expansion_item_id") == itemId);
+                Player["unit_count_limit_by_purchase"] = Long(Player, "unit_count_limit_by_purchase") + Long(expansion, "expansion_value") * quantity;
+                return;
+            }
             var row = SectionRow("items", "item_id", itemId);
             if (row == null)
             {

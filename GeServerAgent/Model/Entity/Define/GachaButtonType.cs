@@ -1,22 +1,23 @@
 namespace GeServerAgent.Model.Entity.Define
 {
+    /// <summary>A gacha draw button; the names the panels give one button share its value.</summary>
     public enum GachaButtonType
     {
         PAY_50GEM = 0,
         PAY_500GEM = 1,
         PAY_50BRONZE = 2,
         PAY_5SILVER = 3,
-        GEM_1 = 4,
-        GEM_10 = 5,
-        PLATFORM_1 = 6,
-        PLATFORM_10 = 7,
-        Gem = 8,
-        GemContinuity = 9,
-        TorvatraPoint = 10,
-        TorvatraPointContinuity = 11,
-        AnonymousGem = 12,
-        AnonymousTorvatraPoint = 13,
-        AnonymousGemContinuity = 14,
-        AnonymousTorvatraPointContinuity = 15,
+        GEM_1 = 0,
+        GEM_10 = 1,
+        PLATFORM_1 = 2,
+        PLATFORM_10 = 3,
+        Gem = 0,
+        GemContinuity = 1,
+        TorvatraPoint = 2,
+        TorvatraPointContinuity = 3,
+        AnonymousGem = 0,
+        AnonymousTorvatraPoint = 2,
+        AnonymousGemContinuity = 1,
+        AnonymousTorvatraPointContinuity = 3,
     }
 }
