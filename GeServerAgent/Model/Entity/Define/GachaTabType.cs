@@ -23,7 +23,7 @@ namespace GeServerAgent.Model.Entity.Define
         ChooseGachaPickup = 6,
         CHOOSE_PICKUP = 6,
         TorvatraPointGacha = 7,
-        AnonymousGacha = 8,
+        AnonymousGacha = 5,
         Normal = 9,
         Unknown = 10,
         List = 11,
