@@ -265,7 +265,7 @@ namespace GeServerAgent.Model.Service
                 IconResoureId = ticket?.ResourceId,
                 TicketRarity = ticket?.Rarity ?? default(Rarity),
                 PossessionQuantity = ticket?.Quantity ?? 0,
-                ExpireAt = ticket?.EndAt.HasValue == true ? ItemRecords.FormatTime(ticket.EndAt.Value) : null,
+                ExpireAt = ticket == null ? null : ItemRecords.FormatTime(ticket.EndAt ?? System.DateTime.MaxValue),
                 GachaType = payment == null ? default(GachaType) : MasterData.GetRows("gacha").First(r => r.GetLong("gacha_id") == payment.GachaId).GetEnum<GachaType>("gacha_type"),
                 GachaPayment = payment,
             };
