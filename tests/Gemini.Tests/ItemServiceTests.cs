@@ -213,17 +213,45 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void ItemGainedIsNewInTheOfficeUntilClicked()
+        public void TheOfficesItemsTabListsTheItemsHeldAndAGainedOneIsNewUntilClicked()
         {
             using var session = new ServerSession().Initialize();
-            var office = new OfficePageTabMenuModel();
-            Assert.False(office.CheckHasAnyNewItem());
-
             Run(ShopService.Instance.Exchange(7, 1));
+            // The office page with its models and binders, its tab menu and the caches its lists,
+            // icons and detail panels come from.
+            var scene = Scene();
+            var office = Layer<OfficePageModel>(scene);
+            Layer<FriendModel>(scene);
+            Layer<ItemModel>(scene);
+            IconCaches();
+            Fill(TabMenus().ItemIconPrefab);
+            Fill(Field<UnitDetailPanel>(CommonComponentPrefabCache.Instance, "unitDetailPanelPrefab"));
+            FrameWindows();
+            Fill(Field<ItemList>(Lists(), "itemListPrefab"));
+            var items = Fill(Layer<ItemViewLayer>(scene.transform.parent));
+            Fill(Field<ItemDetailPanel>(Fill(Field<ItemMainPanel>(items, "pagePanel")), "detailPanel"));
+            items.Bind(scene);
+            var page = Fill(Layer<OfficePageBinder>(scene.transform.parent));
+            page.Bind(scene);
+            Loaded(scene, SceneFlag.DearEvent);
+            Until(() => Field<UnitDetailPanel>(page, "_unitDetailPanel") != null);
+            Assert.True(office.TabMenu.CheckHasAnyNewItem());
 
-            Assert.True(office.CheckHasAnyNewItem());
-            office.SetItemClicked(ItemService.Instance.GetItem(ItemType.Dish, 202));
-            Assert.False(office.HasAnyNewItem.Value);
+            var tab = Field<TabMenuPanel>(page, "_tabMenuPanel").TabPanels[(int)OfficeTabType.Item];
+            Field<Button>(tab, "tabOffButton").onClick.Invoke();
+            Until(() => items.GetComponentInChildren<HorizontalTabMenu>() != null);
+            Field<Button>(items.GetComponentInChildren<HorizontalTabMenu>().Tabs[1], "button").onClick.Invoke();
+            // The first tab's list is put away once the second's is made.
+            Until(() => items.GetComponentsInChildren<ItemList>(true).Any(list => !list.gameObject.activeSelf));
+            var growth = items.GetComponentInChildren<ItemList>();
+            // The growth items held: stones 2 and 3, dishes 201 and 202, gifts 203 and 204, medal 206.
+            Assert.Equal(7, growth.Count);
+            Field<Button>(growth.FindIcon("202"), "iconButton").onClick.Invoke();
+            var main = Field<ItemMainPanel>(items, "_pagePanel");
+            Until(() => Field<ItemDetailPanel>(main, "_detailPanel") != null);
+
+            Assert.Equal("Hearty Stew", Field<Text>(Field<ItemDetailPanel>(main, "_detailPanel"), "itemName").text);
+            Assert.False(office.TabMenu.HasAnyNewItem.Value);
         }
 
         [Fact]

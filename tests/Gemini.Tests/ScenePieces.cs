@@ -11,6 +11,7 @@ using Player;
 using UniRx;
 using UnityEngine;
 using UnityEngine.U2D;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Gemini.Tests
@@ -223,6 +224,87 @@ namespace Gemini.Tests
             }
             Assert.True(first.Task.IsCompleted);
             return first.Task.Result;
+        }
+
+        /// <summary>
+        /// The prefab cache made for this test, or a new one as Cache makes it. Its object is held
+        /// inactive: its prefabs are assets, which do not run in the scene; what is deployed from
+        /// them does.
+        /// </summary>
+        public static T Cached<T>() where T : SingletonMonoBehaviour<T>
+        {
+            var cache = Made.Select(made => made.GetComponent<T>()).FirstOrDefault(found => found != null) ?? Cache<T>();
+            cache.gameObject.SetActive(false);
+            return cache;
+        }
+
+        /// <summary>
+        /// The list prefab cache with the pieces every list deploys, as their prefabs hold them:
+        /// the list body (its wrapping kind laid out by its wrapping grid), the counter and the
+        /// filter. The lists themselves stay blanks of their kind.
+        /// </summary>
+        public static ListPrefabCache Lists()
+        {
+            var lists = Cached<ListPrefabCache>();
+            Fill(lists.ListBodyPrefab);
+            var content = Make("viewContentForGrid", typeof(RectTransform));
+            content.transform.SetParent(lists.WrapListBodyPrefab.transform, false);
+            Set(lists.WrapListBodyPrefab, "viewContentForGrid", content.transform);
+            Set(lists.WrapListBodyPrefab, "gridLayoutGroup", content.AddComponent<WrapGridLayoutGroup>());
+            Set(Fill(lists.WrapListBodyPrefab).WrapGrid, "_viewport", Field<GameObject>(lists.WrapListBodyPrefab, "viewPort").transform);
+            Fill(Field<ListCounter>(lists, "listCounterPrefab"));
+            Fill(Field<ListFilterComponent>(lists, "listFilterComponentPrefab"));
+            return lists;
+        }
+
+        /// <summary>
+        /// The dialog prefab cache with the dimmer and frame every dialog deploys, and the scene's
+        /// page dialog layer that dialogs are shown on.
+        /// </summary>
+        public static DialogPrefabCache Dialogs(SceneModel scene)
+        {
+            var dialogs = Cached<DialogPrefabCache>();
+            Fill(Field<DialogDimmerButton>(dialogs, "dialogFrameDimmerButtonPrefab"));
+            Fill(Field<DialogFrame>(dialogs, "dialogFramePrefab"));
+            dialogs.SetPageDialogViewLayer(Layer<ViewLayer>(scene).gameObject.AddComponent<PageDialogViewLayer>());
+            return dialogs;
+        }
+
+        /// <summary>
+        /// The common component cache's tab menus as their prefabs hold them: the page's tab menu
+        /// with its tab (each button drawn by its image) and sets of blank tab sprites, and the
+        /// horizontal tab menu with its left, center and right tabs.
+        /// </summary>
+        public static CommonComponentPrefabCache TabMenus()
+        {
+            var common = Cached<CommonComponentPrefabCache>();
+            var menu = Fill(Field<TabMenuPanel>(common, "tabMenuPanelPrefab"));
+            var tab = Fill(Field<TabMenuTabIcon>(menu, "tabIconTemplate"));
+            Field<Button>(tab, "tabOnButton").image = Field<Image>(tab, "tabOnImage");
+            Field<Button>(tab, "tabOffButton").image = Field<Image>(tab, "tabOffImage");
+            Set(menu, "tabOnSpritSet", ScriptableObject.CreateInstance<OrganizationTabImages>());
+            Set(menu, "tabOffSpritSet", ScriptableObject.CreateInstance<OrganizationTabImages>());
+            var horizontal = Fill(Field<HorizontalTabMenu>(common, "horizontalTabMenuPrefab"));
+            foreach (var name in new[] { "leftTab", "centerTabPrefab", "rightTab" }) Fill(Field<HorizontalTabButton>(horizontal, name));
+            return common;
+        }
+
+        /// <summary>
+        /// The scene's loader reports the scene loaded, as it does once the scene's layers are up
+        /// (which layers each scene loads is kept in loader data, engine assets that are not here):
+        /// the page binders bound to the scene enter their page.
+        /// </summary>
+        public static void Loaded(SceneModel scene, SceneFlag flag)
+        {
+            Field<ReactiveProperty<SceneFlag>>(scene.Loader, "_currentScene").Value = flag;
+        }
+
+        /// <summary>The frame window cache with its window as its prefab holds it: a panel that uses a frame window deploys one.</summary>
+        public static FrameWindowPrefabCache FrameWindows()
+        {
+            var windows = Cached<FrameWindowPrefabCache>();
+            Fill(windows.FrameWindow);
+            return windows;
         }
     }
 }
