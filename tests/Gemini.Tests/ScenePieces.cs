@@ -306,5 +306,55 @@ namespace Gemini.Tests
             Fill(windows.FrameWindow);
             return windows;
         }
+
+        /// <summary>
+        /// Fills a component (a layer, a dialog) and the panel prefabs it deploys, each as its
+        /// prefab holds it. The panel prefabs are assets, held apart and inactive: they do not run,
+        /// nor are they copied with the component.
+        /// </summary>
+        public static T FillAll<T>(T component) where T : Component
+        {
+            Fill(component);
+            var assets = Make("assets");
+            assets.SetActive(false);
+            for (var type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.GetCustomAttribute<SerializeField>() == null || !typeof(DeployableComponentBase).IsAssignableFrom(field.FieldType)) continue;
+                    var prefab = Fill((Component)field.GetValue(component));
+                    prefab.transform.SetParent(assets.transform, false);
+                }
+            }
+            return component;
+        }
+
+        /// <summary>
+        /// The wrapping unit list prefab with its unit icon, as their prefabs hold them: the icon's
+        /// button drawn by its image, its ability badge with a blank atlas.
+        /// </summary>
+        public static WrapUnitList WrapUnitLists()
+        {
+            var list = Fill(Field<WrapUnitList>(Lists(), "wrapUnitListPrefab"));
+            var icon = Fill(Field<WrapUnitIcon>(list, "_iconPrefab"));
+            var button = Field<Button>(icon, "iconButton");
+            button.image = button.gameObject.AddComponent<Image>();
+            Set(Fill(Field<UnitIconShowAbility>(icon, "unitIconShowAbilityPrefab")), "iconAtlas", new SpriteAtlas());
+            return list;
+        }
+
+        /// <summary>Clicks a button as a user does, on a frame after the one it was shown in (its handlers are bound on its first frame).</summary>
+        public static void Click(Button button)
+        {
+            EngineLoop.RunFrame(0f);
+            button.onClick.Invoke();
+        }
+
+        /// <summary>The audio manager with each system sound of its prefab, as blank settings (the sounds are not here).</summary>
+        public static void SystemSounds()
+        {
+            ButtonSound();
+            BootScene.BlankAssets(Field<SystemSESet>(AudioManager.Instance, "systemSeSet"));
+        }
     }
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Gemini.Party;
+using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity;
@@ -121,25 +122,34 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void ALockedOrOrganizedUnitIsNotSoldAndASaleBringsGold()
+        public void TheSaleLayerSellsTheUnitPickedForItsGold()
         {
             _session.Initialize();
-            var units = UnitService.Instance;
-            Assert.False(units.IsSellableUnit(units.GetUnit(1)));
-            Assert.False(units.IsSellableUnit(units.GetUnit(2)));
-            Assert.True(units.IsSellableUnit(units.GetUnit(5)));
-            var sales = units.EstimateUnits(new List<long> { 5, 6 });
-            Assert.Equal(1200, sales.sellPrice);
-            Assert.True(sales.hasHighRarity && sales.hasEventUnit);
+            var page = PartyPage();
+            var scene = page.GetComponentInParent<SceneModel>();
+            IconCaches();
+            WrapUnitLists();
+            SystemSounds();
+            Dialogs(scene);
+            var dialogs = Cached<PartyPagePrefabCache>();
+            FillAll(Field<PartySellDialog>(dialogs, "partySellDialogPrefab"));
+            FillAll(Field<PartySellCompletedDialog>(dialogs, "partySellCompletedDialogPrefab"));
+            var layer = FillAll(Layer<PartySellViewLayer>(scene.transform.parent));
+            layer.Bind(scene);
+            scene.View.LayerFlag = ViewLayerFlagName.PartySaleMain;
+            Until(() => layer.GetComponentsInChildren<WrapUnitIcon>().Any(icon => icon.Data?.Unit?.PlayerUnitId == 5));
 
-            Assert.Throws<ApiError>(() => ServerSession.RunFrames(units.SellUnits(new List<long> { 2, 5 })));
-            Assert.NotNull(units.GetUnit(5));
+            Click(Field<Button>(layer.GetComponentsInChildren<WrapUnitIcon>().Single(icon => icon.Data?.Unit?.PlayerUnitId == 5), "iconButton"));
+            Field<Button>(Field<SellCommandPanel>(layer, "_sellCommandPanel"), "sellButton").onClick.Invoke();
+            Until(() => scene.GetComponentInChildren<PartySellDialogPanel>() != null);
+            Field<Button>(scene.GetComponentInChildren<PartySellDialogPanel>(), "okButton").onClick.Invoke();
+            Until(() => scene.GetComponentInChildren<PartySellCompletedDialogPanel>() != null);
 
-            var task = units.SellUnits(new List<long> { 5, 6 });
-            ServerSession.RunFrames(task);
-            Assert.True(task.Result);
-            Assert.Equal(4, units.GetAllUnits().Count);
-            Assert.Equal(25000 + 1200, Gold);
+            Assert.Equal("200ゴルト", Field<Text>(scene.GetComponentInChildren<PartySellCompletedDialogPanel>(), "amountGoldText").text);
+            Assert.Null(UnitService.Instance.GetUnit(5));
+            Assert.Equal(25000 + 200, Gold);
+            // The layer lists only the units that may be sold: the locked and organized ones are left out.
+            Assert.Equal(new long[] { 6 }, Field<WrapUnitList>(layer, "_unitList").GetAllData().Cast<WrapUnitListViewData>().Select(data => (long)data.Unit.PlayerUnitId));
         }
 
         [Fact]
