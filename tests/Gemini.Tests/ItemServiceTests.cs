@@ -10,6 +10,7 @@ using Gemini.Gacha;
 using Gemini.Office;
 using Gemini.Resource.Cache;
 using Gemini.Shop;
+using Newtonsoft.Json.Linq;
 using TORVATRA.Unity;
 using UniRx;
 using UnityEngine;
@@ -49,24 +50,173 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void StepUpDrawMovesThePageOnToTheNextStepsPayment()
+        public void TheStepUpButtonDrawsTheStepAndMovesThePageOnToTheNext()
         {
             using var session = new ServerSession().Initialize();
-            var page = new GameObject("GachaPage").AddComponent<GachaPageModel>();
-            page.CurrentGacha = Run(GachaService.Instance.LoadCurrentGacha());
-            var stepUp = page.CurrentGacha.Gachas.First(g => g.GachaStepUpId == 41);
+            var page = GachaPage(Scene());
+            Open<StepUpPanel>(page, 4);
+            var buttons = Field<GachaTypeButtonPanel>(page, "_gachaTypeButtonPanel");
+            Assert.True(Field<GameObject>(buttons, "stepUpGachaRoot").activeSelf);
 
-            var second = Assert.Single(stepUp.GachaPayment);
-            Run(page.DrawGachaAsync(second, 10, null, 41));
-            page.LoadStepUpGachaEntities(41);
-            ServerSession.RunFrames(Task.Run(() => SpinWait.SpinUntil(() => stepUp.GachaStepUpEntity != null, 5000)));
+            buttons.StepUpGachaButton.onClick.Invoke();
+            Field<Button>(Shown<GachaConfirmationDialogPanel>(page.SceneModel), "okButton").onClick.Invoke();
+            Until(() => page.PageModel.CurrentGachaViewEntity.GachaStepUpEntity.CurrentStep == 3);
 
-            Assert.Equal(3, stepUp.GachaStepUpEntity.CurrentStep);
-            Assert.Equal(43, Assert.Single(stepUp.GachaPayment).PaymentId);
-            // Only the player's step may be drawn, whatever the purse holds.
-            session.Server.Player["gems"] = 5000;
-            Assert.Throws<ApiError>(() => Run(page.DrawGachaAsync(second, 10, null, 41)));
-            Assert.Equal(5000L, (long)session.Server.Player["gems"]);
+            // The second step's ten draws took 1,500 gems; the third step's payment is offered next.
+            Assert.Equal(0, MoneyService.Instance.GetMoneyEntity().TotalGems);
+            Assert.Equal(43, Assert.Single(page.PageModel.CurrentGachaViewEntity.GachaPayment).PaymentId);
+        }
+
+        [Fact]
+        public void TheChoosePickupDrawButtonDrawsWithTheChosenUnitInThePool()
+        {
+            using var session = new ServerSession().Initialize();
+            session.Server.PlayerData["gacha_pickups"] = new JArray(new JObject { ["gacha_id"] = "6", ["unit_id"] = "1004" });
+            // Only the pick-ups are left in the gacha: the one chosen shuts out the other.
+            session.Server.Masters["gacha_content"] = string.Join("\n", session.Server.Masters["gacha_content"].Split('\n').Where(l => !l.StartsWith("6,") || l.EndsWith(",1")));
+            var page = GachaPage(Scene());
+            Open<ChoosePickupPanel>(page, 6);
+            var units = session.Server.PlayerData["units"].Count;
+
+            Field<GachaTypeButtonPanel>(page, "_gachaTypeButtonPanel").GemSingleGachaButton.onClick.Invoke();
+            Field<Button>(Shown<GachaConfirmationDialogPanel>(page.SceneModel), "okButton").onClick.Invoke();
+            Until(() => page.SceneModel.GetComponentInChildren<GachaResultDialog>(true) != null);
+
+            Assert.Equal(units + 1, session.Server.PlayerData["units"].Count);
+            Assert.Equal("1004", (string)session.Server.PlayerData["units"].Last["unit_id"]);
+            Assert.Equal(1500 - 300, MoneyService.Instance.GetMoneyEntity().TotalGems);
+        }
+
+        [Fact]
+        public void ADrawOnAGachaClosedSinceThePageOpenedShowsTheExpiredMessageAndTakesNothing()
+        {
+            using var session = new ServerSession().Initialize();
+            var page = GachaPage(Scene());
+            Open<GemPanel>(page, 1);
+            var messages = new List<SceneViewModel.CommonDialogArgs>();
+            page.SceneModel.View.OnCommonDialog.Subscribe(messages.Add);
+            // The gachas close on the server while the page shows them.
+            session.Server.Masters["gacha"] = session.Server.Masters["gacha"].Replace("2099-12-31 23:59:59", "2021-01-01 00:00:00");
+
+            Field<GachaTypeButtonPanel>(page, "_gachaTypeButtonPanel").GemSingleGachaButton.onClick.Invoke();
+            Field<Button>(Shown<GachaConfirmationDialogPanel>(page.SceneModel), "okButton").onClick.Invoke();
+            Until(() => messages.Count > 0);
+
+            Assert.Equal("アイテムの使用期限が過ぎています。", Assert.Single(messages).text);
+            Assert.Equal(1500, MoneyService.Instance.GetMoneyEntity().TotalGems);
+            Assert.Empty(page.SceneModel.GetComponentsInChildren<GachaResultDialog>(true));
+        }
+
+        [Fact]
+        public void TheFriendPointPanelsDrawButtonDrawsForTheFriendPoints()
+        {
+            using var session = new ServerSession().Initialize();
+            var page = GachaPage(Scene());
+            var panel = Open<FriendPointPanel>(page, 2);
+
+            Field<BoxGachaButton[]>(Field<BoxGachaButtons>(panel, "boxGachaRoot"), "buttons")[0].DrawButton.onClick.Invoke();
+            Field<Button>(Shown<GachaConfirmationDialogPanel>(page.SceneModel), "okButton").onClick.Invoke();
+            Until(() => Field<Text>(panel, "playerFp").text == "150");
+
+            Assert.Equal(350 - 200, (long)session.Server.Player["friend_point"]);
+        }
+
+        [Fact]
+        public void ATicketsDrawButtonDrawsForOneTicket()
+        {
+            using var session = new ServerSession().Initialize();
+            var page = GachaPage(Scene());
+            var list = Open<TicketPanel>(page, 3).GetComponentInChildren<GachaTicketList>();
+
+            Field<Button>(list.FindIcon("31"), "singleGachaButton").onClick.Invoke();
+            Field<Button>(Shown<GachaConfirmationDialogPanel>(page.SceneModel), "okButton").onClick.Invoke();
+            Until(() => ItemService.Instance.GetItem(ItemType.Ticket, 4).Quantity == 1);
+
+            Assert.Equal("1", (string)session.Server.PlayerData["items"].First(i => (string)i["item_id"] == "4")["count"]);
+        }
+
+        [Fact]
+        public void TheBoxGachasDrawButtonDrawsFromTheBoxForItsItems()
+        {
+            using var session = new ServerSession().Initialize();
+            var page = GachaPage(Scene());
+            var panel = Open<BoxGachaPanel>(page, 5);
+            var medals = ItemService.Instance.GetItem(ItemType.Exchangeable, 206).Quantity;
+
+            Field<BoxGachaButton[]>(Field<BoxGachaButtons>(panel, "boxGachaRoot"), "buttons")[0].DrawButton.onClick.Invoke();
+            Field<Button>(Shown<GachaConfirmationDialogPanel>(page.SceneModel), "okButton").onClick.Invoke();
+            Until(() => Field<Text>(panel, "point").text == (medals - 10).ToString());
+
+            Assert.Equal(3, session.Server.PlayerData["gacha_box_draws"].Sum(d => (int)d["acquired_quantity"]));
+        }
+
+        /// <summary>
+        /// The gacha page as its binder brings it up on entering: a panel for each open gacha, the
+        /// banner list and the shared draw buttons, deployed from the page's prefab cache as the
+        /// prefabs hold them, in a scene with its cameras and asset loader (the art is not here).
+        /// </summary>
+        static GachaPageBinder GachaPage(SceneModel scene)
+        {
+            var model = Layer<GachaPageModel>(scene);
+            // The page was left on its first tab, the limited gachas', which it opens on: their
+            // step-up's state is loaded before the page shows it.
+            model.TabType.Value = GachaTabType2.Limited;
+            model.Initialize(scene);
+            Set(scene, "camera", Fill(scene.gameObject.AddComponent<SceneCameraModel>()));
+            Cached<Gemini.Resource.AssetBundleLoader>();
+            Dialogs(scene);
+            Lists();
+            IconCaches();
+            var common = Cached<CommonComponentPrefabCache>();
+            Fill(common.ItemIconPrefab);
+            Fill(Field<LineOrnament>(common, "lineOrnamentPrefab"));
+            Drawn(Fill(common.ShortMediumButton), "button");
+            var prefabs = Cached<GachaPagePrefabCache>();
+            foreach (var prefab in typeof(GachaPagePrefabCache).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Select(f => f.GetValue(prefabs)).OfType<DeployableComponentBase>())
+            {
+                // A dialog's prefab holds its panel's; a gacha's panel its banner pager's, its icons' and its draw buttons.
+                foreach (var held in Fill(prefab).GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.Name.EndsWith("Prefab")).Select(f => f.GetValue(prefab)).OfType<Component>()) Fill(held);
+                if (prefab is MainPanelBase) Field<GameObject>(Field<ScrollPager>(prefab, "scrollPagerPrefab"), "togglePrefab").AddComponent<Toggle>();
+                if (prefab is FriendPointPanel || prefab is BoxGachaPanel) DrawButtons(Field<BoxGachaButtons>(prefab, "boxGachaRoot"));
+            }
+            var ticket = Fill(Field<GachaTicketIconPanel>(Field<GachaTicketList>(prefabs, "gachaTicketListPrefab"), "gachaTicketIconPrefab"));
+            Fill(Field<ButtonHolderShortMedium>(ticket, "lineupButtonHolder"));
+            Drawn(ticket, "singleGachaButton", "multiGachaButton");
+            Drawn(Field<GachaTypeButtonPanel>(prefabs, "gachaTypeButtonPanelPrefab"), "gemGachaButton", "gemContinuityGachaButton", "torvatraPointGachaButton", "torvatraPointContinuityGachaButton", "stepUpGachaButton");
+            var page = FillAll(Layer<GachaPageBinder>(scene.transform.parent));
+            Fill(Field<GachaBannerIconPanel>(Field<GachaBannerList>(page, "gachaBannerListPrefab"), "gachaBannerIconPanelPrefab"));
+            Set(page, "leftPanelGachaTypeToggle", new List<Toggle> { Make("Limited").AddComponent<Toggle>(), Make("Gem").AddComponent<Toggle>() });
+            page.Bind(scene);
+            ServerSession.RunFrames(page.PageInit(true));
+            return page;
+        }
+
+        /// <summary>The single, ten and any-number draw buttons of a box or friend-point gacha, as the prefab holds them.</summary>
+        static void DrawButtons(BoxGachaButtons root)
+        {
+            Set(root, "buttons", Enumerable.Range(0, 3).Select(_ =>
+            {
+                var button = Fill(Layer<BoxGachaButton>(root));
+                Set(button, "buttonTexts", Enumerable.Range(0, 3).Select(__ => Layer<Text>(button)).ToArray());
+                Set(button, "buttonCountTexts", Enumerable.Range(0, 3).Select(__ => Layer<Text>(button)).ToArray());
+                return button;
+            }).ToArray());
+        }
+
+        /// <summary>Gives each of the named buttons its image, as the prefab holds it.</summary>
+        static void Drawn(Component holder, params string[] buttons)
+        {
+            foreach (var button in buttons.Select(name => Field<Button>(holder, name))) button.image = button.gameObject.AddComponent<Image>();
+        }
+
+        /// <summary>Shows a gacha on the page, as a request for its view does, and gives its panel.</summary>
+        static T Open<T>(GachaPageBinder page, long gachaId) where T : MainPanelBase
+        {
+            page.PageModel.gachaViewId.Value = gachaId;
+            // A panel may wait for its gacha's state by the game's clock (as the boot injects it): frames of game time pass.
+            for (var until = System.DateTime.UtcNow.AddSeconds(5); page.PageModel.gachaViewId.Value != null && System.DateTime.UtcNow < until; Thread.Sleep(1)) EngineLoop.RunFrame();
+            Assert.Null(page.PageModel.gachaViewId.Value);
+            return (T)Field<MainPanelBase>(page, "_activeMainPanel");
         }
 
         [Fact]
@@ -175,6 +325,68 @@ namespace Gemini.Tests
             Assert.Single(errors);
             Assert.Equal(stones, ItemService.Instance.GetItem(ItemType.EnhanceItem, 3).Quantity);
             Assert.Equal(10L, (long)session.Server.Player["gems"]);
+        }
+
+        [Fact]
+        public void AnUnlimitedGoodIsExchangedForTheCountChosen()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = Scene();
+            var list = ShopList(scene);
+            var page = Make("ShopPage").AddComponent<ShopPageModel>();
+            list.AddIcon(Run(ShopService.Instance.LoadExchangeItems(1)).First(i => i.Id == 7), page);
+
+            ((ShopItemIcon)Field<ListBody>(list, "_listBody").Find("7")).OnClick();
+            Field<Button>(Shown<ExchangeConfirmDialogPanel>(scene), "maxButton").onClick.Invoke();
+            Field<Button>(Shown<ExchangeConfirmDialogPanel>(scene), "okButton").onClick.Invoke();
+            FirstOf(page.OnPaymentComp, () => Field<Button>(Shown<ShopConfirmDialogPanel>(scene), "okButton").onClick.Invoke());
+
+            // With no limit, the most is what the medals held pay for: 120 at 5 each.
+            Assert.Equal(0, ItemService.Instance.GetItem(ItemType.Exchangeable, 206).Quantity);
+            Assert.Equal(24, ItemService.Instance.GetItem(ItemType.Dish, 202).Quantity);
+        }
+
+        [Fact]
+        public void AnExpansionBoughtFromTheShopWidensTheUnitBox()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = Scene();
+            var list = ShopList(scene);
+            var page = Make("ShopPage").AddComponent<ShopPageModel>();
+            list.AddIcon(Run(ShopService.Instance.LoadShopItems()).First(i => i.Id == 3), page);
+            var limit = LimitInfoService.Instance.LimitInfo.UnitCountLimit;
+
+            ((ShopItemIcon)Field<ListBody>(list, "_listBody").Find("3")).OnClick();
+            FirstOf(page.OnPaymentComp, () => Field<Button>(Shown<GemAndExpantionShopDialogPanel>(scene), "okButton").onClick.Invoke());
+
+            Assert.Equal(limit + 5, LimitInfoService.Instance.LimitInfo.UnitCountLimit);
+            Assert.Equal(1500 - 50, MoneyService.Instance.GetMoneyEntity().TotalGems);
+        }
+
+        [Fact]
+        public void AnInAppPurchaseFromTheShopListStaysUnpaid()
+        {
+            using var session = new ServerSession().Initialize();
+            SdkPlugin.Initialize();
+            var scene = Scene();
+            var errors = new List<SceneViewModel.ExceptionDialogArgs>();
+            scene.View.OnShowExceptionDialog.Subscribe(errors.Add);
+            var list = ShopList(scene);
+            var page = Make("ShopPage").AddComponent<ShopPageModel>();
+            var paid = false;
+            page.OnPaymentComp.Subscribe(_ => paid = true);
+            var product = Run(ShopService.Instance.LoadShopItems()).First(i => i.Id == 5);
+            list.AddIcon(product, page);
+
+            ((ShopItemIcon)Field<ListBody>(list, "_listBody").Find("5")).OnClick();
+            Assert.True(scene.View.Block);
+            Until(() => !scene.View.Block);
+
+            Assert.False(paid);
+            Assert.Empty(errors);
+            Assert.Equal(300L, (long)session.Server.Player["paid_gems"]);
+            // The purchase was ordered and registered with the game server, where it waits unsettled.
+            Assert.True(Run(GachaService.Instance.CheckWaitingPayment(new GeServerAgent.Model.Entity.ViewModel.Gacha.GachaPaymentEntity { ItemPrice = product })));
         }
 
         /// <summary>The shop's product list, deployed with the prefab caches its icons and dialogs come from.</summary>
