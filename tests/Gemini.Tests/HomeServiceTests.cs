@@ -172,7 +172,7 @@ namespace Gemini.Tests
             var home = Home(scene);
             ScenePieces.Music();
             ScenePieces.Set(home.SoundAlbumAtlasSetting, "resource", new UnityEngine.U2D.SpriteAtlas());
-            Dialogs(scene);
+            ScenePieces.Dialogs(scene);
             var prefab = ScenePieces.Layer<JukeboxDialog>();
             var panel = ScenePieces.Fill(ScenePieces.Fill(prefab).GetComponentInChildren<JukeboxDialogPanel>());
             ScenePieces.Set(panel, "_parent", prefab);
@@ -193,14 +193,6 @@ namespace Gemini.Tests
             var shownOn = icons.Where(i => ScenePieces.Field<Button>(i.Value, "barImageForSettingOn").gameObject.activeSelf).Select(i => i.Key).ToList();
             Assert.Equal(new long[] { 101, 102 }, shownOn.OrderBy(id => id));
             Assert.Equal(shownOn.OrderBy(id => id), ServerSession.Run(HomeService.Instance.GetSoundAlbumList()).SelectMany(a => a.trackList).Where(t => t.isHomeSetting).Select(t => t.trackId).OrderBy(id => id));
-        }
-
-        /// <summary>The dialog frames of the scene's prefab cache, and the layer its page dialogs show in.</summary>
-        static void Dialogs(SceneModel scene)
-        {
-            ScenePieces.Fill(ScenePieces.Field<DialogDimmerButton>(ScenePieces.Cache<Gemini.Resource.Cache.DialogPrefabCache>(), "dialogFrameDimmerButtonPrefab"));
-            ScenePieces.Fill(ScenePieces.Field<DialogFrame>(Gemini.Resource.Cache.DialogPrefabCache.Instance, "dialogFramePrefab"));
-            Gemini.Resource.Cache.DialogPrefabCache.Instance.SetPageDialogViewLayer(ScenePieces.Layer<ViewLayer>(scene).gameObject.AddComponent<PageDialogViewLayer>());
         }
 
         /// <summary>The home model of a scene, with its resources as the prefab holds them and the asset loader they load with.</summary>

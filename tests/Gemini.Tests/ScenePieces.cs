@@ -10,6 +10,7 @@ using Gemini.Resource.Sound;
 using Player;
 using UniRx;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityEngine.U2D;
 using Xunit;
 
@@ -244,7 +245,7 @@ namespace Gemini.Tests
             var characters = Fill(Layer<BattleCharactersBinder>(scene.transform.parent));
             Field<GameObject>(characters, "pivotShadowPrefab").AddComponent<SpriteRenderer>();
             var gauge = Fill(Layer<BattleLinkGaugeLayer>(scene.transform.parent));
-            Set(Field<BattleLinkGauge>(gauge, "gauge"), "contents", new UnityEngine.UI.Image[0]);
+            Set(Field<BattleLinkGauge>(gauge, "gauge"), "contents", new Image[0]);
             foreach (var binder in new DefaultBinder[] { characters, Layer<BattleLogic>(scene.transform.parent), gauge, Fill(Layer<BattleEndBinder>(scene.transform.parent)) })
             {
                 binder.Bind(scene);
@@ -355,19 +356,18 @@ namespace Gemini.Tests
             var canvas = Make("3_5-ScenarioUICanvas", typeof(RectTransform), typeof(Canvas)).GetComponent<Canvas>();
             scene.View.OnCanvasSender.Subscribe(sender => sender.SendCanvas(canvas));
             Make("CharacterGroup");
-            var layer = Make(nameof(PageDialogViewLayer), typeof(RectTransform), typeof(ViewLayer)).AddComponent<PageDialogViewLayer>();
-            FillDeep(Cache<DialogPrefabCache>(), 1).SetPageDialogViewLayer(layer);
+            Dialogs(scene);
             var dialog = Field<Gemini.Scenario.ScenarioMainDialog>(FillDeep(Cache<Gemini.Resource.Cache.ScenarioDialogPrefabCache>(), 4), "scenarioMainDialogPrefab");
             var panel = Field<Gemini.Scenario.ScenarioMainDialogPanel>(dialog, "scenarioMainDialogPanelPrefab");
             // Each stand image sorts on a canvas of its own; each button shows an image.
             var stands = Field<Gemini.Scenario.ScenarioMainCharacterStandPanel>(panel, "scenarioMainCharacterStandPanelPrefab");
-            foreach (var stand in Field<UnityEngine.UI.Image[]>(stands, "standImages").Concat(Field<UnityEngine.UI.Image[]>(stands, "backStandImages")))
+            foreach (var stand in Field<Image[]>(stands, "standImages").Concat(Field<Image[]>(stands, "backStandImages")))
             {
                 stand.gameObject.AddComponent<Canvas>();
             }
-            foreach (var button in Field<Gemini.Scenario.ScenarioMainButtonPanel>(panel, "scenarioMainButtonPanelPrefab").GetComponentsInChildren<UnityEngine.UI.Button>())
+            foreach (var button in Field<Gemini.Scenario.ScenarioMainButtonPanel>(panel, "scenarioMainButtonPanelPrefab").GetComponentsInChildren<Button>())
             {
-                button.targetGraphic = button.gameObject.AddComponent<UnityEngine.UI.Image>();
+                button.targetGraphic = button.gameObject.AddComponent<Image>();
             }
             Sounds();
             Lists();
@@ -404,12 +404,135 @@ namespace Gemini.Tests
             Voices();
         }
 
-        /// <summary>The list prefab cache, its list body as the prefab holds it.</summary>
+        /// <summary>
+        /// The prefab cache made for this test, or a new one as Cache makes it. Its object is held
+        /// inactive: its prefabs are assets, which do not run in the scene; what is deployed from
+        /// them does.
+        /// </summary>
+        public static T Cached<T>() where T : SingletonMonoBehaviour<T>
+        {
+            var cache = Made.Select(made => made.GetComponent<T>()).FirstOrDefault(found => found != null) ?? Cache<T>();
+            cache.gameObject.SetActive(false);
+            return cache;
+        }
+
+        /// <summary>
+        /// The list prefab cache with the pieces every list deploys, as their prefabs hold them:
+        /// the list body (its wrapping kind laid out by its wrapping grid), the counter and the
+        /// filter. The lists themselves stay blanks of their kind.
+        /// </summary>
         public static ListPrefabCache Lists()
         {
-            var lists = Cache<ListPrefabCache>();
+            var lists = Cached<ListPrefabCache>();
             FillDeep(lists.ListBodyPrefab, 1);
+            var content = Make("viewContentForGrid", typeof(RectTransform));
+            content.transform.SetParent(lists.WrapListBodyPrefab.transform, false);
+            Set(lists.WrapListBodyPrefab, "viewContentForGrid", content.transform);
+            Set(lists.WrapListBodyPrefab, "gridLayoutGroup", content.AddComponent<WrapGridLayoutGroup>());
+            Set(Fill(lists.WrapListBodyPrefab).WrapGrid, "_viewport", Field<GameObject>(lists.WrapListBodyPrefab, "viewPort").transform);
+            Fill(Field<ListCounter>(lists, "listCounterPrefab"));
+            Fill(Field<ListFilterComponent>(lists, "listFilterComponentPrefab"));
             return lists;
+        }
+
+        /// <summary>
+        /// The dialog prefab cache with the dimmer and frame every dialog deploys, and the scene's
+        /// page dialog layer that dialogs are shown on.
+        /// </summary>
+        public static DialogPrefabCache Dialogs(SceneModel scene)
+        {
+            var dialogs = Cached<DialogPrefabCache>();
+            Fill(Field<DialogDimmerButton>(dialogs, "dialogFrameDimmerButtonPrefab"));
+            Fill(Field<DialogFrame>(dialogs, "dialogFramePrefab"));
+            dialogs.SetPageDialogViewLayer(Layer<ViewLayer>(scene).gameObject.AddComponent<PageDialogViewLayer>());
+            return dialogs;
+        }
+
+        /// <summary>
+        /// The common component cache's tab menus as their prefabs hold them: the page's tab menu
+        /// with its tab (each button drawn by its image) and sets of blank tab sprites, and the
+        /// horizontal tab menu with its left, center and right tabs.
+        /// </summary>
+        public static CommonComponentPrefabCache TabMenus()
+        {
+            var common = Cached<CommonComponentPrefabCache>();
+            var menu = Fill(Field<TabMenuPanel>(common, "tabMenuPanelPrefab"));
+            var tab = Fill(Field<TabMenuTabIcon>(menu, "tabIconTemplate"));
+            Field<Button>(tab, "tabOnButton").image = Field<Image>(tab, "tabOnImage");
+            Field<Button>(tab, "tabOffButton").image = Field<Image>(tab, "tabOffImage");
+            Set(menu, "tabOnSpritSet", ScriptableObject.CreateInstance<OrganizationTabImages>());
+            Set(menu, "tabOffSpritSet", ScriptableObject.CreateInstance<OrganizationTabImages>());
+            var horizontal = Fill(Field<HorizontalTabMenu>(common, "horizontalTabMenuPrefab"));
+            foreach (var name in new[] { "leftTab", "centerTabPrefab", "rightTab" }) Fill(Field<HorizontalTabButton>(horizontal, name));
+            return common;
+        }
+
+        /// <summary>
+        /// The scene's loader reports the scene loaded, as it does once the scene's layers are up
+        /// (which layers each scene loads is kept in loader data, engine assets that are not here):
+        /// the page binders bound to the scene enter their page.
+        /// </summary>
+        public static void Loaded(SceneModel scene, SceneFlag flag)
+        {
+            Field<ReactiveProperty<SceneFlag>>(scene.Loader, "_currentScene").Value = flag;
+        }
+
+        /// <summary>The frame window cache with its window as its prefab holds it: a panel that uses a frame window deploys one.</summary>
+        public static FrameWindowPrefabCache FrameWindows()
+        {
+            var windows = Cached<FrameWindowPrefabCache>();
+            Fill(windows.FrameWindow);
+            return windows;
+        }
+
+        /// <summary>
+        /// Fills a component (a layer, a dialog) and the panel prefabs it deploys, each as its
+        /// prefab holds it. The panel prefabs are assets, held apart and inactive: they do not run,
+        /// nor are they copied with the component.
+        /// </summary>
+        public static T FillAll<T>(T component) where T : Component
+        {
+            Fill(component);
+            var assets = Make("assets");
+            assets.SetActive(false);
+            for (var type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.GetCustomAttribute<SerializeField>() == null || !typeof(DeployableComponentBase).IsAssignableFrom(field.FieldType)) continue;
+                    var prefab = Fill((Component)field.GetValue(component));
+                    prefab.transform.SetParent(assets.transform, false);
+                }
+            }
+            return component;
+        }
+
+        /// <summary>
+        /// The wrapping unit list prefab with its unit icon, as their prefabs hold them: the icon's
+        /// button drawn by its image, its ability badge with a blank atlas.
+        /// </summary>
+        public static WrapUnitList WrapUnitLists()
+        {
+            var list = Fill(Field<WrapUnitList>(Lists(), "wrapUnitListPrefab"));
+            var icon = Fill(Field<WrapUnitIcon>(list, "_iconPrefab"));
+            var button = Field<Button>(icon, "iconButton");
+            button.image = button.gameObject.AddComponent<Image>();
+            Set(Fill(Field<UnitIconShowAbility>(icon, "unitIconShowAbilityPrefab")), "iconAtlas", new SpriteAtlas());
+            return list;
+        }
+
+        /// <summary>Clicks a button as a user does, on a frame after the one it was shown in (its handlers are bound on its first frame).</summary>
+        public static void Click(Button button)
+        {
+            EngineLoop.RunFrame(0f);
+            button.onClick.Invoke();
+        }
+
+        /// <summary>The audio manager with each system sound of its prefab, as blank settings (the sounds are not here).</summary>
+        public static void SystemSounds()
+        {
+            ButtonSound();
+            BootScene.BlankAssets(Field<SystemSESet>(AudioManager.Instance, "systemSeSet"));
         }
     }
 }
