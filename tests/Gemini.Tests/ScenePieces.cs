@@ -309,8 +309,8 @@ namespace Gemini.Tests
 
         /// <summary>
         /// Fills a component (a layer, a dialog) and the panel prefabs it deploys, each as its
-        /// prefab holds it. The panel prefabs are assets, held apart and inactive: they do not run,
-        /// nor are they copied with the component.
+        /// prefab holds it, their buttons drawn by their images. The panel prefabs are assets, held
+        /// apart and inactive: they do not run, nor are they copied with the component.
         /// </summary>
         public static T FillAll<T>(T component) where T : Component
         {
@@ -324,8 +324,16 @@ namespace Gemini.Tests
                     if (field.GetCustomAttribute<SerializeField>() == null || !typeof(DeployableComponentBase).IsAssignableFrom(field.FieldType)) continue;
                     var prefab = Fill((Component)field.GetValue(component));
                     prefab.transform.SetParent(assets.transform, false);
+                    Drawn(prefab);
                 }
             }
+            return Drawn(component);
+        }
+
+        /// <summary>Each button of the component without an image is drawn by one on its object, as a button prefab is.</summary>
+        static T Drawn<T>(T component) where T : Component
+        {
+            foreach (var button in component.GetComponentsInChildren<Button>(true).Where(button => button.image == null)) button.image = button.gameObject.AddComponent<Image>();
             return component;
         }
 
@@ -355,6 +363,14 @@ namespace Gemini.Tests
         {
             ButtonSound();
             BootScene.BlankAssets(Field<SystemSESet>(AudioManager.Instance, "systemSeSet"));
+        }
+
+        /// <summary>Clicks a unit's icon in a wrapping unit list under the component, once the list shows it.</summary>
+        public static void ClickUnit(Component under, long playerUnitId)
+        {
+            Func<WrapUnitIcon> icon = () => under.GetComponentsInChildren<WrapUnitIcon>().FirstOrDefault(shown => shown.Data?.Unit?.PlayerUnitId == playerUnitId);
+            Until(() => icon() != null);
+            Click(Field<Button>(icon(), "iconButton"));
         }
     }
 }

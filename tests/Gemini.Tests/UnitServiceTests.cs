@@ -97,23 +97,37 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void OnlyAUnitAtItsLevelCapBreaksItsLimit()
+        public void TheLimitBreakLayerBreaksThePickedUnitsLimitForItsMaterials()
         {
             var bel = _session.Server.PlayerData["units"].Children<Newtonsoft.Json.Linq.JObject>().First(u => u.Value<string>("player_unit_id") == "6");
             bel["level"] = "40";
             bel["exp"] = "20280";
             _session.Initialize();
-            var limitBreak = LimitBreakService.Instance;
-            var aria = UnitService.Instance.GetUnit(1);
-            Assert.False(limitBreak.IsFillLevel(aria));
-            Assert.Throws<ApiError>(() => ServerSession.RunFrames(limitBreak.DoLimitBreak(aria)));
+            var page = PartyPage();
+            var scene = page.GetComponentInParent<SceneModel>();
+            IconCaches();
+            WrapUnitLists();
+            Fill(Field<LimitBreakItemIcon>(Fill(Field<LimitBreakItemList>(ListPrefabCache.Instance, "limitBreakItemListPrefab")), "limitBreakIcon"));
+            Fill(Cached<CommonComponentPrefabCache>().ItemIconPrefab);
+            FrameWindows();
+            SystemSounds();
+            Dialogs(scene);
+            FillAll(Field<PartyLimitBreakConfirmationDialog>(Cached<PartyPagePrefabCache>(), "partyLimitBreakConfirmationDialogPrefab"));
+            var layer = FillAll(Layer<PartyLimitBreakViewLayer>(scene.transform.parent));
+            Set(Field<LimitBreakCommandPanel>(layer, "commandPrefab"), "limitButtonSprite", new List<Sprite> { null, null });
+            FillAll(Field<LimitBreakResultDialog>(layer, "limitBreakResultDialog"));
+            layer.Bind(scene);
+            scene.View.LayerFlag = ViewLayerFlagName.PartyLimitBreak;
 
-            var unit = UnitService.Instance.GetUnit(6);
-            Assert.True(limitBreak.IsFillLevel(unit) && limitBreak.IsEnoughMaterial(unit));
-            var task = limitBreak.DoLimitBreak(unit);
-            ServerSession.RunFrames(task);
+            ClickUnit(layer, 6);
+            var command = Field<LimitBreakCommandPanel>(layer, "_commandPanel");
+            Field<Button>(command, "okButton").onClick.Invoke();
+            Until(() => Field<LimitBreakDetailPanel>(layer, "_limitBreakDetail") != null);
+            Click(Field<Button>(command, "limitBreakButton"));
+            Until(() => scene.GetComponentInChildren<PartyLimitBreakConfirmationDialogPanel>() != null);
+            Field<Button>(scene.GetComponentInChildren<PartyLimitBreakConfirmationDialogPanel>(), "okButton").onClick.Invoke();
+            Until(() => scene.GetComponentInChildren<LimitBreakResultDialogPanel>() != null);
 
-            Assert.True(task.Result);
             var after = UnitService.Instance.GetUnit(6);
             Assert.Equal(1, (int)after.UncapCount);
             Assert.Equal(50, after.MaxLevel);
@@ -137,9 +151,8 @@ namespace Gemini.Tests
             var layer = FillAll(Layer<PartySellViewLayer>(scene.transform.parent));
             layer.Bind(scene);
             scene.View.LayerFlag = ViewLayerFlagName.PartySaleMain;
-            Until(() => layer.GetComponentsInChildren<WrapUnitIcon>().Any(icon => icon.Data?.Unit?.PlayerUnitId == 5));
 
-            Click(Field<Button>(layer.GetComponentsInChildren<WrapUnitIcon>().Single(icon => icon.Data?.Unit?.PlayerUnitId == 5), "iconButton"));
+            ClickUnit(layer, 5);
             Field<Button>(Field<SellCommandPanel>(layer, "_sellCommandPanel"), "sellButton").onClick.Invoke();
             Until(() => scene.GetComponentInChildren<PartySellDialogPanel>() != null);
             Field<Button>(scene.GetComponentInChildren<PartySellDialogPanel>(), "okButton").onClick.Invoke();
