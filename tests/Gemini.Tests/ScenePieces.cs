@@ -358,11 +358,22 @@ namespace Gemini.Tests
             button.onClick.Invoke();
         }
 
-        /// <summary>The audio manager with each system sound of its prefab, as blank settings (the sounds are not here).</summary>
+        /// <summary>
+        /// The audio manager with each system sound of its prefab, as blank settings (the sounds are
+        /// not here), and its music's player and controller, as the boot leaves them.
+        /// </summary>
         public static void SystemSounds()
         {
             ButtonSound();
-            BootScene.BlankAssets(Field<SystemSESet>(AudioManager.Instance, "systemSeSet"));
+            var audio = AudioManager.Instance;
+            BootScene.BlankAssets(Field<SystemSESet>(audio, "systemSeSet"));
+            if (Field<SoundComponent>(audio, "bgmComponent") == null)
+            {
+                var bgm = audio.gameObject.AddComponent<SoundComponent>();
+                bgm.Initialize(Config.BgmConfig.AudioClipCacheCapacity);
+                Set(audio, "bgmComponent", bgm);
+            }
+            Set(audio, "bgmController", new BgmController(Field<SoundComponent>(audio, "bgmComponent")));
         }
 
         /// <summary>Clicks a unit's icon in a wrapping unit list under the component, once the list shows it.</summary>
@@ -371,6 +382,16 @@ namespace Gemini.Tests
             Func<WrapUnitIcon> icon = () => under.GetComponentsInChildren<WrapUnitIcon>().FirstOrDefault(shown => shown.Data?.Unit?.PlayerUnitId == playerUnitId);
             Until(() => icon() != null);
             Click(Field<Button>(icon(), "iconButton"));
+        }
+
+        /// <summary>
+        /// The asset bundle loader as the boot makes it, with the game's asset host pointed at the
+        /// server stand-in as the player does: the art is not there, so each image loads blank.
+        /// </summary>
+        public static void AssetHost(ServerSession session)
+        {
+            Program.UseServer(session.Server);
+            Made.Add(BootScene.CreateAssetBundleLoader().gameObject);
         }
     }
 }

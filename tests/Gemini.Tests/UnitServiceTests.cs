@@ -96,15 +96,16 @@ namespace Gemini.Tests
             Assert.Equal(25000 - 600, Gold);
         }
 
-        [Fact]
-        public void TheLimitBreakLayerBreaksThePickedUnitsLimitForItsMaterials()
+        /// <summary>The player's unit, as the server holds it before the session starts.</summary>
+        Newtonsoft.Json.Linq.JObject ServerUnit(string playerUnitId) => _session.Server.PlayerData["units"].Children<Newtonsoft.Json.Linq.JObject>().First(u => u.Value<string>("player_unit_id") == playerUnitId);
+
+        /// <summary>
+        /// The party page's limit break layer, with the pieces it deploys, entered; the unit picked
+        /// in its list is broken through its command panel and confirm dialog.
+        /// </summary>
+        static PartyLimitBreakViewLayer BreakLimit(long playerUnitId)
         {
-            var bel = _session.Server.PlayerData["units"].Children<Newtonsoft.Json.Linq.JObject>().First(u => u.Value<string>("player_unit_id") == "6");
-            bel["level"] = "40";
-            bel["exp"] = "20280";
-            _session.Initialize();
-            var page = PartyPage();
-            var scene = page.GetComponentInParent<SceneModel>();
+            var scene = PartyPage().GetComponentInParent<SceneModel>();
             IconCaches();
             WrapUnitLists();
             Fill(Field<LimitBreakItemIcon>(Fill(Field<LimitBreakItemList>(ListPrefabCache.Instance, "limitBreakItemListPrefab")), "limitBreakIcon"));
@@ -116,23 +117,60 @@ namespace Gemini.Tests
             var layer = FillAll(Layer<PartyLimitBreakViewLayer>(scene.transform.parent));
             Set(Field<LimitBreakCommandPanel>(layer, "commandPrefab"), "limitButtonSprite", new List<Sprite> { null, null });
             FillAll(Field<LimitBreakResultDialog>(layer, "limitBreakResultDialog"));
+            var evolution = FillAll(Field<EvolutionPanel>(layer, "evolutionPanelPrefab"));
+            Set(Field<EvolutionResultPanel>(FillAll(Field<EvolutionResultDialog>(evolution, "evolutionResultDialog")), "dialogPanelPrefab"), "uncapImages", Enumerable.Range(0, 4).Select(i => Make("uncap" + i, typeof(RectTransform)).AddComponent<Image>()).ToArray());
             layer.Bind(scene);
             scene.View.LayerFlag = ViewLayerFlagName.PartyLimitBreak;
 
-            ClickUnit(layer, 6);
+            ClickUnit(layer, playerUnitId);
             var command = Field<LimitBreakCommandPanel>(layer, "_commandPanel");
             Field<Button>(command, "okButton").onClick.Invoke();
             Until(() => Field<LimitBreakDetailPanel>(layer, "_limitBreakDetail") != null);
             Click(Field<Button>(command, "limitBreakButton"));
             Until(() => scene.GetComponentInChildren<PartyLimitBreakConfirmationDialogPanel>() != null);
             Field<Button>(scene.GetComponentInChildren<PartyLimitBreakConfirmationDialogPanel>(), "okButton").onClick.Invoke();
-            Until(() => scene.GetComponentInChildren<LimitBreakResultDialogPanel>() != null);
+            return layer;
+        }
+
+        [Fact]
+        public void TheLimitBreakLayerBreaksThePickedUnitsLimitForItsMaterials()
+        {
+            ServerUnit("6")["level"] = "40";
+            _session.Initialize();
+
+            var layer = BreakLimit(6);
+            Until(() => layer.transform.parent.GetComponentInChildren<LimitBreakResultDialogPanel>() != null);
 
             var after = UnitService.Instance.GetUnit(6);
             Assert.Equal(1, (int)after.UncapCount);
             Assert.Equal(50, after.MaxLevel);
             Assert.Equal(2, ItemCount(6));
             Assert.Equal(25000 - 1000, Gold);
+        }
+
+        [Fact]
+        public void TheFourthLimitBreakEvolvesTheUnitThroughItsEvolutionPanels()
+        {
+            ServerUnit("6")["level"] = "70";
+            ServerUnit("6")["uncap_count"] = "3";
+            _session.Server.PlayerData["items"].Children<Newtonsoft.Json.Linq.JObject>().First(i => i.Value<string>("item_id") == "6")["count"] = "4";
+            _session.Initialize();
+            AssetHost(_session);
+
+            var layer = BreakLimit(6);
+            Until(() => Field<EvolutionPanel>(layer, "_evolutionPanel")?.gameObject.activeSelf == true);
+            // The first tap ends the evolution's animation, the next shows its result.
+            var screen = Field<Button>(Field<EvolutionPanel>(layer, "_evolutionPanel"), "screen");
+            Click(screen);
+            Click(screen);
+            Until(() => layer.transform.parent.GetComponentInChildren<EvolutionResultPanel>() != null);
+
+            var after = UnitService.Instance.GetUnit(6);
+            Assert.Equal(4, (int)after.UncapCount);
+            Assert.Equal(80, after.MaxLevel);
+            Assert.Equal(0, ItemCount(6));
+            Assert.Equal(25000 - 4000, Gold);
+            Assert.Equal("70 → <color=#FFEB0DFF>70</color>/<color=#FFEB0DFF>80</color>", Field<Text>(layer.transform.parent.GetComponentInChildren<EvolutionResultPanel>(), "maxLevelValue").text);
         }
 
         [Fact]
