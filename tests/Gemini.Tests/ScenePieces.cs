@@ -240,8 +240,8 @@ namespace Gemini.Tests
 
         /// <summary>
         /// The list prefab cache with the pieces every list deploys, as their prefabs hold them:
-        /// the list body (its wrapping kind laid out by its wrapping grid), the counter and the
-        /// filter. The lists themselves stay blanks of their kind.
+        /// the list body (its wrapping kind laid out by its wrapping grid from its viewport's top
+        /// left), the counter and the filter. The lists themselves stay blanks of their kind.
         /// </summary>
         public static ListPrefabCache Lists()
         {
@@ -251,7 +251,11 @@ namespace Gemini.Tests
             content.transform.SetParent(lists.WrapListBodyPrefab.transform, false);
             Set(lists.WrapListBodyPrefab, "viewContentForGrid", content.transform);
             Set(lists.WrapListBodyPrefab, "gridLayoutGroup", content.AddComponent<WrapGridLayoutGroup>());
-            Set(Fill(lists.WrapListBodyPrefab).WrapGrid, "_viewport", Field<GameObject>(lists.WrapListBodyPrefab, "viewPort").transform);
+            var viewPort = (RectTransform)Field<GameObject>(Fill(lists.WrapListBodyPrefab), "viewPort").transform;
+            Set(lists.WrapListBodyPrefab.WrapGrid, "_viewport", viewPort);
+            viewPort.pivot = new Vector2(0, 1);
+            var top = (RectTransform)content.transform;
+            top.anchorMin = top.anchorMax = top.pivot = new Vector2(0, 1);
             Fill(Field<ListCounter>(lists, "listCounterPrefab"));
             Fill(Field<ListFilterComponent>(lists, "listFilterComponentPrefab"));
             return lists;
@@ -299,11 +303,15 @@ namespace Gemini.Tests
             Field<ReactiveProperty<SceneFlag>>(scene.Loader, "_currentScene").Value = flag;
         }
 
-        /// <summary>The frame window cache with its window as its prefab holds it: a panel that uses a frame window deploys one.</summary>
+        /// <summary>
+        /// The frame window cache with its window as its prefab holds it, named as the game finds it
+        /// ("FrameWindow", its frame "Frame"): a panel that uses a frame window deploys one.
+        /// </summary>
         public static FrameWindowPrefabCache FrameWindows()
         {
             var windows = Cached<FrameWindowPrefabCache>();
-            Fill(windows.FrameWindow);
+            Fill(windows.FrameWindow).name = "FrameWindow";
+            Field<Image>(windows.FrameWindow, "frameImage").name = "Frame";
             return windows;
         }
 
@@ -315,19 +323,27 @@ namespace Gemini.Tests
         public static T FillAll<T>(T component) where T : Component
         {
             Fill(component);
-            var assets = Make("assets");
-            assets.SetActive(false);
             for (var type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
             {
                 foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (field.GetCustomAttribute<SerializeField>() == null || !typeof(DeployableComponentBase).IsAssignableFrom(field.FieldType)) continue;
-                    var prefab = Fill((Component)field.GetValue(component));
-                    prefab.transform.SetParent(assets.transform, false);
-                    Drawn(prefab);
+                    Drawn(Asset(Fill((Component)field.GetValue(component))));
                 }
             }
             return Drawn(component);
+        }
+
+        /// <summary>
+        /// Holds a prefab apart from the component it was filled in, inactive, as an asset: it does
+        /// not run, nor is it copied with that component.
+        /// </summary>
+        public static T Asset<T>(T prefab) where T : Component
+        {
+            var assets = Make("assets");
+            assets.SetActive(false);
+            prefab.transform.SetParent(assets.transform, false);
+            return prefab;
         }
 
         /// <summary>Each button of the component without an image is drawn by one on its object, as a button prefab is.</summary>
@@ -344,7 +360,7 @@ namespace Gemini.Tests
         public static WrapUnitList WrapUnitLists()
         {
             var list = Fill(Field<WrapUnitList>(Lists(), "wrapUnitListPrefab"));
-            var icon = Fill(Field<WrapUnitIcon>(list, "_iconPrefab"));
+            var icon = Asset(Fill(Field<WrapUnitIcon>(list, "_iconPrefab")));
             var button = Field<Button>(icon, "iconButton");
             button.image = button.gameObject.AddComponent<Image>();
             Set(Fill(Field<UnitIconShowAbility>(icon, "unitIconShowAbilityPrefab")), "iconAtlas", new SpriteAtlas());
@@ -360,9 +376,10 @@ namespace Gemini.Tests
 
         /// <summary>
         /// The audio manager with each system sound of its prefab, as blank settings (the sounds are
-        /// not here), and its music's player and controller, as the boot leaves them.
+        /// not here), and its music's player and controller, and the voice manager with its player,
+        /// as the boot leaves them.
         /// </summary>
-        public static void SystemSounds()
+        public static void Sounds()
         {
             ButtonSound();
             var audio = AudioManager.Instance;
@@ -374,6 +391,12 @@ namespace Gemini.Tests
                 Set(audio, "bgmComponent", bgm);
             }
             Set(audio, "bgmController", new BgmController(Field<SoundComponent>(audio, "bgmComponent")));
+            if (UnityEngine.Object.FindObjectOfType(typeof(VoiceManager)) == null)
+            {
+                var voice = Make("VoiceManager").AddComponent<VoiceManager>();
+                Set(voice, "voiceComponent", voice.gameObject.AddComponent<SoundComponent>());
+                ServerSession.RunFrames(voice.Initialize());
+            }
         }
 
         /// <summary>Clicks a unit's icon in a wrapping unit list under the component, once the list shows it.</summary>
@@ -386,12 +409,22 @@ namespace Gemini.Tests
 
         /// <summary>
         /// The asset bundle loader as the boot makes it, with the game's asset host pointed at the
-        /// server stand-in as the player does: the art is not there, so each image loads blank.
+        /// server stand-in as the player does, and the image manager's worker for images loaded
+        /// later: the art is not there, so each image loads blank.
         /// </summary>
         public static void AssetHost(ServerSession session)
         {
             Program.UseServer(session.Server);
             Made.Add(BootScene.CreateAssetBundleLoader().gameObject);
+            if (Field<object>(Resource.ImageManager.Instance, "_lazyWorker") == null) Resource.ImageManager.Instance.Bind();
+        }
+
+        /// <summary>The common component cache's buttons as their prefabs hold them, each drawn by its image: a button holder deploys one.</summary>
+        public static CommonComponentPrefabCache Buttons()
+        {
+            var common = Cached<CommonComponentPrefabCache>();
+            foreach (var button in new ButtonBase[] { common.BlueLongButton, common.ShortMediumButton, common.MediumWideButton, common.MediumMediumButton, common.MediumNarrowButton }) Drawn(Fill(button));
+            return common;
         }
     }
 }

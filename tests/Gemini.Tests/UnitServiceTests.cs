@@ -111,7 +111,7 @@ namespace Gemini.Tests
             Fill(Field<LimitBreakItemIcon>(Fill(Field<LimitBreakItemList>(ListPrefabCache.Instance, "limitBreakItemListPrefab")), "limitBreakIcon"));
             Fill(Cached<CommonComponentPrefabCache>().ItemIconPrefab);
             FrameWindows();
-            SystemSounds();
+            Sounds();
             Dialogs(scene);
             FillAll(Field<PartyLimitBreakConfirmationDialog>(Cached<PartyPagePrefabCache>(), "partyLimitBreakConfirmationDialogPrefab"));
             var layer = FillAll(Layer<PartyLimitBreakViewLayer>(scene.transform.parent));
@@ -181,7 +181,7 @@ namespace Gemini.Tests
             var scene = page.GetComponentInParent<SceneModel>();
             IconCaches();
             WrapUnitLists();
-            SystemSounds();
+            Sounds();
             Dialogs(scene);
             var dialogs = Cached<PartyPagePrefabCache>();
             FillAll(Field<PartySellDialog>(dialogs, "partySellDialogPrefab"));
@@ -305,6 +305,36 @@ namespace Gemini.Tests
             Assert.True(locked.IsLock);
             Assert.True(UnitService.Instance.GetUnit(5).IsLock);
             Assert.False(UnitService.Instance.IsSellableUnit(UnitService.Instance.GetUnit(5)));
+        }
+
+        [Fact]
+        public void AnAccessoryPickedForAnEmptySlotOfTheDetailPanelIsEquipped()
+        {
+            _session.Initialize();
+            AssetHost(_session);
+            var scene = PartyPage().GetComponentInParent<SceneModel>();
+            Sounds();
+            IconCaches();
+            FrameWindows();
+            Dialogs(scene);
+            var icon = Asset(Fill(Field<WrapAccessoryIcon>(Fill(Field<WrapAccessoryList>(Lists(), "wrapAccessoryListPrefab")), "_iconPrefab")));
+            Field<Button>(icon, "iconButton").image = Field<Image>(icon, "backImage");
+            var panel = Panel<UnitDetailPanel>(scene);
+            var list = FillAll(Field<AccessoryIconListDialogPanel>(FillAll(Field<AccessoryIconListDialog>(panel, "accessoryIconListDialogPrefab")), "accessoryIconListDialogPanelPrefab"));
+            Buttons();
+            Fill(Field<BlueLongButtonHolder>(Field<AccessoryDetailPanel>(list, "_accessoryDetailPrefab"), "detailButtonHolder"));
+            ServerSession.RunFrames(panel.OnDeploy(null, null));
+            panel.Show(UnitService.Instance.GetUnit(3));
+
+            Click(Field<List<AccessoryIcon>>(panel, "accessoryButtons")[0].IconButton);
+            Until(() => scene.GetComponentInChildren<WrapAccessoryIcon>()?.Data != null);
+            Click(Field<Button>(scene.GetComponentsInChildren<WrapAccessoryIcon>().Single(shown => shown.Data.Accessory?.PlayerAccessoryId == 2), "iconButton"));
+            Click(Field<Button>(scene.GetComponentInChildren<AccessoryIconListDialogPanel>(), "_okButton"));
+            Until(() => AccessoryService.Instance.GetPlayerAccessory(2, 3) != null);
+
+            Assert.Equal(502, (long)Assert.Single(UnitService.Instance.GetUnit(3).getOrnamentList()).AccessoryId);
+            Assert.Equal("3", (string)_session.Server.PlayerData["accessories"][1]["equipped_unit_id"]);
+            Assert.Null(scene.GetComponentInChildren<AccessoryIconListDialog>());
         }
 
         [Fact]
