@@ -240,8 +240,10 @@ namespace Gemini.Tests
 
         /// <summary>
         /// The list prefab cache with the pieces every list deploys, as their prefabs hold them:
-        /// the list body (its wrapping kind laid out by its wrapping grid from its viewport's top
-        /// left), the counter and the filter. The lists themselves stay blanks of their kind.
+        /// the list body (its wrapping kind filling its list, its viewport as high as the list and
+        /// as wide as the layout asks, laid out by its wrapping grid from the viewport's top left),
+        /// the counter and the filter. The lists themselves stay blanks of their kind, anchored
+        /// along their deployer's left edge and as high as it (the layout's width and margins place them).
         /// </summary>
         public static ListPrefabCache Lists()
         {
@@ -253,12 +255,32 @@ namespace Gemini.Tests
             Set(lists.WrapListBodyPrefab, "gridLayoutGroup", content.AddComponent<WrapGridLayoutGroup>());
             var viewPort = (RectTransform)Field<GameObject>(Fill(lists.WrapListBodyPrefab), "viewPort").transform;
             Set(lists.WrapListBodyPrefab.WrapGrid, "_viewport", viewPort);
-            viewPort.pivot = new Vector2(0, 1);
+            var body = (RectTransform)lists.WrapListBodyPrefab.transform;
+            body.anchorMin = Vector2.zero;
+            body.anchorMax = Vector2.one;
+            viewPort.anchorMin = Vector2.zero;
+            viewPort.anchorMax = viewPort.pivot = new Vector2(0, 1);
+            viewPort.sizeDelta = Vector2.zero;
             var top = (RectTransform)content.transform;
             top.anchorMin = top.anchorMax = top.pivot = new Vector2(0, 1);
             Fill(Field<ListCounter>(lists, "listCounterPrefab"));
             Fill(Field<ListFilterComponent>(lists, "listFilterComponentPrefab"));
+            foreach (var list in lists.GetComponentsInChildren<DeployableComponentBase>(true).Where(IsList))
+            {
+                var rect = (RectTransform)list.transform;
+                rect.anchorMin = Vector2.zero;
+                rect.anchorMax = new Vector2(0, 1);
+            }
             return lists;
+        }
+
+        static bool IsList(DeployableComponentBase component)
+        {
+            for (var type = component.GetType(); type != null; type = type.BaseType)
+            {
+                if (type == typeof(ListBase) || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(WrapListBase<>)) return true;
+            }
+            return false;
         }
 
         /// <summary>
@@ -415,7 +437,9 @@ namespace Gemini.Tests
         public static void AssetHost(ServerSession session)
         {
             Program.UseServer(session.Server);
-            Made.Add(BootScene.CreateAssetBundleLoader().gameObject);
+            var loader = BootScene.CreateAssetBundleLoader();
+            Made.Add(loader.gameObject);
+            typeof(SingletonMonoBehaviour<Resource.AssetBundleLoader>).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, loader);
             if (Field<object>(Resource.ImageManager.Instance, "_lazyWorker") == null) Resource.ImageManager.Instance.Bind();
         }
 
@@ -425,6 +449,41 @@ namespace Gemini.Tests
             var common = Cached<CommonComponentPrefabCache>();
             foreach (var button in new ButtonBase[] { common.BlueLongButton, common.ShortMediumButton, common.MediumWideButton, common.MediumMediumButton, common.MediumNarrowButton }) Drawn(Fill(button));
             return common;
+        }
+
+        /// <summary>The common component cache's item icon as its prefab holds it, its button drawn by its image.</summary>
+        public static ItemIcon ItemIcons()
+        {
+            return Drawn(Fill(Cached<CommonComponentPrefabCache>().ItemIconPrefab));
+        }
+
+        /// <summary>A heart icon's two hearts (100% and 150%), each with its root, value and gauge, as the prefab holds them.</summary>
+        public static UnitHeartIcon Hearts(UnitHeartIcon icon)
+        {
+            var heartType = typeof(UnitHeartIcon).GetNestedType("Heart", BindingFlags.NonPublic);
+            var hearts = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(heartType));
+            for (var i = 0; i < 2; i++)
+            {
+                var heart = Activator.CreateInstance(heartType);
+                var root = Make("root" + i, typeof(RectTransform));
+                root.transform.SetParent(icon.transform, false);
+                heartType.GetField("root").SetValue(heart, root);
+                foreach (var (name, type) in new[] { ("value", typeof(Text)), ("gauge", typeof(Image)) })
+                {
+                    var part = Make(name + i, typeof(RectTransform), type);
+                    part.transform.SetParent(root.transform, false);
+                    heartType.GetField(name).SetValue(heart, part.GetComponent(type));
+                }
+                hearts.Add(heart);
+            }
+            Set(icon, "hearts", hearts);
+            return icon;
+        }
+
+        /// <summary>Runs frames that take the given game time, as an effect or a wait on the game's clock does.</summary>
+        public static void Pass(float seconds)
+        {
+            for (var passed = 0f; passed < seconds; passed += 0.1f) EngineLoop.RunFrame(0.1f);
         }
     }
 }

@@ -41,18 +41,9 @@ namespace Gemini.Tests
         public void HeartIconShowsTheUnitsFriendshipAgainstItsLimit()
         {
             _session.Initialize();
-            var icon = new GameObject("heart").AddComponent<UnitHeartIcon>();
-            var heartType = typeof(UnitHeartIcon).GetNestedType("Heart", BindingFlags.NonPublic);
-            var hearts = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(heartType));
-            for (var i = 0; i < 2; i++)
-            {
-                var heart = Activator.CreateInstance(heartType);
-                heartType.GetField("root").SetValue(heart, new GameObject("root" + i));
-                heartType.GetField("value").SetValue(heart, new GameObject("value" + i).AddComponent<Text>());
-                heartType.GetField("gauge").SetValue(heart, new GameObject("gauge" + i).AddComponent<Image>());
-                hearts.Add(heart);
-            }
-            typeof(UnitHeartIcon).GetField("hearts", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(icon, hearts);
+            var icon = Hearts(Make("heart", typeof(RectTransform)).AddComponent<UnitHeartIcon>());
+            var hearts = Field<IList>(icon, "hearts");
+            var heartType = hearts[0].GetType();
 
             // Aria has 12000 points, but no copy is evolved at its level cap: the limit stays at 100%.
             icon.SetUnit(1001);
@@ -99,12 +90,16 @@ namespace Gemini.Tests
         /// <summary>The player's unit, as the server holds it before the session starts.</summary>
         Newtonsoft.Json.Linq.JObject ServerUnit(string playerUnitId) => _session.Server.PlayerData["units"].Children<Newtonsoft.Json.Linq.JObject>().First(u => u.Value<string>("player_unit_id") == playerUnitId);
 
+        /// <summary>A result panel's four limit break marks.</summary>
+        static Image[] UncapImages() => Enumerable.Range(0, 4).Select(i => Make("uncap" + i, typeof(RectTransform)).AddComponent<Image>()).ToArray();
+
         /// <summary>
         /// The party page's limit break layer, with the pieces it deploys, entered; the unit picked
         /// in its list is broken through its command panel and confirm dialog.
         /// </summary>
-        static PartyLimitBreakViewLayer BreakLimit(long playerUnitId)
+        PartyLimitBreakViewLayer BreakLimit(long playerUnitId)
         {
+            AssetHost(_session);
             var scene = PartyPage().GetComponentInParent<SceneModel>();
             IconCaches();
             WrapUnitLists();
@@ -116,9 +111,9 @@ namespace Gemini.Tests
             FillAll(Field<PartyLimitBreakConfirmationDialog>(Cached<PartyPagePrefabCache>(), "partyLimitBreakConfirmationDialogPrefab"));
             var layer = FillAll(Layer<PartyLimitBreakViewLayer>(scene.transform.parent));
             Set(Field<LimitBreakCommandPanel>(layer, "commandPrefab"), "limitButtonSprite", new List<Sprite> { null, null });
-            FillAll(Field<LimitBreakResultDialog>(layer, "limitBreakResultDialog"));
+            Set(Field<LimitBreakResultDialogPanel>(FillAll(Field<LimitBreakResultDialog>(layer, "limitBreakResultDialog")), "resultDialogPanelPrefab"), "uncapImages", UncapImages());
             var evolution = FillAll(Field<EvolutionPanel>(layer, "evolutionPanelPrefab"));
-            Set(Field<EvolutionResultPanel>(FillAll(Field<EvolutionResultDialog>(evolution, "evolutionResultDialog")), "dialogPanelPrefab"), "uncapImages", Enumerable.Range(0, 4).Select(i => Make("uncap" + i, typeof(RectTransform)).AddComponent<Image>()).ToArray());
+            Set(Field<EvolutionResultPanel>(FillAll(Field<EvolutionResultDialog>(evolution, "evolutionResultDialog")), "dialogPanelPrefab"), "uncapImages", UncapImages());
             layer.Bind(scene);
             scene.View.LayerFlag = ViewLayerFlagName.PartyLimitBreak;
 
@@ -139,11 +134,12 @@ namespace Gemini.Tests
             _session.Initialize();
 
             var layer = BreakLimit(6);
-            Until(() => layer.transform.parent.GetComponentInChildren<LimitBreakResultDialogPanel>() != null);
+            Func<Text> maxLevel = () => layer.transform.parent.GetComponentInChildren<LimitBreakResultDialogPanel>() is LimitBreakResultDialogPanel shown ? Field<Text>(shown, "maxLevelValue") : null;
+            Until(() => maxLevel()?.text.Length > 0);
 
             var after = UnitService.Instance.GetUnit(6);
             Assert.Equal(1, (int)after.UncapCount);
-            Assert.Equal(50, after.MaxLevel);
+            Assert.Equal("40 → 40/<color=#FFEB0DFF>50</color>", maxLevel().text);
             Assert.Equal(2, ItemCount(6));
             Assert.Equal(25000 - 1000, Gold);
         }
@@ -155,7 +151,6 @@ namespace Gemini.Tests
             ServerUnit("6")["uncap_count"] = "3";
             _session.Server.PlayerData["items"].Children<Newtonsoft.Json.Linq.JObject>().First(i => i.Value<string>("item_id") == "6")["count"] = "4";
             _session.Initialize();
-            AssetHost(_session);
 
             var layer = BreakLimit(6);
             Until(() => Field<EvolutionPanel>(layer, "_evolutionPanel")?.gameObject.activeSelf == true);
@@ -338,21 +333,35 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void AGiftOfTheFavoriteKindCountsHalfAgainUpToTheLimit()
+        public void TheBooksBelLikesAreGivenFromThePresentScreenAtTwiceTheirValue()
         {
             _session.Initialize();
-            var units = UnitService.Instance;
+            AssetHost(_session);
+            var scene = Scene();
+            Sounds();
+            var presents = Layer<DearEventPresentModel>(scene);
+            Layer<Office.OfficePageModel>(scene);
+            ItemIcons();
+            Fill(Field<ItemList>(Lists(), "itemListPrefab"));
+            Atlases();
+            var binder = Fill(Layer<DearEventPresentBinder>(scene.transform.parent));
+            var panel = Fill(Field<DearEventPresentPanel>(binder, "_dearEventPresentPanel"));
+            Hearts(Field<UnitHeartIcon>(panel, "unitHeartIcon"));
+            binder.Bind(scene);
+            ServerSession.RunFrames(presents.TransitionDearPresent(scene, UnitService.Instance.GetUnit(2)));
+            Until(() => Field<ItemList>(binder, "_itemList")?.FindIcon("203") != null);
+
+            // Five at a time: the three books held are given.
+            Field<Toggle>(panel, "autoSellToggle").isOn = true;
+            Click(Field<ItemList>(binder, "_itemList").FindIcon("203").IconButton);
+            Until(() => ItemCount(203) == 0);
+
+            Assert.Equal(3000 + 3 * 600, UnitService.Instance.GetFriendshipPoint(1002));
+            // Once the heart's effect has played, the books are gone from the list.
+            Pass(1f);
+            Until(() => Field<ItemList>(binder, "_itemList").FindIcon("203") == null);
             // Aria is past 100% and not evolved: no gift is taken.
-            Assert.False(units.CanGiftItem(1001, 203));
-            Assert.True(units.CanGiftItem(1002, 203));
-
-            // Bel likes books: three picture books of 300 give 450 each.
-            var task = units.GiftItem(1002, 203, 3);
-            ServerSession.RunFrames(task);
-
-            Assert.Equal(3, task.Result.UseItemQuantity);
-            Assert.Equal(3000 + 3 * 450, units.GetFriendshipPoint(1002));
-            Assert.Equal(0, ItemCount(203));
+            Assert.False(UnitService.Instance.CanGiftItem(1001, 203));
         }
     }
 }

@@ -4,7 +4,7 @@
 //   unit/lock                   player_unit_id, is_lock (0/1)
 //   unit/sd_display             player_unit_id, is_unevolution_sd_display (0/1)
 //   unit/gift, unit/gift_tutorial  unit_id, item_id, quantity -> friendship (the item master's
-//                               value for a gift_type, half again for the unit's favorite gift
+//                               value for a gift_type, twice that for the unit's favorite gift
 //                               type) up to its limit; data:
 //                               item_usage_state, use_item_quantity
 //   unit/support/save           party_number, player_unit_ids "a;b"
@@ -127,7 +127,7 @@ namespace GameServer
             var point = Int(gift, "value");
             if (string.Equals(Text(gift, "gift_type"), Text(unit, "favorite_gift_item_type"), StringComparison.OrdinalIgnoreCase))
             {
-                point = point * 3 / 2;
+                point *= 2;
             }
             var friendship = FindRow("friendships", "unit_id", unitId);
             if (friendship == null)
