@@ -156,6 +156,27 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void ThePartyNameEditedIsTrimmedSavedAndAnnounced()
+        {
+            var scene = Scene();
+            var name = Panel<PartyNameComponent>(scene);
+            ServerSession.RunFrames(name.OnDeploy(null, null));
+            name.Show(2);
+            var messages = new List<string>();
+            scene.View.OnCommonDialog.Subscribe(dialog => messages.Add(dialog.text));
+            var input = Field<InputField>(name, "inputField");
+            Assert.Equal("Second Party", input.text);
+
+            input.onEndEdit.Invoke("\u3000Raiders ");
+            Until(() => input.interactable);
+
+            Assert.Equal("Raiders", PartyService.Instance.GetParty(2).Name);
+            Assert.Equal("Raiders", (string)_session.Server.PlayerData["parties"][1]["name"]);
+            Assert.Equal("第2パーティの名前を「Raiders」に変更しました。", Assert.Single(messages));
+            Assert.Equal("Raiders", input.text);
+        }
+
+        [Fact]
         public void ProfileSavesOnlyItemsThePlayerHolds()
         {
             var profiles = ProfileService.Instance;
