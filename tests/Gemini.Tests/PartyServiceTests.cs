@@ -12,6 +12,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static Gemini.Tests.ScenePieces;
+using static Gemini.Tests.ServerSession;
 
 namespace Gemini.Tests
 {
@@ -174,6 +175,33 @@ namespace Gemini.Tests
             Assert.Equal("Raiders", (string)_session.Server.PlayerData["parties"][1]["name"]);
             Assert.Equal("第2パーティの名前を「Raiders」に変更しました。", Assert.Single(messages));
             Assert.Equal("Raiders", input.text);
+        }
+
+        [Fact]
+        public void TheCopyConfirmDialogCopiesTheActivePartyToThePartiesChosen()
+        {
+            var party = ServerProvider.Model.Party;
+            party.ActivePartyNumber = 1;
+            var scene = Scene();
+            Dialogs(scene);
+            FrameWindows();
+            Lists();
+            Asset(Fill(Field<PartyCopyPartyIcon>(Field<PartyCopyConfirmDialogPanel>(FillAll(Field<PartyCopyConfirmDialog>(Cached<Gemini.Resource.Cache.PartyPagePrefabCache>(), "partyCopyConfirmDialogPrefab")), "panelPrefab"), "partyIconPrefab")));
+            var copied = false;
+            // As the copy select dialog's OK shows it, with party 3 chosen.
+            var dialog = Run(Gemini.Resource.Cache.PartyPagePrefabCache.Instance.DeployPartyCopyConfirmDialogPrefab(Panel<PartyCopySelectDialogPanel>(scene)));
+            dialog.Show(new PartyCopyConfirmDialog.ShowParameter { SelectedPartyNumbers = new List<int> { 3 }, OnConfirm = () => copied = true, OnCancel = () => { } });
+            var panel = Field<PartyCopyConfirmDialogPanel>(dialog, "_panel");
+            Assert.Equal("Main Party", Field<Text>(panel, "originalPartyName").text);
+
+            Click(Field<Button>(panel, "okButton"));
+            Until(() => copied);
+
+            var squads = party.GetSquads(3);
+            Assert.Equal(1L, squads[0].LeaderPlayerUnitId);
+            Assert.Equal(new long?[] { 1, 2 }, squads[0].SquadPlayerUnitIds.Values.Where(id => id.HasValue));
+            Assert.Equal(3L, squads[1].LeaderPlayerUnitId);
+            Assert.Null(scene.GetComponentInChildren<PartyCopyConfirmDialog>());
         }
 
         [Fact]

@@ -290,6 +290,8 @@ namespace Gemini.Tests
         public static DialogPrefabCache Dialogs(SceneModel scene)
         {
             var dialogs = Cached<DialogPrefabCache>();
+            // The frame draws from the common atlas.
+            if (!Made.Any(made => made.GetComponent<SpriteAtlasCache>() != null)) Atlases();
             Fill(Field<DialogDimmerButton>(dialogs, "dialogFrameDimmerButtonPrefab"));
             Fill(Field<DialogFrame>(dialogs, "dialogFramePrefab"));
             dialogs.SetPageDialogViewLayer(Layer<ViewLayer>(scene).gameObject.AddComponent<PageDialogViewLayer>());
