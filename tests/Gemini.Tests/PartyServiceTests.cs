@@ -205,6 +205,32 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void AUnitPickedInTheSupportDialogJoinsTheActivePartysSupports()
+        {
+            ServerProvider.Model.Party.ActivePartyNumber = 1;
+            var scene = Scene();
+            Sounds();
+            IconCaches();
+            Dialogs(scene);
+            FrameWindows();
+            WrapUnitLists();
+            var party = Panel<PartyPanel>(scene);
+            // The list's area in the panel, as large as the prefab lays it out.
+            Field<RectTransform>(Field<SupportUnitSelectDialogPanel>(FillAll(Field<SupportUnitSelectDialog>(party, "supportUnitSelectDialogPrefab")), "panelPrefab"), "rectTransform").sizeDelta = new Vector2(1000, 500);
+            var confirmed = false;
+            // As the party panel's support button shows it.
+            var dialog = Run(DialogComponentBase<SupportUnitSelectDialog.ShowParameter>.DeployAsDialog(Field<SupportUnitSelectDialog>(party, "supportUnitSelectDialogPrefab"), party));
+            dialog.Show(new SupportUnitSelectDialog.ShowParameter { OnConfirm = () => confirmed = true });
+
+            ClickUnit(dialog, 5);
+            Click(Field<Button>(Field<SupportUnitSelectDialogPanel>(dialog, "_panel"), "okButton"));
+            Until(() => confirmed);
+
+            Assert.Equal(new long[] { 4, 5 }, UnitService.Instance.GetActiveSupportUnits().Select(unit => (long)unit.PlayerUnitId).OrderBy(id => id));
+            Assert.Equal(new[] { "4", "5" }, _session.Server.PlayerData["support_units"].Where(row => (string)row["party_number"] == "1").Select(row => (string)row["player_unit_id"]).OrderBy(id => id));
+        }
+
+        [Fact]
         public void ProfileSavesOnlyItemsThePlayerHolds()
         {
             var profiles = ProfileService.Instance;

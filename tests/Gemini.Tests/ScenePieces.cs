@@ -379,7 +379,7 @@ namespace Gemini.Tests
 
         /// <summary>
         /// The wrapping unit list prefab with its unit icon, as their prefabs hold them: the icon's
-        /// button drawn by its image, its ability badge with a blank atlas.
+        /// button drawn by its image, its ability badge with a blank atlas, its expedition label.
         /// </summary>
         public static WrapUnitList WrapUnitLists()
         {
@@ -388,6 +388,7 @@ namespace Gemini.Tests
             var button = Field<Button>(icon, "iconButton");
             button.image = button.gameObject.AddComponent<Image>();
             Set(Fill(Field<UnitIconShowAbility>(icon, "unitIconShowAbilityPrefab")), "iconAtlas", new SpriteAtlas());
+            Fill(Field<ExpeditionInfo>(icon, "_expeditionInfo"));
             return list;
         }
 
