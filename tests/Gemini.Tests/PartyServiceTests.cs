@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gemini.Party;
+using Gemini.Resource.Cache;
 using GeServerAgent;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity.Define;
@@ -29,23 +30,50 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void MovedUnitIsSavedAndThePartyScreenShowsIt()
+        public void TheEditDialogSavesTheLeaderAndFormationChosenForTheSquad()
         {
             var party = ServerProvider.Model.Party;
             party.ActivePartyNumber = 1;
-            var squads = party.GetSquads(1, true);
+            var page = PartyPage();
+            var scene = page.GetComponentInParent<SceneModel>();
+            Sounds();
+            AssetHost(_session);
+            IconCaches();
+            FrameWindows();
+            Dialogs(scene);
+            Buttons();
+            WrapUnitLists();
+            var cache = Cached<PartyPagePrefabCache>();
+            Fill(Fill(Field<SquadBattleFormationPanel>(cache, "squadBattleFormationPanelPrefab")).GetComponentInChildren<SquadMemberIcon>(true));
+            Fill(Field<ListHeader>(cache, "listHeaderPrefab"));
+            Fill(Field<BlueLongButtonHolder>(Field<LeaderSelectDialogPanel>(FillAll(Field<LeaderSelectDialog>(cache, "leaderSelectDialogPrefab")), "dialogPanelPrefab"), "cancelButtonHolder"));
+            var formations = FillAll(Field<BattleFormationSelectDialogPanel>(FillAll(Field<BattleFormationSelectDialog>(DialogPrefabCache.Instance, "battleFormationSelectDialogPrefab")), "dialogPanelPrefab"));
+            formations.gameObject.AddComponent<DragAndDropSystem>();
+            var icon = Fill(Field<BattleFormationIcon>(Asset(Fill(Field<BattleFormationSelectDialogListItem>(formations, "listItemPrefab"))), "battleFormationIconPrefab"));
+            Set(icon, "cells", Enumerable.Range(0, 9).Select(i => Make("cell" + i, typeof(RectTransform)).AddComponent<Image>()).ToArray());
+            var editor = FillAll(Field<PartyEditDialogPanel>(FillAll(Field<PartyEditDialog>(cache, "partyEditDialogPrefab")), "partyEditDialogPanelPrefab"));
+            Fill(Field<BlueMediumButton>(editor, "leaderChangeButton"));
+            var saved = false;
+            // As a squad member's icon on the party panel opens it.
+            ServerSession.RunFrames(PartyEditDialog.ShowDialog(new PartyEditDialog.DialogArgs { Squads = party.GetSquads(1, true), InitialSquadNumber = 1, InitialSlotNumber = 1, OnEditFix = () => saved = true }, Panel<PartyPanel>(scene)));
+            var panel = PartyEditDialog._dialogInstance._partyEditDialogPanel;
 
-            // Unit 3 leads squad 2 from slot 2; it is dragged onto the empty first slot of squad 3.
-            var changed = party.ExchangeSquadViewUnits(squads[1], 2, squads[2], 1);
-            ServerSession.RunFrames(party.SaveSquads(1, changed.ToDictionary(s => s.Key)));
+            Click(Field<BlueMediumButton>(panel, "leaderChangeButton").Button);
+            Func<UnitIcon> bel = () => scene.GetComponentInChildren<LeaderSelectDialogPanel>()?.GetComponentsInChildren<UnitIcon>().FirstOrDefault(unit => unit.UnitEntity?.PlayerUnitId == 2);
+            Until(() => bel() != null);
+            Click(bel().IconButton);
+            Click(Field<Button>(panel, "formationChangeButton"));
+            Until(() => scene.GetComponentInChildren<BattleFormationSelectDialogPanel>() is BattleFormationSelectDialogPanel shown && Field<List<BattleFormationSelectDialogListItem>>(shown, "items")?.Count > 1);
+            var chooser = scene.GetComponentInChildren<BattleFormationSelectDialogPanel>();
+            Click(Field<Button>(Field<List<BattleFormationSelectDialogListItem>>(chooser, "items").Single(item => item.BattleFormation.BattleFormationId == 2), "button"));
+            Click(Field<Button>(chooser, "okButton"));
+            Click(Field<Button>(panel, "fixButton"));
+            Until(() => saved);
 
-            var model = new PartyEditModel();
-            model.RefreshSquads();
-            Assert.Equal("Main Party", model.Party.Value.Name);
-            Assert.Null(model.Squads[1].Value.LeaderPlayerUnitId);
-            Assert.Equal(3L, model.Squads[2].Value.SquadPlayerUnitIds[1]);
-            Assert.Equal(3L, model.Squads[2].Value.LeaderPlayerUnitId);
-            Assert.True(model.Squads[3].Value.IsLock());
+            var squad = party.GetSquads(1)[0];
+            Assert.Equal(2L, squad.LeaderPlayerUnitId);
+            Assert.Equal(2L, squad.BattleFormationId);
+            Assert.Equal(("2", "2"), ((string)_session.Server.PlayerData["squads"][0]["leader_player_unit_id"], (string)_session.Server.PlayerData["squads"][0]["battle_formation_id"]));
         }
 
         [Fact]
@@ -186,10 +214,10 @@ namespace Gemini.Tests
             Dialogs(scene);
             FrameWindows();
             Lists();
-            Asset(Fill(Field<PartyCopyPartyIcon>(Field<PartyCopyConfirmDialogPanel>(FillAll(Field<PartyCopyConfirmDialog>(Cached<Gemini.Resource.Cache.PartyPagePrefabCache>(), "partyCopyConfirmDialogPrefab")), "panelPrefab"), "partyIconPrefab")));
+            Asset(Fill(Field<PartyCopyPartyIcon>(Field<PartyCopyConfirmDialogPanel>(FillAll(Field<PartyCopyConfirmDialog>(Cached<PartyPagePrefabCache>(), "partyCopyConfirmDialogPrefab")), "panelPrefab"), "partyIconPrefab")));
             var copied = false;
             // As the copy select dialog's OK shows it, with party 3 chosen.
-            var dialog = Run(Gemini.Resource.Cache.PartyPagePrefabCache.Instance.DeployPartyCopyConfirmDialogPrefab(Panel<PartyCopySelectDialogPanel>(scene)));
+            var dialog = Run(PartyPagePrefabCache.Instance.DeployPartyCopyConfirmDialogPrefab(Panel<PartyCopySelectDialogPanel>(scene)));
             dialog.Show(new PartyCopyConfirmDialog.ShowParameter { SelectedPartyNumbers = new List<int> { 3 }, OnConfirm = () => copied = true, OnCancel = () => { } });
             var panel = Field<PartyCopyConfirmDialogPanel>(dialog, "_panel");
             Assert.Equal("Main Party", Field<Text>(panel, "originalPartyName").text);
