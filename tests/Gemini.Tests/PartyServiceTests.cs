@@ -29,19 +29,25 @@ namespace Gemini.Tests
             Clear();
         }
 
+        /// <summary>The party page's scene with what its edit screens deploy: sounds, art, icons, windows, dialogs and buttons.</summary>
+        SceneModel EditScene()
+        {
+            var scene = PartyPage().GetComponentInParent<SceneModel>();
+            Sounds();
+            AssetHost(_session);
+            UnitIcons();
+            FrameWindows();
+            Dialogs(scene);
+            Buttons();
+            return scene;
+        }
+
         [Fact]
         public void TheEditDialogSavesTheLeaderAndFormationChosenForTheSquad()
         {
             var party = ServerProvider.Model.Party;
             party.ActivePartyNumber = 1;
-            var page = PartyPage();
-            var scene = page.GetComponentInParent<SceneModel>();
-            Sounds();
-            AssetHost(_session);
-            IconCaches();
-            FrameWindows();
-            Dialogs(scene);
-            Buttons();
+            var scene = EditScene();
             WrapUnitLists();
             var cache = Cached<PartyPagePrefabCache>();
             Fill(Fill(Field<SquadBattleFormationPanel>(cache, "squadBattleFormationPanelPrefab")).GetComponentInChildren<SquadMemberIcon>(true));
@@ -74,6 +80,53 @@ namespace Gemini.Tests
             Assert.Equal(2L, squad.LeaderPlayerUnitId);
             Assert.Equal(2L, squad.BattleFormationId);
             Assert.Equal(("2", "2"), ((string)_session.Server.PlayerData["squads"][0]["leader_player_unit_id"], (string)_session.Server.PlayerData["squads"][0]["battle_formation_id"]));
+        }
+
+        /// <summary>An option group of a dialog with its one option on: value 0, the only attribute and condition the game names.</summary>
+        static Toggle[] Option(Component panel, string group)
+        {
+            var toggle = Make(group + "0", typeof(RectTransform), typeof(Toggle), typeof(ToggleValue)).GetComponent<Toggle>();
+            toggle.transform.SetParent(Field<ToggleGroup>(panel, group).transform, false);
+            toggle.group = Field<ToggleGroup>(panel, group);
+            toggle.isOn = true;
+            return new[] { toggle };
+        }
+
+        [Fact]
+        public void AutoOrganizeFromThePartyEditLayerFillsThePartyBySpeedAroundItsSupport()
+        {
+            var scene = EditScene();
+            TabMenus();
+            Lists();
+            Cached<AnimationPrefabCache>();
+            var auto = FillAll(Field<PartyAutoDialogPanel>(FillAll(Field<PartyAutoDialog>(DialogPrefabCache.Instance, "partyAutoDialogPrefab")), "dialogPanelPrefab"));
+            Set(auto, "AttributeGroupFirstToggles", Option(auto, "AttributeGroupFirst"));
+            Set(auto, "AttributeGroupOthersToggles", Option(auto, "AttributeGroupOthers"));
+            Option(auto, "OrganizationGroupOthers");
+            Asset(Fill(Field<PagerButton>(Fill(Field<Pager>(CommonComponentPrefabCache.Instance, "pagerPrefab")), "pagerButtonPrefab")));
+            Fill(Field<ListHeader>(Cached<PartyPagePrefabCache>(), "listHeaderPrefab"));
+            var layer = FillAll(Layer<PartyEditViewLayer>(scene.transform.parent));
+            var party = FillAll(Field<PartyPanel>(layer, "partyPanelPrefab"));
+            party.gameObject.AddComponent<DragAndDropSystem>();
+            Asset(Fill(Field<SupportIcon>(Field<SupportUnitList>(party, "supportUnitListPrefab"), "supportIcon")));
+            var squad = FillAll(Field<SquadPanel>(party, "squadPanelPrefab"));
+            Asset(Fill(Field<SquadPanelIcon>(squad, "squadPanelIconPrefab")));
+            Set(Asset(Fill(Field<BattleFormationIcon>(squad, "battleFormationIconPrefab"))), "cells", Enumerable.Range(0, 9).Select(i => Make("cell" + i, typeof(RectTransform)).AddComponent<Image>()).ToArray());
+            scene.View.OnCommonDialog.Subscribe(dialog => dialog.ok());
+            layer.Bind(scene);
+            scene.View.LayerFlag = ViewLayerFlagName.PartyEditMain;
+            Until(() => layer.PartyPanel != null);
+
+            Click(Field<Button>(layer.EditCommandPanel, "autoOrganizeButton"));
+            Until(() => scene.GetComponentInChildren<PartyAutoDialogPanel>() != null);
+            Click(Field<Button>(scene.GetComponentInChildren<PartyAutoDialogPanel>(), "OkButton"));
+            Until(() => scene.GetComponentInChildren<PartyAutoDialogPanel>() == null);
+
+            // Cecil, Aria, Elle and one Bel by speed; Dana is the party's support.
+            var squads = ServerProvider.Model.Party.GetSquads(1);
+            Assert.Equal(new[] { 1001L, 1002, 1003, 1005 }, squads[0].GetAllUnits().Select(unit => (long)unit.UnitId).OrderBy(id => id));
+            Assert.Empty(squads[1].GetAllUnits());
+            Assert.Equal(4, layer.PartyPanel.SquadPanels[0].SquadPanelIcons.Count(icon => icon.UnitIcon != null));
         }
 
         [Fact]

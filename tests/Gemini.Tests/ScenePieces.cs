@@ -387,10 +387,24 @@ namespace Gemini.Tests
             var icon = Asset(Fill(Field<WrapUnitIcon>(list, "_iconPrefab")));
             var button = Field<Button>(icon, "iconButton");
             button.image = button.gameObject.AddComponent<Image>();
-            Set(Fill(Field<UnitIconShowAbility>(icon, "unitIconShowAbilityPrefab")), "iconAtlas", new SpriteAtlas());
+            Badge(Field<UnitIconShowAbility>(icon, "unitIconShowAbilityPrefab"));
             Fill(Field<ExpeditionInfo>(icon, "_expeditionInfo"));
             return list;
         }
+
+        /// <summary>
+        /// The icon caches (IconCaches) with the unit icon's prefab as it holds it: its button drawn
+        /// by its image, its ability badge with a blank atlas.
+        /// </summary>
+        public static void UnitIcons()
+        {
+            IconCaches();
+            var icon = Drawn(UnitIconResourceCache.Instance.UnitIconPrefab);
+            Badge(Asset(Field<UnitIconShowAbility>(icon, "unitIconShowAbilityPrefab")));
+        }
+
+        /// <summary>A unit icon's ability badge, with a blank atlas for its ability marks.</summary>
+        static void Badge(UnitIconShowAbility badge) => Set(Fill(badge), "iconAtlas", new SpriteAtlas());
 
         /// <summary>Clicks a button as a user does, on a frame after the one it was shown in (its handlers are bound on its first frame).</summary>
         public static void Click(Button button)
