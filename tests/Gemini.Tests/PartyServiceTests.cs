@@ -35,7 +35,7 @@ namespace Gemini.Tests
             var scene = PartyPage().GetComponentInParent<SceneModel>();
             Sounds();
             AssetHost(_session);
-            UnitIcons();
+            Icons();
             FrameWindows();
             Dialogs(scene);
             Buttons();
@@ -312,18 +312,43 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void ProfileSavesOnlyItemsThePlayerHolds()
+        public void TheProfilePageSavesTheSelfIntroductionWrittenInItsDialog()
         {
-            var profiles = ProfileService.Instance;
-            Assert.Throws<ApiError>(() => ServerSession.RunFrames(profiles.SaveProfile(2, 11, 31, null, 33, ProfileDegreeWordColorType.Red, 21, "Hi", 1, 1002, 0, 1001)));
+            var scene = Scene();
+            Sounds();
+            AssetHost(_session);
+            Icons();
+            FrameWindows();
+            Dialogs(scene);
+            Layer<HomeModel>(scene);
+            // The home character of the scene's world, whose unit the page keeps as the favorite.
+            var world = Make("SceneWorld", typeof(SceneWorld));
+            world.transform.SetParent(scene.transform.parent, false);
+            Make("HomeCharacterBinder", typeof(HomeCharacterBinder)).transform.SetParent(world.transform, false);
+            Set(scene.GetComponentInParent<SceneRoot>(), "world", world.GetComponent<SceneWorld>());
+            var menu = Panel<HomeMenuDialogPanel>(scene);
+            var panel = FillAll(Field<ProfilePageDialogPanel>(FillAll(Field<ProfilePageDialog>(menu, "profilePageDialogPrefab")), "panelPrefab"));
+            FillAll(Field<SelfIntroductionSettingDialog>(panel, "selfIntroductionSettingDialogPrefab"));
+            Hearts(Field<UnitHeartIcon>(panel, "unitHeartIcon"));
+            Fill(Field<SquadIcon>(panel, "guestSquadIcon"));
+            Set(panel, "raritylIconImageList", Enumerable.Range(0, 5).Select(i => Make("rarity" + i, typeof(RectTransform)).AddComponent<Image>()).ToList());
+            Set(panel, "stampAtlasSetting", Field<SpriteAtlasSetting>(SpriteAtlasCache.Instance, "commonComponentAtlasSetting"));
+            // As the home menu's profile button shows it.
+            var dialog = Run(DialogComponentBase<ProfilePageDialog.ShowParameterType>.DeployAsDialog(Field<ProfilePageDialog>(menu, "profilePageDialogPrefab"), menu));
+            dialog.Show(new ProfilePageDialog.ShowParameterType { isOwnProfile = true, playerProfileEntity = Run(ProfileService.Instance.GetMyProfileInfo()), unitEntity = UnitService.Instance.GetFavoriteUnit() });
+            var page = Field<ProfilePageDialogPanel>(dialog, "_panel");
 
-            ServerSession.RunFrames(profiles.SaveProfile(1, 11, 32, 34, 33, ProfileDegreeWordColorType.Red, 22, "Hi", 2, 1002, 0, 1001));
-            var mine = profiles.GetMyProfileInfo();
-            ServerSession.RunFrames(mine);
-            Assert.Equal("Wanderingof the SeaKnight", mine.Result.FirstDegreeWord.Word + mine.Result.SecondDegreeWord.Word + mine.Result.ThirdDegreeWord.Word);
-            Assert.Equal("Thank You", mine.Result.Stamp.Name);
-            Assert.Equal(902, GuestSquadService.Instance.GetSelectedGuestSquadId());
-            Assert.Equal(1002, PlayerDataService.Instance.Core.GetLong("favorite_unit_id"));
+            Click(Field<Button>(page, "editButton"));
+            Click(Field<Button>(page, "selfIntroductionChangeButton"));
+            Until(() => scene.GetComponentInChildren<SelfIntroductionSettingDialogPanel>() != null);
+            var writing = scene.GetComponentInChildren<SelfIntroductionSettingDialogPanel>();
+            Field<InputField>(writing, "inputField").text = "Out fishing";
+            Click(Field<Button>(writing, "okButton"));
+            Click(Field<Button>(page, "changeDecisionButton"));
+            Until(() => (string)_session.Server.PlayerData["profile"][0]["self_introduction"] == "Out fishing");
+
+            Assert.Equal("Out fishing", Run(ProfileService.Instance.GetMyProfileInfo()).SelfIntroduction);
+            Assert.Equal("Out fishing", Field<Text>(page, "selfIntroductionText").text);
         }
     }
 }

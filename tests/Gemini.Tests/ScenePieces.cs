@@ -393,14 +393,17 @@ namespace Gemini.Tests
         }
 
         /// <summary>
-        /// The icon caches (IconCaches) with the unit icon's prefab as it holds it: its button drawn
-        /// by its image, its ability badge with a blank atlas.
+        /// The icon caches (IconCaches) with the unit icon's prefab as it holds it (its button drawn
+        /// by its image, its layout element, its ability badge with a blank atlas), and the
+        /// guardian icon's cache.
         /// </summary>
-        public static void UnitIcons()
+        public static void Icons()
         {
             IconCaches();
             var icon = Drawn(UnitIconResourceCache.Instance.UnitIconPrefab);
+            icon.gameObject.AddComponent<LayoutElement>();
             Badge(Asset(Field<UnitIconShowAbility>(icon, "unitIconShowAbilityPrefab")));
+            Fill(Cached<GuardianIconResourceCache>().GuardianIconPrefab);
         }
 
         /// <summary>A unit icon's ability badge, with a blank atlas for its ability marks.</summary>
