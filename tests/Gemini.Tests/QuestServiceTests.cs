@@ -145,6 +145,33 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void AnActionEffectPlayedByTheGamesPlayerMovesItsUserToTheTargetAndEnds()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = Scene();
+            // An effect whose start moves the user over half a second to a step above the target, then ends.
+            var data = ScriptableObject.CreateInstance<ActionEffectData>();
+            var move = data.GetValue(data.MakeNode(ActionEffectData.ValueType.Move, new Rect()));
+            move.Move_Location = ActionEffectData.LocationType.Target;
+            move.Move_Offset = new Vector3(0, 1, 0);
+            move.Move_Length = 0.5f;
+            var end = data.GetValue(data.MakeNode(ActionEffectData.ValueType.End, new Rect()));
+            data.Attach(data.GetValue(data.FindRoot(ActionEffectData.ValueType.Start)).ID, move.ID, false);
+            data.Attach(move.ID, end.ID, false);
+            var user = Make("user").transform;
+            var player = new CommonActionPlayer(scene, data, user, Vector3.zero, TimeNode.Root) { TargetOrigin = new Vector3(4, 0, 0) };
+
+            var play = player.PlayAsync();
+            Pass(0.25f);
+            Assert.InRange(user.position.x, 1f, 3f);
+            Pass(0.5f);
+            ServerSession.RunFrames(play);
+
+            Assert.Equal(new Vector3(4, 1, 0), user.position);
+            Assert.True(player.IsDisposed);
+        }
+
+        [Fact]
         public void AStartWithoutStaminaOrKeyIsRefusedAndTakesNothing()
         {
             using var session = new ServerSession().Initialize();
