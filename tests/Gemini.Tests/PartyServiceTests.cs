@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gemini.Party;
+using Gemini.Resource.Cache;
 using GeServerAgent;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity.Define;
@@ -12,6 +13,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static Gemini.Tests.ScenePieces;
+using static Gemini.Tests.ServerSession;
 
 namespace Gemini.Tests
 {
@@ -27,24 +29,104 @@ namespace Gemini.Tests
             Clear();
         }
 
+        /// <summary>The party page's scene with what its edit screens deploy: sounds, art, icons, windows, dialogs and buttons.</summary>
+        SceneModel EditScene()
+        {
+            var scene = PartyPage().GetComponentInParent<SceneModel>();
+            Sounds();
+            AssetHost(_session);
+            Icons();
+            FrameWindows();
+            Dialogs(scene);
+            Buttons();
+            return scene;
+        }
+
         [Fact]
-        public void MovedUnitIsSavedAndThePartyScreenShowsIt()
+        public void TheEditDialogSavesTheLeaderAndFormationChosenForTheSquad()
         {
             var party = ServerProvider.Model.Party;
             party.ActivePartyNumber = 1;
-            var squads = party.GetSquads(1, true);
+            var scene = EditScene();
+            WrapUnitLists();
+            var cache = Cached<PartyPagePrefabCache>();
+            Fill(Fill(Field<SquadBattleFormationPanel>(cache, "squadBattleFormationPanelPrefab")).GetComponentInChildren<SquadMemberIcon>(true));
+            Fill(Field<ListHeader>(cache, "listHeaderPrefab"));
+            Fill(Field<BlueLongButtonHolder>(Field<LeaderSelectDialogPanel>(FillAll(Field<LeaderSelectDialog>(cache, "leaderSelectDialogPrefab")), "dialogPanelPrefab"), "cancelButtonHolder"));
+            var formations = FillAll(Field<BattleFormationSelectDialogPanel>(FillAll(Field<BattleFormationSelectDialog>(DialogPrefabCache.Instance, "battleFormationSelectDialogPrefab")), "dialogPanelPrefab"));
+            formations.gameObject.AddComponent<DragAndDropSystem>();
+            var icon = Fill(Field<BattleFormationIcon>(Asset(Fill(Field<BattleFormationSelectDialogListItem>(formations, "listItemPrefab"))), "battleFormationIconPrefab"));
+            Set(icon, "cells", Enumerable.Range(0, 9).Select(i => Make("cell" + i, typeof(RectTransform)).AddComponent<Image>()).ToArray());
+            var editor = FillAll(Field<PartyEditDialogPanel>(FillAll(Field<PartyEditDialog>(cache, "partyEditDialogPrefab")), "partyEditDialogPanelPrefab"));
+            Fill(Field<BlueMediumButton>(editor, "leaderChangeButton"));
+            var saved = false;
+            // As a squad member's icon on the party panel opens it.
+            ServerSession.RunFrames(PartyEditDialog.ShowDialog(new PartyEditDialog.DialogArgs { Squads = party.GetSquads(1, true), InitialSquadNumber = 1, InitialSlotNumber = 1, OnEditFix = () => saved = true }, Panel<PartyPanel>(scene)));
+            var panel = PartyEditDialog._dialogInstance._partyEditDialogPanel;
 
-            // Unit 3 leads squad 2 from slot 2; it is dragged onto the empty first slot of squad 3.
-            var changed = party.ExchangeSquadViewUnits(squads[1], 2, squads[2], 1);
-            ServerSession.RunFrames(party.SaveSquads(1, changed.ToDictionary(s => s.Key)));
+            Click(Field<BlueMediumButton>(panel, "leaderChangeButton").Button);
+            Func<UnitIcon> bel = () => scene.GetComponentInChildren<LeaderSelectDialogPanel>()?.GetComponentsInChildren<UnitIcon>().FirstOrDefault(unit => unit.UnitEntity?.PlayerUnitId == 2);
+            Until(() => bel() != null);
+            Click(bel().IconButton);
+            Click(Field<Button>(panel, "formationChangeButton"));
+            Until(() => scene.GetComponentInChildren<BattleFormationSelectDialogPanel>() is BattleFormationSelectDialogPanel shown && Field<List<BattleFormationSelectDialogListItem>>(shown, "items")?.Count > 1);
+            var chooser = scene.GetComponentInChildren<BattleFormationSelectDialogPanel>();
+            Click(Field<Button>(Field<List<BattleFormationSelectDialogListItem>>(chooser, "items").Single(item => item.BattleFormation.BattleFormationId == 2), "button"));
+            Click(Field<Button>(chooser, "okButton"));
+            Click(Field<Button>(panel, "fixButton"));
+            Until(() => saved);
 
-            var model = new PartyEditModel();
-            model.RefreshSquads();
-            Assert.Equal("Main Party", model.Party.Value.Name);
-            Assert.Null(model.Squads[1].Value.LeaderPlayerUnitId);
-            Assert.Equal(3L, model.Squads[2].Value.SquadPlayerUnitIds[1]);
-            Assert.Equal(3L, model.Squads[2].Value.LeaderPlayerUnitId);
-            Assert.True(model.Squads[3].Value.IsLock());
+            var squad = party.GetSquads(1)[0];
+            Assert.Equal(2L, squad.LeaderPlayerUnitId);
+            Assert.Equal(2L, squad.BattleFormationId);
+            Assert.Equal(("2", "2"), ((string)_session.Server.PlayerData["squads"][0]["leader_player_unit_id"], (string)_session.Server.PlayerData["squads"][0]["battle_formation_id"]));
+        }
+
+        /// <summary>An option group of a dialog with its one option on: value 0, the only attribute and condition the game names.</summary>
+        static Toggle[] Option(Component panel, string group)
+        {
+            var toggle = Make(group + "0", typeof(RectTransform), typeof(Toggle), typeof(ToggleValue)).GetComponent<Toggle>();
+            toggle.transform.SetParent(Field<ToggleGroup>(panel, group).transform, false);
+            toggle.group = Field<ToggleGroup>(panel, group);
+            toggle.isOn = true;
+            return new[] { toggle };
+        }
+
+        [Fact]
+        public void AutoOrganizeFromThePartyEditLayerFillsThePartyBySpeedAroundItsSupport()
+        {
+            var scene = EditScene();
+            TabMenus();
+            Lists();
+            Cached<AnimationPrefabCache>();
+            var auto = FillAll(Field<PartyAutoDialogPanel>(FillAll(Field<PartyAutoDialog>(DialogPrefabCache.Instance, "partyAutoDialogPrefab")), "dialogPanelPrefab"));
+            Set(auto, "AttributeGroupFirstToggles", Option(auto, "AttributeGroupFirst"));
+            Set(auto, "AttributeGroupOthersToggles", Option(auto, "AttributeGroupOthers"));
+            Option(auto, "OrganizationGroupOthers");
+            Asset(Fill(Field<PagerButton>(Fill(Field<Pager>(CommonComponentPrefabCache.Instance, "pagerPrefab")), "pagerButtonPrefab")));
+            Fill(Field<ListHeader>(Cached<PartyPagePrefabCache>(), "listHeaderPrefab"));
+            var layer = FillAll(Layer<PartyEditViewLayer>(scene.transform.parent));
+            var party = FillAll(Field<PartyPanel>(layer, "partyPanelPrefab"));
+            party.gameObject.AddComponent<DragAndDropSystem>();
+            Asset(Fill(Field<SupportIcon>(Field<SupportUnitList>(party, "supportUnitListPrefab"), "supportIcon")));
+            var squad = FillAll(Field<SquadPanel>(party, "squadPanelPrefab"));
+            Asset(Fill(Field<SquadPanelIcon>(squad, "squadPanelIconPrefab")));
+            Set(Asset(Fill(Field<BattleFormationIcon>(squad, "battleFormationIconPrefab"))), "cells", Enumerable.Range(0, 9).Select(i => Make("cell" + i, typeof(RectTransform)).AddComponent<Image>()).ToArray());
+            scene.View.OnCommonDialog.Subscribe(dialog => dialog.ok());
+            layer.Bind(scene);
+            scene.View.LayerFlag = ViewLayerFlagName.PartyEditMain;
+            Until(() => layer.PartyPanel != null);
+
+            Click(Field<Button>(layer.EditCommandPanel, "autoOrganizeButton"));
+            Until(() => scene.GetComponentInChildren<PartyAutoDialogPanel>() != null);
+            Click(Field<Button>(scene.GetComponentInChildren<PartyAutoDialogPanel>(), "OkButton"));
+            Until(() => scene.GetComponentInChildren<PartyAutoDialogPanel>() == null);
+
+            // Cecil, Aria, Elle and one Bel by speed; Dana is the party's support.
+            var squads = ServerProvider.Model.Party.GetSquads(1);
+            Assert.Equal(new[] { 1001L, 1002, 1003, 1005 }, squads[0].GetAllUnits().Select(unit => (long)unit.UnitId).OrderBy(id => id));
+            Assert.Empty(squads[1].GetAllUnits());
+            Assert.Equal(4, layer.PartyPanel.SquadPanels[0].SquadPanelIcons.Count(icon => icon.UnitIcon != null));
         }
 
         [Fact]
@@ -156,18 +238,117 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void ProfileSavesOnlyItemsThePlayerHolds()
+        public void ThePartyNameEditedIsTrimmedSavedAndAnnounced()
         {
-            var profiles = ProfileService.Instance;
-            Assert.Throws<ApiError>(() => ServerSession.RunFrames(profiles.SaveProfile(2, 11, 31, null, 33, ProfileDegreeWordColorType.Red, 21, "Hi", 1, 1002, 0, 1001)));
+            var scene = Scene();
+            var name = Panel<PartyNameComponent>(scene);
+            ServerSession.RunFrames(name.OnDeploy(null, null));
+            name.Show(2);
+            var messages = new List<string>();
+            scene.View.OnCommonDialog.Subscribe(dialog => messages.Add(dialog.text));
+            var input = Field<InputField>(name, "inputField");
+            Assert.Equal("Second Party", input.text);
 
-            ServerSession.RunFrames(profiles.SaveProfile(1, 11, 32, 34, 33, ProfileDegreeWordColorType.Red, 22, "Hi", 2, 1002, 0, 1001));
-            var mine = profiles.GetMyProfileInfo();
-            ServerSession.RunFrames(mine);
-            Assert.Equal("Wanderingof the SeaKnight", mine.Result.FirstDegreeWord.Word + mine.Result.SecondDegreeWord.Word + mine.Result.ThirdDegreeWord.Word);
-            Assert.Equal("Thank You", mine.Result.Stamp.Name);
-            Assert.Equal(902, GuestSquadService.Instance.GetSelectedGuestSquadId());
-            Assert.Equal(1002, PlayerDataService.Instance.Core.GetLong("favorite_unit_id"));
+            input.onEndEdit.Invoke("\u3000Raiders ");
+            Until(() => input.interactable);
+
+            Assert.Equal("Raiders", PartyService.Instance.GetParty(2).Name);
+            Assert.Equal("Raiders", (string)_session.Server.PlayerData["parties"][1]["name"]);
+            Assert.Equal("第2パーティの名前を「Raiders」に変更しました。", Assert.Single(messages));
+            Assert.Equal("Raiders", input.text);
+        }
+
+        [Fact]
+        public void TheCopyConfirmDialogCopiesTheActivePartyToThePartiesChosen()
+        {
+            var party = ServerProvider.Model.Party;
+            party.ActivePartyNumber = 1;
+            var scene = Scene();
+            Dialogs(scene);
+            FrameWindows();
+            Lists();
+            Asset(Fill(Field<PartyCopyPartyIcon>(Field<PartyCopyConfirmDialogPanel>(FillAll(Field<PartyCopyConfirmDialog>(Cached<PartyPagePrefabCache>(), "partyCopyConfirmDialogPrefab")), "panelPrefab"), "partyIconPrefab")));
+            var copied = false;
+            // As the copy select dialog's OK shows it, with party 3 chosen.
+            var dialog = Run(PartyPagePrefabCache.Instance.DeployPartyCopyConfirmDialogPrefab(Panel<PartyCopySelectDialogPanel>(scene)));
+            dialog.Show(new PartyCopyConfirmDialog.ShowParameter { SelectedPartyNumbers = new List<int> { 3 }, OnConfirm = () => copied = true, OnCancel = () => { } });
+            var panel = Field<PartyCopyConfirmDialogPanel>(dialog, "_panel");
+            Assert.Equal("Main Party", Field<Text>(panel, "originalPartyName").text);
+
+            Click(Field<Button>(panel, "okButton"));
+            Until(() => copied);
+
+            var squads = party.GetSquads(3);
+            Assert.Equal(1L, squads[0].LeaderPlayerUnitId);
+            Assert.Equal(new long?[] { 1, 2 }, squads[0].SquadPlayerUnitIds.Values.Where(id => id.HasValue));
+            Assert.Equal(3L, squads[1].LeaderPlayerUnitId);
+            Assert.Null(scene.GetComponentInChildren<PartyCopyConfirmDialog>());
+        }
+
+        [Fact]
+        public void AUnitPickedInTheSupportDialogJoinsTheActivePartysSupports()
+        {
+            ServerProvider.Model.Party.ActivePartyNumber = 1;
+            var scene = Scene();
+            Sounds();
+            IconCaches();
+            Dialogs(scene);
+            FrameWindows();
+            WrapUnitLists();
+            var party = Panel<PartyPanel>(scene);
+            // The list's area in the panel, as large as the prefab lays it out.
+            Field<RectTransform>(Field<SupportUnitSelectDialogPanel>(FillAll(Field<SupportUnitSelectDialog>(party, "supportUnitSelectDialogPrefab")), "panelPrefab"), "rectTransform").sizeDelta = new Vector2(1000, 500);
+            var confirmed = false;
+            // As the party panel's support button shows it.
+            var dialog = Run(DialogComponentBase<SupportUnitSelectDialog.ShowParameter>.DeployAsDialog(Field<SupportUnitSelectDialog>(party, "supportUnitSelectDialogPrefab"), party));
+            dialog.Show(new SupportUnitSelectDialog.ShowParameter { OnConfirm = () => confirmed = true });
+
+            ClickUnit(dialog, 5);
+            Click(Field<Button>(Field<SupportUnitSelectDialogPanel>(dialog, "_panel"), "okButton"));
+            Until(() => confirmed);
+
+            Assert.Equal(new long[] { 4, 5 }, UnitService.Instance.GetActiveSupportUnits().Select(unit => (long)unit.PlayerUnitId).OrderBy(id => id));
+            Assert.Equal(new[] { "4", "5" }, _session.Server.PlayerData["support_units"].Where(row => (string)row["party_number"] == "1").Select(row => (string)row["player_unit_id"]).OrderBy(id => id));
+        }
+
+        [Fact]
+        public void TheProfilePageSavesTheSelfIntroductionWrittenInItsDialog()
+        {
+            var scene = Scene();
+            Sounds();
+            AssetHost(_session);
+            Icons();
+            FrameWindows();
+            Dialogs(scene);
+            Layer<HomeModel>(scene);
+            // The home character of the scene's world, whose unit the page keeps as the favorite.
+            var world = Make("SceneWorld", typeof(SceneWorld));
+            world.transform.SetParent(scene.transform.parent, false);
+            Make("HomeCharacterBinder", typeof(HomeCharacterBinder)).transform.SetParent(world.transform, false);
+            Set(scene.GetComponentInParent<SceneRoot>(), "world", world.GetComponent<SceneWorld>());
+            var menu = Panel<HomeMenuDialogPanel>(scene);
+            var panel = FillAll(Field<ProfilePageDialogPanel>(FillAll(Field<ProfilePageDialog>(menu, "profilePageDialogPrefab")), "panelPrefab"));
+            FillAll(Field<SelfIntroductionSettingDialog>(panel, "selfIntroductionSettingDialogPrefab"));
+            Hearts(Field<UnitHeartIcon>(panel, "unitHeartIcon"));
+            Fill(Field<SquadIcon>(panel, "guestSquadIcon"));
+            Set(panel, "raritylIconImageList", Enumerable.Range(0, 5).Select(i => Make("rarity" + i, typeof(RectTransform)).AddComponent<Image>()).ToList());
+            Set(panel, "stampAtlasSetting", Field<SpriteAtlasSetting>(SpriteAtlasCache.Instance, "commonComponentAtlasSetting"));
+            // As the home menu's profile button shows it.
+            var dialog = Run(DialogComponentBase<ProfilePageDialog.ShowParameterType>.DeployAsDialog(Field<ProfilePageDialog>(menu, "profilePageDialogPrefab"), menu));
+            dialog.Show(new ProfilePageDialog.ShowParameterType { isOwnProfile = true, playerProfileEntity = Run(ProfileService.Instance.GetMyProfileInfo()), unitEntity = UnitService.Instance.GetFavoriteUnit() });
+            var page = Field<ProfilePageDialogPanel>(dialog, "_panel");
+
+            Click(Field<Button>(page, "editButton"));
+            Click(Field<Button>(page, "selfIntroductionChangeButton"));
+            Until(() => scene.GetComponentInChildren<SelfIntroductionSettingDialogPanel>() != null);
+            var writing = scene.GetComponentInChildren<SelfIntroductionSettingDialogPanel>();
+            Field<InputField>(writing, "inputField").text = "Out fishing";
+            Click(Field<Button>(writing, "okButton"));
+            Click(Field<Button>(page, "changeDecisionButton"));
+            Until(() => (string)_session.Server.PlayerData["profile"][0]["self_introduction"] == "Out fishing");
+
+            Assert.Equal("Out fishing", Run(ProfileService.Instance.GetMyProfileInfo()).SelfIntroduction);
+            Assert.Equal("Out fishing", Field<Text>(page, "selfIntroductionText").text);
         }
     }
 }

@@ -389,22 +389,6 @@ namespace Gemini.Tests
         }
 
         /// <summary>
-        /// The audio manager's music player beside its sound effects (ButtonSound), and the voice
-        /// manager with its voice player, as their prefabs hold them.
-        /// </summary>
-        public static void Sounds()
-        {
-            ButtonSound();
-            if (Field<SoundComponent>(AudioManager.Instance, "bgmComponent") == null)
-            {
-                var bgm = AudioManager.Instance.gameObject.AddComponent<SoundComponent>();
-                bgm.Initialize(0);
-                Set(AudioManager.Instance, "bgmComponent", bgm);
-            }
-            Voices();
-        }
-
-        /// <summary>
         /// The prefab cache made for this test, or a new one as Cache makes it. Its object is held
         /// inactive: its prefabs are assets, which do not run in the scene; what is deployed from
         /// them does.
@@ -418,8 +402,10 @@ namespace Gemini.Tests
 
         /// <summary>
         /// The list prefab cache with the pieces every list deploys, as their prefabs hold them:
-        /// the list body (its wrapping kind laid out by its wrapping grid), the counter and the
-        /// filter. The lists themselves stay blanks of their kind.
+        /// the list body (its wrapping kind filling its list, its viewport as high as the list and
+        /// as wide as the layout asks, laid out by its wrapping grid from the viewport's top left),
+        /// the counter and the filter. The lists themselves stay blanks of their kind, anchored
+        /// along their deployer's left edge and as high as it (the layout's width and margins place them).
         /// </summary>
         public static ListPrefabCache Lists()
         {
@@ -429,10 +415,34 @@ namespace Gemini.Tests
             content.transform.SetParent(lists.WrapListBodyPrefab.transform, false);
             Set(lists.WrapListBodyPrefab, "viewContentForGrid", content.transform);
             Set(lists.WrapListBodyPrefab, "gridLayoutGroup", content.AddComponent<WrapGridLayoutGroup>());
-            Set(Fill(lists.WrapListBodyPrefab).WrapGrid, "_viewport", Field<GameObject>(lists.WrapListBodyPrefab, "viewPort").transform);
+            var viewPort = (RectTransform)Field<GameObject>(Fill(lists.WrapListBodyPrefab), "viewPort").transform;
+            Set(lists.WrapListBodyPrefab.WrapGrid, "_viewport", viewPort);
+            var body = (RectTransform)lists.WrapListBodyPrefab.transform;
+            body.anchorMin = Vector2.zero;
+            body.anchorMax = Vector2.one;
+            viewPort.anchorMin = Vector2.zero;
+            viewPort.anchorMax = viewPort.pivot = new Vector2(0, 1);
+            viewPort.sizeDelta = Vector2.zero;
+            var top = (RectTransform)content.transform;
+            top.anchorMin = top.anchorMax = top.pivot = new Vector2(0, 1);
             Fill(Field<ListCounter>(lists, "listCounterPrefab"));
             Fill(Field<ListFilterComponent>(lists, "listFilterComponentPrefab"));
+            foreach (var list in lists.GetComponentsInChildren<DeployableComponentBase>(true).Where(IsList))
+            {
+                var rect = (RectTransform)list.transform;
+                rect.anchorMin = Vector2.zero;
+                rect.anchorMax = new Vector2(0, 1);
+            }
             return lists;
+        }
+
+        static bool IsList(DeployableComponentBase component)
+        {
+            for (var type = component.GetType(); type != null; type = type.BaseType)
+            {
+                if (type == typeof(ListBase) || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(WrapListBase<>)) return true;
+            }
+            return false;
         }
 
         /// <summary>
@@ -442,6 +452,8 @@ namespace Gemini.Tests
         public static DialogPrefabCache Dialogs(SceneModel scene)
         {
             var dialogs = Cached<DialogPrefabCache>();
+            // The frame draws from the common atlas.
+            if (!Made.Any(made => made.GetComponent<SpriteAtlasCache>() != null)) Atlases();
             Fill(Field<DialogDimmerButton>(dialogs, "dialogFrameDimmerButtonPrefab"));
             Fill(Field<DialogFrame>(dialogs, "dialogFramePrefab"));
             dialogs.SetPageDialogViewLayer(Layer<ViewLayer>(scene).gameObject.AddComponent<PageDialogViewLayer>());
@@ -477,49 +489,87 @@ namespace Gemini.Tests
             Field<ReactiveProperty<SceneFlag>>(scene.Loader, "_currentScene").Value = flag;
         }
 
-        /// <summary>The frame window cache with its window as its prefab holds it: a panel that uses a frame window deploys one.</summary>
+        /// <summary>
+        /// The frame window cache with its window as its prefab holds it, named as the game finds it
+        /// ("FrameWindow", its frame "Frame"): a panel that uses a frame window deploys one.
+        /// </summary>
         public static FrameWindowPrefabCache FrameWindows()
         {
             var windows = Cached<FrameWindowPrefabCache>();
-            Fill(windows.FrameWindow);
+            Fill(windows.FrameWindow).name = "FrameWindow";
+            Field<Image>(windows.FrameWindow, "frameImage").name = "Frame";
             return windows;
         }
 
         /// <summary>
         /// Fills a component (a layer, a dialog) and the panel prefabs it deploys, each as its
-        /// prefab holds it. The panel prefabs are assets, held apart and inactive: they do not run,
-        /// nor are they copied with the component.
+        /// prefab holds it, their buttons drawn by their images. The panel prefabs are assets, held
+        /// apart and inactive: they do not run, nor are they copied with the component.
         /// </summary>
         public static T FillAll<T>(T component) where T : Component
         {
             Fill(component);
-            var assets = Make("assets");
-            assets.SetActive(false);
             for (var type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
             {
                 foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (field.GetCustomAttribute<SerializeField>() == null || !typeof(DeployableComponentBase).IsAssignableFrom(field.FieldType)) continue;
-                    var prefab = Fill((Component)field.GetValue(component));
-                    prefab.transform.SetParent(assets.transform, false);
+                    Drawn(Asset(Fill((Component)field.GetValue(component))));
                 }
             }
+            return Drawn(component);
+        }
+
+        /// <summary>
+        /// Holds a prefab apart from the component it was filled in, inactive, as an asset: it does
+        /// not run, nor is it copied with that component.
+        /// </summary>
+        public static T Asset<T>(T prefab) where T : Component
+        {
+            var assets = Make("assets");
+            assets.SetActive(false);
+            prefab.transform.SetParent(assets.transform, false);
+            return prefab;
+        }
+
+        /// <summary>Each button of the component without an image is drawn by one on its object, as a button prefab is.</summary>
+        static T Drawn<T>(T component) where T : Component
+        {
+            foreach (var button in component.GetComponentsInChildren<Button>(true).Where(button => button.image == null)) button.image = button.gameObject.AddComponent<Image>();
             return component;
         }
 
         /// <summary>
         /// The wrapping unit list prefab with its unit icon, as their prefabs hold them: the icon's
-        /// button drawn by its image, its ability badge with a blank atlas.
+        /// button drawn by its image, its ability badge with a blank atlas, its expedition label.
         /// </summary>
         public static WrapUnitList WrapUnitLists()
         {
             var list = Fill(Field<WrapUnitList>(Lists(), "wrapUnitListPrefab"));
-            var icon = Fill(Field<WrapUnitIcon>(list, "_iconPrefab"));
+            var icon = Asset(Fill(Field<WrapUnitIcon>(list, "_iconPrefab")));
             var button = Field<Button>(icon, "iconButton");
             button.image = button.gameObject.AddComponent<Image>();
-            Set(Fill(Field<UnitIconShowAbility>(icon, "unitIconShowAbilityPrefab")), "iconAtlas", new SpriteAtlas());
+            Badge(Field<UnitIconShowAbility>(icon, "unitIconShowAbilityPrefab"));
+            Fill(Field<ExpeditionInfo>(icon, "_expeditionInfo"));
             return list;
         }
+
+        /// <summary>
+        /// The icon caches (IconCaches) with the unit icon's prefab as it holds it (its button drawn
+        /// by its image, its layout element, its ability badge with a blank atlas), and the
+        /// guardian icon's cache.
+        /// </summary>
+        public static void Icons()
+        {
+            IconCaches();
+            var icon = Drawn(UnitIconResourceCache.Instance.UnitIconPrefab);
+            icon.gameObject.AddComponent<LayoutElement>();
+            Badge(Asset(Field<UnitIconShowAbility>(icon, "unitIconShowAbilityPrefab")));
+            Fill(Cached<GuardianIconResourceCache>().GuardianIconPrefab);
+        }
+
+        /// <summary>A unit icon's ability badge, with a blank atlas for its ability marks.</summary>
+        static void Badge(UnitIconShowAbility badge) => Set(Fill(badge), "iconAtlas", new SpriteAtlas());
 
         /// <summary>Clicks a button as a user does, on a frame after the one it was shown in (its handlers are bound on its first frame).</summary>
         public static void Click(Button button)
@@ -528,11 +578,87 @@ namespace Gemini.Tests
             button.onClick.Invoke();
         }
 
-        /// <summary>The audio manager with each system sound of its prefab, as blank settings (the sounds are not here).</summary>
-        public static void SystemSounds()
+        /// <summary>
+        /// The audio manager with each system sound of its prefab, as blank settings (the sounds are
+        /// not here), and its music's player and controller, and the voice manager with its player,
+        /// as the boot leaves them.
+        /// </summary>
+        public static void Sounds()
         {
             ButtonSound();
-            BootScene.BlankAssets(Field<SystemSESet>(AudioManager.Instance, "systemSeSet"));
+            var audio = AudioManager.Instance;
+            BootScene.BlankAssets(Field<SystemSESet>(audio, "systemSeSet"));
+            if (Field<SoundComponent>(audio, "bgmComponent") == null)
+            {
+                var bgm = audio.gameObject.AddComponent<SoundComponent>();
+                bgm.Initialize(Config.BgmConfig.AudioClipCacheCapacity);
+                Set(audio, "bgmComponent", bgm);
+            }
+            Set(audio, "bgmController", new BgmController(Field<SoundComponent>(audio, "bgmComponent")));
+            Voices();
+        }
+
+        /// <summary>Clicks a unit's icon in a wrapping unit list under the component, once the list shows it.</summary>
+        public static void ClickUnit(Component under, long playerUnitId)
+        {
+            Func<WrapUnitIcon> icon = () => under.GetComponentsInChildren<WrapUnitIcon>().FirstOrDefault(shown => shown.Data?.Unit?.PlayerUnitId == playerUnitId);
+            Until(() => icon() != null);
+            Click(Field<Button>(icon(), "iconButton"));
+        }
+
+        /// <summary>
+        /// The asset bundle loader as the boot makes it, with the game's asset host pointed at the
+        /// server stand-in as the player does, and the image manager's worker for images loaded
+        /// later: the art is not there, so each image loads blank.
+        /// </summary>
+        public static void AssetHost(ServerSession session)
+        {
+            Program.UseServer(session.Server);
+            AssetLoader();
+            if (Field<object>(Resource.ImageManager.Instance, "_lazyWorker") == null) Resource.ImageManager.Instance.Bind();
+        }
+
+        /// <summary>The common component cache's buttons as their prefabs hold them, each drawn by its image: a button holder deploys one.</summary>
+        public static CommonComponentPrefabCache Buttons()
+        {
+            var common = Cached<CommonComponentPrefabCache>();
+            foreach (var button in new ButtonBase[] { common.BlueLongButton, common.ShortMediumButton, common.MediumWideButton, common.MediumMediumButton, common.MediumNarrowButton }) Drawn(Fill(button));
+            return common;
+        }
+
+        /// <summary>The common component cache's item icon as its prefab holds it, its button drawn by its image.</summary>
+        public static ItemIcon ItemIcons()
+        {
+            return Drawn(Fill(Cached<CommonComponentPrefabCache>().ItemIconPrefab));
+        }
+
+        /// <summary>A heart icon's two hearts (100% and 150%), each with its root, value and gauge, as the prefab holds them.</summary>
+        public static UnitHeartIcon Hearts(UnitHeartIcon icon)
+        {
+            var heartType = typeof(UnitHeartIcon).GetNestedType("Heart", BindingFlags.NonPublic);
+            var hearts = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(heartType));
+            for (var i = 0; i < 2; i++)
+            {
+                var heart = Activator.CreateInstance(heartType);
+                var root = Make("root" + i, typeof(RectTransform));
+                root.transform.SetParent(icon.transform, false);
+                heartType.GetField("root").SetValue(heart, root);
+                foreach (var (name, type) in new[] { ("value", typeof(Text)), ("gauge", typeof(Image)) })
+                {
+                    var part = Make(name + i, typeof(RectTransform), type);
+                    part.transform.SetParent(root.transform, false);
+                    heartType.GetField(name).SetValue(heart, part.GetComponent(type));
+                }
+                hearts.Add(heart);
+            }
+            Set(icon, "hearts", hearts);
+            return icon;
+        }
+
+        /// <summary>Runs frames that take the given game time, as an effect or a wait on the game's clock does.</summary>
+        public static void Pass(float seconds)
+        {
+            for (var passed = 0f; passed < seconds; passed += 0.1f) EngineLoop.RunFrame(0.1f);
         }
     }
 }

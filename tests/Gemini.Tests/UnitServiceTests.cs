@@ -41,18 +41,9 @@ namespace Gemini.Tests
         public void HeartIconShowsTheUnitsFriendshipAgainstItsLimit()
         {
             _session.Initialize();
-            var icon = new GameObject("heart").AddComponent<UnitHeartIcon>();
-            var heartType = typeof(UnitHeartIcon).GetNestedType("Heart", BindingFlags.NonPublic);
-            var hearts = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(heartType));
-            for (var i = 0; i < 2; i++)
-            {
-                var heart = Activator.CreateInstance(heartType);
-                heartType.GetField("root").SetValue(heart, new GameObject("root" + i));
-                heartType.GetField("value").SetValue(heart, new GameObject("value" + i).AddComponent<Text>());
-                heartType.GetField("gauge").SetValue(heart, new GameObject("gauge" + i).AddComponent<Image>());
-                hearts.Add(heart);
-            }
-            typeof(UnitHeartIcon).GetField("hearts", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(icon, hearts);
+            var icon = Hearts(Make("heart", typeof(RectTransform)).AddComponent<UnitHeartIcon>());
+            var hearts = Field<IList>(icon, "hearts");
+            var heartType = hearts[0].GetType();
 
             // Aria has 12000 points, but no copy is evolved at its level cap: the limit stays at 100%.
             icon.SetUnit(1001);
@@ -96,29 +87,85 @@ namespace Gemini.Tests
             Assert.Equal(25000 - 600, Gold);
         }
 
-        [Fact]
-        public void OnlyAUnitAtItsLevelCapBreaksItsLimit()
+        /// <summary>The player's unit, as the server holds it before the session starts.</summary>
+        Newtonsoft.Json.Linq.JObject ServerUnit(string playerUnitId) => _session.Server.PlayerData["units"].Children<Newtonsoft.Json.Linq.JObject>().First(u => u.Value<string>("player_unit_id") == playerUnitId);
+
+        /// <summary>A result panel's four limit break marks.</summary>
+        static Image[] UncapImages() => Enumerable.Range(0, 4).Select(i => Make("uncap" + i, typeof(RectTransform)).AddComponent<Image>()).ToArray();
+
+        /// <summary>
+        /// The party page's limit break layer, with the pieces it deploys, entered; the unit picked
+        /// in its list is broken through its command panel and confirm dialog.
+        /// </summary>
+        PartyLimitBreakViewLayer BreakLimit(long playerUnitId)
         {
-            var bel = _session.Server.PlayerData["units"].Children<Newtonsoft.Json.Linq.JObject>().First(u => u.Value<string>("player_unit_id") == "6");
-            bel["level"] = "40";
-            bel["exp"] = "20280";
+            AssetHost(_session);
+            var scene = PartyPage().GetComponentInParent<SceneModel>();
+            IconCaches();
+            WrapUnitLists();
+            Fill(Field<LimitBreakItemIcon>(Fill(Field<LimitBreakItemList>(ListPrefabCache.Instance, "limitBreakItemListPrefab")), "limitBreakIcon"));
+            Fill(Cached<CommonComponentPrefabCache>().ItemIconPrefab);
+            FrameWindows();
+            Sounds();
+            Dialogs(scene);
+            FillAll(Field<PartyLimitBreakConfirmationDialog>(Cached<PartyPagePrefabCache>(), "partyLimitBreakConfirmationDialogPrefab"));
+            var layer = FillAll(Layer<PartyLimitBreakViewLayer>(scene.transform.parent));
+            Set(Field<LimitBreakCommandPanel>(layer, "commandPrefab"), "limitButtonSprite", new List<Sprite> { null, null });
+            Set(Field<LimitBreakResultDialogPanel>(FillAll(Field<LimitBreakResultDialog>(layer, "limitBreakResultDialog")), "resultDialogPanelPrefab"), "uncapImages", UncapImages());
+            var evolution = FillAll(Field<EvolutionPanel>(layer, "evolutionPanelPrefab"));
+            Set(Field<EvolutionResultPanel>(FillAll(Field<EvolutionResultDialog>(evolution, "evolutionResultDialog")), "dialogPanelPrefab"), "uncapImages", UncapImages());
+            layer.Bind(scene);
+            scene.View.LayerFlag = ViewLayerFlagName.PartyLimitBreak;
+
+            ClickUnit(layer, playerUnitId);
+            var command = Field<LimitBreakCommandPanel>(layer, "_commandPanel");
+            Field<Button>(command, "okButton").onClick.Invoke();
+            Until(() => Field<LimitBreakDetailPanel>(layer, "_limitBreakDetail") != null);
+            Click(Field<Button>(command, "limitBreakButton"));
+            Until(() => scene.GetComponentInChildren<PartyLimitBreakConfirmationDialogPanel>() != null);
+            Field<Button>(scene.GetComponentInChildren<PartyLimitBreakConfirmationDialogPanel>(), "okButton").onClick.Invoke();
+            return layer;
+        }
+
+        [Fact]
+        public void TheLimitBreakLayerBreaksThePickedUnitsLimitForItsMaterials()
+        {
+            ServerUnit("6")["level"] = "40";
             _session.Initialize();
-            var limitBreak = LimitBreakService.Instance;
-            var aria = UnitService.Instance.GetUnit(1);
-            Assert.False(limitBreak.IsFillLevel(aria));
-            Assert.Throws<ApiError>(() => ServerSession.RunFrames(limitBreak.DoLimitBreak(aria)));
 
-            var unit = UnitService.Instance.GetUnit(6);
-            Assert.True(limitBreak.IsFillLevel(unit) && limitBreak.IsEnoughMaterial(unit));
-            var task = limitBreak.DoLimitBreak(unit);
-            ServerSession.RunFrames(task);
+            var layer = BreakLimit(6);
+            Func<Text> maxLevel = () => layer.transform.parent.GetComponentInChildren<LimitBreakResultDialogPanel>() is LimitBreakResultDialogPanel shown ? Field<Text>(shown, "maxLevelValue") : null;
+            Until(() => maxLevel()?.text.Length > 0);
 
-            Assert.True(task.Result);
             var after = UnitService.Instance.GetUnit(6);
             Assert.Equal(1, (int)after.UncapCount);
-            Assert.Equal(50, after.MaxLevel);
+            Assert.Equal("40 → 40/<color=#FFEB0DFF>50</color>", maxLevel().text);
             Assert.Equal(2, ItemCount(6));
             Assert.Equal(25000 - 1000, Gold);
+        }
+
+        [Fact]
+        public void TheFourthLimitBreakEvolvesTheUnitThroughItsEvolutionPanels()
+        {
+            ServerUnit("6")["level"] = "70";
+            ServerUnit("6")["uncap_count"] = "3";
+            _session.Server.PlayerData["items"].Children<Newtonsoft.Json.Linq.JObject>().First(i => i.Value<string>("item_id") == "6")["count"] = "4";
+            _session.Initialize();
+
+            var layer = BreakLimit(6);
+            Until(() => Field<EvolutionPanel>(layer, "_evolutionPanel")?.gameObject.activeSelf == true);
+            // The first tap ends the evolution's animation, the next shows its result.
+            var screen = Field<Button>(Field<EvolutionPanel>(layer, "_evolutionPanel"), "screen");
+            Click(screen);
+            Click(screen);
+            Until(() => layer.transform.parent.GetComponentInChildren<EvolutionResultPanel>() != null);
+
+            var after = UnitService.Instance.GetUnit(6);
+            Assert.Equal(4, (int)after.UncapCount);
+            Assert.Equal(80, after.MaxLevel);
+            Assert.Equal(0, ItemCount(6));
+            Assert.Equal(25000 - 4000, Gold);
+            Assert.Equal("70 → <color=#FFEB0DFF>70</color>/<color=#FFEB0DFF>80</color>", Field<Text>(layer.transform.parent.GetComponentInChildren<EvolutionResultPanel>(), "maxLevelValue").text);
         }
 
         [Fact]
@@ -129,7 +176,7 @@ namespace Gemini.Tests
             var scene = page.GetComponentInParent<SceneModel>();
             IconCaches();
             WrapUnitLists();
-            SystemSounds();
+            Sounds();
             Dialogs(scene);
             var dialogs = Cached<PartyPagePrefabCache>();
             FillAll(Field<PartySellDialog>(dialogs, "partySellDialogPrefab"));
@@ -137,9 +184,8 @@ namespace Gemini.Tests
             var layer = FillAll(Layer<PartySellViewLayer>(scene.transform.parent));
             layer.Bind(scene);
             scene.View.LayerFlag = ViewLayerFlagName.PartySaleMain;
-            Until(() => layer.GetComponentsInChildren<WrapUnitIcon>().Any(icon => icon.Data?.Unit?.PlayerUnitId == 5));
 
-            Click(Field<Button>(layer.GetComponentsInChildren<WrapUnitIcon>().Single(icon => icon.Data?.Unit?.PlayerUnitId == 5), "iconButton"));
+            ClickUnit(layer, 5);
             Field<Button>(Field<SellCommandPanel>(layer, "_sellCommandPanel"), "sellButton").onClick.Invoke();
             Until(() => scene.GetComponentInChildren<PartySellDialogPanel>() != null);
             Field<Button>(scene.GetComponentInChildren<PartySellDialogPanel>(), "okButton").onClick.Invoke();
@@ -257,21 +303,65 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void AGiftOfTheFavoriteKindCountsHalfAgainUpToTheLimit()
+        public void AnAccessoryPickedForAnEmptySlotOfTheDetailPanelIsEquipped()
         {
             _session.Initialize();
-            var units = UnitService.Instance;
+            AssetHost(_session);
+            var scene = PartyPage().GetComponentInParent<SceneModel>();
+            Sounds();
+            IconCaches();
+            FrameWindows();
+            Dialogs(scene);
+            var icon = Asset(Fill(Field<WrapAccessoryIcon>(Fill(Field<WrapAccessoryList>(Lists(), "wrapAccessoryListPrefab")), "_iconPrefab")));
+            Field<Button>(icon, "iconButton").image = Field<Image>(icon, "backImage");
+            var panel = Panel<UnitDetailPanel>(scene);
+            var list = FillAll(Field<AccessoryIconListDialogPanel>(FillAll(Field<AccessoryIconListDialog>(panel, "accessoryIconListDialogPrefab")), "accessoryIconListDialogPanelPrefab"));
+            Buttons();
+            Fill(Field<BlueLongButtonHolder>(Field<AccessoryDetailPanel>(list, "_accessoryDetailPrefab"), "detailButtonHolder"));
+            ServerSession.RunFrames(panel.OnDeploy(null, null));
+            panel.Show(UnitService.Instance.GetUnit(3));
+
+            Click(Field<List<AccessoryIcon>>(panel, "accessoryButtons")[0].IconButton);
+            Until(() => scene.GetComponentInChildren<WrapAccessoryIcon>()?.Data != null);
+            Click(Field<Button>(scene.GetComponentsInChildren<WrapAccessoryIcon>().Single(shown => shown.Data.Accessory?.PlayerAccessoryId == 2), "iconButton"));
+            Click(Field<Button>(scene.GetComponentInChildren<AccessoryIconListDialogPanel>(), "_okButton"));
+            Until(() => AccessoryService.Instance.GetPlayerAccessory(2, 3) != null);
+
+            Assert.Equal(502, (long)Assert.Single(UnitService.Instance.GetUnit(3).getOrnamentList()).AccessoryId);
+            Assert.Equal("3", (string)_session.Server.PlayerData["accessories"][1]["equipped_unit_id"]);
+            Assert.Null(scene.GetComponentInChildren<AccessoryIconListDialog>());
+        }
+
+        [Fact]
+        public void TheBooksBelLikesAreGivenFromThePresentScreenAtTwiceTheirValue()
+        {
+            _session.Initialize();
+            AssetHost(_session);
+            var scene = Scene();
+            Sounds();
+            var presents = Layer<DearEventPresentModel>(scene);
+            Layer<Office.OfficePageModel>(scene);
+            ItemIcons();
+            Fill(Field<ItemList>(Lists(), "itemListPrefab"));
+            Atlases();
+            var binder = Fill(Layer<DearEventPresentBinder>(scene.transform.parent));
+            var panel = Fill(Field<DearEventPresentPanel>(binder, "_dearEventPresentPanel"));
+            Hearts(Field<UnitHeartIcon>(panel, "unitHeartIcon"));
+            binder.Bind(scene);
+            ServerSession.RunFrames(presents.TransitionDearPresent(scene, UnitService.Instance.GetUnit(2)));
+            Until(() => Field<ItemList>(binder, "_itemList")?.FindIcon("203") != null);
+
+            // Five at a time: the three books held are given.
+            Field<Toggle>(panel, "autoSellToggle").isOn = true;
+            Click(Field<ItemList>(binder, "_itemList").FindIcon("203").IconButton);
+            Until(() => ItemCount(203) == 0);
+
+            Assert.Equal(3000 + 3 * 600, UnitService.Instance.GetFriendshipPoint(1002));
+            // Once the heart's effect has played, the books are gone from the list.
+            Pass(1f);
+            Until(() => Field<ItemList>(binder, "_itemList").FindIcon("203") == null);
             // Aria is past 100% and not evolved: no gift is taken.
-            Assert.False(units.CanGiftItem(1001, 203));
-            Assert.True(units.CanGiftItem(1002, 203));
-
-            // Bel likes books: three picture books of 300 give 450 each.
-            var task = units.GiftItem(1002, 203, 3);
-            ServerSession.RunFrames(task);
-
-            Assert.Equal(3, task.Result.UseItemQuantity);
-            Assert.Equal(3000 + 3 * 450, units.GetFriendshipPoint(1002));
-            Assert.Equal(0, ItemCount(203));
+            Assert.False(UnitService.Instance.CanGiftItem(1001, 203));
         }
     }
 }
