@@ -106,31 +106,28 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void AnExpeditionGoesOutComesBackAndBringsItsPoints()
+        public void AReturnedSquadsResultThatCrossesAPointRewardGivesItOnce()
         {
-            using var session = new ServerSession().Initialize();
-            var expedition = ExpeditionService.Instance;
-            var points = expedition.GetPreExPeditionInfo().Point;
-
-            ServerSession.RunFrames(expedition.ExpeditionStart(101, 1, new List<long> { 1 }, null, 0));
-            Assert.True(ExpeditionService.IsExpeditionNow(101));
-            Assert.NotNull(expedition.GetAllExpditionSquad().Single(u => u.UnitId == 1001).PlayerExpeditionProgressId);
-            Assert.Equal(24900, PlayerDataService.Instance.Core.GetLong("gold"));
-
-            ServerSession.RunFrames(expedition.ExpeditionShortening(1));
+            using var session = new ServerSession();
+            // Ten points short of the last reward (100 gems); squad 2 is back from the Lighthouse (20 points).
+            session.Server.PlayerData["expedition_status"][0]["point"] = "390";
+            session.Initialize();
+            var gems = (long)session.Server.Player["gems"];
 
             // The squad's slot on the expedition page, whose result button asks for what it brought.
             var scene = ScenePieces.Scene();
             ScenePieces.Layer<HomeModel>(scene);
             var slot = ScenePieces.Fill(ScenePieces.Layer<ExpeditionSquadObject>(scene));
             ScenePieces.Set(slot, "sceneModel", scene);
-            slot.BindResultButton(1, Inactive<PreExpeditionLayer>());
+            slot.BindResultButton(2, Inactive<PreExpeditionLayer>());
             ScenePieces.Field<Button>(slot, "resultButton").onClick.Invoke();
-            ScenePieces.Until(() => expedition.GetExpeditionSquad(1) == null);
+            ScenePieces.Until(() => ExpeditionService.Instance.GetExpeditionSquad(2) == null);
 
-            Assert.Null(expedition.GetAllExpditionSquad().Single(u => u.UnitId == 1001).PlayerExpeditionProgressId);
-            Assert.Equal(points + 10, expedition.GetPreExPeditionInfo().Point);
-            Assert.DoesNotContain(session.Server.PlayerData["expedition_squads"], row => (string)row["squad_number"] == "1");
+            Assert.Null(ExpeditionService.Instance.GetAllExpditionSquad().Single(u => u.UnitId == 1002).PlayerExpeditionProgressId);
+            Assert.Equal(410, ExpeditionService.Instance.GetPreExPeditionInfo().Point);
+            Assert.Equal(gems + 100, (long)session.Server.Player["gems"]);
+            // The rewards passed before (the first is a stamina potion) are not given again: the potion is the unit's bonus alone.
+            Assert.Equal(5 + 1, Held("items", "item_id", 1, "count"));
         }
 
         [Fact]

@@ -154,7 +154,8 @@ namespace GeServerAgent.Model.Service
 
         /// <summary>
         /// Casts with the bait and in the zone of the player's status. The server draws the catch,
-        /// takes one bait and adds the score to the player's fishing exp.
+        /// takes one bait and adds the score to the player's fishing exp; a treasure box brings its
+        /// draw, and a first catch may teach a formation.
         /// </summary>
         public async Task<FishingResultEntity> CatchFish(bool isTutorial)
         {
@@ -178,6 +179,9 @@ namespace GeServerAgent.Model.Service
             result.UpdateMaxSize = data.Value<bool>("update_max_size");
             result.AcquisitionScore = data.Value<long>("acquisition_score");
             result.TotalScore = GetFishingStatus().Exp;
+            result.GachaDrawResult = data["gacha_draw_result"] is JObject draw ? GachaService.ReadDrawResult(draw) : null;
+            var formationId = data.Value<long?>("new_battle_formation_id");
+            result.NewBattleFormation = formationId.HasValue ? BattleFormationService.Instance.GetBattleFormation(formationId.Value) : null;
             return result;
         }
 

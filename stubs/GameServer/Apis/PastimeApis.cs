@@ -30,9 +30,13 @@ namespace GameServer
             });
 
             // fishing/catch    is_tutorial -> {item_usage_state, seafood_id, size, is_new, update_max_size,
-            //                  acquisition_score}; takes one bait of the status (none in the
+            //                  acquisition_score, gacha_draw_result, new_battle_formation_id}; takes one bait of the status (none in the
             //                  tutorial), draws a seafood of the
             //                  status's zone by weight and a size in its range, adds score to exp.
+            //                  A seafood with a gacha_id is a treasure box: its catch draws one
+            //                  prize of that box gacha while any is left ({gacha_draw_result});
+            //                  the first catch of one with a battle_formation_id teaches that
+            //                  formation ({new_battle_formation_id}).
             SetApi("fishing/catch", request =>
             {
                 var status = FishingStatus();
@@ -72,9 +76,20 @@ namespace GameServer
                     data["seafood_id"] = seafood["seafood_id"];
                     data["size"] = size;
                     data["acquisition_score"] = score;
+                    var gachaId = Long(seafood, "gacha_id");
+                    if (gachaId != 0 && BoxRemaining(gachaId).Sum(r => r.Value) > 0)
+                    {
+                        data["gacha_draw_result"] = DrawAnswer(DrawFromBox(gachaId, 1))["data"];
+                    }
+                    var formationId = (string)seafood["battle_formation_id"];
+                    if ((bool)data["is_new"] && !string.IsNullOrEmpty(formationId) && !Section("battle_formations").Children<JObject>().Any(f => (string)f["battle_formation_id"] == formationId))
+                    {
+                        Section("battle_formations").Add(new JObject { ["battle_formation_id"] = formationId, ["level"] = "1" });
+                        data["new_battle_formation_id"] = Long(seafood, "battle_formation_id");
+                    }
                     break;
                 }
-                return WithPlayer(Answer(data), new[] { "fishing_status", "fishing_baits", "fishing_seafoods" });
+                return WithPlayer(Answer(data), new[] { "fishing_status", "fishing_baits", "fishing_seafoods", "items", "battle_formations" });
             });
 
             // fishing/ranking  event_id -> {my_rank, top_rankers, borders, border_scores}: the event's
@@ -477,7 +492,9 @@ namespace GameServer
             //                  a Success, GreatSuccess (5 up) or SuperSuccess (8 up). Great rewards
             //                  come from a great success or better, Super ones from a super
             //                  success, BonusRepair ones when a unit still had its bonus. Items go
-            //                  to the player's items, the spot's points to the expedition points.
+            //                  to the player's items, the spot's points to the expedition points;
+            //                  each point reward whose required points the new total reaches
+            //                  for the first time is given.
             SetApi("expedition/result", request =>
             {
                 var squad = ExpeditionSquad(request);
@@ -502,7 +519,12 @@ namespace GameServer
                     GiveItem((string)reward["item_type"], (string)reward["item_id"], Int(reward, "quantity"));
                 }
                 var status = ExpeditionStatus();
-                status["point"] = Text(Long(status, "point") + Long(spot, "point"));
+                var before = Long(status, "point");
+                status["point"] = Text(before + Long(spot, "point"));
+                foreach (var reward in MasterRows("expedition_point_reward").Where(r => Long(r, "required_point") > before && Long(r, "required_point") <= Long(status, "point")))
+                {
+                    Give((string)reward["item_type"], Long(reward, "sub_id"), Long(reward, "quantity"));
+                }
                 var record = ExpeditionSpotRecord(spotId);
                 record["great_count"] = Text(Int(record, "great_count") + (great ? 1 : 0));
                 record["super_count"] = Text(Int(record, "super_count") + (super ? 1 : 0));
