@@ -258,6 +258,39 @@ namespace Gemini.Tests
             Assert.Equal(3, ShootingService.Instance.GetTotalStageCount());
         }
 
+        [Fact]
+        public void AStagePlayedOnTheShootingManagerToItsEndWritesItsScore()
+        {
+            using var session = new ServerSession().Initialize();
+            // As the title screen leaves it: the player's shooting units loaded and stage 2 chosen.
+            ServerSession.RunFrames(ShootingService.Instance.LoadGameData());
+            ShootingService.Instance.SetSelectStageId(2);
+            // A map of one monster, 100 points, that comes in a second after the start (no music:
+            // the art is not here).
+            var monster = ScriptableObject.CreateInstance<ShootingMonsterSettings>();
+            monster.monsterId = 7;
+            var map = ScriptableObject.CreateInstance<ShootingMapData>();
+            map.stageId = 2;
+            map.stageBgmPath = string.Empty;
+            map.monsterList.Add(new ShootingMapData.STGMonster { monsterId = 7, spawnTime = 1 });
+            var manager = ScenePieces.ShootingScene(ScenePieces.Scene(), map, monster);
+
+            // The view layer starts its managers; the manager's own start plays the stage, and the
+            // player keeps the shot button down.
+            manager.StartCoroutine(manager.Init());
+            manager.inputManager.OnClickShoot();
+            var scores = session.Server.PlayerData["shooting_stage_scores"];
+            var until = DateTime.UtcNow.AddSeconds(30);
+            while (scores.Count(row => (string)row["stage_id"] == "2") < 2 && DateTime.UtcNow < until)
+            {
+                EngineLoop.RunFrame();
+            }
+
+            Assert.True(manager.isClear);
+            // The monster's 100 and the bonus for losing no one.
+            Assert.Contains(scores, row => (string)row["stage_id"] == "2" && (string)row["score"] == "10100");
+        }
+
         static IEnumerator Then(IEnumerator routine, TaskCompletionSource<bool> done)
         {
             yield return routine;

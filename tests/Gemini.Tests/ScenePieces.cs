@@ -4,13 +4,17 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using Gemini.Config;
 using Gemini.Party;
+using Gemini.Resource;
 using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
 using Player;
+using Spine.Unity;
 using UniRx;
 using UnityEngine;
 using UnityEngine.U2D;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Gemini.Tests
@@ -223,6 +227,120 @@ namespace Gemini.Tests
             }
             Assert.True(first.Task.IsCompleted);
             return first.Task.Result;
+        }
+        /// <summary>The scene's world and cameras, as the boot scene holds them, for a page that places things in its world.</summary>
+        public static void World(SceneModel scene)
+        {
+            Set(scene, "world", scene.gameObject.AddComponent<SceneWorldModel>());
+            Set(scene, "camera", Fill(scene.gameObject.AddComponent<SceneCameraModel>()));
+        }
+
+        /// <summary>
+        /// A unit's animation as its asset bundle holds it (a blank skeleton), in the animation
+        /// manager's cache, where a page that shows the unit loads it from.
+        /// </summary>
+        public static SkeletonAnimation UnitAnimation(long unitId, int variationNo = 0)
+        {
+            var animation = Make("unit_" + unitId).AddComponent<SkeletonAnimation>();
+            animation.skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+            Field<ObjectCache<string, GameObject>>(SpineAnimationManager.Instance, "unitCache").Add(SpineAnimationConfig.UnitAssetName(unitId, variationNo), animation.gameObject);
+            return animation;
+        }
+        /// <summary>
+        /// The shooting scene as it holds its manager: the managers wired to it and to each other,
+        /// three characters with their images and colliders, a shot and a monster prefab of the
+        /// stage's kind (kept under an inactive holder, as prefabs are not in the scene), the
+        /// config and the loader data holding the given map and monster.
+        /// </summary>
+        public static ShootingManager ShootingScene(SceneModel scene, ShootingMapData map, ShootingMonsterSettings monster)
+        {
+            // As the boot sets it: the stage counts its seconds in frames at this rate.
+            Application.targetFrameRate = 30;
+            var prefabs = Make("prefabs");
+            prefabs.SetActive(false);
+            var manager = Layer<ShootingManager>();
+            manager.config = ScriptableObject.CreateInstance<ShootingConfig>();
+            manager.config.defalutCharas = new ShootingConfig.DefaultSTGCharas();
+            manager.playerManager = Layer<ShootingPlayerManager>(manager);
+            manager.monsterManager = Layer<ShootingMonsterManager>(manager);
+            manager.scoreManager = Layer<ShootingScoreManager>(manager);
+            manager.directingManager = Layer<ShootingDirectingManager>(manager);
+            manager.inputManager = Layer<ShootingInputManager>(manager);
+            manager.dataAccesser = Layer<ShootingDataAccesser>(manager);
+            manager.stgResult = Layer<ShootingResult>(manager);
+            foreach (var part in manager.GetComponentsInChildren<MonoBehaviour>().Where(part => part != manager))
+            {
+                foreach (var name in new[] { "shootingManager", "_manager", "_shootingManager" })
+                {
+                    if (part.GetType().GetField(name) != null) Set(part, name, manager);
+                }
+            }
+            manager.dataAccesser.loadData = ScriptableObject.CreateInstance<ShootingLoadData>();
+            manager.dataAccesser.loadData.mapDataList.Add(map);
+            manager.dataAccesser.loadData.monsterSettingList.Add(monster);
+            manager.dataAccesser.monsterDate = Make("monsterData").AddComponent<ShootingMonsterData>();
+            manager.directingManager.bgmSetting = ScriptableObject.CreateInstance<BgmSetting>();
+            var background = Layer<ShootingBackGroud>(manager);
+            Set(manager.directingManager, "backGround", background);
+            background._manager = manager;
+            background.subImage = Make("subImage").AddComponent<Image>();
+            Fill(background);
+
+            var players = manager.playerManager;
+            players.charaConfig = ScriptableObject.CreateInstance<ShootingCharaConfig>();
+            var shot = Make("shot", typeof(ShootingBullet), typeof(CapsuleCollider2D));
+            shot.tag = "STGBullet";
+            shot.transform.SetParent(prefabs.transform, false);
+            players.charaList = new List<ShootingChara>();
+            for (var i = 0; i < 3; i++)
+            {
+                var chara = Layer<ShootingChara>(players);
+                chara.playerManager = players;
+                chara.dataAccesser = manager.dataAccesser;
+                chara.playerBasicBullet = chara.playerHomingBullet = shot;
+                players.charaList.Add(Fill(chara));
+                players.charaConfig.charaConfigList.Add(new ShootingCharaConfig.STGCharaConfig());
+            }
+            Set(players, "charaIconList", Enumerable.Range(0, 3).Select(_ => Fill(Layer<ShootingCharaIcon>(players))).ToList());
+            Set(players, "charaAnimatorList", Enumerable.Range(0, 3).Select(_ => Layer<Animator>(players)).ToList());
+
+            var kind = Layer<ShootingMonster>(prefabs.transform);
+            kind.monsterType = monster.monsterType;
+            kind.tag = "STGMonster";
+            kind.monsterManager = manager.monsterManager;
+            Set(kind, "shootingManager", manager);
+            kind.dataAccesser = manager.dataAccesser;
+            kind.gameObject.AddComponent<Rigidbody2D>();
+            Set(kind, "capsuleCollider2D", kind.gameObject.AddComponent<CapsuleCollider2D>());
+            manager.monsterManager.monsterCloneBaseList.Add(Fill(kind));
+            foreach (var part in new Component[] { manager, players, manager.monsterManager, manager.scoreManager, manager.directingManager, manager.inputManager, manager.dataAccesser, manager.stgResult })
+            {
+                Fill(part);
+            }
+            Sounds();
+            manager.SetModel(scene);
+            return manager;
+        }
+        /// <summary>
+        /// The voice manager's and the audio manager's music players, as their prefabs hold them
+        /// and the boot starts them: a page's characters speak and its jingles play through them.
+        /// </summary>
+        public static void Sounds()
+        {
+            ButtonSound();
+            if (Field<SoundComponent>(VoiceManager.Instance, "voiceComponent") == null)
+            {
+                var voice = VoiceManager.Instance.gameObject.AddComponent<SoundComponent>();
+                voice.Initialize(0);
+                Set(VoiceManager.Instance, "voiceComponent", voice);
+            }
+            if (Field<BgmController>(AudioManager.Instance, "bgmController") == null)
+            {
+                var music = AudioManager.Instance.gameObject.AddComponent<SoundComponent>();
+                music.Initialize(0);
+                Set(AudioManager.Instance, "bgmComponent", music);
+                Set(AudioManager.Instance, "bgmController", new BgmController(music));
+            }
         }
     }
 }

@@ -73,6 +73,7 @@ namespace UnityEngine
                 foreach (var mb in Snapshot(s_behaviours))
                     if (!mb.m_Started && mb.isActiveAndEnabled) mb.RunStart();
 
+                Physics2D.Step();
                 foreach (var mb in Snapshot(s_behaviours))
                     if (mb.m_Started && mb.isActiveAndEnabled) Call(mb, "Update");
                 SynchronizationContext.RunPending();
