@@ -89,6 +89,23 @@ namespace Player
         /// </summary>
         static void CreatePrefabs()
         {
+            CreateAssetBundleLoader();
+
+            var audioObject = new GameObject("AudioManager");
+            var audio = audioObject.AddComponent<Gemini.Resource.Sound.AudioManager>();
+            Set(audio, "bgmComponent", Child(audioObject, "Bgm").AddComponent<Gemini.Resource.Sound.SoundComponent>());
+            Set(audio, "seComponent", Child(audioObject, "Se").AddComponent<Gemini.Resource.Sound.SoundComponent>());
+            var systemSounds = ScriptableObject.CreateInstance<SystemSESet>();
+            BlankAssets(systemSounds);
+            Set(audio, "systemSeSet", systemSounds);
+            var voiceObject = new GameObject("VoiceManager");
+            Set(voiceObject.AddComponent<Gemini.Resource.Sound.VoiceManager>(), "voiceComponent", Child(voiceObject, "Voice").AddComponent<Gemini.Resource.Sound.SoundComponent>());
+            BlankAssets(new GameObject("SpriteAtlasCache").AddComponent<Gemini.Resource.Cache.SpriteAtlasCache>());
+        }
+
+        /// <summary>The boot's asset bundle loader, as its prefab holds it: one loader for each kind of bundle.</summary>
+        public static Gemini.Resource.AssetBundleLoader CreateAssetBundleLoader()
+        {
             var loaderObject = new GameObject("AssetBundleLoader");
             var loader = loaderObject.AddComponent<Gemini.Resource.AssetBundleLoader>();
             foreach (var (field, type) in new[]
@@ -104,17 +121,7 @@ namespace Player
                 Set(core, "assetType", type);
                 Set(loader, field, core);
             }
-
-            var audioObject = new GameObject("AudioManager");
-            var audio = audioObject.AddComponent<Gemini.Resource.Sound.AudioManager>();
-            Set(audio, "bgmComponent", Child(audioObject, "Bgm").AddComponent<Gemini.Resource.Sound.SoundComponent>());
-            Set(audio, "seComponent", Child(audioObject, "Se").AddComponent<Gemini.Resource.Sound.SoundComponent>());
-            var systemSounds = ScriptableObject.CreateInstance<SystemSESet>();
-            BlankAssets(systemSounds);
-            Set(audio, "systemSeSet", systemSounds);
-            var voiceObject = new GameObject("VoiceManager");
-            Set(voiceObject.AddComponent<Gemini.Resource.Sound.VoiceManager>(), "voiceComponent", Child(voiceObject, "Voice").AddComponent<Gemini.Resource.Sound.SoundComponent>());
-            BlankAssets(new GameObject("SpriteAtlasCache").AddComponent<Gemini.Resource.Cache.SpriteAtlasCache>());
+            return loader;
         }
 
         /// <summary>The prefab's settings assets (ScriptableObject), as blank placeholders: the art they name is not here.</summary>

@@ -6,12 +6,16 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Gemini;
 using Gemini.Expedition;
+using Gemini.Fishing;
+using Gemini.Fishing.Animation;
+using Gemini.Gacha;
 using Gemini.Resource.Cache;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.Internal;
 using GeServerAgent.Model.Entity.ViewModel.Recipe;
+using Spine.Unity;
 using UniRx;
 using UnityEngine;
 using UnityEngine.U2D;
@@ -39,18 +43,66 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void CatchingAFishTakesABaitAndAddsItsScoreToTheFishingExp()
+        public void ACatchFromTheHitButtonTakesABaitAndShowsItsBoxAndItsFormation()
         {
-            using var session = new ServerSession().Initialize();
-            var fish = FishService.Instance;
-            var exp = fish.GetFishingStatus().Exp;
+            using var session = new ServerSession();
+            // At Forest Lake the first cast (the server's draws are seeded) brings up its treasure
+            // box, whose first catch teaches the Fortress.
+            session.Server.PlayerData["fishing_status"][0]["fishing_zone_id"] = "3";
+            session.Initialize();
+            var exp = FishService.Instance.GetFishingStatus().Exp;
+            var scene = ScenePieces.Scene();
+            ScenePieces.World(scene);
+            ScenePieces.Sounds();
+            ScenePieces.Fill(ScenePieces.Fill(ScenePieces.Field<FishingLogList>(ScenePieces.Lists(), "fishingLogListPrefab")).GetComponentInChildren<FishingLogIcon>(true));
+            ScenePieces.Dialogs(scene);
+            ScenePieces.Atlases();
+            ScenePieces.AssetBundles(session);
+            ScenePieces.Make("4-DialogCanvas");
+            // The angler, the player's home unit, as its animation bundle holds it.
+            ScenePieces.UnitAnimation(1001);
+            ScenePieces.Layer<FishingModel>(scene).ReadPlayerFishingStatus();
+            var box = ScenePieces.Fill(ScenePieces.Field<FishingGachaResultDialog>(ScenePieces.Cached<FishingPagePrefabCache>(), "fishingGachaResultDialogPrefab"));
+            ScenePieces.Fill(ScenePieces.Field<FishingGachaResultIcon>(ScenePieces.Fill(ScenePieces.Field<FishingGachaResultDialogPanel>(box, "dialogPanelPrefab")), "fishingGachaIconPrefab"));
+            ScenePieces.Set(ScenePieces.Cached<CommonComponentPrefabCache>(), "itemIconPrefab", ScenePieces.Fill(ScenePieces.Layer<ItemIcon>()));
+            var panel = ScenePieces.Panel<FishingMainPanel>(scene);
+            ScenePieces.Fill(ScenePieces.Field<BoxGachaReseltAnimation>(panel, "boxGachaReseltAnimationPrefab"));
+            ScenePieces.Fill(ScenePieces.Field<GachaNewComerPanel>(panel, "GachaNewComerPanelPrefab"));
+            ScenePieces.Field<GameObject>(ScenePieces.Fill(ScenePieces.Field<FishingAnimationPanel>(panel, "fishingAnimationPanelPrefab")), "splashParticleObj").AddComponent<ParticleSystem>();
+            ScenePieces.Set(ScenePieces.Fill(ScenePieces.Field<FishingMainSpineWorld>(panel, "fishingMainSpineWorldPrefab")), "fishingBears", new SkeletonAnimation[0]);
+            RunFrames(panel.OnDeploy(panel, new LayoutOption()));
+            RunFrames(panel.InitializeAsync());
+            var messages = new List<SceneViewModel.CommonDialogArgs>();
+            scene.View.OnCommonDialog.Subscribe(dialog => { messages.Add(dialog); dialog.ok(); });
 
-            var result = Run(fish.CatchFish(false));
+            ScenePieces.Field<Button>(panel, "startButton").onClick.Invoke();
+            var hit = ScenePieces.Field<Button>(panel, "hitButton");
+            Play(() => hit.gameObject.activeSelf);
+            hit.onClick.Invoke();
+            var shown = ScenePieces.Field<FishingGachaResultDialogPanel>(ScenePieces.Field<FishingGachaResultDialog>(panel, "_fishingGachaResultDialog"), "_dialogPanel");
+            Play(() => shown != null && shown.gameObject.activeInHierarchy);
 
-            Assert.Equal(9, fish.GetFishingBait(1).Quantity);
-            Assert.Equal(exp + result.AcquisitionScore, fish.GetFishingStatus().Exp);
-            Assert.Equal(fish.GetFishingStatus().Exp, result.TotalScore);
-            Assert.Contains(result.ItemId, Run(fish.GetSeafoodsInFishingZone(1)).Select(s => s.Id));
+            // One bait taken, and the box's score (5, and 30 for its size) added.
+            Assert.Equal(9, FishService.Instance.GetFishingBait(1).Quantity);
+            Assert.Equal(exp + 35, FishService.Instance.GetFishingStatus().Exp);
+            Assert.Contains(messages, m => m.text.Contains("Fortress"));
+            Assert.Contains(session.Server.PlayerData["battle_formations"], f => (string)f["battle_formation_id"] == "4");
+            // The box dialog shows the one prize the server drew from the box.
+            var prize = (string)session.Server.PlayerData["gacha_box_draws"].Single()["detail_id"];
+            var icon = ScenePieces.Field<RectTransform>(shown, "_parentIconRoot").GetComponentsInChildren<FishingGachaResultIcon>().Single();
+            Assert.Equal(new Dictionary<string, string> { ["101"] = "Gacha Ticket×1", ["102"] = "Enhance Stone M×1", ["103"] = "Gold×1000" }[prize], ScenePieces.Field<Text>(icon, "_itemDescription").text);
+        }
+
+        /// <summary>Plays frames of the game's time until the condition holds, or fails after twenty seconds.</summary>
+        static void Play(Func<bool> done)
+        {
+            var until = DateTime.UtcNow.AddSeconds(20);
+            while (!done() && DateTime.UtcNow < until)
+            {
+                EngineLoop.RunFrame();
+                System.Threading.Thread.Sleep(1);
+            }
+            Assert.True(done());
         }
 
         [Fact]

@@ -242,7 +242,7 @@ namespace Gemini.Tests
         /// </summary>
         public static SkeletonAnimation UnitAnimation(long unitId, int variationNo = 0)
         {
-            var animation = Make("unit_" + unitId).AddComponent<SkeletonAnimation>();
+            var animation = Make("unit_" + unitId, typeof(MeshRenderer)).AddComponent<SkeletonAnimation>();
             animation.skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
             Field<ObjectCache<string, GameObject>>(SpineAnimationManager.Instance, "unitCache").Add(SpineAnimationConfig.UnitAssetName(unitId, variationNo), animation.gameObject);
             return animation;
@@ -423,6 +423,19 @@ namespace Gemini.Tests
             var windows = Cached<FrameWindowPrefabCache>();
             Fill(windows.FrameWindow);
             return windows;
+        }
+        /// <summary>
+        /// The boot's asset bundle loader, started as the boot starts it against the server
+        /// stand-in's asset host, whose bundles are blank (the art is not here): the images a page
+        /// loads come out blank.
+        /// </summary>
+        public static void AssetBundles(ServerSession session)
+        {
+            Program.UseServer(session.Server);
+            var loader = BootScene.CreateAssetBundleLoader();
+            Made.Add(loader.gameObject);
+            typeof(SingletonMonoBehaviour<AssetBundleLoader>).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, loader);
+            ServerSession.RunFrames(loader.Initialize());
         }
     }
 }
