@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Gemini;
+using Gemini.Cooking;
 using Gemini.Expedition;
 using Gemini.Fishing;
 using Gemini.Fishing.Animation;
@@ -15,6 +16,7 @@ using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.Internal;
 using GeServerAgent.Model.Entity.ViewModel.Recipe;
+using Newtonsoft.Json.Linq;
 using Spine.Unity;
 using UniRx;
 using UnityEngine;
@@ -51,12 +53,13 @@ namespace Gemini.Tests
             session.Server.PlayerData["fishing_status"][0]["fishing_zone_id"] = "3";
             session.Initialize();
             var exp = FishService.Instance.GetFishingStatus().Exp;
+            var drawn = session.Server.PlayerData["gacha_box_draws"].ToDictionary(d => (string)d["detail_id"], d => (string)d["acquired_quantity"]);
             var scene = ScenePieces.Scene();
             ScenePieces.World(scene);
             ScenePieces.Sounds();
             ScenePieces.Fill(ScenePieces.Fill(ScenePieces.Field<FishingLogList>(ScenePieces.Lists(), "fishingLogListPrefab")).GetComponentInChildren<FishingLogIcon>(true));
             ScenePieces.Dialogs(scene);
-            ScenePieces.Atlases();
+            ScenePieces.ItemIcons();
             ScenePieces.AssetBundles(session);
             ScenePieces.Make("4-DialogCanvas");
             // The angler, the player's home unit, as its animation bundle holds it.
@@ -64,7 +67,6 @@ namespace Gemini.Tests
             ScenePieces.Layer<FishingModel>(scene).ReadPlayerFishingStatus();
             var box = ScenePieces.Fill(ScenePieces.Field<FishingGachaResultDialog>(ScenePieces.Cached<FishingPagePrefabCache>(), "fishingGachaResultDialogPrefab"));
             ScenePieces.Fill(ScenePieces.Field<FishingGachaResultIcon>(ScenePieces.Fill(ScenePieces.Field<FishingGachaResultDialogPanel>(box, "dialogPanelPrefab")), "fishingGachaIconPrefab"));
-            ScenePieces.Set(ScenePieces.Cached<CommonComponentPrefabCache>(), "itemIconPrefab", ScenePieces.Fill(ScenePieces.Layer<ItemIcon>()));
             var panel = ScenePieces.Panel<FishingMainPanel>(scene);
             ScenePieces.Fill(ScenePieces.Field<BoxGachaReseltAnimation>(panel, "boxGachaReseltAnimationPrefab"));
             ScenePieces.Fill(ScenePieces.Field<GachaNewComerPanel>(panel, "GachaNewComerPanelPrefab"));
@@ -88,7 +90,7 @@ namespace Gemini.Tests
             Assert.Contains(messages, m => m.text.Contains("Fortress"));
             Assert.Contains(session.Server.PlayerData["battle_formations"], f => (string)f["battle_formation_id"] == "4");
             // The box dialog shows the one prize the server drew from the box.
-            var prize = (string)session.Server.PlayerData["gacha_box_draws"].Single()["detail_id"];
+            var prize = (string)session.Server.PlayerData["gacha_box_draws"].Single(d => !drawn.TryGetValue((string)d["detail_id"], out var was) || was != (string)d["acquired_quantity"])["detail_id"];
             var icon = ScenePieces.Field<RectTransform>(shown, "_parentIconRoot").GetComponentsInChildren<FishingGachaResultIcon>().Single();
             Assert.Equal(new Dictionary<string, string> { ["101"] = "Gacha Ticket×1", ["102"] = "Enhance Stone M×1", ["103"] = "Gold×1000" }[prize], ScenePieces.Field<Text>(icon, "_itemDescription").text);
         }
@@ -114,12 +116,9 @@ namespace Gemini.Tests
             fishing.ReadPlayerFishingStatus();
             // The caches as their prefabs hold them: the icons' atlases, a list body, the bait list
             // and the item icon.
-            ScenePieces.Atlases();
-            ScenePieces.Set(ListPrefabCache.Instance, "listBodyPrefab", ScenePieces.Fill(ScenePieces.Layer<ListBody>()));
-            var baits = ScenePieces.Fill(ScenePieces.Layer<FishingBaitList>());
+            var baits = ScenePieces.Fill(ScenePieces.Field<FishingBaitList>(ScenePieces.Lists(), "fishingBaitListPrefab"));
             ScenePieces.Fill(ScenePieces.Field<FishingBaitIcon>(baits, "fishingBaitIcon"));
-            ScenePieces.Set(ListPrefabCache.Instance, "fishingBaitListPrefab", baits);
-            ScenePieces.Set(CommonComponentPrefabCache.Instance, "itemIconPrefab", ScenePieces.Fill(ScenePieces.Layer<ItemIcon>()));
+            ScenePieces.ItemIcons();
             var panel = ScenePieces.Panel<FishingBaitDialogPanel>(scene);
             var dialog = ScenePieces.Layer<FishingBaitDialog>();
             ScenePieces.Set(panel, "_parentDialog", dialog);
@@ -286,6 +285,37 @@ namespace Gemini.Tests
 
             Assert.DoesNotContain(session.Server.PlayerData["recipe_progress"], row => (string)row["recipe_id"] == "1");
             Assert.True(Held("items", "item_id", 101, "count") >= 2);
+        }
+
+        [Fact]
+        public void CancellingTheCookingOnTheCookingPageGivesItsMaterialsBack()
+        {
+            using var session = new ServerSession();
+            // A fish stew (a potion and two stones) cooking for an hour more.
+            var now = DateTime.Now;
+            session.Server.PlayerData["recipe_progress"].Add(new JObject { ["recipe_id"] = "1", ["quantity"] = "1", ["start_at"] = now.ToString("yyyy-MM-dd HH:mm:ss"), ["complete_at"] = now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss") });
+            session.Initialize();
+            var scene = ScenePieces.Scene();
+            ScenePieces.World(scene);
+            ScenePieces.Sounds();
+            // The cook, the player's home unit, as its animation bundle holds it.
+            ScenePieces.UnitAnimation(1001);
+            ScenePieces.ItemIcons();
+            scene.AddLayer(ScenePieces.Make("creation").AddComponent<CreationPageModel>().gameObject);
+            // The cooking page's panel, bound and shown as its scene does.
+            var page = ScenePieces.Panel<CreationsPanel>(scene);
+            ScenePieces.Set(page, "buttonImages", new[] { ScenePieces.Make("cook").AddComponent<Image>(), ScenePieces.Make("craft").AddComponent<Image>() });
+            ScenePieces.Fill(ScenePieces.Field<CookingMainSpineWorld>(page, "cookingMainSpineWorldPrefab"));
+            page.Bind(RecipeType.Cook);
+            RunFrames(page.OnShow(RecipeType.Cook));
+            scene.View.OnCommonDialog.Subscribe(dialog => dialog.ok());
+
+            page.CancelButton.onClick.Invoke();
+            ScenePieces.Until(() => RecipeService.Instance.GetRecipeProgress(RecipeType.Cook) == null);
+
+            Assert.DoesNotContain(session.Server.PlayerData["recipe_progress"], row => (string)row["recipe_id"] == "1");
+            Assert.Equal(5 + 1, Held("items", "item_id", 1, "count"));
+            Assert.Equal(30 + 2, Held("items", "item_id", 2, "count"));
         }
 
         [Fact]

@@ -437,5 +437,11 @@ namespace Gemini.Tests
             typeof(SingletonMonoBehaviour<AssetBundleLoader>).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, loader);
             ServerSession.RunFrames(loader.Initialize());
         }
+        /// <summary>The common component cache's item icon as its prefab holds it, and the blank atlases its images come from.</summary>
+        public static void ItemIcons()
+        {
+            Atlases();
+            Set(Cached<CommonComponentPrefabCache>(), "itemIconPrefab", Fill(Layer<ItemIcon>()));
+        }
     }
 }

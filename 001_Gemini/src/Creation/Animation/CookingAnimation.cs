@@ -423,7 +423,7 @@ namespace Gemini.Creation.Animation
                 Character.AnimationName = GetSpineAnimationName((CreationState)play);
             }
             Character.AnimationName = name;
-            SetPlayAnimationState(isPlaySub, isSubStand);
+            SetPlaySubAnimationState(isPlaySub, isSubStand);
         }
     }
 }
