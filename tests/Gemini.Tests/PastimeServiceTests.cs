@@ -211,15 +211,7 @@ namespace Gemini.Tests
             using var session = new ServerSession().Initialize();
             Assert.False(HeadQuarterService.Instance.IsAffordConstructCount(11));
             Assert.False(HeadQuarterService.Instance.IsConstructable(12, 1));
-            var model = ScenePieces.Make("hq").AddComponent<HeadQuarterModel>();
-            model.StageData = ScriptableObject.CreateInstance<HeadQuarterStageData>();
-            foreach (var name in new[] { "facilityAtlasSetting", "facilityIconAtlasSetting" })
-            {
-                var atlas = ScriptableObject.CreateInstance<SpriteAtlasSetting>();
-                ScenePieces.Set(atlas, "resource", new SpriteAtlas());
-                ScenePieces.Set(model, name, atlas);
-            }
-            ServerSession.RunFrames(model.InitializeAsync(ScenePieces.Scene()));
+            var model = HeadQuarter(ScenePieces.Scene());
             var place = model.Places.Single(p => p.Entity.PlaceId == 3);
 
             ServerSession.RunFrames(model.Construct(place, 1020, 1));
@@ -231,6 +223,58 @@ namespace Gemini.Tests
             Assert.True(place.IsOpened);
             Assert.Equal(1, place.Entity.FacilityLevel);
             Assert.False(HeadQuarterService.Instance.IsAffordConstructCount(1020));
+        }
+
+        /// <summary>The headquarters' model in the scene, as its scene holds it (blank facility atlases), with the player's places.</summary>
+        static HeadQuarterModel HeadQuarter(SceneModel scene)
+        {
+            var model = ScenePieces.Make("hq").AddComponent<HeadQuarterModel>();
+            scene.AddLayer(model.gameObject);
+            model.StageData = ScriptableObject.CreateInstance<HeadQuarterStageData>();
+            foreach (var name in new[] { "facilityAtlasSetting", "facilityIconAtlasSetting" })
+            {
+                var atlas = ScriptableObject.CreateInstance<SpriteAtlasSetting>();
+                ScenePieces.Set(atlas, "resource", new SpriteAtlas());
+                ScenePieces.Set(model, name, atlas);
+            }
+            ServerSession.RunFrames(model.InitializeAsync(scene));
+            return model;
+        }
+
+        [Fact]
+        public void TheLevelUpButtonRaisesTheSelectedFacilityForItsMaterials()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = ScenePieces.Scene();
+            ScenePieces.Dialogs(scene);
+            var model = HeadQuarter(scene);
+            // The headquarters' buttons and its level-up dialog, bound as the scene binds its layers.
+            var buttons = ScenePieces.Fill(ScenePieces.Layer<HeadQuarterButtonLayer>(scene));
+            buttons.Bind(scene);
+            var levelUp = ScenePieces.Fill(ScenePieces.Layer<HeadQuarterEnhanceLayer>(scene));
+            var shown = levelUp.gameObject.AddComponent<ViewLayer>();
+            // Its rows of the facility's abilities (now and at the next level), as their prefab holds them.
+            var abilities = ScenePieces.Field<AbilityFoldableList>(levelUp, "abilityListPrefab");
+            abilities.gameObject.SetActive(false);
+            ScenePieces.Fill(ScenePieces.Field<FoldableList>(ScenePieces.Fill(abilities), "foldableList")).gameObject.AddComponent<LayoutElement>();
+            abilities.gameObject.SetActive(true);
+            foreach (var list in new[] { "abilityListScroll", "nextAbilityListScroll" })
+            {
+                ScenePieces.Field<ScrollRect>(levelUp, list).content = ScenePieces.Layer<RectTransform>(levelUp);
+            }
+            levelUp.Bind(scene);
+            scene.View.OnCommonDialog.Subscribe(dialog => dialog.ok());
+            // The kitchen (level 1), whose second level takes 6000 gold and three potions.
+            model.Select(model.Places.Single(p => p.Entity.PlaceId == 2));
+
+            ScenePieces.Field<Button>(buttons, "lvUpButton").onClick.Invoke();
+            ScenePieces.Until(() => shown.IsVisible);
+            ScenePieces.Field<Button>(levelUp, "constructButton").onClick.Invoke();
+            ScenePieces.Until(() => model.Places.Single(p => p.Entity.PlaceId == 2).IsEnhancing);
+
+            Assert.Equal("Enhancing", (string)session.Server.PlayerData["head_quarter_places"][1]["state"]);
+            Assert.Equal(25000 - 6000, PlayerDataService.Instance.Core.GetLong("gold"));
+            Assert.Equal(5 - 3, Held("items", "item_id", 1, "count"));
         }
 
         /// <summary>The place whose construction the model reports finished; null for one it reports unfinished.</summary>

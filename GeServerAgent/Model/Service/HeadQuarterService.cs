@@ -69,7 +69,7 @@ namespace GeServerAgent.Model.Service
             };
         }
 
-        /// <summary>What the facility gives at the level; a temple's spec also carries the bonuses it gives units of its attribute (master temple_bonus).</summary>
+        /// <summary>What the facility gives at the level, with the bonuses it gives units of its attribute (master temple_bonus; none but a temple's gives any), as the level-up dialog reads every facility's spec.</summary>
         public HeadQuarterFacilitySpecEntity FindFacilitySpec(long facilityId, int level)
         {
             var row = MasterData.GetRows("hq_facility_spec").FirstOrDefault(s => s.GetLong("facility_id") == facilityId && s.GetInt("level") == level);
@@ -79,15 +79,13 @@ namespace GeServerAgent.Model.Service
                 return null;
             }
             var bonus = MasterData.GetRows("temple_bonus").FirstOrDefault(b => b.GetLong("facility_id") == facilityId && b.GetInt("facility_level") == level);
-            var spec = facility.FacilityType == HeadQuarterFacilityType.Temple
-                ? new HeadQuarterTempleFacilitySpecEntity
-                {
-                    HpBonus = bonus == null ? 0 : bonus.GetInt("hp"),
-                    AttackBonus = bonus == null ? 0 : bonus.GetInt("attack"),
-                    DefenceBonus = bonus == null ? 0 : bonus.GetInt("defense"),
-                    ActivityBonus = bonus == null ? 0 : bonus.GetInt("activity"),
-                }
-                : new HeadQuarterFacilitySpecEntity();
+            var spec = new HeadQuarterTempleFacilitySpecEntity
+            {
+                HpBonus = bonus == null ? 0 : bonus.GetInt("hp"),
+                AttackBonus = bonus == null ? 0 : bonus.GetInt("attack"),
+                DefenceBonus = bonus == null ? 0 : bonus.GetInt("defense"),
+                ActivityBonus = bonus == null ? 0 : bonus.GetInt("activity"),
+            };
             spec.FacilityId = facilityId;
             spec.FacilityLevel = level;
             spec.Abilities = Ids(row.GetString("ability_ids")).Select(id => new HeadQuarterFacilityAbilityEntity { AbilityId = id }).ToList();
