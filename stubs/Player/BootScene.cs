@@ -90,7 +90,6 @@ namespace Player
         static void CreatePrefabs()
         {
             CreateAssetBundleLoader();
-
             var audioObject = new GameObject("AudioManager");
             var audio = audioObject.AddComponent<Gemini.Resource.Sound.AudioManager>();
             Set(audio, "bgmComponent", Child(audioObject, "Bgm").AddComponent<Gemini.Resource.Sound.SoundComponent>());
@@ -103,7 +102,7 @@ namespace Player
             BlankAssets(new GameObject("SpriteAtlasCache").AddComponent<Gemini.Resource.Cache.SpriteAtlasCache>());
         }
 
-        /// <summary>The boot's asset bundle loader, as its prefab holds it: one loader for each kind of bundle.</summary>
+        /// <summary>The asset bundle loader with its five loaders, one for each kind of asset.</summary>
         public static Gemini.Resource.AssetBundleLoader CreateAssetBundleLoader()
         {
             var loaderObject = new GameObject("AssetBundleLoader");

@@ -60,7 +60,7 @@ namespace Gemini.Tests
             ScenePieces.Fill(ScenePieces.Fill(ScenePieces.Field<FishingLogList>(ScenePieces.Lists(), "fishingLogListPrefab")).GetComponentInChildren<FishingLogIcon>(true));
             ScenePieces.Dialogs(scene);
             ScenePieces.ItemIcons();
-            ScenePieces.AssetBundles(session);
+            ScenePieces.AssetHost(session);
             ScenePieces.Make("4-DialogCanvas");
             // The angler, the player's home unit, as its animation bundle holds it.
             ScenePieces.UnitAnimation(1001);

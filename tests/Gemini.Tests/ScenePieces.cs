@@ -328,19 +328,12 @@ namespace Gemini.Tests
         /// </summary>
         public static void Sounds()
         {
-            ButtonSound();
+            SystemSounds();
             if (Field<SoundComponent>(VoiceManager.Instance, "voiceComponent") == null)
             {
                 var voice = VoiceManager.Instance.gameObject.AddComponent<SoundComponent>();
                 voice.Initialize(0);
                 Set(VoiceManager.Instance, "voiceComponent", voice);
-            }
-            if (Field<BgmController>(AudioManager.Instance, "bgmController") == null)
-            {
-                var music = AudioManager.Instance.gameObject.AddComponent<SoundComponent>();
-                music.Initialize(0);
-                Set(AudioManager.Instance, "bgmComponent", music);
-                Set(AudioManager.Instance, "bgmController", new BgmController(music));
             }
         }
 
@@ -424,24 +417,102 @@ namespace Gemini.Tests
             Fill(windows.FrameWindow);
             return windows;
         }
-        /// <summary>
-        /// The boot's asset bundle loader, started as the boot starts it against the server
-        /// stand-in's asset host, whose bundles are blank (the art is not here): the images a page
-        /// loads come out blank.
-        /// </summary>
-        public static void AssetBundles(ServerSession session)
-        {
-            Program.UseServer(session.Server);
-            var loader = BootScene.CreateAssetBundleLoader();
-            Made.Add(loader.gameObject);
-            typeof(SingletonMonoBehaviour<AssetBundleLoader>).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, loader);
-            ServerSession.RunFrames(loader.Initialize());
-        }
+
         /// <summary>The common component cache's item icon as its prefab holds it, and the blank atlases its images come from.</summary>
         public static void ItemIcons()
         {
             Atlases();
             Set(Cached<CommonComponentPrefabCache>(), "itemIconPrefab", Fill(Layer<ItemIcon>()));
+        }
+
+        /// <summary>
+        /// Fills a component (a layer, a dialog) and the panel prefabs it deploys, each as its
+        /// prefab holds it, their buttons drawn by their images. The panel prefabs are assets, held
+        /// apart and inactive: they do not run, nor are they copied with the component.
+        /// </summary>
+        public static T FillAll<T>(T component) where T : Component
+        {
+            Fill(component);
+            var assets = Make("assets");
+            assets.SetActive(false);
+            for (var type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.GetCustomAttribute<SerializeField>() == null || !typeof(DeployableComponentBase).IsAssignableFrom(field.FieldType)) continue;
+                    var prefab = Fill((Component)field.GetValue(component));
+                    prefab.transform.SetParent(assets.transform, false);
+                    Drawn(prefab);
+                }
+            }
+            return Drawn(component);
+        }
+
+        /// <summary>Each button of the component without an image is drawn by one on its object, as a button prefab is.</summary>
+        static T Drawn<T>(T component) where T : Component
+        {
+            foreach (var button in component.GetComponentsInChildren<Button>(true).Where(button => button.image == null)) button.image = button.gameObject.AddComponent<Image>();
+            return component;
+        }
+
+        /// <summary>
+        /// The wrapping unit list prefab with its unit icon, as their prefabs hold them: the icon's
+        /// button drawn by its image, its ability badge with a blank atlas.
+        /// </summary>
+        public static WrapUnitList WrapUnitLists()
+        {
+            var list = Fill(Field<WrapUnitList>(Lists(), "wrapUnitListPrefab"));
+            var icon = Fill(Field<WrapUnitIcon>(list, "_iconPrefab"));
+            var button = Field<Button>(icon, "iconButton");
+            button.image = button.gameObject.AddComponent<Image>();
+            Set(Fill(Field<UnitIconShowAbility>(icon, "unitIconShowAbilityPrefab")), "iconAtlas", new SpriteAtlas());
+            return list;
+        }
+
+        /// <summary>Clicks a button as a user does, on a frame after the one it was shown in (its handlers are bound on its first frame).</summary>
+        public static void Click(Button button)
+        {
+            EngineLoop.RunFrame(0f);
+            button.onClick.Invoke();
+        }
+
+        /// <summary>
+        /// The audio manager with each system sound of its prefab, as blank settings (the sounds are
+        /// not here), and its music's player and controller, as the boot leaves them.
+        /// </summary>
+        public static void SystemSounds()
+        {
+            ButtonSound();
+            var audio = AudioManager.Instance;
+            BootScene.BlankAssets(Field<SystemSESet>(audio, "systemSeSet"));
+            if (Field<SoundComponent>(audio, "bgmComponent") == null)
+            {
+                var bgm = audio.gameObject.AddComponent<SoundComponent>();
+                bgm.Initialize(Config.BgmConfig.AudioClipCacheCapacity);
+                Set(audio, "bgmComponent", bgm);
+            }
+            Set(audio, "bgmController", new BgmController(Field<SoundComponent>(audio, "bgmComponent")));
+        }
+
+        /// <summary>Clicks a unit's icon in a wrapping unit list under the component, once the list shows it.</summary>
+        public static void ClickUnit(Component under, long playerUnitId)
+        {
+            Func<WrapUnitIcon> icon = () => under.GetComponentsInChildren<WrapUnitIcon>().FirstOrDefault(shown => shown.Data?.Unit?.PlayerUnitId == playerUnitId);
+            Until(() => icon() != null);
+            Click(Field<Button>(icon(), "iconButton"));
+        }
+
+        /// <summary>
+        /// The asset bundle loader as the boot makes it, with the game's asset host pointed at the
+        /// server stand-in as the player does: the art is not there, so each image loads blank.
+        /// </summary>
+        public static void AssetHost(ServerSession session)
+        {
+            Program.UseServer(session.Server);
+            var loader = BootScene.CreateAssetBundleLoader();
+            Made.Add(loader.gameObject);
+            // The one the game's code finds, rather than one an earlier page made blank.
+            typeof(SingletonMonoBehaviour<AssetBundleLoader>).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, loader);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Gemini.Party;
+using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity;
@@ -95,24 +96,51 @@ namespace Gemini.Tests
             Assert.Equal(25000 - 600, Gold);
         }
 
-        [Fact]
-        public void OnlyAUnitAtItsLevelCapBreaksItsLimit()
+        /// <summary>The player's unit, as the server holds it before the session starts.</summary>
+        Newtonsoft.Json.Linq.JObject ServerUnit(string playerUnitId) => _session.Server.PlayerData["units"].Children<Newtonsoft.Json.Linq.JObject>().First(u => u.Value<string>("player_unit_id") == playerUnitId);
+
+        /// <summary>
+        /// The party page's limit break layer, with the pieces it deploys, entered; the unit picked
+        /// in its list is broken through its command panel and confirm dialog.
+        /// </summary>
+        static PartyLimitBreakViewLayer BreakLimit(long playerUnitId)
         {
-            var bel = _session.Server.PlayerData["units"].Children<Newtonsoft.Json.Linq.JObject>().First(u => u.Value<string>("player_unit_id") == "6");
-            bel["level"] = "40";
-            bel["exp"] = "20280";
+            var scene = PartyPage().GetComponentInParent<SceneModel>();
+            IconCaches();
+            WrapUnitLists();
+            Fill(Field<LimitBreakItemIcon>(Fill(Field<LimitBreakItemList>(ListPrefabCache.Instance, "limitBreakItemListPrefab")), "limitBreakIcon"));
+            Fill(Cached<CommonComponentPrefabCache>().ItemIconPrefab);
+            FrameWindows();
+            SystemSounds();
+            Dialogs(scene);
+            FillAll(Field<PartyLimitBreakConfirmationDialog>(Cached<PartyPagePrefabCache>(), "partyLimitBreakConfirmationDialogPrefab"));
+            var layer = FillAll(Layer<PartyLimitBreakViewLayer>(scene.transform.parent));
+            Set(Field<LimitBreakCommandPanel>(layer, "commandPrefab"), "limitButtonSprite", new List<Sprite> { null, null });
+            FillAll(Field<LimitBreakResultDialog>(layer, "limitBreakResultDialog"));
+            var evolution = FillAll(Field<EvolutionPanel>(layer, "evolutionPanelPrefab"));
+            Set(Field<EvolutionResultPanel>(FillAll(Field<EvolutionResultDialog>(evolution, "evolutionResultDialog")), "dialogPanelPrefab"), "uncapImages", Enumerable.Range(0, 4).Select(i => Make("uncap" + i, typeof(RectTransform)).AddComponent<Image>()).ToArray());
+            layer.Bind(scene);
+            scene.View.LayerFlag = ViewLayerFlagName.PartyLimitBreak;
+
+            ClickUnit(layer, playerUnitId);
+            var command = Field<LimitBreakCommandPanel>(layer, "_commandPanel");
+            Field<Button>(command, "okButton").onClick.Invoke();
+            Until(() => Field<LimitBreakDetailPanel>(layer, "_limitBreakDetail") != null);
+            Click(Field<Button>(command, "limitBreakButton"));
+            Until(() => scene.GetComponentInChildren<PartyLimitBreakConfirmationDialogPanel>() != null);
+            Field<Button>(scene.GetComponentInChildren<PartyLimitBreakConfirmationDialogPanel>(), "okButton").onClick.Invoke();
+            return layer;
+        }
+
+        [Fact]
+        public void TheLimitBreakLayerBreaksThePickedUnitsLimitForItsMaterials()
+        {
+            ServerUnit("6")["level"] = "40";
             _session.Initialize();
-            var limitBreak = LimitBreakService.Instance;
-            var aria = UnitService.Instance.GetUnit(1);
-            Assert.False(limitBreak.IsFillLevel(aria));
-            Assert.Throws<ApiError>(() => ServerSession.RunFrames(limitBreak.DoLimitBreak(aria)));
 
-            var unit = UnitService.Instance.GetUnit(6);
-            Assert.True(limitBreak.IsFillLevel(unit) && limitBreak.IsEnoughMaterial(unit));
-            var task = limitBreak.DoLimitBreak(unit);
-            ServerSession.RunFrames(task);
+            var layer = BreakLimit(6);
+            Until(() => layer.transform.parent.GetComponentInChildren<LimitBreakResultDialogPanel>() != null);
 
-            Assert.True(task.Result);
             var after = UnitService.Instance.GetUnit(6);
             Assert.Equal(1, (int)after.UncapCount);
             Assert.Equal(50, after.MaxLevel);
@@ -121,25 +149,58 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void ALockedOrOrganizedUnitIsNotSoldAndASaleBringsGold()
+        public void TheFourthLimitBreakEvolvesTheUnitThroughItsEvolutionPanels()
+        {
+            ServerUnit("6")["level"] = "70";
+            ServerUnit("6")["uncap_count"] = "3";
+            _session.Server.PlayerData["items"].Children<Newtonsoft.Json.Linq.JObject>().First(i => i.Value<string>("item_id") == "6")["count"] = "4";
+            _session.Initialize();
+            AssetHost(_session);
+
+            var layer = BreakLimit(6);
+            Until(() => Field<EvolutionPanel>(layer, "_evolutionPanel")?.gameObject.activeSelf == true);
+            // The first tap ends the evolution's animation, the next shows its result.
+            var screen = Field<Button>(Field<EvolutionPanel>(layer, "_evolutionPanel"), "screen");
+            Click(screen);
+            Click(screen);
+            Until(() => layer.transform.parent.GetComponentInChildren<EvolutionResultPanel>() != null);
+
+            var after = UnitService.Instance.GetUnit(6);
+            Assert.Equal(4, (int)after.UncapCount);
+            Assert.Equal(80, after.MaxLevel);
+            Assert.Equal(0, ItemCount(6));
+            Assert.Equal(25000 - 4000, Gold);
+            Assert.Equal("70 → <color=#FFEB0DFF>70</color>/<color=#FFEB0DFF>80</color>", Field<Text>(layer.transform.parent.GetComponentInChildren<EvolutionResultPanel>(), "maxLevelValue").text);
+        }
+
+        [Fact]
+        public void TheSaleLayerSellsTheUnitPickedForItsGold()
         {
             _session.Initialize();
-            var units = UnitService.Instance;
-            Assert.False(units.IsSellableUnit(units.GetUnit(1)));
-            Assert.False(units.IsSellableUnit(units.GetUnit(2)));
-            Assert.True(units.IsSellableUnit(units.GetUnit(5)));
-            var sales = units.EstimateUnits(new List<long> { 5, 6 });
-            Assert.Equal(1200, sales.sellPrice);
-            Assert.True(sales.hasHighRarity && sales.hasEventUnit);
+            var page = PartyPage();
+            var scene = page.GetComponentInParent<SceneModel>();
+            IconCaches();
+            WrapUnitLists();
+            SystemSounds();
+            Dialogs(scene);
+            var dialogs = Cached<PartyPagePrefabCache>();
+            FillAll(Field<PartySellDialog>(dialogs, "partySellDialogPrefab"));
+            FillAll(Field<PartySellCompletedDialog>(dialogs, "partySellCompletedDialogPrefab"));
+            var layer = FillAll(Layer<PartySellViewLayer>(scene.transform.parent));
+            layer.Bind(scene);
+            scene.View.LayerFlag = ViewLayerFlagName.PartySaleMain;
 
-            Assert.Throws<ApiError>(() => ServerSession.RunFrames(units.SellUnits(new List<long> { 2, 5 })));
-            Assert.NotNull(units.GetUnit(5));
+            ClickUnit(layer, 5);
+            Field<Button>(Field<SellCommandPanel>(layer, "_sellCommandPanel"), "sellButton").onClick.Invoke();
+            Until(() => scene.GetComponentInChildren<PartySellDialogPanel>() != null);
+            Field<Button>(scene.GetComponentInChildren<PartySellDialogPanel>(), "okButton").onClick.Invoke();
+            Until(() => scene.GetComponentInChildren<PartySellCompletedDialogPanel>() != null);
 
-            var task = units.SellUnits(new List<long> { 5, 6 });
-            ServerSession.RunFrames(task);
-            Assert.True(task.Result);
-            Assert.Equal(4, units.GetAllUnits().Count);
-            Assert.Equal(25000 + 1200, Gold);
+            Assert.Equal("200ゴルト", Field<Text>(scene.GetComponentInChildren<PartySellCompletedDialogPanel>(), "amountGoldText").text);
+            Assert.Null(UnitService.Instance.GetUnit(5));
+            Assert.Equal(25000 + 200, Gold);
+            // The layer lists only the units that may be sold: the locked and organized ones are left out.
+            Assert.Equal(new long[] { 6 }, Field<WrapUnitList>(layer, "_unitList").GetAllData().Cast<WrapUnitListViewData>().Select(data => (long)data.Unit.PlayerUnitId));
         }
 
         [Fact]
