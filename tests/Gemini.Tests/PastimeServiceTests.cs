@@ -169,6 +169,7 @@ namespace Gemini.Tests
             var scene = ScenePieces.Scene();
             ScenePieces.Layer<HomeModel>(scene);
             var slot = ScenePieces.Fill(ScenePieces.Layer<ExpeditionSquadObject>(scene));
+            ScenePieces.Field<GameObject>(slot, "InSortie").SetActive(false);
             ScenePieces.Set(slot, "sceneModel", scene);
             slot.BindResultButton(2, Inactive<PreExpeditionLayer>());
             ScenePieces.Field<Button>(slot, "resultButton").onClick.Invoke();
@@ -179,6 +180,59 @@ namespace Gemini.Tests
             Assert.Equal(gems + 100, (long)session.Server.Player["gems"]);
             // The rewards passed before (the first is a stamina potion) are not given again: the potion is the unit's bonus alone.
             Assert.Equal(5 + 1, Held("items", "item_id", 1, "count"));
+        }
+
+        [Fact]
+        public void ASquadSentFromTheUnitSelectDialogIsCalledBackFromItsSlot()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = ScenePieces.Scene();
+            ScenePieces.WrapUnitLists();
+            ScenePieces.Dialogs(scene);
+            ScenePieces.IconCaches();
+            ScenePieces.ItemIcons();
+            ScenePieces.AssetHost(session);
+            ScenePieces.UnitAnimation(1001);
+            ScenePieces.Layer<HomeModel>(scene);
+            var expedition = ScenePieces.Fill(ScenePieces.Layer<ExpeditionModel>(scene));
+            // The page's first squad slot, empty, as the page sets it up; the page shows a squad
+            // sent in its slot.
+            var slot = ScenePieces.Fill(ScenePieces.Layer<ExpeditionSquadObject>(scene));
+            ScenePieces.Field<GameObject>(slot, "InSortie").SetActive(false);
+            foreach (var name in new[] { "skeletonGraphicsList", "skeletonSubGraphicsList" })
+            {
+                ScenePieces.Set(slot, name, Enumerable.Range(0, 3).Select(_ => ScenePieces.Layer<SkeletonGraphic>(slot)).ToList());
+            }
+            // The page's layer, bound to the scene, deploys the page's dialogs.
+            var page = Inactive<PreExpeditionLayer>();
+            ScenePieces.Set(page, "<SceneModel>k__BackingField", scene);
+            slot.StartCoroutine(slot.SetSquadInfoAsync(1, false, scene, page));
+            expedition.UpdateSquadFunc = number => slot.ReSotrie(number, ExpeditionService.Instance.GetExpeditionSquad(number));
+            // The unit select dialog for the Fishing Village, with unit 1 chosen (as a result's
+            // re-expedition opens it).
+            var select = ScenePieces.Fill(ScenePieces.Field<ExpeditionUnitSelectDialog>(expedition, "unitSelectDialogPrefab"));
+            var panel = ScenePieces.Fill(ScenePieces.Field<ExpeditionUnitSelectPanel>(select, "ExpeditionUnitSelectPanel"));
+            foreach (var name in new[] { "description", "missionProgress" })
+            {
+                ScenePieces.Set(panel, name, Enumerable.Range(0, 3).Select(_ => ScenePieces.Layer<Text>(panel)).ToList());
+            }
+            foreach (var name in new[] { "checkMark", "sortieButtonImage" })
+            {
+                ScenePieces.Set(panel, name, Enumerable.Range(0, 3).Select(_ => ScenePieces.Layer<Image>(panel)).ToList());
+            }
+            scene.View.OnCommonDialog.Subscribe(dialog => dialog.ok());
+            RunFrames(expedition.DeployExpeditionUnitSelectPanel(new ExpeditionUnitSelectDialog.ShowParameter(ExpeditionService.Instance.GetExpeditionQuestInfo(101), 1, null, null, new List<long> { 1 }, true), page));
+            var shown = ScenePieces.Field<ExpeditionUnitSelectPanel>(ScenePieces.Field<ExpeditionUnitSelectDialog>(expedition, "_unitSelectDialog"), "_expeditionUnitSelectPanel");
+
+            ScenePieces.Field<Button>(shown, "sortieButton").onClick.Invoke();
+            ScenePieces.Until(() => ScenePieces.Field<Text>(slot, "questName").text == "Fishing Village");
+            Assert.Equal(25000 - 100, PlayerDataService.Instance.Core.GetLong("gold"));
+            ScenePieces.Field<Button>(slot, "cancelButton").onClick.Invoke();
+            ScenePieces.Until(() => ExpeditionService.Instance.GetExpeditionSquad(1) == null);
+
+            Assert.Equal(25000, PlayerDataService.Instance.Core.GetLong("gold"));
+            Assert.Null(ExpeditionService.Instance.GetAllExpditionSquad().Single(u => u.PlayerUnitId == 1).PlayerExpeditionProgressId);
+            Assert.False(ScenePieces.Field<GameObject>(slot, "InSortie").activeSelf);
         }
 
         [Fact]

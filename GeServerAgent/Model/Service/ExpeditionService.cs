@@ -298,6 +298,12 @@ namespace GeServerAgent.Model.Service
                 ExpeditionAreaSpotName = spot.GetString("name"),
                 RequiredTime = TimeSpan.FromMinutes(spot.GetInt("required_minutes")),
                 RequiredGold = spot.GetLong("required_gold"),
+                // Both item slots are always filled: an empty one holds the master's item 0 (no
+                // item, without an image), which the unit select panel leaves out.
+                RequiredItemType1 = ItemType.Item,
+                Quantity1 = 0,
+                RequiredItemType2 = ItemType.Item,
+                Quantity2 = 0,
             };
             if (spot.Has("required_item_type"))
             {
