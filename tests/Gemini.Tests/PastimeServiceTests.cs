@@ -28,8 +28,8 @@ using static Gemini.Tests.ServerSession;
 namespace Gemini.Tests
 {
     /// <summary>
-    /// The pastimes (fishing, expeditions, the headquarters, recipes, shooting) as the game calls
-    /// their services, against the game server stand-in and its shipped data.
+    /// The pastimes (fishing, expeditions, the headquarters, recipes, shooting) through their
+    /// screens' own panels and handlers, against the game server stand-in and its shipped data.
     /// </summary>
     [Collection("EngineLoop")]
     public class PastimeServiceTests : IDisposable
@@ -73,7 +73,9 @@ namespace Gemini.Tests
             ScenePieces.Field<GameObject>(ScenePieces.Fill(ScenePieces.Field<FishingAnimationPanel>(panel, "fishingAnimationPanelPrefab")), "splashParticleObj").AddComponent<ParticleSystem>();
             ScenePieces.Set(ScenePieces.Fill(ScenePieces.Field<FishingMainSpineWorld>(panel, "fishingMainSpineWorldPrefab")), "fishingBears", new SkeletonAnimation[0]);
             RunFrames(panel.OnDeploy(panel, new LayoutOption()));
-            RunFrames(panel.InitializeAsync());
+            // The angler takes a moment to come in (the game's delays count its time).
+            var started = panel.InitializeAsync();
+            Play(() => started.IsCompleted);
             var messages = new List<SceneViewModel.CommonDialogArgs>();
             scene.View.OnCommonDialog.Subscribe(dialog => { messages.Add(dialog); dialog.ok(); });
 
