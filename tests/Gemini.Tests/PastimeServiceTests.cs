@@ -5,13 +5,19 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Gemini;
+using Gemini.Cooking;
 using Gemini.Expedition;
+using Gemini.Fishing;
+using Gemini.Fishing.Animation;
+using Gemini.Gacha;
 using Gemini.Resource.Cache;
 using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.Internal;
 using GeServerAgent.Model.Entity.ViewModel.Recipe;
+using Newtonsoft.Json.Linq;
+using Spine.Unity;
 using UniRx;
 using UnityEngine;
 using UnityEngine.U2D;
@@ -22,8 +28,8 @@ using static Gemini.Tests.ServerSession;
 namespace Gemini.Tests
 {
     /// <summary>
-    /// The pastimes (fishing, expeditions, the headquarters, recipes, shooting) as the game calls
-    /// their services, against the game server stand-in and its shipped data.
+    /// The pastimes (fishing, expeditions, the headquarters, recipes, shooting) through their
+    /// screens' own panels and handlers, against the game server stand-in and its shipped data.
     /// </summary>
     [Collection("EngineLoop")]
     public class PastimeServiceTests : IDisposable
@@ -39,18 +45,68 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void CatchingAFishTakesABaitAndAddsItsScoreToTheFishingExp()
+        public void ACatchFromTheHitButtonTakesABaitAndShowsItsBoxAndItsFormation()
         {
-            using var session = new ServerSession().Initialize();
-            var fish = FishService.Instance;
-            var exp = fish.GetFishingStatus().Exp;
+            using var session = new ServerSession();
+            // At Forest Lake the first cast (the server's draws are seeded) brings up its treasure
+            // box, whose first catch teaches the Fortress.
+            session.Server.PlayerData["fishing_status"][0]["fishing_zone_id"] = "3";
+            session.Initialize();
+            var exp = FishService.Instance.GetFishingStatus().Exp;
+            var drawn = session.Server.PlayerData["gacha_box_draws"].ToDictionary(d => (string)d["detail_id"], d => (string)d["acquired_quantity"]);
+            var scene = ScenePieces.Scene();
+            ScenePieces.World(scene);
+            ScenePieces.Sounds();
+            ScenePieces.Fill(ScenePieces.Fill(ScenePieces.Field<FishingLogList>(ScenePieces.Lists(), "fishingLogListPrefab")).GetComponentInChildren<FishingLogIcon>(true));
+            ScenePieces.Dialogs(scene);
+            ScenePieces.ItemIcons();
+            ScenePieces.AssetHost(session);
+            ScenePieces.Make("4-DialogCanvas");
+            // The angler, the player's home unit, as its animation bundle holds it.
+            ScenePieces.UnitAnimation(1001);
+            ScenePieces.Layer<FishingModel>(scene).ReadPlayerFishingStatus();
+            var box = ScenePieces.Fill(ScenePieces.Field<FishingGachaResultDialog>(ScenePieces.Cached<FishingPagePrefabCache>(), "fishingGachaResultDialogPrefab"));
+            ScenePieces.Fill(ScenePieces.Field<FishingGachaResultIcon>(ScenePieces.Fill(ScenePieces.Field<FishingGachaResultDialogPanel>(box, "dialogPanelPrefab")), "fishingGachaIconPrefab"));
+            var panel = ScenePieces.Panel<FishingMainPanel>(scene);
+            ScenePieces.Fill(ScenePieces.Field<BoxGachaReseltAnimation>(panel, "boxGachaReseltAnimationPrefab"));
+            ScenePieces.Fill(ScenePieces.Field<GachaNewComerPanel>(panel, "GachaNewComerPanelPrefab"));
+            ScenePieces.Field<GameObject>(ScenePieces.Fill(ScenePieces.Field<FishingAnimationPanel>(panel, "fishingAnimationPanelPrefab")), "splashParticleObj").AddComponent<ParticleSystem>();
+            ScenePieces.Set(ScenePieces.Fill(ScenePieces.Field<FishingMainSpineWorld>(panel, "fishingMainSpineWorldPrefab")), "fishingBears", new SkeletonAnimation[0]);
+            RunFrames(panel.OnDeploy(panel, new LayoutOption()));
+            // The angler takes a moment to come in (the game's delays count its time).
+            var started = panel.InitializeAsync();
+            Play(() => started.IsCompleted);
+            var messages = new List<SceneViewModel.CommonDialogArgs>();
+            scene.View.OnCommonDialog.Subscribe(dialog => { messages.Add(dialog); dialog.ok(); });
 
-            var result = Run(fish.CatchFish(false));
+            ScenePieces.Field<Button>(panel, "startButton").onClick.Invoke();
+            var hit = ScenePieces.Field<Button>(panel, "hitButton");
+            Play(() => hit.gameObject.activeSelf);
+            hit.onClick.Invoke();
+            var shown = ScenePieces.Field<FishingGachaResultDialogPanel>(ScenePieces.Field<FishingGachaResultDialog>(panel, "_fishingGachaResultDialog"), "_dialogPanel");
+            Play(() => shown != null && shown.gameObject.activeInHierarchy);
 
-            Assert.Equal(9, fish.GetFishingBait(1).Quantity);
-            Assert.Equal(exp + result.AcquisitionScore, fish.GetFishingStatus().Exp);
-            Assert.Equal(fish.GetFishingStatus().Exp, result.TotalScore);
-            Assert.Contains(result.ItemId, Run(fish.GetSeafoodsInFishingZone(1)).Select(s => s.Id));
+            // One bait taken, and the box's score (5, and 30 for its size) added.
+            Assert.Equal(9, FishService.Instance.GetFishingBait(1).Quantity);
+            Assert.Equal(exp + 35, FishService.Instance.GetFishingStatus().Exp);
+            Assert.Contains(messages, m => m.text.Contains("Fortress"));
+            Assert.Contains(session.Server.PlayerData["battle_formations"], f => (string)f["battle_formation_id"] == "4");
+            // The box dialog shows the one prize the server drew from the box.
+            var prize = (string)session.Server.PlayerData["gacha_box_draws"].Single(d => !drawn.TryGetValue((string)d["detail_id"], out var was) || was != (string)d["acquired_quantity"])["detail_id"];
+            var icon = ScenePieces.Field<RectTransform>(shown, "_parentIconRoot").GetComponentsInChildren<FishingGachaResultIcon>().Single();
+            Assert.Equal(new Dictionary<string, string> { ["101"] = "Gacha Ticket×1", ["102"] = "Enhance Stone M×1", ["103"] = "Gold×1000" }[prize], ScenePieces.Field<Text>(icon, "_itemDescription").text);
+        }
+
+        /// <summary>Plays frames of the game's time until the condition holds, or fails after twenty seconds.</summary>
+        static void Play(Func<bool> done)
+        {
+            var until = DateTime.UtcNow.AddSeconds(20);
+            while (!done() && DateTime.UtcNow < until)
+            {
+                EngineLoop.RunFrame();
+                System.Threading.Thread.Sleep(1);
+            }
+            Assert.True(done());
         }
 
         [Fact]
@@ -62,12 +118,9 @@ namespace Gemini.Tests
             fishing.ReadPlayerFishingStatus();
             // The caches as their prefabs hold them: the icons' atlases, a list body, the bait list
             // and the item icon.
-            ScenePieces.Atlases();
-            ScenePieces.Set(ListPrefabCache.Instance, "listBodyPrefab", ScenePieces.Fill(ScenePieces.Layer<ListBody>()));
-            var baits = ScenePieces.Fill(ScenePieces.Layer<FishingBaitList>());
+            var baits = ScenePieces.Fill(ScenePieces.Field<FishingBaitList>(ScenePieces.Lists(), "fishingBaitListPrefab"));
             ScenePieces.Fill(ScenePieces.Field<FishingBaitIcon>(baits, "fishingBaitIcon"));
-            ScenePieces.Set(ListPrefabCache.Instance, "fishingBaitListPrefab", baits);
-            ScenePieces.Set(CommonComponentPrefabCache.Instance, "itemIconPrefab", ScenePieces.Fill(ScenePieces.Layer<ItemIcon>()));
+            ScenePieces.ItemIcons();
             var panel = ScenePieces.Panel<FishingBaitDialogPanel>(scene);
             var dialog = ScenePieces.Layer<FishingBaitDialog>();
             ScenePieces.Set(panel, "_parentDialog", dialog);
@@ -106,31 +159,82 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void AnExpeditionGoesOutComesBackAndBringsItsPoints()
+        public void AReturnedSquadsResultThatCrossesAPointRewardGivesItOnce()
         {
-            using var session = new ServerSession().Initialize();
-            var expedition = ExpeditionService.Instance;
-            var points = expedition.GetPreExPeditionInfo().Point;
-
-            ServerSession.RunFrames(expedition.ExpeditionStart(101, 1, new List<long> { 1 }, null, 0));
-            Assert.True(ExpeditionService.IsExpeditionNow(101));
-            Assert.NotNull(expedition.GetAllExpditionSquad().Single(u => u.UnitId == 1001).PlayerExpeditionProgressId);
-            Assert.Equal(24900, PlayerDataService.Instance.Core.GetLong("gold"));
-
-            ServerSession.RunFrames(expedition.ExpeditionShortening(1));
+            using var session = new ServerSession();
+            // Ten points short of the last reward (100 gems); squad 2 is back from the Lighthouse (20 points).
+            session.Server.PlayerData["expedition_status"][0]["point"] = "390";
+            session.Initialize();
+            var gems = (long)session.Server.Player["gems"];
 
             // The squad's slot on the expedition page, whose result button asks for what it brought.
             var scene = ScenePieces.Scene();
             ScenePieces.Layer<HomeModel>(scene);
             var slot = ScenePieces.Fill(ScenePieces.Layer<ExpeditionSquadObject>(scene));
+            ScenePieces.Field<GameObject>(slot, "InSortie").SetActive(false);
             ScenePieces.Set(slot, "sceneModel", scene);
-            slot.BindResultButton(1, Inactive<PreExpeditionLayer>());
+            slot.BindResultButton(2, Inactive<PreExpeditionLayer>());
             ScenePieces.Field<Button>(slot, "resultButton").onClick.Invoke();
-            ScenePieces.Until(() => expedition.GetExpeditionSquad(1) == null);
+            ScenePieces.Until(() => ExpeditionService.Instance.GetExpeditionSquad(2) == null);
 
-            Assert.Null(expedition.GetAllExpditionSquad().Single(u => u.UnitId == 1001).PlayerExpeditionProgressId);
-            Assert.Equal(points + 10, expedition.GetPreExPeditionInfo().Point);
-            Assert.DoesNotContain(session.Server.PlayerData["expedition_squads"], row => (string)row["squad_number"] == "1");
+            Assert.Null(ExpeditionService.Instance.GetAllExpditionSquad().Single(u => u.UnitId == 1002).PlayerExpeditionProgressId);
+            Assert.Equal(410, ExpeditionService.Instance.GetPreExPeditionInfo().Point);
+            Assert.Equal(gems + 100, (long)session.Server.Player["gems"]);
+            // The rewards passed before (the first is a stamina potion) are not given again: the potion is the unit's bonus alone.
+            Assert.Equal(5 + 1, Held("items", "item_id", 1, "count"));
+        }
+
+        [Fact]
+        public void ASquadSentFromTheUnitSelectDialogIsCalledBackFromItsSlot()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = ScenePieces.Scene();
+            ScenePieces.WrapUnitLists();
+            ScenePieces.Dialogs(scene);
+            ScenePieces.IconCaches();
+            ScenePieces.ItemIcons();
+            ScenePieces.AssetHost(session);
+            ScenePieces.UnitAnimation(1001);
+            ScenePieces.Layer<HomeModel>(scene);
+            var expedition = ScenePieces.Fill(ScenePieces.Layer<ExpeditionModel>(scene));
+            // The page's first squad slot, empty, as the page sets it up; the page shows a squad
+            // sent in its slot.
+            var slot = ScenePieces.Fill(ScenePieces.Layer<ExpeditionSquadObject>(scene));
+            ScenePieces.Field<GameObject>(slot, "InSortie").SetActive(false);
+            foreach (var name in new[] { "skeletonGraphicsList", "skeletonSubGraphicsList" })
+            {
+                ScenePieces.Set(slot, name, Enumerable.Range(0, 3).Select(_ => ScenePieces.Layer<SkeletonGraphic>(slot)).ToList());
+            }
+            // The page's layer, bound to the scene, deploys the page's dialogs.
+            var page = Inactive<PreExpeditionLayer>();
+            ScenePieces.Set(page, "<SceneModel>k__BackingField", scene);
+            slot.StartCoroutine(slot.SetSquadInfoAsync(1, false, scene, page));
+            expedition.UpdateSquadFunc = number => slot.ReSotrie(number, ExpeditionService.Instance.GetExpeditionSquad(number));
+            // The unit select dialog for the Fishing Village, with unit 1 chosen (as a result's
+            // re-expedition opens it).
+            var select = ScenePieces.Fill(ScenePieces.Field<ExpeditionUnitSelectDialog>(expedition, "unitSelectDialogPrefab"));
+            var panel = ScenePieces.Fill(ScenePieces.Field<ExpeditionUnitSelectPanel>(select, "ExpeditionUnitSelectPanel"));
+            foreach (var name in new[] { "description", "missionProgress" })
+            {
+                ScenePieces.Set(panel, name, Enumerable.Range(0, 3).Select(_ => ScenePieces.Layer<Text>(panel)).ToList());
+            }
+            foreach (var name in new[] { "checkMark", "sortieButtonImage" })
+            {
+                ScenePieces.Set(panel, name, Enumerable.Range(0, 3).Select(_ => ScenePieces.Layer<Image>(panel)).ToList());
+            }
+            scene.View.OnCommonDialog.Subscribe(dialog => dialog.ok());
+            RunFrames(expedition.DeployExpeditionUnitSelectPanel(new ExpeditionUnitSelectDialog.ShowParameter(ExpeditionService.Instance.GetExpeditionQuestInfo(101), 1, null, null, new List<long> { 1 }, true), page));
+            var shown = ScenePieces.Field<ExpeditionUnitSelectPanel>(ScenePieces.Field<ExpeditionUnitSelectDialog>(expedition, "_unitSelectDialog"), "_expeditionUnitSelectPanel");
+
+            ScenePieces.Field<Button>(shown, "sortieButton").onClick.Invoke();
+            ScenePieces.Until(() => ScenePieces.Field<Text>(slot, "questName").text == "Fishing Village");
+            Assert.Equal(25000 - 100, PlayerDataService.Instance.Core.GetLong("gold"));
+            ScenePieces.Field<Button>(slot, "cancelButton").onClick.Invoke();
+            ScenePieces.Until(() => ExpeditionService.Instance.GetExpeditionSquad(1) == null);
+
+            Assert.Equal(25000, PlayerDataService.Instance.Core.GetLong("gold"));
+            Assert.Null(ExpeditionService.Instance.GetAllExpditionSquad().Single(u => u.PlayerUnitId == 1).PlayerExpeditionProgressId);
+            Assert.False(ScenePieces.Field<GameObject>(slot, "InSortie").activeSelf);
         }
 
         [Fact]
@@ -163,15 +267,7 @@ namespace Gemini.Tests
             using var session = new ServerSession().Initialize();
             Assert.False(HeadQuarterService.Instance.IsAffordConstructCount(11));
             Assert.False(HeadQuarterService.Instance.IsConstructable(12, 1));
-            var model = ScenePieces.Make("hq").AddComponent<HeadQuarterModel>();
-            model.StageData = ScriptableObject.CreateInstance<HeadQuarterStageData>();
-            foreach (var name in new[] { "facilityAtlasSetting", "facilityIconAtlasSetting" })
-            {
-                var atlas = ScriptableObject.CreateInstance<SpriteAtlasSetting>();
-                ScenePieces.Set(atlas, "resource", new SpriteAtlas());
-                ScenePieces.Set(model, name, atlas);
-            }
-            ServerSession.RunFrames(model.InitializeAsync(ScenePieces.Scene()));
+            var model = HeadQuarter(ScenePieces.Scene());
             var place = model.Places.Single(p => p.Entity.PlaceId == 3);
 
             ServerSession.RunFrames(model.Construct(place, 1020, 1));
@@ -183,6 +279,58 @@ namespace Gemini.Tests
             Assert.True(place.IsOpened);
             Assert.Equal(1, place.Entity.FacilityLevel);
             Assert.False(HeadQuarterService.Instance.IsAffordConstructCount(1020));
+        }
+
+        /// <summary>The headquarters' model in the scene, as its scene holds it (blank facility atlases), with the player's places.</summary>
+        static HeadQuarterModel HeadQuarter(SceneModel scene)
+        {
+            var model = ScenePieces.Make("hq").AddComponent<HeadQuarterModel>();
+            scene.AddLayer(model.gameObject);
+            model.StageData = ScriptableObject.CreateInstance<HeadQuarterStageData>();
+            foreach (var name in new[] { "facilityAtlasSetting", "facilityIconAtlasSetting" })
+            {
+                var atlas = ScriptableObject.CreateInstance<SpriteAtlasSetting>();
+                ScenePieces.Set(atlas, "resource", new SpriteAtlas());
+                ScenePieces.Set(model, name, atlas);
+            }
+            ServerSession.RunFrames(model.InitializeAsync(scene));
+            return model;
+        }
+
+        [Fact]
+        public void TheLevelUpButtonRaisesTheSelectedFacilityForItsMaterials()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = ScenePieces.Scene();
+            ScenePieces.Dialogs(scene);
+            var model = HeadQuarter(scene);
+            // The headquarters' buttons and its level-up dialog, bound as the scene binds its layers.
+            var buttons = ScenePieces.Fill(ScenePieces.Layer<HeadQuarterButtonLayer>(scene));
+            buttons.Bind(scene);
+            var levelUp = ScenePieces.Fill(ScenePieces.Layer<HeadQuarterEnhanceLayer>(scene));
+            var shown = levelUp.gameObject.AddComponent<ViewLayer>();
+            // Its rows of the facility's abilities (now and at the next level), as their prefab holds them.
+            var abilities = ScenePieces.Field<AbilityFoldableList>(levelUp, "abilityListPrefab");
+            abilities.gameObject.SetActive(false);
+            ScenePieces.Fill(ScenePieces.Field<FoldableList>(ScenePieces.Fill(abilities), "foldableList")).gameObject.AddComponent<LayoutElement>();
+            abilities.gameObject.SetActive(true);
+            foreach (var list in new[] { "abilityListScroll", "nextAbilityListScroll" })
+            {
+                ScenePieces.Field<ScrollRect>(levelUp, list).content = ScenePieces.Layer<RectTransform>(levelUp);
+            }
+            levelUp.Bind(scene);
+            scene.View.OnCommonDialog.Subscribe(dialog => dialog.ok());
+            // The kitchen (level 1), whose second level takes 6000 gold and three potions.
+            model.Select(model.Places.Single(p => p.Entity.PlaceId == 2));
+
+            ScenePieces.Field<Button>(buttons, "lvUpButton").onClick.Invoke();
+            ScenePieces.Until(() => shown.IsVisible);
+            ScenePieces.Field<Button>(levelUp, "constructButton").onClick.Invoke();
+            ScenePieces.Until(() => model.Places.Single(p => p.Entity.PlaceId == 2).IsEnhancing);
+
+            Assert.Equal("Enhancing", (string)session.Server.PlayerData["head_quarter_places"][1]["state"]);
+            Assert.Equal(25000 - 6000, PlayerDataService.Instance.Core.GetLong("gold"));
+            Assert.Equal(5 - 3, Held("items", "item_id", 1, "count"));
         }
 
         /// <summary>The place whose construction the model reports finished; null for one it reports unfinished.</summary>
@@ -240,6 +388,37 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void CancellingTheCookingOnTheCookingPageGivesItsMaterialsBack()
+        {
+            using var session = new ServerSession();
+            // A fish stew (a potion and two stones) cooking for an hour more.
+            var now = DateTime.Now;
+            session.Server.PlayerData["recipe_progress"].Add(new JObject { ["recipe_id"] = "1", ["quantity"] = "1", ["start_at"] = now.ToString("yyyy-MM-dd HH:mm:ss"), ["complete_at"] = now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss") });
+            session.Initialize();
+            var scene = ScenePieces.Scene();
+            ScenePieces.World(scene);
+            ScenePieces.Sounds();
+            // The cook, the player's home unit, as its animation bundle holds it.
+            ScenePieces.UnitAnimation(1001);
+            ScenePieces.ItemIcons();
+            scene.AddLayer(ScenePieces.Make("creation").AddComponent<CreationPageModel>().gameObject);
+            // The cooking page's panel, bound and shown as its scene does.
+            var page = ScenePieces.Panel<CreationsPanel>(scene);
+            ScenePieces.Set(page, "buttonImages", new[] { ScenePieces.Make("cook").AddComponent<Image>(), ScenePieces.Make("craft").AddComponent<Image>() });
+            ScenePieces.Fill(ScenePieces.Field<CookingMainSpineWorld>(page, "cookingMainSpineWorldPrefab"));
+            page.Bind(RecipeType.Cook);
+            RunFrames(page.OnShow(RecipeType.Cook));
+            scene.View.OnCommonDialog.Subscribe(dialog => dialog.ok());
+
+            page.CancelButton.onClick.Invoke();
+            ScenePieces.Until(() => RecipeService.Instance.GetRecipeProgress(RecipeType.Cook) == null);
+
+            Assert.DoesNotContain(session.Server.PlayerData["recipe_progress"], row => (string)row["recipe_id"] == "1");
+            Assert.Equal(5 + 1, Held("items", "item_id", 1, "count"));
+            Assert.Equal(30 + 2, Held("items", "item_id", 2, "count"));
+        }
+
+        [Fact]
         public void ALostRunWritesItsStageScoreAndTheGroupTotalSoFar()
         {
             using var session = new ServerSession().Initialize();
@@ -259,6 +438,39 @@ namespace Gemini.Tests
             Assert.Contains(session.Server.PlayerData["shooting_stage_scores"], row => (string)row["stage_id"] == "5" && (string)row["score"] == "4000");
             Assert.Equal(12500 + 9000, Run(ShootingService.Instance.GetTotalScore()));
             Assert.Equal(3, ShootingService.Instance.GetTotalStageCount());
+        }
+
+        [Fact]
+        public void AStagePlayedOnTheShootingManagerToItsEndWritesItsScore()
+        {
+            using var session = new ServerSession().Initialize();
+            // As the title screen leaves it: the player's shooting units loaded and stage 2 chosen.
+            ServerSession.RunFrames(ShootingService.Instance.LoadGameData());
+            ShootingService.Instance.SetSelectStageId(2);
+            // A map of one monster, 100 points, that comes in a second after the start (no music:
+            // the art is not here).
+            var monster = ScriptableObject.CreateInstance<ShootingMonsterSettings>();
+            monster.monsterId = 7;
+            var map = ScriptableObject.CreateInstance<ShootingMapData>();
+            map.stageId = 2;
+            map.stageBgmPath = string.Empty;
+            map.monsterList.Add(new ShootingMapData.STGMonster { monsterId = 7, spawnTime = 1 });
+            var manager = ScenePieces.ShootingScene(ScenePieces.Scene(), map, monster);
+
+            // The view layer starts its managers; the manager's own start plays the stage, and the
+            // player keeps the shot button down.
+            manager.StartCoroutine(manager.Init());
+            manager.inputManager.OnClickShoot();
+            var scores = session.Server.PlayerData["shooting_stage_scores"];
+            var until = DateTime.UtcNow.AddSeconds(30);
+            while (scores.Count(row => (string)row["stage_id"] == "2") < 2 && DateTime.UtcNow < until)
+            {
+                EngineLoop.RunFrame();
+            }
+
+            Assert.True(manager.isClear);
+            // The monster's 100 and the bonus for losing no one.
+            Assert.Contains(scores, row => (string)row["stage_id"] == "2" && (string)row["score"] == "10100");
         }
 
         static IEnumerator Then(IEnumerator routine, TaskCompletionSource<bool> done)

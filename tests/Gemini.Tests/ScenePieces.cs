@@ -4,10 +4,13 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using Gemini.Config;
 using Gemini.Party;
+using Gemini.Resource;
 using Gemini.Resource.Cache;
 using Gemini.Resource.Sound;
 using Player;
+using Spine.Unity;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
@@ -351,8 +354,7 @@ namespace Gemini.Tests
         /// </summary>
         public static Gemini.Resource.ScenarioPlayerManager ScenarioDialogs(SceneModel scene)
         {
-            Set(scene, "camera", Fill(scene.gameObject.AddComponent<SceneCameraModel>()));
-            Set(scene, "world", scene.gameObject.AddComponent<SceneWorldModel>());
+            World(scene);
             var canvas = Make("3_5-ScenarioUICanvas", typeof(RectTransform), typeof(Canvas)).GetComponent<Canvas>();
             scene.View.OnCanvasSender.Subscribe(sender => sender.SendCanvas(canvas));
             Make("CharacterGroup");
@@ -386,6 +388,101 @@ namespace Gemini.Tests
         {
             var manager = ScenarioDialogs(scene);
             return ServerSession.Run(Gemini.Resource.Cache.ScenarioDialogPrefabCache.Instance.DeployScenarioMainDialog(manager));
+        }
+
+        /// <summary>The scene's world and cameras, as the boot scene holds them, for a page that places things in its world.</summary>
+        public static void World(SceneModel scene)
+        {
+            Set(scene, "world", scene.gameObject.AddComponent<SceneWorldModel>());
+            Set(scene, "camera", Fill(scene.gameObject.AddComponent<SceneCameraModel>()));
+        }
+
+        /// <summary>
+        /// A unit's animation as its asset bundle holds it (a blank skeleton), in the animation
+        /// manager's cache, where a page that shows the unit loads it from.
+        /// </summary>
+        public static SkeletonAnimation UnitAnimation(long unitId, int variationNo = 0)
+        {
+            var animation = Make("unit_" + unitId, typeof(MeshRenderer)).AddComponent<SkeletonAnimation>();
+            animation.skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+            Field<ObjectCache<string, GameObject>>(SpineAnimationManager.Instance, "unitCache").Add(SpineAnimationConfig.UnitAssetName(unitId, variationNo), animation.gameObject);
+            return animation;
+        }
+
+        /// <summary>
+        /// The shooting scene as it holds its manager: the managers wired to it and to each other,
+        /// three characters with their images and colliders, a shot and a monster prefab of the
+        /// stage's kind (kept under an inactive holder, as prefabs are not in the scene), the
+        /// config and the loader data holding the given map and monster.
+        /// </summary>
+        public static ShootingManager ShootingScene(SceneModel scene, ShootingMapData map, ShootingMonsterSettings monster)
+        {
+            // As the boot sets it: the stage counts its seconds in frames at this rate.
+            Application.targetFrameRate = 30;
+            var prefabs = Make("prefabs");
+            prefabs.SetActive(false);
+            var manager = Layer<ShootingManager>();
+            manager.config = ScriptableObject.CreateInstance<ShootingConfig>();
+            manager.config.defalutCharas = new ShootingConfig.DefaultSTGCharas();
+            manager.playerManager = Layer<ShootingPlayerManager>(manager);
+            manager.monsterManager = Layer<ShootingMonsterManager>(manager);
+            manager.scoreManager = Layer<ShootingScoreManager>(manager);
+            manager.directingManager = Layer<ShootingDirectingManager>(manager);
+            manager.inputManager = Layer<ShootingInputManager>(manager);
+            manager.dataAccesser = Layer<ShootingDataAccesser>(manager);
+            manager.stgResult = Layer<ShootingResult>(manager);
+            foreach (var part in manager.GetComponentsInChildren<MonoBehaviour>().Where(part => part != manager))
+            {
+                foreach (var name in new[] { "shootingManager", "_manager", "_shootingManager" })
+                {
+                    if (part.GetType().GetField(name) != null) Set(part, name, manager);
+                }
+            }
+            manager.dataAccesser.loadData = ScriptableObject.CreateInstance<ShootingLoadData>();
+            manager.dataAccesser.loadData.mapDataList.Add(map);
+            manager.dataAccesser.loadData.monsterSettingList.Add(monster);
+            manager.dataAccesser.monsterDate = Make("monsterData").AddComponent<ShootingMonsterData>();
+            manager.directingManager.bgmSetting = ScriptableObject.CreateInstance<BgmSetting>();
+            var background = Layer<ShootingBackGroud>(manager);
+            Set(manager.directingManager, "backGround", background);
+            background._manager = manager;
+            background.subImage = Make("subImage").AddComponent<Image>();
+            Fill(background);
+
+            var players = manager.playerManager;
+            players.charaConfig = ScriptableObject.CreateInstance<ShootingCharaConfig>();
+            var shot = Make("shot", typeof(ShootingBullet), typeof(CapsuleCollider2D));
+            shot.tag = "STGBullet";
+            shot.transform.SetParent(prefabs.transform, false);
+            players.charaList = new List<ShootingChara>();
+            for (var i = 0; i < 3; i++)
+            {
+                var chara = Layer<ShootingChara>(players);
+                chara.playerManager = players;
+                chara.dataAccesser = manager.dataAccesser;
+                chara.playerBasicBullet = chara.playerHomingBullet = shot;
+                players.charaList.Add(Fill(chara));
+                players.charaConfig.charaConfigList.Add(new ShootingCharaConfig.STGCharaConfig());
+            }
+            Set(players, "charaIconList", Enumerable.Range(0, 3).Select(_ => Fill(Layer<ShootingCharaIcon>(players))).ToList());
+            Set(players, "charaAnimatorList", Enumerable.Range(0, 3).Select(_ => Layer<Animator>(players)).ToList());
+
+            var kind = Layer<ShootingMonster>(prefabs.transform);
+            kind.monsterType = monster.monsterType;
+            kind.tag = "STGMonster";
+            kind.monsterManager = manager.monsterManager;
+            Set(kind, "shootingManager", manager);
+            kind.dataAccesser = manager.dataAccesser;
+            kind.gameObject.AddComponent<Rigidbody2D>();
+            Set(kind, "capsuleCollider2D", kind.gameObject.AddComponent<CapsuleCollider2D>());
+            manager.monsterManager.monsterCloneBaseList.Add(Fill(kind));
+            foreach (var part in new Component[] { manager, players, manager.monsterManager, manager.scoreManager, manager.directingManager, manager.inputManager, manager.dataAccesser, manager.stgResult })
+            {
+                Fill(part);
+            }
+            Sounds();
+            manager.SetModel(scene);
+            return manager;
         }
 
         /// <summary>
@@ -626,9 +723,10 @@ namespace Gemini.Tests
             return common;
         }
 
-        /// <summary>The common component cache's item icon as its prefab holds it, its button drawn by its image.</summary>
+        /// <summary>The common component cache's item icon as its prefab holds it, its button drawn by its image, and the blank atlases its images come from.</summary>
         public static ItemIcon ItemIcons()
         {
+            Atlases();
             return Drawn(Fill(Cached<CommonComponentPrefabCache>().ItemIconPrefab));
         }
 
