@@ -91,7 +91,6 @@ namespace GeServerAgent
         /// <summary>Each area's service, as ServerProvider.Model.Party, ServerProvider.Model.Unit...</summary>
         public static class Model
         {
-            public static AbilityService Ability => AbilityService.Instance;
             public static AccessoryService Accessory => AccessoryService.Instance;
             public static AreaService Area => AreaService.Instance;
             public static BattleService Battle => BattleService.Instance;
@@ -100,8 +99,6 @@ namespace GeServerAgent
             public static CommonQuestService CommonQuest => CommonQuestService.Instance;
             public static DungeonService Dungeon => DungeonService.Instance;
             public static EnhanceUnitService EnhanceUnit => EnhanceUnitService.Instance;
-            public static EventService Event => EventService.Instance;
-            public static ExpeditionService Expedition => ExpeditionService.Instance;
             public static FriendService Friend => FriendService.Instance;
             public static GachaService Gacha => GachaService.Instance;
             public static GuardianService Guardian => GuardianService.Instance;
@@ -110,24 +107,17 @@ namespace GeServerAgent
             public static HomeService Home => HomeService.Instance;
             public static ItemService Item => ItemService.Instance;
             public static LimitInfoService LimitInfo => LimitInfoService.Instance;
-            public static LoginPopupService LoginPopup => LoginPopupService.Instance;
-            public static MissionService Mission => MissionService.Instance;
             public static MedalService Medal => MedalService.Instance;
             public static MoneyService Money => MoneyService.Instance;
-            public static OptionService Option => OptionService.Instance;
             public static PartyService Party => PartyService.Instance;
             public static PlayerService Player => PlayerService.Instance;
-            public static PresentService Present => PresentService.Instance;
             public static QuestService Quest => QuestService.Instance;
             public static RaidService Raid => RaidService.Instance;
             public static RecipeService Recipe => RecipeService.Instance;
             public static ResourceService Resource => ResourceService.Instance;
             public static SerialCodeService SerialCode => SerialCodeService.Instance;
-            public static ShootingService Shooting => ShootingService.Instance;
             public static ShopService Shop => ShopService.Instance;
             public static StatusRaisingService StatusRaising => StatusRaisingService.Instance;
-            public static TitleService Title => TitleService.Instance;
-            public static TutorialService Tutorial => TutorialService.Instance;
             public static TutorialUiSceneService TutorialUiScene => TutorialUiSceneService.Instance;
             public static UnitService Unit => UnitService.Instance;
 

@@ -16,8 +16,6 @@ namespace GeServerAgent.Core
             _fields = fields;
         }
 
-        public IEnumerable<string> FieldNames => _fields.Keys;
-
         public bool Has(string name)
         {
             return !string.IsNullOrEmpty(GetString(name));

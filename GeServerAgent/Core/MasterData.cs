@@ -11,8 +11,6 @@ namespace GeServerAgent.Core
     {
         static readonly Dictionary<string, List<DataRecord>> _tables = new Dictionary<string, List<DataRecord>>();
 
-        public static IEnumerable<string> Names => _tables.Keys;
-
         public static void Load(string masterName, string csv)
         {
             var table = new List<DataRecord>();

@@ -55,7 +55,5 @@ namespace GeServerAgent.Security
         public int CompareTo(object obj) => obj is int plain ? Value.CompareTo(plain) : CompareTo(obj as SecretInt);
 
         public override string ToString() => Value.ToString();
-
-        public string ToString(string format) => Value.ToString(format);
     }
 }

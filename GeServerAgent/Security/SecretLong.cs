@@ -55,7 +55,5 @@ namespace GeServerAgent.Security
         public int CompareTo(object obj) => obj is long plain ? Value.CompareTo(plain) : CompareTo(obj as SecretLong);
 
         public override string ToString() => Value.ToString();
-
-        public string ToString(string format) => Value.ToString(format);
     }
 }

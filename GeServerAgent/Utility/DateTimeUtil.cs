@@ -17,9 +17,6 @@ namespace GeServerAgent.Utility
             }
         }
 
-        /// <summary>Set on WebGL builds, where the browser's clock is used.</summary>
-        public static bool IsWebgl { get; set; }
-
         /// <summary>Whole hours and the minutes left over in a span of seconds.</summary>
         public static HourMinute GetHourMinute(int seconds)
         {

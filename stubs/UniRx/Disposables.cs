@@ -11,11 +11,9 @@ namespace UniRx
         readonly System.Reactive.Disposables.CompositeDisposable inner = new System.Reactive.Disposables.CompositeDisposable();
 
         public CompositeDisposable() { }
-        public CompositeDisposable(params IDisposable[] disposables) { foreach (var d in disposables) inner.Add(d); }
 
         public int Count => inner.Count;
         public bool IsReadOnly => false;
-        public bool IsDisposed => inner.IsDisposed;
 
         public void Add(IDisposable item) => inner.Add(item);
         public bool Remove(IDisposable item) => inner.Remove(item);
@@ -32,8 +30,6 @@ namespace UniRx
     {
         readonly System.Reactive.Disposables.SingleAssignmentDisposable inner = new System.Reactive.Disposables.SingleAssignmentDisposable();
 
-        public bool IsDisposed => inner.IsDisposed;
-        public IDisposable Disposable { get => inner.Disposable; set => inner.Disposable = value; }
         public void Dispose() => inner.Dispose();
     }
 

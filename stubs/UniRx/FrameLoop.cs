@@ -148,8 +148,6 @@ namespace UniRx
     {
         internal static readonly MainThreadScheduler MainThreadRx = new MainThreadScheduler();
 
-        public static readonly IScheduler MainThread = new SchedulerHandle(MainThreadRx);
         public static readonly IScheduler ThreadPool = new SchedulerHandle(ThreadPoolScheduler.Instance);
-        public static readonly IScheduler Immediate = new SchedulerHandle(ImmediateScheduler.Instance);
     }
 }

@@ -20,8 +20,6 @@ namespace UniRx
         public static IObservable<T> Empty<T>() => Rx.Empty<T>(ImmediateScheduler.Instance);
         public static IObservable<T> Defer<T>(Func<IObservable<T>> observableFactory) => Rx.Defer(observableFactory);
 
-        /// <summary>Runs the action on the thread pool and tells when it has run.</summary>
-        public static IObservable<Unit> Start(Action action) => Start(action, Scheduler.ThreadPool);
         public static IObservable<Unit> Start(Action action, IScheduler scheduler) => Rx.Start(action, ((SchedulerHandle)scheduler).Rx).Select(_ => Unit.Default);
 
         public static IObservable<long> Timer(TimeSpan dueTime) => Rx.Timer(dueTime, Scheduler.MainThreadRx);
@@ -207,7 +205,6 @@ namespace UniRx
 
         // UniRx's element operators are not blocking: they give an observable of the one element.
         public static IObservable<T> First<T>(this IObservable<T> source) => Rx.FirstAsync(source);
-        public static IObservable<T> First<T>(this IObservable<T> source, Func<T, bool> predicate) => Rx.FirstAsync(source, predicate);
 
         public static IObservable<T> Concat<T>(this IObservable<T> first, params IObservable<T>[] seconds) => Rx.Concat(new[] { first }.Concat(seconds));
         public static IObservable<T> Take<T>(this IObservable<T> source, int count) => Rx.Take(source, count);
@@ -352,8 +349,6 @@ namespace UniRx
         public bool HasResult { get; private set; }
         public T Result { get; private set; }
         public Exception Error { get; private set; }
-        public bool HasError => Error != null;
-        public bool IsDone => done;
 
         public object Current => null;
 

@@ -24,7 +24,6 @@ namespace UniRx
 
     public interface IReadOnlyReactiveCollection<T> : IEnumerable<T>
     {
-        int Count { get; }
         IObservable<int> ObserveCountChanged(bool notifyCurrentCount = false);
     }
 

@@ -469,7 +469,7 @@ namespace Gemini.Tests
 
             var kind = Layer<ShootingMonster>(prefabs.transform);
             kind.monsterType = monster.monsterType;
-            kind.tag = "STGMonster";
+            kind.gameObject.tag = "STGMonster";
             kind.monsterManager = manager.monsterManager;
             Set(kind, "shootingManager", manager);
             kind.dataAccesser = manager.dataAccesser;

@@ -10,11 +10,6 @@ namespace Spine
 		public T[] Items = new T[4];
 		public int Count;
 
-		public T this[int index]
-		{
-			get { return Items[index]; }
-		}
-
 		public void Add(T item)
 		{
 			EnsureCapacity(Count + 1);

@@ -20,16 +20,6 @@ namespace Spine
 			Animations.Add(added);
 			return added;
 		}
-
-		public BoneData FindBone(string boneName)
-		{
-			if (boneName == null) { throw new System.ArgumentNullException(nameof(boneName)); }
-			foreach (var bone in Bones)
-			{
-				if (bone.Name == boneName) { return bone; }
-			}
-			return null;
-		}
 	}
 
 	public class BoneData
@@ -40,10 +30,5 @@ namespace Spine
 		/// </summary>
 		public float X { get; set; }
 		public float Y { get; set; }
-
-		public BoneData(string name)
-		{
-			Name = name;
-		}
 	}
 }

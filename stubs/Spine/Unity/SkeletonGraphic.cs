@@ -17,15 +17,6 @@ namespace Spine.Unity
 		public SkeletonDataAsset SkeletonDataAsset { get { return skeletonDataAsset; } }
 		public bool IsValid { get { return _skeleton != null; } }
 
-		public Skeleton Skeleton
-		{
-			get
-			{
-				Initialize(false);
-				return _skeleton;
-			}
-		}
-
 		public Spine.AnimationState AnimationState
 		{
 			get

@@ -7,13 +7,5 @@ namespace TORVATRA.Unity
 	[Obsolete("use TORVATRA.Unity.SdkPlugin instead.")]
 	public class TaskEventArgs : EventArgs
 	{
-		public TaskEventType type { get; private set; }
-		public TaskEventClassType classType { get; private set; }
-
-		public TaskEventArgs(TaskEventType type, TaskEventClassType classType)
-		{
-			this.type = type;
-			this.classType = classType;
-		}
 	}
 }

@@ -17,21 +17,9 @@ namespace UnityEngine
             m_Floats[name] = value;
         }
 
-        public float GetFloat(string name)
-        {
-            float value;
-            return m_Floats.TryGetValue(name, out value) ? value : 0f;
-        }
-
         public void SetBool(string name, bool value)
         {
             m_Bools[name] = value;
-        }
-
-        public bool GetBool(string name)
-        {
-            bool value;
-            return m_Bools.TryGetValue(name, out value) && value;
         }
 
         public void SetTrigger(string name)

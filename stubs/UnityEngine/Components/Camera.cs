@@ -11,7 +11,6 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public bool orthographic { get; set; }
         public float depth { get; set; }
-        public Color backgroundColor { get; set; }
         public RenderTexture targetTexture { get; set; }
 
         /// <summary>The first enabled camera tagged MainCamera.</summary>

@@ -17,7 +17,5 @@ namespace UnityEngine
         public bool overrideSorting { get; set; }
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-        public float referencePixelsPerUnit { get; set; } = 100f;
     }
 }

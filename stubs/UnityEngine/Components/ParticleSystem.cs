@@ -110,12 +110,6 @@ namespace UnityEngine
                 set { m_System.Advance(); m_System.m_SimulationSpeed = value; }
             }
 
-            public float duration
-            {
-                get { return m_System.m_Duration; }
-                set { m_System.m_Duration = value; }
-            }
-
             public bool loop
             {
                 get { return m_System.m_Loop; }

@@ -9,11 +9,6 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
 
-        public bool isVisible
-        {
-            get { return enabled && gameObject.activeInHierarchy; }
-        }
-
         public Material sharedMaterial
         {
             get { return m_Materials.Length > 0 ? m_Materials[0] : null; }

@@ -35,8 +35,6 @@ namespace UnityEngine
 
         public static bool isPlaying => true;
         public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
-        public static string version { get; set; } = "1.0.0";
-        public static string identifier => "com.gemini.client";
         public static int targetFrameRate { get; set; } = -1;
 
         /// <summary>Raised for every line written through Debug.</summary>

@@ -90,26 +90,6 @@ namespace UnityEngine
             return asset;
         }
 
-        public Object[] LoadAllAssets() => LoadAllAssets(typeof(Object));
-
-        public T[] LoadAllAssets<T>() where T : Object
-        {
-            var list = new List<T>();
-            foreach (var o in LoadAllAssets(typeof(T))) list.Add((T)o);
-            return list.ToArray();
-        }
-
-        public Object[] LoadAllAssets(Type type)
-        {
-            var list = new List<Object>();
-            foreach (var key in GetAllAssetNames())
-            {
-                var o = LoadAsset(key, type);
-                if (o != null && type.IsInstanceOfType(o)) list.Add(o);
-            }
-            return list.ToArray();
-        }
-
         /// <summary>Releases the bundle; with unloadAllObjects, the assets taken from it are destroyed too.</summary>
         public void Unload(bool unloadAllObjects)
         {
@@ -259,12 +239,6 @@ namespace UnityEngine
         readonly ulong m_U64_0;
         readonly ulong m_U64_1;
 
-        public Hash128(uint u32_0, uint u32_1, uint u32_2, uint u32_3)
-        {
-            m_U64_0 = ((ulong)u32_1 << 32) | u32_0;
-            m_U64_1 = ((ulong)u32_3 << 32) | u32_2;
-        }
-
         public Hash128(ulong u64_0, ulong u64_1)
         {
             m_U64_0 = u64_0;
@@ -312,8 +286,6 @@ namespace UnityEngine
             file = Path.GetFileName(file);
             return Path.Combine(Root, file, hash.ToString());
         }
-
-        public static bool ready => true;
 
         public static bool ClearCache()
         {

@@ -50,17 +50,6 @@ namespace UnityEngine
             }
         }
 
-        public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-
-        public bool Resize(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-            return true;
-        }
-
         /// <summary>Takes the size from the PNG or JPEG header (the pixels are not decoded).</summary>
         public bool LoadImage(byte[] data) => LoadImage(data, false);
 
@@ -126,7 +115,6 @@ namespace UnityEngine
         public Vector2 pivot { get; }
         public float pixelsPerUnit { get; }
         public Vector4 border { get; }
-        public bool packed => false;
 
         public Bounds bounds
         {
@@ -140,8 +128,6 @@ namespace UnityEngine
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude) => Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) => Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
         {
@@ -177,14 +163,11 @@ namespace UnityEngine
         }
 
         public static void EnableKeyword(string keyword) { lock (s_keywords) s_keywords.Add(keyword); }
-
-        public int renderQueue => 2000;
     }
 
     public partial class Material : Object
     {
         Dictionary<string, object> m_Values = new Dictionary<string, object>();
-        HashSet<string> m_Keywords = new HashSet<string>();
 
         public Material(Shader shader)
         {
@@ -192,19 +175,9 @@ namespace UnityEngine
             name = shader != null ? shader.name : "";
         }
 
-        public Material(Material source)
-        {
-            shader = source.shader;
-            name = source.name;
-            renderQueue = source.renderQueue;
-            m_Values = new Dictionary<string, object>(source.m_Values);
-            m_Keywords = new HashSet<string>(source.m_Keywords);
-        }
-
         internal override void OnCloned()
         {
             m_Values = new Dictionary<string, object>(m_Values);
-            m_Keywords = new HashSet<string>(m_Keywords);
         }
 
         public Shader shader { get; set; }
@@ -218,7 +191,6 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => m_Values[name] = value;
         public float GetFloat(string name) => Get(name, 0f);
         public void SetInt(string name, int value) => m_Values[name] = (float)value;
-        public int GetInt(string name) => (int)GetFloat(name);
         public void SetColor(string name, Color value) => m_Values[name] = value;
         public Color GetColor(string name) => Get(name, name == "_Color" ? Color.white : Color.clear);
         public void SetVector(string name, Vector4 value) => m_Values[name] = value;
@@ -228,9 +200,6 @@ namespace UnityEngine
         public Vector2 GetTextureOffset(string name) => Get(name + "_ST.offset", Vector2.zero);
         public void SetTextureScale(string name, Vector2 value) => m_Values[name + "_ST.scale"] = value;
         public Vector2 GetTextureScale(string name) => Get(name + "_ST.scale", Vector2.one);
-
-        public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
-
     }
 
     public partial class AudioClip : Object
@@ -265,16 +234,6 @@ namespace UnityEngine
             int n = Math.Min(data.Length, m_Data.Length - start);
             if (n <= 0) return false;
             Array.Copy(data, 0, m_Data, start, n);
-            return true;
-        }
-
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            if (data == null) return false;
-            int start = offsetSamples * channels;
-            int n = Math.Min(data.Length, m_Data.Length - start);
-            if (n <= 0) return false;
-            Array.Copy(m_Data, start, data, 0, n);
             return true;
         }
     }

@@ -12,7 +12,6 @@ namespace UnityEngine
     {
         internal readonly MonoBehaviour m_Owner;
         internal readonly IEnumerator m_Root;
-        internal string m_MethodName;
         internal bool m_Done;
         readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         object m_Wait;
@@ -142,34 +141,15 @@ namespace UnityEngine
     public partial class AsyncOperation : YieldInstruction
     {
         bool m_IsDone;
-        System.Action<AsyncOperation> m_Completed;
 
         public bool isDone => m_IsDone;
 
         public virtual float progress => m_IsDone ? 1f : 0f;
 
-        public int priority { get; set; }
-
-        public bool allowSceneActivation { get; set; } = true;
-
-        public event System.Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (m_IsDone) value?.Invoke(this);
-                else m_Completed += value;
-            }
-            remove => m_Completed -= value;
-        }
-
-        /// <summary>Marks the operation done and raises completed (called by the stand-in's loaders).</summary>
+        /// <summary>Marks the operation done (called by the stand-in's loaders).</summary>
         internal void Complete()
         {
-            if (m_IsDone) return;
             m_IsDone = true;
-            var c = m_Completed;
-            m_Completed = null;
-            c?.Invoke(this);
         }
     }
 }

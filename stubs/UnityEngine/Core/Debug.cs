@@ -9,34 +9,13 @@ namespace UnityEngine
 
         public static void Log(object message) => unityLogger.Log(LogType.Log, message);
         public static void Log(object message, Object context) => unityLogger.Log(LogType.Log, message, context);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void LogFormat(Object context, string format, params object[] args) => Log(string.Format(format, args), context);
         public static void LogWarning(object message) => unityLogger.Log(LogType.Warning, message);
         public static void LogWarning(object message, Object context) => unityLogger.Log(LogType.Warning, message, context);
         public static void LogError(object message) => unityLogger.Log(LogType.Error, message);
         public static void LogError(object message, Object context) => unityLogger.Log(LogType.Error, message, context);
         public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
-        public static void LogErrorFormat(Object context, string format, params object[] args) => LogError(string.Format(format, args), context);
         public static void LogException(Exception exception) => unityLogger.LogException(exception, null);
         public static void LogException(Exception exception, Object context) => unityLogger.LogException(exception, context);
-        public static void LogAssertion(object message) => unityLogger.Log(LogType.Assert, message);
-
-        public static void Assert(bool condition)
-        {
-            if (!condition) unityLogger.Log(LogType.Assert, "Assertion failed");
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition) unityLogger.Log(LogType.Assert, message);
-        }
-
-        public static void Assert(bool condition, string message)
-        {
-            if (!condition) unityLogger.Log(LogType.Assert, message);
-        }
-
-        public static void Break() { }
 
     }
 
@@ -126,23 +105,14 @@ namespace UnityEngine
 
         public void Log(object message) => Log(LogType.Log, message);
 
-        public void Log(string tag, object message) => Log(LogType.Log, tag + ": " + Text(message));
-
         public void LogWarning(string tag, object message) => Log(LogType.Warning, tag + ": " + Text(message));
 
         public void LogError(string tag, object message) => Log(LogType.Error, tag + ": " + Text(message));
-
-        public void LogFormat(LogType logType, string format, params object[] args)
-        {
-            if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, null, format, args);
-        }
 
         public void LogFormat(LogType logType, Object context, string format, params object[] args)
         {
             if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, context, format, args);
         }
-
-        public void LogException(Exception exception) => LogException(exception, null);
 
         public void LogException(Exception exception, Object context)
         {

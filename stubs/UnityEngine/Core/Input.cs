@@ -7,15 +7,11 @@ namespace UnityEngine
     public static partial class Input
     {
         public static bool GetKey(KeyCode key) => false;
-        public static bool GetKey(string name) => false;
         public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKeyDown(string name) => false;
         public static bool GetKeyUp(KeyCode key) => false;
-        public static bool GetKeyUp(string name) => false;
         public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => false;
         public static bool GetMouseButtonUp(int button) => false;
-        public static bool GetButton(string buttonName) => false;
         public static float GetAxis(string axisName) => 0f;
         public static Vector3 mousePosition => Vector3.zero;
         public static Vector2 mouseScrollDelta => Vector2.zero;
@@ -30,7 +26,6 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public float deltaTime { get; set; }
         public TouchPhase phase { get; set; }
     }
 

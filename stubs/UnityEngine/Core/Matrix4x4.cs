@@ -106,17 +106,6 @@ namespace UnityEngine
 
         public Matrix4x4 inverse => Inverse(this);
 
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                Matrix4x4 r = default;
-                for (int i = 0; i < 4; i++)
-                    for (int j = 0; j < 4; j++) r[i, j] = this[j, i];
-                return r;
-            }
-        }
-
         public static Matrix4x4 Inverse(Matrix4x4 m)
         {
             // Gauss-Jordan elimination with partial pivoting.

@@ -142,9 +142,7 @@ namespace UnityEngine
                 return null;
             }
             var routine = (IEnumerator)m.Invoke(this, value != null ? new[] { value } : null);
-            var co = StartCoroutine(routine);
-            if (co != null) co.m_MethodName = methodName;
-            return co;
+            return StartCoroutine(routine);
         }
 
         public void StopCoroutine(Coroutine routine)
@@ -159,12 +157,6 @@ namespace UnityEngine
             if (routine == null) return;
             foreach (var co in m_Coroutines.ToArray())
                 if (co.m_Root == routine) StopCoroutine(co);
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            foreach (var co in m_Coroutines.ToArray())
-                if (co.m_MethodName == methodName) StopCoroutine(co);
         }
 
         public void StopAllCoroutines()

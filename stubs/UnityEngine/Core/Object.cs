@@ -89,7 +89,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
 
         public static Object Instantiate(Object original) => CloneObject(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => CloneObject(original, parent, false, null, null);
         public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => CloneObject(original, parent, instantiateInWorldSpace, null, null);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => CloneObject(original, null, false, position, rotation);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => CloneObject(original, parent, false, position, rotation);
@@ -203,7 +202,6 @@ namespace UnityEngine
         // ---- finding ----
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)FindObjectOfType(typeof(T), includeInactive);
 
         public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
 
@@ -221,8 +219,6 @@ namespace UnityEngine
             foreach (var o in EnumerateObjects(typeof(T), includeInactive)) list.Add((T)o);
             return list.ToArray();
         }
-
-        public static Object[] FindObjectsOfType(Type type) => new List<Object>(EnumerateObjects(type, false)).ToArray();
 
         static IEnumerable<Object> EnumerateObjects(Type type, bool includeInactive)
         {

@@ -8,7 +8,6 @@ namespace UnityEngine
     {
         public Vector2 velocity { get; set; }
         public bool simulated { get; set; } = true;
-        public Vector2 position { get => transform.position; set => transform.position = value; }
     }
 
     public partial class Collider2D : Behaviour
@@ -62,9 +61,6 @@ namespace UnityEngine
     public partial struct RaycastHit2D
     {
         public Collider2D collider { get; set; }
-        public Vector2 point { get; set; }
-        public Vector2 normal { get; set; }
-        public float distance { get; set; }
         public Transform transform => collider != null ? collider.transform : null;
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
@@ -111,7 +107,5 @@ namespace UnityEngine
         }
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) => default;
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) => default;
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask) => default;
     }
 }

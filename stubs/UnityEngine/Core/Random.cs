@@ -13,16 +13,6 @@ namespace UnityEngine
         /// <summary>An int in [min, max) (max excluded, as Unity's); min when the range is empty.</summary>
         public static int Range(int min, int max) => max > min ? s_random.Next(min, max) : min;
 
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float angle = Range(0f, Mathf.PI * 2f);
-                float r = Mathf.Sqrt(value);
-                return new Vector2(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r);
-            }
-        }
-
         public static Vector3 insideUnitSphere => onUnitSphere * Mathf.Pow(value, 1f / 3f);
 
         public static Vector3 onUnitSphere
@@ -35,8 +25,6 @@ namespace UnityEngine
                 return new Vector3(r * Mathf.Cos(angle), r * Mathf.Sin(angle), z);
             }
         }
-
-        public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
 
     }
 }

@@ -12,14 +12,6 @@ namespace UnityEngine
         Vector2 m_AnchoredPosition;
         float m_LocalZ;
 
-        public enum Edge
-        {
-            Left = 0,
-            Right = 1,
-            Top = 2,
-            Bottom = 3,
-        }
-
         public enum Axis
         {
             Horizontal = 0,
@@ -31,12 +23,6 @@ namespace UnityEngine
         public Vector2 pivot { get => m_Pivot; set { m_Pivot = value; hasChanged = true; } }
         public Vector2 sizeDelta { get => m_SizeDelta; set { m_SizeDelta = value; hasChanged = true; } }
         public Vector2 anchoredPosition { get => m_AnchoredPosition; set { m_AnchoredPosition = value; hasChanged = true; } }
-
-        public Vector3 anchoredPosition3D
-        {
-            get => new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_LocalZ);
-            set { anchoredPosition = new Vector2(value.x, value.y); m_LocalZ = value.z; }
-        }
 
         public Vector2 offsetMin
         {

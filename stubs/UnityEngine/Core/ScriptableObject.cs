@@ -15,14 +15,6 @@ namespace UnityEngine
 
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
 
-        public static ScriptableObject CreateInstance(string className)
-        {
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-                foreach (var t in asm.GetTypes())
-                    if (t.Name == className && typeof(ScriptableObject).IsAssignableFrom(t)) return CreateInstance(t);
-            return null;
-        }
-
         /// <summary>A new instance, with Awake and OnEnable called as Unity does.</summary>
         public static ScriptableObject CreateInstance(Type type)
         {

@@ -12,7 +12,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float realtimeSinceStartup => (float)s_clock.Elapsed.TotalSeconds;
         public static double timeAsDouble => time;
         public static float timeSinceLevelLoad => time - s_levelLoadTime;

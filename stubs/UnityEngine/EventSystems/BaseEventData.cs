@@ -3,8 +3,5 @@ namespace UnityEngine.EventSystems
 {
     public class BaseEventData
     {
-        public BaseEventData(EventSystem eventSystem)
-        {
-        }
     }
 }

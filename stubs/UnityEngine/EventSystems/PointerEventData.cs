@@ -11,11 +11,6 @@ namespace UnityEngine.EventSystems
             Middle = 2
         }
 
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem)
-        {
-            pointerId = -1;
-        }
-
         public GameObject pointerDrag { get; set; }
         public int pointerId { get; set; }
         public Vector2 position { get; set; }

@@ -14,7 +14,6 @@ namespace UnityEngine.Networking
     public partial class UnityWebRequest : IDisposable
     {
         public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbPOST = "POST";
 
         static readonly HttpClient s_client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true }) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 
@@ -42,8 +41,6 @@ namespace UnityEngine.Networking
             return url;
         }
 
-        public UnityWebRequest(string url) : this(url, kHttpVerbGET) { }
-
         public UnityWebRequest(string url, string method)
         {
             this.url = url;
@@ -56,10 +53,7 @@ namespace UnityEngine.Networking
             this.uploadHandler = uploadHandler;
         }
 
-        public UnityWebRequest(Uri uri) : this(uri.AbsoluteUri) { }
-
         public string url { get; set; }
-        public Uri uri { get => new Uri(url); set => url = value.AbsoluteUri; }
         public string method { get; set; } = kHttpVerbGET;
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
@@ -69,7 +63,6 @@ namespace UnityEngine.Networking
         public long responseCode { get; private set; }
         public string error { get; private set; }
         public Result result { get; private set; } = Result.InProgress;
-        public bool isDone => m_Done;
         public bool isNetworkError => result == Result.ConnectionError;
         public bool isHttpError => result == Result.ProtocolError;
         public float downloadProgress => m_Done ? 1f : m_Expected > 0 ? Mathf.Clamp01((float)m_Downloaded / m_Expected) : 0f;
@@ -94,23 +87,6 @@ namespace UnityEngine.Networking
         public string GetResponseHeader(string name) => m_ResponseHeaders != null && m_ResponseHeaders.TryGetValue(name, out var v) ? v : null;
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            var r = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(),
-                new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(Uri.EscapeDataString(postData ?? "").Replace("%3D", "=").Replace("%26", "&"))));
-            r.uploadHandler.contentType = "application/x-www-form-urlencoded";
-            return r;
-        }
-
-        public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
-        {
-            var pairs = new List<string>();
-            foreach (var kv in formFields) pairs.Add(Uri.EscapeDataString(kv.Key) + "=" + Uri.EscapeDataString(kv.Value ?? ""));
-            var r = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(string.Join("&", pairs))));
-            r.uploadHandler.contentType = "application/x-www-form-urlencoded";
-            return r;
-        }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -246,7 +222,6 @@ namespace UnityEngine.Networking
     {
         public byte[] data { get; protected set; }
         public string contentType { get; set; }
-        public float progress => 1f;
         public void Dispose() { }
     }
 
@@ -284,7 +259,6 @@ namespace UnityEngine.Networking
 
     public sealed partial class DownloadHandlerBuffer : DownloadHandler
     {
-        public static string GetContent(UnityWebRequest www) => www.downloadHandler?.text;
     }
 
     public sealed partial class DownloadHandlerTexture : DownloadHandler
@@ -307,8 +281,6 @@ namespace UnityEngine.Networking
             if (tex.LoadImage(body)) m_Texture = tex;
             else error = "Failed to decode texture";
         }
-
-        public static Texture2D GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerTexture)?.texture;
     }
 
     public sealed partial class DownloadHandlerAssetBundle : DownloadHandler
@@ -341,8 +313,6 @@ namespace UnityEngine.Networking
             if (m_Bundle != null && string.IsNullOrEmpty(m_Bundle.name))
                 m_Bundle.name = Path.GetFileNameWithoutExtension(new Uri(m_Url, UriKind.RelativeOrAbsolute).IsAbsoluteUri ? new Uri(m_Url).AbsolutePath : m_Url);
         }
-
-        public static AssetBundle GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerAssetBundle)?.assetBundle;
     }
 
     public sealed partial class DownloadHandlerAudioClip : DownloadHandler

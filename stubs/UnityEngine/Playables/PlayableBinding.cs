@@ -4,11 +4,6 @@ namespace UnityEngine.Playables
     /// <summary>One output of a playable asset: the track it comes from and its name.</summary>
     public struct PlayableBinding
     {
-        internal PlayableBinding(Object sourceObject, string streamName)
-        {
-            this.sourceObject = sourceObject;
-            this.streamName = streamName;
-        }
 
         public Object sourceObject { get; }
         public string streamName { get; }

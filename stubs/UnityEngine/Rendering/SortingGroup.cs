@@ -4,7 +4,5 @@ namespace UnityEngine.Rendering
     public sealed partial class SortingGroup : Behaviour
     {
         public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-        public int sortingOrder { get; set; }
     }
 }

@@ -19,12 +19,6 @@ namespace UnityEngine.SceneManagement
 
         public string name => SceneManager.NameOf(m_Handle);
 
-        public string path => name.Length == 0 ? "" : "Assets/Scenes/" + name + ".unity";
-
-        public bool isLoaded => SceneManager.IsLoaded(m_Handle);
-
-        public bool IsValid() => m_Handle != 0;
-
         public GameObject[] GetRootGameObjects()
         {
             var roots = new List<GameObject>();
@@ -57,8 +51,6 @@ namespace UnityEngine.SceneManagement
 
         internal static string NameOf(int handle) =>
             handle == DontDestroyOnLoadHandle ? "DontDestroyOnLoad" : s_scenes.TryGetValue(handle, out var n) ? n : "";
-
-        internal static bool IsLoaded(int handle) => handle == DontDestroyOnLoadHandle || s_scenes.ContainsKey(handle);
 
         public static Scene GetActiveScene() => new Scene(s_active);
 

@@ -6,13 +6,6 @@ namespace UnityEngine.UI
     /// <summary>Base of the effects that change a graphic's mesh before it is drawn.</summary>
     public abstract class BaseMeshEffect : UIBehaviour, IMeshModifier
     {
-        private Graphic m_Graphic;
-
-        protected Graphic graphic
-        {
-            get { return m_Graphic ?? (m_Graphic = GetComponent<Graphic>()); }
-        }
-
         public abstract void ModifyMesh(VertexHelper vh);
     }
 }

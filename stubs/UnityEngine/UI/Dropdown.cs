@@ -12,7 +12,6 @@ namespace UnityEngine.UI
         public class OptionData
         {
             public string text { get; set; }
-            public Sprite image { get; set; }
         }
 
         [Serializable]
@@ -45,12 +44,6 @@ namespace UnityEngine.UI
                 m_Value = value;
                 m_OnValueChanged.Invoke(m_Value);
             }
-        }
-
-        public DropdownEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
         }
     }
 }

@@ -40,11 +40,6 @@ namespace UnityEngine.UI
             get { return m_RectTransform ?? (m_RectTransform = GetComponent<RectTransform>()); }
         }
 
-        public Canvas canvas
-        {
-            get { return GetComponentInParent<Canvas>(); }
-        }
-
         static Material s_DefaultMaterial;
 
         /// <summary>The material a graphic with none set is drawn with: the UI's default, one shared by all, as the engine's is.</summary>

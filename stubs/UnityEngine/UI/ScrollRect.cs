@@ -39,18 +39,6 @@ namespace UnityEngine.UI
             set { m_Content = value; }
         }
 
-        public bool horizontal
-        {
-            get { return m_Horizontal; }
-            set { m_Horizontal = value; }
-        }
-
-        public bool vertical
-        {
-            get { return m_Vertical; }
-            set { m_Vertical = value; }
-        }
-
         public RectTransform viewport
         {
             get { return m_Viewport; }
@@ -61,12 +49,6 @@ namespace UnityEngine.UI
         {
             get { return m_VerticalScrollbar; }
             set { m_VerticalScrollbar = value; }
-        }
-
-        public ScrollRectEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
         }
 
         protected RectTransform viewRect

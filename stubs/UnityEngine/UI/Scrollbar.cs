@@ -29,22 +29,10 @@ namespace UnityEngine.UI
         [SerializeField]
         private ScrollEvent m_OnValueChanged = new ScrollEvent();
 
-        public Direction direction
-        {
-            get { return m_Direction; }
-            set { m_Direction = value; }
-        }
-
         public float value
         {
             get { return m_Value; }
             set { Set(value, true); }
-        }
-
-        public ScrollEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
         }
 
         public void SetDirection(Direction direction, bool includeRectLayouts)

@@ -4,10 +4,7 @@ namespace UnityEngine.UI
     public struct UIVertex
     {
         public Vector3 position;
-        public Vector3 normal;
-        public Vector4 tangent;
         public Color32 color;
-        public Vector2 uv0;
         public Vector2 uv1;
     }
 }

@@ -10,11 +10,6 @@ namespace TORVATRA.Unity.Json
 			return LitJson.JsonMapper.ToJson(obj);
 		}
 
-		public static T ToObject<T>(string json)
-		{
-			return LitJson.JsonMapper.ToObject<T>(json);
-		}
-
 		public static void RegisterImporter<TJson, TValue>(Func<TJson, TValue> importer)
 		{
 			LitJson.JsonMapper.RegisterImporter<TJson, TValue>(x => importer(x));

@@ -11,8 +11,6 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest
         public string Name { get; set; }
         public string BannerResourceId { get; set; }
         public int Priority { get; set; }
-        /// <summary>Seconds left to play the quest.</summary>
-        public long TimeLimit { get; set; }
         public List<BaseItemEntity> QuestOpenItems { get; set; } = new List<BaseItemEntity>();
     }
 }

@@ -7,7 +7,6 @@ namespace GeServerAgent.Model.Service.ApiTask.Scenario
     public class UnitScenarioEntity
     {
         public long Id { get; set; }
-        public long UnitId { get; set; }
         public string Title { get; set; }
         /// <summary>The scenario the episode plays.</summary>
         public string ResourceId { get; set; }

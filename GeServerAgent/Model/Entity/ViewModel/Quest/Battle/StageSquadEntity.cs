@@ -14,7 +14,6 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest.Battle
         public int SquadNumber { get; set; }
         public bool IsGuest { get; set; }
         public GuestSquadEntity GuestSquad { get; set; }
-        public long? PlayerGuardianId { get; set; }
         public long BattleFormationId { get; set; }
         public BattleFormationEntity BattleFormation { get; set; }
         public Dictionary<int, long?> SquadPlayerUnitIds { get; set; } = new Dictionary<int, long?>();
@@ -24,12 +23,8 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest.Battle
         /// <summary>The unit of the first slot.</summary>
         public UnitEntity LeaderUnit => Units.FirstOrDefault(u => u?.Unit != null)?.Unit;
 
-        public string GetName() => IsGuest ? "ゲスト" : $"第{SquadNumber}部隊";
-
         /// <summary>The total power of the squad's units.</summary>
         public int TotalPower() => Units.Where(u => u?.Unit != null).Sum(u => (int)u.Unit.TotalPower());
-
-        public int GetTotalPower() => IsGuest && GuestSquad != null ? GuestSquad.GetTotalPower() : TotalPower();
 
         /// <summary>The squad's activity: the mean of its units' activity, rounded down.</summary>
         public int Activity()
@@ -37,7 +32,5 @@ namespace GeServerAgent.Model.Entity.ViewModel.Quest.Battle
             var units = Units.Where(u => u?.Unit != null).ToList();
             return units.Count == 0 ? 0 : units.Sum(u => (int)u.Unit.Activity) / units.Count;
         }
-
-        public int GetActivityAdjust() => IsGuest && GuestSquad != null ? GuestSquad.GetActivityAdjust() : Activity();
     }
 }
