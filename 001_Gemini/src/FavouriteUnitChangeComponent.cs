@@ -6,7 +6,6 @@ using UniRx;
 using System;
 using System.Threading.Tasks;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 using Gemini.Resource.Cache;
 

@@ -8,7 +8,6 @@ using static GeServerAgent.ServerProvider;
 using GeServerAgent.Utility;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Serialization;
 
 namespace Gemini
 {

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using UnityEngine;
 using Gemini.Resource.Cache;
-using UnityEngine.Assertions;
 using Gemini.Resource;
 
 namespace Gemini

@@ -3,7 +3,6 @@ using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
 using Gemini.Resource.Cache;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.U2D;
 using UnityEngine.UI;
 using UniRx;

@@ -3,7 +3,6 @@ using GeServerAgent.Model.Entity.Define;
 using Gemini.Resource.Cache;
 using Spine.Unity;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 namespace Gemini {

@@ -4,7 +4,6 @@ namespace Gemini.Scenario
 	using System.Runtime.CompilerServices;
 	using System.Collections.Generic;
 	using UnityEngine;
-	using UnityEngine.Assertions;
 	using UnityEngine.SceneManagement;
 	using Gemini.Resource;
 	using Gemini.Resource.Sound;
