@@ -81,7 +81,7 @@ namespace Gemini.Tests
             Program.UseServer(_session.Server);
             var scene = ScenePieces.Scene();
             ScenePieces.AssetLoader();
-            ScenePieces.Music();
+            ScenePieces.Sounds();
             var title = ScenePieces.Fill(ScenePieces.Layer<Gemini.Title.TitleLayerBind>());
             title.Bind(scene);
             var dialogs = new List<string>();
@@ -170,7 +170,7 @@ namespace Gemini.Tests
         {
             var scene = ScenePieces.Scene();
             var home = Home(scene);
-            ScenePieces.Music();
+            ScenePieces.Sounds();
             ScenePieces.Set(home.SoundAlbumAtlasSetting, "resource", new UnityEngine.U2D.SpriteAtlas());
             ScenePieces.Dialogs(scene);
             var prefab = ScenePieces.Layer<JukeboxDialog>();

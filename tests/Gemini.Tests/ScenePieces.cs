@@ -280,17 +280,6 @@ namespace Gemini.Tests
         /// <summary>The boot's asset bundle loader: the art is not here, so what it is asked for loads blank.</summary>
         public static void AssetLoader() => Made.Add(Singleton(BootScene.AssetLoader()).gameObject);
 
-        /// <summary>The audio manager as its prefab holds it (music beside the sound effects), initialized as the boot does it.</summary>
-        public static void Music()
-        {
-            ButtonSound();
-            if (Field<SoundComponent>(AudioManager.Instance, "bgmComponent") == null)
-            {
-                Set(AudioManager.Instance, "bgmComponent", AudioManager.Instance.gameObject.AddComponent<SoundComponent>());
-                ServerSession.RunFrames(AudioManager.Instance.Initialize());
-            }
-        }
-
         /// <summary>Runs frames of the game's own length, as the time a player takes between clicks.</summary>
         public static void Frames(int count)
         {
