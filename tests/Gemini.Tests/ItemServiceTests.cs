@@ -45,7 +45,7 @@ namespace Gemini.Tests
             Assert.Equal(stones + (drawn.Quantity ?? 0), ItemService.Instance.GetItem(ItemType.EnhanceItem, 2).Quantity + ItemService.Instance.GetItem(ItemType.EnhanceItem, 3).Quantity);
 
             // 1,200 gems are left: the ten-draw (3,000) is refused and nothing is taken.
-            Assert.Throws<ApiError>(() => Run(page.DrawGachaAsync(gacha.GachaPayment.First(p => p.DrawCount == 10 && p.Price == 3000), 10)));
+            Assert.Throws<ApiError>(() => Run(page.DrawGachaAsync(gacha.GachaPayment.First(p => p.DrawCount == 10 && p.Price == 3000), 1)));
             Assert.Equal(gems - 300, MoneyService.Instance.GetMoneyEntity().TotalGems);
         }
 
@@ -62,8 +62,9 @@ namespace Gemini.Tests
             Field<Button>(Shown<GachaConfirmationDialogPanel>(page.SceneModel), "okButton").onClick.Invoke();
             Until(() => page.PageModel.CurrentGachaViewEntity.GachaStepUpEntity.CurrentStep == 3);
 
-            // The second step's ten draws took 1,500 gems; the third step's payment is offered next.
+            // The second step's ten draws took 1,500 gems and gave ten prizes; the third step's payment is offered next.
             Assert.Equal(0, MoneyService.Instance.GetMoneyEntity().TotalGems);
+            Assert.Equal(10, Field<GachaResultDialog.ShowParameterType>(Shown<GachaResultDialogPanel>(page.SceneModel), "_param").DrawResult.ResultItems.Count);
             Assert.Equal(43, Assert.Single(page.PageModel.CurrentGachaViewEntity.GachaPayment).PaymentId);
         }
 
@@ -114,11 +115,18 @@ namespace Gemini.Tests
             var page = GachaPage(Scene());
             var panel = Open<FriendPointPanel>(page, 2);
 
-            Field<BoxGachaButton[]>(Field<BoxGachaButtons>(panel, "boxGachaRoot"), "buttons")[0].DrawButton.onClick.Invoke();
+            var buttons = Field<BoxGachaButton[]>(Field<BoxGachaButtons>(panel, "boxGachaRoot"), "buttons");
+            buttons[0].DrawButton.onClick.Invoke();
             Field<Button>(Shown<GachaConfirmationDialogPanel>(page.SceneModel), "okButton").onClick.Invoke();
-            Until(() => Field<Text>(panel, "playerFp").text == "150");
+            Until(() => Field<Text>(panel, "playerFp").text == "250");
 
-            Assert.Equal(350 - 200, (long)session.Server.Player["friend_point"]);
+            // The any-number button offers the two draws that 250 points buy, for 200, and the server takes that.
+            buttons[2].DrawButton.onClick.Invoke();
+            var confirmation = Shown<GachaConfirmationDialogPanel>(page.SceneModel);
+            Assert.Equal(50, Field<GachaConfirmationDialog.ShowParameterType>(confirmation, "_param").AfterAmount);
+            Field<Button>(confirmation, "okButton").onClick.Invoke();
+            Until(() => Field<Text>(panel, "playerFp").text == "50");
+            Assert.Equal(50, (long)session.Server.Player["friend_point"]);
         }
 
         [Fact]

@@ -234,7 +234,8 @@ namespace GameServer
                     return Refuse(CodeApiApplicationError, "step " + Long(payment, "step") + " is not the player's step " + current);
                 }
             }
-            var times = Math.Max(1, drawCount / Math.Max(1, (int)Long(payment, "draw_count")));
+            var times = drawCount;
+            drawCount *= Math.Max(1, (int)Long(payment, "draw_count"));
             var isBox = MasterRows("gacha_box").Any(r => Long(r, "gacha_id") == Long(gacha, "gacha_id"));
             if (isBox && BoxRemaining(Long(gacha, "gacha_id")).Sum(r => r.Value) < drawCount)
             {
