@@ -15,6 +15,7 @@ using GeServerAgent.Core.ApiTask;
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.Internal;
+using GeServerAgent.Model.Entity.ViewModel.Expedition;
 using GeServerAgent.Model.Entity.ViewModel.Recipe;
 using Newtonsoft.Json.Linq;
 using Spine.Unity;
@@ -95,6 +96,19 @@ namespace Gemini.Tests
             var prize = (string)session.Server.PlayerData["gacha_box_draws"].Single(d => !drawn.TryGetValue((string)d["detail_id"], out var was) || was != (string)d["acquired_quantity"])["detail_id"];
             var icon = ScenePieces.Field<RectTransform>(shown, "_parentIconRoot").GetComponentsInChildren<FishingGachaResultIcon>().Single();
             Assert.Equal(new Dictionary<string, string> { ["101"] = "Gacha Ticket×1", ["102"] = "Enhance Stone M×1", ["103"] = "Gold×1000" }[prize], ScenePieces.Field<Text>(icon, "_itemDescription").text);
+
+            // With the box emptied, the next casts (the second would draw the box) bring up no box: the lake's trout.
+            session.Server.PlayerData["gacha_box_draws"] = JArray.Parse("[{detail_id:'101',acquired_quantity:'1'},{detail_id:'102',acquired_quantity:'4'},{detail_id:'103',acquired_quantity:'5'}]");
+            var start = ScenePieces.Field<Button>(panel, "startButton");
+            foreach (var trout in new[] { 1, 2 })
+            {
+                Play(() => start.gameObject.activeSelf);
+                start.onClick.Invoke();
+                Play(() => hit.gameObject.activeSelf);
+                hit.onClick.Invoke();
+                Play(() => Held("fishing_seafoods", "seafood_id", 1005, "caught_count") == trout);
+            }
+            Assert.Equal(1, Held("fishing_seafoods", "seafood_id", 1006, "caught_count"));
         }
 
         /// <summary>Plays frames of the game's time until the condition holds, or fails after twenty seconds.</summary>
@@ -162,15 +176,21 @@ namespace Gemini.Tests
         public void AReturnedSquadsResultThatCrossesAPointRewardGivesItOnce()
         {
             using var session = new ServerSession();
-            // Ten points short of the last reward (100 gems); squad 2 is back from the Lighthouse (20 points).
-            session.Server.PlayerData["expedition_status"][0]["point"] = "390";
+            // Ten points short of the second reward (five stones); squad 2 is back from the Lighthouse (20 points).
+            session.Server.PlayerData["expedition_status"][0]["point"] = "140";
             session.Initialize();
-            var gems = (long)session.Server.Player["gems"];
 
-            // The squad's slot on the expedition page, whose result button asks for what it brought.
+            // The squad's slot on the expedition page, whose result button asks for what it brought
+            // and shows it in the result dialog, as their prefabs hold them.
             var scene = ScenePieces.Scene();
             ScenePieces.Layer<HomeModel>(scene);
+            ScenePieces.Dialogs(scene);
+            ScenePieces.ItemIcons();
+            ScenePieces.Cached<AnimationPrefabCache>();
             var slot = ScenePieces.Fill(ScenePieces.Layer<ExpeditionSquadObject>(scene));
+            var result = ScenePieces.FillAll(ScenePieces.Field<ExpeditionResultDialog>(slot, "reslutDialogPrefab"));
+            var rewards = ScenePieces.Field<ExpeditionPointRewardPanel>(ScenePieces.FillAll(ScenePieces.Field<ExpeditionPointRewardDialog>(ScenePieces.Field<ExpeditionResultPanel>(result, "ExpeditionResultPanel"), "pointRewardDialogPrefab")), "expeditionPointRewardPanel");
+            ScenePieces.Field<ScrollRect>(rewards, "resultScroll").content = ScenePieces.Layer<RectTransform>(rewards);
             ScenePieces.Field<GameObject>(slot, "InSortie").SetActive(false);
             ScenePieces.Set(slot, "sceneModel", scene);
             slot.BindResultButton(2, Inactive<PreExpeditionLayer>());
@@ -178,8 +198,15 @@ namespace Gemini.Tests
             ScenePieces.Until(() => ExpeditionService.Instance.GetExpeditionSquad(2) == null);
 
             Assert.Null(ExpeditionService.Instance.GetAllExpditionSquad().Single(u => u.UnitId == 1002).PlayerExpeditionProgressId);
-            Assert.Equal(410, ExpeditionService.Instance.GetPreExPeditionInfo().Point);
-            Assert.Equal(gems + 100, (long)session.Server.Player["gems"]);
+            Assert.Equal(160, ExpeditionService.Instance.GetPreExPeditionInfo().Point);
+            Assert.Equal(30 + 5, Held("items", "item_id", 2, "count"));
+            // The result screen counts the reward reached, shows it in its dialog and the 240 points to the next.
+            var shown = scene.GetComponentInChildren<ExpeditionResultPanel>();
+            ScenePieces.Pass(5);
+            Assert.Equal(2, ScenePieces.Field<List<ExpeditionPointRewardEntity>>(shown, "pointRewardList").Single().ID);
+            Assert.Equal("240", ScenePieces.Field<Text>(shown, "remainingPoint").text);
+            Assert.Equal(0.04f, ScenePieces.Field<Slider>(shown, "resultSlider").value, 3);
+            Assert.Equal("Enhance Stone S", scene.GetComponentInChildren<ExpeditionPointRewardPanel>().GetComponentInChildren<ItemIcon>().ItemEntity.Name);
             // The rewards passed before (the first is a stamina potion) are not given again: the potion is the unit's bonus alone.
             Assert.Equal(5 + 1, Held("items", "item_id", 1, "count"));
         }
@@ -348,14 +375,14 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void TheCreationPanelStartsARecipeForItsMaterialsAndItGivesItsItemWhenFinished()
+        public void TheCreationPanelStartsARecipeForItsMaterialsAndItGivesItsItemAndFormationWhenFinished()
         {
             using var session = new ServerSession().Initialize();
             var scene = ScenePieces.Scene();
             var creation = ScenePieces.Make("creation").AddComponent<CreationPageModel>();
             scene.AddLayer(creation.gameObject);
             creation.recipeType = RecipeType.Cook;
-            creation.SelectRecipe(Run(RecipeService.Instance.GetAllRecipes(RecipeType.Cook)).Single(r => r.Id == 1));
+            creation.SelectRecipe(Run(RecipeService.Instance.GetAllRecipes(RecipeType.Cook)).Single(r => r.Id == 2));
             RecipeProgressEntity started = null;
             creation.OnStartCreation.Subscribe(progress => started = progress);
             var panel = Inactive<CreationRecipeCreationPanel>();
@@ -364,10 +391,9 @@ namespace Gemini.Tests
 
             ServerSession.RunFrames(panel.StartRecipe());
 
-            Assert.Equal(TimeSpan.FromSeconds(120), started.CompleteAt - started.StartAt);
-            Assert.Equal(3, Held("items", "item_id", 1, "count"));
-            Assert.Equal(26, Held("items", "item_id", 2, "count"));
-            Assert.Contains(session.Server.PlayerData["recipe_progress"], row => (string)row["recipe_id"] == "1" && (string)row["quantity"] == "2");
+            Assert.Equal(TimeSpan.FromSeconds(600), started.CompleteAt - started.StartAt);
+            Assert.Equal(24, Held("items", "item_id", 2, "count"));
+            Assert.Contains(session.Server.PlayerData["recipe_progress"], row => (string)row["recipe_id"] == "2" && (string)row["quantity"] == "2");
 
             // The cooking page's panel, bound as its scene does; its countdown's end asks the
             // server first, which keeps the unfinished recipe going.
@@ -383,8 +409,10 @@ namespace Gemini.Tests
             typeof(CreationsPanel).GetMethod("Complete", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { true, null });
             ScenePieces.Until(() => RecipeService.Instance.GetRecipeProgress(RecipeType.Cook) == null);
 
-            Assert.DoesNotContain(session.Server.PlayerData["recipe_progress"], row => (string)row["recipe_id"] == "1");
-            Assert.True(Held("items", "item_id", 101, "count") >= 2);
+            Assert.DoesNotContain(session.Server.PlayerData["recipe_progress"], row => (string)row["recipe_id"] == "2");
+            Assert.Equal(2, Held("items", "item_id", 102, "count"));
+            // Its first making teaches its formation, which the party's formation list holds.
+            Assert.True(Run(BattleFormationService.Instance.LoadSelectableBattleFormations()).Single(f => f.BattleFormationId == 7).IsHaving);
         }
 
         [Fact]

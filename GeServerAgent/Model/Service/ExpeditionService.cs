@@ -120,26 +120,45 @@ namespace GeServerAgent.Model.Service
             return PlayerDataService.Instance.GetSection("expedition_squads").Any(row => row.GetLong("spot_id") == spotId);
         }
 
-        /// <summary>The expedition points and how far they are to the next point reward.</summary>
+        /// <summary>
+        /// The expedition points, the points still needed for the next point reward and how far
+        /// they are from the reward before it to that one (0 and full once all are reached).
+        /// </summary>
         public PreExpeditionEntity GetPreExPeditionInfo()
         {
             var point = Status.GetLong("point");
-            var reward = CurrentRewardInfo();
-            var required = reward == null ? 0 : reward.RequiredPoint;
+            var next = NextPointReward(point);
+            var required = next == null ? 0 : next.GetLong("required_point") - point;
+            var span = next == null ? 0 : ToPointReward(next).RequiredPoint;
             return new PreExpeditionEntity
             {
                 Point = point,
-                RequiredPoint = Math.Max(0, required - point),
-                ProgressRate = required <= 0 ? 1f : Math.Min(1f, (float)point / required),
+                RequiredPoint = required,
+                ProgressRate = span <= 0 ? 1f : 1f - (float)required / span,
             };
         }
 
-        /// <summary>The first point reward the player's points have not reached; the last one when all are reached.</summary>
+        /// <summary>
+        /// The first point reward the player's points have not reached, with the points still
+        /// needed for it as its RequiredPoint, as the result panel counts on from it; once all
+        /// are reached, the last one, its points from the one before.
+        /// </summary>
         public ExpeditionPointRewardEntity CurrentRewardInfo()
         {
             var point = Status.GetLong("point");
-            var rewards = MasterData.GetRows("expedition_point_reward").Select(ToPointReward).OrderBy(r => r.RequiredPoint).ToList();
-            return rewards.FirstOrDefault(r => r.RequiredPoint > point) ?? rewards.LastOrDefault();
+            var next = NextPointReward(point);
+            var row = next ?? MasterData.GetRows("expedition_point_reward").OrderBy(r => r.GetLong("required_point")).LastOrDefault();
+            var reward = row == null ? null : ToPointReward(row);
+            if (next != null)
+            {
+                reward.RequiredPoint = next.GetLong("required_point") - point;
+            }
+            return reward;
+        }
+
+        static DataRecord NextPointReward(long point)
+        {
+            return MasterData.GetRows("expedition_point_reward").Where(r => r.GetLong("required_point") > point).OrderBy(r => r.GetLong("required_point")).FirstOrDefault();
         }
 
         public ExpeditionPointRewardEntity GetReweardInfo(long rewardId)
@@ -148,13 +167,15 @@ namespace GeServerAgent.Model.Service
             return row == null ? null : ToPointReward(row);
         }
 
+        /// <summary>A point reward; its RequiredPoint counts the points from the reward before it, as the result panel adds them up.</summary>
         static ExpeditionPointRewardEntity ToPointReward(DataRecord row)
         {
+            var required = row.GetLong("required_point");
             return new ExpeditionPointRewardEntity
             {
                 ID = row.GetLong("reward_id"),
                 NextRewardID = row.GetLong("next_reward_id"),
-                RequiredPoint = row.GetLong("required_point"),
+                RequiredPoint = required - MasterData.GetRows("expedition_point_reward").Select(r => r.GetLong("required_point")).Where(p => p < required).DefaultIfEmpty(0).Max(),
                 ItemType = (ItemType)Enum.Parse(typeof(ItemType), row.GetString("item_type")),
                 SubID = row.GetLong("sub_id"),
                 Quantity = row.GetInt("quantity"),

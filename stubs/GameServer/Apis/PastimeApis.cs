@@ -33,8 +33,8 @@ namespace GameServer
             //                  acquisition_score, gacha_draw_result, new_battle_formation_id}; takes one bait of the status (none in the
             //                  tutorial), draws a seafood of the
             //                  status's zone by weight and a size in its range, adds score to exp.
-            //                  A seafood with a gacha_id is a treasure box: its catch draws one
-            //                  prize of that box gacha while any is left ({gacha_draw_result});
+            //                  A seafood with a gacha_id is a treasure box, caught only while its box
+            //                  gacha's box holds a prize: its catch draws one ({gacha_draw_result});
             //                  the first catch of one with a battle_formation_id teaches that
             //                  formation ({new_battle_formation_id}).
             SetApi("fishing/catch", request =>
@@ -49,7 +49,7 @@ namespace GameServer
                 {
                     bait["count"] = Text(Int(bait, "count") - 1);
                 }
-                var candidates = MasterRows("fishing_seafood").Where(s => (string)s["fishing_zone_id"] == (string)status["fishing_zone_id"]).ToList();
+                var candidates = MasterRows("fishing_seafood").Where(s => (string)s["fishing_zone_id"] == (string)status["fishing_zone_id"] && (Long(s, "gacha_id") == 0 || BoxRemaining(Long(s, "gacha_id")).Sum(r => r.Value) > 0)).ToList();
                 var data = new JObject { ["item_usage_state"] = "Ok", ["seafood_id"] = null };
                 var pick = _pastimeRandom.Next(Math.Max(1, candidates.Sum(s => Int(s, "weight"))));
                 foreach (var seafood in candidates)
@@ -77,7 +77,7 @@ namespace GameServer
                     data["size"] = size;
                     data["acquisition_score"] = score;
                     var gachaId = Long(seafood, "gacha_id");
-                    if (gachaId != 0 && BoxRemaining(gachaId).Sum(r => r.Value) > 0)
+                    if (gachaId != 0)
                     {
                         data["gacha_draw_result"] = DrawAnswer(DrawFromBox(gachaId, 1))["data"];
                     }
@@ -212,7 +212,8 @@ namespace GameServer
             // recipe/complete recipe_id, forced -> {completed, result_type, item_receive_state,
             //                  new_battle_formation}: a recipe whose time is over (or, forced, now for a
             //                  gem a minute left) gives quantity of the item of a result drawn by
-            //                  probability; the first making of a recipe with a formation teaches it.
+            //                  probability; the first making of a recipe with a formation teaches it
+            //                  to a player who lacks it.
             SetApi("recipe/complete", request =>
             {
                 var progress = RecipeProgress(request);
@@ -237,9 +238,11 @@ namespace GameServer
                 GiveItem((string)result["item_type"], (string)result["item_id"], Long(result, "quantity") * Int(progress, "quantity"));
                 var known = Section("recipes").Children<JObject>().First(r => (string)r["recipe_id"] == (string)recipe["recipe_id"]);
                 JToken formation = null;
-                if (Int(known, "completed_count") == 0 && !string.IsNullOrEmpty((string)recipe["battle_formation_name"]))
+                if (Int(known, "completed_count") == 0 && !string.IsNullOrEmpty((string)recipe["battle_formation_name"])
+                    && !Section("battle_formations").Children<JObject>().Any(f => (string)f["battle_formation_id"] == (string)recipe["battle_formation_id"]))
                 {
                     formation = new JObject { ["battle_formation_id"] = Long(recipe, "battle_formation_id"), ["name"] = recipe["battle_formation_name"] };
+                    Section("battle_formations").Add(new JObject { ["battle_formation_id"] = recipe["battle_formation_id"], ["level"] = "1" });
                 }
                 known["completed_count"] = Text(Int(known, "completed_count") + 1);
                 progress.Remove();
@@ -249,7 +252,7 @@ namespace GameServer
                     ["result_type"] = result["result_type"],
                     ["item_receive_state"] = "Receiving",
                     ["new_battle_formation"] = formation,
-                }), RecipeSections.Concat(new[] { "items" }));
+                }), RecipeSections.Concat(new[] { "items", "battle_formations" }));
             });
 
             // recipe/disassemble recipe_id, quantity -> {disassembled}: takes quantity of the recipe's
