@@ -27,10 +27,9 @@ namespace Gemini.Tests
             public Task Click(Button button) => OnSallyButton(button);
         }
 
-        [Fact]
-        public void TheSortieButtonStartsTheStageAndSetsOutThePartyOnRoutesTheGameReads()
+        /// <summary>The party screen over the quest page of the first stage, its first party chosen.</summary>
+        static SallyLayer PartyScreen(ServerSession session)
         {
-            using var session = new ServerSession();
             // Every unit is home: with one away, the button asks first.
             session.Server.PlayerData["expedition_units"].Children().ToList().ForEach(unit => unit.Remove());
             session.Initialize();
@@ -41,6 +40,14 @@ namespace Gemini.Tests
             quest.selectedPartyNumber.Value = 1;
             var party = Fill(Layer<SallyLayer>(scene.transform.parent));
             party.Bind(scene);
+            return party;
+        }
+
+        [Fact]
+        public void TheSortieButtonStartsTheStageAndSetsOutThePartyOnRoutesTheGameReads()
+        {
+            using var session = new ServerSession();
+            var party = PartyScreen(session);
             var stamina = Stamina();
 
             ServerSession.RunFrames(party.Click(Field<Button>(party, "sallyButton")));
@@ -52,6 +59,40 @@ namespace Gemini.Tests
             Assert.All(map.Squads, squad => Assert.True(squad.IsAlive && !squad.Entity.IsGuest));
             // The route's attribute is that of the first enemy on it (a goblin of earth).
             Assert.Equal(BattleAttribute.Earth, new BattleMapRoute(map, 1).BattleAttribute);
+        }
+
+        [Fact]
+        public void AFriendsGuestSquadSetOutFromThePartyScreenFightsInTheFriendsFormation()
+        {
+            using var session = new ServerSession();
+            var party = PartyScreen(session);
+            // The friend picked on the friend list, as its icon's click sets it: Sora, whose squad stands in the wedge.
+            party.SceneModel.FindModel<QuestModel>().currentGuestSquad.Value = CommonQuestService.Instance.GetGuestSquads(QuestType.Area, 10101).Single(g => g.FriendId == 10000003);
+            ServerSession.RunFrames(party.Click(Field<Button>(party, "sallyButton")));
+
+            // The guest squad alone takes the lower route, to the two slimes, and fights them.
+            var map = QuestService.Instance.Context.Stage.CurrentMap;
+            var guest = map.Squads.Single(squad => squad.Entity.IsGuest);
+            guest.SetRoute(1);
+            while (map.State != BattleMapStateType.Event) map.Move(1f / 30f);
+            var battle = Battle(Scene());
+            battle.State = BattleLogicState.Standby;
+            Play(() => battle.State == BattleLogicState.Command);
+            Assert.Equal(2, guest.Entity.BattleFormationId);
+        }
+
+        /// <summary>The map's result screen bound on the scene as its prefab holds it, and the map model it follows gone to the state given.</summary>
+        static BattleMapClearBinder ResultScreen(SceneModel scene, BattleMapState state)
+        {
+            var battleMap = Layer<BattleMapModel>(scene);
+            // The map's squads, as the map screen set them out.
+            QuestService.Instance.Context.Squads.ForEach(squad => battleMap.UnitGroups.Add(new BattleMapUnitGroup { squad = squad }));
+            var result = FillDeep(Layer<BattleMapClearBinder>(scene.transform.parent), 2);
+            Field<ScrollRect>(result, "itemScroll").verticalScrollbar = new GameObject("scrollbar").AddComponent<Scrollbar>();
+            Asset(Field<CommonNumberToggle>(Field<CommonNumberToggleGroup>(result, "toggleGroup"), "togglePrefab")).gameObject.AddComponent<Toggle>();
+            result.Bind(scene);
+            battleMap.State = state;
+            return result;
         }
 
         [Fact]
@@ -103,11 +144,7 @@ namespace Gemini.Tests
             // The map cleared, its result screen reports the clear.
             var scene = Scene();
             var quest = Layer<QuestModel>(scene);
-            var battleMap = Layer<BattleMapModel>(scene);
-            var result = Fill(Layer<BattleMapClearBinder>(scene.transform.parent));
-            Field<ScrollRect>(result, "itemScroll").verticalScrollbar = new GameObject("scrollbar").AddComponent<Scrollbar>();
-            result.Bind(scene);
-            battleMap.State = BattleMapState.Clear;
+            ResultScreen(scene, BattleMapState.Clear);
             for (var until = System.DateTime.UtcNow.AddSeconds(10); PlayerDataService.Instance.Core.GetLong("gold") == gold && System.DateTime.UtcNow < until;)
             {
                 ServerSession.RunFrames(Task.Delay(1));
@@ -179,6 +216,11 @@ namespace Gemini.Tests
             Assert.Equal(1, Keys());
             // The first floor's gold came with its clear.
             Assert.Equal(gold + 100, session.Server.Player.Value<long>("gold"));
+
+            // The player escapes on the second floor: the server empties the dungeon and the result screen shows the floor.
+            var result = ResultScreen(scene, BattleMapState.Escape);
+            Until(() => Field<Text>(result, "stageNameText").text == floors[1].StageName);
+            Assert.Empty(session.Server.PlayerData["dungeon"]);
         }
 
         [Fact]

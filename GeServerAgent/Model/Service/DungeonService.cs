@@ -149,11 +149,10 @@ namespace GeServerAgent.Model.Service
             QuestService.Instance.Context.Stage = null;
         }
 
-        /// <summary>Leaves the dungeon with what the squads picked up ("dungeon/escape").</summary>
+        /// <summary>Leaves the dungeon with what the squads picked up ("dungeon/escape"); the stage stays for the result screen.</summary>
         public async Task<StageClearEntity> EscapeDungeonStage()
         {
             var data = await ApiClient.Post("dungeon/escape", new Dictionary<string, string> { ["spots"] = CommonQuestService.PickedUpSpots() });
-            QuestService.Instance.Context.Stage = null;
             return CommonQuestService.MakeStageClear(data);
         }
 

@@ -390,7 +390,7 @@ namespace GameServer
             static JObject FriendRecord(JObject player, string state, string createdAt)
             {
                 var record = new JObject { ["friend_player_id"] = player["player_id"], ["state"] = state, ["created_at"] = createdAt };
-                foreach (var field in new[] { "name", "level", "total_power", "leader_unit_id", "leader_player_unit_id", "leader_burst_level", "guardian_id", "unit_ids", "burst_levels", "login_at" })
+                foreach (var field in new[] { "name", "level", "total_power", "leader_unit_id", "leader_player_unit_id", "leader_burst_level", "guardian_id", "battle_formation_id", "unit_ids", "burst_levels", "login_at" })
                 {
                     record[field] = player[field];
                 }

@@ -160,6 +160,7 @@ namespace GameServer
                     ["party_number"] = partyNumber,
                     ["squad_number"] = squads.Count == 0 ? 1 : squads.Max(q => q.Value<int>("squad_number")) + 1,
                     ["is_guest"] = true,
+                    ["battle_formation_id"] = friend["battle_formation_id"],
                     ["units"] = new JArray(BattleUnit(QuestLong(friend, "leader_unit_id"), QuestLong(friend, "level"), 0)),
                 });
             }
