@@ -93,7 +93,7 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void AutoOrganizeFromThePartyEditLayerFillsThePartyBySpeedAroundItsSupport()
+        public void ThePartyEditLayerMovesAGuardianBetweenSquadsAndAutoOrganizesThePartyBySpeedAroundItsSupport()
         {
             var scene = EditScene();
             TabMenus();
@@ -116,6 +116,18 @@ namespace Gemini.Tests
             layer.Bind(scene);
             scene.View.LayerFlag = ViewLayerFlagName.PartyEditMain;
             Until(() => layer.PartyPanel != null);
+            FillAll(Field<GuardianIconListEditDialogPanel>(FillAll(Field<GuardianIconListEditDialog>(Cached<PartyPagePrefabCache>(), "guardianIconListEditDialogPrefab")), "guardianIconListEditDialogPanelPrefab"));
+            Fill(Field<GuardianList>(Cached<ListPrefabCache>(), "guardianListPrefab"));
+            Fill(ListPrefabCache.Instance.RemoveIconPrefab);
+
+            // Squad 1's guardian dialog takes Undine (guardian 2) from squad 2.
+            Click(Field<Button>(Field<SquadGuardianPanel>(layer.PartyPanel.SquadPanels[0], "_guardianPanel"), "selectGuardianButton"));
+            Func<GuardianIcon> undine = () => scene.GetComponentsInChildren<GuardianIcon>().FirstOrDefault(icon => icon.Guardian?.PlayerGuardianId == 2);
+            Until(() => undine() != null);
+            Click(undine().IconButton);
+            Click(Field<Button>(scene.GetComponentInChildren<GuardianIconListEditDialogPanel>(), "okButton"));
+            Until(() => ServerProvider.Model.Party.GetSquads(1)[0].PlayerGuardianId == 2);
+            Assert.Null(ServerProvider.Model.Party.GetSquads(1)[1].PlayerGuardianId);
 
             Click(Field<Button>(layer.EditCommandPanel, "autoOrganizeButton"));
             Until(() => scene.GetComponentInChildren<PartyAutoDialogPanel>() != null);

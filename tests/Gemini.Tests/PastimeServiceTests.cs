@@ -298,7 +298,7 @@ namespace Gemini.Tests
         }
 
         [Fact]
-        public void TheLevelUpButtonRaisesTheSelectedFacilityForItsMaterials()
+        public void TheLevelUpButtonShowsATemplesBonusesAndRaisesTheSelectedFacilityForItsMaterials()
         {
             using var session = new ServerSession().Initialize();
             var scene = ScenePieces.Scene();
@@ -320,6 +320,13 @@ namespace Gemini.Tests
             }
             levelUp.Bind(scene);
             scene.View.OnCommonDialog.Subscribe(dialog => dialog.ok());
+            // The temple of fire (level 2) shows what its units gain now and at level 3.
+            model.Select(model.Places.Single(p => p.Entity.PlaceId == 1));
+            ScenePieces.Field<Button>(buttons, "lvUpButton").onClick.Invoke();
+            ScenePieces.Until(() => shown.IsVisible);
+            Assert.Equal(("+40", "+70", "+4"), (ScenePieces.Field<Text>(levelUp, "hpBonusText").text, ScenePieces.Field<Text>(levelUp, "nextHpBonusText").text, ScenePieces.Field<Text>(levelUp, "nextActivityBonusText").text));
+            ScenePieces.Field<Button>(levelUp, "closeButton").onClick.Invoke();
+            ScenePieces.Pass(0.2f);
             // The kitchen (level 1), whose second level takes 6000 gold and three potions.
             model.Select(model.Places.Single(p => p.Entity.PlaceId == 2));
 

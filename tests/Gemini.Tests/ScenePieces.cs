@@ -643,7 +643,7 @@ namespace Gemini.Tests
         /// <summary>
         /// The icon caches (IconCaches) with the unit icon's prefab as it holds it (its button drawn
         /// by its image, its layout element, its ability badge with a blank atlas), and the
-        /// guardian icon's cache.
+        /// guardian icon's cache with its icon, its button drawn by its image.
         /// </summary>
         public static void Icons()
         {
@@ -651,7 +651,7 @@ namespace Gemini.Tests
             var icon = Drawn(UnitIconResourceCache.Instance.UnitIconPrefab);
             icon.gameObject.AddComponent<LayoutElement>();
             Badge(Asset(Field<UnitIconShowAbility>(icon, "unitIconShowAbilityPrefab")));
-            Fill(Cached<GuardianIconResourceCache>().GuardianIconPrefab);
+            Drawn(Fill(Cached<GuardianIconResourceCache>().GuardianIconPrefab));
         }
 
         /// <summary>A unit icon's ability badge, with a blank atlas for its ability marks.</summary>

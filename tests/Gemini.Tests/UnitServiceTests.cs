@@ -303,6 +303,27 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void TheDetailPanelsSDToggleSavesEachUnitShownAndPlacesItsFigure()
+        {
+            _session.Initialize();
+            AssetHost(_session);
+            IconCaches();
+            var panel = Panel<UnitDetailPanel>(Scene());
+            Hearts(Field<UnitHeartIcon>(panel, "unitHeartIcon"));
+            ServerSession.RunFrames(panel.OnDeploy(null, null));
+
+            // Aria, then Bel (variation 1), then Dana.
+            foreach (var id in new long[] { 1, 2, 4 })
+            {
+                panel.Show(UnitService.Instance.GetUnit(id));
+                Field<Toggle>(panel, "SDImageChangeToggle").isOn = true;
+                Until(() => UnitService.Instance.GetUnit(id).IsUnevolutionSDDisplay && !Field<bool>(panel, "IsInProcessRefreshAnimation"));
+                Assert.Equal(UnitService.Instance.GetUnit(id).UnitName, Field<Text>(panel, "unitNameText").text);
+            }
+            Assert.Equal(new Vector2(-2, 0), ((RectTransform)Field<Transform>(panel, "unitSkeletonTransform")).anchoredPosition);
+        }
+
+        [Fact]
         public void AnAccessoryPickedForAnEmptySlotOfTheDetailPanelIsEquipped()
         {
             _session.Initialize();

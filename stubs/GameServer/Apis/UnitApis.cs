@@ -17,7 +17,8 @@
 //                               is_great_success, item_usage_state
 //   unit/limit_break            player_unit_id -> the next unit_uncap stage; data: item_usage_state
 //   unit/status_raising         player_unit_id, item_ids "a;a;b"; data: item_usage_state
-//   guardian/set                party_number, squad_number, player_guardian_id (empty for none)
+//   guardian/set                party_number, squad_number, player_guardian_id (empty for none);
+//                               the guardian leaves the party's other squads
 //   guardian/enhance            player_guardian_id, material_ids
 //   accessory/equip             player_unit_id, before_id, after_id, equipped_unit_id (each may be empty)
 //   accessory/enhance           player_accessory_id, material_ids
@@ -104,6 +105,10 @@ namespace GameServer
                 if (guardianId.Length > 0 && FindRow("guardians", "player_guardian_id", long.Parse(guardianId, CultureInfo.InvariantCulture)) == null)
                 {
                     return Refuse(CodeApiApplicationError, "no guardian " + guardianId);
+                }
+                foreach (var other in Section("squads").Children<JObject>().Where(r => Text(r, "party_number") == Text(request, "party_number") && Text(r, "player_guardian_id") == guardianId))
+                {
+                    other["player_guardian_id"] = string.Empty;
                 }
                 squad["player_guardian_id"] = guardianId;
                 return WithPlayer(Answer(new JObject()), new[] { "squads" });

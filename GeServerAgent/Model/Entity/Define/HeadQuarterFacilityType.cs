@@ -3,6 +3,7 @@ namespace GeServerAgent.Model.Entity.Define
     public enum HeadQuarterFacilityType
     {
         Shelter = 0,
-        Temple = 1,
+        Temple = Shelter,
+        Production = 1,
     }
 }
