@@ -87,11 +87,13 @@ namespace Assets.Scripts.Library.Resource
         /// </summary>
         public async void TryDownload(bool isWait)
         {
-            // Keeps the screen awake for the whole run. It is restored to the system setting only
-            // after all downloads end.
+            // Keeps the screen awake for the whole run. It is restored to the system setting when
+            // the run ends, including when it fails.
             Screen.sleepTimeout = SleepTimeout.NeverSleep;
             var assetBundleLoader = AssetBundleLoader.Instance;
             _downloadStatus = new DownloadStatus();
+            try
+            {
             // When true, each file is awaited in turn. When false, downloads are started and
             // collected in DownloadTask, and WaitDownload awaits them at the end.
             IsWait = isWait;
@@ -197,11 +199,15 @@ namespace Assets.Scripts.Library.Resource
 
             ProgressValue(_downloadStatus);
             await TaskUtil.Delay(100); // 途中で ERROR "File read failed" が出るのを防ぐ。表示は適当
-            Screen.sleepTimeout = SleepTimeout.SystemSetting;
-            // isFinish is set last, so the notification carrying it comes after the sleep setting
-            // is restored.
-            _downloadStatus.isFinish = true;
-            ProgressValue(_downloadStatus);
+            }
+            finally
+            {
+                Screen.sleepTimeout = SleepTimeout.SystemSetting;
+                // isFinish is set last, so the notification carrying it comes after the sleep setting
+                // is restored.
+                _downloadStatus.isFinish = true;
+                ProgressValue(_downloadStatus);
+            }
         }
 
         public bool CheckAvailableStorage()
