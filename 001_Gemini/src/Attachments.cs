@@ -423,6 +423,7 @@ namespace Gemini
                 if (i < route.EnemySquads.Count)
                 {
                     var squad = route.EnemySquads[i];
+                    var hideSquad = false;
                     if (squad.Data.TriggerMissionId.HasValue)
                     {
                         if (MissionService.Instance.FindMission(squad.Data.TriggerMissionId.Value).State != GeServerAgent.Model.Entity.Define.MissionState.Accepted)
@@ -430,11 +431,14 @@ namespace Gemini
                             // A squad tied to a mission that is not in the Accepted state is
                             // skipped. It still uses up one of the 3 preview slots, so fewer than
                             // 3 enemy icons may show.
-                            continue;
+                            hideSquad = true;
                         }
                     }
-                    var icon = Instantiate(_enemySquadIconPrefab, _enemyIconRoot);
-                    icon.SetIcon(squad.Icon , squad.Data.EnemySquadType , squad.Data.EnemyType != 0);
+                    if (!hideSquad)
+                    {
+                        var icon = Instantiate(_enemySquadIconPrefab, _enemyIconRoot);
+                        icon.SetIcon(squad.Icon , squad.Data.EnemySquadType , squad.Data.EnemyType != 0);
+                    }
                 }
 
                 if (i < items.Count)
