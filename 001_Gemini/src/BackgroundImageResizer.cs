@@ -67,10 +67,11 @@ namespace Gemini
             {
                 case BackgroundImageResizeType.Fit:
                     {
-                        // Stretch anchors with the native-size sizeDelta kept act as an offset
-                        // added on top of the parent's size.
+                        // Stretch anchors with a zero sizeDelta make the image match the
+                        // parent's size.
                         targetImage.rectTransform.anchorMin = new Vector2(0f, 0f);
                         targetImage.rectTransform.anchorMax = new Vector2(1f, 1f);
+                        targetImage.rectTransform.sizeDelta = Vector2.zero;
                     }
                     break;
 
@@ -99,9 +100,9 @@ namespace Gemini
             try
             {
                 // Float division by zero yields Infinity instead of throwing, so this catch never
-                // runs for a zero size. Width fit scales to 1280 wide; height fit is also
-                // multiplied by RatioY, for example 720/1080 on a 1080-high screen.
-                float ratio = (isWidth ? (Width / size.x * 1f) : (Height / size.y * RatioY));
+                // runs for a zero size. Width fit scales to 1280 wide; height fit scales to
+                // 720 high.
+                float ratio = (isWidth ? (Width / size.x * 1f) : (Height / size.y * 1f));
                 rectTransform.sizeDelta = (size * ratio);
             }
             catch (System.DivideByZeroException)
@@ -120,7 +121,7 @@ namespace Gemini
             try
             {
                 float ratioWidth = (Width / size.x * 1f);
-                float ratioHeight = (Height / size.y * RatioY);
+                float ratioHeight = (Height / size.y * 1f);
 
                 // Takes the larger ratio so the image covers both dimensions.
                 float resizedRatio = ratioWidth >= ratioHeight ? ratioWidth : ratioHeight;
