@@ -527,10 +527,10 @@ namespace Gemini
 
 			var renderer = trail.GetComponent<MeshRenderer>() as Renderer;
 			renderer.sharedMaterial = alpha == ActionEffectData.AlphaCompositingType.Add ? resource.alphaMaterial : resource.addAlphaMaterial;
-			// This writes to the shared material, so the colour and texture change every renderer
-			// that uses it, not just this trail.
-			renderer.sharedMaterial.color = Color.white;
-			renderer.sharedMaterial.mainTexture = texture;
+			// This writes to the renderer's own material instance, so the colour and texture change
+			// only this trail.
+			renderer.material.color = Color.white;
+			renderer.material.mainTexture = texture;
 
 			trails.Add(trail);
 			return trail;
