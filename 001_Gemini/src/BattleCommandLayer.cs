@@ -120,10 +120,10 @@ namespace Gemini
 				.Subscribe (_ => Move (battle,State.Medal))
 				.AddTo (Disposables);
 
-			// Buffer(2, 1) pairs each layer flag with the one after it, so this fires when the
-			// flag that follows BattleMedalCommand arrives. Leaving the medal command then drops
+			// Buffer(2, 1) pairs each layer flag with the one after it, so this fires when a
+			// different flag follows BattleMedalCommand. Leaving the medal command then drops
 			// the panels back to Status.
-			data.View.OnLayerFlag.Buffer (2, 1).Where (s => s.First () == ViewLayerFlagName.BattleMedalCommand)
+			data.View.OnLayerFlag.Buffer (2, 1).Where (s => s.First () == ViewLayerFlagName.BattleMedalCommand && (s.Count < 2 || s[1] != ViewLayerFlagName.BattleMedalCommand))
 				.Subscribe (_ => Move(battle, State.Status))
 				.AddTo (Disposables);
 
