@@ -21,6 +21,8 @@ namespace Gemini
 
         private List<Image> _imageList = new List<Image>();
 
+        private int _sectionCount = 1;
+
         private Color _clearColor = new Color(0, 0, 0, 0);
         private Color _yellow = new Color(1, 1, 0, 0.5f);
         
@@ -34,6 +36,7 @@ namespace Gemini
         {
             // 枠外にも一部線が見えるのでその分調整
             var addLineWidth = width / createBgCount;
+            _sectionCount = createBgCount;
             // Each divider sits one section width apart plus one pixel, e.g. width 300 and 3
             // sections place lines at x = 101 and 202.
             var linePos = new Vector2(addLineWidth + 1, 0);
@@ -78,8 +81,8 @@ namespace Gemini
 
         private void SwitchImageColor(float value)
         {
-            var count = _imageList.Count;
-            // With 3 images each section is 1/3; a value of 0.7 lights the first two and leaves
+            var count = _sectionCount;
+            // With 3 sections each section is 1/3; a value of 0.7 lights the first two and leaves
             // the third clear.
             var oneSheetVal = (1 / (float)count);
             var tmpVal = value;
