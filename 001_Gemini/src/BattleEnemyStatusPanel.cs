@@ -107,6 +107,7 @@ namespace Gemini
 		/// </summary>
 		decimal beforeBurstGaugeValue = 0M;
 		decimal currentBurstGaugeValue = 0M;
+		decimal drawnBurstGaugeValue = 0M;
 		private readonly string waitState = "WaitTrigger";
         private readonly string oneShotState = "OneShotTrigger";
 		private readonly string roopState = "RoopTrigger";
@@ -227,6 +228,7 @@ namespace Gemini
 			// the real fill, including exactly 1.
 			currentBurstGaugeValue = (decimal)burstValue;
 			burstValue = CorrectGageValue (burstValue);
+			drawnBurstGaugeValue = (decimal)burstValue;
 
 			// A falling gauge animates five times faster than a rising one, 1 against 0.2.
 			if (currentBurstGaugeValue < beforeBurstGaugeValue) {
@@ -329,10 +331,9 @@ namespace Gemini
 			// 黄色
 			var currentEnemyGauge = currentBurstGaugeValue / oneUnitAmount;
 			int currentEnemyGaugeSpecified = (int)currentEnemyGauge;
-			// until equals currentBurstGaugeValue, since it divides and then multiplies by the
-			// same amount. The block below therefore runs once the drawn fill reaches the real
-			// value.
-			decimal until = currentEnemyGauge * oneUnitAmount;
+			// until is the value the gauge is drawn at after CorrectGageValue. The block below
+			// therefore runs once the drawn fill reaches that value.
+			decimal until = drawnBurstGaugeValue;
 
 			// 最初の変化時にだけ正確に表示位置を反映する
 			if (isFirst && until <= settingValue) {
