@@ -272,8 +272,9 @@ namespace Gemini
 
 	        SceneModel.View.ShowConfirmDialog("撤退", message, async () => {
 	            // Blocks input while the withdrawal request, voice and exit run, and is cleared
-	            // only once the battle state is Exit.
+	            // once the battle state is Exit or a step fails.
 	            SceneModel.View.NonAnimationBlock = true;
+	            try {
 	            if (questType == QuestType.RAID) {
 	                await RaidService.Instance.WithdrawalRaidBattle();
 	            } else {
@@ -308,7 +309,9 @@ namespace Gemini
 	            });
 
 	            battle.State = BattleLogicState.Exit;
-	            SceneModel.View.NonAnimationBlock = false;
+	            } finally {
+	                SceneModel.View.NonAnimationBlock = false;
+	            }
 	        }, () => {
             }, null, null, true);
 	    }
