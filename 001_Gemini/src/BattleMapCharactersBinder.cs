@@ -287,7 +287,10 @@ namespace Gemini
             // AdjustUnitGroups measures distances from the current node positions.
             UpdateStartPosition(map);
 
-            AdjustUnitGroups(map);
+            if ((map.State != BattleMapState.None) && (map.State != BattleMapState.Ready))
+            {
+                AdjustUnitGroups(map);
+            }
             return Task.CompletedTask;
         }
 
