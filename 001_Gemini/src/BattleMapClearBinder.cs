@@ -751,6 +751,7 @@ namespace Gemini
                 var nextLevel = SetExpSlider(stageClearEntity.CurrentExp + stageClearEntity.AcquisitionExp);
                 if (level < nextLevel)
                 {
+                    level = nextLevel;
                     ShowLevelUpIcon();
                 }
             }
