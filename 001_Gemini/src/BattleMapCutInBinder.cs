@@ -101,7 +101,7 @@ namespace Gemini
 				{
 					// Particle children follow the player's option on every clear, so changing the
 					// option between clears takes effect the next time.
-					foreach (var particleSystem in questClearAnimation.GetComponentsInChildren<ParticleSystem>())
+					foreach (var particleSystem in questClearAnimation.GetComponentsInChildren<ParticleSystem>(true))
 					{
 						if (OptionService.Instance.OptionData.IsEnabledParticleSystem)
 						{
