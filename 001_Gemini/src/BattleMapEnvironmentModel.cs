@@ -157,23 +157,23 @@ namespace Gemini
 		}
 
 		/// <summary>
-		/// Unlike the SkeletonAnimation overload, no override is registered; only the copy is
-		/// tracked for later updates.
+		/// Unlike the SkeletonAnimation overload, no override is registered; the copy is set as
+		/// the graphic's material and tracked for later updates.
 		/// </summary>
 		public void ApplyMaterial(SkeletonGraphic skeleton)
 		{
-			var meshRenderer = skeleton.GetComponent<MeshRenderer>();
-			if ( null == meshRenderer || null == meshRenderer.sharedMaterial )
+			if ( null == skeleton.material )
 			{
 				return;
 			}
 
-			var material = Object.Instantiate(meshRenderer.sharedMaterial);
+			var material = Object.Instantiate(skeleton.material);
 			material.shader = envMaterial.shader;
 
 			SetData( material, GetData(envMaterial) );
 
 
+			skeleton.material = material;
 			skMaterials.Add( new SkMaterial(skeleton, material));
 		}
 
