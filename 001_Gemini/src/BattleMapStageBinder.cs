@@ -111,7 +111,7 @@ namespace Gemini
 		/// The color that hidden nodes and edges are set to, and the color Show fades from.
 		/// </summary>
 		private Color HideColor {
-			get { return Color.white; }
+			get { return new Color(1f, 1f, 1f, 0f); }
 		}
 
 		private Dictionary<BattleMapNodeValue, Node> nodes = new Dictionary<BattleMapNodeValue, Node>();
@@ -203,8 +203,9 @@ namespace Gemini
 
 			map.OnAddEvent.Subscribe(key => this.AddEvent(map, key)).AddTo(Disposables);
 			map.OnRemoveEvent.Subscribe(key => this.CompleteEvent(map, key)).AddTo(Disposables);
-			map.OnShowMapNode.Subscribe(key => Show(FindNode(key))).AddTo(Disposables);
-			map.OnShowMapEdge.Subscribe(e => {
+			// Only hidden nodes and edges fade in when first reached; the others are already white.
+			map.OnShowMapNode.Where(key => key.Hide).Subscribe(key => Show(FindNode(key))).AddTo(Disposables);
+			map.OnShowMapEdge.Where(e => e.Value.Hide).Subscribe(e => {
 				// The shown edge may be the reverse of a stored one, so both directions are looked
 				// up. FindEdge returns null for a null key, and Show ignores null.
 				var fromToEdge = map.Graph.Edges.FirstOrDefault(e0 => e0.From == e.To && e0.To == e.From);
