@@ -157,12 +157,12 @@ namespace Gemini
         working.OnNext(squad.EventNode.Value);
       }
 
-      // Reached with a null Path when the squad is not waiting, which would throw here.
-      if (squad.Path.IsWorking)
+      // Reached with a null Path when the squad is not waiting, so the path is checked here.
+      if (IsWorking)
       {
         LoopAnimation = BattleMapUnitAnimationType.Working;
       }
-      else if (squad.Path.IsRunning)
+      else if (squad.Path != null && squad.Path.IsRunning)
       {
         LoopAnimation = BattleMapUnitAnimationType.Run;
       }
