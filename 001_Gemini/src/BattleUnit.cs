@@ -174,7 +174,7 @@ namespace Gemini
             Entity = entity;
             // The timer key joins the entity Id and the Index, so two units can share an Id
             // without their timers clashing.
-            Timer = TimeNode.Battle.MakeNode(Entity.Id.Value + "_" + Index);
+            Timer = TimeNode.Battle.MakeNode(Entity.Id.Value + "_" + (Index.IsEnemy ? "e" : "a") + Index.Value);
             Resource = await BattleUnitResource.LoadAsync(battle, entity, token);
             // When cancelled after the resources have loaded, HP, MaxHp and burst keep their
             // earlier values while Entity, Timer and Resource are already the new ones.
