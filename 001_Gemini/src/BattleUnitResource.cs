@@ -85,9 +85,9 @@ namespace Gemini
         async Task LoadResourceAsync(BattleModel battle, StageUnitEntity Entity, CancellationToken? token)
         {
             // A monster with a ResourceUnitId is drawn with unit art, so it also gets the
-            // character reactions; every other fighter without one gets the enemy reactions.
+            // character reactions, as do units and enemies; a monster without one gets the enemy reactions.
             HasUnitResource = Entity.ResourceUnitId.Value.HasValue;
-            Reactions = HasUnitResource ? battle.Resource.CharacterReactions : battle.Resource.EnemyReactions;
+            Reactions = IsUnitResource(Entity.UnitType) ? battle.Resource.CharacterReactions : battle.Resource.EnemyReactions;
             switch (Entity.UnitType)
             {
                 case UnitType.Unit:
