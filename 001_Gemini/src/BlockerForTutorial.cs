@@ -92,9 +92,9 @@ namespace Gemini
         private void ShowBlocker(bool show)
         {
             // SetActive is called only when the state actually changes.
-            if (this.gameObject.activeSelf != show)
+            if (screenBlocker.activeSelf != show)
             {
-                this.gameObject.SetActive(show);
+                screenBlocker.SetActive(show);
             }
         }
     }
