@@ -160,8 +160,8 @@ namespace Gemini
             // A colour with no case leaves _text unchanged, so the previous label is shown again.
             switch( color )
             {
-                case ButtonColor.Blue : this._text = this.textForBlue;  break;
-                case ButtonColor.Red  : this._text = this.textForRed;   break;
+                case ButtonColor.Blue : this._text = this.textForBlue;  this._color = color;  break;
+                case ButtonColor.Red  : this._text = (null != this.textForRed) ? this.textForRed : this.textForBlue;  this._color = color;  break;
                 case ButtonColor.Lock : this._text = this.textForLock;  break;
             }
 
