@@ -75,7 +75,10 @@ namespace Gemini.CameraEffect
             Initialize();
 
             // Keeps the source depth buffer bound while writing color to the destination.
-            Graphics.SetRenderTarget(destination.colorBuffer, source.depthBuffer);
+            if (destination != null)
+            {
+                Graphics.SetRenderTarget(destination.colorBuffer, source.depthBuffer);
+            }
             Graphics.Blit(source, destination, MonoSepiaMat);
         }
 
