@@ -237,13 +237,13 @@ namespace Gemini.Config
         {
             if(IsLargerThanWidth())
             {
-                // When both branches are looked at, the else branch swaps its arguments, so there
-                // the returned x is computed from h and y from w.
+                // Both branches pass the arguments in the same order, so the returned x is
+                // computed from w and y from h.
                 return CalcSizeDelta(w, h, RatioStandPositionX);
             }
             else
             {
-                return CalcSizeDelta(h, w, RatioStandPositionY);
+                return CalcSizeDelta(w, h, RatioStandPositionY);
             }
         }
 
