@@ -677,12 +677,12 @@ namespace Gemini
                 disposable = new CompositeDisposable();
                 
                 // The tutorial shows recipe name and icon but runs no live countdown.
-                if (TutorialInfo.Instance.IsTutorialActive())
-                    return;
-                
-                var remainTime = await RecipeService.Instance.UpdateRemainSecondsTask(recipe.Id);
-                
-                RefreshCompleteCountDown(progress, creationModel, remainTime);
+                if (!TutorialInfo.Instance.IsTutorialActive())
+                {
+                    var remainTime = await RecipeService.Instance.UpdateRemainSecondsTask(recipe.Id);
+                    
+                    RefreshCompleteCountDown(progress, creationModel, remainTime);
+                }
             }
             
             if (creationModel.recipeType == RecipeType.Craft && breakUpButton != null)
@@ -750,7 +750,7 @@ namespace Gemini
             var progress = RecipeService.Instance.GetRecipeProgress(creationModel.recipeType);
             if (progress == null)
             {
-                // NonAnimationBlock stays set on this path.
+                SceneModel.View.NonAnimationBlock = false;
                 return;
             }
             
@@ -779,7 +779,7 @@ namespace Gemini
             await InitializeCreateAnimationAsync(recipe.RecipeType);
 
             // Without a result type the recipe is not finished yet; an error is shown and the
-            // input block stays set on this path.
+            // input block is lifted on this path.
             if (recipeResult.RecipeResultType.HasValue)
             {
                 await OnClickEndCreationTimeAnimation(CreationState.Success);
@@ -816,6 +816,7 @@ namespace Gemini
                     "エラー",
                     "まだレシピは完成していません。"
                 );
+                SceneModel.View.NonAnimationBlock = false;
                 return;
             }
             
