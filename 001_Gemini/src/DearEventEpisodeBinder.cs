@@ -29,6 +29,11 @@ namespace Gemini
         EpisodePanel _selectedPanel;
 
         /// <summary>
+        /// 最新のエピソード表示要求の番号
+        /// </summary>
+        int episodeRequestId;
+
+        /// <summary>
         /// ビンディング処理。
         /// OnStart から呼ばれる。
         /// </summary>
@@ -44,6 +49,7 @@ namespace Gemini
             {
                 try
                 {
+                    var requestId = ++this.episodeRequestId;
                     this.episodePanel.CharacterName.text = unit.UnitName;
                     presentModel.SelectedUnit = unit;
                     this.unitEpisodePanel.Clear();
@@ -58,6 +64,11 @@ namespace Gemini
                     await this.episodePanel.SetStandImage(unit);
 
                     var dataList = await GeServerAgent.Model.Service.ScenarioService.Instance.GetUnitScenarios((long)unit.UnitId);
+
+                    if (requestId != this.episodeRequestId)
+                    {
+                        return;
+                    }
 
                     foreach (var data in dataList)
                     {
