@@ -72,12 +72,13 @@ namespace Gemini
             }
 
             Sprite sprite = null;
-            // Retries with no delay and no limit until Load returns a sprite, so this task never
-            // completes while loading keeps failing, and the portrait stays hidden until then.
-            do
+            // Loads once; if Load returns no sprite, the task completes and the portrait stays
+            // hidden.
+            sprite = await UnitStandImageSetting.CreateInstance(unit.UnitId, variationNumber).Load();
+            if (sprite == null)
             {
-                sprite = await UnitStandImageSetting.CreateInstance(unit.UnitId, variationNumber).Load();
-            } while (sprite == null);
+                return;
+            }
 
             var imageSetting = GeServerAgent.ServerProvider.Model.Resource.GetUnitResourceViewSetting(unit.UnitId, variationNumber);
             this.standImage.sprite = sprite;
