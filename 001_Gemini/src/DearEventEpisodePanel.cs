@@ -57,6 +57,9 @@ namespace Gemini
         const float ScrollBarBaseX = 942.0f;
         const float BaseScrollRectHeight = 640.0f;
 
+        // 最新の立ち絵読み込み要求の番号
+        private int standImageRequestId = 0;
+
         public async System.Threading.Tasks.Task SetStandImage(UnitEntity unit)
         {
             // Hidden first so the previous portrait is not shown while the new one loads and is
@@ -73,9 +76,10 @@ namespace Gemini
 
             Sprite sprite = null;
             // Loads once; if Load returns no sprite, the task completes and the portrait stays
-            // hidden.
+            // hidden. A load overtaken by a later call is dropped.
+            var requestId = ++standImageRequestId;
             sprite = await UnitStandImageSetting.CreateInstance(unit.UnitId, variationNumber).Load();
-            if (sprite == null)
+            if (sprite == null || requestId != standImageRequestId)
             {
                 return;
             }

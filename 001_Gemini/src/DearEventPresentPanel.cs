@@ -360,6 +360,9 @@ namespace Gemini
             DeactivateDearParticles();
         }
 
+        // 最新の立ち絵読み込み要求の番号
+        private int standImageRequestId = 0;
+
         /// <summary>
         /// 立ち絵の再設定
         /// </summary>
@@ -378,7 +381,12 @@ namespace Gemini
                 variationNumber = uncapSetting.VariationNumber;
             }
 
+            var requestId = ++standImageRequestId;
             var sprite = await UnitStandImageSetting.CreateInstance(unit.UnitId, variationNumber).Load();
+            if (requestId != standImageRequestId)
+            {
+                return;
+            }
 
             if (null != sprite)
             {
