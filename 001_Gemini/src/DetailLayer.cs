@@ -486,8 +486,11 @@ namespace Gemini
         /// </summary>
         private async Task MakeStandImageComponent()
         {
-            _standImageComponent = await DeployAsync(standImageComponentPrefab,
-                new LayoutOption());
+            if (null == _standImageComponent)
+            {
+                _standImageComponent = await DeployAsync(standImageComponentPrefab,
+                    new LayoutOption());
+            }
             _standImageComponent.gameObject.SetActive(true);
             _standImageComponent.transform.SetSiblingIndex(2);
         }
