@@ -123,6 +123,7 @@ namespace Gemini
 				else
 				{
 					targetPageDialogViewLayer = pageDialogViewLayer;
+					SingletonMonoBehaviour<Gemini.Resource.Cache.DialogPrefabCache>.Instance.SetPageDialogViewLayer(targetPageDialogViewLayer);
 				}
 				if (null == targetPageDialogViewLayer)
 				{
