@@ -9,5 +9,9 @@ namespace Gemini {
 public class EmptyGraphic : Graphic
 {
     //描画なし
+    protected override void OnPopulateMesh(VertexHelper vh)
+    {
+        vh.Clear();
+    }
 }
 }

@@ -77,6 +77,11 @@ namespace UnityEngine.UI
         {
         }
 
+        /// <summary>Fills the mesh the graphic is drawn with; nothing is drawn here, so it is left empty.</summary>
+        protected virtual void OnPopulateMesh(VertexHelper vh)
+        {
+        }
+
         /// <summary>Nothing is drawn, so the tween lands at once on the colour it would reach.</summary>
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
         {
