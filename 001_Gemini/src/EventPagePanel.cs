@@ -106,8 +106,7 @@ namespace Gemini
                         return;
                     }
 
-                    // Bind adds click handlers on every id change, so setting a second id stacks
-                    // handlers on the same buttons.
+                    // Bind replaces the click handlers of the buttons on every id change.
                     Bind(_id, overview.Destination);
 
                     await Initialized(_id, overview);
@@ -142,6 +141,10 @@ namespace Gemini
 
         private void Bind(long eventId, DestinationPageType? destination)
         {
+            OneItemButton.onClick.RemoveAllListeners();
+            TwoItemButton.onClick.RemoveAllListeners();
+            EventDetailButton.onClick.RemoveAllListeners();
+            EventStageButton.onClick.RemoveAllListeners();
             List<BaseItemEntity> itemList = QuestService.Instance.GetEventGatheringItem(eventId);
             if (destination != DestinationPageType.None)
             {
@@ -248,6 +251,8 @@ namespace Gemini
         /// </summary>
         public async Task Initialized(long eventId, EventQuestOverviewEntity overview)
         {
+            RefreshPanel();
+
             if (overview.BackGroundResourceId != null)
                 BackGroundImage.sprite =
                     await BackgroundImageSetting.CreateInstance("Event/" + overview.BackGroundResourceId).Load();
@@ -282,11 +287,13 @@ namespace Gemini
             if (0 < itemCount)
             {
                 ItemEventDataText.text = dataText;
+                ItemEventDataText.gameObject.SetActive(true);
                 EventDataText.gameObject.SetActive(false);
             }
             else
             {
                 EventDataText.text = dataText;
+                EventDataText.gameObject.SetActive(true);
                 ItemEventDataText.gameObject.SetActive(false);
             }
 
@@ -321,8 +328,19 @@ namespace Gemini
             TwoItemButtonText.gameObject.SetActive(count == 2);
         }
 
+        private readonly List<ItemIcon> _itemIcons = new List<ItemIcon>();
+
         private void SetItem(List<BaseItemEntity> items)
         {
+            foreach (ItemIcon oldIcon in _itemIcons)
+            {
+                if (oldIcon != null)
+                {
+                    Destroy(oldIcon.gameObject);
+                }
+            }
+            _itemIcons.Clear();
+
             switch (items.Count())
             {
                 case 1:
@@ -349,6 +367,7 @@ namespace Gemini
                 false,
                 true
             );
+            _itemIcons.Add(icon);
             icon.IsLongClickable = true;
             icon.SetLimitedDate(itemEntity.StartAt, itemEntity.EndAt);
             RectTransform ret = icon.gameObject.GetComponent<RectTransform>();

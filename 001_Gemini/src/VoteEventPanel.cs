@@ -92,6 +92,10 @@ namespace Gemini
         /// </summary>
         private void Bind()
         {
+            this.VoteButton.onClick.RemoveAllListeners();
+            this.RankingButton.onClick.RemoveAllListeners();
+            this.EventStageButton.onClick.RemoveAllListeners();
+            this.DetailButton.onClick.RemoveAllListeners();
             // 跳转到投票页面
             this.VoteButton.OnClick(async _ =>
             {

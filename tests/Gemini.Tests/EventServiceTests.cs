@@ -210,5 +210,32 @@ namespace Gemini.Tests
             Assert.Throws<ApiError>(() => ServerSession.RunFrames(service.Vote(11, 1102, ticketId, 11)));
             Assert.Throws<ApiError>(() => ServerSession.RunFrames(service.Vote(14, 1401, service.GetTicketId(14).Value, 1)));
         }
+
+        [Fact]
+        public void TheEventPagesStageButtonOpensTheEventShownLast()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = Scene();
+            var quest = Layer<QuestModel>(scene);
+            Loaded(scene, SceneFlag.Quest);
+            ItemIcons();
+            ButtonSound();
+            AssetHost(session);
+            var panel = Panel<EventPagePanel>(scene);
+            Set(panel, "_parentDialog", Layer<EventPageDialog>());
+            Deploy(panel);
+            var opened = new System.Collections.Generic.List<long>();
+            quest.SetEventItemPanel.Subscribe(opened.Add);
+            // The page, reused, shows the festival and then the rerun.
+            panel.EventId.Value = 1;
+            Until(() => panel.gameObject.activeSelf);
+            panel.EventId.Value = 5;
+            Until(() => Field<Text>(panel, "EventOverViewText").text == "Harvest Moon Rerun");
+
+            Field<Button>(panel, "EventStageButton").onClick.Invoke();
+            Until(() => opened.Count > 0);
+
+            Assert.Equal(new long[] { 5 }, opened);
+        }
     }
 }
