@@ -68,7 +68,7 @@ namespace Gemini
             var unitId = afterUnit.UnitId;
             var unitUncapEntity = after;
             // The voice follows the variation number mod 5; a remainder of 0 creates no voice.
-            switch (unitUncapEntity.VariationNumber % 5)
+            switch ((unitUncapEntity == null ? 0 : unitUncapEntity.VariationNumber) % 5)
             {
                 case 1:
                     VoiceSetting.CreateInstance(unitId.ToString(), GeServerAgent.Model.Entity.Define.VoiceType.Reincarnation1);
