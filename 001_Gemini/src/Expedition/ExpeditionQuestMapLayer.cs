@@ -108,6 +108,8 @@ namespace Gemini.Expedition
         private Vector2 firstMapObjectRootPos;
         private Vector2 firstBackgroundImagePos;
 
+        private bool isSliding;
+
         private enum Direction
         {
             Right,
@@ -149,10 +151,11 @@ namespace Gemini.Expedition
             touchArea.OnPointerMoveAsObservable()
                      .Where(moveData => !TwoFingersZoomControl.Instance.IsInTwoFingerMode) // キャラモデル２本指ズーム中には動かす機能を止める
                      .Where(d => d.Dragging)
+                     .Where(_ => !isSliding)
                      .Subscribe(async moveData =>
                      {
                          // A leftward drag (negative x delta) moves to the next page. Every drag
-                         // event requests a slide, and SlideMap returns at once when the target
+                         // event outside a running slide requests one, and SlideMap returns at once when the target
                          // equals the current page.
                          var direction = moveData.DraggingDelta.x < 0 ? Direction.Right : Direction.Left;
                          await SwitchPage(direction);
@@ -206,6 +209,7 @@ namespace Gemini.Expedition
             // Taken before currentPage changes. AppearNodes uses it to pick which edge the nodes
             // appear from.
             var direction = currentPage < nextPage ? Direction.Right : Direction.Left;
+            isSliding = true;
 
             /// ビューをブロック
             var currentBlockerState = SceneModel.View.NonAnimationBlock;
@@ -227,6 +231,7 @@ namespace Gemini.Expedition
 
             /// ビューブロックを元に戻す
             SceneModel.View.NonAnimationBlock = currentBlockerState;
+            isSliding = false;
         }
 
         private void ShowFirstPage()
@@ -359,8 +364,11 @@ namespace Gemini.Expedition
                 /// 画面に表示されていないノードに繋がる線を先に表示させる
                 foreach (var connectId in node.ConnectSpotIds)
                 {
-                    // Every connected id must exist in questNodes, otherwise the indexer throws.
-                    var connectNode = questNodes[connectId];
+                    // Connected nodes that are not built yet are skipped.
+                    if (!questNodes.TryGetValue(connectId, out var connectNode))
+                    {
+                        continue;
+                    }
                     if (connectNode.Rect.GetLocalX() < leftEnd.x || rightEnd.x < connectNode.Rect.GetLocalX())
                     {
                         // A node outside the window is counted once even when several visible
