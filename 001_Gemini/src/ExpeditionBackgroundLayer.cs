@@ -99,7 +99,8 @@ namespace Gemini
             for (float currentTime = 0; currentTime < totalTime; currentTime += Time.deltaTime)
             {
                 model.Camera.UiBackground.orthographicSize = QuartInOut(currentTime, totalTime, defaultSize, this.targetSize);
-                model.Camera.transform.position = QuartInOut(currentTime, totalTime, cameraPos, targetPos.position);
+                Vector2 easedPos = QuartInOut(currentTime, totalTime, cameraPos, targetPos.position);
+                model.Camera.transform.position = new Vector3(easedPos.x, easedPos.y, cameraPos.z);
                 yield return null;
             }
             yield break;
