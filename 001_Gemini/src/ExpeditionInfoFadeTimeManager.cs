@@ -45,9 +45,6 @@ namespace Gemini
             if (isAnimation)
             {
                 UpdateAnimation();
-                // The timer also advances inside UpdateAnimation, so it moves by two UI deltas per
-                // frame.
-                _timer += TimeNode.UI.Delta;
             }
             else
             {
