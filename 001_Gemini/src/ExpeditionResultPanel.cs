@@ -378,6 +378,12 @@ namespace Gemini
 
                 yield return GaugeCoroutine(beforeRate, toRate);
 
+                if (!isAnimating)
+                {
+                    // アニメーション完了者の場合はスキップ
+                    break;
+                }
+
                 // Lerp with t = 1 returns toRate, so the slider ends exactly at the target even if
                 // the frame loop stopped short.
                 resultSlider.value = Mathf.Lerp(beforeRate, toRate, 1.0f);
