@@ -434,6 +434,8 @@ namespace Gemini
 				sceneModel.View.ShowConfirmDialog("中止", message, async () =>
 				{
 					await ExpeditionService.Instance.ExpeditionCancel(squadNumber);
+					// Stops the countdown before the slot is reset to empty.
+					currentTimeDisplay?.Dispose();
 					// The slot is reset first, then the home screen refreshes because the cancel
 					// changes its data.
 					ResetInfo(squadNumber);
@@ -468,7 +470,14 @@ namespace Gemini
 							{
 								// Input is blocked while the shortening request is in flight.
 								sceneModel.View.NonAnimationBlock = true;
-								await ExpeditionService.Instance.ExpeditionShortening(squadNumber);
+								try
+								{
+									await ExpeditionService.Instance.ExpeditionShortening(squadNumber);
+								}
+								finally
+								{
+									sceneModel.View.NonAnimationBlock = false;
+								}
 								cancelButton.gameObject.SetActive(false);
 								completeButton.gameObject.SetActive(false);
 								resultButton.gameObject.SetActive(true);
