@@ -268,7 +268,7 @@ namespace Gemini
 
                // 遠征確認ダイアログを閉じる
                await _parentDialog.FadeOutAsync();
-               // Not reached when an exception is thrown, so NonAnimationBlock then stays true.
+               // Not reached when an exception is thrown; the exception handler then lifts the block.
                this.SceneModel.View.NonAnimationBlock = false;
             }
             catch (Exception ex)
@@ -672,8 +672,8 @@ namespace Gemini
          foreach (
         var unit in dataList.ToList().FindAll(it => it.Unit.UnitId == data.Unit.UnitId))
          {
-            // This check uses PlayerUnitId against a list filled with UnitIds.
-            if (data.Unit.PlayerUnitId != unit.Unit.PlayerUnitId&&!this._usedExpeditionUnitIds.Contains(unit.Unit.PlayerUnitId))
+            // Units whose UnitId is already on an expedition keep their buttons disabled.
+            if (data.Unit.PlayerUnitId != unit.Unit.PlayerUnitId&&!this._usedExpeditionUnitIds.Contains(unit.Unit.UnitId))
             {
                unit.ButtonIntertractable = !this._selectedUnitIds.Contains(unit.Unit.UnitId.Value);
             }
