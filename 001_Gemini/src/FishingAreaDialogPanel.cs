@@ -33,8 +33,8 @@ namespace Gemini
                 };
                 _areaList = await ListPrefabCache.Instance.DeployFishingAreaList(this, listLayoutOption);
             }
-            // Only areas with at least one fishing zone get an icon, but the default selection
-            // below uses the first unfiltered area.
+            // Only areas with at least one fishing zone get an icon, and the default selection
+            // below prefers the first such area.
             var areas = AreaService.Instance.GetChallengeableAreas(GeServerAgent.Model.Entity.Define.StageDifficulty.Normal);
             foreach (AreaEntity area in areas)
             {
@@ -52,7 +52,7 @@ namespace Gemini
             fishingModel.OnReadyFishingAreaZoneDialog.Subscribe(_ =>
             {
                 // Throws if no challengeable area exists.
-                this.SelectArea(areas.First().Id);
+                this.SelectArea(areas.Where(a => FishService.Instance.GetFishingZoneByAreaId(a.Id).Any()).DefaultIfEmpty(areas.First()).First().Id);
             }).AddTo(this);
 
         }
