@@ -176,7 +176,7 @@ namespace Gemini
             {
                 count = max;
 
-                if (mod == 0)
+                if (mod == 0 && max > 0)
                 {
                     // When the zones fill every page exactly, page max would be empty, so the last
                     // page is max - 1.
