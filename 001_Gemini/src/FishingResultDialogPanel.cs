@@ -258,10 +258,12 @@ namespace Gemini
 
                 // 経過時間
                 delta = Mathf.Clamp(delta + Time.deltaTime, 0f, time);
+                // The bar and remaining text are scaled to the whole current level.
+                long levelDistance = FishingUtil.GetExp(currentLevel + 1) - exp;
                 // 経過時間から算出した、現在スコア
-                currentScore = Mathf.Clamp(exp + delta / time * distance, 0f, totalScore);
+                currentScore = Mathf.Clamp(exp + delta / time * levelDistance, 0f, totalScore);
                 // 経過時間から算出した、次のレベルまでの必要経験値
-                long nextScore = (long)Mathf.Clamp(distance - (distance * delta / time), 0f, distance);
+                long nextScore = (long)Mathf.Clamp(levelDistance - (levelDistance * delta / time), 0f, levelDistance);
 
                 // UI更新
                 UpdateScore(delta / time, currentLevel, nextScore);
