@@ -17,6 +17,7 @@ namespace Gemini
             for (int i = 0; i < images.Length; i++)
             {
                 images[i].gameObject.SetActive(rank == i);
+                if (rank == i) index = i;
             }
             var textRect = text.GetComponent<RectTransform>();
             // Only the width follows the text; the existing height is kept.
@@ -27,7 +28,7 @@ namespace Gemini
         public override void SetAlpha(float alpha)
         {
             text.SetAlpha(alpha);
-            // Fades the image at index, which nothing here assigns, so it stays 0.
+            // Fades the image at index, which Refresh sets to the shown rank image.
             images[index].SetAlpha(alpha);
         }
 
