@@ -374,16 +374,17 @@ namespace Gemini
                 // Zero or negative width takes all the space left on the current line. Otherwise
                 // the box moves to a new line if it doesn't fit.
                 var pw = p.layout.GetSpaceInLastParagraph();
+                var w = width;
                 if (width <= 0) {
-                    width = pw;
+                    w = pw;
                 } else if (pw < width) {
                     p.layout.NewParagraph();
                 }
                 var label = p.MakeText(this.text, this.fontSize, alignment, color);
                 var rt = label.GetComponent<RectTransform>();
-                rt.SetWidthDelta(width);
+                rt.SetWidthDelta(w);
                 // Height is the wrapped text's preferred height at the fixed width.
-                rt.sizeDelta = new Vector2(width, label.preferredHeight);
+                rt.sizeDelta = new Vector2(w, label.preferredHeight);
                 var box = p.layout.AddBox(rt.rect.width, rt.rect.height, anchorY);
                 yield return new ObjectBox(label.gameObject, box);
             }
