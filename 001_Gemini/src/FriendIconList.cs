@@ -29,6 +29,7 @@ namespace Gemini {
         public FriendIcon AddIcon(FriendEntity friendEntity, FriendTabType tabType, IDeployerComponent deployer) {
             var icon = Instantiate(friendIcon);
             icon.Refresh(friendEntity,tabType,deployer);
+            _friendList.RemoveAll(friend => friend.FriendId == friendEntity.FriendId);
             _friendList.Add(friendEntity);
             _listBody.Add(friendEntity.FriendId.ToString(), icon);
             return icon;
@@ -53,6 +54,7 @@ namespace Gemini {
         /// icons still told the sort type.
         /// </summary>
         public void ApplySort(PlayerDataSortType sortType) {
+            _friendList.RemoveAll(friend => FindIcon(friend.FriendId) == null);
             switch (sortType) {
                 case PlayerDataSortType.LastLoginDesc: {
                         _friendList = _friendList.OrderByDescending(friend => friend.LoginTime).ToList();
