@@ -242,6 +242,7 @@ namespace Gemini.Gacha.Animation
             _gachaC09Stream = null;
             _gachaC09BgStream = null;
             _camera03Obj = null;
+            OnActivateAction = null;
             // Runs after every reference is nulled, so the effect assets left unreferenced can be
             // unloaded.
             Resources.UnloadUnusedAssets();
