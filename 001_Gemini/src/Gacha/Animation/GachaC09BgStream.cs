@@ -77,11 +77,18 @@ namespace Gemini.Gacha.Animation
         /// <returns>編集処理デリゲート</returns>
         protected override Action<float> OnEditControlTrack(PlayableBinding track)
         {
-            // Only gacha_c09_result_bg gets an action; every other track returns null.
+            // Each listed stream is edited by its own method; every other track returns null.
             switch (_streamName)
             {
                 case "gacha_c09_result_bg":
                     return InvokeStreamNameC09ResultBg(track);
+                case "gacha_c09_cutin_bg":
+                    return InvokeStreamNameC09CutinBg(track);
+                case "gacha_c09_cutin_white (1)":
+                case "gacha_c09_cutin_white (2)":
+                case "gacha_c09_cutin_white (3)":
+                case "gacha_c09_cutin_white (4)":
+                    return InvokeWhiteCutinNumbers(track);
                 default:
                     return null;
             }
@@ -146,8 +153,8 @@ namespace Gemini.Gacha.Animation
         private Action<float> CreateStreamC09Bg(PlayableBinding track, string displayName, string searchName)
         {
             var root = _c09MainRoot.transform;
-            var c09CutinWhiteObj = root.Find(searchName);
-            // Find returns a Transform, or null if the child is absent, and that is passed as the
+            var c09CutinWhiteObj = root.Find(searchName)?.gameObject;
+            // The found child's game object, or null if the child is absent, is passed as the
             // clip's reference value.
             _editControl.TargetTrack(track, _streamName).SetReferenceValue(_controlTrack, displayName, c09CutinWhiteObj);
             
