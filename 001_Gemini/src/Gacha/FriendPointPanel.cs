@@ -48,6 +48,8 @@ namespace Gemini.Gacha
 		private Image animationBlockBg;
 
 		private GachaPaymentEntity friendGachaPayment;
+		// 単発1回分の消費フレンドポイント
+		private int friendGachaUnitPrice;
 
 		// 消費フレンドポイント、残存フレンドポイント、引く回数
 		private int requiredFriendPoint;
@@ -175,6 +177,7 @@ namespace Gemini.Gacha
 						if (1 == payment.DrawCount && _payment == null)
 						{
 							_payment = payment;
+							friendGachaUnitPrice = payment.Price;
 						}
 						else if (10 == payment.DrawCount && _paymentForMulti == null)
 						{
@@ -284,8 +287,8 @@ namespace Gemini.Gacha
 			var confirmationDialog = await SingletonMonoBehaviour<GachaPagePrefabCache>.Instance.DeployGachaConfirmationDialog(this);
 			confirmationDialog.Show(confirmationDialogParam);
 
-			// 動作確認用仕様
-			Payment.Price = 100;
+			// 単発の価格を1回分に戻す
+			Payment.Price = friendGachaUnitPrice;
 			return;
 		}
 	}
