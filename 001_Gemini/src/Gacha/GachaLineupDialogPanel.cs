@@ -48,7 +48,7 @@ namespace Gemini.Gacha
 
             // The prize list receives the entries as loaded, before padding, so it never sees the
             // placeholder entries.
-            _gachaLineupList?.LoadLineupList(CurrentGachaLineupEntityList);
+            _gachaLineupList?.LoadLineupList(CurrentGachaLineupEntityList.ToList());
 
             // Pads the list to four entries with zero rate, so a missing tier shows "0.00%"; the
             // "--" branch can then not be reached for indices 0 to 3.
