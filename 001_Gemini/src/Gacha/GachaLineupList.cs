@@ -107,7 +107,7 @@ namespace Gemini.Gacha
                 }
                 foreach (var item in data.ItemEntityList)
                 {
-                    var icon = gachaLineupImageDataMap[data.RateName].LoadItemImage(item);
+                    gachaLineupImageDataMap[data.RateName].LoadItemImage(item);
                     if (++gridCount >= 5)
                     {
                         gridCount = 0;
