@@ -130,8 +130,10 @@ namespace Gemini.Gacha
 								this._onClear = null;
 							};
 
-			// Here SceneModel is used without the null check made above.
-			SceneModel.View.Block = false;
+			if ((SceneModel != null) && (SceneModel.View != null))
+			{
+				SceneModel.View.Block = false;
+			}
 
 			this.Bind();
 		}
