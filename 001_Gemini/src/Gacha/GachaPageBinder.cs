@@ -53,6 +53,9 @@ namespace Gemini.Gacha
 
         private readonly Dictionary<GachaViewEntity, GachaBannerIconPanel> nHourGachaBanners = new Dictionary<GachaViewEntity, GachaBannerIconPanel>();
 
+        /// <summary>Per-draw price of each friend-point payment whose Price is overwritten with the multi-draw total.</summary>
+        private readonly Dictionary<GachaPaymentEntity, int> _unitPrices = new Dictionary<GachaPaymentEntity, int>();
+
         /// <summary>今どこのガチャ種を表示してるか</summary>
         private GachaTabType _gachaTabType;
 
@@ -82,6 +85,7 @@ namespace Gemini.Gacha
 
             if (PageModel.CurrentGacha == null || PageModel.CurrentGacha.GetGachaList() == null)
             {
+                SceneModel.View.Block = false;
                 return;
             }
 
@@ -441,10 +445,15 @@ namespace Gemini.Gacha
                         {
                             // For multi-draws, payment.Price is overwritten with the total, so the
                             // confirmation dialog shows the whole cost. For example, price 200
-                            // with DrawCount 10 gives 2000. Each pass through here multiplies that
-                            // same payment object again.
-                            result = possession - (payment.Price * payment.DrawCount);
-                            payment.Price *= payment.DrawCount;
+                            // with DrawCount 10 gives 2000. The total is taken from the per-draw
+                            // price seen first, so opening the dialog again does not multiply it again.
+                            if (!_unitPrices.TryGetValue(payment, out var unitPrice))
+                            {
+                                unitPrice = payment.Price;
+                                _unitPrices[payment] = unitPrice;
+                            }
+                            payment.Price = unitPrice * payment.DrawCount;
+                            result = possession - payment.Price;
                         }
                         else
                         {
