@@ -382,6 +382,7 @@ namespace Gemini.Gacha
             {
                 // With no new units, hiding the animation goes straight to the coin and bonus
                 // chain.
+                OnGenerateEpisodeDialog = null;
                 OnShowEpisodeDialog = dialogAct;
             }
 
