@@ -214,7 +214,7 @@ namespace Gemini.Gacha
 
             // Step-up gachas reload their buttons after each draw, because the next step can use a
             // different image and payment.
-            _pageModel?.OnGachaDrawCompleted.Where(_ => _currentGachaViewEntity.IsStepUpGacha).Subscribe(async _ =>
+            _pageModel?.OnGachaDrawCompleted.Where(_ => _currentGachaViewEntity != null && _currentGachaViewEntity.IsStepUpGacha).Subscribe(async _ =>
             {
                 await SwitchButtons();
             }).AddTo(this);
@@ -307,6 +307,7 @@ namespace Gemini.Gacha
         /// </summary>
         public void RefreshBottonState()
         {
+            if (_currentGachaViewEntity == null) return;
             GachaPaymentEntity paymentForSinglePoint = null;
             GachaPaymentEntity paymentForMultiPoint = null;
             switch (_currentGachaViewEntity.GachaTabType)
@@ -636,8 +637,8 @@ namespace Gemini.Gacha
                 case GachaPaymentMethodType.TorvatraPoint:
                     await SetButtonImage(resourceId, isMulti ? torvatraPointContinuityGachaButton : torvatraPointGachaButton);
                     //　ガチャ対象のグループを表示する
-                    torvatraPointGachaButton.gameObject.SetActive(!isMulti);
-                    torvatraPointContinuityGachaButton.gameObject.SetActive(isMulti);
+                    torvatraPointGachaButton.gameObject.SetActive(_currentGachaViewEntity.GachaPayment.Any(p => p.PaymentMethodType == paymentType && p.DrawCount == GachaConst.SingleDrawCount));
+                    torvatraPointContinuityGachaButton.gameObject.SetActive(_currentGachaViewEntity.GachaPayment.Any(p => p.PaymentMethodType == paymentType && p.DrawCount > GachaConst.SingleDrawCount));
                     ShowTorvatraPointButton(true);
                     break;
                 default:
@@ -672,8 +673,8 @@ namespace Gemini.Gacha
                 case GachaTabType.TorvatraPointGacha:
                     await SetButtonImage(resourceId, isMulti ? torvatraPointContinuityGachaButton : torvatraPointGachaButton);
                     //　ガチャ対象のグループを表示する
-                    torvatraPointGachaButton.gameObject.SetActive(!isMulti);
-                    torvatraPointContinuityGachaButton.gameObject.SetActive(isMulti);
+                    torvatraPointGachaButton.gameObject.SetActive(_currentGachaViewEntity.GachaPayment.Any(p => p.DrawCount == GachaConst.SingleDrawCount));
+                    torvatraPointContinuityGachaButton.gameObject.SetActive(_currentGachaViewEntity.GachaPayment.Any(p => p.DrawCount > GachaConst.SingleDrawCount));
                     break;
                 case GachaTabType.GemGacha:
                     await SetButtonImage(resourceId, isMulti ? gemContinuityGachaButton : gemGachaButton);
