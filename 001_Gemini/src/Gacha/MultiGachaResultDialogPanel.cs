@@ -244,9 +244,9 @@ namespace Gemini.Gacha
 					this._parentDialog.FadeOut();
 				});
 
-				// Only zero points disables the button; any positive balance yields a possibly
-				// reduced draw.
-				button.interactable = (friendPoind != 0);
+				// Zero points, or fewer than one draw costs, disables the button; any larger
+				// balance yields a possibly reduced draw.
+				button.interactable = (friendPoind != 0 && friendPoind >= payment.Price);
 			}
 
 			this.buttons1.SetActive(true);
