@@ -72,8 +72,13 @@ namespace Gemini.Gacha
                 return;
             }
 
-            // This dereferences the list before the loop, so the null check inside the loop only
-            // guards against the list being cleared while an awaited add is running.
+            if (null == _gachaTicketList)
+            {
+                return;
+            }
+
+            // The null check inside the loop guards against the list being cleared while an
+            // awaited add is running.
             _gachaTicketList.Clear();
             foreach (CurrentTicketGachaEntity ticketGacha in ticketGachas)
             {
