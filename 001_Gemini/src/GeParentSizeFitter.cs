@@ -29,7 +29,7 @@ namespace Gemini
         }
 
         /// <summary>
-        /// Example: heights 40 and 60 give y offsets 0 and 40 and a parent height of 100; the width
+        /// Example: heights 40 and 60 give y offsets 0 and -40 and a parent height of 100; the width
         /// always comes from baseWidthRectTransform.
         /// </summary>
         public void SetObjects(List<RectTransform> objects)
@@ -47,10 +47,10 @@ namespace Gemini
                 // with.
                 var y = obj.sizeDelta.y;
                 obj.SetParent(rectTransform, false);
-                rectTransform.sizeDelta = size;
                 obj.anchoredPosition = anchoredPosition;
-                anchoredPosition.y += y;
+                anchoredPosition.y -= y;
                 size.y += y;
+                rectTransform.sizeDelta = size;
             }
 
             parent.sizeDelta = size;
