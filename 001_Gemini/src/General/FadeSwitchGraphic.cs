@@ -371,13 +371,20 @@ namespace General
                 blinkDuration -= horizontalDur;
             }
 
+            // Index of the last element while it fades out under element 0 in cross fade mode, else -1.
+            int crossFadingOutIndex = CrossFadeMode && _toDisplayParameters.Count > 1 && _currentIndex == 0
+                && blinkDuration < _toDisplayParameters[0].FadeInDuration ? _toDisplayParameters.Count - 1 : -1;
+
             // Now for each pattern we set its alpha 
             for (int i = 0; i < _toDisplayParameters.Count; i++)
             {
                 DisplayParametr p = _toDisplayParameters[i];
                 if (i != (_currentIndex))
                 {
-                    SetAlpha(p, 0);
+                    if (i != crossFadingOutIndex)
+                    {
+                        SetAlpha(p, 0);
+                    }
                 }
                 else if (blinkDuration < p.FadeInDuration)
                 {
