@@ -93,7 +93,7 @@ namespace General
             vh.GetUIVertexStream(verts);
 
             // ぼかしの下地追加
-            if (isBlurred)
+            if (isBlurred && verts.Count > 0)
             {
                 // One source copy plus one copy per halo layer. For example, 24 vertices with
                 // blurredMax 3 need 96.
