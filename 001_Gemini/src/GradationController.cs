@@ -40,10 +40,10 @@ namespace Gemini
             for (int index = 0; index < vertices.Count; index++)
             {
                 var vertex = vertices[index];
-                // Within each six-vertex group, positions 0, 1 and 5 are taken as the top edge of
+                // Within each six-vertex group, positions 1, 2 and 3 are taken as the top edge of
                 // the quad; graphics whose vertices follow another order will show the colours in
                 // the wrong places.
-                vertex.color = (index % 6 == 0 || index % 6 == 1 || index % 6 == 5) ? colorTop : colorBottom;
+                vertex.color = (index % 6 == 1 || index % 6 == 2 || index % 6 == 3) ? colorTop : colorBottom;
                 vertices[index] = vertex;
             }
         }
