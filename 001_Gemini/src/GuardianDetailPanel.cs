@@ -43,7 +43,7 @@ namespace Gemini
         {
             // Setting the value does not change visibility, so Refresh on a hidden panel updates
             // it without showing it.
-            _guardian.Value = guardian;
+            _guardian.SetValueAndForceNotify(guardian);
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace Gemini
         /// </summary>
         public void Show(GuardianEntity guardian)
         {
-            _guardian.Value = guardian;
+            _guardian.SetValueAndForceNotify(guardian);
             gameObject.SetActive(true);
         }
 
@@ -155,7 +155,7 @@ namespace Gemini
 
                     // ★スキルアイコン設定。 
                     var ids = guardian.Abilities.SelectMany(ab => ab.GetAllSpecs().Select(spec => spec.IconResourceId)).ToList();
-                    var imageList = abilityIconsArea.GetComponentsInChildren<Image>();
+                    var imageList = abilityIconsArea.GetComponentsInChildren<Image>(true);
                     // Icon slots are the Image children already under the area; extra ids beyond
                     // the slot count are dropped, and spare slots are hidden.
                     for (int i = 0; i < imageList.Length; ++i)
