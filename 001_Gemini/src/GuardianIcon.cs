@@ -253,9 +253,9 @@ namespace Gemini {
 
 			else {
 				var partieNo = ServerProvider.Model.Party.ActivePartyNumber;
-				// This branch only ever switches the squad info on; it is never hidden when no
-				// squad matches, so a refreshed icon can keep an earlier label. If several squads
-				// match, the last one's number wins.
+				// The squad info is hidden first and shown only when a squad matches. If several
+				// squads match, the last one's number wins.
+				_squadInfo.gameObject.SetActive(false);
 				foreach (var squad in ServerProvider.Model.Party.GetSquads(partieNo).ToList()) {
 					if (squad.PlayerGuardianId == guardianEntity.PlayerGuardianId) {
 						_squadInfo.gameObject.SetActive(true);
