@@ -81,7 +81,7 @@ namespace Gemini
             var ids = guardian.Abilities.SelectMany(ab => ab.GetAllSpecs().Select(spec => spec.IconResourceId)).ToList();
             // Surplus ids beyond the number of child Image slots are not shown; unused slots are
             // hidden.
-            var imageList = abilityIconsArea.GetComponentsInChildren<Image>();
+            var imageList = abilityIconsArea.GetComponentsInChildren<Image>(true);
             for (int i = 0; i < imageList.Length; ++i)
             {
                 var image = imageList[i];
