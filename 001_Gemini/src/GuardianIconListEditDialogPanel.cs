@@ -224,6 +224,7 @@ namespace Gemini
         if (onRefresh != null)
           onRefresh((GuardianIcon) null);
         CurrentSelectGuardianEntity.Value = (GuardianEntity) null;
+        currentSelectGuardian = null;
       });
     }
 
@@ -235,6 +236,7 @@ namespace Gemini
     {
       _guardianList.ListBody.GridLayoutGroup.gameObject.SetActive(false);
       _guardianList.Clear();
+      currentSelectGuardian = null;
       CreateEmptyIcon(guardian);
       List<SquadEntity> squads = new List<SquadEntity>();
       List<long> guardianIds = new List<long>();
