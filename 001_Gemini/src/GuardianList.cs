@@ -65,9 +65,9 @@ namespace Gemini
 
         public List<GuardianIcon> GetAllData()
         {
-            // Entries whose value is null are dropped. A non-null entry that is not a GuardianIcon
-            // would throw InvalidCastException, since this uses a hard cast.
-            return _listBody.IconMap.Where(kv => kv.Value != null).Select(kv => (GuardianIcon)kv.Value).ToList();
+            // Entries whose value is null are dropped. A non-null entry that is not a GuardianIcon,
+            // such as the remove icon, is skipped as well.
+            return _listBody.IconMap.Where(kv => kv.Value != null).Select(kv => kv.Value).OfType<GuardianIcon>().ToList();
         }
 
         /// <summary>
