@@ -179,6 +179,7 @@ namespace Gemini
 
             scrollTitleText.text = "解体で手に入る素材";
             okButtonText.text = "解体する";
+            okButton.interactable = true;
 
             // The returned materials are looked up by facility and current level. Entries with no
             // master item are skipped.

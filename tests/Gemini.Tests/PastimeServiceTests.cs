@@ -367,6 +367,46 @@ namespace Gemini.Tests
             Assert.Equal(5 - 3, Held("items", "item_id", 1, "count"));
         }
 
+        [Fact]
+        public void TheDemolitionDialogCanBeConfirmedAfterAFastCompletionTheGemsDidNotCover()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = ScenePieces.Scene();
+            ScenePieces.Dialogs(scene);
+            ScenePieces.Atlases();
+            var model = HeadQuarter(scene);
+            var buttons = ScenePieces.Fill(ScenePieces.Layer<HeadQuarterButtonLayer>(scene));
+            buttons.Bind(scene);
+            // The material dialog and its material icons, as their prefabs hold them.
+            var info = Player.BootScene.BlankAssets(ScenePieces.Fill(ScenePieces.Layer<HeadQuarterConstructionMaterialInfoLayer>(scene)));
+            var shown = info.gameObject.AddComponent<ViewLayer>();
+            ScenePieces.Field<ScrollRect>(info, "scroll").content = ScenePieces.Layer<RectTransform>(info);
+            var icon = ScenePieces.Asset(ScenePieces.Layer<MaterialRarityIcon>());
+            (icon.backImage, icon.materialIcon, icon.frameImage, icon.numberText) = (ScenePieces.Layer<Image>(icon), ScenePieces.Layer<Image>(icon), ScenePieces.Layer<Image>(icon), ScenePieces.Layer<Text>(icon));
+            ScenePieces.Set(ScenePieces.Field<MaterialRarityIconSet>(info, "iconSet"), "MaterialRarityIconPrefab", icon);
+            info.Bind(scene);
+            var ok = ScenePieces.Field<Button>(info, "okButton");
+            // The kitchen's second level is under way, 20 gems from done, and no gems are left.
+            session.Server.Player["gems"] = 0;
+            session.Server.Player["paid_gems"] = 0;
+            var kitchen = model.Places.Single(p => p.Entity.PlaceId == 2);
+            ServerSession.RunFrames(model.Enhance(kitchen));
+            model.Select(kitchen);
+            ScenePieces.Field<Button>(buttons, "completeButton").onClick.Invoke();
+            ScenePieces.Until(() => shown.IsVisible);
+            Assert.False(ok.interactable);
+            ScenePieces.Field<Button>(info, "closeButton").onClick.Invoke();
+            ScenePieces.Until(() => !shown.IsVisible);
+
+            // The temple of fire is to be demolished instead.
+            model.Select(model.Places.Single(p => p.Entity.PlaceId == 1));
+            ScenePieces.Field<Button>(buttons, "destructButton").onClick.Invoke();
+            ScenePieces.Until(() => shown.IsVisible);
+
+            Assert.Equal("解体する", ScenePieces.Field<Text>(info, "okButtonText").text);
+            Assert.True(ok.interactable);
+        }
+
         /// <summary>The place whose construction the model reports finished; null for one it reports unfinished.</summary>
         static HeadQuarterPlace Complete(HeadQuarterModel model, HeadQuarterPlace place, bool forced)
         {
