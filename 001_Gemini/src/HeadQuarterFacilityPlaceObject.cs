@@ -69,7 +69,7 @@ namespace Gemini
 
           if (sprite != null)
           {
-            image.gameObject.SetActive(true);
+            image.gameObject.SetActive(place.IsFacilityVisible);
             var texture = sprite.texture;
             // Rebuilt from the full texture with a bottom-centre pivot so the building stands on
             // its placement point.
