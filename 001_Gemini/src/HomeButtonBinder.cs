@@ -48,6 +48,7 @@ namespace Gemini {
         [SerializeField] private Button scenarioTestButton;
         [SerializeField] private PanelMissionDialog _panelMissionDialogPrefab;
         private PanelMissionDialog _panelMissionDialogChache;
+        private bool _panelMissionDialogDeploying;
         [SerializeField] private Image TouchAreaTemplate = null;
 
         [SerializeField] private HomeMenuCustomizeDialogPanel customizePanelPrefab = null;
@@ -480,13 +481,18 @@ namespace Gemini {
         private async Task ShowPanelMissionDialog() {
             // A cached dialog means one is already open, so repeat requests do nothing. The cache
             // is cleared only in ClosePanelMissionDialog.
-            if (_panelMissionDialogChache == null) {
+            if (_panelMissionDialogChache == null && !_panelMissionDialogDeploying) {
+                _panelMissionDialogDeploying = true;
                 // Any voice that is playing stops before the character's mission clear voice
                 // plays.
                 SingletonMonoBehaviour<VoiceManager>.Instance.StopVoice();
                 var path = VoiceSetting.CreateInstance(string.Format("{0}", _homeModel.CharacterUnitId), VoiceType.MissionClear);
                 path.PlayVoice();
-                _panelMissionDialogChache = await DialogComponentBase<PanelMissionDialog.ShowParameterType>.DeployAsDialog(_panelMissionDialogPrefab, this, null, null);
+                try {
+                    _panelMissionDialogChache = await DialogComponentBase<PanelMissionDialog.ShowParameterType>.DeployAsDialog(_panelMissionDialogPrefab, this, null, null);
+                } finally {
+                    _panelMissionDialogDeploying = false;
+                }
                 var param = new PanelMissionDialog.ShowParameterType {
                     OnClose = ClosePanelMissionDialog
                 };
