@@ -152,7 +152,7 @@ namespace Gemini
             leaveVoiceTimer.Action = PlayLeaveVoice;
 
             // タッチ連打による怒りを保持する時間を計測するタイマー
-            touchCountResetTimer.Action = () => touchCount = 0;
+            touchCountResetTimer.Action = () => { touchCount = 0; isAngry = false; };
 
             // A body-touch request rebuilds the touch areas using the non-emote (0) layout.
             home.OnUnitBodyTouch
