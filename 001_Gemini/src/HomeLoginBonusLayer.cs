@@ -378,6 +378,11 @@ namespace Gemini
                 return;
             }
 
+            // The reward item dialog is closed along with the skip so it cannot be closed later.
+            itemDialogCloseButton.interactable = false;
+            itemDialogGroup.gameObject.SetActive(false);
+            itemDialogGroup.alpha = 0;
+
             // The source is cancelled, disposed and cleared in that order. The next read of Token
             // then builds a fresh source, so later animation chains are not born cancelled.
             this.tokenSource.Cancel();
