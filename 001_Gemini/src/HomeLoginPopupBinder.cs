@@ -99,6 +99,7 @@ namespace Gemini
             if (popupIndex < this.homeModel.Resource.Popups.Count)
             {
                 gameObject.SetActive(true);
+                this.checkButton.isOn = false;
                 
                 this.dialogAnim.gameObject.SetActive(true);
 

@@ -166,6 +166,26 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void TheHideToggleOfOnePopupDoesNotHideTheNext()
+        {
+            var scene = ScenePieces.Scene();
+            var home = Home(scene);
+            var popup = ScenePieces.FillDeep(ScenePieces.Layer<HomeLoginPopupBinder>(), 0);
+            var close = ScenePieces.Field<Button[]>(popup, "closeButtons");
+            popup.Bind(scene);
+
+            Visit(scene, home);
+            home.GoToNextState();
+            home.GoToNextState();
+            ScenePieces.Field<Toggle>(popup, "checkButton").isOn = true;
+            Close(close[0], popup);
+            Close(close[0], popup);
+
+            ServerSession.RunFrames(HomeService.Instance.LoadHomeStatus(1001, false));
+            Assert.Equal(new long[] { 2 }, home.Status.PopupImages.Select(p => p.PopupImageId));
+        }
+
+        [Fact]
         public void JukeboxOkLeavesTheHomePlayingTheTracksShownOn()
         {
             var scene = ScenePieces.Scene();
