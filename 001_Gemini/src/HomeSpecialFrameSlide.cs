@@ -175,6 +175,7 @@ namespace Gemini
             nhpElements.Clear();
 
             currentIndex = 0;
+            beforeIndex = 0;
             waitTime = intervalTime;
             currentPosition = 0;
 
@@ -211,8 +212,7 @@ namespace Gemini
             }
 
             var homeModel = SceneModel.FindModel<HomeModel>();
-            // Null when no HomeModel is found, and Contains below would then throw if any products
-            // exist.
+            // Null when no HomeModel is found; no products are shown then.
             List<long> nhpIds = homeModel?.Status.NHPIdsOnSale;
 
             var nList = HomeService.Instance.GetNHourProducts();
@@ -223,7 +223,7 @@ namespace Gemini
                 // is in the on-sale list are shown.
                 foreach (var n in nList.OrderByDescending(n => n.Priority).ThenBy(n => n.Id))
                 {
-                    if(nhpIds.Contains(n.Id))
+                    if(nhpIds != null && nhpIds.Contains(n.Id))
                     {
                         // N時間限定シューター商品一覧を表示
                         await nhpButtonDeploy(index, n);
