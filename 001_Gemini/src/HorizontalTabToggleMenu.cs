@@ -28,8 +28,9 @@ namespace Gemini
                 var tabIndex = _activeTabIndex.Value;
                 _activeTabIndex.Value = value;
                 // Setting toggles[i].isOn fires onValueChanged, which sets this again; the
-                // inequality check ends that loop.
-                if (tabIndex != value)
+                // inequality and isOn checks end that loop.
+                if (tabIndex != value
+                    || (value >= 0 && value < activeToggles.Length && !activeToggles[value].isOn))
                 {
                     ActivateTab(value);
                 }
