@@ -67,9 +67,9 @@ namespace Gemini
 		public virtual void UnBind()
 		{
 			if (iconButton != null) {
-				// Assigning null replaces the whole click event, so every listener is removed, not
+				// RemoveAllListeners clears every runtime listener on the click event, not
 				// only those added here.
-				iconButton.onClick = null;
+				iconButton.onClick.RemoveAllListeners();
 			}
 		}
 
