@@ -51,8 +51,10 @@ namespace Gemini
                 }
             }
 
-            // Because the copies were appended after the original vertices, the original is drawn
-            // first and the outline copies are drawn over it.
+            // The original vertices are moved behind the copies, so the outline copies are drawn
+            // first and the original is drawn over them.
+            this.vertices.AddRange(this.vertices.GetRange(0, count));
+            this.vertices.RemoveRange(0, count);
             vh.Clear();
             vh.AddUIVertexTriangleStream(this.vertices);
         }
