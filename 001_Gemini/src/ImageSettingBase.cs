@@ -65,12 +65,11 @@ namespace Gemini
 		public async Task LoadTo(Image image, bool enableCache = true)	{
 			image.enabled = false;
 				Sprite sprite = await LoadToBase(enableCache);
-			image.enabled = true;
-			if( null == sprite ) {
+			if( null == image ) {
 				return;
 			}
-
-			if( null == image ) {
+			image.enabled = true;
+			if( null == sprite ) {
 				return;
 			}
 
