@@ -267,6 +267,7 @@ namespace Gemini
             // Items with 365 or more whole days left show no countdown at all.
             if (remainingTime.Days >= EXPIRATION_MAX_DAYS)
             {
+                itemLimitedDateText.gameObject.SetActive(false);
                 return;
             }
 
