@@ -204,7 +204,7 @@ namespace Gemini
                     }
                     break;
                case Extrapolation.SmoothMirror:
-                    if(keys.Count <= 2) {
+                    if(keys.Count < 2) {
                         return keys[0].value;
                     }
                     int it3 = FindLowerBound(time);
