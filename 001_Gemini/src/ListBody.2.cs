@@ -214,7 +214,7 @@ namespace Gemini
         public virtual T Select(string key)
         {
             T foundIcon = Find(key);
-            if (foundIcon != null)
+            if (foundIcon != null && !_selectedIconKeys.Contains(key))
             {
                 // In single-select mode the earlier selection is dropped first, so at most one key
                 // stays selected.
@@ -223,7 +223,7 @@ namespace Gemini
                     Unselect( _selectedIconKeys[0] );
                 }
 
-                // Selecting a key that is already selected adds it again, so it then counts twice.
+                // A key that is already selected is not added again.
                 _selectedIconKeys.Add(key);
 
                 if ( IsSelectOrderVisible )
