@@ -40,15 +40,14 @@ namespace Gemini
         }
 
         /// <summary>
-        /// The cast to RecipeIcon fails at runtime if the stored cell is a MaterialCreationIcon
-        /// that is not a RecipeIcon.
+        /// Returns the material cell stored under the id, or null.
         /// </summary>
-        public RecipeIcon FindIcon(long materialId)
+        public MaterialCreationIcon FindIcon(long materialId)
         {
             var icon = _listBody.Find(materialId.ToString());
             if (null != icon)
             {
-                return (RecipeIcon)icon;
+                return (MaterialCreationIcon)icon;
             }
             return null;
         }
