@@ -166,9 +166,13 @@ namespace Gemini
             {
                 get
                 {
-                    // Only faces along halfEdge0 are listed here, and HasFace below checks the
-                    // same half-edge.
+                    // Faces along both half-edges are listed here, and HasFace below checks the
+                    // same half-edges.
                     foreach (var f in halfEdge0.Faces)
+                    {
+                        yield return f;
+                    }
+                    foreach (var f in halfEdge1.Faces)
                     {
                         yield return f;
                     }
@@ -177,7 +181,7 @@ namespace Gemini
             }
             public bool HasFace
             {
-                get { return halfEdge0.HasFace; }
+                get { return halfEdge0.HasFace || halfEdge1.HasFace; }
             }
         }
         public interface IFaceEdge
