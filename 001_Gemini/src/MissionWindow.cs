@@ -45,6 +45,7 @@ namespace Gemini
 
         private List<MissionPanel> missionPanels = new List<MissionPanel>();
         private List<Tab> tabs = new List<Tab>();
+        private List<GameObject> emptyTextCopies = new List<GameObject>();
 
         private MissionCategoryType currentType;
 
@@ -101,6 +102,12 @@ namespace Gemini
             }
             missionPanels.Clear();
 
+            foreach (var item in emptyTextCopies)
+            {
+                GameObject.Destroy(item);
+            }
+            emptyTextCopies.Clear();
+
             foreach (var item in tabs)
             {
                 item.tabIcon.ShowNoticeIcon(false);
@@ -138,7 +145,9 @@ namespace Gemini
                 // only once InitTab has run.
                 if (scroll.content.childCount <= 0)
                 {
-                    Instantiate(emptyText, scroll.transform).gameObject.SetActive(true);
+                    var emptyTextCopy = Instantiate(emptyText, scroll.transform).gameObject;
+                    emptyTextCopy.SetActive(true);
+                    emptyTextCopies.Add(emptyTextCopy);
                 }
             }
 
