@@ -142,11 +142,15 @@ namespace Gemini
                 });
 
                 // 通信が失敗していたら終了する
-                if (www.isNetworkError)
+                if (www.isNetworkError || www.isHttpError)
                 {
-                    // Only network errors are checked here. Any other outcome takes the save
+                    // Network and HTTP errors end the dialog here. Any other outcome takes the save
                     // branch.
                     GeLogger.Warning("can not download from:" + _args.Url);
+                    SceneModel.View.HideLoadingScreen();
+                    _args.OnMovieEnd();
+                    Hide();
+                    return;
                 }
                 else
                 {
