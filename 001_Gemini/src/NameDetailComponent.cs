@@ -104,9 +104,10 @@ namespace Gemini
                 favoriteButton.interactable = favorite;
                 favoriteButtonOnImage.gameObject.SetActive(isFavorite);
                 // お気に入りボタンを押下
+                favoriteButton.onClick.RemoveAllListeners();
                 if (favorite)
                 {
-                    // Wired only when the button is interactable. A later reload does not remove a
+                    // Wired only when the button is interactable. A later reload removes a
                     // handler added earlier.
                     favoriteButton.OnClick(
                     async (_) => 
