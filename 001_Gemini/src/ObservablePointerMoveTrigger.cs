@@ -144,8 +144,10 @@ namespace Gemini
         public void OnPointerUp(PointerEventData eventData)
         {
             if (data.PointerID == eventData.pointerId)
+            {
                 data.CurrentlyDown = false;
-            data.TouchPosition = eventData.position;
+                data.TouchPosition = eventData.position;
+            }
         }
 
         public void OnDrag(PointerEventData eventData)
