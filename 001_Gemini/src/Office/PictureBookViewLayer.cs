@@ -103,6 +103,7 @@ namespace Gemini.Office
                     UseBottomAnchor = true
                 }, null);
                 _commandPanel = commandPanel;
+                _unitPanel!.SetCommandPanelInstance(_commandPanel);
             }
 
             if (null == _unitAlbumPanel)
