@@ -167,18 +167,21 @@ namespace Gemini
                 data.QualityLevel = 2;
             }).AddTo(effectHighToggle);
 
+            if (screenLowToggle != null)
             screenLowToggle.OnValueChangedAsObservable().Where(b => b).Subscribe(_ =>
             {
                 data.ScreenSizeLevel = 0;
                 data.IsFullScreen = false;
             }).AddTo(screenLowToggle);
 
+            if (screenMiddleToggle != null)
             screenMiddleToggle.OnValueChangedAsObservable().Where(b => b).Subscribe(_ =>
             {
                 data.ScreenSizeLevel = 1;
                 data.IsFullScreen = false;
             }).AddTo(screenMiddleToggle);
 
+            if (screenHighToggle != null)
             screenHighToggle.OnValueChangedAsObservable().Where(b => b).Subscribe(_ =>
             {
                 data.ScreenSizeLevel = 2;
@@ -187,6 +190,7 @@ namespace Gemini
 
             // Choosing full screen keeps ScreenSizeLevel, so the previous size level comes back
             // when full screen is left.
+            if (screenFullToggle != null)
             screenFullToggle.OnValueChangedAsObservable().Where(b => b).Subscribe(_ =>
             {
                 data.IsFullScreen = true;
