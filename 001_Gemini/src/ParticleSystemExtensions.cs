@@ -46,6 +46,8 @@ namespace Gemini
             }
 
             var psChildren = pcl.GetComponentsInChildren<ParticleSystem>();
+            // Each system's starting speed, read before any speed change, so the prefab's ratios can be restored.
+            var psBaseSpeeds = psChildren.Select(c => null != c ? c.main.simulationSpeed : 0f).ToArray();
             var a0Children = pcl.GetComponentsInChildren<Animator>();
             var a1Children = pcl.GetComponentsInChildren<Animation>();
             // Taken from the source prefab, which the clone copies, so it equals the clone's own
@@ -78,7 +80,14 @@ namespace Gemini
                 {
                     // Scales by timer.TotalScale each frame, so pausing or speeding up the timer
                     // reaches both particles and animators.
-                    SetSimulationSpeed(pcl, psChildren, pclSpeed * timer.TotalScale);
+                    for (var i = 0; i < psChildren.Length; ++i)
+                    {
+                        if (null != psChildren[i])
+                        {
+                            var cm = psChildren[i].main;
+                            cm.simulationSpeed = psBaseSpeeds[i] * speed * timer.TotalScale;
+                        }
+                    }
                     var a = speed * timer.TotalScale;
                     foreach (var p in a0Children.Where(f => null != f))
                     { 
