@@ -284,7 +284,7 @@ namespace Gemini.Party
                     {
                         // 部隊が空いてたら除外
                         var squadEntities = this.PageModel.PartyEditModel.Squads
-                            .Where(s => null != s)
+                            .Where(s => null != s && null != s.Value)
                             .Select(s => s.Value.DeepClone())
                             .ToList();
                         await PartyEditDialog.ShowDialog(
