@@ -98,7 +98,10 @@ namespace Gemini.Party
                 {
                     // Re-fetch the unit so a later enhance click works on the current state rather
                     // than the entity captured before the change.
-                    selectedEntity = UnitService.Instance.GetUnit(u.PlayerUnitId);
+                    if (selectedEntity is UnitEntity selectedUnit && selectedUnit.PlayerUnitId == u.PlayerUnitId)
+                    {
+                        selectedEntity = UnitService.Instance.GetUnit(u.PlayerUnitId);
+                    }
                     var foundData = _unitList.GetData(u.PlayerUnitId);
                     var sort = false;
                     // The list entry is refreshed before the filter check so the rebuilt list, or

@@ -271,7 +271,10 @@ namespace Gemini.Party
                         return;
                     }
 
-                    selectedEntity = UnitService.Instance.GetUnit(unit.PlayerUnitId.Value);
+                    if (selectedEntity != null && selectedEntity.PlayerUnitId == unit.PlayerUnitId)
+                    {
+                        selectedEntity = UnitService.Instance.GetUnit(unit.PlayerUnitId.Value);
+                    }
                     
                     // リストの更新
                     var unitListViewData = _unitList.GetData(unit.PlayerUnitId.Value);
