@@ -442,8 +442,8 @@ namespace Gemini.Party
                 if (i == formableLevel)
                 {
                     // The first slot past capacity is unlockable only when PartyService allows it;
-                    // otherwise it stays Open.
-                    iconState = PartyService.Instance.IsUnlockableSupportUnitCapacity() ? SupportIcon.State.Unlockable : SupportIcon.State.Open;
+                    // otherwise it is Locked.
+                    iconState = PartyService.Instance.IsUnlockableSupportUnitCapacity() ? SupportIcon.State.Unlockable : SupportIcon.State.Locked;
                 }
                 else if (i > formableLevel)
                 {
