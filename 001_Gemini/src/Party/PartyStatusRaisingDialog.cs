@@ -126,7 +126,7 @@ namespace Gemini.Party
                         partyModel.StatusRaisingPanel.InvokeStatusRaising(result.after.GetPrimaryKey());
 
                         await SwitchDialog(DialogEnum.Select);
-                        Parameter = new PartyStatusRaisingDialog.ShowParameter(result.after);
+                        Parameter = new PartyStatusRaisingDialog.ShowParameter(result.after, Parameter?.OnClose);
                         _dialogPanel.LoadUnitPanel(Parameter.Target);
                     }
                     catch (Exception e)
