@@ -99,6 +99,7 @@ namespace Gemini.Party
                     {
                         partyModel.IsTransitionInFrame(true);
                         SceneModel.View.ShowMessageDialog("確認", "アイテムの使用期限が過ぎています。");
+                        SceneModel.View.NonAnimationBlock = false;
                         return;
                     }
 
