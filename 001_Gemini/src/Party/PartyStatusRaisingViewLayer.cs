@@ -221,7 +221,7 @@ namespace Gemini.Party
                 SelectUnit(unit);
                 _unitList.Select(unit.PlayerUnitId.Value);
                 await StatusRaisingOnClick();
-                PageModel.EnhancePanel.isPanel.Value = true;
+                PageModel.StatusRaisingPanel.isPanel.Value = true;
                 PageModel.TargetPlayerUnitId = null;
             }
             
