@@ -91,8 +91,10 @@ namespace Gemini.Party
         public Task CreateEditIcons(SupportUnitSelectDialog.ShowParameter param)
         {
             _param = param;
-            // The lists are not cleared here, so a second call on the same panel appends to
-            // earlier entries.
+            // The lists are cleared here, so a second call on the same panel starts from the
+            // saved supports only.
+            _supportPlayerUnitIds.Clear();
+            _partyUnitIds.Clear();
             foreach (var unit in ServerProvider.Model.Unit.GetActiveSupportUnits())
             {
                 _supportPlayerUnitIds.Add(unit.PlayerUnitId.Value);
