@@ -52,6 +52,8 @@ namespace Gemini
 
         private Subject<Unit> _tryEnhance = new Subject<Unit>();
 
+        private IDisposable _pendingTryEnhanceStream;
+
         private CompositeDisposable disposables = new CompositeDisposable();
 
         public EnhanceTargetType EnhanceTargetType { get; set; }
@@ -113,7 +115,7 @@ namespace Gemini
 
         /// <summary>
         /// Must run after deploy, since it uses _okButton assigned there. Each call replaces the
-        /// preview and adds a new one-shot enhance subscription.
+        /// preview and replaces the one-shot enhance subscription.
         /// </summary>
         public async Task Show(List<GameObject> iconObjectList, IEnhanceableEntity baseEntity, List<IEnhanceableEntity> materialEntity, IEnumerable<long> materialPlayerEntityIds, Dictionary<long, int> materialItems)
         {
@@ -188,6 +190,7 @@ namespace Gemini
             }
             // One-shot subscription: it disposes itself on the first signal, so one confirmation
             // sends exactly one request.
+            _pendingTryEnhanceStream?.Dispose();
             IDisposable tryEnhanceStream = null;
             tryEnhanceStream = OnTryEnhance.AsObservable().Subscribe(async delegate
                                 {
@@ -205,6 +208,7 @@ namespace Gemini
                                         SingletonMonoBehaviour<ExceptionHandler>.Instance.Handle(e);
                                     }
                                 }).AddTo(this);
+            _pendingTryEnhanceStream = tryEnhanceStream;
         }
 
         public void ShowNotUnitResultDialog()

@@ -248,10 +248,16 @@ namespace Gemini.Tests
             // The confirm panel shown for Undine with a copy of her.
             var page = PartyPage();
             var panel = EnhanceConfirm(page, EnhanceTargetType.Guardian);
+            // Shown twice, as when the player cancels the confirmation and picks the copy again: one confirm sends one request.
+            ServerSession.RunFrames(panel.Show(new List<GameObject>(), undine, new List<IEnhanceableEntity> { copy }, new List<long> { 3 }, new Dictionary<long, int>()));
             ServerSession.RunFrames(panel.Show(new List<GameObject>(), undine, new List<IEnhanceableEntity> { copy }, new List<long> { 3 }, new Dictionary<long, int>()));
             Assert.Equal("+2", Field<Text>(panel, "afterPlusText").text);
+            var errors = 0;
+            ExceptionHandler.Instance.OnEventOccurs.Subscribe(_ => errors++);
 
             var after = (GuardianEntity)FirstOf(page.EnhancePanel.OnShowGuardianResultDialog, panel.ShowNotUnitResultDialog);
+            ServerSession.RunFrames(System.Threading.Tasks.Task.Delay(500));
+            Assert.Equal(0, errors);
 
             Assert.Equal(2, (int)after.PlusValue);
             Assert.True(after.Attack > undine.Attack);
