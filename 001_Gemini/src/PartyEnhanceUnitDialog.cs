@@ -179,7 +179,7 @@ namespace Gemini
                         // Param is rebuilt from result.after only after SwitchDialog(Select) has
                         // finished. The switch therefore uses the old target's type, which is
                         // still Unit.
-                        Param = new ShowParameter(result.after);
+                        Param = new ShowParameter(result.after, Param.OnClose);
                         // 右側パネルの更新
                         _dialogPanel.LoadUnitPanel(Param.Target as UnitEntity);
                     }
@@ -209,7 +209,7 @@ namespace Gemini
                 // confirms use the new stats. An accessory of type Weapon keeps
                 // EnhanceTargetType.Accessory here, because ShowParameter maps only on the
                 // concrete type.
-                Param = new ShowParameter(result.after, null);
+                Param = new ShowParameter(result.after, Param.OnClose);
 
                 var before = result.before;
                 var after = result.after;
@@ -254,7 +254,7 @@ namespace Gemini
 
                 var message = "";
                 // ガーディアンの強化
-                Param = new ShowParameter(entity);
+                Param = new ShowParameter(entity, Param.OnClose);
                 var before = Param.Target as GuardianEntity;
                 // ShowParameter always maps a GuardianEntity to Guardian, so this check fails only
                 // if the event delivers another entity type. In that case no InvokeEnhance call is
