@@ -776,6 +776,7 @@ namespace Gemini
                 var data = _selectedItemList[(int)index];
                 // With isMax the count is replaced; otherwise a repeated tap adds one.
                 data.Num = isMax ? selectedItem.Num : data.Num + 1;
+                Destroy(selectedItem.LeftDisplayGameObject);
                 _selectedItemList[(int)index] = data;
             }
             else
@@ -840,7 +841,8 @@ namespace Gemini
                     {
                         item.Data.Unselect();
                     }
-                    // The icon is not destroyed here, unlike in ResetSelection.
+                    // The icon is destroyed here, as in ResetSelection.
+                    Destroy(item.LeftDisplayGameObject);
                     _selectedItemList.Remove(item);
                 }
                 UpdateSelectionMaterial();
