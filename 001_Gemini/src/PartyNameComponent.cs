@@ -39,6 +39,7 @@ namespace Gemini
                 }
                 catch(Exception e)
                 {
+                    inputField.interactable = true;
                     ExceptionHandler.Instance.Handle(e);
                 }
 
