@@ -72,6 +72,7 @@ namespace Gemini
         #endregion
 
         private AbilityIconList _iconList;
+        private FoldableList _foldableList;
         public override async Task OnDeploy(IDeployerComponent deployer, LayoutOption layoutOption)
         {
             // On screens wider than the default aspect, the panel and stand image are scaled and
@@ -156,7 +157,8 @@ namespace Gemini
             // Clears the previous accessory's abilities before adding new ones; Show depends on
             // OnDeploy having created _iconList.
             _iconList.Clear();
-            Instantiate<FoldableList>(SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.FoldableList, scrollRect.content);
+            if (_foldableList == null)
+                _foldableList = Instantiate<FoldableList>(SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.FoldableList, scrollRect.content);
             foreach (var ability in accessory.UsableAbilities)
             {
                 SetAbilityList(ability);
