@@ -102,11 +102,16 @@ namespace Gemini
         // A new background request cancels the fade chain still running, so an older sprite load
         // cannot finish after the newer one.
         bgDisposable?.Dispose();
-        bgDisposable = Observable.ReturnUnit()
+        var cancel = new BooleanDisposable();
+        bgDisposable = cancel;
+        Observable.ReturnUnit()
           .Subscribe(async _ =>
         {
           await background.FadeTo(0, .25f, TimeNode.UI);
-          background.sprite = await pic.GetBackground(i).Load(true);
+          if (cancel.IsDisposed) return;
+          var sprite = await pic.GetBackground(i).Load(true);
+          if (cancel.IsDisposed) return;
+          background.sprite = sprite;
           await background.FadeTo(1, .25f, TimeNode.UI);
         });
       }).AddTo(Disposables);

@@ -1,4 +1,4 @@
-// Replacement for UniRx's disposables (CompositeDisposable, SingleAssignmentDisposable, Disposable),
+// Replacement for UniRx's disposables (CompositeDisposable, SingleAssignmentDisposable, BooleanDisposable, Disposable),
 // handed on to System.Reactive's.
 using System;
 using System.Collections;
@@ -30,6 +30,14 @@ namespace UniRx
     {
         readonly System.Reactive.Disposables.SingleAssignmentDisposable inner = new System.Reactive.Disposables.SingleAssignmentDisposable();
 
+        public void Dispose() => inner.Dispose();
+    }
+
+    public sealed class BooleanDisposable : IDisposable
+    {
+        readonly System.Reactive.Disposables.BooleanDisposable inner = new System.Reactive.Disposables.BooleanDisposable();
+
+        public bool IsDisposed => inner.IsDisposed;
         public void Dispose() => inner.Dispose();
     }
 
