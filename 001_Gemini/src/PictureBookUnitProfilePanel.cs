@@ -102,6 +102,7 @@ namespace Gemini
         /// </summary>
         public void ResetView()
         {
+            selifText.text = string.Empty;
             profileText.text = string.Empty;
             illustrator.text = "Design：";
             characterVoice.text = "CV：";
