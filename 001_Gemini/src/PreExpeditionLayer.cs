@@ -128,6 +128,10 @@ namespace Gemini
 
         private IEnumerator SquadInstantiate(int totalSquadNum)
         {
+            // The groups still hold the old objects until the new ones take their slots, so they
+            // are destroyed only after the loop.
+            var oldSquadObjects = squadObjects.ToList();
+            squadObjects.Clear();
             var position = 1;
             // Builds three slots beyond the squad count so the last page is filled; with 7 squads
             // it makes 10 objects, which gives three full pages.
@@ -158,6 +162,10 @@ namespace Gemini
                 // 1-based number.
                 StartCoroutine(SquadObjects[i].SetSquadInfoAsync(num,expeditionSquadEntity != null,sceneModel,this));
                 yield return null;
+            }
+            foreach (var oldSquadObj in oldSquadObjects)
+            {
+                if (oldSquadObj != null) Destroy(oldSquadObj.gameObject);
             }
 
             // The paging buttons appear only after every object has been created, so a slide never
