@@ -23,9 +23,9 @@ namespace Gemini.Primitives
             get
             {
                 
-                // Rings+1 steps across a quarter turn; ring 0 sits at angle 0, so the equator is
+                // Rings steps across a quarter turn; ring 0 sits at angle 0, so the equator is
                 // included and no ring touches the pole.
-                var s0 = Mathf.PI / 2 / (Rings+1);
+                var s0 = Mathf.PI / 2 / Rings;
                 var s1 = (Mathf.PI * 2) / Segments;
                 for (int i = 0; i < Rings; ++i)
                 {
