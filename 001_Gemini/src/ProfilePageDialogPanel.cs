@@ -301,17 +301,21 @@ namespace Gemini
                     // The saved values become the new baseline, so a later Cancel reverts to what
                     // was just saved rather than to the profile first opened.
                     currentProfile = newPlayerProfile;
-                    // The colour and background snapshots are refreshed together with
-                    // currentProfile, because Cancel restores the text colour and background from
-                    // these fields, not from the profile.
+                    // The colour, background, stamp and plate snapshots are refreshed together with
+                    // currentProfile, because Cancel restores them from these fields, not from the
+                    // profile.
                     this.degreeWordColor = GetDegreeWordColor(this.degreeColorType);
                     this.currentBackGroundSprite = backGroundImage.sprite;
+                    this.currentStampSprite = stampImage.sprite;
+                    this.currentDegreePlateSprite = degreePlateImage.sprite;
 
                     // 好きなユニットが変更されていた場合はその表情設定もかえる処理
                     if ((long)curentUnitInfo.UnitId != homeUnitInfo.UnitId)
                     {
                         homeModel.InitializeEmotePlayer(this.homeUnitInfo);
                     }
+                    curentUnitInfo = UnitService.Instance.CreateEmptyUnitEntity(homeUnitInfo.UnitId, homeUnitInfo.VariationNo, 1);
+                    currentStandSprite = standImage.sprite;
                     // The edit flag is cleared only after a save attempt. When nothing was
                     // changed, the decision button just leaves edit mode.
                     isChangeProfile = false;
@@ -560,7 +564,7 @@ namespace Gemini
                     _favoUniteDialog = await
                         DialogComponentBase<ProfileFavoriteChangeDialog.ShowParameterType>.DeployAsDialog(favoUniteDialogPrefab, Deployer);
 
-                    // The favourite dialog is given the unit from when the page opened, not the
+                    // The favourite dialog is given the last saved unit, not the
                     // unsaved choice.
                     _favoUniteDialog.Show(new ProfileFavoriteChangeDialog.ShowParameterType()
                     {
@@ -590,6 +594,7 @@ namespace Gemini
                             this.currentProfile.SecondDegreeWord.Word +
                             this.currentProfile.ThirdDegreeWord.Word;
                             degreeText.color = this.degreeWordColor;
+                            degreeColorType = this.currentProfile.DegreeWordColorType;
                             degreeFirstWord = this.currentProfile.FirstDegreeWord.Word;
                             degreeSecondWord = this.currentProfile.SecondDegreeWord.Word;
                             degreeThirdWord = this.currentProfile.ThirdDegreeWord.Word;
@@ -606,13 +611,13 @@ namespace Gemini
                             stampImage.sprite = currentStampSprite;
 
                             var unitResourceViewSetting = Model.Resource.GetUnitResourceViewSetting((long)curentUnitInfo.UnitId, curentUnitInfo.VariationNumber);
-                            // The stand image is rebuilt from unitSprite, which is captured from
-                            // the SetOwnProfileInfo call that registered this handler.
+                            // The stand image is rebuilt from currentStandSprite, the sprite of
+                            // the last saved favourite.
                             ImageUtility.SetStandImage(
-                                standImage, unitSprite,
+                                standImage, currentStandSprite,
                                 unitResourceViewSetting, false,
                                 true);
-                            int expScale = Model.Resource.GetUnitResourceViewSetting((long)unitEntity.UnitId, unitEntity.VariationNumber).ProfileStandImageScale;
+                            int expScale = Model.Resource.GetUnitResourceViewSetting((long)curentUnitInfo.UnitId, curentUnitInfo.VariationNumber).ProfileStandImageScale;
                             standImage.transform.localScale = new Vector3(1.0f * (0.01f * expScale), 1.0f * (0.01f * expScale), 1.0f * (0.01f * expScale));
 
                             favoriteUnitName.text = curentUnitInfo.UnitName;
@@ -625,8 +630,9 @@ namespace Gemini
                             this.homeUnitInfo.UnitId = (long)curentUnitInfo.UnitId;
                             this.homeUnitInfo.VariationNo = curentUnitInfo.VariationNumber;
 
-                            // Restores the guest squad shown at setup. guestSquadNumber itself is
-                            // not reset here.
+                            // Restores the guest squad shown at setup, together with
+                            // guestSquadNumber.
+                            this.guestSquadNumber = displayGuestSquadInfo.SquadNumber;
                             SetGuestSquadInfo(displayGuestSquadInfo);
 
                             isChangeProfile = false;
