@@ -333,11 +333,13 @@ namespace Gemini.Quest
         {
             // The isChanging flag stops a second menu tap from starting another switch while
             // backgrounds, tutorials or raid info are still being awaited. It is set only after
-            // the check passes and is cleared only at the end, so an exception in an awaited step
-            // leaves it true and blocks all later switches.
+            // the check passes and is cleared when the switch ends, even if an awaited step
+            // throws.
             if (CheckChangeAnotherQuestType(type) && !isChanging)
             {
                 isChanging = true;
+                try
+                {
                 SceneModel.View.NonAnimationBlock = true;
 
                 PageModel.InitialQuestType = type;
@@ -369,7 +371,11 @@ namespace Gemini.Quest
                 await PlayTutorialUiScene(type);
                 await RaidInfoUpdateAsync();
 
-                isChanging = false;
+                }
+                finally
+                {
+                    isChanging = false;
+                }
             }
         }
 
