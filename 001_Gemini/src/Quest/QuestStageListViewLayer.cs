@@ -155,8 +155,11 @@ namespace Gemini.Quest
         /// <returns></returns>
         protected override Task OnLeaveViewLayer()
         {
-            // Assumes currentDungeonQuest holds a value even when the quest type is not a dungeon.
-            PageModel.currentDungeonQuest.Value.SelectedSectionId = null;
+            // currentDungeonQuest may be null when the quest type is not a dungeon.
+            if (PageModel.currentDungeonQuest.Value != null)
+            {
+                PageModel.currentDungeonQuest.Value.SelectedSectionId = null;
+            }
             PageModel.ZoneClear.OnNext(Unit.Default);
             return Task.CompletedTask;
         }
