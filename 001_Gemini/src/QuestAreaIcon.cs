@@ -22,9 +22,11 @@ namespace Gemini
 
         public Action<RecipeEntity> OnClick { get; set; }
 
+        private bool isBound;
+
         /// <summary>
-        /// Each call adds another click handler, so refreshing the same icon repeatedly fires
-        /// OnClick once per refresh.
+        /// The click handler is added on the first call only; later calls update the recipe
+        /// that OnClick receives.
         /// </summary>
         public void Refresh(RecipeEntity recipe)
         {
@@ -39,6 +41,11 @@ namespace Gemini
 
         private void Bind()
         {            
+            if (isBound)
+            {
+                return;
+            }
+            isBound = true;
             IconButton.OnClick(_ => OnClick?.Invoke(this.RecipeEntity));
         }
 
