@@ -166,9 +166,18 @@ namespace Gemini.Raid
 			if (eventRaidRewardIcos.Any(r => r.RewardState.receivable))
 			{
 				// Input is blocked from the request until the list and button are refreshed. An
-				// exception from the await leaves the block on.
+				// exception from the await releases the block before it propagates.
 				SceneModel.View.NonAnimationBlock = true;
-				RaidEventRewardTaskResult result = await RaidEventService.Instance.BuldReceiveReward(CuttrntRaidRewardType, Param.RaidEvent.RaidEventId);
+				RaidEventRewardTaskResult result;
+				try
+				{
+					result = await RaidEventService.Instance.BuldReceiveReward(CuttrntRaidRewardType, Param.RaidEvent.RaidEventId);
+				}
+				catch
+				{
+					SceneModel.View.NonAnimationBlock = false;
+					throw;
+				}
 
 				// Expiry is reported, but the received items and the refreshed list are still
 				// processed below.
