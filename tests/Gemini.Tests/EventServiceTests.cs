@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -37,14 +38,16 @@ namespace Gemini.Tests
             Assert.Equal(RaidQuestStateType.Win, service.CurrentRaidEventQuest.State);
 
             var scene = Scene();
-            Layer<QuestModel>(scene);
+            var quest = Layer<QuestModel>(scene);
             var panel = Fill(Layer<RaidEventPanel>(scene.transform.parent));
             panel.SceneModel = scene;
             // What the panel was shown with, as its Initialize keeps it.
             Set(panel, "Param", new RaidEvent.ShowParameter { RaidEvent = raidEvent });
             Deploy(panel);
             // The player answers yes to the summon's confirmation.
-            scene.View.OnCommonDialog.Subscribe(dialog => dialog.ok());
+            var answer = true;
+            var shown = new List<SceneViewModel.CommonDialogArgs>();
+            scene.View.OnCommonDialog.Subscribe(dialog => { shown.Add(dialog); if (answer) dialog.ok(); });
             Field<Button>(panel, "summonButton").onClick.Invoke();
             var held = Field<Text>(panel, "openItemQuantity");
             for (var until = DateTime.UtcNow.AddSeconds(10); held.text != "2" && DateTime.UtcNow < until;)
@@ -56,6 +59,13 @@ namespace Gemini.Tests
             Assert.Equal(RaidQuestStateType.Call, service.CurrentRaidEventQuest.State);
             Assert.True(service.CurrentRaidEventQuest.TimeLimit > 0);
             Assert.Equal(2, raidEvent.QuestOpenItem.Quantity);
+            // Once the called boss's time has run out, the button summons again (two keys short) rather than fighting it.
+            (answer, shown) = (false, new List<SceneViewModel.CommonDialogArgs>());
+            service.CurrentRaidEventQuest.TimeLimit = 0;
+            Frames(60);
+            Field<Button>(panel, "summonButton").onClick.Invoke();
+            Assert.Single(shown);
+            Assert.Null(quest.currentRaidQuest.Value);
             // Two keys left of the five a boss asks for.
             Assert.Throws<ApiError>(() => ServerSession.RunFrames(service.OpenRaidEventQuest()));
         }

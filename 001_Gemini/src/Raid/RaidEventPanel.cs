@@ -273,7 +273,7 @@ namespace Gemini.Raid
                 // No quest, or a quest that is started or won, means a new boss must be summoned;
                 // whether the player holds enough open items picks the shortage or the confirm
                 // dialog.
-                if (EventQuest == null || EventQuest.State == RaidQuestStateType.Start || EventQuest.State == RaidQuestStateType.Win)
+                if (EventQuest == null || 0 >= (int)EventQuest.TimeLimit || EventQuest.State == RaidQuestStateType.Start || EventQuest.State == RaidQuestStateType.Win)
                 {
                     if (Param.RaidEvent.QuestOpenItem.Quantity < Param.RaidEvent.NextRaidOpenRequiredCount())
                     {
