@@ -160,6 +160,7 @@ namespace Gemini
         [SerializeField]
         private Text timeLimit;
         public int TimeLimit { get; private set; }
+        private IDisposable timeLimitSubscription;
         [SerializeField]
         private Image summonMessage;
         public Image SummonMessage => summonMessage;
@@ -227,9 +228,10 @@ namespace Gemini
         public void SetTimeLimit(int time)
         {
             TimeLimit = time;
-            // The interval is tied to this component's lifetime, but a second call starts another
-            // interval, and TimeLimit then falls by more than one per second.
-            Observable.Interval(TimeSpan.FromSeconds(1))
+            // The interval is tied to this component's lifetime, and a second call replaces the
+            // previous interval, so TimeLimit falls by one per second.
+            timeLimitSubscription?.Dispose();
+            timeLimitSubscription = Observable.Interval(TimeSpan.FromSeconds(1))
                 .Do(_ =>
                 {
                     TimeLimit = TimeLimit - 1;
