@@ -35,6 +35,8 @@ namespace Gemini
 
         private Action<bool> closeCallback;
 
+        private IDisposable timerSubscription;
+
         public Image BossIcon { get { return this.bossIcon; } set { this.bossIcon = value; } }
 
         public string BossName { get { return this.bossName.text; } set { this.bossName.text = value; } }
@@ -82,26 +84,38 @@ namespace Gemini
             this.exterminate.OnClick(button => { closeCallback?.Invoke(true); });
             this.close.OnClick(button => { closeCallback?.Invoke(false); });
 
+            if (this.closeCallback != null)
+            {
+                StartTimer();
+            }
+
             return Task.CompletedTask;
         }
 
         protected override void OnPanelUndeploy()
         {
+            this.timerSubscription?.Dispose();
+            this.timerSubscription = null;
         }
 
-        public async void Show(Action<bool> closeCallback)
+        private void StartTimer()
         {
-            this.closeCallback = closeCallback;
-
-            // Each Show adds another one-second timer until this object is destroyed, so repeated
-            // shows count TimeLimit down faster.
-            Observable.Interval(TimeSpan.FromSeconds(1)).Do(_ => {
+            this.timerSubscription?.Dispose();
+            this.timerSubscription = Observable.Interval(TimeSpan.FromSeconds(1)).Do(_ => {
                 var raid = this.Parent.Param.DiscoverRaid;
                 // TimeLimit is decremented on the shared raid entity itself, so the change is
                 // visible to everything holding it.
                 raid.TimeLimit--;
                     DateTimeUtil.GetHourMinute(this.Parent.Param.DiscoverRaid.TimeLimit);
             }).Subscribe().AddTo(this);
+        }
+
+        public async void Show(Action<bool> closeCallback)
+        {
+            this.closeCallback = closeCallback;
+
+            // Each Show replaces the previous one-second timer; it is released on undeploy.
+            StartTimer();
 
             var discover = this.Parent.Param.DiscoverRaid;
 
@@ -111,7 +125,7 @@ namespace Gemini
             var bossIcon = await ImageUtility.LoadEnemyFaceAsync(discover.BossUnitType, discover.ResourceId);
 
             // 残りHP
-            var remains = Max(0, ((long)discover.EnemyMaxHp) - ((long)discover.DealtDamage));
+            var remains = Math.Max(0L, ((long)discover.EnemyMaxHp) - ((long)discover.DealtDamage));
 
             this.BossIcon.sprite = bossIcon;
             
