@@ -33,7 +33,7 @@ namespace Gemini
         {
             if (_icon != null)
             {
-                Destroy(_icon);
+                Destroy(_icon.gameObject);
                 _icon = null;
                 _disposable?.Dispose();
             }

@@ -61,7 +61,7 @@ namespace Gemini
       // alone.
       foreach (var icon in iconList)
       {
-        Destroy(icon);
+        Destroy(icon.gameObject);
       }
 
       // The list is emptied after the loop so a later AddIcon starts from an empty list.
