@@ -51,9 +51,9 @@ namespace Gemini
         public Point GetRandomPoint()
         {
             int index = GetRandomIndex();
-            // OnRect returns an absolute position, but GetLocation reads p as normalized.
-            // GetRandomLocation therefore passes that position through NormalizedToPoint.
-            return new Point(index, RandomUtil.OnRect(rects[index]));
+            // OnRect returns an absolute position, and GetLocation reads p as normalized.
+            // The position is therefore normalized inside the rect before it is stored.
+            return new Point(index, Rect.PointToNormalized(rects[index], RandomUtil.OnRect(rects[index])));
         }
         
         public Vector2 GetRandomLocation()
