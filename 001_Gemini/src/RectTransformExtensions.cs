@@ -179,9 +179,9 @@ namespace Gemini
 
         public static IEnumerator MoveTo(this RectTransform tr, Vector2 to, Curve<float> easing, float time, TimeNode timeNode)
         {
-            // The start point is read from anchoredPosition on every step, not once, so each step
-            // moves part of the remaining way from the current position.
-            return tr.Move(s => CurveUtil.MakeLine(tr.anchoredPosition, to)(easing(s)), time, timeNode);
+            // The start point is read from anchoredPosition once, so the motion follows the
+            // easing along a fixed line to the target.
+            return tr.Move(CurveUtil.MakeLine(tr.anchoredPosition, to), easing, time, timeNode);
         }
 
         public static IEnumerator MoveScale(this RectTransform tr, Curve<Vector2> curve, float time, TimeNode timeNode)
@@ -201,9 +201,9 @@ namespace Gemini
 
         public static IEnumerator MoveScaleTo(this RectTransform tr, Vector2 to, Curve<float> easing, float time, TimeNode timeNode)
         {
-            // The start scale is read again on every step, so the path bends toward the target
-            // instead of following a fixed line.
-            return tr.MoveScale(s => CurveUtil.MakeLine((Vector2)tr.localScale, to)(easing(s)), time, timeNode);
+            // The start scale is read once, so the scale follows the easing along a fixed line
+            // to the target.
+            return tr.MoveScale(CurveUtil.MakeLine((Vector2)tr.localScale, to), easing, time, timeNode);
         }
 
         public static IEnumerator MoveAngle(this RectTransform tr, Curve<float> curve, float time, TimeNode timeNode)

@@ -231,9 +231,9 @@ namespace Gemini
 
         public static IEnumerator MoveTo(this Transform tr, Vector3 to, Curve<float> easing, float time, TimeNode timeNode)
         {
-            // The start is read from localPosition on every step, so the motion eases toward the
-            // current position rather than following a fixed line.
-            return tr.Move(s => CurveUtil.MakeLine(tr.localPosition, to)(easing(s)), time, timeNode);
+            // The start is read from localPosition once, so the motion follows the easing along a
+            // fixed line to the target.
+            return tr.Move(CurveUtil.MakeLine(tr.localPosition, to), easing, time, timeNode);
         }
 
         public static IEnumerator JumpTo(this Transform tr, Vector3 to, float height, float time, TimeNode timeNode)
