@@ -16,22 +16,43 @@ namespace Gemini.Resource {
     {
         private BattleStatusEffectResource statusEffectResource = null;
 
+        private Task<BattleStatusEffectResource> statusEffectLoadTask = null;
+
         /// <summary>
         /// Effects load through the animation AssetBundle loader.
         /// </summary>
         protected override AssetBundleLoaderCore MyAssetBundleLoader => Resource.AssetBundleLoader.Instance.LoaderForAnimation;
 
         /// <summary>
-        /// Created and loaded on the first call only. Later calls return the same instance.
+        /// Created and loaded once; a failed load is tried again on the next call. Later calls return the same instance.
         /// </summary>
         public async Task<BattleStatusEffectResource> LoadStatusEffectResource()
         {
             if (statusEffectResource == null)
             {
-                statusEffectResource = new BattleStatusEffectResource();
-                await statusEffectResource.LoadAsync();
+                if (statusEffectLoadTask == null)
+                    statusEffectLoadTask = LoadStatusEffectResourceCore();
+                var task = statusEffectLoadTask;
+                try
+                {
+                    await task;
+                }
+                catch
+                {
+                    if (statusEffectLoadTask == task)
+                        statusEffectLoadTask = null;
+                    throw;
+                }
             }
             return statusEffectResource;
+        }
+
+        private async Task<BattleStatusEffectResource> LoadStatusEffectResourceCore()
+        {
+            var resource = new BattleStatusEffectResource();
+            await resource.LoadAsync();
+            statusEffectResource = resource;
+            return resource;
         }
 
         /// <summary>
