@@ -115,10 +115,12 @@ namespace Gemini.Resource
             CancellationToken? token = null,
             DownloadProgressCallback progressCallback = null)
         {
-            // Unlike the Task version, the counter is not in a finally block. It is decremented
-            // only when this coroutine runs to its end.
+            // As in the Task version, the counter is decremented in a finally block, so it is
+            // also released when this coroutine ends early.
             yield return new WaitWhile(() => _isDownloading);
             _downloadingNum++;
+            try
+            {
 
             // 開発環境の場合は通信速度計測
             var sw = new System.Diagnostics.Stopwatch();
@@ -141,8 +143,12 @@ namespace Gemini.Resource
                 GeLogger.Error(DownloadResults[assetBundleName].Error);
             }
 
-            // Decremented only after the result has been logged.
+            }
+            finally
+            {
+            // Decremented after the result has been logged, or when the coroutine ends early.
             _downloadingNum--;
+            }
         }
 
         /// <summary>
@@ -399,6 +405,8 @@ namespace Gemini.Resource
             yield return new WaitWhile(() => _isDownloading);
 
             _downloadingNum++;
+            try
+            {
             yield return DownloadCoreOnCoroutine(0, url, assetBundleName, hash, token, progressCallback);
 
             // DownloadCoreOnCoroutine adds an entry on every exit, so this lookup assumes it
@@ -407,11 +415,15 @@ namespace Gemini.Resource
             {
                 GeLogger.Error(DownloadResults[assetBundleName].Error);
             }
+            }
+            finally
+            {
 
             _downloadingNum--;
             
             // Always true. The real outcome must be read from DownloadResults.
             notice?.Invoke(true);
+            }
         }
         
         /// <summary>
