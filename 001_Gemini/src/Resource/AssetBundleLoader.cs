@@ -76,10 +76,15 @@ namespace Gemini.Resource
                 return;
             }
 
-            Material material = obj.GetComponent<Material>();
+            Renderer otherRenderer = obj.GetComponent<Renderer>();
+            Material material = (otherRenderer == null || otherRenderer is MeshRenderer || otherRenderer is SkinnedMeshRenderer || otherRenderer is ParticleSystemRenderer) ? null : otherRenderer.sharedMaterial;
             if (material != null && material.shader != null)
             {
-                material.shader = Shader.Find(material.shader.name);
+                Shader foundShader = Shader.Find(material.shader.name);
+                if (foundShader != null)
+                {
+                    material.shader = foundShader;
+                }
             }
 
             MeshRenderer meshRenderer = obj.GetComponent<MeshRenderer>();
@@ -115,14 +120,22 @@ namespace Gemini.Resource
                 IEnumerable<Material> materials = from sm in skinnedMeshRenderer.sharedMaterials where sm != null && sm.shader != null select sm;
                 foreach (Material m in materials)
                 {
-                    m.shader = Shader.Find(m.shader.name);
+                    Shader latestShader = Shader.Find(m.shader.name);
+                    if (latestShader != null)
+                    {
+                        m.shader = latestShader;
+                    }
                 }
             }
 
             ParticleSystemRenderer psRenderer = obj.GetComponent<ParticleSystemRenderer>();
             if (psRenderer != null && psRenderer.sharedMaterial != null && psRenderer.sharedMaterial.shader != null)
             {
-                psRenderer.sharedMaterial.shader = Shader.Find(psRenderer.sharedMaterial.shader.name);
+                Shader psShader = Shader.Find(psRenderer.sharedMaterial.shader.name);
+                if (psShader != null)
+                {
+                    psRenderer.sharedMaterial.shader = psShader;
+                }
             }
 
             // Recursion reaches every child, so calling this on the root covers the whole
