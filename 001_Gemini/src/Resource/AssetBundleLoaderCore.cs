@@ -688,9 +688,9 @@ namespace Gemini.Resource
 			for (int i = 0; i < downloadTargets.Count; i++)
 			{
 				var hash = manifest.GetAssetBundleHash(downloadTargets[i]);
-				// Results are stored in DownloadResults under the name from downloadTargetUrls[i],
-				// while the lookup below uses downloadTargets[i].
-				StartCoroutine(_downloader.DownloadAssetBundleOnCoroutine(FileUrl(downloadTargets[i]), downloadTargetUrls[i], hash, null, null,
+				// Results are stored in DownloadResults under the name from downloadTargets[i],
+				// which the lookup below also uses.
+				StartCoroutine(_downloader.DownloadAssetBundleOnCoroutine(FileUrl(downloadTargets[i]), downloadTargets[i], hash, null, null,
 					(result) => {
 						finishCount++;
 					}));
@@ -786,10 +786,10 @@ namespace Gemini.Resource
 
 			AssetBundle ab = Find(assetBundleName);
 
-			if (null != ab)
+			if (null != ab && !ab.Contains(assetName))
 			{
-				// After this loop loadAssetName is the last name the bundle reports, not the
-				// assetName passed in, whenever the bundle holds any asset.
+				// When the bundle does not hold assetName, loadAssetName becomes the last name
+				// the bundle reports.
 				foreach (var name in ab.GetAllAssetNames())
 				{
 					loadAssetName = name;
@@ -800,6 +800,7 @@ namespace Gemini.Resource
 			if (null == asset)
 			{
 				GeLogger.Warning("failed to load assetbundle : " + assetBundleName);
+				endCallBack?.Invoke();
 				yield break;
 			}
 
