@@ -103,11 +103,11 @@ namespace Gemini.Resource
 
             resourceData = await LoadFromAssetBundle<BattleMapResourceData>(abName, name);
             // The copy, not the asset loaded from the bundle, is what gets stored and returned.
-            BattleMapResourceData temp = Object.Instantiate(resourceData);
+            BattleMapResourceData temp = resourceData != null ? Object.Instantiate(resourceData) : null;
 
             if(resourceData != null && cached)
             {
-                _resourceCache.Add(name, temp);
+                _resourceCache.Add(abName, temp);
             }
 
             UnloadAssetBundle(abName, true);
@@ -136,7 +136,7 @@ namespace Gemini.Resource
             {
                 // Sprite settings are reset once, before the object goes into the cache.
                 resData.ResetSpriteSettings();
-                _cache.Add(name, resData);
+                _cache.Add(abName, resData);
             }
 
             // ビルド資源はキャッシュ済のため、 cache=true に
