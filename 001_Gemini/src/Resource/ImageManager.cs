@@ -275,7 +275,8 @@ namespace Gemini.Resource {
 
         public void AddLoadRequestSprites(string assetBundleName, string assetName, TextureType textureType)
         {
-            if (assetBundleNames.Contains(assetBundleName) && assetNames.Contains(assetName) && textureTypes.Contains(textureType))
+            if (Enumerable.Range(0, Math.Min(assetBundleNames.Count, Math.Min(assetNames.Count, textureTypes.Count)))
+                .Any(i => assetBundleNames[i] == assetBundleName && assetNames[i] == assetName && textureTypes[i] == textureType))
             {
                 return;
             }
