@@ -68,11 +68,10 @@ namespace Gemini.Resource
 			var skeletonData = await LoadFromAssetBundle<SkeletonDataAsset>(assetBundleName, assetName, false);
 			if (null == skeletonData)
 			{
-				GeLogger.Warning("skeletonData is null, waiting...");
-				// skeletonData is a local that nothing reassigns, so once null this wait does not
-				// end.
-				await new WaitWhile(() => null == skeletonData);
-				GeLogger.Warning("skeleton is ready");
+				GeLogger.Warning("skeletonData is null");
+				// skeletonData is a local that nothing reassigns, so a null result is returned
+				// instead of waiting.
+				return null;
 			}
 
 			var skeletonAnimation = scribbleEffect.AddComponent<SkeletonAnimation>();
