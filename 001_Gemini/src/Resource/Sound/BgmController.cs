@@ -154,6 +154,8 @@ namespace Gemini.Resource.Sound
                 // forced request restarts the clip after fading it out.
                 if (!force && currentBgmClip == clip)
                 {
+                    // A fade-out that this request cut short is turned back toward BgmVolume.
+                    await ChangeVolumeAsync(bgm, BgmVolume, fadeInTime, token);
                     return;
                 }
                 await StopAsync(fadeOutTime, token);
