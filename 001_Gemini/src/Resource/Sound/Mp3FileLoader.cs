@@ -94,8 +94,12 @@ namespace Gemini.Resource.Sound
             string localUrl = "file://" + path;
             using (var www = UnityWebRequestMultimedia.GetAudioClip(localUrl, AudioType.MPEG))
             {
-                // A failed local read is not checked before GetContent is called.
+                // A failed local read returns null so the caller falls back to a download.
                 await www.SendWebRequest();
+                if (www.isHttpError || www.isNetworkError)
+                {
+                    return null;
+                }
                 var clip = DownloadHandlerAudioClip.GetContent(www);
                 return clip;
             }
