@@ -15,6 +15,7 @@ namespace Gemini.Resource.Sound
     {
         private SoundResourceCache cache;
         private AudioSource mainAudioSource;
+        private float mainVolumeScale = 1f;
         public float Volume { get; set; } = 1f;
         public float MasterVolume { get; set; } = 1f;
         public AudioSource MainAudioSource
@@ -46,6 +47,7 @@ namespace Gemini.Resource.Sound
             MainAudioSource.clip = clip;
             // The per-call volume is folded into the source volume because Play has no separate
             // scale. With SourceVolume 0.5 and volume 0.5, the source plays at 0.25.
+            mainVolumeScale = volume;
             MainAudioSource.volume = SourceVolume * volume;
             MainAudioSource.loop = loop;
             MainAudioSource.Play();
@@ -64,9 +66,9 @@ namespace Gemini.Resource.Sound
         {
             if (clip != null)
             {
-                // Resets the main source to the channel volume. PlayOneShot then applies its own
+                // Keeps the main source at its current playback volume. PlayOneShot then applies its own
                 // volume as a multiplier on top.
-                MainAudioSource.volume = SourceVolume;
+                MainAudioSource.volume = SourceVolume * mainVolumeScale;
                 MainAudioSource.PlayOneShot(clip, volume);
             }
         }
@@ -182,6 +184,7 @@ namespace Gemini.Resource.Sound
         public void StopAll()
         {
             MainAudioSource.Stop();
+            mainVolumeScale = 1f;
             foreach (var ctrl in controllers)
             {
                 ctrl.Stop();
