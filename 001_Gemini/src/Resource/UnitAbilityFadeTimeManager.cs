@@ -155,7 +155,7 @@ namespace Gemini.Resource
 			{
 				// Dead entries are skipped while iterating and removed afterwards, because
 				// removing them during foreach would invalidate the enumerator.
-				if (unitIconShowAbility.gameObject != null && !unitIconShowAbility.IsDestroyed)
+				if (unitIconShowAbility != null && !unitIconShowAbility.IsDestroyed)
 				{
 					callBack?.Invoke(unitIconShowAbility);
 				}
