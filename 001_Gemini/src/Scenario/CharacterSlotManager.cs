@@ -56,6 +56,8 @@ namespace Gemini.Scenario
                 {
                     // A null object hides both previous objects and also resets FileName,
                     // overwriting the name that Set has just assigned.
+                    this.Emote = prevEmote;
+                    this.Stand = prevStand;
                     Clear();
                     return;
                 }
