@@ -159,14 +159,15 @@ namespace Gemini.Scenario
                 command.nextCommand = next == 0 ? null : ScenarioCommandList[next];
 
                 var checkKey = medalIndex;
-                // The first command seen for a key only creates that key's list and is not checked
-                // further. So an ScFocus or ScTutorialSetMedal that lands on a fresh key is
-                // neither counted nor stored.
+                // The first command seen for a key creates that key's list and is then checked
+                // like any other command, so an ScFocus or ScTutorialSetMedal on a fresh key is
+                // still counted or stored.
                 if (!ScSetMedalTable.ContainsKey(checkKey))
                 {
                     ScSetMedalTable.Add(checkKey, new List<ISetMedal>());
                 }
-                else if (command.GetType() == typeof(ScFocus))
+
+                if (command.GetType() == typeof(ScFocus))
                 {
                     // Each ScFocus closes the current medal block. Later ScTutorialSetMedal
                     // commands then go under the next key, but that key's list is only created on
@@ -242,12 +243,12 @@ namespace Gemini.Scenario
                 {
                     var medalsCommand = new ScFocusBattleMedals();
                     medalsCommand.Instance(this).InitializeConstructor();
-                    // The wrapper starts past the first medal command, and that command is not
+                    // The wrapper starts past the first medal command, and that command is
                     // added to the group. The recursion then overwrites this nextCommand with the
                     // first non-medal command.
                     medalsCommand.nextCommand = firstOrDefault.nextCommand;
                     // リストをループして各ブロック毎に纏める
-                    AddFocusBattleMedalTable(medalsCommand, firstOrDefault.nextCommand);
+                    AddFocusBattleMedalTable(medalsCommand, firstOrDefault);
                     onCompletedPreload?.Invoke(ScenarioCommandList.Count > 0 ? medalsCommand : null);
                 }
                 else
@@ -299,7 +300,8 @@ namespace Gemini.Scenario
                 {
                     ScSetMedalTable.Add(checkKey, new List<ISetMedal>());
                 }
-                else if (command.GetType() == typeof(ScFocus))
+
+                if (command.GetType() == typeof(ScFocus))
                 {
                     medalIndex++;
                 }
@@ -1231,7 +1233,8 @@ namespace Gemini.Scenario
                 {
                     ScSetMedalTable.Add(checkKey, new List<ISetMedal>());
                 }
-                else if (command.GetType() == typeof(ScFocus))
+
+                if (command.GetType() == typeof(ScFocus))
                 {
                     medalIndex++;
                 }
@@ -1265,9 +1268,16 @@ namespace Gemini.Scenario
 
                 foreach (var cmd in preloaders)
                 {
-                    // Unlike PreloadData, there is no try/catch here. One failing Preload stops
-                    // the loop, and completion is never signalled.
-                    await cmd.Preload();
+                    // A failing Preload is logged and the loop goes on, so completion is still
+                    // signalled.
+                    try
+                    {
+                        await cmd.Preload();
+                    }
+                    catch (Exception e)
+                    {
+                        LogUtility.PrintError($"LoadTsvCommandsエラー: {e.ToString()}");
+                    }
                 }
 
                 //---- 全体のプリロードが完了
@@ -1295,8 +1305,8 @@ namespace Gemini.Scenario
                     {
                         // Once a row has both "label" and labelName in the next cell, tempMatch
                         // stays true. Every row from that one onward is kept, including the label
-                        // row itself. Matching is by substring.
-                        if (array[i].IndexOf("label") >= 0 && i + 1 < array.Length && array[i + 1].IndexOf(labelName) >= 0)
+                        // row itself. The label name in the next cell must match exactly.
+                        if (array[i].IndexOf("label") >= 0 && i + 1 < array.Length && array[i + 1] == labelName)
                         {
                             tempMatch = true;
                         }
@@ -1328,7 +1338,7 @@ namespace Gemini.Scenario
                         {
                             // On the goto row itself, null is returned, so only the rows after it
                             // are kept.
-                            if (array[i].IndexOf("goto") >= 0 && i + 1 < array.Length && array[i + 1].IndexOf(labelName) >= 0)
+                            if (array[i].IndexOf("goto") >= 0 && i + 1 < array.Length && array[i + 1] == labelName)
                             {
                                 tempMatch = true;
                                 return null;
@@ -1368,7 +1378,8 @@ namespace Gemini.Scenario
                 {
                     ScSetMedalTable.Add(checkKey, new List<ISetMedal>());
                 }
-                else if (command.GetType() == typeof(ScFocus))
+
+                if (command.GetType() == typeof(ScFocus))
                 {
                     medalIndex++;
                 }
@@ -1400,7 +1411,14 @@ namespace Gemini.Scenario
 
                 foreach (var cmd in preloaders)
                 {
-                    await cmd.Preload();
+                    try
+                    {
+                        await cmd.Preload();
+                    }
+                    catch (Exception e)
+                    {
+                        LogUtility.PrintError($"ReloadTsvCommandsエラー: {e.ToString()}");
+                    }
                 }
 
                 //---- 全体のプリロードが完了
