@@ -57,6 +57,9 @@ namespace Gemini
         const float ScrollBarBaseX = 942.0f;
         const float BaseScrollRectHeight = 640.0f;
 
+        // 最新の立ち絵読み込み要求の番号
+        private int standImageRequestId = 0;
+
         public async System.Threading.Tasks.Task SetStandImage(UnitEntity unit)
         {
             // Hidden first so the previous portrait is not shown while the new one loads and is
@@ -72,12 +75,14 @@ namespace Gemini
             }
 
             Sprite sprite = null;
-            // Retries with no delay and no limit until Load returns a sprite, so this task never
-            // completes while loading keeps failing, and the portrait stays hidden until then.
-            do
+            // Loads once; if Load returns no sprite, the task completes and the portrait stays
+            // hidden. A load overtaken by a later call is dropped.
+            var requestId = ++standImageRequestId;
+            sprite = await UnitStandImageSetting.CreateInstance(unit.UnitId, variationNumber).Load();
+            if (sprite == null || requestId != standImageRequestId)
             {
-                sprite = await UnitStandImageSetting.CreateInstance(unit.UnitId, variationNumber).Load();
-            } while (sprite == null);
+                return;
+            }
 
             var imageSetting = GeServerAgent.ServerProvider.Model.Resource.GetUnitResourceViewSetting(unit.UnitId, variationNumber);
             this.standImage.sprite = sprite;

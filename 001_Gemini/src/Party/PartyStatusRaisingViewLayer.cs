@@ -221,7 +221,7 @@ namespace Gemini.Party
                 SelectUnit(unit);
                 _unitList.Select(unit.PlayerUnitId.Value);
                 await StatusRaisingOnClick();
-                PageModel.EnhancePanel.isPanel.Value = true;
+                PageModel.StatusRaisingPanel.isPanel.Value = true;
                 PageModel.TargetPlayerUnitId = null;
             }
             
@@ -271,7 +271,10 @@ namespace Gemini.Party
                         return;
                     }
 
-                    selectedEntity = UnitService.Instance.GetUnit(unit.PlayerUnitId.Value);
+                    if (selectedEntity != null && selectedEntity.PlayerUnitId == unit.PlayerUnitId)
+                    {
+                        selectedEntity = UnitService.Instance.GetUnit(unit.PlayerUnitId.Value);
+                    }
                     
                     // リストの更新
                     var unitListViewData = _unitList.GetData(unit.PlayerUnitId.Value);
