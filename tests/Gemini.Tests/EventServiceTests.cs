@@ -234,7 +234,7 @@ namespace Gemini.Tests
             var panel = Panel<EventPagePanel>(scene);
             Set(panel, "_parentDialog", Layer<EventPageDialog>());
             Deploy(panel);
-            var opened = new System.Collections.Generic.List<long>();
+            var opened = new List<long>();
             quest.SetEventItemPanel.Subscribe(opened.Add);
             // The page, reused, shows the festival and then the rerun.
             panel.EventId.Value = 1;

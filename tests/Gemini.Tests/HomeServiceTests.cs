@@ -154,31 +154,11 @@ namespace Gemini.Tests
             home.GoToNextState();
             check.isOn = true;
             Close(close[0], popup);
-            check.isOn = false;
+            // The next popup's hide toggle starts unticked: it is closed without touching it.
             Close(close[1], popup);
             Visit(scene, home);
             home.GoToNextState();
             home.GoToNextState();
-            Close(close[0], popup);
-
-            ServerSession.RunFrames(HomeService.Instance.LoadHomeStatus(1001, false));
-            Assert.Equal(new long[] { 2 }, home.Status.PopupImages.Select(p => p.PopupImageId));
-        }
-
-        [Fact]
-        public void TheHideToggleOfOnePopupDoesNotHideTheNext()
-        {
-            var scene = ScenePieces.Scene();
-            var home = Home(scene);
-            var popup = ScenePieces.FillDeep(ScenePieces.Layer<HomeLoginPopupBinder>(), 0);
-            var close = ScenePieces.Field<Button[]>(popup, "closeButtons");
-            popup.Bind(scene);
-
-            Visit(scene, home);
-            home.GoToNextState();
-            home.GoToNextState();
-            ScenePieces.Field<Toggle>(popup, "checkButton").isOn = true;
-            Close(close[0], popup);
             Close(close[0], popup);
 
             ServerSession.RunFrames(HomeService.Instance.LoadHomeStatus(1001, false));
