@@ -56,7 +56,7 @@ namespace Gemini.Scenario
 			{
                 if (this == null || _scenarioMainModel == null) yield break;
 
-				// Skip mode or a destroyed transform ends the loop early, but the character still
+				// Skip mode or a destroyed transform ends the loop early; a living character still
 				// snaps to the target and the callback still fires.
 				if(_scenarioMainModel.IsSkip || transform == null)
 				{
@@ -78,7 +78,7 @@ namespace Gemini.Scenario
 				yield return null;
 			}
 
-			setPos?.Invoke(1f);
+			if(transform != null) setPos?.Invoke(1f);
 			moveStream?.Dispose();
 			moveStream = null;
 			OnCompleted?.Invoke();
