@@ -51,8 +51,8 @@ namespace Gemini.Scenario
 			}
 			commands.Load(tab);
 			// The inner command is always built with the R18 flag set, whatever isR18 was passed
-			// in.
-			parseCommand = MakeCommand(commands.GetLine(0), true);
+			// in. A line that builds none gets a plain command that only advances.
+			parseCommand = MakeCommand(commands.GetLine(0), true) ?? new ScenarioCommand();
 			parseCommand.Initialize();
 			if (this == null)
 			{
@@ -114,8 +114,7 @@ namespace Gemini.Scenario
 
 		private ScenarioCommand MakeCommand(ILine lines, bool isR18)
 		{
-			// Without a loader no inner command can be built, so the lifecycle calls that follow
-			// would hit a null parseCommand.
+			// Without a loader no inner command can be built.
 			if (commandLoader == null)
 			{
 				return null;
@@ -132,7 +131,7 @@ namespace Gemini.Scenario
 				return commandLoader.MakeBGM(lines, isR18);
 			case "se":
 				return commandLoader.MakeSoundEffect(lines, isR18);
-			// Unknown keywords yield null, and OnStart then fails on parseCommand.
+			// Unknown keywords yield null.
 			default:
 				return null;
 			}
