@@ -27,16 +27,16 @@ namespace Gemini.Scenario
             this.mainTime = moveTime / 1000;
             this.moveX = moveValueX;
             this.moveY = moveValueY;
-            // The constructor negates Y, but InitializeConstructor below does not, so the two
-            // paths move in opposite vertical directions.
+            // The constructor negates Y, as InitializeConstructor below does, so both
+            // paths move in the same vertical direction.
             this.movePos = new Vector2(moveValueX, -moveValueY);
         }
 
         public override void InitializeConstructor()
         {
             mainTime = moveTime / 1000;
-            // Y is taken as written here.
-            movePos = new Vector2(moveX, moveY);
+            // Y is negated here as in the constructor.
+            movePos = new Vector2(moveX, -moveY);
         }
 
         public override void OnStart(ScenarioMainModel model)
