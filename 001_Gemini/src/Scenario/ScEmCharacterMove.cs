@@ -31,7 +31,7 @@ namespace Gemini.Scenario
 
         public override void InitializeConstructor()
         {
-            move = new Vector2(moveX, moveY);
+            move = new Vector2(moveX, -moveY);
         }
 
         public override void OnExecute(ScenarioMainModel model, float delta)
