@@ -113,6 +113,8 @@ namespace Gemini.Scenario
             // direction of canvas Y.
             this.offset = new Vector2(this.offsetX, -this.offsetY);
             this.fadeTime = inFadeTime;
+            this.fadeinTime = inFadeTime;
+            _calcFadeTime = (fadeinTime < 0) ? 0.2f : fadeinTime / 1000f;
             this.isReverse = false;
             // An empty sort order defaults to "front".
             this.sortOrder = sortOrder == "" ? "front" : sortOrder;
@@ -154,8 +156,8 @@ namespace Gemini.Scenario
             this.isPlayVoice = playVoice == "on";
             this.isVisibleEmotionIcon = visibleEmotionIcon == "visible";
             // The script gives milliseconds; a negative value (the default -1) means 0.2 s. For
-            // example 500 becomes 0.5 s. Only this method sets _calcFadeTime, so until it runs the
-            // field stays -1.
+            // example 500 becomes 0.5 s. The parameterized constructor sets _calcFadeTime the same
+            // way.
             _calcFadeTime = (fadeinTime < 0) ? 0.2f : fadeinTime / 1000f;
         }
 
@@ -317,6 +319,7 @@ namespace Gemini.Scenario
                 var standInfo = model.CharacterSlotManager.GetSlotCharacter(slot);
                 if (!standInfo.IsEmote && standInfo.Stand != null)
                 {
+                    faceType = new ScenarioEmotionIconLoader(faceName).GetFaceType();
                     if (!string.IsNullOrEmpty(FaceTypeEx.GetEmotionIconName(faceType)))
                     {
                         var icon = await new ScenarioEmotionIconLoader(faceName)
@@ -695,12 +698,12 @@ namespace Gemini.Scenario
 
         private Vector3 PosCurve(Vector3 fromPos, Vector3 toPos, float t)
         {
-            // Float division by zero does not throw, so the catch never runs. With mainTime 0,
-            // rate becomes Infinity or NaN.
+            // Float division by zero does not throw, so the catch never runs. A mainTime of 0
+            // keeps rate at 1.
             var rate = 1f;
             try
             {
-                rate = t / mainTime;
+                rate = mainTime > 0 ? t / mainTime : 1f;
             }
             catch (DivideByZeroException)
             {
