@@ -458,6 +458,13 @@ namespace Gemini.Scenario
 
                                 buttonStream?.Dispose();
                                 buttonStream = null;
+
+                                imageAnimationStream?.Dispose();
+                                imageAnimationStream = null;
+                                if (images[0] != null)
+                                {
+                                    GameObject.Destroy(images[0].gameObject);
+                                }
                             };
                 // ボタンが削除されたら、フォーカスも消す
                 onDispose += onDisposeButton;
@@ -574,8 +581,9 @@ namespace Gemini.Scenario
                 canvas.gameObject.layer = LayerNameTypeEx.GetLayer(LayerNameType.UIScenario);
                 var canvasRect = canvas.transform as RectTransform;
                 var anchoedPos = canvasRect.anchoredPosition;
-                // Only y is zeroed; the original anchoredPosition is kept in anchoedPos and
-                // written back on restore.
+                var originalAnchoedPos = anchoedPos;
+                // Only y is zeroed; the original anchoredPosition is kept in originalAnchoedPos
+                // and written back on restore.
                 anchoedPos.y = 0;
                 canvasRect.anchoredPosition = anchoedPos;
                 canvas.overrideSorting = true;
@@ -589,7 +597,7 @@ namespace Gemini.Scenario
                     canvas.sortingOrder = 0;
                     canvas.overrideSorting = false;
                     canvas.gameObject.layer = LayerNameTypeEx.GetLayer(LayerNameType.UI);
-                    canvasRect.anchoredPosition = anchoedPos;
+                    canvasRect.anchoredPosition = originalAnchoedPos;
                 };
             };
             battleModel.Tutorial.Invoke(new BattleTutorialModel.BattleInvokeMethodInfo() { MethodName = "SendMedalBoardCanvasToScenario", ObjectType = (System.Action<Canvas>)callBackCanvas });
