@@ -27,7 +27,7 @@ namespace Gemini.Scenario
         /// </summary>
         protected Action MakeImageRaycastTargetAct(GameObject obj)
         {
-            var images = obj.GetComponentsInChildren<Image>(true).Where(img => img.raycastTarget);
+            var images = obj.GetComponentsInChildren<Image>(true).Where(img => img.raycastTarget).ToArray();
             foreach (var image in images)
             {
                 image.raycastTarget = false;
