@@ -39,13 +39,13 @@ namespace Gemini.Scenario
             this.offsetX = offsetX;
             this.offsetY = offsetY;
             // Here offsetY is negated, so positive values move the window down;
-            // InitializeConstructor below uses it unnegated.
+            // InitializeConstructor below negates it the same way.
             offset = new Vector2(this.offsetX, -this.offsetY);
         }
 
         public override void InitializeConstructor()
         {
-            offset = new Vector2(offsetX, offsetY);
+            offset = new Vector2(offsetX, -offsetY);
         }
 
         public override void OnStart(ScenarioMainModel model)
