@@ -172,7 +172,7 @@ namespace Gemini.Scenario
                                 .SetMainModel(model)
                                 .PlayFadeAnimation(fromCol, toCol, this._fadeInTime, () => { });
                             })
-                            .Delay(TimeSpan.FromMilliseconds(this.fadeinTime))
+                            .Delay(TimeSpan.FromSeconds(this._fadeInTime))
                             .Subscribe(_ =>
                             {
                                 model.ScenarioMainCharacterStandPanel.RemoveBack(this.slot);
