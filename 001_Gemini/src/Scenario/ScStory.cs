@@ -350,27 +350,30 @@ namespace Gemini.Scenario
         /// <param name="callBack">終了時に呼び出すコールバック</param>
         private IEnumerator PlayBattleAnimationTutorial1Coroutine(BattleModel battleModel, Action callBack)
         {
-            // Blocks the base class from advancing until this sequence completes.
-            canProceedNextState = false;
             if (battleModel == null)
             {
-                // Every early exit calls the callback so the stream is disposed and OnExecute can
-                // advance.
+                // Every early exit calls the callback so the stream is disposed, and advances the
+                // command, as there is nothing to play.
                 callBack?.Invoke();
+                ToNextState();
                 yield break;
             }
             var targetEnemy = battleModel.Enemies.FirstOrDefault();
             if (targetEnemy == null)
             {
                 callBack?.Invoke();
+                ToNextState();
                 yield break;
             }
             var skeletonAnimation = targetEnemy.Node.GetSkeletonAnimation(0);
             if (skeletonAnimation == null)
             {
                 callBack?.Invoke();
+                ToNextState();
                 yield break;
             }
+            // Blocks the base class from advancing until this sequence completes.
+            canProceedNextState = false;
 
             // イベント開始時の画面の暗さを0.15f - 0.9fにする
             var startVal = 0.15f;
