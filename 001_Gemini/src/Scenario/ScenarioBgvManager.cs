@@ -37,6 +37,11 @@ namespace Gemini.Scenario
     IDisposable _loadBgvClipStream;
 
     /// <summary>
+    /// 音声読み込み要求番号
+    /// </summary>
+    int _loadBgvRequestId;
+
+    /// <summary>
     /// 音声切り替え処理
     /// </summary>
     IDisposable _updateTargetVolumeCoroutine;
@@ -133,6 +138,7 @@ namespace Gemini.Scenario
       // A pending load is cancelled first, so only the latest request goes on to play.
       _loadBgvClipStream?.Dispose();
       _loadBgvClipStream = null;
+      int requestId = ++_loadBgvRequestId;
       _loadBgvClipStream = Observable.ReturnUnit()
       .Subscribe(async _ =>
       {
@@ -141,6 +147,11 @@ namespace Gemini.Scenario
           // 指定されたユニットIDの音声を再生する
           await _bgvCache.SetParam(unitId, isPantHigh).LoadBgvClip(clip =>
           {
+            if (requestId != _loadBgvRequestId)
+            {
+              onCompleted?.Invoke();
+              return;
+            }
             // 再生中のコントローラーは破棄時にも停止する
             Gemini.Resource.Sound.ISoundController prev = _bgvSoundController;
             // The previous controller is aborted at Clear as well, in case the abort below is
@@ -278,6 +289,7 @@ namespace Gemini.Scenario
     /// </summary>
     void UpdateTargetVolume(AudioSource targetSource, float fromVolume, float toVolume, float switchTime, Action onCompleted)
     {
+      StopAudioSourceSwitcher();
       _updateTargetVolumeCoroutine = Observable.FromMicroCoroutine(() =>
       {
         return FadeTargetVolume(targetSource, fromVolume, toVolume, switchTime, onCompleted);
@@ -364,6 +376,7 @@ namespace Gemini.Scenario
       // Runs every chained dispose action once, then drops them all.
       _onDispose?.Invoke();
       _onDispose = null;
+      _loadBgvRequestId++;
     }
   }
 }
