@@ -24,7 +24,7 @@ namespace Gemini.Scenario {
 		/// without restarting; otherwise a second call is ignored while a fade runs.
 		/// </summary>
 		public void FadeVolume(float nextVolume, float fadeTime, Action onCompleted, bool isOverwrite = false) {
-			if (isOverwrite) {
+			if (isOverwrite && _audioSource != null) {
 				SetTimerParam(nextVolume, fadeTime);
 			}
 			if (_volumeStream != null) {
