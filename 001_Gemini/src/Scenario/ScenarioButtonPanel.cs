@@ -133,7 +133,7 @@ namespace Gemini.Scenario
         /// </summary>
         public void SetAprilEventImage(bool isApril)
         {
-            if (aprilButtonImage != null)
+            if (isApril && aprilButtonImage != null)
             {
                 // The old target graphic is disabled before retargeting so the normal background
                 // does not draw under the seasonal one.
