@@ -124,6 +124,10 @@ namespace Gemini.Scenario
         /// </summary>
         public void PlayFadeAnimation(float timeLimit, System.Action onCompleted = null)
         {
+            // A fade still running is completed first: its callback runs and its stream is
+            // disposed, so it cannot end the new one.
+            OnCompleted();
+
             // The caller's callback is queued first and the stream disposal second, so onCompleted
             // runs before the stream is torn down.
             SetDispose(onCompleted);
