@@ -97,7 +97,7 @@ namespace Gemini.Scenario
             // true restores volumes from saved options.
             _buttonPanel.OnClickVolume = b =>
             {
-                IsMuted = b;
+                IsMuted = !b;
 
                 if (!b)
                 {
