@@ -210,21 +210,9 @@ namespace Gemini.Scenario
 			SingletonMonoBehaviour<VoiceManager>.Instance.StopVoice();
 			deployerSceneModel = deployer.SceneModel;
 			OnInstantiateEmotePlayer(deployer.SceneModel);
-			HomeModel homeModel = SceneModel?.FindModel<HomeModel>();
-			if (homeModel != null)
-			{
-				homeModel.TutorialModel.IsPlayingScenario = true;
-			}
 			// Registered before the panels are deployed, so the tutorial playing flags are cleared
 			// even when this is undeployed part way.
-			SetDispose(delegate
-			{
-				if (homeModel != null)
-				{
-					homeModel.TutorialModel.IsPlayingScenario = false;
-					homeModel.TutorialModel.IsPlayingTutorial = false;
-				}
-			});
+			SetPlayingScenario();
 			if (_scenarioMainModel == null)
 			{
 				_scenarioMainModel = new ScenarioMainModel();
@@ -261,6 +249,27 @@ namespace Gemini.Scenario
 			{
 				OnScenarioMainModelInstance();
 			}
+		}
+
+		/// <summary>
+		/// Marks the home tutorial as playing a scenario, and registers the cleanup that clears
+		/// its playing flags.
+		/// </summary>
+		private void SetPlayingScenario()
+		{
+			HomeModel homeModel = SceneModel?.FindModel<HomeModel>();
+			if (homeModel != null)
+			{
+				homeModel.TutorialModel.IsPlayingScenario = true;
+			}
+			SetDispose(delegate
+			{
+				if (homeModel != null)
+				{
+					homeModel.TutorialModel.IsPlayingScenario = false;
+					homeModel.TutorialModel.IsPlayingTutorial = false;
+				}
+			});
 		}
 
 		private void Bind()
@@ -920,7 +929,10 @@ namespace Gemini.Scenario
 			_scenarioMainLogPanel.gameObject.SetActive(false);
 			_scenarioMainLogPanel.OnEnableAsObservable().Subscribe(delegate
 			{
-				OnPauseScenario();
+				if (!isPaused)
+				{
+					OnPauseScenario();
+				}
 			}).AddTo(this)
 				.AddTo(Disposables);
 			_scenarioMainLogPanel.OnDisableAsObservable().Subscribe(delegate
@@ -1036,6 +1048,7 @@ namespace Gemini.Scenario
 			OnUnPauseScenario();
 			onDispose?.Invoke();
 			onDispose = null;
+			SetPlayingScenario();
 			if (_scenarioMainEmotePlayer != null)
 			{
 				_scenarioMainEmotePlayer.OnResetData();
