@@ -101,7 +101,7 @@ namespace Gemini.Scenario
             GeServerAgent.Utility.GeLogger.Warning(GeServerAgent.Model.Service.OptionService.Instance.OptionData.IsEnabledEmoteAnimation.ToString());
             // The label is written only when it differs, so resending the same face leaves the
             // running timeline alone.
-            if (this.EmotePlayer(slot).mainTimelineLabel != faceName)
+            if (this.EmotePlayer(slot) != null && this.EmotePlayer(slot).mainTimelineLabel != faceName)
             {
                 this.EmotePlayer(slot).mainTimelineLabel = faceName;
             }
@@ -143,9 +143,8 @@ namespace Gemini.Scenario
 
         public void OnPlayVoice(string slotNumber, string voiceName, Action<bool> onPlayVoiceTime = null, bool useSlotNumber = true)
         {
-            // Names shorter than 10 characters are rejected before the null check below, so a null
-            // voiceName throws here.
-            if (voiceName.Length < 10)
+            // A null voiceName or a name shorter than 10 characters is rejected here.
+            if (voiceName == null || voiceName.Length < 10)
             {
                 if (onPlayVoiceTime != null)
                 {
