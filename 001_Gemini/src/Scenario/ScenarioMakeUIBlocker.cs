@@ -42,9 +42,11 @@ namespace Gemini.Scenario {
 			var rt = blockerObj.AddComponent<RectTransform>();
 			// Anchors 0..1 stretch the overlay over the whole parent so it covers and blocks every
 			// input beneath it.
-			rt.SetParent(_targetTransform);
+			rt.SetParent(_targetTransform, false);
 			rt.anchorMin = new Vector2(0, 0);
 			rt.anchorMax = new Vector2(1, 1);
+			rt.offsetMin = Vector2.zero;
+			rt.offsetMax = Vector2.zero;
 			Image blocker = blockerObj.AddComponent<Image>();
 			blocker.color = _color;
 			_blockerList.Add(blocker);
