@@ -69,9 +69,9 @@ namespace Gemini.Scenario
 				yield return null;
 			}
 
-			// The image always snaps to the target, then the stream is cleared, then the callback
+			// The image snaps to the target if it still exists, then the stream is cleared, then the callback
 			// runs once.
-			setPos?.Invoke(1f);
+			if(rectTransform != null) setPos?.Invoke(1f);
 			moveStream?.Dispose();
 			moveStream = null;
 			OnCompleted?.Invoke();
