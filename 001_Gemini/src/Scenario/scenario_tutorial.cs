@@ -64,7 +64,7 @@ namespace Gemini.Scenario
             };
 
             // プレイアブルが出ていればステートを抜ける
-            officePageModel.Tutorial.DearEvent.OnDeployedUnitListPanel
+            officePageModel?.Tutorial.DearEvent.OnDeployedUnitListPanel
                 .Subscribe(_ =>
                 {
                     ToNextState();
