@@ -60,9 +60,13 @@ namespace Gemini.ScenarioEditor
             if (string.IsNullOrEmpty(_className))
                 return null;
 
-            // When the class name does not resolve, type is null and the loop throws on the first
-            // key.
+            // When the class name does not resolve, the error is logged and null is returned.
             var type = typeof(Gemini.Scenario.ScenarioCommand).Assembly.GetType(_className);
+            if (type == null)
+            {
+                GeServerAgent.Utility.GeLogger.Error(string.Format("Type not found! {0}", _className));
+                return null;
+            }
             var dict = new Dictionary<string, object>();
             dict.Add("$type", _className);
             // Keys that name no field, including the saved meta keys, and values that fail to
