@@ -200,6 +200,10 @@ namespace Gemini
 			else
 			{
 				limit = 1;
+				for (int i = 0; i < graphics.Length; i++)
+				{
+					graphics[i].transform.position = initPosition[i];
+				}
 			}
 
 			for (int i = 0; i < limit; i++)
