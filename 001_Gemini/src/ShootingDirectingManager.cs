@@ -49,7 +49,9 @@ namespace Gemini
         /// </summary>
         public IEnumerator Init(Action callback = null, string stageBgm = null)
         {
-            yield return StartTask(stageBgm); // BGM読み込み
+            var loadTask = StartTask(stageBgm); // BGM読み込み
+            yield return new WaitUntil(() => loadTask.IsCompleted);
+            loadTask.GetAwaiter().GetResult();
 
             yield return StartCoroutine(backGround.Init(shootingManager.backGroundPath));
 
