@@ -22,7 +22,7 @@ namespace Gemini
 			// Per-frame step is bulletXSpeed times config.ItemSpeed, e.g. 0.05 * 10 moves 0.5
 			// units each frame.
 			this.gameObject.transform.Translate( bulletXSpeed * shootingManager.config.ItemSpeed, 0, 0 );
-			if(isRemovePosition()) Destroy(this);
+			if(isRemovePosition()) Destroy(this.gameObject);
 		}
 
 		/// <summary>
