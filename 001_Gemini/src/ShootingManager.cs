@@ -316,9 +316,9 @@ namespace Gemini
 		{
 			if(startAction != null) startAction();
 			DateTime startTime = DateTime.Now;
-			// AddMilliseconds is given intervalTime, which WaitForSeconds reads as seconds, so
-			// endTime and the overlap values are in milliseconds.
-			DateTime endTime = DateTime.Now.AddMilliseconds(intervalTime);
+			// intervalTime is in seconds, as WaitForSeconds reads it; the overlap values are in
+			// milliseconds.
+			DateTime endTime = DateTime.Now.AddSeconds(intervalTime);
 
 			bool inPauseTime = false;
 
@@ -343,7 +343,7 @@ namespace Gemini
 					}
 					else if(pauseStartTime <= startTime && endTime <= pauseEndTime)
 					{
-						diffTime += intervalTime;
+						diffTime += intervalTime * 1000.0;
 					}
 					else if(startTime <= pauseStartTime && endTime <= pauseEndTime)
 					{
@@ -355,7 +355,7 @@ namespace Gemini
 					}
 					// The extra wait calls this method again, so a pause during it adds one more
 					// wait.
-					yield return StartCoroutine(this.MethodInterval(null, null, (float)diffTime));
+					yield return StartCoroutine(this.MethodInterval(null, null, (float)(diffTime / 1000.0)));
 				}
 			}
 
