@@ -723,13 +723,12 @@ namespace Gemini
         public void SetDamage()
         {
             anim.SetBool(AnimNameDemage, true);
-            // The coroutine returned here is never started, so isDamaging may never become true
-            // and hits stay unthrottled.
-            shootingManager.MethodInterval(() => { isDamaging = true; }, () =>
+            // isDamaging stays true for DamageChunkTime, which throttles hits.
+            StartCoroutine(shootingManager.MethodInterval(() => { isDamaging = true; }, () =>
             {
                 isDamaging = false;
                 StartCoroutine(EndDamageAnime());
-            }, DamageChunkTime);
+            }, DamageChunkTime));
             //ボスならアニメを再設定
             UpdateBossAnim();
         }
