@@ -96,8 +96,6 @@ namespace Gemini
                 this.MonsterImage.rectTransform.SetHeight(tempIcon.texture.height * GraphicBaseScale * inputSize);
                 this.MonsterImage.rectTransform.SetWidth(tempIcon.texture.width * GraphicBaseScale * inputSize);
                 skeletonGraphic.gameObject.SetActive(false);
-                // graphicObject is null on this branch, as the check above shows.
-                graphicObject.gameObject.SetActive(false);
             }
         }
 
