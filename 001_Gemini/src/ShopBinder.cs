@@ -22,6 +22,7 @@ namespace Gemini
         [SerializeField] private ShopMainPanel mainPanel;
         private ShopMainPanel _mainPanel;
         private IDisposable changeTabStream;
+        private IDisposable saleItemStream;
 
         /// <summary>
         /// Starts as Shop and is updated from the current tab by UpdateMySceneType.
@@ -64,7 +65,7 @@ namespace Gemini
                 }).AddTo(_tabMenuPanel);
 
             // Tab 0 shows a notice badge whenever the model reports a sale item.
-            PageModel.hasSaleItemForTORVATRAShop.Subscribe(delegate(bool isOn)
+            saleItemStream = PageModel.hasSaleItemForTORVATRAShop.Subscribe(delegate(bool isOn)
             {
                 _tabMenuPanel.TabPanels[0].ShowNoticeIcon(isOn);
             });
@@ -152,6 +153,8 @@ namespace Gemini
             // Disposed so a later entry does not add a second handler for tab changes.
             changeTabStream?.Dispose();
             changeTabStream = null;
+            saleItemStream?.Dispose();
+            saleItemStream = null;
             _tabMenuPanel = null;
             _mainPanel = null;
             return Task.CompletedTask;
