@@ -126,13 +126,19 @@ namespace Gemini
             // The layout group stays off while route items are instantiated and is turned back on
             // once, so the list is laid out a single time.
             content.enabled = false;
-            await MakeBattleMap(stage);
-            // Runs after MakeBattleMap finishes, so the map preview is set up before the route
-            // list.
-            await MakeItemRootList(entity, stage);
-            content.enabled = true;
-            shadow.gameObject.SetActive(true);
-            SceneModel.View.NonAnimationBlock = false;
+            try
+            {
+                await MakeBattleMap(stage);
+                // Runs after MakeBattleMap finishes, so the map preview is set up before the route
+                // list.
+                await MakeItemRootList(entity, stage);
+                shadow.gameObject.SetActive(true);
+            }
+            finally
+            {
+                content.enabled = true;
+                SceneModel.View.NonAnimationBlock = false;
+            }
         }
 
         /// <summary>ステージの基本情報を表示</summary>
