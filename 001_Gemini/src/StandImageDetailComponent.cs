@@ -480,8 +480,9 @@ namespace Gemini
                 {
                     // 画面を塞ぐ
                     SceneModel.View.Block = true;
-                    // Input stays blocked for the whole load; if Load throws, Block is never
-                    // reset.
+                    try
+                    {
+                    // Input stays blocked for the whole load and is released even if Load throws.
                     var sprite = await imageSetting.Load();
                     // 画面を解放
                     SceneModel.View.Block = false;
@@ -493,6 +494,11 @@ namespace Gemini
                         ImageUtility.SetStandImage(standImage, sprite, resourceViewSetting, true);
                         standImage.SetAlpha(1);
                     }
+                    }
+                    finally
+                    {
+                        SceneModel.View.Block = false;
+                    }
                 })
                 .AddTo(this);
 
@@ -501,6 +507,8 @@ namespace Gemini
                 {
                     // 画面を塞ぐ
                     SceneModel.View.Block = true;
+                    try
+                    {
                     var sprite = await GuardianStandImageSetting.CreateInstance(guardian.IconResourceId).Load();
                     // 画面を解放
                     SceneModel.View.Block = false;
@@ -511,6 +519,11 @@ namespace Gemini
                             GeServerAgent.ServerProvider.Model.Resource.GetGuardianResourceViewSetting((long)guardian.GuardianId);
                         ImageUtility.SetStandImage(standImage, sprite, resourceViewSetting, true);
                         standImage.SetAlpha(1);
+                    }
+                    }
+                    finally
+                    {
+                        SceneModel.View.Block = false;
                     }
                 })
                 .AddTo(this);
