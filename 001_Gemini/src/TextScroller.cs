@@ -175,21 +175,10 @@ namespace Gemini
             if (queue.Count < 1)
                 EnqueueFixed();
 
-            // The rect is taken before ActiveScrolleObject switches styles, so it belongs to the
-            // previous object.
-            var rect = _current.GetComponent<RectTransform>();
+            // The rect is taken after ActiveScrolleObject switches styles, so it belongs to the
+            // object being shown.
             var info = queue.Dequeue();
-            var stream = Observable.ReturnUnit()
-                .Do(_ =>
-                {
-                    // Pins the object to the left edge with zero offset so the scroll starts from
-                    // x = 0.
-                    rect.anchorMin = new Vector2(0, rect.anchorMin.y);
-                    rect.anchorMax = new Vector2(0, rect.anchorMax.y);
-                    rect.pivot = new Vector2(0, rect.pivot.y);
-                    rect.SetWidth(_current.Width());
-                    rect.anchoredPosition = new Vector2(0, rect.anchoredPosition.y);
-                });
+            var stream = Observable.ReturnUnit();
 
             // キューから要素を取り出したとき、表示する要素が直前に表示した要素でなければ、
             // 文字列を流し終わった要素をフェードアウトさせる。
@@ -204,6 +193,15 @@ namespace Gemini
                 {
                     // すべてのフェードアウトが完了したらスクロールするゲームオブジェクトを表示・非表示する
                     ActiveScrolleObject(info);
+
+                    // Pins the object to the left edge with zero offset so the scroll starts from
+                    // x = 0.
+                    var rect = _current.GetComponent<RectTransform>();
+                    rect.anchorMin = new Vector2(0, rect.anchorMin.y);
+                    rect.anchorMax = new Vector2(0, rect.anchorMax.y);
+                    rect.pivot = new Vector2(0, rect.pivot.y);
+                    rect.SetWidth(_current.Width());
+                    rect.anchoredPosition = new Vector2(0, rect.anchoredPosition.y);
                 })
                 .SelectMany(_ => _current.FadeTo(1, fadeTime))
                 .SelectMany(_ => ScrollText())
