@@ -77,6 +77,7 @@ namespace Gemini
 			Count = 0;
 			foreach (var child in children)
 				child.Parent = null;
+			children.Clear();
 			if(onTick != null)
 			{
 				onTick.Dispose();
