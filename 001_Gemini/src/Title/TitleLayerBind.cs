@@ -357,7 +357,6 @@ namespace Gemini.Title
 
                 // /var/mobile/Containers/Data/Application/<UUID>/Documents/文書と
                 // /Library/Caches/キャッシュファイルを削除
-                ClearDirectory(Application.dataPath);
                 // The first error thrown while deleting stops the remaining deletes and makes the
                 // whole clear report failure.
                 ClearDirectory(Application.temporaryCachePath);
