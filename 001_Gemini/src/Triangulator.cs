@@ -196,9 +196,13 @@ public class Triangulator
         Vector2 vertex = vertices[vi];
 
         Triangle triangle = triangles[triangleIndex];
-        // Cross is edge length times distance from the edge, so this rejects points closer to an
-        // edge than tolerance divided by that length.
-        if (!OnTriangle(GetVertex(triangle[0]), GetVertex(triangle[1]), GetVertex(triangle[2]), vertex))
+        // Cross is edge length times distance from the edge, so OnTriangle rejects points closer to
+        // an edge than tolerance divided by that length; points that OnEdge finds on an edge are
+        // still accepted.
+        if (!OnTriangle(GetVertex(triangle[0]), GetVertex(triangle[1]), GetVertex(triangle[2]), vertex)
+            && !OnEdge(GetVertex(triangle[0]), GetVertex(triangle[1]), vertex)
+            && !OnEdge(GetVertex(triangle[1]), GetVertex(triangle[2]), vertex)
+            && !OnEdge(GetVertex(triangle[2]), GetVertex(triangle[0]), vertex))
         {
             return false; // 三角形に含まれない
         }
