@@ -129,6 +129,7 @@ namespace Gemini
         private void CreateAllAbilities()
         {
             ClearAbilities();
+            abilityInstanceList[0] = new List<AbilityIcon>();
 
             // ユニットのアビリティ
             var unitAbilityEntities = currentUnit.UsableAbilities;
@@ -187,8 +188,8 @@ namespace Gemini
                 {
                     if (isOn)
                     {
-                        // The toggle index is passed as the dictionary key. After an accessory
-                        // with no abilities, the two no longer match.
+                        // The toggle index is mapped to the dictionary key in
+                        // SwitchEveryAccessoryAbilities.
                         SwitchEveryAccessoryAbilities(index2);
                     }
                 });
@@ -300,8 +301,25 @@ namespace Gemini
             }
             else
             {
-                ShowAbilityIcon(AbilityIcon.AbilityType.Accessory, index);
+                ShowAbilityIcon(AbilityIcon.AbilityType.Accessory, ToAbilityKey(index));
             }
+        }
+
+        private int ToAbilityKey(int toggleIndex)
+        {
+            if (toggleIndex >= abilitiesCountList.Count || abilitiesCountList[toggleIndex] == abilitiesCountList[toggleIndex - 1])
+            {
+                return -1;
+            }
+            int key = 0;
+            for (int j = 1; j <= toggleIndex; j++)
+            {
+                if (abilitiesCountList[j] > abilitiesCountList[j - 1])
+                {
+                    key++;
+                }
+            }
+            return key;
         }
 
         public override async Task OnDeploy(IDeployerComponent deployer, LayoutOption layoutOption)
@@ -401,7 +419,10 @@ namespace Gemini
         {
             for (int i = 0; i < abilityInstanceList.Count; i++)
             {
-                ShowAbilityIcon(abilityInstanceList[i], abilityType, (index == i));
+                if (index == i || abilityInstanceList[i].Count > 0)
+                {
+                    ShowAbilityIcon(abilityInstanceList[i], abilityType, (index == i));
+                }
             }
         }
 
