@@ -540,12 +540,13 @@ namespace Gemini
 
         /// <summary>
         /// Sets IsInProcessRefreshAnimation for the whole load so Show does not replace the unit
-        /// while figures are loading. If a load throws, the flag stays true and later Show calls
-        /// only activate the panel without changing the unit.
+        /// while figures are loading. The flag is cleared even if a load throws.
         /// </summary>
         private async Task RefreshAnimation(UnitEntity unit)
         {
             IsInProcessRefreshAnimation = true;
+            try
+            {
             var unitSkeletonRect = unitSkeletonTransform.gameObject.transform as RectTransform; // U3単体
             var twoForOneUnitSkeletonRect = twoForOneUnitSkeletonTransform.gameObject.transform as RectTransform; // U3×2
             ResetAnimation(unitSkeletonRect, twoForOneUnitSkeletonRect);
@@ -565,7 +566,11 @@ namespace Gemini
                 twoForOneUnitSkeletonRect.anchoredPosition = unitResourceOffSet;
                 await RefreshUnitsAnimation(unit);
             }
-            IsInProcessRefreshAnimation = false;
+            }
+            finally
+            {
+                IsInProcessRefreshAnimation = false;
+            }
         }
 
         /// <summary>
@@ -807,9 +812,11 @@ namespace Gemini
         {
             var partyPageModel = SceneModel.FindModel<PartyPageModel>();
             // The enhance panel is marked dirty before the server call, so it is stale-flagged
-            // even if the call fails. partyPageModel is used without a null check here, although
-            // OnDeploy allows it to be null.
-            partyPageModel.EnhancePanel.IsAccessoryPanelDirty = true;
+            // even if the call fails. This is skipped when the scene has no party page model.
+            if (partyPageModel != null)
+            {
+                partyPageModel.EnhancePanel.IsAccessoryPanelDirty = true;
+            }
 
             await ServerModel.Accessory.EquipAccessory(playerUnitId, beforeId, afterId, equippedUnitId);
 
