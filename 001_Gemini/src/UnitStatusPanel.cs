@@ -70,9 +70,9 @@ namespace Gemini
 		public void Initialize(IconStatusType[] statuses, int squadNumber = 0)
 		{
 			IconTypes = statuses;
-			// Zero or any positive number shows the numbered squad label; a negative number shows
+			// Any positive number shows the numbered squad label; zero or a negative number shows
 			// the plain in-squad text instead.
-			if (0 <= squadNumber)
+			if (0 < squadNumber)
 			{
 				squadNumberText.text = string.Format(squadNumberFormat, squadNumber);
 			}
