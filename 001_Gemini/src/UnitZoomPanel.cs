@@ -119,7 +119,7 @@ namespace Gemini {
             {
                 standImage.sprite = await UnitStandImageSetting.CreateInstance( unit.UnitId.Value, zoom.VariationNumber).Load();
                 // base image pivot
-                viewSetting = GeServerAgent.ServerProvider.Model.Resource.GetUnitResourceViewSetting(unit.UnitId.Value, unit.VariationNumber);
+                viewSetting = GeServerAgent.ServerProvider.Model.Resource.GetUnitResourceViewSetting(unit.UnitId.Value, zoom.VariationNumber);
                 standImage.rectTransform.pivot = ImageUtilityConfig.GetImagePivot(viewSetting, standImage.sprite);
             }
             else if (zoom.Entity is GuardianEntity guardian)
