@@ -1069,27 +1069,27 @@ namespace Gemini
                 var array = Enumerable.Range(0, 16).ToArray();
                 var stat = new int[array.Length];
                 stat.Fill(0);
-                float count = 0;
+                float count = 1000000;
                 for (int i = 0; i < count; i++) {
                     stat[RandomUtil.Pick(array)] ++; // ここで burn-in されてないと偏りが出る
                 }
                 foreach (var val in stat) {
-                    AssertExtensions.IsApproximately(val / count, 1f / array.Length, 0.00001f);
+                    AssertExtensions.IsApproximately(val / count, 1f / array.Length, eps);
                 }
             }
             {   // PickAndPop() のテスト
                 int count = 16;
                 var stat = new int[count];
                 stat.Fill(0);
-                float N = 0;
+                float N = 1000000;
                 for (int i = 0; i < N; i++) {
-                    var array = Enumerable.Range(0, count).ToArray();
+                    var array = Enumerable.Range(0, count).ToList();
                     var num = RandomUtil.PickAndPop(array);
                     stat[num] ++;
                     Assert.IsTrue(!array.Where(j => j == num).Any()); // PickAndPop されていることのチェック
                 }
                 foreach (var val in stat) {
-                    AssertExtensions.IsApproximately(val / N, 1f / count, 0.00001f);
+                    AssertExtensions.IsApproximately(val / N, 1f / count, eps);
                 }
             }
         }
