@@ -41,7 +41,10 @@ namespace Gemini {
                 if(background == null) {
                     // Reuses an existing Image if present, so inspector-set colour is overwritten
                     // by backgroundColor on first access.
-                    background = GetComponent<Image>() ?? gameObject.AddComponent<Image>();
+                    background = GetComponent<Image>();
+                    if(background == null) {
+                        background = gameObject.AddComponent<Image>();
+                    }
                     background.color = backgroundColor;
                     background.raycastTarget = blockRaycast;
                 }
