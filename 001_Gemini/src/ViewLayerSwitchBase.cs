@@ -146,6 +146,7 @@ namespace Gemini {
             // Child canvases are disabled at the start of the hide, while the layer's own canvas
             // is disabled only once the hide animation completes.
             EnableCanvasIncludingChildren(false);
+            View.LayerCanvas.enabled = true;
             this.stream = this.MakeHideObservable().Subscribe(_ => {
                 this.isHiding = false;
                 View.LayerCanvas.enabled = false;
