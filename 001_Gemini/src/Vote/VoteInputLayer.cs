@@ -490,6 +490,12 @@ namespace Gemini.Vote
                 yield return null;
             }
 
+            if (res.IsFaulted || res.IsCanceled)
+            {
+                _model.View.NonAnimationBlock = false;
+                yield break;
+            }
+
             if (showArg.Section.SectionType == VoteSectionType.SOUND)
             {
                 // Turning the object off and on again restarts the effect even if it is still
