@@ -409,22 +409,28 @@ namespace Gemini
             var rank = currentRank == Rank2 ? VoteEventRankingIconBase.Rank.Second : VoteEventRankingIconBase.Rank.Third;
             if (isFirstBlock)
             {
-                // Kept in a field so the next call can fill the right slot of the row made here.
+                // The next call finds the row made here as the last child of content and fills
+                // its right slot.
                 secondAndThirdIcon = Instantiate<VoteEventRankingSecondAndThirdIcon>(SecondAndThirdIconPrefab, content);
             }
+            else
+            {
+                secondAndThirdIcon = content.GetChild(content.childCount - 1).GetComponent<VoteEventRankingSecondAndThirdIcon>();
+            }
+            var icon = secondAndThirdIcon;
 
-            secondAndThirdIcon.Initialize(currentSection.Key.SectionType, candidate.UnitEntity, candidate.GuardianEntity, candidate.AccessoryEntity, candidate.ItemEntity, candidate.SoundEntity, candidate.MobEntity, candidate.VoteQuantity, position, rank);
+            icon.Initialize(currentSection.Key.SectionType, candidate.UnitEntity, candidate.GuardianEntity, candidate.AccessoryEntity, candidate.ItemEntity, candidate.SoundEntity, candidate.MobEntity, candidate.VoteQuantity, position, rank);
             if (currentSection.Key.SectionType == VoteSectionType.SOUND_ALBUM)
             {
                 // サウンドアルバムは特殊(画像の大きさが違う)
                 // アセットバンドルから画像を取得
-                secondAndThirdIcon.SetSprite(soundAlbumAtlasSetting.GetSprite(candidate.SoundEntity.imagePath), rank, position, currentSection.Key.SectionType);
+                icon.SetSprite(soundAlbumAtlasSetting.GetSprite(candidate.SoundEntity.imagePath), rank, position, currentSection.Key.SectionType);
             }
             else if (currentSection.Key.SectionType == VoteSectionType.MOB)
             {
                 // ムービーの場合は、move素材の取得が必要
                 var spriteMovie = await voteModel.GetMobIconSprite(candidate.MobEntity.resourcePath);
-                secondAndThirdIcon.SetSprite(spriteMovie, rank, position, currentSection.Key.SectionType);
+                icon.SetSprite(spriteMovie, rank, position, currentSection.Key.SectionType);
             }
         }
 
@@ -442,18 +448,24 @@ namespace Gemini
             // remainder 2 goes Center and remainder 0 goes Right.
             if (otherCount % OtherBlockCount == 1)
             {
-                // Kept in a field so the next two calls fill the Center and Right slots of this
-                // row.
+                // The next two calls find the row made here as the last child of content and
+                // fill its Center and Right slots.
                 otherIcon = Instantiate<VoteEventRankingOtherIcon>(OtherIconPrefab, content);
             }
+            else
+            {
+                // 同じ行のアイコンはこのcontentの最後の子
+                otherIcon = content.GetChild(content.childCount - 1).GetComponent<VoteEventRankingOtherIcon>();
+            }
+            var icon = otherIcon;
 
             var position = otherCount % OtherBlockCount == 1 ? VoteEventRankingIconBase.Position.Left : (otherCount % OtherBlockCount == 2 ? VoteEventRankingIconBase.Position.Center : VoteEventRankingIconBase.Position.Right);
-            otherIcon.Initialize(currentSection.Key.SectionType, candidate.UnitEntity, candidate.GuardianEntity, candidate.AccessoryEntity, candidate.ItemEntity, candidate.SoundEntity, candidate.MobEntity, candidate.VoteQuantity, position, currentRank);
+            icon.Initialize(currentSection.Key.SectionType, candidate.UnitEntity, candidate.GuardianEntity, candidate.AccessoryEntity, candidate.ItemEntity, candidate.SoundEntity, candidate.MobEntity, candidate.VoteQuantity, position, currentRank);
             if (currentSection.Key.SectionType == VoteSectionType.MOB)
             {
                 // ムービーの場合は、move素材の取得が必要
                 var spriteMovie = await voteModel.GetMobIconSprite(candidate.MobEntity.resourcePath);
-                otherIcon.SetSprite(spriteMovie, VoteEventRankingIconBase.Rank.Other, position, currentSection.Key.SectionType);
+                icon.SetSprite(spriteMovie, VoteEventRankingIconBase.Rank.Other, position, currentSection.Key.SectionType);
             }
         }
 
@@ -473,6 +485,10 @@ namespace Gemini
             if (otherCount % OtherBlockCount == 1)
             {
                 otherIconForSound = Instantiate<VoteEventRankingOtherIconForSound>(OtherIconForSoundPrefab, content);
+            }
+            else
+            {
+                otherIconForSound = content.GetChild(content.childCount - 1).GetComponent<VoteEventRankingOtherIconForSound>();
             }
 
             var position = otherCount % OtherBlockCount == 1 ? VoteEventRankingIconBase.Position.Left : (otherCount % OtherBlockCount == 2 ? VoteEventRankingIconBase.Position.Center : VoteEventRankingIconBase.Position.Right);
