@@ -31,12 +31,16 @@ namespace Gemini
         {
             _data = data;
 
-            // The guardian icon and its click handler are made only once; later Refresh calls keep
-            // the first guardian's icon and update only _data.
+            // The guardian icon and its click handler are made only once; a recycled cell refreshes
+            // the icon with the guardian of its current _data.
             if (_guardianIcon == null)
             {
                 _guardianIcon = GuardianIcon.GetInstance(Data.Guardian, iconRoot, GuardianIcon.UsingSituation.EnhanceList);
                 _guardianIcon.IconButton.OnClick(OnClick);
+            }
+            else if (_guardianIcon.Guardian != Data.Guardian)
+            {
+                _guardianIcon.Refresh(Data.Guardian);
             }
 
             // Vote cells are always clickable and never show the plus value.

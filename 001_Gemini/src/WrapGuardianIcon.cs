@@ -69,6 +69,11 @@ namespace Gemini
 				_guardianIcon = GuardianIcon.GetInstance(Data.Guardian, base.transform, GuardianIcon.UsingSituation.EnhanceList);
 				_guardianIcon.IconButton.OnClick(OnClick);
 			}
+			else if (_guardianIcon.Guardian != Data.Guardian)
+			{
+				// A recycled cell shows the guardian of its current data.
+				_guardianIcon.Refresh(Data.Guardian);
+			}
 			// Keeps the info text drawn above the icon that was created as a child.
 			infoText.transform.SetAsLastSibling();
 			_guardianIcon.IconButton.interactable = Data.ButtonIntertractable;
