@@ -56,6 +56,7 @@ namespace GeServerAgent.Unity.Component {
         /// </summary>
         Queue<IEnumerator> _postRoutineQueue = new Queue<IEnumerator>();
         ReactiveCollection<RequestEntity> _requestQueue = new ReactiveCollection<RequestEntity>();
+        readonly object _queueLock = new object();
         bool _hasQueueItem;
 
 
@@ -69,8 +70,11 @@ namespace GeServerAgent.Unity.Component {
             RequestEntity requestEntity = new RequestEntity{ Url = url, PostData = postData };
             // The coroutine is enqueued before the entry is added, because the Add notification
             // may dequeue it immediately.
-            _postRoutineQueue.Enqueue(PostRoutine(requestEntity, callback));
-            _requestQueue.Add(requestEntity);
+            lock (_queueLock)
+            {
+                _postRoutineQueue.Enqueue(PostRoutine(requestEntity, callback));
+                _requestQueue.Add(requestEntity);
+            }
         }
 
         /// <summary>
@@ -171,8 +175,11 @@ namespace GeServerAgent.Unity.Component {
                 {
                     PostMainThread(() =>
                     {
-                        StartCoroutine(_postRoutineQueue.Dequeue());
-                        _requestQueue.Remove(x.Value);
+                        lock (_queueLock)
+                        {
+                            StartCoroutine(_postRoutineQueue.Dequeue());
+                            _requestQueue.Remove(x.Value);
+                        }
                     });
                 });
         }
