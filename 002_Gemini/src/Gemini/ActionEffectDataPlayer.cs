@@ -104,7 +104,12 @@ namespace Gemini
 				UserTransforms = UserTransforms,
 				UserSkeletons = UserSkeletons,
 				UserSprites = UserSprites,
+				UserMeshes = UserMeshes,
 				SetUserColor = SetUserColor,
+				SetLayer = SetLayer,
+				MakeSkeletonAnimation = MakeSkeletonAnimation,
+				MakeActionFile = MakeActionFile,
+				InitialColor = InitialColor,
 				MoveTargetColor = MoveTargetColor,
 				GetLocation = GetLocation,
 				GetTimeDelta = GetTimeDelta,
@@ -122,6 +127,10 @@ namespace Gemini
 				OnEnd = OnEnd,
 				OnError = OnError,
 				FlipX = FlipX,
+				FlipRotation = FlipRotation,
+				OffsetScale = OffsetScale,
+				IsEnabledParticleSystem = IsEnabledParticleSystem,
+				AnotherSkeleton = AnotherSkeleton,
 			};
 		}
 
@@ -336,16 +345,19 @@ namespace Gemini
 		}
 		void Multiple(Gradient g, Color color)
 		{
-			for (int i = 0; i < g.colorKeys.Length; i++)
+			var colorKeys = g.colorKeys;
+			for (int i = 0; i < colorKeys.Length; i++)
 			{
-				// Unity returns copies of colorKeys and alphaKeys, so these loops change temporary
-				// arrays and leave the gradient as it was.
-				g.colorKeys[i].color *= color;
+				// Unity returns copies of colorKeys and alphaKeys, so the changed arrays are
+				// written back with SetKeys.
+				colorKeys[i].color *= color;
 			}
-			for (int i = 0; i < g.alphaKeys.Length; i++)
+			var alphaKeys = g.alphaKeys;
+			for (int i = 0; i < alphaKeys.Length; i++)
 			{
-				g.alphaKeys[i].alpha *= color.a;
+				alphaKeys[i].alpha *= color.a;
 			}
+			g.SetKeys(colorKeys, alphaKeys);
 		}
 		#endregion
 
@@ -867,7 +879,7 @@ namespace Gemini
 			var path = resource != null ? resource.assetPath : value.Mesh_Path;
 			var color = (resource != null ? resource.color : value.Mesh_Color) * InitialColor;
 			MeshRenderer ms = MakeMeshRenderer(prefab, path,
-													 pos, parent, value.SpineSkeleton_Layer);
+													 pos, parent, value.Mesh_Layer);
 			if (ms == null) { throw MakeError(value, "メッシュの生成に失敗しました"); }
 			msDict[value.ID] = ms;
 			if (FlipX) { Flip(ms.transform); }
@@ -931,6 +943,7 @@ namespace Gemini
 				// The nested player shares this player's callbacks and flip, so its hits and End
 				// reach the same OnHit and OnEnd. This node waits until it stops.
 				var player = MakePlayer(file);
+				Disposable.Create(() => player.Stop()).AddTo(disposables);
 				player.Play();
 				while (player.IsPlaying)
 				{
@@ -1000,14 +1013,13 @@ namespace Gemini
 			{
 				return nullCoroutine();
 			}
-			// Endpoints are world positions but are written to localPosition, so they agree only
-			// for objects without a parent.
+			// Endpoints are world positions and are written to position.
 			var from = t.position;
 			var to = CalcLocation(value.Jump_Location, value.Jump_Offset, value.Jump_OffsetRadius, value.Jump_LocationNodeID, value.Jump_TargetID);
 			// The arc adds 4h s (1 - s) to y, which is 0 at both ends and exactly Jump_Height at s
 			// = 0.5.
 			Func<float, Vector3> curve = (s) => Vector3.Lerp(from, to, s) - new Vector3(0, 4 * value.Jump_Height * s * (s - 1), 0);
-			return Move((p) => t.localPosition = p, curve, value.Jump_Length);
+			return Move((p) => t.position = p, curve, value.Jump_Length);
 		}
 
 		IEnumerator MakeQuake(ActionEffectData.Value value)
@@ -1021,7 +1033,7 @@ namespace Gemini
 			// Shakes along x only; Quake_Frequency is the number of full swings over Quake_Length,
 			// and the last value with s = 1 and a whole frequency returns to the start x.
 			Func<float, Vector3> curve = (s) => new Vector3(from.x + value.Quake_Amplitude * Mathf.Sin(2 * Mathf.PI * s * value.Quake_Frequency), from.y, from.z);
-			return Move((p) => t.localPosition = p, curve, value.Quake_Length);
+			return Move((p) => t.position = p, curve, value.Quake_Length);
 		}
 
 		void MakeTrail(ActionEffectData.Value value)
