@@ -588,9 +588,9 @@ namespace Gemini
             var angle = LoopCurrent() * Angle * uv.y;
             var cos = Mathf.Cos(angle);
             var sin = Mathf.Sin(angle);
-            // The height (1-FixedHeight) is laid out along the direction (sin, cos), which starts
-            // pointing straight up when the angle is 0.
-            var pos = (1.0f - FixedHeight) * uv.y * new Vector2(sin, cos);
+            // The height (1-FixedHeight in fixed mode, otherwise 1) is laid out along the direction
+            // (sin, cos), which starts pointing straight up when the angle is 0.
+            var pos = (IsFixed ? 1.0f - FixedHeight : 1.0f) * uv.y * new Vector2(sin, cos);
             // The normal to the bent spine is used to place the width; it is normalised so the
             // width stays constant while bending.
             var diff = Rotated90(new Vector2(sin, cos) + angle * new Vector2(cos, -sin)).normalized;
