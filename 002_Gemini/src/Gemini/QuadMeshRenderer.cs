@@ -68,7 +68,7 @@ namespace Gemini
         private void SetSprite(Sprite sprite)
         {
             this.quadMesh.Sprite = this.sprite = sprite;
-            if (sprite != null)
+            if (sprite != null && MeshRenderer.sharedMaterial != null)
             {
                 // If the material field is null, sharedMaterial may not have been set by this
                 // component.
