@@ -127,7 +127,7 @@ namespace Gemini
 
         public void Tick(float deltaTime)
         {
-            if ((headRoot == null) && (tailRoot == null)) { return; }
+            if ((headRoot == null) || (tailRoot == null)) { return; }
             if (mesh == null) { Initialize(); }
 
             // Capping the step keeps a long frame from turning into a large velocity spike. For
@@ -149,15 +149,15 @@ namespace Gemini
 
             mesh.Clear();
 
-            // Both roots are dereferenced here, so a trail with only one root set would throw.
+            // Both roots are dereferenced here, so a trail with only one root set returns above.
             var headPos = headRoot.transform.TransformPoint(head);
             var tailPos = tailRoot.transform.TransformPoint(tail);
 
             if (activeEdge != null)
             {
                 // The first frame after creation has no previous position, so velocity is zero.
-                var headVelocity = lastHeadPos != null ? (headPos - lastHeadPos.Value) / deltaTime : Vector3.zero;
-                var tailVelocity = lastTailPos != null ? (tailPos - lastTailPos.Value) / deltaTime : Vector3.zero;
+                var headVelocity = (lastHeadPos != null && deltaTime > 0f) ? (headPos - lastHeadPos.Value) / deltaTime : Vector3.zero;
+                var tailVelocity = (lastTailPos != null && deltaTime > 0f) ? (tailPos - lastTailPos.Value) / deltaTime : Vector3.zero;
 
                 var headMove = speed * headVelocity;
                 var tailMove = speed * tailVelocity;
