@@ -178,5 +178,24 @@ namespace Gemini.Tests
             Assert.Equal(1, completed);
             Object.DestroyImmediate(go);
         }
+
+        [Fact]
+        public void TheBattleTutorialsStoryAnimationGivesWayWhenTheBattleHasNoEnemy()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = Scene();
+            Layer<BattleModel>(scene);
+            Loaded(scene, SceneFlag.Battle);
+            var ended = false;
+            var story = @"[{""$type"": ""Gemini.Scenario.ScStory"", ""$path"": ""s"", ""$guid"": ""1"", ""sceneType"": ""battle"", ""command"": ""animation"", ""value"": ""tutorial1""}]";
+            Gemini.Resource.ScenarioPlayerManager.IsTutorial = true;
+            try
+            {
+                ScenarioDialog(scene).Show(new ScenarioMainDialog.ShowParameterType { CommandList = ScenarioJsonFileHelper.CreateCommandListFromText(story), IsBackSceneFlag = true, OnScenarioEnd = () => ended = true });
+                Pass(2f);
+            }
+            finally { Gemini.Resource.ScenarioPlayerManager.IsTutorial = false; }
+            Assert.True(ended);
+        }
     }
 }
