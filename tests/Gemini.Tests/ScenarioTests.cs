@@ -197,5 +197,18 @@ namespace Gemini.Tests
             finally { Gemini.Resource.ScenarioPlayerManager.IsTutorial = false; }
             Assert.True(ended);
         }
+
+        [Fact]
+        public void AWindowAndAMoveSavedAsScenarioTextKeepTheirVerticalDirection()
+        {
+            var loader = new CommandLoader(null);
+            var built = new TsvData("showWindow\tplain\tbottom\t0\t40\nmove\t1\t500\t0\t40").Lines.Select(l => loader.MakeCommand(l)).ToList();
+            var loaded = ScenarioJsonFileHelper.CreateCommandListFromText(ScenarioJsonFileHelper.ParseDictionaryListToJson(built.Select(ScenarioJsonFileHelper.ParseCommandToDictionary).ToList()));
+            loaded.ForEach(c => c.Instance(loader).InitializeConstructor());
+
+            Assert.Equal(new Vector2(0, -40), Field<Vector2>(built[0], "offset"));
+            Assert.Equal(Field<Vector2>(built[0], "offset"), Field<Vector2>(loaded[0], "offset"));
+            Assert.Equal(Field<Vector2>(built[1], "movePos"), Field<Vector2>(loaded[1], "movePos"));
+        }
     }
 }
