@@ -210,5 +210,19 @@ namespace Gemini.Tests
             Assert.Equal(Field<Vector2>(built[0], "offset"), Field<Vector2>(loaded[0], "offset"));
             Assert.Equal(Field<Vector2>(built[1], "movePos"), Field<Vector2>(loaded[1], "movePos"));
         }
+
+        [Fact]
+        public void AutoPlayComesBackWhenTheLogIsClosed()
+        {
+            using var session = new ServerSession().Initialize();
+            var panel = Play(ScenarioJsonFileHelper.CreateCommandListFromText(Talks), () => { });
+            var buttons = Field<ScenarioMainButtonPanel>(panel, "_scenarioMainButtonPanel");
+            buttons.GetButtonPanel(ScenarioMainButtonPanel.ButtonPanelType.Auto).Button.onClick.Invoke();
+            buttons.GetButtonPanel(ScenarioMainButtonPanel.ButtonPanelType.Log).Button.onClick.Invoke();
+            Assert.False(panel.ScenarioMainModel.IsAutoPlay);
+
+            Field<Button>(Field<ScenarioMainLogPanel>(panel, "_scenarioMainLogPanel"), "backButton").onClick.Invoke();
+            Assert.True(panel.ScenarioMainModel.IsAutoPlay);
+        }
     }
 }
