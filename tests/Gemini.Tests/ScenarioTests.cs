@@ -224,5 +224,22 @@ namespace Gemini.Tests
             Field<Button>(Field<ScenarioMainLogPanel>(panel, "_scenarioMainLogPanel"), "backButton").onClick.Invoke();
             Assert.True(panel.ScenarioMainModel.IsAutoPlay);
         }
+
+        [Fact]
+        public void ABackgroundVoiceStillLoadingWhenTheStoryClosesIsNotPlayed()
+        {
+            using var session = new ServerSession().Initialize();
+            AssetHost(session);
+            var panel = Play(ScenarioJsonFileHelper.CreateCommandListFromText(Talks), () => { });
+            var bgv = panel.ScenarioMainModel.ScenarioBgvManager;
+            var loaded = false;
+            bgv.LoadAndPlayBgv(1001, false, () => loaded = true);
+            // The scene's UI camera holds its screen filter, which closing the story turns off.
+            panel.SceneModel.Camera.Ui.gameObject.AddComponent<Gemini.CameraEffect.PostEffect>();
+            Field<ScenarioMainDialog>(panel, "_parentDialog").Hide();
+
+            Until(() => loaded);
+            Assert.Null(Field<Gemini.Resource.Sound.ISoundController>(bgv, "_bgvSoundController"));
+        }
     }
 }
