@@ -548,6 +548,40 @@ namespace Gemini.Tests
             Assert.Contains(scores, row => (string)row["stage_id"] == "2" && (string)row["score"] == "10100");
         }
 
+        [Fact]
+        public void AMonsterUnderFireTakesAtMostOneHitAQuarterSecond()
+        {
+            using var session = new ServerSession().Initialize();
+            ServerSession.RunFrames(ShootingService.Instance.LoadGameData());
+            ShootingService.Instance.SetSelectStageId(2);
+            // One monster that takes many shots; the player keeps the shot button down.
+            var monster = ScriptableObject.CreateInstance<ShootingMonsterSettings>();
+            monster.monsterId = 7;
+            monster.hitPoint = 100;
+            var map = ScriptableObject.CreateInstance<ShootingMapData>();
+            map.stageId = 2;
+            map.stageBgmPath = string.Empty;
+            map.monsterList.Add(new ShootingMapData.STGMonster { monsterId = 7, spawnTime = 1 });
+            var manager = ScenePieces.ShootingScene(ScenePieces.Scene(), map, monster);
+            manager.StartCoroutine(manager.Init());
+            manager.inputManager.OnClickShoot();
+
+            var hits = new List<float>();
+            var hp = 100L;
+            var until = DateTime.UtcNow.AddSeconds(30);
+            while (hits.Count < 3 && DateTime.UtcNow < until)
+            {
+                EngineLoop.RunFrame();
+                var target = manager.monsterManager.monsterList.FirstOrDefault(m => m != null);
+                if (target == null || target.Hp == hp) continue;
+                hp = target.Hp;
+                hits.Add(Time.time);
+            }
+
+            Assert.Equal(3, hits.Count);
+            Assert.All(hits.Skip(1).Zip(hits), pair => Assert.True(pair.First - pair.Second >= 0.25f, $"hits {pair.Second} and {pair.First}"));
+        }
+
         static IEnumerator Then(IEnumerator routine, TaskCompletionSource<bool> done)
         {
             yield return routine;
