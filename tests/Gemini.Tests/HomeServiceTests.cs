@@ -90,10 +90,14 @@ namespace Gemini.Tests
             _session.Server.SetApi("title/click", request => { clicked = true; return _session.Server.Answer(new JObject()); });
             var cached = Path.Combine(Application.temporaryCachePath, "cached");
             File.WriteAllText(cached, string.Empty);
+            // The game's own installed data is no cache: it stays.
+            var installed = Path.Combine(Application.dataPath, "installed");
+            File.WriteAllText(installed, string.Empty);
 
             ScenePieces.Field<Button>(title, "cacheClearButton").onClick.Invoke();
             Assert.Equal(new[] { "キャッシュクリア", "キャッシュクリア成功" }, dialogs);
             Assert.False(File.Exists(cached));
+            Assert.True(File.Exists(installed));
 
             ScenePieces.Field<Button>(title, "screenButton").onClick.Invoke();
             ScenePieces.Frames(90);

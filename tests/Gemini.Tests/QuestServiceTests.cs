@@ -174,6 +174,9 @@ namespace Gemini.Tests
             Play(() => battle.State == BattleLogicState.Win);
 
             Assert.All(battle.Enemies, enemy => Assert.True(enemy.IsDead));
+            // The battle screen closed, its units' clocks go with it.
+            battle.Model.RemoveLayer(nameof(BattleModel));
+            Assert.Empty(TimeNode.Battle.Children);
         }
 
         [Fact]
