@@ -360,6 +360,30 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void TheAbilityTabShowsTheAbilitiesOfTheAccessoryPicked()
+        {
+            // Dana has no ability of her own; her ring gives none and her pendant gives Lucky Find.
+            _session.Server.PlayerData["accessories"][0]["equipped_unit_id"] = "4";
+            _session.Server.PlayerData["accessories"][1]["equipped_unit_id"] = "4";
+            _session.Initialize();
+            IconCaches();
+            var accessoryIcon = AccessoryIconResourceCache.Instance.AccessoryIconPrefab;
+            accessoryIcon.IconButton.image = Field<Image>(accessoryIcon, "backImage");
+            Asset(Fill(Field<AbilityIcon>(Fill(Field<AbilityIconList>(Lists(), "abilityIconListPrefab")), "AbilityIconPrefab")));
+            var panel = Panel<UnitAbilityDetailComponent>(Scene());
+            var toggles = Enumerable.Range(0, 7).Select(_ => Layer<Toggle>(panel)).ToList();
+            Set(panel, "accessoryToggles", toggles);
+            ServerSession.RunFrames(panel.OnDeploy(null, null));
+            ServerSession.RunFrames(panel.LoadUnitAsync(UnitService.Instance.GetUnit(4)));
+
+            Field<Toggle>(panel, "accessoryAbilityToggle").isOn = true;
+            toggles[2].isOn = true;
+
+            var shown = panel.GetComponentsInChildren<AbilityIcon>().Where(icon => icon.gameObject.activeSelf);
+            Assert.Equal("Lucky Find", Field<Text>(Assert.Single(shown), "titleText").text);
+        }
+
+        [Fact]
         public void TheBooksBelLikesAreGivenFromThePresentScreenAtTwiceTheirValue()
         {
             _session.Initialize();
