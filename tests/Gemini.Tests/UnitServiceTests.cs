@@ -329,12 +329,15 @@ namespace Gemini.Tests
             Assert.Equal(new Vector2(-2, 0), ((RectTransform)Field<Transform>(panel, "unitSkeletonTransform")).anchoredPosition);
         }
 
-        [Fact]
-        public void AnAccessoryPickedForAnEmptySlotOfTheDetailPanelIsEquipped()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AnAccessoryPickedForAnEmptySlotOfTheDetailPanelIsEquipped(bool onThePartyPage)
         {
             _session.Initialize();
             AssetHost(_session);
-            var scene = PartyPage().GetComponentInParent<SceneModel>();
+            // The office page's scene has no party page model.
+            var scene = onThePartyPage ? PartyPage().GetComponentInParent<SceneModel>() : Layer<Office.OfficePageModel>(Scene()).GetComponentInParent<SceneModel>();
             Sounds();
             IconCaches();
             FrameWindows();
