@@ -387,6 +387,25 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void TheStatusDetailTabShowsNoAccessoryInASlotTheNextUnitLeavesEmpty()
+        {
+            _session.Initialize();
+            Lists();
+            var common = Cached<CommonComponentPrefabCache>();
+            Asset(Fill(common.FoldableList));
+            Asset(Fill(common.UnitParameterDetail));
+            var panel = Panel<UnitStatusMoreDetailComponent>(Scene());
+
+            // Aria wears the Iron Ring; Bel, shown next on the same tab, wears nothing.
+            ServerSession.RunFrames(panel.LoadUnitAsync(UnitService.Instance.GetUnit(1)));
+            Assert.Equal("リング(Iron Ring)", Field<UnitParameterDetail>(panel, "attackParameter").AccessoryRingDetailText);
+            ServerSession.RunFrames(panel.LoadUnitAsync(UnitService.Instance.GetUnit(2)));
+
+            Assert.Equal("", Field<UnitParameterDetail>(panel, "attackParameter").AccessoryRingDetailText);
+            Assert.Equal("", Field<UnitParameterDetail>(panel, "attackParameter").ParameterFromAccessoryRing);
+        }
+
+        [Fact]
         public void TheBooksBelLikesAreGivenFromThePresentScreenAtTwiceTheirValue()
         {
             _session.Initialize();
