@@ -211,6 +211,31 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void AVoteThatCannotReachTheServerLeavesTheVoteScreenOpen()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = Scene();
+            var votes = Layer<VotePageModel>(scene);
+            var input = Fill(Layer<VoteInputLayer>(scene.transform.parent));
+            var icons = ScriptableObject.CreateInstance<SpriteAtlasSetting>();
+            icons.path = "icon";
+            Set(SpriteAtlasCache.Instance, "iconAtlasSetting", icons);
+            input.Bind(scene);
+            var (section, songs) = Run(votes.RegisterContents()).Single(s => s.Key.Id == 13);
+            var song = songs.Single(c => c.ContentId == 1302);
+            votes.ShowVoteInput(scene, new VoteInputLayer.ShowArg { Section = section, Content = song, TicketId = VoteEventService.Instance.GetTicketId(13).Value, VotedCount = song.PlayerVoteQuantity });
+            input.MaxUseableCount();
+            // The connection is lost before the vote goes out.
+            session.Server.Dispose();
+            for (var vote = input.Vote(); vote.MoveNext();)
+            {
+                ServerSession.RunFrames(Task.Delay(1));
+            }
+
+            Assert.False(scene.View.NonAnimationBlock);
+        }
+
+        [Fact]
         public void VoteSpendsTicketsOnlyWhileTheSectionIsOpen()
         {
             using var session = new ServerSession().Initialize();
