@@ -178,5 +178,68 @@ namespace Gemini.Tests
             Assert.Equal(1, completed);
             Object.DestroyImmediate(go);
         }
+
+        [Fact]
+        public void TheBattleTutorialsStoryAnimationGivesWayWhenTheBattleHasNoEnemy()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = Scene();
+            Layer<BattleModel>(scene);
+            Loaded(scene, SceneFlag.Battle);
+            var ended = false;
+            var story = @"[{""$type"": ""Gemini.Scenario.ScStory"", ""$path"": ""s"", ""$guid"": ""1"", ""sceneType"": ""battle"", ""command"": ""animation"", ""value"": ""tutorial1""}]";
+            Gemini.Resource.ScenarioPlayerManager.IsTutorial = true;
+            try
+            {
+                ScenarioDialog(scene).Show(new ScenarioMainDialog.ShowParameterType { CommandList = ScenarioJsonFileHelper.CreateCommandListFromText(story), IsBackSceneFlag = true, OnScenarioEnd = () => ended = true });
+                Pass(2f);
+            }
+            finally { Gemini.Resource.ScenarioPlayerManager.IsTutorial = false; }
+            Assert.True(ended);
+        }
+
+        [Fact]
+        public void AWindowAndAMoveSavedAsScenarioTextKeepTheirVerticalDirection()
+        {
+            var loader = new CommandLoader(null);
+            var built = new TsvData("showWindow\tplain\tbottom\t0\t40\nmove\t1\t500\t0\t40").Lines.Select(l => loader.MakeCommand(l)).ToList();
+            var loaded = ScenarioJsonFileHelper.CreateCommandListFromText(ScenarioJsonFileHelper.ParseDictionaryListToJson(built.Select(ScenarioJsonFileHelper.ParseCommandToDictionary).ToList()));
+            loaded.ForEach(c => c.Instance(loader).InitializeConstructor());
+
+            Assert.Equal(new Vector2(0, -40), Field<Vector2>(built[0], "offset"));
+            Assert.Equal(Field<Vector2>(built[0], "offset"), Field<Vector2>(loaded[0], "offset"));
+            Assert.Equal(Field<Vector2>(built[1], "movePos"), Field<Vector2>(loaded[1], "movePos"));
+        }
+
+        [Fact]
+        public void AutoPlayComesBackWhenTheLogIsClosed()
+        {
+            using var session = new ServerSession().Initialize();
+            var panel = Play(ScenarioJsonFileHelper.CreateCommandListFromText(Talks), () => { });
+            var buttons = Field<ScenarioMainButtonPanel>(panel, "_scenarioMainButtonPanel");
+            buttons.GetButtonPanel(ScenarioMainButtonPanel.ButtonPanelType.Auto).Button.onClick.Invoke();
+            buttons.GetButtonPanel(ScenarioMainButtonPanel.ButtonPanelType.Log).Button.onClick.Invoke();
+            Assert.False(panel.ScenarioMainModel.IsAutoPlay);
+
+            Field<Button>(Field<ScenarioMainLogPanel>(panel, "_scenarioMainLogPanel"), "backButton").onClick.Invoke();
+            Assert.True(panel.ScenarioMainModel.IsAutoPlay);
+        }
+
+        [Fact]
+        public void ABackgroundVoiceStillLoadingWhenTheStoryClosesIsNotPlayed()
+        {
+            using var session = new ServerSession().Initialize();
+            AssetHost(session);
+            var panel = Play(ScenarioJsonFileHelper.CreateCommandListFromText(Talks), () => { });
+            var bgv = panel.ScenarioMainModel.ScenarioBgvManager;
+            var loaded = false;
+            bgv.LoadAndPlayBgv(1001, false, () => loaded = true);
+            // The scene's UI camera holds its screen filter, which closing the story turns off.
+            panel.SceneModel.Camera.Ui.gameObject.AddComponent<Gemini.CameraEffect.PostEffect>();
+            Field<ScenarioMainDialog>(panel, "_parentDialog").Hide();
+
+            Until(() => loaded);
+            Assert.Null(Field<Gemini.Resource.Sound.ISoundController>(bgv, "_bgvSoundController"));
+        }
     }
 }

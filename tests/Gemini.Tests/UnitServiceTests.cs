@@ -329,12 +329,15 @@ namespace Gemini.Tests
             Assert.Equal(new Vector2(-2, 0), ((RectTransform)Field<Transform>(panel, "unitSkeletonTransform")).anchoredPosition);
         }
 
-        [Fact]
-        public void AnAccessoryPickedForAnEmptySlotOfTheDetailPanelIsEquipped()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AnAccessoryPickedForAnEmptySlotOfTheDetailPanelIsEquipped(bool onThePartyPage)
         {
             _session.Initialize();
             AssetHost(_session);
-            var scene = PartyPage().GetComponentInParent<SceneModel>();
+            // The office page's scene has no party page model.
+            var scene = onThePartyPage ? PartyPage().GetComponentInParent<SceneModel>() : Layer<Office.OfficePageModel>(Scene()).GetComponentInParent<SceneModel>();
             Sounds();
             IconCaches();
             FrameWindows();
@@ -357,6 +360,49 @@ namespace Gemini.Tests
             Assert.Equal(502, (long)Assert.Single(UnitService.Instance.GetUnit(3).getOrnamentList()).AccessoryId);
             Assert.Equal("3", (string)_session.Server.PlayerData["accessories"][1]["equipped_unit_id"]);
             Assert.Null(scene.GetComponentInChildren<AccessoryIconListDialog>());
+        }
+
+        [Fact]
+        public void TheAbilityTabShowsTheAbilitiesOfTheAccessoryPicked()
+        {
+            // Dana has no ability of her own; her ring gives none and her pendant gives Lucky Find.
+            _session.Server.PlayerData["accessories"][0]["equipped_unit_id"] = "4";
+            _session.Server.PlayerData["accessories"][1]["equipped_unit_id"] = "4";
+            _session.Initialize();
+            IconCaches();
+            var accessoryIcon = AccessoryIconResourceCache.Instance.AccessoryIconPrefab;
+            accessoryIcon.IconButton.image = Field<Image>(accessoryIcon, "backImage");
+            Asset(Fill(Field<AbilityIcon>(Fill(Field<AbilityIconList>(Lists(), "abilityIconListPrefab")), "AbilityIconPrefab")));
+            var panel = Panel<UnitAbilityDetailComponent>(Scene());
+            var toggles = Enumerable.Range(0, 7).Select(_ => Layer<Toggle>(panel)).ToList();
+            Set(panel, "accessoryToggles", toggles);
+            ServerSession.RunFrames(panel.OnDeploy(null, null));
+            ServerSession.RunFrames(panel.LoadUnitAsync(UnitService.Instance.GetUnit(4)));
+
+            Field<Toggle>(panel, "accessoryAbilityToggle").isOn = true;
+            toggles[2].isOn = true;
+
+            var shown = panel.GetComponentsInChildren<AbilityIcon>().Where(icon => icon.gameObject.activeSelf);
+            Assert.Equal("Lucky Find", Field<Text>(Assert.Single(shown), "titleText").text);
+        }
+
+        [Fact]
+        public void TheStatusDetailTabShowsNoAccessoryInASlotTheNextUnitLeavesEmpty()
+        {
+            _session.Initialize();
+            Lists();
+            var common = Cached<CommonComponentPrefabCache>();
+            Asset(Fill(common.FoldableList));
+            Asset(Fill(common.UnitParameterDetail));
+            var panel = Panel<UnitStatusMoreDetailComponent>(Scene());
+
+            // Aria wears the Iron Ring; Bel, shown next on the same tab, wears nothing.
+            ServerSession.RunFrames(panel.LoadUnitAsync(UnitService.Instance.GetUnit(1)));
+            Assert.Equal("リング(Iron Ring)", Field<UnitParameterDetail>(panel, "attackParameter").AccessoryRingDetailText);
+            ServerSession.RunFrames(panel.LoadUnitAsync(UnitService.Instance.GetUnit(2)));
+
+            Assert.Equal("", Field<UnitParameterDetail>(panel, "attackParameter").AccessoryRingDetailText);
+            Assert.Equal("", Field<UnitParameterDetail>(panel, "attackParameter").ParameterFromAccessoryRing);
         }
 
         [Fact]
