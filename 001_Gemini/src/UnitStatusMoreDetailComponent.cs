@@ -169,8 +169,18 @@ namespace Gemini
                                     GeServerAgent.Model.Entity.ViewModel.Accessory.AccessoryEntity weapon
             )
         {
-            // A null slot clears that row's value and label, so when the panel is reused for
+            // Every row's value and label is cleared first, so when the panel is reused for
             // another unit, an empty slot does not show the earlier unit's accessory.
+            foreach (UnitParameterDetail parameter in new[] { hitPointParameter, attackParameter, defenseParameter, activityParameter })
+            {
+                parameter.ParameterFromAccessoryNecklace = parameter.AccessoryNecklaceDetailText = string.Empty;
+                parameter.ParameterFromAccessoryBracelet = parameter.AccessoryBraceletDetailText = string.Empty;
+                parameter.ParameterFromAccessoryEarring = parameter.AccessoryEarringDetailText = string.Empty;
+                parameter.ParameterFromAccessoryRing = parameter.AccessoryRingDetailText = string.Empty;
+                parameter.ParameterFromAccessoryHeadOrnament = parameter.AccessoryHeadOrnamentDetailText = string.Empty;
+                parameter.ParameterFromWeapon = parameter.weaponDetailText = string.Empty;
+            }
+
             if (necklace != null)
             {
                 this.hitPointParameter.ParameterFromAccessoryNecklace = "+" + necklace.HitPoint;
@@ -182,18 +192,6 @@ namespace Gemini
                 this.attackParameter.AccessoryNecklaceDetailText = "ネックレス(" + necklace.GetName() + ")";
                 this.defenseParameter.AccessoryNecklaceDetailText = "ネックレス(" + necklace.GetName() + ")";
                 this.activityParameter.AccessoryNecklaceDetailText = "ネックレス(" + necklace.GetName() + ")";
-            }
-            else
-            {
-                this.hitPointParameter.ParameterFromAccessoryNecklace = string.Empty;
-                this.attackParameter.ParameterFromAccessoryNecklace = string.Empty;
-                this.defenseParameter.ParameterFromAccessoryNecklace = string.Empty;
-                this.activityParameter.ParameterFromAccessoryNecklace = string.Empty;
-
-                this.hitPointParameter.AccessoryNecklaceDetailText = string.Empty;
-                this.attackParameter.AccessoryNecklaceDetailText = string.Empty;
-                this.defenseParameter.AccessoryNecklaceDetailText = string.Empty;
-                this.activityParameter.AccessoryNecklaceDetailText = string.Empty;
             }
 
             if (bracelet != null)
@@ -208,18 +206,6 @@ namespace Gemini
                 this.defenseParameter.AccessoryBraceletDetailText = "ブレスレット(" + bracelet.GetName() + ")";
                 this.activityParameter.AccessoryBraceletDetailText = "ブレスレット(" + bracelet.GetName() + ")";
             }
-            else
-            {
-                this.hitPointParameter.ParameterFromAccessoryBracelet = string.Empty;
-                this.attackParameter.ParameterFromAccessoryBracelet = string.Empty;
-                this.defenseParameter.ParameterFromAccessoryBracelet = string.Empty;
-                this.activityParameter.ParameterFromAccessoryBracelet = string.Empty;
-
-                this.hitPointParameter.AccessoryBraceletDetailText = string.Empty;
-                this.attackParameter.AccessoryBraceletDetailText = string.Empty;
-                this.defenseParameter.AccessoryBraceletDetailText = string.Empty;
-                this.activityParameter.AccessoryBraceletDetailText = string.Empty;
-            }
 
             if (earring != null)
             {
@@ -232,18 +218,6 @@ namespace Gemini
                 this.attackParameter.AccessoryEarringDetailText = "イヤリング(" + earring.GetName() + ")";
                 this.defenseParameter.AccessoryEarringDetailText = "イヤリング(" + earring.GetName() + ")";
                 this.activityParameter.AccessoryEarringDetailText = "イヤリング(" + earring.GetName() + ")";
-            }
-            else
-            {
-                this.hitPointParameter.ParameterFromAccessoryEarring = string.Empty;
-                this.attackParameter.ParameterFromAccessoryEarring = string.Empty;
-                this.defenseParameter.ParameterFromAccessoryEarring = string.Empty;
-                this.activityParameter.ParameterFromAccessoryEarring = string.Empty;
-
-                this.hitPointParameter.AccessoryEarringDetailText = string.Empty;
-                this.attackParameter.AccessoryEarringDetailText = string.Empty;
-                this.defenseParameter.AccessoryEarringDetailText = string.Empty;
-                this.activityParameter.AccessoryEarringDetailText = string.Empty;
             }
 
             if (ring != null)
@@ -258,18 +232,6 @@ namespace Gemini
                 this.defenseParameter.AccessoryRingDetailText = "リング(" + ring.GetName() + ")";
                 this.activityParameter.AccessoryRingDetailText = "リング(" + ring.GetName() + ")";
             }
-            else
-            {
-                this.hitPointParameter.ParameterFromAccessoryRing = string.Empty;
-                this.attackParameter.ParameterFromAccessoryRing = string.Empty;
-                this.defenseParameter.ParameterFromAccessoryRing = string.Empty;
-                this.activityParameter.ParameterFromAccessoryRing = string.Empty;
-
-                this.hitPointParameter.AccessoryRingDetailText = string.Empty;
-                this.attackParameter.AccessoryRingDetailText = string.Empty;
-                this.defenseParameter.AccessoryRingDetailText = string.Empty;
-                this.activityParameter.AccessoryRingDetailText = string.Empty;
-            }
 
             if (hairOrnament != null)
             {
@@ -283,18 +245,6 @@ namespace Gemini
                 this.defenseParameter.AccessoryHeadOrnamentDetailText = "髪飾り(" + hairOrnament.GetName() + ")";
                 this.activityParameter.AccessoryHeadOrnamentDetailText = "髪飾り(" + hairOrnament.GetName() + ")";
             }
-            else
-            {
-                this.hitPointParameter.ParameterFromAccessoryHeadOrnament = string.Empty;
-                this.attackParameter.ParameterFromAccessoryHeadOrnament = string.Empty;
-                this.defenseParameter.ParameterFromAccessoryHeadOrnament = string.Empty;
-                this.activityParameter.ParameterFromAccessoryHeadOrnament = string.Empty;
-
-                this.hitPointParameter.AccessoryHeadOrnamentDetailText = string.Empty;
-                this.attackParameter.AccessoryHeadOrnamentDetailText = string.Empty;
-                this.defenseParameter.AccessoryHeadOrnamentDetailText = string.Empty;
-                this.activityParameter.AccessoryHeadOrnamentDetailText = string.Empty;
-            }
 
             if (weapon != null)
             {
@@ -307,18 +257,6 @@ namespace Gemini
                 this.attackParameter.weaponDetailText = "武器(" + weapon.GetName() + ")";
                 this.defenseParameter.weaponDetailText = "武器(" + weapon.GetName() + ")";
                 this.activityParameter.weaponDetailText = "武器(" + weapon.GetName() + ")";
-            }
-            else
-            {
-                this.hitPointParameter.ParameterFromWeapon = string.Empty;
-                this.attackParameter.ParameterFromWeapon = string.Empty;
-                this.defenseParameter.ParameterFromWeapon = string.Empty;
-                this.activityParameter.ParameterFromWeapon = string.Empty;
-
-                this.hitPointParameter.weaponDetailText = string.Empty;
-                this.attackParameter.weaponDetailText = string.Empty;
-                this.defenseParameter.weaponDetailText = string.Empty;
-                this.activityParameter.weaponDetailText = string.Empty;
             }
         }
 
