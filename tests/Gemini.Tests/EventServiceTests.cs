@@ -183,6 +183,32 @@ namespace Gemini.Tests
         public void TheVoteScreenSpendsTheChosenTicketsOnASong()
         {
             using var session = new ServerSession().Initialize();
+            var result = default(VoteEventService.VoteTaskResult);
+            var (_, votes, input) = VoteScreenForTheSong(r => result = r);
+            Vote(input);
+
+            Assert.Equal(0, result.ItemEntity.Quantity);
+            Assert.Equal(0, session.Server.PlayerData["items"].Single(i => i.Value<string>("item_id") == "70060002").Value<int>("count"));
+            var song = Run(votes.RegisterContents()).Single(s => s.Key.Id == 13).Value.Single(c => c.ContentId == 1302);
+            Assert.Equal(3, song.PlayerVoteQuantity);
+            Assert.Equal(410 + 3, song.VoteQuantity);
+        }
+
+        [Fact]
+        public void AVoteThatCannotReachTheServerLeavesTheVoteScreenOpen()
+        {
+            using var session = new ServerSession().Initialize();
+            var (scene, _, input) = VoteScreenForTheSong(null);
+            // The connection is lost before the vote goes out.
+            session.Server.Dispose();
+            Vote(input);
+
+            Assert.False(scene.View.NonAnimationBlock);
+        }
+
+        // The vote screen for song 1302 of section 13, with all three tickets held picked, as the max button picks them.
+        static (SceneModel, VotePageModel, VoteInputLayer) VoteScreenForTheSong(Action<VoteEventService.VoteTaskResult> onTaskComplete)
+        {
             var scene = Scene();
             var votes = Layer<VotePageModel>(scene);
             var input = Fill(Layer<VoteInputLayer>(scene.transform.parent));
@@ -193,46 +219,17 @@ namespace Gemini.Tests
             input.Bind(scene);
             var (section, songs) = Run(votes.RegisterContents()).Single(s => s.Key.Id == 13);
             var song = songs.Single(c => c.ContentId == 1302);
-            var result = default(VoteEventService.VoteTaskResult);
-            votes.ShowVoteInput(scene, new VoteInputLayer.ShowArg { Section = section, Content = song, TicketId = VoteEventService.Instance.GetTicketId(13).Value, VotedCount = song.PlayerVoteQuantity, OnTaskComplete = r => result = r });
-
-            // All three tickets held, as the max button picks them.
+            votes.ShowVoteInput(scene, new VoteInputLayer.ShowArg { Section = section, Content = song, TicketId = VoteEventService.Instance.GetTicketId(13).Value, VotedCount = song.PlayerVoteQuantity, OnTaskComplete = onTaskComplete });
             input.MaxUseableCount();
-            for (var vote = input.Vote(); vote.MoveNext();)
-            {
-                ServerSession.RunFrames(Task.Delay(1));
-            }
-
-            Assert.Equal(0, result.ItemEntity.Quantity);
-            Assert.Equal(0, session.Server.PlayerData["items"].Single(i => i.Value<string>("item_id") == "70060002").Value<int>("count"));
-            song = Run(votes.RegisterContents()).Single(s => s.Key.Id == 13).Value.Single(c => c.ContentId == 1302);
-            Assert.Equal(3, song.PlayerVoteQuantity);
-            Assert.Equal(410 + 3, song.VoteQuantity);
+            return (scene, votes, input);
         }
 
-        [Fact]
-        public void AVoteThatCannotReachTheServerLeavesTheVoteScreenOpen()
+        static void Vote(VoteInputLayer input)
         {
-            using var session = new ServerSession().Initialize();
-            var scene = Scene();
-            var votes = Layer<VotePageModel>(scene);
-            var input = Fill(Layer<VoteInputLayer>(scene.transform.parent));
-            var icons = ScriptableObject.CreateInstance<SpriteAtlasSetting>();
-            icons.path = "icon";
-            Set(SpriteAtlasCache.Instance, "iconAtlasSetting", icons);
-            input.Bind(scene);
-            var (section, songs) = Run(votes.RegisterContents()).Single(s => s.Key.Id == 13);
-            var song = songs.Single(c => c.ContentId == 1302);
-            votes.ShowVoteInput(scene, new VoteInputLayer.ShowArg { Section = section, Content = song, TicketId = VoteEventService.Instance.GetTicketId(13).Value, VotedCount = song.PlayerVoteQuantity });
-            input.MaxUseableCount();
-            // The connection is lost before the vote goes out.
-            session.Server.Dispose();
             for (var vote = input.Vote(); vote.MoveNext();)
             {
                 ServerSession.RunFrames(Task.Delay(1));
             }
-
-            Assert.False(scene.View.NonAnimationBlock);
         }
 
         [Fact]

@@ -519,23 +519,7 @@ namespace Gemini.Tests
         public void AStagePlayedOnTheShootingManagerToItsEndWritesItsScore()
         {
             using var session = new ServerSession().Initialize();
-            // As the title screen leaves it: the player's shooting units loaded and stage 2 chosen.
-            ServerSession.RunFrames(ShootingService.Instance.LoadGameData());
-            ShootingService.Instance.SetSelectStageId(2);
-            // A map of one monster, 100 points, that comes in a second after the start (no music:
-            // the art is not here).
-            var monster = ScriptableObject.CreateInstance<ShootingMonsterSettings>();
-            monster.monsterId = 7;
-            var map = ScriptableObject.CreateInstance<ShootingMapData>();
-            map.stageId = 2;
-            map.stageBgmPath = string.Empty;
-            map.monsterList.Add(new ShootingMapData.STGMonster { monsterId = 7, spawnTime = 1 });
-            var manager = ScenePieces.ShootingScene(ScenePieces.Scene(), map, monster);
-
-            // The view layer starts its managers; the manager's own start plays the stage, and the
-            // player keeps the shot button down.
-            manager.StartCoroutine(manager.Init());
-            manager.inputManager.OnClickShoot();
+            var manager = PlayStageTwo(1);
             var scores = session.Server.PlayerData["shooting_stage_scores"];
             var until = DateTime.UtcNow.AddSeconds(30);
             while (scores.Count(row => (string)row["stage_id"] == "2") < 2 && DateTime.UtcNow < until)
@@ -552,19 +536,8 @@ namespace Gemini.Tests
         public void AMonsterUnderFireTakesAtMostOneHitAQuarterSecond()
         {
             using var session = new ServerSession().Initialize();
-            ServerSession.RunFrames(ShootingService.Instance.LoadGameData());
-            ShootingService.Instance.SetSelectStageId(2);
-            // One monster that takes many shots; the player keeps the shot button down.
-            var monster = ScriptableObject.CreateInstance<ShootingMonsterSettings>();
-            monster.monsterId = 7;
-            monster.hitPoint = 100;
-            var map = ScriptableObject.CreateInstance<ShootingMapData>();
-            map.stageId = 2;
-            map.stageBgmPath = string.Empty;
-            map.monsterList.Add(new ShootingMapData.STGMonster { monsterId = 7, spawnTime = 1 });
-            var manager = ScenePieces.ShootingScene(ScenePieces.Scene(), map, monster);
-            manager.StartCoroutine(manager.Init());
-            manager.inputManager.OnClickShoot();
+            // One monster that takes many shots.
+            var manager = PlayStageTwo(100);
 
             var hits = new List<float>();
             var hp = 100L;
@@ -580,6 +553,27 @@ namespace Gemini.Tests
 
             Assert.Equal(3, hits.Count);
             Assert.All(hits.Skip(1).Zip(hits), pair => Assert.True(pair.First - pair.Second >= 0.25f, $"hits {pair.Second} and {pair.First}"));
+        }
+
+        // Stage 2 played on the shooting manager, as the title screen leaves it (the player's shooting
+        // units loaded and stage 2 chosen), on a map of one monster, 100 points, that comes in a second
+        // after the start (no music: the art is not here). The view layer starts its managers; the
+        // manager's own start plays the stage, and the player keeps the shot button down.
+        static ShootingManager PlayStageTwo(long hitPoint)
+        {
+            ServerSession.RunFrames(ShootingService.Instance.LoadGameData());
+            ShootingService.Instance.SetSelectStageId(2);
+            var monster = ScriptableObject.CreateInstance<ShootingMonsterSettings>();
+            monster.monsterId = 7;
+            monster.hitPoint = hitPoint;
+            var map = ScriptableObject.CreateInstance<ShootingMapData>();
+            map.stageId = 2;
+            map.stageBgmPath = string.Empty;
+            map.monsterList.Add(new ShootingMapData.STGMonster { monsterId = 7, spawnTime = 1 });
+            var manager = ScenePieces.ShootingScene(ScenePieces.Scene(), map, monster);
+            manager.StartCoroutine(manager.Init());
+            manager.inputManager.OnClickShoot();
+            return manager;
         }
 
         static IEnumerator Then(IEnumerator routine, TaskCompletionSource<bool> done)
