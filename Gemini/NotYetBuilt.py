@@ -11,13 +11,13 @@ def write(ex):
     for f in sorted(ex):
         r = ex[f].replace("--", "-").replace("&", "and").replace("<", "(").replace(">", ")")
         lines.append(f'    <!-- {r} -->')
-        lines.append(f'    <Compile Remove="../{f}" />')
+        lines.append(f'    <Compile Remove="{f}" />')
     lines += ["  </ItemGroup>", "</Project>", ""]
     open(props, "w").write("\n".join(lines))
 # entries whose reason does not start with "needs " are fixed (repeats, files that cannot compile): kept
 fixed = {}
 if os.path.exists(props):
-    for m in re.finditer(r'<!-- (.*?) -->\s*<Compile Remove="\.\./(.*?)" />', open(props).read()):
+    for m in re.finditer(r'<!-- (.*?) -->\s*<Compile Remove="(.*?)" />', open(props).read()):
         if not m.group(1).startswith("needs "): fixed[m.group(2)] = m.group(1)
 ex = dict(fixed)
 write(ex)
@@ -32,7 +32,7 @@ for it in range(40):
         if not m:
             if " error " in line: other.append(line)
             continue
-        path = os.path.relpath(os.path.abspath(os.path.join(root, "Gemini", m.group(1)) if not os.path.isabs(m.group(1)) else m.group(1)), root)
+        path = os.path.relpath(os.path.abspath(os.path.join(root, "Gemini", m.group(1)) if not os.path.isabs(m.group(1)) else m.group(1)), os.path.join(root, "Gemini"))
         msg = m.group(4)
         q = re.findall(r"'([^']+)'", msg)
         if m.group(3) in ("CS0246", "CS0103") and q: n = q[0]
@@ -46,7 +46,7 @@ for it in range(40):
         if other: print("\n".join(other[:20])); sys.exit(1)
         break
     for f, ns in names.items():
-        if f.startswith("Gemini/") or f.startswith(".."): print("unexpected", f); continue
+        if f.startswith("obj/") or f.startswith(".."): print("unexpected", f); continue
         ex[f] = "needs " + ", ".join(ns[:5]) + (" and more" if len(ns) > 5 else "")
     write(ex)
     print(f"pass {it}: +{len(names)} left out, {len(ex)} in all", flush=True)
