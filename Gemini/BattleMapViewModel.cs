@@ -1,97 +1,90 @@
 using System;
-using GeServerAgent.Model.Entity.Define;
-using GeServerAgent.Model.Entity.ViewModel.BattleMap;
+using System.Collections.Generic;
 using UniRx;
 using UnityEngine;
 
 namespace Gemini
 {
-    public class BattleMapCameraModel
+  public class BattleMapViewModel
+  {
+    public class LogMessage
     {
-        public enum ModeType
-        {
-            Auto,
-            Mouse,
-            Manual,
-        }
+      public Sprite icon;
+      public string message;
 
-        public IObservable<float> OnZoom => zoom;
+      public LogMessage(Sprite icon, string message)
+      {
+        this.icon = icon;
+        this.message = message;
+      }
+    }
+    List<LogMessage> logMessages = new List<LogMessage>();
+    public System.IObservable<LogMessage> OnAddLogMessage { get { return addLogMessage; } }
+    Subject<LogMessage> addLogMessage = new Subject<LogMessage>();
 
-        public float Zoom
-        {
-            get => zoom.Value;
-            set => zoom.Value = value;
-        }
+    /// <summary>
+    /// Builds the entry inside an immediately-completing observable and keeps every log in order.
+    /// </summary>
+    public void AddLogMessage(BattleMapUnitGroup unitGroup, string message)
+    {
+      Observable.ReturnUnit()
+                .Subscribe(_ =>
+                {
+                  // Uses the cached face sprite, so it may be null if the leader's image was never
+                  // loaded.
+                  LogMessage log = new LogMessage(UnitFaceImageSetting.CreateInstance((long)unitGroup.Leader.UnitId, unitGroup.Leader.VariationNumber).GetCachedSprite(), message);
+                  // ログ保存.
+                  logMessages.Add(log);
 
-        public IObservable<ModeType> OnMode => mode;
-
-        public ModeType Mode
-        {
-            get => mode.Value;
-            set => mode.Value = value;
-        }
-
-        public IObservable<bool> OnPaused => paused;
-
-        public bool Paused
-        {
-            get => paused.Value;
-            set => paused.Value = value;
-        }
-
-        public IObservable<Vector3> OnManualPosition => manualPosition;
-
-        public Vector3 ManualPosition
-        {
-            get => manualPosition.Value;
-            set => manualPosition.Value = value;
-        }
-
-
-        /// <summary>
-        /// Drag is a subject, so late subscribers miss earlier drags; the properties above replay
-        /// their current value.
-        /// </summary>
-        public IObservable<Vector2> OnDrag => drag;
-
-        public void Drag(Vector2 delta)
-        {
-            drag.OnNext(delta);
-        }
-
-        public Vector2 InitialCameraPosition { get; set; } = Vector2.zero;
-
-
-        /// <summary>
-        /// The initial zoom of 0.6 gives a camera size of 9 in Auto and Mouse mode.
-        /// </summary>
-        public ReactiveProperty<float> zoom = new ReactiveProperty<float>(0.6f);
-        public ReactiveProperty<ModeType> mode = new ReactiveProperty<ModeType>(ModeType.Auto);
-        public ReactiveProperty<bool> paused = new ReactiveProperty<bool>(false);
-        public ReactiveProperty<Vector3> manualPosition = new ReactiveProperty<Vector3>(Vector3.zero);
-        public Subject<Vector2> drag = new Subject<Vector2>();
+                  // ログ追加を通知.
+                  addLogMessage.OnNext(log);
+                });
     }
 
-    // 敵部隊
-    public class BattleMapEnemyGroup
+    public class CutInMessage
     {
-        public string Name { get; private set; }
-        public Vector2 NodePosition { get; private set; }
-        public string SpotKey { get; private set; }
+      public BattleMapUnitGroup unitGroup;
+      public string message;
+      public BattleMapEventAction action;
 
-        /// <summary>
-        /// Any HP rate of zero or less counts as dead; a retreat only lowers the rate.
-        /// </summary>
-        public bool IsDead => HpRate <= 0.0f;
-        public float HpRate = 1.0f;
-        public bool IsActive;
-
-        public BattleMapEnemyGroup(BattleMapData.EventData enemyEvent)
-        {
-            // Name is the spot key; no separate display name is read.
-            Name = enemyEvent.SpotKey;
-            NodePosition = new Vector2(enemyEvent.Position.x, enemyEvent.Position.y);
-            SpotKey = enemyEvent.SpotKey;
-        }
+      public CutInMessage(BattleMapUnitGroup unitGroup, string message, BattleMapEventAction action)
+      {
+        this.unitGroup = unitGroup;
+        this.message = message;
+        this.action = action;
+      }
     }
+    public System.IObservable<CutInMessage> OnAddCutInMessage { get { return addCutInMessage; } }
+    Subject<CutInMessage> addCutInMessage = new Subject<CutInMessage>();
+
+    /// <summary>
+    /// Cut-ins are not stored; only current subscribers receive them.
+    /// </summary>
+    public void AddCutInMessage(BattleMapUnitGroup unitGroup, string message, BattleMapEventAction action)
+    {
+      CutInMessage cutInMessage = new CutInMessage(unitGroup, message, action);
+
+      // カットイン追加を通知.
+      addCutInMessage.OnNext(cutInMessage);
+    }
+
+    public System.IObservable<int> OnShowInformation { get { return showInformation; } }
+    public Subject<int> showInformation = new Subject<int>();
+
+    /// <summary>
+    /// Passes a unit group index; listeners choose what information to show.
+    /// </summary>
+    public void ShowInformation(int unitGroupIndex)
+    {
+      showInformation.OnNext(unitGroupIndex);
+    }
+
+    public System.IObservable<int> OnUpdateRouteSubWindow { get { return updateRouteSubWindow; } }
+    public Subject<int> updateRouteSubWindow = new Subject<int>();
+
+    public void UpdateRouteSubWindow(int unitGroupIndex)
+    {
+      updateRouteSubWindow.OnNext(unitGroupIndex);
+    }
+  }
 }
