@@ -220,7 +220,7 @@ namespace UnityEngine
             if (type == typeof(Texture2D) || type == typeof(Texture)) return Texture2D.Placeholder(name);
             if (type == typeof(Sprite)) return Sprite.Placeholder(name);
             if (type == typeof(TextAsset)) return new TextAsset(string.Empty) { name = name };
-            if (type == typeof(AudioClip)) { var c = AudioClip.Create(name, 0, 2, 44100, false); return c; }
+            if (type == typeof(AudioClip)) return AudioClip.Create(name, 0, 2, 44100, false);
             if (type == typeof(Material)) return new Material(Shader.Find("Standard")) { name = name };
             if (type == typeof(GameObject)) return GameObject.NewAsset(name);
             if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
