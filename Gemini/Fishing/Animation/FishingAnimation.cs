@@ -427,9 +427,9 @@ namespace Gemini.Fishing.Animation
             Angler.timeScale = 0.65f;
             while (time <= limit)
             {
-                var a = Time.realtimeSinceStartup;
-                time += a - realTime;
-                realTime = a;
+                var now = Time.realtimeSinceStartup;
+                time += now - realTime;
+                realTime = now;
                 var pos = Vector3.Lerp(startPos, operationPos, time / limit);
                 // The sine dips the float by up to one unit at the middle of the segment and
                 // returns it at the end.
@@ -450,9 +450,9 @@ namespace Gemini.Fishing.Animation
 
             while (time <= limit)
             {
-                var a = Time.realtimeSinceStartup;
-                time += a - realTime;
-                realTime = a;
+                var now = Time.realtimeSinceStartup;
+                time += now - realTime;
+                realTime = now;
                 var yPos = Mathf.Lerp(operationPos.y, toweenPos.y, time / limit);
                 Vector3 pos = Vector3.Lerp(new Vector3(operationPos.x, yPos, operationPos.z),
                     toweenPos, time / limit);
@@ -473,9 +473,9 @@ namespace Gemini.Fishing.Animation
             var rot = fishingAnim.FloatRippleObj.transform.rotation;
             while (time <= limit)
             {
-                var a = Time.realtimeSinceStartup;
-                time += a - realTime;
-                realTime = a;
+                var now = Time.realtimeSinceStartup;
+                time += now - realTime;
+                realTime = now;
                 var xPos = Mathf.Lerp(toweenPos.x, rippleEndPos.x, time / limit);
                 var yPos = Mathf.Lerp(toweenPos.y, rippleEndPos.y, time / limit);
                 Vector3 pos = Vector3.Lerp(new Vector3(xPos, toweenPos.y, toweenPos.z),
@@ -541,9 +541,9 @@ namespace Gemini.Fishing.Animation
 
             while (time <= limit)
             {
-                var a = Time.realtimeSinceStartup;
-                time += a - realTime;
-                realTime = a;
+                var now = Time.realtimeSinceStartup;
+                time += now - realTime;
+                realTime = now;
                 var t = time / limit;
                 var pos = Vector3.Lerp(
                     new Vector3(startPos.x, Mathf.Lerp(startPos.y, endPos.y, Mathf.Sin(t * Mathf.PI * 0.5f)), startPos.z),
@@ -599,9 +599,9 @@ namespace Gemini.Fishing.Animation
             time = 0f;
             while (time <= 0.36f)
             {
-                var a = Time.realtimeSinceStartup;
-                time += a - realTime;
-                realTime = a;
+                var now = Time.realtimeSinceStartup;
+                time += now - realTime;
+                realTime = now;
                 yield return null;
             }
             fishingAnim.FloatRippleObj.transform.localScale = cacheScale;
@@ -759,10 +759,10 @@ namespace Gemini.Fishing.Animation
             var onRush = new Action<float>(val =>
                                            {
                                                var pos = Vector2.Lerp(fishPos, markerPos(), val);
-                                               var posTmp = pos;
-                                               posTmp.x += 0.1f;
+                                               var shiftedPos = pos;
+                                               shiftedPos.x += 0.1f;
 
-                                               fishTrans.position = new Vector3(posTmp.x, posTmp.y, -0.01f);
+                                               fishTrans.position = new Vector3(shiftedPos.x, shiftedPos.y, -0.01f);
                                                var rightDir = (pos - fishPos).normalized;
                                                var isRight = rightDir.x >= 0;
                                                fishTrans.localScale = GetLocalScale(isRight) * 0.5f;
@@ -1496,9 +1496,9 @@ namespace Gemini.Fishing.Animation
 
                 // Time.timeSinceLevelLoad follows Time.timeScale, unlike the ripple coroutines,
                 // which use realtimeSinceStartup.
-                var a = Time.timeSinceLevelLoad;
-                timer += a - realTime;
-                realTime = a;
+                var now = Time.timeSinceLevelLoad;
+                timer += now - realTime;
+                realTime = now;
 
                 // OnCompFishing clears the table, so after completion no handler runs on the final
                 // frame.
