@@ -158,20 +158,20 @@ namespace Gemini.Creation.Animation.Base
         protected void PlayLoopSe(string clipName, float volume = 1f)
         {
             var clip = SingletonMonoBehaviour<AudioManager>.Instance.LoadSystemSe(clipName);
-            var con = SingletonMonoBehaviour<AudioManager>.Instance.MakeSeController(clip);
+            var seController = SingletonMonoBehaviour<AudioManager>.Instance.MakeSeController(clip);
 
-            con.Volume = volume;
-            con.Loop = true;
-            con.Play();
+            seController.Volume = volume;
+            seController.Loop = true;
+            seController.Play();
 
-            loopSeControllers.Add(con);
+            loopSeControllers.Add(seController);
         }
 
         protected void StopLoopSe()
         {
-            foreach (var con in loopSeControllers)
+            foreach (var seController in loopSeControllers)
             {
-                con.Stop();
+                seController.Stop();
             }
 
             loopSeControllers.Clear();
@@ -335,9 +335,9 @@ namespace Gemini.Creation.Animation.Base
                         // 0.72.
                         var per = 1f + Mathf.Sin(time * 2f) * 0.2f;
 
-                        var tempColor = creationPanel.BalloonImage.color;
-                        tempColor.a = Mathf.Lerp(0.3f, 1f, per);
-                        creationPanel.BalloonImage.color = tempColor;
+                        var balloonColor = creationPanel.BalloonImage.color;
+                        balloonColor.a = Mathf.Lerp(0.3f, 1f, per);
+                        creationPanel.BalloonImage.color = balloonColor;
 
                         creationPanel.BalloonImage.transform.localScale = Vector3.one * (per * 0.6f);
                     }
