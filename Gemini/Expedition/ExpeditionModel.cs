@@ -159,10 +159,10 @@ namespace Gemini.Expedition
         {
             Action action = () =>
             {
-                string mess = GetResetDate(now, resetType);
+                string message = GetResetDate(now, resetType);
 
                 model.View.ShowMessageDialog("出撃できません",
-                    "挑戦回数が残っていないため、挑戦できません。" + "\n" + mess,
+                    "挑戦回数が残っていないため、挑戦できません。" + "\n" + message,
                     () => { }
                     );
             };
@@ -171,7 +171,7 @@ namespace Gemini.Expedition
 
         public string GetResetDate(DateTime now, CountResetType resetType)
         {
-            string mess = "このクエストの挑戦回数は、" + "\n" ;
+            string message = "このクエストの挑戦回数は、" + "\n" ;
 
             // Days are treated as starting at 05:00, so times before 05:00 count as the previous
             // day. E.g. 03:00 on the 10th gives reset 05:00 on the 10th; 06:00 on the 10th gives
@@ -184,28 +184,28 @@ namespace Gemini.Expedition
                 case CountResetType.Day:
                     resetDate = pickDate.AddDays(1);
                     resetDate = new DateTime(resetDate.Year, resetDate.Month, resetDate.Day, 5, 0, 0);
-                    mess = mess + resetDate.ToString("yyyy/MM/dd HH:mm") + "にリセットされます。";
+                    message = message + resetDate.ToString("yyyy/MM/dd HH:mm") + "にリセットされます。";
                     break;
                 case CountResetType.Week:
                     // Takes the Monday of the week seven days ahead, at 05:00.
                     var Monday = pickDate.AddDays(7).StartOfWeek(DayOfWeek.Monday);
                     resetDate = new DateTime(Monday.Year, Monday.Month, Monday.Day, 5, 0, 0);
-                    mess = mess + resetDate.ToString("yyyy/MM/dd HH:mm") + "にリセットされます。";
+                    message = message + resetDate.ToString("yyyy/MM/dd HH:mm") + "にリセットされます。";
                     break;
                 case CountResetType.Month:
                     // Resets at 05:00 on the first of the next month after the 5 hour shift; 03:00
                     // on 1 March still resets 05:00 on 1 March.
                     resetDate = pickDate.AddMonths(1);
                     resetDate = new DateTime(resetDate.Year, resetDate.Month, 1, 5, 0, 0);
-                    mess = mess +  resetDate.ToString("yyyy/MM/dd HH:mm") + "にリセットされます。";
+                    message = message +  resetDate.ToString("yyyy/MM/dd HH:mm") + "にリセットされます。";
                     break;
                 // With no reset the whole message is replaced, not appended to the opening line.
                 case CountResetType.None:
-                    mess = "このクエストの挑戦回数はリセットされません。"+ "\n" +
+                    message = "このクエストの挑戦回数はリセットされません。"+ "\n" +
                         "※挑戦回数はアップデートによりリセットされる場合があります";
                     break;
             }
-            return mess;
+            return message;
         }
 
     }
