@@ -103,16 +103,16 @@ namespace Gemini.Resource
 
             resourceData = await LoadFromAssetBundle<BattleMapResourceData>(abName, name);
             // The copy, not the asset loaded from the bundle, is what gets stored and returned.
-            BattleMapResourceData temp = resourceData != null ? Object.Instantiate(resourceData) : null;
+            BattleMapResourceData copy = resourceData != null ? Object.Instantiate(resourceData) : null;
 
             if(resourceData != null && cached)
             {
-                _resourceCache.Add(abName, temp);
+                _resourceCache.Add(abName, copy);
             }
 
             UnloadAssetBundle(abName, true);
 
-            return temp;
+            return copy;
         }
 
         /// <summary>

@@ -52,19 +52,19 @@ namespace Gemini.Resource
                 num = num < 0 ? 0 : num % instanceMax;
             }
 
-            EmotePlayer tempPlayer = emotePlayerSet.GetEmotePlayer();
+            EmotePlayer player = emotePlayerSet.GetEmotePlayer();
 
             // Clears the timeline labels, colour, rotation and alignment so a player handed out
             // again starts blank.
             Action onInitializeParam = () => {
-                tempPlayer.mainTimelineLabel = "";
-                tempPlayer.diffTimelineSlot1 = "";
-                tempPlayer.diffTimelineSlot2 = "";
-                tempPlayer.diffTimelineSlot3 = "";
-                tempPlayer.diffTimelineSlot4 = "";
-                tempPlayer.mainColor = Color.white;
-                tempPlayer.transform.localRotation = Quaternion.Euler(0, 0, 0);
-                tempPlayer.transformAlignment = EmotePlayer.TransformAlignment.CENTER;
+                player.mainTimelineLabel = "";
+                player.diffTimelineSlot1 = "";
+                player.diffTimelineSlot2 = "";
+                player.diffTimelineSlot3 = "";
+                player.diffTimelineSlot4 = "";
+                player.mainColor = Color.white;
+                player.transform.localRotation = Quaternion.Euler(0, 0, 0);
+                player.transformAlignment = EmotePlayer.TransformAlignment.CENTER;
             };
 
             // Both paths reset the parameters. Only the initializing path also sets the scale to
@@ -72,15 +72,15 @@ namespace Gemini.Resource
             if (!isInitialize)
             {
                 onInitializeParam();
-                return tempPlayer;
+                return player;
             }
 
             InitializedEmotePlayerManager(() => {
                 onInitializeParam();
             });
-            tempPlayer.transform.localScale = PlayerDefaultScale;
+            player.transform.localScale = PlayerDefaultScale;
 
-            return tempPlayer;
+            return player;
         }
 
         private void InitializedEmotePlayerManager(Action act)

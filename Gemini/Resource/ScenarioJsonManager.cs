@@ -26,13 +26,13 @@ namespace Gemini.Resource
 			_lazyWorker.Bind(async (request) =>
 			{
 				// Lazy loads always cache their result.
-				var ta = await LoadTextAsset(request.AssetBundleName, request.AssetName, true);
+				var textAsset = await LoadTextAsset(request.AssetBundleName, request.AssetName, true);
 
 				// When loading gives null, the callback is skipped and the 20 ms pause is not
 				// taken.
-				if (null != ta)
+				if (null != textAsset)
 				{
-					request.Callback?.Invoke(ta);
+					request.Callback?.Invoke(textAsset);
 					await TaskUtil.Delay(20);
 				}
 			});
@@ -77,11 +77,11 @@ namespace Gemini.Resource
 		/// </summary>
 		public TextAsset GetCachedScenario(string assetBundleName, string assetName)
 		{
-			TextAsset tempTextAsset = null;
+			TextAsset textAsset = null;
 
-			if (_cache.TryGetValue(assetName, out tempTextAsset))
+			if (_cache.TryGetValue(assetName, out textAsset))
 			{
-				return tempTextAsset;
+				return textAsset;
 			}
 			GeLogger.Warning("TextAsset is null. AssetName => " + assetName);
 

@@ -162,8 +162,8 @@ namespace Gemini.Resource.Sound
         /// </summary>
         public void PlaySe(SystemSE se, float volume = 1f)
         {
-            var seS = systemSeSet.GetSESetting(se);
-            seS.Play();
+            var seSetting = systemSeSet.GetSESetting(se);
+            seSetting.Play();
         }
 
         public void PauseSe()
