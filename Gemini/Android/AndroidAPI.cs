@@ -42,9 +42,9 @@ namespace Gemini.Android
             {
                 var person = result.GetFirstEntry();
 
-                int tmpAge;
+                int parsedAge;
                 // A missing or non-numeric age becomes null instead of failing the profile build.
-                int? age = int.TryParse(person.age, out tmpAge) ? tmpAge : (int?)null;
+                int? age = int.TryParse(person.age, out parsedAge) ? parsedAge : (int?)null;
                 PlayerService.Instance.Profile = new GeServerAgent.Model.Entity.ViewModel.Player.PlayerProfile(
                     person.id,
                     person.nickname,

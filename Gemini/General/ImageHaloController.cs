@@ -97,11 +97,11 @@ namespace General
             {
                 // One source copy plus one copy per halo layer. For example, 24 vertices with
                 // blurredMax 3 need 96.
-                var ccount = verts.Count + verts.Count * blurredMax;
+                var requiredCapacity = verts.Count + verts.Count * blurredMax;
 
-                if (verts.Capacity < ccount)
+                if (verts.Capacity < requiredCapacity)
                 {
-                    verts.Capacity = ccount;
+                    verts.Capacity = requiredCapacity;
                 }
 
                 var start = 0;

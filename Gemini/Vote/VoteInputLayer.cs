@@ -270,9 +270,9 @@ namespace Gemini.Vote
         protected void SetUnitIcon()
         {
             candidateImage.gameObject.SetActive(false);
-            var ins_icon = UnitIcon.GetInstance(showArg.Content.UnitEntity, candidate.transform, true, false);
+            var unitIcon = UnitIcon.GetInstance(showArg.Content.UnitEntity, candidate.transform, true, false);
 
-            instancedIcon = ins_icon.gameObject;
+            instancedIcon = unitIcon.gameObject;
             candidate.gameObject.SetActive(true);
             voteInfoTypeForCommon.SetActive(true);
             voteInfoTypeForSound.SetActive(false);
