@@ -1617,10 +1617,10 @@ namespace TORVATRA.Unity.Sample
         /// </summary>
         string CheckAndGetSomeFriendId()
         {
-            var tmp = CheckAndGetFriendIds();
+            var friendIds = CheckAndGetFriendIds();
             // The last element is returned. The list is never empty here because
             // CheckAndGetFriendIds throws on an empty list.
-            return tmp[tmp.Count - 1];
+            return friendIds[friendIds.Count - 1];
         }
 
         /// <summary>
@@ -1652,8 +1652,8 @@ namespace TORVATRA.Unity.Sample
         /// </summary>
         UserText CheckAndGetSomeUserText()
         {
-            var tmp = CheckAndGetUserTexts();
-            return tmp[tmp.Count - 1];
+            var userTexts = CheckAndGetUserTexts();
+            return userTexts[userTexts.Count - 1];
         }
 
         /// <summary>
