@@ -285,7 +285,7 @@ namespace Gemini.Expedition
 
             // The duration grows with the number of pages skipped. Example: a two-page jump takes
             // 0.4 seconds.
-            var moveTime = (int)(Mathf.Abs(currentPage - nextPage)) * mapMoveTime;
+            var moveTime = Mathf.Abs(currentPage - nextPage) * mapMoveTime;
             var blurValue = 0f;
             for (var currentTime = 0f; currentTime <= moveTime; currentTime += Time.deltaTime)
             {

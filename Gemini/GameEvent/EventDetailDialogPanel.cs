@@ -72,7 +72,7 @@ namespace Gemini.GameEvent
                 }).AddTo(this);
 
             string[] SeparatingChars = { "<br>" };
-            var eventIds = QuestService.Instance.GetEventQuests().Select(e => (long)e.EventId).ToList();
+            var eventIds = QuestService.Instance.GetEventQuests().Select(e => e.EventId).ToList();
         }
 
         private ReactiveProperty<DescriptionType> currentDescription = new ReactiveProperty<DescriptionType>();

@@ -173,7 +173,7 @@ namespace Gemini.Raid
 
             var eventQuest = RaidEventService.Instance.CurrentRaidEventQuest;
             // The balloon only appears with a current quest whose time limit is above zero.
-            remainingBalloon.gameObject.SetActive(eventQuest != null && 0 < (int)eventQuest.TimeLimit);
+            remainingBalloon.gameObject.SetActive(eventQuest != null && 0 < eventQuest.TimeLimit);
 
             summonButton.interactable = raidEvent.IsActiveEvent();
         }
@@ -273,7 +273,7 @@ namespace Gemini.Raid
                 // No quest, or a quest that is started or won, means a new boss must be summoned;
                 // whether the player holds enough open items picks the shortage or the confirm
                 // dialog.
-                if (EventQuest == null || 0 >= (int)EventQuest.TimeLimit || EventQuest.State == RaidQuestStateType.Start || EventQuest.State == RaidQuestStateType.Win)
+                if (EventQuest == null || 0 >= EventQuest.TimeLimit || EventQuest.State == RaidQuestStateType.Start || EventQuest.State == RaidQuestStateType.Win)
                 {
                     if (Param.RaidEvent.QuestOpenItem.Quantity < Param.RaidEvent.NextRaidOpenRequiredCount())
                     {
@@ -308,16 +308,16 @@ namespace Gemini.Raid
             .Where(_ => RaidEventService.Instance.CurrentRaidEventQuest != null)
             .Do(_ =>
             {
-                if (0 < (int)RaidEventService.Instance.CurrentRaidEventQuest.TimeLimit)
+                if (0 < RaidEventService.Instance.CurrentRaidEventQuest.TimeLimit)
                 {
                     RaidEventService.Instance.CurrentRaidEventQuest.TimeLimit--;
-                    var t = DateTimeUtil.GetHourMinute((int)RaidEventService.Instance.CurrentRaidEventQuest.TimeLimit);
+                    var t = DateTimeUtil.GetHourMinute(RaidEventService.Instance.CurrentRaidEventQuest.TimeLimit);
                     remainingTime.text = string.Format("{0}時間{1}分", t.Hour, t.Minutes);
                 }
 
                 // Run every tick so the button label flips to summon once time reaches zero.
                 ChangeButtonText();
-                remainingBalloon.gameObject.SetActive(0 < (int)RaidEventService.Instance.CurrentRaidEventQuest.TimeLimit);
+                remainingBalloon.gameObject.SetActive(0 < RaidEventService.Instance.CurrentRaidEventQuest.TimeLimit);
             })
             .Subscribe()
             .AddTo(this);
@@ -375,7 +375,7 @@ namespace Gemini.Raid
         protected void ChangeButtonText()
         {
             // 遺跡召喚が可能な場合
-            if (EventQuest == null || 0 >= (int)EventQuest.TimeLimit || EventQuest.State == RaidQuestStateType.Start || EventQuest.State == RaidQuestStateType.Win)
+            if (EventQuest == null || 0 >= EventQuest.TimeLimit || EventQuest.State == RaidQuestStateType.Start || EventQuest.State == RaidQuestStateType.Win)
             {
                 summonButtonText.text = "レイドボス召喚";
             }
@@ -445,7 +445,7 @@ namespace Gemini.Raid
                 await RaidEventService.Instance.OpenRaidEventQuest();
                 openItemQuantity.text = Param.RaidEvent.QuestOpenItem.Quantity.ToString();
                 var eventQuest = RaidEventService.Instance.CurrentRaidEventQuest;
-                remainingBalloon.gameObject.SetActive(eventQuest != null && 0 < (int)eventQuest.TimeLimit);
+                remainingBalloon.gameObject.SetActive(eventQuest != null && 0 < eventQuest.TimeLimit);
                 InitBalloon();
                 Param.OpenCallBack?.Invoke();
             }, () => { }, "OK", "キャンセル");
