@@ -259,9 +259,7 @@ namespace Gemini.Raid
 					{
 						var item = ItemService.Instance.GetMasterItem((ItemType)r.item_type, r.item_id, r.quantity);
 
-						var obj = textIconBase;
-
-						var icon = GameObject.Instantiate<TextIcon>(obj);
+						var icon = GameObject.Instantiate<TextIcon>(textIconBase);
 						//アイコン初期化
 						icon.Initialize(item, content.transform);
 						icon.gameObject.SetActive(true);
