@@ -169,8 +169,7 @@ namespace Gemini.Resource.Cache
 
         public async Task<LeaderSelectDialog> DeployLeaderSelectDialog(IDeployerComponent deployer)
         {
-            var dialog = await LeaderSelectDialog.DeployAsDialog(leaderSelectDialogPrefab, deployer);
-            return dialog;
+            return await LeaderSelectDialog.DeployAsDialog(leaderSelectDialogPrefab, deployer);
         }
 
         /// <summary>
@@ -187,8 +186,7 @@ namespace Gemini.Resource.Cache
         public async Task<GuestSingleSquadAutoDialog> DeployGuestSingleSquadAutoDialog(
             IDeployerComponent deployer, PageDialogViewLayer viewLayer = null)
         {
-            var dialog = await GuestSingleSquadAutoDialog.DeployAsDialog(guestSingleSquadAutoDialogPrefab, deployer, viewLayer);
-            return dialog;
+            return await GuestSingleSquadAutoDialog.DeployAsDialog(guestSingleSquadAutoDialogPrefab, deployer, viewLayer);
         }
 
         [SerializeField]
@@ -199,8 +197,7 @@ namespace Gemini.Resource.Cache
         /// </summary>
         public async Task<PartyEditDialog> DeployPartyEditDialog(IDeployerComponent deployer, PageDialogViewLayer viewLayer = null)
         {
-            var dialog = await PartyEditDialog.DeployAsDialog(partyEditDialogPrefab, deployer);
-            return dialog;
+            return await PartyEditDialog.DeployAsDialog(partyEditDialogPrefab, deployer);
         }
 
         [SerializeField]

@@ -75,8 +75,7 @@ namespace Gemini.Resource.Cache
         /// </summary>
         public async Task<QuestMenu> DeployQuestMenu(IDeployerComponent deployer, LayoutOption layoutOption)
         {
-            var instance = await questMenu.Deploy(questMenu, deployer, layoutOption);
-            return instance;
+            return await questMenu.Deploy(questMenu, deployer, layoutOption);
         }
 
 
@@ -91,10 +90,8 @@ namespace Gemini.Resource.Cache
             LayoutOption layoutOption,
             ListLayoutOption listLayoutOption, LayoutOption headerLayoutOption = null)
         {
-            var instance = await questIconListPanel.Deploy(questIconListPanel, deployer, layoutOption,
+            return await questIconListPanel.Deploy(questIconListPanel, deployer, layoutOption,
                 listLayoutOption, headerLayoutOption);
-
-            return instance;
         }
 
         [SerializeField]
@@ -106,10 +103,9 @@ namespace Gemini.Resource.Cache
         public async Task<DungeonPullBackDialog> DeployDungeonPullBackDialog(IDeployerComponent deployer,
             PageDialogViewLayer viewLayer = null)
         {
-            var dialog = await DungeonPullBackDialog.DeployAsDialog
+            return await DungeonPullBackDialog.DeployAsDialog
                 (dungeonPullBackDialog,
                     deployer, viewLayer);
-            return dialog;
         }
 
         [SerializeField]
@@ -122,8 +118,7 @@ namespace Gemini.Resource.Cache
             IDeployerComponent deployer,
             PageDialogViewLayer viewLayer = null)
         {
-            var dialog = await RaidJoinMemberDialog.DeployAsDialog(raidJoinMemberDialog, deployer, viewLayer);
-            return dialog;
+            return await RaidJoinMemberDialog.DeployAsDialog(raidJoinMemberDialog, deployer, viewLayer);
         }
 
         [SerializeField]
@@ -136,8 +131,7 @@ namespace Gemini.Resource.Cache
             IDeployerComponent deployer,
             PageDialogViewLayer viewLayer = null)
         {
-            var dialog = await RaidReliefDialog.DeployAsDialog(raidReliefDialog, deployer, viewLayer);
-            return dialog;
+            return await RaidReliefDialog.DeployAsDialog(raidReliefDialog, deployer, viewLayer);
         }
 
         [SerializeField]
@@ -147,8 +141,7 @@ namespace Gemini.Resource.Cache
             IDeployerComponent deployer,
             PageDialogViewLayer viewLayer = default)
         {
-            var dialog = await UnitCountLimitDialog.DeployAsDialog(unitCountLimitDialog, deployer, viewLayer);
-            return dialog;
+            return await UnitCountLimitDialog.DeployAsDialog(unitCountLimitDialog, deployer, viewLayer);
         }
 
         [SerializeField]
@@ -161,8 +154,7 @@ namespace Gemini.Resource.Cache
             IDeployerComponent deployer,
             PageDialogViewLayer viewLayer = default)
         {
-            var dialog = await RaidDefeatDialog.DeployAsDialog(raidDefeatDialog, deployer, viewLayer);
-            return dialog;
+            return await RaidDefeatDialog.DeployAsDialog(raidDefeatDialog, deployer, viewLayer);
         }
     }
 }

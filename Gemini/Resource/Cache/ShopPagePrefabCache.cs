@@ -29,8 +29,7 @@ namespace Gemini.Resource.Cache
         /// </summary>
         public async Task<ShopConfirmDialog> DeployShopConfirmDialog(IDeployerComponent deployer)
         {
-            var dialog = await ShopConfirmDialog.DeployAsDialog(shopConfirmDialogPrefab, deployer, null);
-            return dialog;
+            return await ShopConfirmDialog.DeployAsDialog(shopConfirmDialogPrefab, deployer, null);
         }
 
         [SerializeField]
@@ -41,8 +40,7 @@ namespace Gemini.Resource.Cache
         /// </summary>
         public async Task<ShopResultDialog> DeployShopResultDialog(IDeployerComponent deployer)
         {
-            var dialog = await ShopResultDialog.DeployAsDialog(shopResultDialogPrefab, deployer, null);
-            return dialog;
+            return await ShopResultDialog.DeployAsDialog(shopResultDialogPrefab, deployer, null);
         }
 
         [SerializeField]
@@ -53,9 +51,8 @@ namespace Gemini.Resource.Cache
         /// </summary>
         public async Task<PlatformShopResultDialog> DeployPlatformShopResultDialog(IDeployerComponent deployer)
         {
-            var dialog = await PlatformShopResultDialog.DeployAsDialog(platformShopResultDialogPrefab, deployer,
+            return await PlatformShopResultDialog.DeployAsDialog(platformShopResultDialogPrefab, deployer,
                 null);
-            return dialog;
         }
 
 

@@ -61,8 +61,7 @@ namespace Gemini.Resource.Sound
                 // The raw bytes are saved before decoding, so a clip that fails to decode still
                 // leaves a cache file.
                 SaveLocalCache(www.downloadHandler.data);
-                var clip = getContent ? DownloadHandlerAudioClip.GetContent(www) : null;
-                return clip;
+                return getContent ? DownloadHandlerAudioClip.GetContent(www) : null;
             }
         }
 
@@ -100,8 +99,7 @@ namespace Gemini.Resource.Sound
                 {
                     return null;
                 }
-                var clip = DownloadHandlerAudioClip.GetContent(www);
-                return clip;
+                return DownloadHandlerAudioClip.GetContent(www);
             }
         }
     }
