@@ -26,7 +26,7 @@ namespace Gemini.Office
             // deploys a new one.
             if (null == _pagePanel)
             {
-                var c = await mainPanel.Deploy(mainPanel, this
+                var panel = await mainPanel.Deploy(mainPanel, this
                     , new LayoutOption
                     {
                         Width = 842,
@@ -37,7 +37,7 @@ namespace Gemini.Office
                     }
                 );
 
-                _pagePanel = c;
+                _pagePanel = panel;
                 // The panel must be bound after deployment so it sees the current scene model.
                 _pagePanel.Bind(SceneModel);
             }
