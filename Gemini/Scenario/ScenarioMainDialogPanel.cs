@@ -389,9 +389,9 @@ namespace Gemini.Scenario
 					// Option speeds of 0 to 100 are turned into a value between 0.08 and 0. For
 					// example, 0 gives 0.08, 50 gives 0.04 and 100 gives 0, so a higher option
 					// gives a smaller value.
-					float num = 0.08f;
-					_scenarioMainModel.MessageSpeed = num - num * ((float)option.MessageSpeed / 100f);
-					_scenarioMainModel.AutoMessageSpeed = num - num * ((float)option.AutoMessageSpeed / 100f);
+					float maxMessageSpeed = 0.08f;
+					_scenarioMainModel.MessageSpeed = maxMessageSpeed - maxMessageSpeed * ((float)option.MessageSpeed / 100f);
+					_scenarioMainModel.AutoMessageSpeed = maxMessageSpeed - maxMessageSpeed * ((float)option.AutoMessageSpeed / 100f);
 					_scenarioMainModel.IsAutoPlayVoice = option.IsWaitingVoiceInAutoMode;
 					_scenarioMainModel.IsContinuedAutoModeAfterChoices = option.IsContinuedAutoModeAfterChoices;
 					// The auto flag is only set when starting (isInit). Reapplying options after
@@ -408,8 +408,8 @@ namespace Gemini.Scenario
 						}
 					}
 					// Opacity from 0 to 100 is turned into 0 to 1, so 75 becomes 0.75.
-					float num2 = (float)option.MessageWindowOpacity / 100f;
-					_scenarioMainModel.SetMessageWindowImageOpacity(num2);
+					float opacity = (float)option.MessageWindowOpacity / 100f;
+					_scenarioMainModel.SetMessageWindowImageOpacity(opacity);
 				}
 				else
 				{
@@ -518,11 +518,11 @@ namespace Gemini.Scenario
 			// Moves the dialog's grandparent to last sibling so it draws above its siblings.
 			base.transform.parent.parent.SetAsLastSibling();
 			// In battle the scenario-skip and log buttons are hidden.
-			bool flag = SceneModel.Loader.CurrentScene == SceneFlag.Battle;
+			bool isBattle = SceneModel.Loader.CurrentScene == SceneFlag.Battle;
 			ScenarioButtonPanel buttonPanel = _scenarioMainButtonPanel.GetButtonPanel(ScenarioMainButtonPanel.ButtonPanelType.ScenarioSkip);
-			buttonPanel?.gameObject?.SetActive(!flag);
-			_scenarioMainButtonPanel.GetButtonPanel(ScenarioMainButtonPanel.ButtonPanelType.Log).gameObject.SetActive(!flag);
-			if (flag)
+			buttonPanel?.gameObject?.SetActive(!isBattle);
+			_scenarioMainButtonPanel.GetButtonPanel(ScenarioMainButtonPanel.ButtonPanelType.Log).gameObject.SetActive(!isBattle);
+			if (isBattle)
 			{
 				BattleModel battleModel = SceneModel.FindModel<BattleModel>();
 				// Each time the battle reaches Standby, the model's battle state is set back to
@@ -557,13 +557,13 @@ namespace Gemini.Scenario
 				}
 				// A missing next tutorial counts as -1, so the buttons are hidden only from step 6
 				// onward.
-				int? num = TutorialInfo.Instance.GetNextTutorial()?.StepNumber;
-				int valueOrDefault = num.GetValueOrDefault();
-				if (!num.HasValue)
+				int? nextStepNumber = TutorialInfo.Instance.GetNextTutorial()?.StepNumber;
+				int stepNumber = nextStepNumber.GetValueOrDefault();
+				if (!nextStepNumber.HasValue)
 				{
-					valueOrDefault = -1;
+					stepNumber = -1;
 				}
-				if (valueOrDefault >= 6)
+				if (stepNumber >= 6)
 				{
 					buttonPanel?.gameObject?.SetActive(false);
 					_scenarioMainButtonPanel.GetButtonPanel(ScenarioMainButtonPanel.ButtonPanelType.Log).gameObject.SetActive(false);
