@@ -55,20 +55,20 @@ namespace Gemini.Scenario
                     // normal one is kept hidden, so only one on-image shows.
                     if (isAprilEvent && aprilButtonOnImage != null)
                     {
-                        bool flag = aprilButtonOnImage.gameObject.activeSelf;
-                        aprilButtonOnImage.gameObject.SetActive(!flag);
+                        bool wasOn = aprilButtonOnImage.gameObject.activeSelf;
+                        aprilButtonOnImage.gameObject.SetActive(!wasOn);
                         buttonOnImage.gameObject.SetActive(false);
-                        onClick(!flag);
+                        onClick(!wasOn);
                     }
                     else
                     {
-                        bool flag = buttonOnImage.gameObject.activeSelf;
-                        buttonOnImage.gameObject.SetActive(!flag);
+                        bool wasOn = buttonOnImage.gameObject.activeSelf;
+                        buttonOnImage.gameObject.SetActive(!wasOn);
                         if (aprilButtonOnImage != null)
                         {
                             aprilButtonOnImage.gameObject.SetActive(false);
                         }
-                        onClick(!flag);
+                        onClick(!wasOn);
                     }
                 }
                 else
