@@ -255,14 +255,14 @@ namespace Gemini.Scenario
 			gachaModel.Tutorial.RemoveButtonClickList(btn);
 			Action startGachaAct = delegate
 			{
-				Action obj = delegate
+				Action toNextState = delegate
 				{
 					ToNextState();
 				};
 				gachaModel.Tutorial.Invoke(new GachaInvokeMethodInfo
 				{
 					MethodName = "SetUndeployedGachaAnimationPanel",
-					ObjectType = obj
+					ObjectType = toNextState
 				});
 			};
 			Action onClick = delegate
