@@ -83,7 +83,7 @@ namespace Gemini.Scenario
             // the same frame.
             bool isFirst = false;
 
-            var invokeChoice = new Action<string[], int>((arg, num) =>
+            var invokeChoice = new Action<string[], int>((arg, choiceIndex) =>
             {
                 if (isFirst)
                 {
@@ -96,9 +96,9 @@ namespace Gemini.Scenario
 
                 SingletonMonoBehaviour<AudioManager>.Instance.PlaySe(SystemSE.Button);
 
-                // The jump is deferred until the buttons have been removed. num tells the panel
+                // The jump is deferred until the buttons have been removed. choiceIndex tells the panel
                 // which button was chosen.
-                model.ScenarioMainChoicesPanel.RemoveAllChoiceButton(num, () =>
+                model.ScenarioMainChoicesPanel.RemoveAllChoiceButton(choiceIndex, () =>
                 {
                     //移動先を指定してロード
                     commandLoader.Reload(this, arg[1], command =>
