@@ -75,12 +75,12 @@ namespace Gemini.Scenario
             {
                 // ScEmptyを入れて
                 // シナリオ終了判定を消す
-                var eSc = new ScEmpty();
+                var emptyCommand = new ScEmpty();
                 // ScEmpty is added only if the list does not already contain an equal element.
                 // Whether a fresh instance ever matches depends on ScEmpty's equality.
-                if (!ScenarioCommandList.Contains(eSc))
+                if (!ScenarioCommandList.Contains(emptyCommand))
                 {
-                    ScenarioCommandList.Add(eSc);
+                    ScenarioCommandList.Add(emptyCommand);
                 }
 
                 var index = 0;
@@ -397,10 +397,10 @@ namespace Gemini.Scenario
             InitProgress();
 
             var index = AlgoUtil.FirstIndex(ScenarioCommandList, mine);
-            var index1 = index ?? 0;
+            var startIndex = index ?? 0;
             // Labels are searched only from mine's position forward. If mine is not in the list,
             // the search starts from index 0.
-            var labels = ScenarioCommandList.Skip(index1).Where(c => c.GetType() == typeof(ScLabel)).Select(c => c as ScLabel);
+            var labels = ScenarioCommandList.Skip(startIndex).Where(c => c.GetType() == typeof(ScLabel)).Select(c => c as ScLabel);
 
             ScenarioCommand command = null;
 
@@ -928,32 +928,32 @@ namespace Gemini.Scenario
             if (isEmote == true)
             {
                 var emote = data as AssetBundle;
-                var temp = new PreloadCacheCounter()
+                var counter = new PreloadCacheCounter()
                 {
                     IsLock = true,
                     ResourceName = resourceName,
                 };
-                temp.SetDataAndAddCount(new PreloadCacheData
+                counter.SetDataAndAddCount(new PreloadCacheData
                 {
                     IsEmote = isEmote,
                     EmoteData = emote
                 });
-                PreloaderCacheDataList.Add(temp);
+                PreloaderCacheDataList.Add(counter);
             }
             else
             {
                 var image = data as Sprite;
-                var temp = new PreloadCacheCounter()
+                var counter = new PreloadCacheCounter()
                 {
                     IsLock = true,
                     ResourceName = resourceName,
                 };
-                temp.SetDataAndAddCount(new PreloadCacheData
+                counter.SetDataAndAddCount(new PreloadCacheData
                 {
                     IsEmote = isEmote,
                     SpriteData = image
                 });
-                PreloaderCacheDataList.Add(temp);
+                PreloaderCacheDataList.Add(counter);
             }
         }
 
@@ -964,15 +964,15 @@ namespace Gemini.Scenario
         {
             if (IsLoadedCacheData(resourceName, isEmote) == false)
             {
-                var temp = new PreloadCacheCounter();
+                var counter = new PreloadCacheCounter();
                 var cacheData = new PreloadCacheData { IsEmote = isEmote };
                 // The entry is added before the await so that concurrent requests for the same
                 // name see it and only increase the count. Until the load finishes, they can read
                 // the entry with its data still empty.
-                PreloaderCacheDataList.Add(temp);
+                PreloaderCacheDataList.Add(counter);
 
-                temp.ResourceName = resourceName;
-                temp.SetDataAndAddCount(cacheData);
+                counter.ResourceName = resourceName;
+                counter.SetDataAndAddCount(cacheData);
 
                 if (isEmote == true)
                 {
@@ -1014,11 +1014,11 @@ namespace Gemini.Scenario
         /// </summary>
         public void DisposePreloadList()
         {
-            foreach (var temp in PreloaderCacheDataList)
+            foreach (var counter in PreloaderCacheDataList)
             {
-                if (temp != null)
+                if (counter != null)
                 {
-                    temp.Dispose();
+                    counter.Dispose();
                 }
             }
 
@@ -1138,8 +1138,8 @@ namespace Gemini.Scenario
                     var tsv = new TsvData();
                     // Skip(1).Take(Count - 1) gives every value after the prefix. The values are
                     // rejoined with tabs and parsed again as a single line.
-                    var num = line.Count - 1;
-                    var values = line.Values.Skip(1).Take(num);
+                    var valueCount = line.Count - 1;
+                    var values = line.Values.Skip(1).Take(valueCount);
                     var data = "";
                     foreach (var value in values)
                     {
@@ -1599,13 +1599,13 @@ namespace Gemini.Scenario
             var nextCmd = command.nextCommand;
             if (nextCmd is IFocusBattleMedal)
             {
-                var medalCommand2 = new ScFocusBattleMedals();
-                medalCommand2.Instance(this).InitializeConstructor();
+                var nextMedalsCommand = new ScFocusBattleMedals();
+                nextMedalsCommand.Instance(this).InitializeConstructor();
                 // This puts an ScFocusBattleMedals wrapper between this command and the medal run
                 // that follows it. The wrapper's nextCommand is set later, to the first command
                 // after the run, so the run's individual commands are skipped in the chain.
-                command.nextCommand = medalCommand2;
-                AddFocusBattleMedalTable(medalCommand2, nextCmd);
+                command.nextCommand = nextMedalsCommand;
+                AddFocusBattleMedalTable(nextMedalsCommand, nextCmd);
             }
             else
             {
