@@ -187,28 +187,28 @@ namespace Gemini.Scenario
 			}
 			else if (type == typeof(float))
 			{
-				var temp = 0f;
+				var floatValue = 0f;
 				// float.TryParse uses the current culture.
-				result = float.TryParse(value, out temp);
-				parsedValue = temp;
+				result = float.TryParse(value, out floatValue);
+				parsedValue = floatValue;
 			}
 			else if (type == typeof(int))
 			{
-				var temp = 0;
-				result = int.TryParse(value, out temp);
-				parsedValue = temp;
+				var intValue = 0;
+				result = int.TryParse(value, out intValue);
+				parsedValue = intValue;
 			}
 			else if (type == typeof(long))
 			{
-				var temp = 0L;
-				result = long.TryParse(value, out temp);
-				parsedValue = temp;
+				var longValue = 0L;
+				result = long.TryParse(value, out longValue);
+				parsedValue = longValue;
 			}
 			else if (type == typeof(bool))
 			{
-				var temp = false;
-				result = bool.TryParse(value, out temp);
-				parsedValue = temp;
+				var boolValue = false;
+				result = bool.TryParse(value, out boolValue);
+				parsedValue = boolValue;
 			}
 			else if (type.IsEnum)
 			{
