@@ -173,21 +173,21 @@ namespace Gemini.Scenario
             // Sibling index is captured before the placeholder is inserted at the same index,
             // pushing the button one slot later.
             var sibling    = btnTrans.GetSiblingIndex();
-            var dummy = new GameObject("dummyObj");
-            var dummyRect = dummy.AddComponent<RectTransform>();
-            dummyRect.sizeDelta = btnTrans.sizeDelta;
-            dummyRect.SetParent(tempParent);
-            dummyRect.SetSiblingIndex(sibling);
+            var placeholder = new GameObject("dummyObj");
+            var placeholderRect = placeholder.AddComponent<RectTransform>();
+            placeholderRect.sizeDelta = btnTrans.sizeDelta;
+            placeholderRect.SetParent(tempParent);
+            placeholderRect.SetSiblingIndex(sibling);
             // ボタンにフォーカスする
             // フォーカスした先は変形版にあるので、終了処理は独自
             RecieveButton(btn, () =>
             {
-                if (dummy != null)
+                if (placeholder != null)
                 {
                     // Unparent before Destroy so the layout rebuilds immediately; Destroy only
                     // takes effect at end of frame.
-                    dummyRect.SetParent(null);
-                    GameObject.Destroy(dummy);
+                    placeholderRect.SetParent(null);
+                    GameObject.Destroy(placeholder);
                 }
 
                 // Restores the original slot; this runs after RecieveButton's own dispose has
@@ -260,24 +260,24 @@ namespace Gemini.Scenario
             // ダミーの親として元の親を拝借
             var tempParent = gachaCostRect.parent;
 
-            var dummy = new GameObject("dummyButton");
-            var dummyRect = dummy.AddComponent<RectTransform>();
+            var placeholder = new GameObject("dummyButton");
+            var placeholderRect = placeholder.AddComponent<RectTransform>();
             
             // ダミーに情報埋め込み
-            dummyRect.sizeDelta = gachaCostRect.sizeDelta;
+            placeholderRect.sizeDelta = gachaCostRect.sizeDelta;
             // rect is returned by value, so this Set call changes only a copy; sizeDelta above is
             // what sizes the placeholder.
-            dummyRect.rect.Set(buttonRect.x, buttonRect.y, buttonRect.width, buttonRect.height);
-            dummyRect.SetParent(tempParent, false);
+            placeholderRect.rect.Set(buttonRect.x, buttonRect.y, buttonRect.width, buttonRect.height);
+            placeholderRect.SetParent(tempParent, false);
 
             gachaModel.Tutorial.SetButtonClickBanList(btn);
 
             RecieveButton(btn, () =>
             {
-                if (dummy != null)
+                if (placeholder != null)
                 {
-                    dummy.transform.SetParent(null);
-                    GameObject.Destroy(dummy);
+                    placeholder.transform.SetParent(null);
+                    GameObject.Destroy(placeholder);
                 }
             } );
         }
@@ -775,10 +775,10 @@ namespace Gemini.Scenario
                 img.transform.localScale = imgScale;
 
                 var images = new Image[] { img };
-                var obj = img.gameObject;
+                var focusImageObject = img.gameObject;
 
                 // 戻しに行く
-                var castle = GameObject.Find("1-MainCanvas");
+                var mainCanvas = GameObject.Find("1-MainCanvas");
 
                 // Transparent full-screen images under each named canvas absorb taps so only the
                 // moved button can be pressed. Each named canvas must exist in the scene or Find
@@ -787,7 +787,7 @@ namespace Gemini.Scenario
                 mainCanvasBlocker.layer = LayerNameTypeEx.GetLayer(LayerNameType.UI);
                 // RectTransfrom
                 RectTransform maincanvasBlockerRect = mainCanvasBlocker.AddComponent<RectTransform>();
-                maincanvasBlockerRect.SetParent(castle.transform);
+                maincanvasBlockerRect.SetParent(mainCanvas.transform);
                 mainCanvasBlocker.AddComponent<CanvasRenderer>();
                 maincanvasBlockerRect.anchorMin = Vector2.zero;
                 maincanvasBlockerRect.anchorMax = Vector2.one;
@@ -797,25 +797,25 @@ namespace Gemini.Scenario
                 graphic.color = new Color(1, 1, 1, 0);
 
 
-                var castle2 = GameObject.Find("2-MiddleCanvas");
+                var middleCanvas = GameObject.Find("2-MiddleCanvas");
                 // Instantiated copies already carry the image, colour and anchors set on the main
                 // blocker.
                 GameObject middleCanvasBlocker = GameObject.Instantiate(mainCanvasBlocker);
                 middleCanvasBlocker.name = "MiddleCanvasBlocker";
                 RectTransform middleCanvasBlockerRect = middleCanvasBlocker.transform as RectTransform;
-                middleCanvasBlockerRect.SetParent(castle2.transform);
+                middleCanvasBlockerRect.SetParent(middleCanvas.transform);
 
-                var castle3 = GameObject.Find("3-FrontCanvas");
+                var frontCanvas = GameObject.Find("3-FrontCanvas");
                 GameObject frontCanvasBlocker = GameObject.Instantiate(mainCanvasBlocker);
                 frontCanvasBlocker.name = "FrontCanvasBlocker";
                 RectTransform frontCanvasBlockerRect = frontCanvasBlocker.transform as RectTransform;
-                frontCanvasBlockerRect.SetParent(castle3.transform);
+                frontCanvasBlockerRect.SetParent(frontCanvas.transform);
 
-                var castle5 = GameObject.Find("5-DpiFixCanvas");
+                var dpiFixCanvas = GameObject.Find("5-DpiFixCanvas");
                 GameObject dpiFixCanvasBlocker = GameObject.Instantiate(mainCanvasBlocker);
                 dpiFixCanvasBlocker.name = "dpiFixCanvasBlocker";
                 RectTransform dpiFixCanvasBlockerRect = dpiFixCanvasBlocker.transform as RectTransform;
-                dpiFixCanvasBlockerRect.SetParent(castle5.transform);
+                dpiFixCanvasBlockerRect.SetParent(dpiFixCanvas.transform);
 
                 //ボタンが押されたら、戻さない登録をてめえ
                 onAct = () =>
@@ -837,9 +837,9 @@ namespace Gemini.Scenario
                     {
                         GameObject.Destroy(frontCanvasBlocker);
                     }
-                    if (obj != null)
+                    if (focusImageObject != null)
                     {
-                        GameObject.Destroy(obj);
+                        GameObject.Destroy(focusImageObject);
                     }
                     if (dpiFixCanvasBlocker != null)
                     {
