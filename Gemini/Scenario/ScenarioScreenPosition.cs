@@ -11,9 +11,9 @@ namespace Gemini.Scenario {
 			// width, e.g. 1920 wide gives x = 480, 960, 1440 before offset.
 			float separateWidth = w / 4f;
 			float centerY = h / 2f;
-			float t = separateWidth * GetTypeValue(positionType) + offset.x;
+			float x = separateWidth * GetTypeValue(positionType) + offset.x;
 			float y = centerY + offset.y;
-			Vector3 position = new Vector3(t, y, 0);
+			Vector3 position = new Vector3(x, y, 0);
 			return position;
 		}
 
@@ -24,9 +24,9 @@ namespace Gemini.Scenario {
 			// from it, e.g. 1920 wide gives -640, 0, 640; y is half the height below the centre.
 			float separateWidth = w / 3f;
 			float centerY = -(h * 0.5f);
-			float t = separateWidth * GetTypeValueForCanvas(positionType);
+			float x = separateWidth * GetTypeValueForCanvas(positionType);
 			float y = centerY;
-			Vector3 position = new Vector3(t, y, 0);
+			Vector3 position = new Vector3(x, y, 0);
 			return position;
 		}
 
