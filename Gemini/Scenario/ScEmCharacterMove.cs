@@ -118,8 +118,7 @@ namespace Gemini.Scenario
 
         private Vector3 MoveCurve(Vector3 fromPos, Vector3 toPos, float t)
         {
-            Vector3 v = Vector3.Lerp(fromPos, toPos, t);
-            return v;
+            return Vector3.Lerp(fromPos, toPos, t);
         }
     }
 }

@@ -56,8 +56,7 @@ namespace Gemini.Scenario
             // sin(4t) peaks near t 0.39 and falls back toward zero by t 0.79, so the model shrinks
             // to about 95% and returns close to full size.
             var value = Mathf.Sin(t * 4);
-            Vector3 val = Vector3.Lerp(fromSize, toSize, value);
-            return val;
+            return Vector3.Lerp(fromSize, toSize, value);
         }
     }
 }

@@ -53,9 +53,8 @@ namespace Gemini.Scenario
             // The list is built once and reused across later deploys until undeploy clears it.
             if (_scenarioLogList == null)
             {
-                var cel = await SingletonMonoBehaviour<Gemini.Resource.Cache.ScenarioDialogPrefabCache>.Instance.DeployScenarioLogList(this,
+                _scenarioLogList = await SingletonMonoBehaviour<Gemini.Resource.Cache.ScenarioDialogPrefabCache>.Instance.DeployScenarioLogList(this,
                     new ListLayoutOption {Width = (int) scenarioLogListRoot.rect.width}, scenarioLogListRoot);
-                _scenarioLogList = cel;
             }
             Bind();
         }

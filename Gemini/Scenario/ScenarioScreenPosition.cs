@@ -13,8 +13,7 @@ namespace Gemini.Scenario {
 			float centerY = h / 2f;
 			float x = separateWidth * GetTypeValue(positionType) + offset.x;
 			float y = centerY + offset.y;
-			Vector3 position = new Vector3(x, y, 0);
-			return position;
+			return new Vector3(x, y, 0);
 		}
 
 		public Vector3 CalcCanvasPosition(string positionType) {
@@ -26,8 +25,7 @@ namespace Gemini.Scenario {
 			float centerY = -(h * 0.5f);
 			float x = separateWidth * GetTypeValueForCanvas(positionType);
 			float y = centerY;
-			Vector3 position = new Vector3(x, y, 0);
-			return position;
+			return new Vector3(x, y, 0);
 		}
 
 		float GetTypeValueForCanvas(string positionType) {
