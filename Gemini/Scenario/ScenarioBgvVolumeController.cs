@@ -91,7 +91,7 @@ namespace Gemini.Scenario {
 					return;
 				}
 
-				float value = (float)Mathf.Lerp(_timerInfo.Volume, _timerInfo.NextVolume, val);
+				float value = Mathf.Lerp(_timerInfo.Volume, _timerInfo.NextVolume, val);
 				// Guards against a NaN or infinite ratio, e.g. 0/0 when FadeTime is 0, by muting
 				// instead of passing a bad volume.
 				if (float.IsInfinity(value)) {
