@@ -458,11 +458,11 @@ namespace Gemini.Scenario
 
             slotInfo.FileName = emotePath ?? "";
 
-            var e = slotInfo.Emote;
+            var emote = slotInfo.Emote;
 
-            if( e != null )
+            if( emote != null )
             {
-                e.mainTimelineLabel = faceName;
+                emote.mainTimelineLabel = faceName;
             }
 
             PlayVoice(model);
