@@ -388,12 +388,12 @@ namespace Gemini.Scenario
                     emotePos.x = settings.EmoteResourceOffsetX / 100f;
                     emotePos.y = settings.EmoteResourceOffsetY / 100f;
                     emotePlayer.transform.localPosition = emotePos;
-                    var pl = emotePlayer.GetComponent<PlayerInfo>();
-                    if (pl != null)
+                    var playerInfo = emotePlayer.GetComponent<PlayerInfo>();
+                    if (playerInfo != null)
                     {
                         // The base position is stored so later moves can be applied relative to
                         // it.
-                        pl.UnitBaseLocalPosition = emotePos;
+                        playerInfo.UnitBaseLocalPosition = emotePos;
                     }
 
                     if (0 < settings.ScenarioEmoteScale)
