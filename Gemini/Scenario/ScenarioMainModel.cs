@@ -808,9 +808,8 @@ namespace Gemini.Scenario
                     // NOTE : Talk コマンドを先飛ばしで実行するように変更
                     if (!(this is null))
                     {
-                        var a = this.ScenarioMainMessageWindowPanel?.CanProceedMessage;
-                        var b = true;
-                        if (a == b)
+                        var canProceedMessage = this.ScenarioMainMessageWindowPanel?.CanProceedMessage;
+                        if (canProceedMessage == true)
                         {
                             // When the message can proceed and the current command is in its Next
                             // state, a run of ScTalk commands following it is jumped over.
