@@ -136,11 +136,11 @@ namespace Gemini.Scenario
                     CharacterFadeAnimationBase emoteFadeAnim = 
                         new EmoteCharacterFadeAnimation(emote).SetMainModel(model);
                     Skip(() => emoteFadeAnim?.Skip());
-                    var color1 = emote.mainColor;
-                    var color2 = color1;
+                    var fromColor = emote.mainColor;
+                    var toColor = fromColor;
                     // Fades from the current colour to the same colour with zero alpha.
-                    color2.a = 0;
-                    emoteFadeAnim.PlayFadeAnimation(color1, color2, _fadeTime, () =>
+                    toColor.a = 0;
+                    emoteFadeAnim.PlayFadeAnimation(fromColor, toColor, _fadeTime, () =>
                     {
                         // The emote players cleared here come from the command's slot settings,
                         // not from the faded character, so in the all-characters case only slot or
@@ -168,10 +168,10 @@ namespace Gemini.Scenario
                     CharacterFadeAnimationBase standFadeAnim = 
                         new StandCharacterFadeAnimation(stand).SetMainModel(model);
                     Skip(() => standFadeAnim?.Skip());
-                    var color1 = new MonoSepiaMaterial(stand.material).GetColor();
-                    var color2 = color1;
-                    color2.a = 0;
-                    standFadeAnim.PlayFadeAnimation(color1, color2, _fadeTime, () =>
+                    var fromColor = new MonoSepiaMaterial(stand.material).GetColor();
+                    var toColor = fromColor;
+                    toColor.a = 0;
+                    standFadeAnim.PlayFadeAnimation(fromColor, toColor, _fadeTime, () =>
                     {
                         // A portrait is only deactivated, not destroyed.
                         stand.gameObject.SetActive(false);
@@ -185,12 +185,12 @@ namespace Gemini.Scenario
             if (slots == null) return;
             // Entries that are not integers, such as blanks from "1,,2", are skipped silently.
             string[] array = slots.Split(',');
-            foreach (string s in array)
+            foreach (string entry in array)
             {
-                int cnt;
-                if (int.TryParse(s, out cnt))
+                int slotNumber;
+                if (int.TryParse(entry, out slotNumber))
                 {
-                    callback.Invoke(cnt);
+                    callback.Invoke(slotNumber);
                 }
             }
         }
