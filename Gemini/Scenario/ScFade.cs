@@ -72,9 +72,9 @@ namespace Gemini.Scenario
             var tempSecond = this.fadeTime / 1000f;
 
             // A fade-in goes from alpha 1 to 0 and a fade-out from 0 to 1.
-            var a = this.isFadeIn ? 1.0f : 0.0f;
-            Color fromCol = new Color(this.color.r, this.color.g, this.color.b, a);
-            Color toCol = new Color(this.color.r, this.color.g, this.color.b, 1.0f - a);
+            var startAlpha = this.isFadeIn ? 1.0f : 0.0f;
+            Color fromCol = new Color(this.color.r, this.color.g, this.color.b, startAlpha);
+            Color toCol = new Color(this.color.r, this.color.g, this.color.b, 1.0f - startAlpha);
 
             // True when the panel's direction already differs, so the final colour is not forced.
             var tempFadeChange = !(model.ScenarioMainFadePanel.IsFadeIn == this.isFadeIn);
