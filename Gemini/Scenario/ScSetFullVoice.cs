@@ -40,7 +40,7 @@ namespace Gemini.Scenario
             }
 
             // ボイスパスを計算
-            var str = $"{unitID}/{unitID}_{sceneName}_{count.ToString("000")}";
+            var voicePath = $"{unitID}/{unitID}_{sceneName}_{count.ToString("000")}";
             // The count is saved already advanced, so the next call for the same unit gets the
             // following number, e.g. 001 then 002.
             count++;
@@ -50,7 +50,7 @@ namespace Gemini.Scenario
 
             // Example: unit 1001 with scene "abcdefghij" on its second call gives
             // "1001/1001_abcdefghij_002".
-            return str;
+            return voicePath;
         }
 
         /// <summary>
