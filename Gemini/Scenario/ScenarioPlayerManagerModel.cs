@@ -59,12 +59,12 @@ namespace Gemini.Scenario
                     yield break;
                 }
                 var count = 0;
-                var c = images.Count();
+                var imageCount = images.Count();
                 foreach (var image in images)
                 {
                     // Each image lags by an equal share of one cycle. With 4 images the phases are
                     // timer, -0.25, -0.5 and -0.75.
-                    var t = timer - ((float) count / (float) c);
+                    var t = timer - ((float) count / (float) imageCount);
                     count++;
                     // The peak offset is 100 * 0.2 = 20 units on each side of the base position.
                     var x = moveValue.x * (Mathf.Cos(pi * t) * movePower);
