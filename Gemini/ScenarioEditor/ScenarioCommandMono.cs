@@ -39,17 +39,17 @@ namespace Gemini.ScenarioEditor
 
             _guid = dict["$guid"] as string;
 
-            var ks = new List<string>();
-            var vs = new List<string>();
+            var keys = new List<string>();
+            var values = new List<string>();
             foreach (var item in dict)
             {
-                ks.Add(item.Key);
+                keys.Add(item.Key);
                 // Every value is stored as a string, with null stored as an empty string, so it
                 // can be serialized and parsed back by field type.
-                vs.Add(item.Value == null ? "" : item.Value.ToString());
+                values.Add(item.Value == null ? "" : item.Value.ToString());
             }
-            _keys = ks.ToArray();
-            _values = vs.ToArray();
+            _keys = keys.ToArray();
+            _values = values.ToArray();
         }
 
         /// <summary>
@@ -80,13 +80,13 @@ namespace Gemini.ScenarioEditor
                     return null;
                 }
                 var value = _values[i];
-                var f = type.GetField(key, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-                if (f != null)
+                var field = type.GetField(key, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+                if (field != null)
                 {
-                    object obj2;
-                    if (Scenario.ScenarioJsonFileHelper.TryParseStringToType(value, f.FieldType, out obj2))
+                    object parsedValue;
+                    if (Scenario.ScenarioJsonFileHelper.TryParseStringToType(value, field.FieldType, out parsedValue))
                     {
-                        dict.Add(key, obj2);
+                        dict.Add(key, parsedValue);
                     }
                 }
             }
