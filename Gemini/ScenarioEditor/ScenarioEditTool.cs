@@ -121,26 +121,26 @@ namespace Gemini.ScenarioEditor
         /// Numbers commands depth-first: components on a node come before its children. The counter
         /// is a field and is not reset here, so the numbering keeps counting across calls.
         /// </summary>
-        private void RecursiveGetCommandMono(IList<ScenarioCommandMono> appendList, Transform go, ScenarioCommandMono cmdMono = null)
+        private void RecursiveGetCommandMono(IList<ScenarioCommandMono> appendList, Transform node, ScenarioCommandMono cmdMono = null)
         {
-            foreach (var obj in go.GetComponents<ScenarioCommandMono>())
+            foreach (var mono in node.GetComponents<ScenarioCommandMono>())
             {
-                if (cmdMono != null && cmdMono == obj)
+                if (cmdMono != null && cmdMono == mono)
                 {
                     int indexMem = index;
                     cmdMono.index = indexMem;
                 }
 
-                if (obj != null)
+                if (mono != null)
                 {
-                    obj.index = index++;
-                    appendList.Add(obj);
+                    mono.index = index++;
+                    appendList.Add(mono);
                 }
             }
 
-            foreach (Transform c in go)
+            foreach (Transform child in node)
             {
-                this.RecursiveGetCommandMono(appendList, c);
+                this.RecursiveGetCommandMono(appendList, child);
             }
         }
 
