@@ -72,21 +72,21 @@ namespace Gemini.ScenarioEditor.EmoteViewer
                 controller.Scale.CombineLatest(
                     controller.OffsetX,
                     controller.OffsetY,
-                    (x1, x2, x3) => (x1, x2, x3)
+                    (scale, offsetX, offsetY) => (scale, offsetX, offsetY)
                 ).Subscribe(
                     obs => SetEmoteTransform(ep, obs.Item1, obs.Item2, obs.Item3)
                 );
 
                 // The lambda must capture this per-iteration copy: a for-loop variable is shared
                 // by every iteration, and reading it later would give its final value of -1.
-                var temp = slotNo; //slotNoは参照みたい
+                var currentSlotNo = slotNo; //slotNoは参照みたい
                 // CombineLatest fires once both values exist, and again on every later change,
                 // each time starting a fresh load.
                 controller.UnitId.CombineLatest(
                     controller.Variation,
-                    (x1, x2) => (x1, x2)
+                    (unitId, variationNo) => (unitId, variationNo)
                 ).Subscribe(
-                    obs => LoadEmoteResource(ep, obs.Item1, obs.Item2, temp)
+                    obs => LoadEmoteResource(ep, obs.Item1, obs.Item2, currentSlotNo)
                 );
 
                 controller.OnClearSubject.Subscribe(_ =>
