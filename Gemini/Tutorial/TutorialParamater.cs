@@ -4,7 +4,7 @@ namespace Gemini.Tutorial
 {
     public class TutorialParamater
     {
-        TutorialActiveCheck _act = new TutorialActiveCheck ();
+        TutorialActiveCheck _activeCheck = new TutorialActiveCheck ();
 
         bool _isEpisodeScenario;
 
@@ -20,7 +20,7 @@ namespace Gemini.Tutorial
             get {
                 // Reads false whenever the tutorial is inactive, whatever was stored; the stored
                 // value comes back once the tutorial is active again.
-                if ( !_act.IsActive () ) {
+                if ( !_activeCheck.IsActive () ) {
                     return false;
                 }
                 return _isEpisodeScenario;
