@@ -465,8 +465,7 @@ namespace Gemini.Scenario
 					{
 						cancel?.Invoke();
 					});
-					ScenarioYesNoDialog.ShowParameterType showParameterType2 = sender;
-					showParameterType2.OnClickYes = (Action)Delegate.Combine(showParameterType2.OnClickYes, (Action)delegate
+					showParameterType.OnClickYes = (Action)Delegate.Combine(showParameterType.OnClickYes, (Action)delegate
 					{
 						OnUnPauseScenario();
 						OnRemoveDeployableYesNoDialog();
@@ -639,11 +638,10 @@ namespace Gemini.Scenario
 				{
 					transform = GameObject.Find("2-CharacterGroup")?.transform;
 				}
-				Transform transform2 = transform;
-				_scenarioMainEmotePlayer = UnityEngine.Object.Instantiate(scenarioMainEmotePlayerPrefab, transform2);
+				_scenarioMainEmotePlayer = UnityEngine.Object.Instantiate(scenarioMainEmotePlayerPrefab, transform);
 				_scenarioMainEmotePlayer.Initialize();
 				_scenarioMainEmotePlayer.ScenarioMainDialogPanel = this;
-				if (transform2 == null)
+				if (transform == null)
 				{
 					model.World.SetGroup(_scenarioMainEmotePlayer.transform, SceneWorld.Group.Character);
 				}
@@ -1113,8 +1111,7 @@ namespace Gemini.Scenario
 						_scenarioYesNoDialogCache.Hide();
 						_scenarioYesNoDialogCache = null;
 					});
-					ScenarioYesNoDialog.ShowParameterType showParameterType2 = sender;
-					showParameterType2.OnClickYes = (Action)Delegate.Combine(showParameterType2.OnClickYes, (Action)delegate
+					showParameterType.OnClickYes = (Action)Delegate.Combine(showParameterType.OnClickYes, (Action)delegate
 					{
 						OnUnPauseScenario();
 						OnRemoveDeployableYesNoDialog();
