@@ -1055,22 +1055,22 @@ namespace Gemini.Scenario
 			}
 			// Unity's Destroy takes effect at the end of the frame, so destroying inside these
 			// loops does not change the children being iterated.
-			foreach (Transform item in base.transform)
+			foreach (Transform child in base.transform)
 			{
-				if (item.gameObject.GetComponent<ScenarioMainBackgroundPanel>() != null)
+				if (child.gameObject.GetComponent<ScenarioMainBackgroundPanel>() != null)
 				{
-					UnityEngine.Object.Destroy(item.gameObject);
+					UnityEngine.Object.Destroy(child.gameObject);
 				}
 			}
-			foreach (Transform item2 in sortingLayerCharacterRoot)
+			foreach (Transform child in sortingLayerCharacterRoot)
 			{
-				UnityEngine.Object.Destroy(item2.gameObject);
+				UnityEngine.Object.Destroy(child.gameObject);
 			}
 			_scenarioMainModel?.ClearChache();
 			SingletonMonoBehaviour<UnitEmoteType2Manager>.Instance.ClearCache();
-			foreach (Transform item3 in sortingLayerUIRoot.transform)
+			foreach (Transform child in sortingLayerUIRoot.transform)
 			{
-				UnityEngine.Object.Destroy(item3.gameObject);
+				UnityEngine.Object.Destroy(child.gameObject);
 			}
 			// A fresh model is created only when one existed before, which drops the old model's
 			// state.
