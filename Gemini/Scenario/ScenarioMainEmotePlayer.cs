@@ -311,23 +311,23 @@ namespace Gemini.Scenario
                 SingletonMonoBehaviour<Resource.EmoteManager>.Instance.DestroyEmotePlayer(emote);
 
                 // 必要なものを設定
-                var emoteFromCache2 = SingletonMonoBehaviour<Resource.EmoteManager>.Instance.GetEmotePlayer(0, true);
-                emoteFromCache2.mapToRenderTexture = true;
+                var emoteFromCache = SingletonMonoBehaviour<Resource.EmoteManager>.Instance.GetEmotePlayer(0, true);
+                emoteFromCache.mapToRenderTexture = true;
 
                 // The new player goes on the UIScenario layer and under the root so the scenario
                 // camera draws it.
-                emoteFromCache2.gameObject.layer = UnityEngine.LayerMask.NameToLayer("UIScenario");
-                emoteFromCache2.transform.SetParent(this.emotePlayerRoot);
+                emoteFromCache.gameObject.layer = UnityEngine.LayerMask.NameToLayer("UIScenario");
+                emoteFromCache.transform.SetParent(this.emotePlayerRoot);
 
-                PlayerInfo emoteAudio = emoteFromCache2.GetComponent<PlayerInfo>();
+                PlayerInfo emoteAudio = emoteFromCache.GetComponent<PlayerInfo>();
                 emoteAudio.SetLipSyncAudioSource(SingletonMonoBehaviour<Resource.Sound.VoiceManager>.Instance.GetScenarioAudioSource(characterSlot));
 
                 this.emotePlayers[characterSlot] = emoteAudio;
 
                 // The slot records a combined key of unit id and variation number.
-                model.CharacterSlotManager.Set(characterSlot, ScenarioConfig.CombineUnitIdVariationNo(unitId, variationNo), emoteFromCache2);
+                model.CharacterSlotManager.Set(characterSlot, ScenarioConfig.CombineUnitIdVariationNo(unitId, variationNo), emoteFromCache);
 
-                this.SetPSBFiles(emoteFromCache2, unitId, variationNo, onCompleted, emoteData);
+                this.SetPSBFiles(emoteFromCache, unitId, variationNo, onCompleted, emoteData);
             });
         }
         private void SetPSBFiles(global::EmotePlayer inPlayer, long unitId, int variationNo, Action<global::EmotePlayer> onCompleted, UnityEngine.AssetBundle emoteData = null)
