@@ -48,8 +48,7 @@ namespace Gemini.ScenarioDebug
                 // Saves the current audio clip before the scenario replaces it; the end callback
                 // restores it and plays the background music.
                 SingletonMonoBehaviour<ScenarioPlayerManager>.Instance.SaveAudioClip();
-                var scenarioMainResult = await SingletonMonoBehaviour<ScenarioDialogPrefabCache>.Instance.DeployScenarioMainDialog(this);
-                var scenarioMain = scenarioMainResult;
+                var scenarioMain = await SingletonMonoBehaviour<ScenarioDialogPrefabCache>.Instance.DeployScenarioMainDialog(this);
                 scenarioMain.Show(
                     new ScenarioMainDialog.ShowParameterType(true)
                     {
