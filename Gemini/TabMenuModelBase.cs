@@ -109,15 +109,15 @@ namespace Gemini
             {
                 if (layerFlag == pair.Value.ViewLayerFlagName)
                 {
-                    var tempTab = pair.Key;
+                    var tab = pair.Key;
                     // Returning early on the current tab avoids the setter, so BeforeTab keeps the
                     // real previous tab.
-                    if (CurrentTab.Equals(tempTab))
+                    if (CurrentTab.Equals(tab))
                     {
                         break;
                     }
 
-                    CurrentTab = tempTab;
+                    CurrentTab = tab;
                     break;
                 }
             }
@@ -271,15 +271,15 @@ namespace Gemini
             {
                 if (layerFlag == pair.Value.ViewLayerFlagName)
                 {
-                    var tempTab = pair.Key;
+                    var tab = pair.Key;
                     // Skipping the setter keeps BeforeTab when the layer already matches the
                     // current tab.
-                    if (CurrentTab.Equals(tempTab))
+                    if (CurrentTab.Equals(tab))
                     {
                         break;
                     }
 
-                    CurrentTab = tempTab;
+                    CurrentTab = tab;
                     break;
                 }
             }

@@ -153,24 +153,24 @@ namespace Gemini
 		/// <summary>
 		/// Only indices 0 and 1 change the layer; any other index is ignored.
 		/// </summary>
-		private void SetDearEventLayerFlag(int tempIndex)
+		private void SetDearEventLayerFlag(int tabIndex)
 		{
-			var hoge = ViewLayerFlagName.None;
-			switch (tempIndex)
+			var layerFlagName = ViewLayerFlagName.None;
+			switch (tabIndex)
 			{
 				case 0:
-					hoge = ViewLayerFlagName.DearEventMain;
+					layerFlagName = ViewLayerFlagName.DearEventMain;
 					break;
 				case 1:
-					hoge = ViewLayerFlagName.PictureBookMain;
+					layerFlagName = ViewLayerFlagName.PictureBookMain;
 					break;
 				default:
-					hoge = ViewLayerFlagName.None;
+					layerFlagName = ViewLayerFlagName.None;
 					break;
 			}
-			if (hoge != ViewLayerFlagName.None)
+			if (layerFlagName != ViewLayerFlagName.None)
 			{
-				SceneModel.View.LayerFlag = hoge;
+				SceneModel.View.LayerFlag = layerFlagName;
 			}
 		}
 

@@ -126,8 +126,8 @@ namespace Gemini
             {
                 // Only x is reset, keeping the layout's y, so the next hover slides from the rest
                 // position.
-                var temp = tabOffButton.transform.localPosition;
-                tabOffButton.transform.localPosition = new Vector3(TabInitialPosition.x, temp.y,temp.z);
+                var localPosition = tabOffButton.transform.localPosition;
+                tabOffButton.transform.localPosition = new Vector3(TabInitialPosition.x, localPosition.y,localPosition.z);
             }
         }
         
@@ -168,7 +168,7 @@ namespace Gemini
         private System.Collections.IEnumerator ButtonMoveTo(float nextX, float inTime, bool isHover)
         {
             var rect = tabOffButton.GetComponent<RectTransform>();
-            var tempFlag = false;
+            var isInterrupted = false;
 
             _isMouseHover = isHover;
 
@@ -183,14 +183,14 @@ namespace Gemini
                 else
                 {
                     //アニメーション中にポインタが出た場合
-                    tempFlag = true;
+                    isInterrupted = true;
                     break;
                 }
 
                 yield return null;
             }
 
-            if (!tempFlag)
+            if (!isInterrupted)
             {
                 SetCurve(rect, to, 1f);
             }
