@@ -210,18 +210,18 @@ namespace Gemini
 			StartCoroutine(stgResult.LoadIcon(playerManager.charaList[playerManager.nowControllCharaIndex].unitId, playerManager.charaList[playerManager.nowControllCharaIndex].isLimitBreak));
 
 			List<long> records = new List<long>();
-			List<ShootingStageScoreEntity> tempScoreList = new List<ShootingStageScoreEntity>();
+			List<ShootingStageScoreEntity> scoreList = new List<ShootingStageScoreEntity>();
 			yield return this.GetStageScoreList((r) => {
-				tempScoreList = r;
+				scoreList = r;
 			}, () =>
 			{
 				// The result screen always shows three records, and missing places are filled with
 				// 0.
 				for (int i = 0; i < 3; i++)
 				{
-					if (i < tempScoreList.Count)
+					if (i < scoreList.Count)
 					{
-						records.Add(tempScoreList[i].score);
+						records.Add(scoreList[i].score);
 					}
 					else
 					{
@@ -475,18 +475,18 @@ namespace Gemini
 				}
 				else
 				{
-					List<ShootingStageGroupScoreEntity> tempScoreList = new List<ShootingStageGroupScoreEntity>();
+					List<ShootingStageGroupScoreEntity> scoreList = new List<ShootingStageGroupScoreEntity>();
 					yield return this.GetStageGroupScoreList((r)=> {
-						tempScoreList = r;
+						scoreList = r;
 					}, () =>
 					{
 						List<long> records = new List<long>();
 
 						for (int i = 0; i < 3; i++)
 						{
-							if (i < tempScoreList.Count)
+							if (i < scoreList.Count)
 							{
-								records.Add(tempScoreList[i].score);
+								records.Add(scoreList[i].score);
 							}
 							else
 							{

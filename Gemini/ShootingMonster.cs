@@ -621,28 +621,28 @@ namespace Gemini
         /// </summary>
         public void SetShooting()
         {
-            foreach(var tempMove in moveList)
+            foreach(var move in moveList)
             {
                 //stop〜run間の時に動作する
-                if (tempMove.runLine >= Hp * 100 / MaxHp && tempMove.StopLine < Hp * 100 / MaxHp)
+                if (move.runLine >= Hp * 100 / MaxHp && move.StopLine < Hp * 100 / MaxHp)
                 {
-                    GameObject tempInstance = null;
-                    if (tempMove.type == BulletType.homing)
+                    GameObject bulletObject = null;
+                    if (move.type == BulletType.homing)
                     {
                         // Homing phases use the separate homing prefab. Every other type uses the
                         // normal bullet prefab.
-                        tempInstance = Instantiate(monsterHomingBullet, this.transform.position, Quaternion.identity);
+                        bulletObject = Instantiate(monsterHomingBullet, this.transform.position, Quaternion.identity);
                     }
                     else
                     {
-                        tempInstance = Instantiate(monsterBullet, this.transform.position, Quaternion.identity);
+                        bulletObject = Instantiate(monsterBullet, this.transform.position, Quaternion.identity);
                     }
-                    ShootingBulletBase tempBullet = tempInstance.GetComponent<ShootingBulletBase>();
-                    tempBullet.SetManager(shootingManager);
-                    tempBullet.SetBulletSpeed(tempMove.bulletSpeed);
+                    ShootingBulletBase bullet = bulletObject.GetComponent<ShootingBulletBase>();
+                    bullet.SetManager(shootingManager);
+                    bullet.SetBulletSpeed(move.bulletSpeed);
                     // The 'true' argument marks the bullet as fired by a monster.
-                    tempBullet.SetBulletSpec(powerPoint, rangePoint, isPenetrating, tempMove.direction, true, homingTime, tempMove.SaveTime);
-                    RunShooting(tempInstance);
+                    bullet.SetBulletSpec(powerPoint, rangePoint, isPenetrating, move.direction, true, homingTime, move.SaveTime);
+                    RunShooting(bulletObject);
                 }
             }
             // Firing also clears the damage pose, so a shot cuts short the damage animation.
@@ -654,15 +654,15 @@ namespace Gemini
         /// <summary>
         /// 射撃設定
         /// </summary>
-        /// <param name="tempBulletObject"></param>
-        public void RunShooting(GameObject tempBulletObject)
+        /// <param name="bulletObject"></param>
+        public void RunShooting(GameObject bulletObject)
         {
             // The position is set again after reparenting to the bullet canvas, and the scale is
             // reset so the canvas scale does not shrink or grow the bullet.
-            tempBulletObject.transform.position = this.gameObject.transform.position;
-            tempBulletObject.transform.SetParent(bulletCanvas.transform);
-            tempBulletObject.transform.localScale = new Vector3(1, 1, 1);
-            tempBulletObject.transform.position = new Vector3(tempBulletObject.transform.position.x, tempBulletObject.transform.position.y + BulletOffsetY, tempBulletObject.transform.position.z);
+            bulletObject.transform.position = this.gameObject.transform.position;
+            bulletObject.transform.SetParent(bulletCanvas.transform);
+            bulletObject.transform.localScale = new Vector3(1, 1, 1);
+            bulletObject.transform.position = new Vector3(bulletObject.transform.position.x, bulletObject.transform.position.y + BulletOffsetY, bulletObject.transform.position.z);
             shootingManager.directingManager.PlaySeMonsterShoot();
         }
         /// <summary>
@@ -676,9 +676,9 @@ namespace Gemini
             //ドロップ抽選
             if (braggingNumber < this.monsterDrops.dropRate)
             {
-                GameObject tempInstance = Instantiate(stgItem, this.transform.position, Quaternion.identity);
-                ShootingItem tempBullet = tempInstance.GetComponent<ShootingItem>();
-                tempBullet.SetManager(shootingManager);
+                GameObject itemObject = Instantiate(stgItem, this.transform.position, Quaternion.identity);
+                ShootingItem item = itemObject.GetComponent<ShootingItem>();
+                item.SetManager(shootingManager);
                 //ドロップ抽選
                 int maxRange = this.monsterDrops.rateRebornItem + this.monsterDrops.rateScoreItem;
                 // The upper bound is exclusive, so this draws from 1 to maxRange-1. With rates 20
@@ -686,13 +686,13 @@ namespace Gemini
                 // less makes Next throw.
                 var bragging2Number = rnd.Next(1, maxRange);
                 //スコアアイテム
-                tempBullet.SetItemFlag(bragging2Number <= this.monsterDrops.rateScoreItem);
-                tempInstance.transform.position = this.gameObject.transform.position;
-                tempInstance.transform.SetParent(bulletCanvas.transform);
-                tempInstance.transform.localScale = new Vector3(1, 1, 1);
-                var pos = tempInstance.transform.position;
+                item.SetItemFlag(bragging2Number <= this.monsterDrops.rateScoreItem);
+                itemObject.transform.position = this.gameObject.transform.position;
+                itemObject.transform.SetParent(bulletCanvas.transform);
+                itemObject.transform.localScale = new Vector3(1, 1, 1);
+                var pos = itemObject.transform.position;
                 pos.y += BulletOffsetY;
-                tempInstance.transform.position = pos;
+                itemObject.transform.position = pos;
             }
         }
         /// <summary>
@@ -780,9 +780,9 @@ namespace Gemini
                 }
 
                 //とっさの判断でバレットを変数にぶっこむ
-                var tempBullet = triggerObject.GetComponent<ShootingBulletBase>();
+                var bullet = triggerObject.GetComponent<ShootingBulletBase>();
                 //ダメージの処理
-                Hp -= tempBullet.bulletPower;
+                Hp -= bullet.bulletPower;
 
                 // The kill is counted and isAlive cleared right away, before the death coroutine's
                 // delay.

@@ -89,12 +89,12 @@ namespace Gemini
             }
             else
             {
-                var tempIcon = await BattleMapResourceManager.Instance.LoadMonsterSprite(monsterResourceId, monsterId);
-                MonsterImage.texture = tempIcon.texture;
+                var sprite = await BattleMapResourceManager.Instance.LoadMonsterSprite(monsterResourceId, monsterId);
+                MonsterImage.texture = sprite.texture;
                 // Sprite size is the texture size times 0.12 times inputSize; a 500-pixel-high
                 // texture at size 1 becomes 60 units high.
-                this.MonsterImage.rectTransform.SetHeight(tempIcon.texture.height * GraphicBaseScale * inputSize);
-                this.MonsterImage.rectTransform.SetWidth(tempIcon.texture.width * GraphicBaseScale * inputSize);
+                this.MonsterImage.rectTransform.SetHeight(sprite.texture.height * GraphicBaseScale * inputSize);
+                this.MonsterImage.rectTransform.SetWidth(sprite.texture.width * GraphicBaseScale * inputSize);
                 skeletonGraphic.gameObject.SetActive(false);
             }
         }

@@ -96,15 +96,15 @@ namespace Gemini
             {
                 // Clones the prepared base, which already holds its data and graphic, rather than
                 // the raw prefab. An ID with no base gives null here.
-                var tempMonster = Instantiate(monsterBaseList.Find(x => x.stgMonsterId == monsterDataList[monsterIndex].monsterId));
-                tempMonster.Spawn();
-                monsterList.Add(tempMonster);
-                tempMonster.transform.SetParent(monsterSpawnCanvas.transform);
+                var monster = Instantiate(monsterBaseList.Find(x => x.stgMonsterId == monsterDataList[monsterIndex].monsterId));
+                monster.Spawn();
+                monsterList.Add(monster);
+                monster.transform.SetParent(monsterSpawnCanvas.transform);
                 // Bases are kept at zero scale so they stay invisible, which is why each clone's
                 // scale is reset to 1.
-                tempMonster.transform.localScale = new Vector3(1, 1, 1);
+                monster.transform.localScale = new Vector3(1, 1, 1);
                 // Clones start at local X 0 of the spawn canvas and take Y from the stage data.
-                tempMonster.transform.localPosition = new Vector3(0, monsterDataList[monsterIndex].spanwPositonY, 0);
+                monster.transform.localPosition = new Vector3(0, monsterDataList[monsterIndex].spanwPositonY, 0);
                 hpGaugeObject.gameObject.SetActive(false);
                 hpGauge.gameObject.SetActive(false);
 
@@ -124,9 +124,9 @@ namespace Gemini
             // The list is replaced with the accessor's result, which makes the Clear above have no
             // lasting effect.
             monsterDataList = shootingManager.dataAccesser.GetStageMonsterDate(shootingManager.stageId);
-            foreach (var temp in monsterDataList)
+            foreach (var monsterData in monsterDataList)
             {
-                temp.gameObject.transform.parent = monsterClonePerent.transform;
+                monsterData.gameObject.transform.parent = monsterClonePerent.transform;
             }
 
             // Sorted by spawn time because Update spawns strictly in list order.
@@ -141,11 +141,11 @@ namespace Gemini
                 // One base is built per distinct monster ID, however many times that ID spawns.
                 if (!monsterBaseList.Any(x => x.stgMonsterId == monsterDataList[count].monsterId))
                 {
-                    ShootingMonster tempData = shootingManager.dataAccesser.GetMonsterSpec(monsterDataList[count].monsterId);
-                    ShootingMonster seedData = Instantiate(monsterCloneBaseList.Find(x => x.monsterType == tempData.monsterType), this.transform.position, Quaternion.identity);
+                    ShootingMonster spec = shootingManager.dataAccesser.GetMonsterSpec(monsterDataList[count].monsterId);
+                    ShootingMonster seedData = Instantiate(monsterCloneBaseList.Find(x => x.monsterType == spec.monsterType), this.transform.position, Quaternion.identity);
                     // index counts distinct bases, not spawn entries, and isBoss comes from the
                     // first entry with this ID. Clones share that index and that flag.
-                    seedData.SetEnemyData(tempData, index, monsterDataList[count].isBoss);
+                    seedData.SetEnemyData(spec, index, monsterDataList[count].isBoss);
                     // The graphic loads asynchronously, so the clones spawned early may copy a
                     // base whose graphic is still loading.
                     StartCoroutine(seedData.SetEnemyGraph());
@@ -164,11 +164,11 @@ namespace Gemini
         /// </summary>
         public void SetPause()
         {
-            foreach (var temp in monsterList)
+            foreach (var monster in monsterList)
             {
-                if (temp != null)
+                if (monster != null)
                 {
-                    temp.SetPause();
+                    monster.SetPause();
                 }
             }
         }
@@ -178,11 +178,11 @@ namespace Gemini
         /// </summary>
         public void UnLockPause()
         {
-            foreach (var temp in monsterList)
+            foreach (var monster in monsterList)
             {
-                if (temp != null)
+                if (monster != null)
                 {
-                    temp.UnLockPause();
+                    monster.UnLockPause();
                 }
             }
         }
