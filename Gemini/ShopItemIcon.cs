@@ -82,7 +82,7 @@ namespace Gemini
             // instance.
             _button = buttonHolder.Deploy();
             // Shown as "name × quantity", e.g. "Potion × 3"; TORVATRA point items show the name alone.
-            string tmpItemName = string.Format("{0} × {1}", shopItem.ItemName, shopItem.Quantity);
+            string displayName = string.Format("{0} × {1}", shopItem.ItemName, shopItem.Quantity);
             Description = shopItem.Description;
             backgroundImage.sprite = defaultBackground;
 
@@ -115,7 +115,7 @@ namespace Gemini
 
                 // No balance check here, so TORVATRA point items are never locked by this method.
                 case ShopPaymentMethodType.Dmmpoint:
-                    tmpItemName = shopItem.ItemName ?? "";
+                    displayName = shopItem.ItemName ?? "";
                     Price = shopItem.Price + " DMMポイント";
                     ButtonText = "購入する";
                     break;
@@ -181,7 +181,7 @@ namespace Gemini
                     break;
             }
 
-            ItemName = tmpItemName;
+            ItemName = displayName;
 
             // ここから各商品種別による特別なハンドリング
             switch (shopItem.ItemType)
