@@ -193,17 +193,17 @@ namespace Gemini
 			// Indexes Graphics by the enum value, so the array needs one entry per status, in enum
 			// order.
 			Graphic inGraphic = Graphics[(int)_currentStatus];
-			bool flag = false;
+			bool isIconStatus = false;
 			IconStatusType[] iconTypes = IconTypes;
 			foreach (IconStatusType iconStatusType in iconTypes)
 			{
 				if (iconStatusType == _currentStatus)
 				{
-					flag = true;
+					isIconStatus = true;
 					FadeUpdate(inGraphic);
 				}
 			}
-			if (flag)
+			if (isIconStatus)
 			{
 				prevGraphic = inGraphic;
 			}
