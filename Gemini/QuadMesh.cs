@@ -100,9 +100,9 @@ namespace Gemini
             var scale = Vector3.zero;
             if (loops.Count == 0)
             {
-                var tmp_loop = new QuadMeshLoop();
-                SetSpriteToLoop(tmp_loop, sprite);
-                scale = tmp_loop.Calculate(u, v);
+                var defaultLoop = new QuadMeshLoop();
+                SetSpriteToLoop(defaultLoop, sprite);
+                scale = defaultLoop.Calculate(u, v);
             }
             else
             {
