@@ -69,30 +69,30 @@ namespace Gemini
         /// unordered removals.
         /// </summary>
         public void IndexedListTest() {
-            var hoge0 = new IndexedList<int>();
-            hoge0.AddRange(Enumerable.Range(0, 1000));
-            hoge0.Count.Is(1000);
+            var list = new IndexedList<int>();
+            list.AddRange(Enumerable.Range(0, 1000));
+            list.Count.Is(1000);
 
-            foreach (var it in hoge0) {
-                it.Value.Is(hoge0[it.Index].Value);
+            foreach (var it in list) {
+                it.Value.Is(list[it.Index].Value);
             }
 
             // RemoveAt keeps order. RemoveAtUnstable may move another element into the gap. After
             // either one, each Index must still point back to the same value.
-            hoge0.RemoveAt(123);
-            hoge0.RemoveAtUnstable(456);
+            list.RemoveAt(123);
+            list.RemoveAtUnstable(456);
             // RemoveAll removes every multiple of 12, including 0. The loop below checks that no
             // multiple is left and that the indexes stay consistent.
-            hoge0.RemoveAll((v) => (v % 12 == 0));
-            foreach (var it in hoge0) {
+            list.RemoveAll((v) => (v % 12 == 0));
+            foreach (var it in list) {
                 (it.Value % 12).IsNot(0);
-                it.Value.Is(hoge0[it.Index].Value);
+                it.Value.Is(list[it.Index].Value);
             }
             // The unstable bulk removal must uphold the same index rule as the ordered one.
-            hoge0.RemoveAllUnstable((v) => (v % 9 == 0));
-            foreach (var it in hoge0) {
+            list.RemoveAllUnstable((v) => (v % 9 == 0));
+            foreach (var it in list) {
                 (it.Value % 9).IsNot(0);
-                it.Value.Is(hoge0[it.Index].Value);
+                it.Value.Is(list[it.Index].Value);
             }
         }
 
