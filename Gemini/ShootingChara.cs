@@ -198,9 +198,9 @@ namespace Gemini
             }
             if (triggerObject.CompareTag(ObjectTagBullet))
             {
-                var b = triggerObject.GetComponent<ShootingBulletBase>();
+                var bullet = triggerObject.GetComponent<ShootingBulletBase>();
                 // HP can go negative; any value at or below zero counts as death.
-                this.Hp = this.Hp - b.bulletPower;
+                this.Hp = this.Hp - bullet.bulletPower;
                 if (this.Hp <= 0)
                 {
                     // メンバー死亡
@@ -214,8 +214,8 @@ namespace Gemini
             // Not an else branch: a collider carrying both tags would deal damage twice.
             if (triggerObject.CompareTag("STGMonster"))
             {
-                var b = triggerObject.GetComponent<ShootingMonster>();
-                this.Hp = this.Hp - b.powerPoint;
+                var monster = triggerObject.GetComponent<ShootingMonster>();
+                this.Hp = this.Hp - monster.powerPoint;
                 if (this.Hp <= 0)
                 {
                     // メンバー死亡
