@@ -203,7 +203,6 @@ namespace Gemini
         /// <returns></returns>
         public bool GetAllMonsterAlive()
         {
-            var result = true;
             if (isBossKill)
             {
                 return false;
@@ -213,7 +212,7 @@ namespace Gemini
             {
                 return false;
             }
-            return result;
+            return true;
         }
         /// <summary>
         /// スルーしたカウントをすすめる
