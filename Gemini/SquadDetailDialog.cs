@@ -91,7 +91,7 @@ namespace Gemini {
 			if (null == _dialogPanel) {
 				// The panel is 1060 wide and centre-anchored; a left margin of -530, half the
 				// width, puts it in the middle.
-				var obj = await dialogPanelPrefab.Deploy<SquadDetailDialogPanel>(
+				_dialogPanel = await dialogPanelPrefab.Deploy<SquadDetailDialogPanel>(
 					dialogPanelPrefab,
 					this,
                     new LayoutOption
@@ -102,7 +102,6 @@ namespace Gemini {
                         Height = 720
                     }
                 );
-                _dialogPanel = obj;
                 // Screens wider than 16:9 get a fixed scale so the fixed-size panel still fits.
                 if (ScreenUtil.ScreenIsWiderAspectThan(16, 9))
                 {
