@@ -17,9 +17,9 @@ namespace Gemini {
 		/// asset name from it.
 		/// </summary>
 		public static TutorialPopupSetting CreateInstance(string imagePath) {
-			var obj = ScriptableObject.CreateInstance<TutorialPopupSetting>();
-			obj.imagePath = imagePath;
-			return obj;
+			var setting = ScriptableObject.CreateInstance<TutorialPopupSetting>();
+			setting.imagePath = imagePath;
+			return setting;
 		}
 
 		protected override string GetAssetBundleName() {

@@ -22,10 +22,10 @@ namespace Gemini {
 		/// <param name="variationNo">バリエーションNo.</param>
 		/// <returns>設定情報</returns>
 		public static UnitAdvFaceImageSetting CreateInstance(long unitId, int variationNo) {
-			var obj = ScriptableObject.CreateInstance<UnitAdvFaceImageSetting>();
-			obj._unitId = unitId;
-			obj._variationNo = variationNo;
-			return obj;
+			var setting = ScriptableObject.CreateInstance<UnitAdvFaceImageSetting>();
+			setting._unitId = unitId;
+			setting._variationNo = variationNo;
+			return setting;
 		}
 
 		protected override string GetAssetBundleName() {

@@ -24,10 +24,10 @@ namespace Gemini {
 		private UnitEmoteType2Setting() { }
 
 		public static UnitEmoteType2Setting CreateUnitInstance(long unitId, string assetName) {
-			var obj = CreateInstance<UnitEmoteType2Setting>();
-			obj.assetBundleName = EmoteResourceConfig.GetEmoteType2AssetBundleName(unitId);
-			obj.assetName = assetName;
-			return obj;
+			var setting = CreateInstance<UnitEmoteType2Setting>();
+			setting.assetBundleName = EmoteResourceConfig.GetEmoteType2AssetBundleName(unitId);
+			setting.assetName = assetName;
+			return setting;
 		}
 
 

@@ -28,10 +28,10 @@ namespace Gemini {
 		/// <param name="variationNo">バリエーションNo.</param>
 		/// <returns>設定情報</returns>
 		public static UnitFaceImageSetting CreateInstance(long unitId, int variationNo) {
-			var obj = ScriptableObject.CreateInstance<UnitFaceImageSetting>();
-			obj.unitId = unitId;
-			obj.variationNo = variationNo;
-			return obj;
+			var setting = ScriptableObject.CreateInstance<UnitFaceImageSetting>();
+			setting.unitId = unitId;
+			setting.variationNo = variationNo;
+			return setting;
 		}
 
 		protected override ImageManager.TextureType GetTextureType() {

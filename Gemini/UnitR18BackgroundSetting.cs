@@ -19,9 +19,9 @@ namespace Gemini {
 		/// <param name="imagePath">画像パス</param>
 		/// <returns>設定情報</returns>
 		public static UnitR18BackgroundSetting CreateInstance(string imagePath) {
-			var obj = ScriptableObject.CreateInstance<UnitR18BackgroundSetting>();
-			obj.imagePath = imagePath;
-			return obj;
+			var setting = ScriptableObject.CreateInstance<UnitR18BackgroundSetting>();
+			setting.imagePath = imagePath;
+			return setting;
 		}
 
 		protected override string GetAssetBundleName() {

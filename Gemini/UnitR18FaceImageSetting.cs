@@ -25,10 +25,10 @@ namespace Gemini {
 		/// <param name="variationNo">バリエーションNo.</param>
 		/// <returns>設定情報</returns>
 		public static UnitR18FaceImageSetting CreateInstance(long unitId, int variationNo = 0) {
-			var obj = ScriptableObject.CreateInstance<UnitR18FaceImageSetting>();
-			obj.unitId = unitId;
-			obj.variationNo = variationNo;
-			return obj;
+			var setting = ScriptableObject.CreateInstance<UnitR18FaceImageSetting>();
+			setting.unitId = unitId;
+			setting.variationNo = variationNo;
+			return setting;
 		}
 
 		protected override string GetAssetBundleName() {

@@ -26,10 +26,10 @@ namespace Gemini {
 		/// <param name="variationNo">バリエーションNo.</param>
 		/// <returns>設定情報</returns>
 		public static UnitR18StandImageSetting CreateInstance(long unitId, int variationNo = 0) {
-			var obj = ScriptableObject.CreateInstance<UnitR18StandImageSetting>();
-			obj.unitId = unitId;
-			obj.variationNo = variationNo;
-			return obj;
+			var setting = ScriptableObject.CreateInstance<UnitR18StandImageSetting>();
+			setting.unitId = unitId;
+			setting.variationNo = variationNo;
+			return setting;
 		}
 
 		protected override string GetAssetBundleName() {

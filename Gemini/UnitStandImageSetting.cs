@@ -29,10 +29,10 @@ namespace Gemini {
 		public static UnitStandImageSetting CreateInstance(long unitId, int variationNo = 0) {
 			UnitStandImageSetting cacheData;
 			if (!_cache.TryGetValue(unitId.ToString(), out cacheData)) {
-				var obj = ScriptableObject.CreateInstance<UnitStandImageSetting>();
-				obj.unitId = unitId;
-				obj.variationNo = variationNo;
-				return obj;
+				var setting = ScriptableObject.CreateInstance<UnitStandImageSetting>();
+				setting.unitId = unitId;
+				setting.variationNo = variationNo;
+				return setting;
 			}
 			return cacheData;
 		}

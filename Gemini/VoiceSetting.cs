@@ -27,18 +27,18 @@ namespace Gemini {
 		/// <param name="voicePath">ボイスファイル名</param>
 		/// <returns>ボイス設定オブジェクト</returns>
 		public static VoiceSetting CreateInstance(string voicePath) {
-			var obj = ScriptableObject.CreateInstance<VoiceSetting>();
-			obj.voicePath = voicePath;
-			return obj;
+			var setting = ScriptableObject.CreateInstance<VoiceSetting>();
+			setting.voicePath = voicePath;
+			return setting;
 		}
 
 		/// <summary>
 		/// Builds the path from a unit ID and a voice type instead of taking a file name directly.
 		/// </summary>
 		public static VoiceSetting CreateInstance(string unitId, VoiceType voiceType) {
-			var obj = ScriptableObject.CreateInstance<VoiceSetting>();
-			obj.voicePath = VoiceConfig.GetAssetPath(unitId, voiceType);
-			return obj;
+			var setting = ScriptableObject.CreateInstance<VoiceSetting>();
+			setting.voicePath = VoiceConfig.GetAssetPath(unitId, voiceType);
+			return setting;
 		}
 
 		private string Url {
