@@ -83,20 +83,18 @@ namespace Gemini
 			// Throws on an empty array, so callers must pass at least one status.
 			_currentStatus = statuses[0];
 			timer = 0f;
-			Graphic[] graphics = Graphics;
 			// All badge graphics start fully transparent so none shows before the fade logic picks
 			// one.
-			foreach (Graphic graphic in graphics)
+			foreach (Graphic graphic in Graphics)
 			{
 				Color color = graphic.color;
 				color.a = 0f;
 				graphic.color = color;
 			}
 			_activeIcons = new List<GameObject>();
-			IconStatusType[] array = statuses;
 			// Icons follow the order of the statuses array; a status listed twice adds its icon
 			// twice, so the rotation shows it twice per cycle.
-			foreach (IconStatusType iconStatusType in array)
+			foreach (IconStatusType iconStatusType in statuses)
 			{
 				switch (iconStatusType)
 				{
@@ -194,8 +192,7 @@ namespace Gemini
 			// order.
 			Graphic inGraphic = Graphics[(int)_currentStatus];
 			bool isIconStatus = false;
-			IconStatusType[] iconTypes = IconTypes;
-			foreach (IconStatusType iconStatusType in iconTypes)
+			foreach (IconStatusType iconStatusType in IconTypes)
 			{
 				if (iconStatusType == _currentStatus)
 				{
