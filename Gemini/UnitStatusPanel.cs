@@ -161,27 +161,27 @@ namespace Gemini
 			}
 			if (prevGraphic != null)
 			{
-				Color color2 = prevGraphic.color;
+				Color color = prevGraphic.color;
 				// The previous badge fades from opaque toward transparent as t goes from 0 to 1.
-				color2.a = AlphaCurve(1f, 0f, t);
-				prevGraphic.color = color2;
+				color.a = AlphaCurve(1f, 0f, t);
+				prevGraphic.color = color;
 			}
 			if (_currentStatus != IconStatusType.InSquad)
 			{
 				Graphic[] components = squadNumberText.GetComponents<Graphic>();
 				foreach (Graphic graphic in components)
 				{
-					Color color3 = graphic.color;
-					color3.a = 0f;
-					graphic.color = color3;
+					Color color = graphic.color;
+					color.a = 0f;
+					graphic.color = color;
 				}
 			}
-			Graphic[] components2 = squadNumberText.GetComponents<Graphic>();
-			foreach (Graphic graphic2 in components2)
+			Graphic[] squadNumberGraphics = squadNumberText.GetComponents<Graphic>();
+			foreach (Graphic graphic in squadNumberGraphics)
 			{
-				Color color4 = graphic2.color;
-				color4.a = 0f;
-				graphic2.color = color4;
+				Color color = graphic.color;
+				color.a = 0f;
+				graphic.color = color;
 			}
 		}
 
