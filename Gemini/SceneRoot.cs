@@ -733,10 +733,10 @@ namespace Gemini
 
         private GameObject MakeLayer(GameObject prefab, bool cache)
         {
-            var stopwatch1 = new Stopwatch();
-            stopwatch1.Start();
+            var instantiateStopwatch = new Stopwatch();
+            instantiateStopwatch.Start();
             var layer = Instantiate(prefab);
-            stopwatch1.StopAndReportWhenSlow($"   Instantiate finish(time: {stopwatch1.ElapsedMilliseconds} ms)");
+            instantiateStopwatch.StopAndReportWhenSlow($"   Instantiate finish(time: {instantiateStopwatch.ElapsedMilliseconds} ms)");
             layer.name = prefab.name;
             // Instantiate without a parent does not keep the prefab's position relative to the
             // later parent, so the local position is copied.
