@@ -181,7 +181,7 @@ namespace Gemini
             for (int i = 0; i < accessoryToggles.Count; i++)
             {
                 // Copied so each closure keeps its own toggle index.
-                var index2 = i;
+                var toggleIndex = i;
                 var accessoryToggle = accessoryToggles[i];
                 accessoryToggle.onValueChanged.RemoveAllListeners();
                 accessoryToggle.onValueChanged.AddListener((bool isOn) =>
@@ -190,7 +190,7 @@ namespace Gemini
                     {
                         // The toggle index is mapped to the dictionary key in
                         // SwitchEveryAccessoryAbilities.
-                        SwitchEveryAccessoryAbilities(index2);
+                        SwitchEveryAccessoryAbilities(toggleIndex);
                     }
                 });
             }
