@@ -82,8 +82,7 @@ namespace Gemini
 					return null;
 				}
 
-				var asset = await QuestMapAnimationManager.Instance.LoadAnimation( bundlePath, path );
-				return asset;
+				return await QuestMapAnimationManager.Instance.LoadAnimation( bundlePath, path );
 			} catch (Exception e) {
 				GeLogger.Error(e);
 				throw;

@@ -93,8 +93,7 @@ namespace Gemini
 					return null;
 				}
 
-				var asset = await ScenarioJsonManager.Instance.LoadTextAsset(assetBundleName, assetName, enableCache);
-				return asset;
+				return await ScenarioJsonManager.Instance.LoadTextAsset(assetBundleName, assetName, enableCache);
 				
 			} catch (Exception e) {
 				GeLogger.Error(e);
