@@ -195,8 +195,7 @@ namespace Gemini
         {
             var icon = _listBody.Find(key);
             // A missing key gives default(TData), which is null for class types.
-            var data = (icon == null) ? default(TData) : (TData)icon;
-            return data;
+            return (icon == null) ? default(TData) : (TData)icon;
         }
 
         public TData GetRemoveButtonData()
