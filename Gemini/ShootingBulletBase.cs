@@ -185,16 +185,16 @@ namespace Gemini
         /// </summary>
         public bool isRemovePosition()
         {
-            var flg = false;
+            var shouldRemove = false;
             if (isEnemyBullet && !isBomb)
             {
-                flg = this.gameObject.transform.GetLocalX() <= MaxBulletX * -1;
+                shouldRemove = this.gameObject.transform.GetLocalX() <= MaxBulletX * -1;
             }
             else if (!isBomb)
             {
-                flg = this.gameObject.transform.GetLocalX() >= MaxBulletX;
+                shouldRemove = this.gameObject.transform.GetLocalX() >= MaxBulletX;
             }
-            return flg;
+            return shouldRemove;
         }
 
         public virtual void SetBulletOverRideSpec() { }
