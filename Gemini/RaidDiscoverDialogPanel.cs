@@ -63,7 +63,7 @@ namespace Gemini
         {
             get
             {
-                return (RaidDiscoverDialog)this._parentDialog;
+                return this._parentDialog;
             }
         }
 
@@ -125,7 +125,7 @@ namespace Gemini
             var bossIcon = await ImageUtility.LoadEnemyFaceAsync(discover.BossUnitType, discover.ResourceId);
 
             // 残りHP
-            var remains = Math.Max(0L, ((long)discover.EnemyMaxHp) - ((long)discover.DealtDamage));
+            var remains = Math.Max(0L, ((long)discover.EnemyMaxHp) - discover.DealtDamage);
 
             this.BossIcon.sprite = bossIcon;
             

@@ -21,7 +21,7 @@ namespace Gemini
         [SerializeField] private Button no;
         private string title = "救援要請";
 
-        private RaidReliefReqestDialog Parent => (RaidReliefReqestDialog)_parentDialog;
+        private RaidReliefReqestDialog Parent => _parentDialog;
 
         public RaidQuestEntity Raid { get; set; }
 
