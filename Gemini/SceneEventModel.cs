@@ -48,7 +48,7 @@ namespace Gemini
             {
                 // 報酬情報を取得
                 RaidEventService.RaidEventPanelInfo raidEventPanelInfo =
-                            await RaidEventService.Instance.GetCurrentEventQuest((long)param.RaidEvent.RaidEventId);
+                            await RaidEventService.Instance.GetCurrentEventQuest(param.RaidEvent.RaidEventId);
                 int acceptableDiscoverDefeatRewardQuantity = raidEventPanelInfo.AcceptableDiscoverDefeatRewardQuantity;
                 int acceptableTotalDamageRewardQuantity = raidEventPanelInfo.AcceptableTotalDamageRewardQuantity;
 

@@ -229,7 +229,7 @@ namespace Gemini
                         {
                             DungeonQuestEntity dungeonQuest =
                                 ServerProvider.Model.Dungeon.GetOpenedDungeonQuests()
-                                    .FirstOrDefault(x => (long)x.DungeonQuestId == stage.ParentId);
+                                    .FirstOrDefault(x => x.DungeonQuestId == stage.ParentId);
                             if (dungeonQuest != null)
                             {
                                 dungeonQuest.SelectedSectionId = stage.SectionId;
@@ -248,7 +248,7 @@ namespace Gemini
                         EventQuestEntity eventQuest = null;
                         if (stage != null)
                         {
-                            eventQuest =service.GetEventQuests().FirstOrDefault(x => (long)x.EventQuestId == stage.ParentId);
+                            eventQuest =service.GetEventQuests().FirstOrDefault(x => x.EventQuestId == stage.ParentId);
                             if (eventQuest != null)
                             {
                                 quest.currentEventQuest.Value = eventQuest;
@@ -265,7 +265,7 @@ namespace Gemini
                             regularQuest =service.GetEventQuestById(stage.ParentId);
                             if (regularQuest != null)
                             {
-                                GeServerAgent.Model.Entity.ViewModel.Event.EventEntity eventEntity = EventService.Instance.GetEventById((long)regularQuest.EventId);
+                                GeServerAgent.Model.Entity.ViewModel.Event.EventEntity eventEntity = EventService.Instance.GetEventById(regularQuest.EventId);
                                 quest.currentReprintRegularEvent.Value = eventEntity;
                             }
                             layerHistory.Add(ViewLayerFlagName.QuestStageList);
