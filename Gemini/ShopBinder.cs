@@ -128,7 +128,7 @@ namespace Gemini
                 });
 
             // Common
-            ((Component)_mainPanel).transform.SetAsLastSibling();
+            _mainPanel.transform.SetAsLastSibling();
             // OnCurrentTab skips its first value, so the initial scene type has to be set here.
             UpdateMySceneType(PageModel.InitialShopTabType);
 

@@ -76,7 +76,7 @@ namespace Gemini
           Observable.ReturnUnit().Subscribe(async (_) =>
           {
               battleModel = SceneModel.FindModel<BattleModel>();
-              units = (List<UnitEntity>)null;
+              units = null;
               if (param.IsDungeon || param.IsVsNumbers)
                   units = new List<UnitEntity>();
               else
@@ -100,7 +100,7 @@ namespace Gemini
 
     protected override void OnDialogUndeploy()
     {
-      _unitIconListDialogPanel = (UnitIconListDialogPanel) null;
+      _unitIconListDialogPanel = null;
     }
 
     public class ShowParameterType
