@@ -135,7 +135,7 @@ namespace Gemini
                     // Bonus for this group is the sum of matching spec values, truncated to int;
                     // e.g. two specs of 1 and 2 for the same type give 3, and no match gives 0.
                     // EffectValue.Value throws if a matching spec has no value.
-                    var addMedalValue = (int)addMedalInfo.Where(x => x.AddMedalType == medalEntity.BattleMedalType).Select(x => x.EffectValue.Value).Sum();
+                    var addMedalValue = addMedalInfo.Where(x => x.AddMedalType == medalEntity.BattleMedalType).Select(x => x.EffectValue.Value).Sum();
                     await itemPanel.Load(medalEntity, isGoodMedal, medal.Count, addMedalValue);
 
 
