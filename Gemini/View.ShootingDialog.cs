@@ -38,7 +38,7 @@ namespace Gemini
                 },
                 CurveUtil.MakeEasing(CurveUtil.Easing.BackEaseOut),
                 0.25f,
-                () => (float)Time.deltaTime
+                () => Time.deltaTime
             );
 
             // The flag is cleared only when the tween runs to the end.
@@ -60,7 +60,7 @@ namespace Gemini
                 },
                 CurveUtil.MakeEasing(CurveUtil.Easing.BackEaseOut),
                 0.25f,
-                () => (float)Time.deltaTime
+                () => Time.deltaTime
             );
             transform.gameObject.SetActive(false);
             transform.localScale = from;
