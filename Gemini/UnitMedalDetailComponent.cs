@@ -75,14 +75,13 @@ namespace Gemini
             System.Action burstCall = async () =>
             {
                 // Each tap deploys a new description popup; closing it undeploys only that popup.
-                var burstMedalInfo = await this.unitDetailSkillMedalInfoDialogPanelPrefab.Deploy(unitDetailSkillMedalInfoDialogPanelPrefab, this, new LayoutOption(), transform as RectTransform);
-                var component = burstMedalInfo;
-                component.Bind();
-                component.OnClickClose = () =>
+                var infoPanel = await this.unitDetailSkillMedalInfoDialogPanelPrefab.Deploy(unitDetailSkillMedalInfoDialogPanelPrefab, this, new LayoutOption(), transform as RectTransform);
+                infoPanel.Bind();
+                infoPanel.OnClickClose = () =>
                 {
-                    component.Undeploy(true);
+                    infoPanel.Undeploy(true);
                 };
-                component.AddSkillMedalDescriptionText(burstMedal);
+                infoPanel.AddSkillMedalDescriptionText(burstMedal);
             };
             await burstPanel.Bind(() =>
             {
@@ -143,16 +142,15 @@ namespace Gemini
                     System.Action medalCall = async () =>
                     {
                         // Unlike the burst popup, this one is laid out with Fill set.
-                        var burstMedalInfo = await this.unitDetailSkillMedalInfoDialogPanelPrefab.Deploy(unitDetailSkillMedalInfoDialogPanelPrefab, this, new LayoutOption() { Fill = true }, transform as RectTransform);
-                        var component = burstMedalInfo;
-                        component.Bind();
-                        component.OnClickClose = () =>
+                        var infoPanel = await this.unitDetailSkillMedalInfoDialogPanelPrefab.Deploy(unitDetailSkillMedalInfoDialogPanelPrefab, this, new LayoutOption() { Fill = true }, transform as RectTransform);
+                        infoPanel.Bind();
+                        infoPanel.OnClickClose = () =>
                         {
-                            component.Undeploy(true);
+                            infoPanel.Undeploy(true);
                         };
                         // The lambda captures medalEntity from this iteration, so each panel's
                         // popup describes its own group's first medal.
-                        component.AddSkillMedalDescriptionText(medalEntity);
+                        infoPanel.AddSkillMedalDescriptionText(medalEntity);
                     };
                     await itemPanel.Bind(() =>
                     {
