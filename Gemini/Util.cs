@@ -16,12 +16,12 @@ namespace Gemini
 			if (variable.GetType() != value.GetType())
 				throw new ArgumentException("The checked flag is not from the same type as the checked variable.");
 
-			var num = Convert.ToInt32(value);
+			var flagValue = Convert.ToInt32(value);
 
 			// A zero flag is treated as never set; otherwise any value would contain it.
-			if (num == 0) return false;
+			if (flagValue == 0) return false;
 
-			return (Convert.ToInt32(variable) & num) == num;
+			return (Convert.ToInt32(variable) & flagValue) == flagValue;
 		}
 	}
 }
