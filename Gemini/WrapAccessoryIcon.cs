@@ -247,11 +247,11 @@ namespace Gemini
 					UnitEntity unit = GeServerAgent.ServerProvider.Model.Unit.GetUnit(_data.Accessory.PlayerUnitId.Value);
 					// Units with an uncap count of 4 or more use the 01 face art and atlas; below
 					// that they use 00.
-					string arg = (unit.UncapCount < 4) ? "00" : "01";
-					SpriteAtlas spriteAtlas = (arg == "00") ? SingletonMonoBehaviour<SpriteAtlasCache>.Instance.UnitIconAtlas00 : SingletonMonoBehaviour<SpriteAtlasCache>.Instance.UnitIconAtlas01;
+					string artSuffix = (unit.UncapCount < 4) ? "00" : "01";
+					SpriteAtlas spriteAtlas = (artSuffix == "00") ? SingletonMonoBehaviour<SpriteAtlasCache>.Instance.UnitIconAtlas00 : SingletonMonoBehaviour<SpriteAtlasCache>.Instance.UnitIconAtlas01;
 					// Sprite name is the unit id, the art suffix and "_face", e.g. unit 1001
 					// uncapped 4 times gives "1001_01_face".
-					_equipedUnitIcon.sprite = spriteAtlas.GetSprite(string.Format("{0}_{1}_face", unit.UnitId.Value, arg));
+					_equipedUnitIcon.sprite = spriteAtlas.GetSprite(string.Format("{0}_{1}_face", unit.UnitId.Value, artSuffix));
 					_expeditionInfo.SetActive(unit.isExpeditionForPlayerUnit);
 				}
 				else
