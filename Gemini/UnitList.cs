@@ -285,7 +285,7 @@ namespace Gemini
 							var unitlist = GeServerAgent.ServerProvider.Model.Unit.GetAllUnits().Select(x => (long)x.UnitId).ToList();
 							unitlist.AddRange(unitlist);
 							unitlist.Distinct();
-							unitlist.RemoveAll((num) => noBonusUnitList.Contains(num));
+							unitlist.RemoveAll((unitId) => noBonusUnitList.Contains(unitId));
 							unitIDs.AddRange(unitlist);
 							// The lambda captures unitIDs, which is shared across the whole call,
 							// so selecting this filter more than once keeps appending the same

@@ -444,7 +444,7 @@ namespace Gemini
                         // This duplicates every ID in the list. Contains gives the same result
                         // either way; the only effect is that the list is twice as long.
                         unitIdList.AddRange(unitIdList);
-                        unitIdList.RemoveAll(num => noBonusUnitList.Contains(num));
+                        unitIdList.RemoveAll(unitId => noBonusUnitList.Contains(unitId));
                         unitIDs.AddRange(unitIdList);
 
                         // unitIDs is captured by reference, so if ExpeditionBonus appears twice
