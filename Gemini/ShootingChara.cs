@@ -201,7 +201,7 @@ namespace Gemini
                 var bullet = triggerObject.GetComponent<ShootingBulletBase>();
                 // HP can go negative; any value at or below zero counts as death.
                 this.Hp = this.Hp - bullet.bulletPower;
-                if (this.Hp <= 0)
+                if (this.Hp <= DeadLineHp)
                 {
                     // メンバー死亡
                     SetDeath();
@@ -216,7 +216,7 @@ namespace Gemini
             {
                 var monster = triggerObject.GetComponent<ShootingMonster>();
                 this.Hp = this.Hp - monster.powerPoint;
-                if (this.Hp <= 0)
+                if (this.Hp <= DeadLineHp)
                 {
                     // メンバー死亡
                     SetDeath();
