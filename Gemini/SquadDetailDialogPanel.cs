@@ -168,7 +168,7 @@ namespace Gemini {
 			}
             // The empty text shows only when all six items are hidden, which assumes unitItems has
             // six entries.
-            unitEmptyText.gameObject.SetActive(unknownCount == 6);
+            unitEmptyText.gameObject.SetActive(unknownCount == UnitMaxCount);
 
 			// 守護領巾情報の読み込み
 			LoadGuardian (squad.PlayerGuardianId.HasValue ? GuardianService.Instance.GetGuardian (squad.PlayerGuardianId.Value) : null, squad.PartyNumber);
