@@ -629,7 +629,7 @@ namespace Gemini
             if (weaponList.Any())
             {
                 weaponIconList.First().OnRefresh(weaponList.First());
-                weaponIconList.First().SetExpedition((bool)unit.isExpeditionForPlayerUnit);
+                weaponIconList.First().SetExpedition(unit.isExpeditionForPlayerUnit);
             }
             else
             {
@@ -669,12 +669,12 @@ namespace Gemini
                     if (i < ornamentList.Count)
                     {
                         ornamentIconList[i].OnRefresh(ornamentList[i]);
-                        ornamentIconList[i].SetExpedition((bool)unit.isExpeditionForPlayerUnit);
+                        ornamentIconList[i].SetExpedition(unit.isExpeditionForPlayerUnit);
                     }
                     else
                     {
                         ornamentIconList[i].OnRefresh(null);
-                        ornamentIconList[i].SetExpedition((bool)unit.isExpeditionForPlayerUnit);
+                        ornamentIconList[i].SetExpedition(unit.isExpeditionForPlayerUnit);
                     }
                 }
                 else

@@ -37,8 +37,8 @@ namespace Gemini
         /// </summary>
         private static readonly int ScreenWidth = Screen.currentResolution.width;
         private static readonly int ScreenHeight = Screen.currentResolution.height;
-        private static readonly float RatioX = (float)Width / (float)Screen.currentResolution.width;
-        private static readonly float RatioY = (float)Height / (float)Screen.currentResolution.height;
+        private static readonly float RatioX = Width / (float)Screen.currentResolution.width;
+        private static readonly float RatioY = Height / (float)Screen.currentResolution.height;
 
         public static bool IsScreenAspectWide()
         {

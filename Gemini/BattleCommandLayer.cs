@@ -210,8 +210,8 @@ namespace Gemini
 
 			// The subscriptions are added to the layer's Disposables, not the panel's, so they
 			// live as long as the layer binding does.
-			c.OnHP.Subscribe(x => statusPanel.SetHP ((long)x, (long)c.MaxHp)).AddTo(Disposables);
-			c.OnBurstGage.Subscribe(x => statusPanel.SetBurst ((long)x)).AddTo(Disposables);
+			c.OnHP.Subscribe(x => statusPanel.SetHP (x, c.MaxHp)).AddTo(Disposables);
+			c.OnBurstGage.Subscribe(x => statusPanel.SetBurst (x)).AddTo(Disposables);
 			c.OnStatusEffects.Subscribe(effects =>
 				{
 					// Effects whose subtype has no icon are left out instead of adding an empty

@@ -150,7 +150,7 @@ namespace Gemini
 
 			var image = currentEnemy.anim.gameObject.GetComponent<Image> ();
 			// マテリアルの複製
-			effectMaterial = GameObject.Instantiate (image.material) as Material;
+			effectMaterial = GameObject.Instantiate (image.material);
 			// Each panel gets its own copy of the material so effect changes do not reach other
 			// enemies that share it. OnDestroy frees the copy.
 			image.material = effectMaterial;
@@ -296,7 +296,7 @@ namespace Gemini
 			// ライン生成
 			for (var i = 1; i <= lineCount; i++) {
 				Vector2 pos = new Vector2 (gaugeSplit * i, 0f);
-				var gaugeLine = Instantiate(burstGaugeLine, parent) as Image;
+				var gaugeLine = Instantiate(burstGaugeLine, parent);
 				gaugeLine.rectTransform.SetHeight (height);
 				gaugeLine.rectTransform.anchoredPosition = pos;
 				gaugeLine.rectTransform.SetAsLastSibling ();

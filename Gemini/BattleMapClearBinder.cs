@@ -232,7 +232,7 @@ namespace Gemini
                 case QuestType.Event:
                     // stage is dereferenced here and on the EndlessFrontier branch without a null
                     // check, so both branches assume the current stage entity is present.
-                    if (QuestService.Instance.GetEventQuests().FindIndex(it => (long)it.EventQuestId == stage.ParentId) < 0)
+                    if (QuestService.Instance.GetEventQuests().FindIndex(it => it.EventQuestId == stage.ParentId) < 0)
                     {
                         return false;
                     }

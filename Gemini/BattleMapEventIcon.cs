@@ -62,7 +62,7 @@ namespace Gemini
             switch (ev.EventType)
             {
                 case BattleMapEventType.EnemyStrong:
-                    val = GetBattleAttributeValuation((BattleAttribute) squad.Units.First().BattleAttribute, routeAttribute);
+                    val = GetBattleAttributeValuation(squad.Units.First().BattleAttribute, routeAttribute);
                     break;
 
                 case BattleMapEventType.Status:

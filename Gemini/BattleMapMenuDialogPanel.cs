@@ -34,7 +34,7 @@ namespace Gemini
 
         public override bool UseDialogFrame => true;
 
-        private BattleMapMenuDialog Parent => (BattleMapMenuDialog)_parentDialog;
+        private BattleMapMenuDialog Parent => _parentDialog;
         private Func<Task> OnExit { get; set; }
         private Func<Task> OnClose { get; set; }
 

@@ -300,7 +300,7 @@ namespace Gemini
 
 		private Node MakeNode(BattleMapModel map, Graph<BattleMapNodeValue, BattleMapEdgeValue>.INode graphNode) {
 			var n = new Node();
-			n.value = (BattleMapNodeValue)graphNode.Value;
+			n.value = graphNode.Value;
 
 			var z = new Vector3(0, 0, 0);
 
@@ -374,10 +374,10 @@ namespace Gemini
 
 		BattleMapStageBinder.Edge MakeEdge(BattleMapModel map, Graph<BattleMapNodeValue, BattleMapEdgeValue>.IEdge graphEdge) {
 			var e = new Edge();
-			e.value = (BattleMapEdgeValue)graphEdge.Value;
+			e.value = graphEdge.Value;
 
-			var fromPos = ((BattleMapNodeValue)graphEdge.From.Value).Position.toUnity();
-			var toPos = ((BattleMapNodeValue)graphEdge.To.Value).Position.toUnity();
+			var fromPos = graphEdge.From.Value.Position.toUnity();
+			var toPos = graphEdge.To.Value.Position.toUnity();
 			var z = new Vector3(0, 0, 0);
 
 			var edgePos = map.Resource.GetEdgePosition(fromPos, toPos);

@@ -95,10 +95,10 @@ namespace Gemini
 
             foreach (var node in map.Graph.Data.NodeList)
             {
-                maxXPosition = Mathf.Max(maxXPosition, (float)node.Position.x);
-                maxYPosition = Mathf.Max(maxYPosition, (float)node.Position.y);
-                minXPosition = Mathf.Min(minXPosition, (float)node.Position.x);
-                minYPosition = Mathf.Min(minYPosition, (float)node.Position.y);
+                maxXPosition = Mathf.Max(maxXPosition, node.Position.x);
+                maxYPosition = Mathf.Max(maxYPosition, node.Position.y);
+                minXPosition = Mathf.Min(minXPosition, node.Position.x);
+                minYPosition = Mathf.Min(minYPosition, node.Position.y);
             }
 
             resource.NodeMinPositon = new Vector2(minXPosition, minYPosition);

@@ -87,7 +87,7 @@ namespace Gemini
                     medalPanels[i + 1].SetMedal(
                         medal,
                         medal.BattleMedalType == u.Entity.Unit.GoodMedalType,
-                        (int) magicMedals
+                        magicMedals
                             .Where(x => x.AddMedalType == medal.BattleMedalType)
                             .Select(x => x.EffectValue.Value)
                             .Sum());

@@ -27,18 +27,18 @@ namespace Gemini
             this.turnNumber[0].sprite = this.numbers[num1];
             this.turnNumber[1].sprite = this.numbers[num2];
             this.turnNumber[2].sprite = this.numbers[num3];
-            ((Component)this.turnNumber[0]).gameObject.SetActive(num1 > 0);
-            ((Component)this.turnNumber[1]).gameObject.SetActive(num1 > 0);
-            ((Component)this.turnNumber[2]).gameObject.SetActive(turn < 10);
+            this.turnNumber[0].gameObject.SetActive(num1 > 0);
+            this.turnNumber[1].gameObject.SetActive(num1 > 0);
+            this.turnNumber[2].gameObject.SetActive(turn < 10);
 
             // The pop-up copies both the sprites and the active flags from the static display, so
             // SetTurnNumber must fill turnNumber before this point.
             this.animNumberImages[0].sprite = this.turnNumber[0].sprite;
             this.animNumberImages[1].sprite = this.turnNumber[1].sprite;
             this.animNumberImages[2].sprite = this.turnNumber[2].sprite;
-            ((Component)this.animNumberImages[0]).gameObject.SetActive(((Component)this.turnNumber[0]).gameObject.activeSelf);
-            ((Component)this.animNumberImages[1]).gameObject.SetActive(((Component)this.turnNumber[1]).gameObject.activeSelf);
-            ((Component)this.animNumberImages[2]).gameObject.SetActive(((Component)this.turnNumber[2]).gameObject.activeSelf);
+            this.animNumberImages[0].gameObject.SetActive(this.turnNumber[0].gameObject.activeSelf);
+            this.animNumberImages[1].gameObject.SetActive(this.turnNumber[1].gameObject.activeSelf);
+            this.animNumberImages[2].gameObject.SetActive(this.turnNumber[2].gameObject.activeSelf);
         }
 
         public void Animation(int turn)
