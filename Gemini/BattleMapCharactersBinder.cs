@@ -311,8 +311,7 @@ namespace Gemini
             var radOffsetOnNode = Mathf.PI * 2 * index / Count;
             var squadDiameter = 0.8f * radScale;
             var offsetOnNode = squadDiameter * new Vector2(Mathf.Cos(radOffsetOnNode), Mathf.Sin(radOffsetOnNode));
-            var position = map.Resource.GetNodePosition(mapPosition) + map.Resource.GetLocalPositionOnNode(offsetOnNode.x, offsetOnNode.y);
-            return position;
+            return map.Resource.GetNodePosition(mapPosition) + map.Resource.GetLocalPositionOnNode(offsetOnNode.x, offsetOnNode.y);
         }
 
         private void AdjustUnitGroups(BattleMapModel map)

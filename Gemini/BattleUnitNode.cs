@@ -511,9 +511,7 @@ namespace Gemini
 		{
 			// Offset of the first figure from where it was spawned.
 			var baseLine = InitialOrigin + OriginOffsets[0];
-			var distance = Position(0) - baseLine;
-			
-			return distance;
+			return Position(0) - baseLine;
 		}
 		
 		// 原点にいるか
