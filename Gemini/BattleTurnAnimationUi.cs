@@ -19,16 +19,16 @@ namespace Gemini
             // Tens and ones digits: turn 12 gives 1 and 2, and turn 7 gives 0 and 7. The numbers
             // array must hold at least ten sprites, so a turn of 100 or more, or below zero,
             // indexes outside it.
-            int num1 = turn / 10;
-            int num2 = turn % 10;
+            int tens = turn / 10;
+            int ones = turn % 10;
             // The third slot shows the single digit for turns below 10 and is hidden otherwise; in
             // that case it is given sprite 0 only to keep the index valid.
-            int num3 = turn < 10 ? turn : 0;
-            this.turnNumber[0].sprite = this.numbers[num1];
-            this.turnNumber[1].sprite = this.numbers[num2];
-            this.turnNumber[2].sprite = this.numbers[num3];
-            this.turnNumber[0].gameObject.SetActive(num1 > 0);
-            this.turnNumber[1].gameObject.SetActive(num1 > 0);
+            int singleDigit = turn < 10 ? turn : 0;
+            this.turnNumber[0].sprite = this.numbers[tens];
+            this.turnNumber[1].sprite = this.numbers[ones];
+            this.turnNumber[2].sprite = this.numbers[singleDigit];
+            this.turnNumber[0].gameObject.SetActive(tens > 0);
+            this.turnNumber[1].gameObject.SetActive(tens > 0);
             this.turnNumber[2].gameObject.SetActive(turn < 10);
 
             // The pop-up copies both the sprites and the active flags from the static display, so
