@@ -72,10 +72,10 @@ namespace Gemini {
 			var resultData = await LoadingScreen.LoadingViewSetting(particleSystemOnLoading, unitStandImage, tipsText, stillImage, true);
 			if (resultData != null)
 			{
-				var test = resultData.Type;
+				var loadingType = resultData.Type;
 				// Type 1 rotates text tips, type 2 rotates still images, and 0 keeps the default
 				// screen; any other value does nothing.
-				switch (test)
+				switch (loadingType)
 				{
 					case 1://ローディングTips
 						await this.StartCoroutine("UpdateTips");
