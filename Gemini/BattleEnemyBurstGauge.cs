@@ -50,22 +50,22 @@ namespace Gemini
             // prefab position.
             for (int i = 1; i < createBgCount; i++)
             {
-                var tmpLinePos = new Vector2(linePos.x * i, linePos.y);
+                var dividerPos = new Vector2(linePos.x * i, linePos.y);
 
                 // 最初だったらプレハブで配置されているのでpi1は処理しない
                 if (i == 1)
                 {
                     // The first divider reuses the prefab line instead of instantiating a new one.
-                    burstGaugeLine.rectTransform.anchoredPosition = tmpLinePos;
+                    burstGaugeLine.rectTransform.anchoredPosition = dividerPos;
                     continue;
                 }
 
-                var tmpLine = Instantiate(burstGaugeLine, this.transform);
-                _imageList.Add(tmpLine);
+                var line = Instantiate(burstGaugeLine, this.transform);
+                _imageList.Add(line);
 
-                var tmpTrans = tmpLine.rectTransform;
-                tmpTrans.anchoredPosition = tmpLinePos;
-                tmpTrans.SetAsLastSibling();
+                var lineTransform = line.rectTransform;
+                lineTransform.anchoredPosition = dividerPos;
+                lineTransform.SetAsLastSibling();
             }
 
         }
@@ -85,11 +85,11 @@ namespace Gemini
             // With 3 sections each section is 1/3; a value of 0.7 lights the first two and leaves
             // the third clear.
             var oneSheetVal = (1 / (float)count);
-            var tmpVal = value;
+            var remaining = value;
 
             for (int i = 0; i < _imageList.Count; i++)
             {
-                if (oneSheetVal <= tmpVal)
+                if (oneSheetVal <= remaining)
                 {
                     _imageList[i].color = _yellow;
                 }
@@ -98,7 +98,7 @@ namespace Gemini
                     _imageList[i].color = _clearColor;
                 }
 
-                tmpVal -= oneSheetVal;
+                remaining -= oneSheetVal;
             }
         }
 
