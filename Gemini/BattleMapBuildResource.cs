@@ -47,9 +47,9 @@ namespace Gemini
 
         public Vector3 GetPositionOnNode(Vector2 world, Vector2 local)
         {
-            var a = GetNodePosition(world);
-            var b = GetLocalPositionOnNode(local);
-            return a + b;
+            var nodePosition = GetNodePosition(world);
+            var localPosition = GetLocalPositionOnNode(local);
+            return nodePosition + localPosition;
         }
 
         public Sprite NodeSprite => nodeSprite;

@@ -50,8 +50,8 @@ namespace Gemini
         private async Task AddUnitGroupPanel(BattleMapModel map, BattleMapUnitGroup ug, string ugName)
         {
             // Rows are awaited one by one, so they are added to the list in loop order.
-            var b = await listItemPrefab.Deploy(listItemPrefab, this, new LayoutOption(), list);
-            await b.InitAsync(map, ugName, ug);
+            var listItem = await listItemPrefab.Deploy(listItemPrefab, this, new LayoutOption(), list);
+            await listItem.InitAsync(map, ugName, ug);
         }
 
         protected override Task OnPanelDeploy(IDeployerComponent deployer, LayoutOption layoutOption)

@@ -153,11 +153,11 @@ namespace Gemini
 
 			for (var i = 0; i < medals.Count; i++)
 			{
-				var val = battle.Characters[i];
-				medals[i].SetMedal(val);
+				var character = battle.Characters[i];
+				medals[i].SetMedal(character);
 				// Dead characters keep their slot in the list but are hidden, so indices stay
 				// aligned with Battle.Characters.
-				medals[i].gameObject.SetActive(!val.IsDead);
+				medals[i].gameObject.SetActive(!character.IsDead);
 			}
 		}
 
