@@ -87,17 +87,17 @@ namespace Gemini
     /// </summary>
     public class ApiCallInfo<Type> : IApi where Type : MonoBehaviour
     {
-        private Type _obj;
+        private Type _parent;
         private float _timer;
 
-        public object Parent { get { return _obj; } }
+        public object Parent { get { return _parent; } }
         public Func<Task> OnCallAPI { get; set; }
         public float NextCallTime { get; set; }
         public bool IsStoped { get; set; }
 
-        public ApiCallInfo(Type obj)
+        public ApiCallInfo(Type parent)
         {
-            _obj = obj;
+            _parent = parent;
         }
 
         /// <summary>
