@@ -1036,22 +1036,22 @@ namespace Gemini
                 // Stays true for quest types needing no key item. It becomes false when key-item
                 // use does not go ahead, which stops the retry without a message.
                 var dialogDisplayed = true;
-                var map = SceneModel.FindModel<QuestModel>();
+                var questModel = SceneModel.FindModel<QuestModel>();
                 switch (quest.QuestType)
                 {
                     case QuestType.EndlessFrontier:
                         {
-                            var advEve = map.currentDayOfWeekQuest.Value;
+                            var dayOfWeekQuest = questModel.currentDayOfWeekQuest.Value;
 
                             // An EndlessFrontier day that is not open now can only be entered with
                             // a key item; without that option, NotChallengeable tells the caller
                             // the day has changed.
-                            if (!advEve.IsChallengeableNow)
+                            if (!dayOfWeekQuest.IsChallengeableNow)
                             {
-                                if (QuestService.Instance.IsChallengeableByUseItemDayOfWeek(advEve.DayOfWeekQuestId))
+                                if (QuestService.Instance.IsChallengeableByUseItemDayOfWeek(dayOfWeekQuest.DayOfWeekQuestId))
                                 {
-                                    var battle = advEve.QuestOpenItems.First();
-                                    dialogDisplayed = await map.UseKeyItemAsync(battle.Quantity, true, battle.Name);
+                                    var openItem = dayOfWeekQuest.QuestOpenItems.First();
+                                    dialogDisplayed = await questModel.UseKeyItemAsync(openItem.Quantity, true, openItem.Name);
                                 }
                                 else
                                 {
@@ -1067,13 +1067,13 @@ namespace Gemini
                     case QuestType.Event:
                     case QuestType.Extra:
                         {
-                            var stage = map.currentStage.Value;
+                            var stage = questModel.currentStage.Value;
 
                             if (QuestService.Instance.IsChallengeableByUseItemEventStage(stage.StageId))
                             {
                                 var onceBetNum = QuestService.Instance.GetEventQuestOpenItemNum(stage.StageId).FirstOrDefault();
-                                var battle = stage.QuestOpenItems.First();
-                                dialogDisplayed = await map.UseKeyItemAsync(battle.Quantity, false, battle.Name, onceBetNum);
+                                var openItem = stage.QuestOpenItems.First();
+                                dialogDisplayed = await questModel.UseKeyItemAsync(openItem.Quantity, false, openItem.Name, onceBetNum);
                             }
                             break;
                         }
