@@ -55,25 +55,25 @@ namespace Gemini
                 item.item = Instantiate(facilityItemPrefab, scroll.content);
                 item.item.Initialize(place);
 
-                foreach (var as_ in place.FacilitySpecEntity.Abilities.Select(a => AbilityService.Instance.GetAbility(a.AbilityId)))
+                foreach (var ability in place.FacilitySpecEntity.Abilities.Select(a => AbilityService.Instance.GetAbility(a.AbilityId)))
                 {
                     // Battle specs map to the Battle tab, battle map specs to Explorer, and
                     // system, headquarter or craft specs to System. One ability can mark several
                     // tabs.
-                    if(as_.BattleSpecs.Count > 0)
+                    if(ability.BattleSpecs.Count > 0)
                     {
                         item.isVisible[(int)AbilityType.Battle] = true;
                     }
-                    if (as_.BattleMapSpecs.Count > 0)
+                    if (ability.BattleMapSpecs.Count > 0)
                     {
                         item.isVisible[(int)AbilityType.Explorer] = true;
                     }
-                    if (as_.SystemSpecs.Count > 0 || as_.HeadQuarterSpecs.Count > 0 || as_.CraftSpecs.Count > 0)
+                    if (ability.SystemSpecs.Count > 0 || ability.HeadQuarterSpecs.Count > 0 || ability.CraftSpecs.Count > 0)
                     {
                         item.isVisible[(int)AbilityType.System] = true;
                     }
                     var list = Instantiate(abilityListPrefab, scroll.content);
-                    list.Initialize(as_.AbilityId);
+                    list.Initialize(ability.AbilityId);
                     // Detail blocks start folded.
                     list.Fold();
                     item.lists.Add(list);
