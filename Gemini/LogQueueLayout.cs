@@ -30,9 +30,9 @@ public class LogQueueLayout : MonoBehaviour {
 		cg.alpha = 0f;
 		rt.anchoredPosition = new Vector2(0f, height);
 		
-		var tmpStream = Observable.FromCoroutine(() => rt.MoveTo(Vector2.zero, SlideTime, TimeNode.UI));
+		var rtStream = Observable.FromCoroutine(() => rt.MoveTo(Vector2.zero, SlideTime, TimeNode.UI));
 		var cgStream = Observable.FromCoroutine(() => cg.FadeTo(1f, SlideTime, TimeNode.UI));
-		var streams = new List<IObservable<Unit>>{tmpStream, cgStream};
+		var streams = new List<IObservable<Unit>>{rtStream, cgStream};
 		
 		for (var i = 0; i < values.Count - 1; i++) {
 			var cg2 = values[i];
@@ -56,10 +56,10 @@ public class LogQueueLayout : MonoBehaviour {
 	IObservable<Unit> PopValue (CanvasGroup cg) {
 		var rt = cg.GetComponent<RectTransform>();
 		
-		var tmpStream = Observable.FromCoroutine(() => rt.MoveTo(rt.anchoredPosition + new Vector2(40f, 0f), SlideTime, TimeNode.UI));
+		var rtStream = Observable.FromCoroutine(() => rt.MoveTo(rt.anchoredPosition + new Vector2(40f, 0f), SlideTime, TimeNode.UI));
 		var cgStream = Observable.FromCoroutine(() => cg.FadeTo(0f, SlideTime, TimeNode.UI));
 		
-		return Observable.WhenAll(tmpStream, cgStream).Do(_ => {
+		return Observable.WhenAll(rtStream, cgStream).Do(_ => {
 			Destroy(rt.gameObject);
 		});
 	}
