@@ -48,8 +48,8 @@ namespace Gemini
             var psChildren = pcl.GetComponentsInChildren<ParticleSystem>();
             // Each system's starting speed, read before any speed change, so the prefab's ratios can be restored.
             var psBaseSpeeds = psChildren.Select(c => null != c ? c.main.simulationSpeed : 0f).ToArray();
-            var a0Children = pcl.GetComponentsInChildren<Animator>();
-            var a1Children = pcl.GetComponentsInChildren<Animation>();
+            var animatorChildren = pcl.GetComponentsInChildren<Animator>();
+            var animationChildren = pcl.GetComponentsInChildren<Animation>();
             // Taken from the source prefab, which the clone copies, so it equals the clone's own
             // starting speed.
             var pclSpeed = ps.main.simulationSpeed * speed;
@@ -59,11 +59,11 @@ namespace Gemini
             if (null == timer)
             {
                 SetSimulationSpeed(pcl, psChildren, pclSpeed);
-                foreach (var p in a0Children.Where(a => null != a))
+                foreach (var p in animatorChildren.Where(a => null != a))
                 { 
                     p.speed = speed; 
                 }
-                foreach (var o in a1Children.Where(a => null != a))
+                foreach (var o in animationChildren.Where(a => null != a))
                 {
                     foreach (AnimationState s in o)
                     {
@@ -89,11 +89,11 @@ namespace Gemini
                         }
                     }
                     var a = speed * timer.TotalScale;
-                    foreach (var p in a0Children.Where(f => null != f))
+                    foreach (var p in animatorChildren.Where(f => null != f))
                     { 
                         p.speed = a; 
                     }
-                    foreach (var o in a1Children.Where(g => null != g))
+                    foreach (var o in animationChildren.Where(g => null != g))
                     {
                         foreach (AnimationState s in o)
                         {
