@@ -88,16 +88,16 @@ namespace Gemini
                             cm.simulationSpeed = psBaseSpeeds[i] * speed * timer.TotalScale;
                         }
                     }
-                    var a = speed * timer.TotalScale;
+                    var scaledSpeed = speed * timer.TotalScale;
                     foreach (var p in animatorChildren.Where(f => null != f))
                     { 
-                        p.speed = a; 
+                        p.speed = scaledSpeed; 
                     }
                     foreach (var o in animationChildren.Where(g => null != g))
                     {
                         foreach (AnimationState s in o)
                         {
-                            s.speed = a;
+                            s.speed = scaledSpeed;
                         }
                     }
                 }
