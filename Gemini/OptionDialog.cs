@@ -36,9 +36,8 @@ namespace Gemini {
 
 				// UIが空ならDeployする
 				if( null == _pagePanel ) {
-					var o = await pagePanel.Deploy<OptionMainPanel>( pagePanel, this,
+					_pagePanel = await pagePanel.Deploy<OptionMainPanel>( pagePanel, this,
 						new LayoutOption() { Fill = true } );
-					_pagePanel = o;
 					// The initial tab comes from the first show only. Later shows reuse the panel
 					// and keep whatever tab it has.
 					_pagePanel.OrderIndex = ((OptionDialogArgs)_.args).orderTab;
