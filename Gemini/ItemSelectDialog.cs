@@ -98,9 +98,7 @@ namespace Gemini
         /// </summary>
         public ItemSelectIcon AddList(BaseItemEntity item, string key = "")
         {
-            var icon = _dialogPanel.IconList.AddIcon(item, key);
-
-            return icon;
+            return _dialogPanel.IconList.AddIcon(item, key);
         }
 
         /// <summary>
