@@ -137,12 +137,12 @@ namespace Gemini
             // it makes 10 objects, which gives three full pages.
             for (int i = 0; i < totalSquadNum + 3; i++)
             {
-                var num = i + 1;
+                var squadNumber = i + 1;
                 // The template is kept inactive, so every copy starts inactive and
                 // SetSquadInfoAsync decides what is shown.
                 squadObj.gameObject.SetActive(false);
                 var newSquadObj = Instantiate(squadObj, transform, false);
-                if (num <= MAX_SQUAD_NUMBER_OF_GROUP)
+                if (squadNumber <= MAX_SQUAD_NUMBER_OF_GROUP)
                 {
                     inSideGroup.SetSquad(newSquadObj, position);
                 
@@ -156,11 +156,11 @@ namespace Gemini
                 position = ++position > MAX_SQUAD_NUMBER_OF_GROUP ? 1 : position;
                 squadObjects.Add(newSquadObj);
 
-                var expeditionSquadEntity = ExpeditionService.Instance.GetExpeditionSquad(num);
+                var expeditionSquadEntity = ExpeditionService.Instance.GetExpeditionSquad(squadNumber);
             
                 // A squad counts as existing only when the service returns an entity for its
                 // 1-based number.
-                StartCoroutine(SquadObjects[i].SetSquadInfoAsync(num,expeditionSquadEntity != null,sceneModel,this));
+                StartCoroutine(SquadObjects[i].SetSquadInfoAsync(squadNumber,expeditionSquadEntity != null,sceneModel,this));
                 yield return null;
             }
             foreach (var oldSquadObj in oldSquadObjects)
