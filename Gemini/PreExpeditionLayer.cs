@@ -108,9 +108,9 @@ namespace Gemini
             // forward is 1 for a right slide, so the inside group leaves toward positive x while
             // the outside group, placed at negative x, comes in to zero.
             yield return SlideCoroutine(distance, forward, 0.2f);
-            var work = inSideGroup;
+            var leavingGroup = inSideGroup;
             inSideGroup = outSideGroup;
-            outSideGroup = work;
+            outSideGroup = leavingGroup;
             SceneModel.View.NonAnimationBlock = false;
         }
 
