@@ -762,11 +762,11 @@ namespace Gemini
                 // scratch and not added on top.
                 var selfExceptedList = SelectedMaterialList.Where(it => it.Key != item.Id)
                                                            .ToDictionary(it => it.Key, it => it.Value);
-                var num = EnhanceUnitService.Instance.ToMaxLevelMaterialNum((UnitEntity)BaseEntity, SelectedEntityList.ToList(), selfExceptedList, item);
+                var toMaxLevelNum = EnhanceUnitService.Instance.ToMaxLevelMaterialNum((UnitEntity)BaseEntity, SelectedEntityList.ToList(), selfExceptedList, item);
                 // Clamped to the quantity held and to 9999, the same value GetMaxCount returns for
                 // units.
-                num = Mathf.Clamp(num, 0, item.Quantity);
-                selectedItem.Num = Mathf.Clamp(num, 0, 9999);
+                toMaxLevelNum = Mathf.Clamp(toMaxLevelNum, 0, item.Quantity);
+                selectedItem.Num = Mathf.Clamp(toMaxLevelNum, 0, 9999);
             }
 
             var index = _selectedItemList.FirstIndex(it => it.MaterialId == selectedItem.MaterialId && it.IsMaterial);
@@ -1204,10 +1204,10 @@ namespace Gemini
                     // later smaller value can still fill the gap.
                     for (int j = i; j < plusValues.Count(); j++) //開始インデックスから終わるまで繰り返し
                     {
-                        var val = plusValues.ElementAt(j);
-                        if (stock + val <= max) // 値を足してもmax以下ならば
+                        var plusValue = plusValues.ElementAt(j);
+                        if (stock + plusValue <= max) // 値を足してもmax以下ならば
                         {
-                            stock += val;   // stockに値を足す
+                            stock += plusValue;   // stockに値を足す
                             matVals[i] = stock;
                             enableIndices[i].Add(j);
                         }
