@@ -149,7 +149,7 @@ public class PartyEnhanceNotUnitDetailPanel : DialogPanelBase<PartyEnhanceUnitDi
         this.plusTextRoot.gameObject.SetActive(true);
         this.reachPlusMaxTextRoot.gameObject.SetActive(false);
 
-        string val = $"+{plusValue}";
+        string plusValueString = $"+{plusValue}";
 
         TextOutlineConfig.SwitchColor(TextColorType.TextWhite_LineBlue, plusMaxText);
         TextOutlineConfig.SwitchColor(TextColorType.TextWhite_LineBlue, plusSlashLabel);
@@ -158,7 +158,7 @@ public class PartyEnhanceNotUnitDetailPanel : DialogPanelBase<PartyEnhanceUnitDi
         if (plusValue <= 0)
         {
             // Zero shows as "0" rather than "+0".
-            val = val.Replace("+", "");
+            plusValueString = plusValueString.Replace("+", "");
             TextOutlineConfig.SwitchColor(TextColorType.TextWhite_LineBlue, plusValueText);
         }
         else
@@ -166,7 +166,7 @@ public class PartyEnhanceNotUnitDetailPanel : DialogPanelBase<PartyEnhanceUnitDi
             TextOutlineConfig.SwitchColor(TextColorType.TextWhite_LineBlue, plusValueText);
         }
 
-        plusValueText.text = val;
+        plusValueText.text = plusValueString;
         plusMaxText.text = $"+{plusMax}";
 
         // The root width is the sum of the three labels, so the label sizes must already fit their
