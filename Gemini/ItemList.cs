@@ -169,7 +169,7 @@ namespace Gemini
         public void SetAllButtonClickAllowIgnoreFirst(bool can)
         {
             // 最初のやつはケーキに入ってるファーストドロップに属性一致解放ができなくなる際に使うので、無視して解放する
-            bool isFirst = false;
+            bool firstSkipped = false;
             foreach (Transform child in _listBody.ActiveViewContent)
             {
                 var itemIcon = child.gameObject.GetComponent<ItemIcon>();
@@ -180,9 +180,9 @@ namespace Gemini
 
                 // The first child that has an ItemIcon is skipped and keeps its current
                 // interactable state.
-                if (isFirst == false)
+                if (firstSkipped == false)
                 {
-                    isFirst = true;
+                    firstSkipped = true;
                     continue;
                 }
 
