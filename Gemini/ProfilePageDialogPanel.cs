@@ -1046,7 +1046,7 @@ namespace Gemini
                   settingEntity,
                   false,
                   true);
-            int expScale = Model.Resource.GetUnitResourceViewSetting((long)favoriteUnit.UnitId, favoriteUnit.VariationNo).ProfileStandImageScale;
+            int expScale = Model.Resource.GetUnitResourceViewSetting(favoriteUnit.UnitId, favoriteUnit.VariationNo).ProfileStandImageScale;
             this.standImage.transform.localScale = new Vector3(1.0f * (0.01f * expScale), 1.0f * (0.01f * expScale), 1.0f * (0.01f * expScale));
 
             // Creates an entity only to read the name, rarity and element of the chosen unit and
