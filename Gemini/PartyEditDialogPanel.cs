@@ -919,7 +919,7 @@ namespace Gemini
                         var data = _unitList.GetData(playerUnitId);
                         // Only units in the displayed squad get their slot number. Units in other
                         // squads get -1, which records the squad without a slot.
-                        data.SetSquadInfo((int)squad.SquadNumber, (int)squad.SquadNumber - 1 == squadNumber ? unitId.Key : -1);
+                        data.SetSquadInfo(squad.SquadNumber, squad.SquadNumber - 1 == squadNumber ? unitId.Key : -1);
                         // リーダー状態かの判定
                         data.IsLeader = null != squad.LeaderPlayerUnitId && squad.LeaderPlayerUnitId == playerUnitId;
                     }
