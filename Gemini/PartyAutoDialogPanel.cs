@@ -46,7 +46,7 @@ namespace Gemini
       
       public override bool UseDialogFrame => true;
 
-      PartyAutoDialog Parent => (PartyAutoDialog) _parentDialog;
+      PartyAutoDialog Parent => _parentDialog;
 
       public PartyAutoDialog.DialogArgs Param { get; set; }
 
