@@ -530,7 +530,7 @@ namespace Gemini
         {
             foreach(var data in _unitList.GetAllData())
             {
-                ((WrapUnitListViewData)data).SortType = sortType;
+                data.SortType = sortType;
             }
 
             // 名前順→レベル順→全体ソートの順で適用する
