@@ -50,7 +50,7 @@ namespace Gemini
 			this.unitList = unitList;
 			unitList.IsMultiSelectable = false; // 複数のアイテムを選択させない
 
-			((GridLayoutGroup)this.unitList.ListBody.GridLayoutGroup).childAlignment = TextAnchor.UpperCenter;
+			this.unitList.ListBody.GridLayoutGroup.childAlignment = TextAnchor.UpperCenter;
 
 			// The filter is deployed before Reset and the handler wiring that need it.
 			await listFilterComponent.OnDeploy(this.Deployer, new LayoutOption());
