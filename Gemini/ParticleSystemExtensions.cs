@@ -28,8 +28,8 @@ namespace Gemini
             }
 
             var go = null != parent ?
-                UnityEngine.Object.Instantiate(ps.gameObject, parent) as GameObject
-                : UnityEngine.Object.Instantiate(ps.gameObject, localPosition, ps.gameObject.transform.rotation) as GameObject;
+                UnityEngine.Object.Instantiate(ps.gameObject, parent)
+                : UnityEngine.Object.Instantiate(ps.gameObject, localPosition, ps.gameObject.transform.rotation);
             if (null == go)
             {
                 return null;
