@@ -35,14 +35,14 @@ public class LogQueueLayout : MonoBehaviour {
 		var streams = new List<IObservable<Unit>>{rtStream, cgStream};
 		
 		for (var i = 0; i < values.Count - 1; i++) {
-			var cg2 = values[i];
-			var rt2 = cg2.GetComponent<RectTransform>();
-			var moveStream = Observable.FromCoroutine(() => rt2.MoveTo(rt2.anchoredPosition - new Vector2(0f, height), SlideTime, TimeNode.UI));
+			var olderCg = values[i];
+			var olderRt = olderCg.GetComponent<RectTransform>();
+			var moveStream = Observable.FromCoroutine(() => olderRt.MoveTo(olderRt.anchoredPosition - new Vector2(0f, height), SlideTime, TimeNode.UI));
 			
 			if (i == 0 && pop) {
-				var cgStream2 = Observable.FromCoroutine(() => cg2.FadeTo(0f, SlideTime, TimeNode.UI));
-				streams.Add(Observable.WhenAll(moveStream, cgStream2).Do(_ => {
-					Destroy(rt2.gameObject);
+				var olderCgStream = Observable.FromCoroutine(() => olderCg.FadeTo(0f, SlideTime, TimeNode.UI));
+				streams.Add(Observable.WhenAll(moveStream, olderCgStream).Do(_ => {
+					Destroy(olderRt.gameObject);
 				}));
 				
 			} else {
