@@ -171,10 +171,10 @@ namespace Gemini
             else
             {
                 GuardianEntity guardian = _baseEntity as GuardianEntity;
-                int plusValueAfterEnhance2 = EnhanceGuardianService.Instance.GetPlusValue(guardian, materialEntity);
+                int plusValueAfterEnhance = EnhanceGuardianService.Instance.GetPlusValue(guardian, materialEntity);
                 beforePlusText.text = $"+{guardian.PlusValue}";
-                afterPlusText.text = $"+{plusValueAfterEnhance2}";
-                if (guardian.MaxPlusValue <= plusValueAfterEnhance2)
+                afterPlusText.text = $"+{plusValueAfterEnhance}";
+                if (guardian.MaxPlusValue <= plusValueAfterEnhance)
                 {
                     TextOutlineConfig.SwitchColor(TextColorType.TextRed_LineWhite, afterPlusText);
                 }
