@@ -483,7 +483,7 @@ namespace Gemini
             //現在キャラ情報の更新
             unitId = unitInfo.UnitId;
             // True when the unit id is unchanged.
-            var isChange = beforeUnitId == unitId;
+            var isSameUnit = beforeUnitId == unitId;
 
             variationNo = unitInfo.VariationNo;
             home.CharacterUnitId = unitId;
@@ -538,7 +538,7 @@ namespace Gemini
             var assetBundleName = EmoteResourceConfig.GetEmoteType2AssetBundleName(unitId);
 
             // The old unit's bundle name is released only when the unit actually changed.
-            if (!isChange)
+            if (!isSameUnit)
             {
                 //古いユニットのバンドル名をクリアする
                 UnitEmoteType2Manager.Instance.RemoveAssetBundleName(EmoteResourceConfig.GetEmoteType2AssetBundleName(oldUnitId));
