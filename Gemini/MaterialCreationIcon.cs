@@ -125,10 +125,10 @@ namespace Gemini
             requiredQuantityText.text = String.Format("{0}", convertedRequiredQuantity);
 
             // 素材が足りているかどうか
-            var enough = quantity < convertedRequiredQuantity;
-            insufficientText.gameObject.SetActive(enough);
+            var notEnough = quantity < convertedRequiredQuantity;
+            insufficientText.gameObject.SetActive(notEnough);
 
-            if (enough)
+            if (notEnough)
             {
                 var insufficient = convertedRequiredQuantity - quantity;
                 insufficientText.text = String.Format("あと{0}個必要です", insufficient);
@@ -139,7 +139,7 @@ namespace Gemini
                 _notEnoughMask.enabled = false;
             }
 
-            return enough;
+            return notEnough;
         }
 
         /// <summary>
