@@ -150,16 +150,16 @@ namespace Gemini
             IDeployerComponent deployer, LayoutOption layoutOption)
         {
             //ListBase自体のサイズを調整し
-            var useList = gameObject.GetComponent<RectTransform>();
+            var listRectTransform = gameObject.GetComponent<RectTransform>();
             // TKGさんのデフォルト値を代入する
-            useList.offsetMin = new Vector2(layoutOption.MarginLeft, layoutOption.MarginBottom);
+            listRectTransform.offsetMin = new Vector2(layoutOption.MarginLeft, layoutOption.MarginBottom);
             // The top margin is negated because offsetMax measures downward from the top edge as a
             // negative value.
-            useList.offsetMax = new Vector2(0, -layoutOption.MarginTop);
+            listRectTransform.offsetMax = new Vector2(0, -layoutOption.MarginTop);
             if (0 < layoutOption.Height)
             {
                 // オーバーロードしてる右側は、アンカーが中央の場合にもちゃんと設定値を使用できるように追加した
-                useList.SetHeight(layoutOption.Height, false);
+                listRectTransform.SetHeight(layoutOption.Height, false);
             }
 
             // リスト本体
@@ -197,8 +197,8 @@ namespace Gemini
             }
 
             // Copies the body's width onto this list while keeping the height set above.
-            useList.sizeDelta = new Vector2(
-                useBodyRectTransform.sizeDelta.x, useList.sizeDelta.y);
+            listRectTransform.sizeDelta = new Vector2(
+                useBodyRectTransform.sizeDelta.x, listRectTransform.sizeDelta.y);
             await Task.CompletedTask;
         }
 
