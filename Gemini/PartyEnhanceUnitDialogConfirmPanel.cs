@@ -177,19 +177,19 @@ namespace Gemini {
             // Clearing both lists first stops entries from a previous Show from piling up.
             layoutIcon.content.DestroyChildren();
             layoutBanner.content.DestroyChildren();
-            iconObjectList.ForEach(obj => {
-                if (obj.IsMaterial) {
+            iconObjectList.ForEach(selectedItem => {
+                if (selectedItem.IsMaterial) {
                     var banner = Object.Instantiate(materialBanner, layoutBanner.content);
-                    banner.nameText.text = obj.Name;
-                    banner.selectedCountText.text = obj.Num.ToString();
+                    banner.nameText.text = selectedItem.Name;
+                    banner.selectedCountText.text = selectedItem.Num.ToString();
 
                     var imageRectTransform =
-                        Object.Instantiate(obj.LeftDisplayGameObject, banner.itemIconParent).GetComponent<RectTransform>();
+                        Object.Instantiate(selectedItem.LeftDisplayGameObject, banner.itemIconParent).GetComponent<RectTransform>();
                     // The copied icon is resized to its banner slot so that icons of any source
                     // size line up.
                     imageRectTransform.SetSize(banner.itemIconParent.GetComponent<RectTransform>().sizeDelta);
                 } else {
-                    Object.Instantiate(obj.LeftDisplayGameObject, layoutIcon.content);
+                    Object.Instantiate(selectedItem.LeftDisplayGameObject, layoutIcon.content);
                 }
             });
 
