@@ -681,7 +681,7 @@ namespace Gemini
                         this.SceneModel.View.ShowConfirmDialog("注意", $"このユニットは第{squad.SquadNumber}部隊に編成されていますが、\nこの部隊に編成を変更しますか？",
                         () =>
                         {
-                            ChangeSquadUnit_(nextUnit, (int)targetSlot);
+                            ChangeSquadUnitConfirmed(nextUnit, (int)targetSlot);
                         },
                         () => { });
                         return;
@@ -696,11 +696,11 @@ namespace Gemini
                     return;
                 }
             }
-            ChangeSquadUnit_(nextUnit, (int)targetSlot);
+            ChangeSquadUnitConfirmed(nextUnit, (int)targetSlot);
         }
 
         /// <summary> ユニットを入れ替える(ユニット入れ替え確認後)</summary>
-        private void ChangeSquadUnit_(UnitEntity nextUnit, int targetSlot)
+        private void ChangeSquadUnitConfirmed(UnitEntity nextUnit, int targetSlot)
         {
             var slot = targetSlot;
 
