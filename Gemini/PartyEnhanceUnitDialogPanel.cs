@@ -785,12 +785,12 @@ namespace Gemini
                 var coll = _selectedItemList.ToList();
                 coll.Add(selectedItem);
                 // レアリティ順で並び替える
-                var materialCount = (int)coll.Where(it => it.IsMaterial)
+                var insertIndex = (int)coll.Where(it => it.IsMaterial)
                                              .OrderBy(it => it.ItemRarity)
                                              .ThenBy(it => it.MaterialId)
                                              .ToList()
                                              .FirstIndex(selectedItem);
-                _selectedItemList.Insert(materialCount, selectedItem);
+                _selectedItemList.Insert(insertIndex, selectedItem);
             }
 
             UpdateSelectionMaterial();
