@@ -584,13 +584,13 @@ namespace Gemini
                         {
                             // These two names hold the target icon's values, not the dragged
                             // icon's values.
-                            var mySlotNumber = otherMemberIcon.SlotNumber;
-                            var myUnit = otherMemberIcon.UnitEntity;
+                            var targetSlotNumber = otherMemberIcon.SlotNumber;
+                            var targetUnit = otherMemberIcon.UnitEntity;
 
                             // Swaps the two slots. If the target slot is empty, the dragged unit's
                             // slot becomes null.
                             _currentSquad.Value.SquadPlayerUnitIds[(int)otherMemberIcon.SlotNumber] = formationUnitIcon.UnitEntity.PlayerUnitId.Value;
-                            _currentSquad.Value.SquadPlayerUnitIds[(int)formationUnitIcon.SlotNumber] = myUnit?.PlayerUnitId.Value;
+                            _currentSquad.Value.SquadPlayerUnitIds[(int)formationUnitIcon.SlotNumber] = targetUnit?.PlayerUnitId.Value;
 
                             _currentSquad.SetValueAndForceNotify(_currentSquad.Value);
                             _changedSquadMap[_currentSquad.Value.Key] = _currentSquad.Value;
