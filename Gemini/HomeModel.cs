@@ -89,12 +89,12 @@ namespace Gemini
         /// </summary>
         public IObservable<Unit> OnRefreshStatus => this.refreshStatus;
 
-        private Subject<Unit> refreshRefreshSpecialFrame = new Subject<Unit>();
-        public IObservable<Unit> OnRefreshSpecialFrame => this.refreshRefreshSpecialFrame;
+        private Subject<Unit> refreshSpecialFrame = new Subject<Unit>();
+        public IObservable<Unit> OnRefreshSpecialFrame => this.refreshSpecialFrame;
 
         public void RefreshSpecialFrame()
         {
-            this.refreshRefreshSpecialFrame.OnNext(Unit.Default);
+            this.refreshSpecialFrame.OnNext(Unit.Default);
         }
 
         private Subject<Unit> parameter = new Subject<Unit>();
