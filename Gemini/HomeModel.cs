@@ -97,15 +97,15 @@ namespace Gemini
             this.refreshSpecialFrame.OnNext(Unit.Default);
         }
 
-        private Subject<Unit> parameter = new Subject<Unit>();
+        private Subject<Unit> refreshParameter = new Subject<Unit>();
 
         /// <summary>
         /// ホームのパラメータ（一部）の更新を行います
         /// </summary>
-        public IObservable<Unit> OnRefreshParameter => this.parameter;
+        public IObservable<Unit> OnRefreshParameter => this.refreshParameter;
         public void RefreshParameter()
         {
-            this.parameter.OnNext(Unit.Default);
+            this.refreshParameter.OnNext(Unit.Default);
         }
 
         private Subject<Unit> refreshStamina = new Subject<Unit>();
