@@ -37,8 +37,8 @@ namespace Gemini.Gacha
             var listCount = lineup.Count;
             while (listCount < 4)
             {
-                var hoge = new GachaLineupEntity {Probability = 0f};
-                lineup.Add(hoge);
+                var blankEntry = new GachaLineupEntity {Probability = 0f};
+                lineup.Add(blankEntry);
                 listCount++;
             }
 
