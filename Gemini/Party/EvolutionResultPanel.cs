@@ -57,9 +57,9 @@ namespace Gemini.Party
 
             var uncap = LimitBreakService.Instance.GetCurrentUncapEntity(after);
             // With no current uncap entity the portrait falls back to variation 0.
-            var num = uncap == null ? 0 : uncap.VariationNumber;
+            var variationNumber = uncap == null ? 0 : uncap.VariationNumber;
 
-            var standSetting = UnitStandImageSetting.CreateInstance(after.UnitId, num);
+            var standSetting = UnitStandImageSetting.CreateInstance(after.UnitId, variationNumber);
             characterImage.sprite = await standSetting.Load(true);
             var resourceViewSetting = ServerProvider.Model.Resource.GetUnitResourceViewSetting(after.UnitId);
             ImageUtility.SetStandImage(characterImage, characterImage.sprite, resourceViewSetting);
