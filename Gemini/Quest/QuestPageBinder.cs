@@ -477,8 +477,8 @@ namespace Gemini.Quest
                     // Keys are de-duplicated by item id, so each item appears once even when
                     // several entries share it.
                     items = DungeonService.Instance.GetSectionChallengeKey(stage.SectionId)
-                            .GroupBy(item1 => item1.Item.Id)
-                            .Select(item2 => item2.FirstOrDefault().Item)
+                            .GroupBy(key => key.Item.Id)
+                            .Select(keyGroup => keyGroup.FirstOrDefault().Item)
                             .ToList();
 
                     questItemPanel.TitleText = "冥界ダンジョン解放アイテム";
