@@ -303,17 +303,17 @@ namespace Gemini.Gacha.Animation
             c09TamaIconObj.SetActive(false);
             
             //編集対象を使いやすいように編集
-            var obj = c09TamaIconObj.name.Replace("gacha_", "");
+            var statementName = c09TamaIconObj.name.Replace("gacha_", "");
             // Both statement particles are drawn at 80% scale.
             var scale = Vector3.one * 0.8f;
             //前段
             //文言statement
-            Transform c09IconStatement = c09TamaIconObj.transform.Find(obj ?? "");
+            Transform c09IconStatement = c09TamaIconObj.transform.Find(statementName ?? "");
             EditIconParticleMaterial(c09IconStatement, item);
             c09IconStatement.transform.localScale = scale;
             //後段
             //文言statement2
-            Transform c09IconStatement2 = c09TamaIconObj.transform.Find(obj + "_2");
+            Transform c09IconStatement2 = c09TamaIconObj.transform.Find(statementName + "_2");
             EditIconParticleMaterial(c09IconStatement2, item);
             c09IconStatement2.transform.localScale = scale;
             
