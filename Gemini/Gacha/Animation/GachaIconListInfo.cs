@@ -86,20 +86,20 @@ namespace Gemini.Gacha.Animation
             var spAtlsIcon = ItemUtil.GetSpriteAtlas((ItemType)item.ItemType);
             var icons = new Sprite[spAtlsIcon.spriteCount];
             spAtlsIcon.GetSprites(icons);
-            var tmpMain = ItemUtil.GetSpriteName((ItemType)item.ItemType, item.ResourceId) + "(Clone)";
+            var mainIconName = ItemUtil.GetSpriteName((ItemType)item.ItemType, item.ResourceId) + "(Clone)";
             var result = new GachaIcon()
             {
                 Rarity = Rarity.NothingNone,
                 IsUnit = false,
                 IsEnhanceItem = (ItemType)item.ItemType == ItemType.Exchangeable,
-                MainIcon = this.GenerateIconInfo(tmpMain, icons)
+                MainIcon = this.GenerateIconInfo(mainIconName, icons)
             };
 
             var spAtls = SpriteAtlasCache.Instance.IconAtlas;
-            var icons2 = new Sprite[spAtls.spriteCount];
-            spAtls.GetSprites(icons2);
-            result.IconFrame = this.GenerateIconInfo(iconName, icons2);
-            result.IconBg = this.GenerateIconInfo(bgName, icons2);
+            var iconAtlasSprites = new Sprite[spAtls.spriteCount];
+            spAtls.GetSprites(iconAtlasSprites);
+            result.IconFrame = this.GenerateIconInfo(iconName, iconAtlasSprites);
+            result.IconBg = this.GenerateIconInfo(bgName, iconAtlasSprites);
 
             return result;
         }
@@ -178,11 +178,11 @@ namespace Gemini.Gacha.Animation
 
             gachaIcon.MainIcon = this.GenerateIconInfo(this.SearchUnitName(unitId), icons);
             var spAtlsIcon = SpriteAtlasCache.Instance.IconAtlas;
-            var icons2 = new Sprite[spAtlsIcon.spriteCount];
-            spAtlsIcon.GetSprites(icons2);
+            var iconAtlasSprites = new Sprite[spAtlsIcon.spriteCount];
+            spAtlsIcon.GetSprites(iconAtlasSprites);
 
-            gachaIcon.IconFrame = this.GenerateIconInfo(this.GetUnitRarityFrameName(rarity), icons2);
-            gachaIcon.IconBg = this.GenerateIconInfo(this.GetUnitRarityBgName(rarity), icons2);
+            gachaIcon.IconFrame = this.GenerateIconInfo(this.GetUnitRarityFrameName(rarity), iconAtlasSprites);
+            gachaIcon.IconBg = this.GenerateIconInfo(this.GetUnitRarityBgName(rarity), iconAtlasSprites);
             // A stand image is loaded for new units, top-rarity units, or any single draw. Only
             // new units are stored in the stand list, once per unit ID.
             if (gachaIcon.IsNew || rarity == Rarity.UncapstarRainbow || isSingleGacha)
@@ -249,22 +249,22 @@ namespace Gemini.Gacha.Animation
         /// </summary>
         private GachaIconInfo GenerateIconInfo(string searchName, Sprite[] spriteArr)
         {
-            foreach (var obj in spriteArr)
+            foreach (var sprite in spriteArr)
             {
-                if (obj.name == searchName)
+                if (sprite.name == searchName)
                 {
-                    var tempRect = obj.textureRect;
+                    var textureRect = sprite.textureRect;
                     var rect = new Rect()
                     {
-                        x = tempRect.x,
-                        y = tempRect.y,
-                        width = tempRect.width,
-                        height = tempRect.height,
+                        x = textureRect.x,
+                        y = textureRect.y,
+                        width = textureRect.width,
+                        height = textureRect.height,
                     };
 
                     return new GachaIconInfo()
                     {
-                        Texture = obj.texture,
+                        Texture = sprite.texture,
                         Rect = rect
                     };
                 }
