@@ -83,15 +83,15 @@ namespace Gemini.Gacha.Animation
             var itemRarity = rarity ?? GeServerAgent.Model.Entity.Define.Rarity.NothingNone;
             var iconName = this.GetItemRarityFrameName(itemRarity);
             var bgName = this.GetItemRarityBgName(itemRarity);
-            var spAtlsIcon = ItemUtil.GetSpriteAtlas((ItemType)item.ItemType);
+            var spAtlsIcon = ItemUtil.GetSpriteAtlas(item.ItemType);
             var icons = new Sprite[spAtlsIcon.spriteCount];
             spAtlsIcon.GetSprites(icons);
-            var mainIconName = ItemUtil.GetSpriteName((ItemType)item.ItemType, item.ResourceId) + "(Clone)";
+            var mainIconName = ItemUtil.GetSpriteName(item.ItemType, item.ResourceId) + "(Clone)";
             var result = new GachaIcon()
             {
                 Rarity = Rarity.NothingNone,
                 IsUnit = false,
-                IsEnhanceItem = (ItemType)item.ItemType == ItemType.Exchangeable,
+                IsEnhanceItem = item.ItemType == ItemType.Exchangeable,
                 MainIcon = this.GenerateIconInfo(mainIconName, icons)
             };
 
