@@ -77,11 +77,11 @@ namespace Gemini.Gacha
         {
             // Each detail gets its own icon, keyed by its detail id. Calling this twice adds the
             // icons a second time.
-            foreach(var i in gachaBoxContentEntity.Details)
+            foreach(var detail in gachaBoxContentEntity.Details)
             {
-                var obj = Instantiate(boxGachaLineUpIconPrefab);
-                obj.Refresh(i);
-                list.AddIconToNotScaling(obj, i.GahcaBoxContentDetailId.ToString());
+                var icon = Instantiate(boxGachaLineUpIconPrefab);
+                icon.Refresh(detail);
+                list.AddIconToNotScaling(icon, detail.GahcaBoxContentDetailId.ToString());
             }
             // Shown as remaining over total, so a box with 12 of 50 left reads "12/50".
             remainingCount.text = gachaBoxContentEntity.CurrentTotalContainedQuantity.ToString() + "/" + gachaBoxContentEntity.TotalContainedQuantity.ToString();
