@@ -121,9 +121,9 @@ namespace Gemini.Gacha
                         },
                         () =>
                         {
-                        }, (obj, ok, cancel) =>
+                        }, (content, ok, cancel) =>
                         {
-                            obj.GetComponent<BoxGachaResetComfirmDialogContent>();
+                            content.GetComponent<BoxGachaResetComfirmDialogContent>();
                         });
 
                     return;

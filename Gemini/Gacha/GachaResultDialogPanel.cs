@@ -615,13 +615,13 @@ namespace Gemini.Gacha
                             closeAction?.Invoke();
                         });
                 },
-                (obj, close) =>
+                (content, close) =>
                 {
                     // ボーナス報酬 ItemEntity
                     var itemEntity = ItemService.Instance.GetReward(rewardId);
-                    var root = obj.GetComponentInChildren<ScrollRect>().content.transform;
-                    var grid = obj.GetComponentInChildren<GridLayoutGroup>();
-                    obj.gameObject.SetActive(true);
+                    var root = content.GetComponentInChildren<ScrollRect>().content.transform;
+                    var grid = content.GetComponentInChildren<GridLayoutGroup>();
+                    content.gameObject.SetActive(true);
                     // The grid is kept off while icons are added and cellSize only grows to the
                     // largest icon, so the layout applies once to the final size.
                     grid.gameObject.SetActive(false);
