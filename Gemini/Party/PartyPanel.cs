@@ -171,12 +171,12 @@ namespace Gemini.Party
                 foreach (var iconPanel in squadPanel.SquadPanelIcons)
                 {
                     var selfSquadPanelIcon = iconPanel;
-                    var d1 = selfSquadPanelIcon.DragComponent;
-                    var d2 = selfSquadPanelIcon.DropToComponent;
+                    var dragComponent = selfSquadPanelIcon.DragComponent;
+                    var dropToComponent = selfSquadPanelIcon.DropToComponent;
 
-                    system.AddDragable(d1);
-                    system.AddDropTo(d2);
-                    d1.EvCustomGetDraggingAvatar = (prefab) =>
+                    system.AddDragable(dragComponent);
+                    system.AddDropTo(dropToComponent);
+                    dragComponent.EvCustomGetDraggingAvatar = (prefab) =>
                     {
                         // Empty slots return no avatar, so nothing is drawn while dragging.
                         if (selfSquadPanelIcon.UnitIcon == null || selfSquadPanelIcon.UnitIcon.UnitIconImage.sprite == null)
@@ -198,7 +198,7 @@ namespace Gemini.Party
                     };
 
 
-                    d1.EvOnEndDragWithDrop = async (DraggingStatus status) =>
+                    dragComponent.EvOnEndDragWithDrop = async (DraggingStatus status) =>
                     {
                         try
                         {
@@ -274,15 +274,15 @@ namespace Gemini.Party
                                 var squadDict = squads.ToDictionary((SquadEntity e) => { return e.Key; }, (SquadEntity e) => { return e; });
                                 await GeServerAgent.ServerProvider.Model.Party.SaveSquads(sourceSquad.PartyNumber, squadDict);
 
-                                var v = GeServerAgent.ServerProvider.Model.Party.GetSquads(partyNumber, true);
+                                var savedSquads = GeServerAgent.ServerProvider.Model.Party.GetSquads(partyNumber, true);
 
-                                editModel.Squads[sourceSquadNumber - 1].Value = v[sourceSquadNumber - 1];
+                                editModel.Squads[sourceSquadNumber - 1].Value = savedSquads[sourceSquadNumber - 1];
                                 if (dropToSquad.Key != sourceSquad.Key)
                                 {
-                                    editModel.Squads[dropToSquadNumber - 1].Value = v[dropToSquadNumber - 1];
+                                    editModel.Squads[dropToSquadNumber - 1].Value = savedSquads[dropToSquadNumber - 1];
                                 }
 
-                                var afterLeader = v[dropToSquadNumber - 1].LeaderPlayerUnitId;
+                                var afterLeader = savedSquads[dropToSquadNumber - 1].LeaderPlayerUnitId;
                                 // No event is raised when the target squad ends up with no leader.
                                 if (afterLeader != null)
                                 {
