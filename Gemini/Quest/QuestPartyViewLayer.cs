@@ -485,9 +485,9 @@ namespace Gemini.Quest
                 }
             };
 
-		    var p = PlayerService.Instance.GetRaidPoint();
+		    var raidPoint = PlayerService.Instance.GetRaidPoint();
             // When the raid quest has LessUsePoint set, the preview subtracts one point less than
-            // UseRaidPoint. For example, with p = 10 and UseRaidPoint = 3, the dialog shows "RP 10
+            // UseRaidPoint. For example, with raidPoint = 10 and UseRaidPoint = 3, the dialog shows "RP 10
             // →" followed by 8 instead of 7.
             var usePoint = PageModel.currentRaidQuest.Value.LessUsePoint == true ? PageModel.UseRaidPoint - 1 : PageModel.UseRaidPoint;
             var StrokeA = new FlowTextPanel.OutLineData(new Color32(13, 26, 110, 222), new Vector2(1.0f, 1.0f));
@@ -498,8 +498,8 @@ namespace Gemini.Quest
 		    const string confirm = "確認";
             flowText.AddTextLine("レイドクエストに挑戦しますか？", 20, ParagraphLayout.AnchorY.Top, TextAnchor.MiddleLeft);
             flowText.AddLineFeed(ParagraphLayout.AnchorX.Center);
-            flowText.AddTextLine($"RP {p} →", 20, ParagraphLayout.AnchorY.Top, TextAnchor.MiddleLeft, Color.white, 0, ParagraphLayout.AnchorX.Center, Stroke);
-            flowText.AddTextLine((p - usePoint) + "", 20, ParagraphLayout.AnchorY.Top, TextAnchor.MiddleLeft, Color.yellow, 0, ParagraphLayout.AnchorX.Center, Stroke);
+            flowText.AddTextLine($"RP {raidPoint} →", 20, ParagraphLayout.AnchorY.Top, TextAnchor.MiddleLeft, Color.white, 0, ParagraphLayout.AnchorX.Center, Stroke);
+            flowText.AddTextLine((raidPoint - usePoint) + "", 20, ParagraphLayout.AnchorY.Top, TextAnchor.MiddleLeft, Color.yellow, 0, ParagraphLayout.AnchorX.Center, Stroke);
             flowText.AddLineFeed(ParagraphLayout.AnchorX.Center);
             flowText.AddTextLine("撤退、全滅した場合、使用RPは回復しません", 20, ParagraphLayout.AnchorY.Top, TextAnchor.MiddleLeft);
 
