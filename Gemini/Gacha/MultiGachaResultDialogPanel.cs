@@ -306,9 +306,9 @@ namespace Gemini.Gacha
 					itemIcon.ShowItemQuantity(true);
 					if (resultItem.hasEquipmentPlusValue())
 					{
-						int tmpMaxVal = AccessoryService.Instance.GetAccessoryMaxPlusValue(dropItem.Id);
+						int maxPlusValue = AccessoryService.Instance.GetAccessoryMaxPlusValue(dropItem.Id);
 						// Flags the plus value as maxed when it reaches the accessory's maximum.
-						itemIcon.SetPulsValue((int)resultItem.PlusValue, (resultItem.PlusValue >= tmpMaxVal));
+						itemIcon.SetPulsValue((int)resultItem.PlusValue, (resultItem.PlusValue >= maxPlusValue));
 						dropItem.PlusValue = (int)resultItem.PlusValue;
 					}
 					iconList.AddIconToNotScaling(textIcon, "item" + dropItem.Id);
