@@ -308,8 +308,8 @@ namespace Gemini.Gacha
 					{
 						int maxPlusValue = AccessoryService.Instance.GetAccessoryMaxPlusValue(dropItem.Id);
 						// Flags the plus value as maxed when it reaches the accessory's maximum.
-						itemIcon.SetPulsValue((int)resultItem.PlusValue, (resultItem.PlusValue >= maxPlusValue));
-						dropItem.PlusValue = (int)resultItem.PlusValue;
+						itemIcon.SetPulsValue(resultItem.PlusValue, (resultItem.PlusValue >= maxPlusValue));
+						dropItem.PlusValue = resultItem.PlusValue;
 					}
 					iconList.AddIconToNotScaling(textIcon, "item" + dropItem.Id);
 				}
