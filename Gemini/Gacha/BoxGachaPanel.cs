@@ -359,14 +359,14 @@ namespace Gemini.Gacha
                         // The count is captured from the page model when the dialog is confirmed;
                         // it was stored by the draw-button binding and is passed both to the draw
                         // and to the result dialog.
-                        var tmpCount = PageModel.nextGachaDrawCount;
+                        var drawCount = PageModel.nextGachaDrawCount;
                         var boxGachaReseltAnimationBgActive = false;
                         // The featured list is taken before drawing and reloading, so the check
                         // against results uses the box the player drew from, not the refreshed
                         // one.
                         var featureds = gachaEntity.TargetGachaBoxContent.Details
                             .Where((item => item.IsFeatured)).ToList();
-                        var result = await PageModel.DrawGachaAsync(_payment, tmpCount);
+                        var result = await PageModel.DrawGachaAsync(_payment, drawCount);
                         // An expired draw currency ends the flow with a message and skips the
                         // reload, animation and result dialog. The drawn-completed event is still
                         // raised below.
@@ -443,7 +443,7 @@ namespace Gemini.Gacha
                             {
                                 DrawResult = result,
                                 ConfirmDialogParam = confirmationDialogParam,
-                                DrawCount = tmpCount,
+                                DrawCount = drawCount,
                                 GachaPageModel = PageModel,
                             });
 
