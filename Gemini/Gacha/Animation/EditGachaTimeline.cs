@@ -450,40 +450,40 @@ namespace Gemini.Gacha.Animation
             {
                 var controlTrack = track.sourceObject as ControlTrack;
 
-                var act = _gachaC02Stream.C02GachaRoot(c02GachaRoot).EditControlTrack(track);
-                SetActivateAction(act);
+                var c02Action = _gachaC02Stream.C02GachaRoot(c02GachaRoot).EditControlTrack(track);
+                SetActivateAction(c02Action);
                 
-                var act1 = _gachaC03Stream.EditControlTrack(track);
-                SetActivateAction(act1);
+                var c03Action = _gachaC03Stream.EditControlTrack(track);
+                SetActivateAction(c03Action);
 
-                var act2 = _gachaC04Stream.SetC04TamaRoot(c04TamaRoot).EditControlTrack(track);
-                SetActivateAction(act2);
+                var c04Action = _gachaC04Stream.SetC04TamaRoot(c04TamaRoot).EditControlTrack(track);
+                SetActivateAction(c04Action);
 
-                var act3 = _gachaC05Stream.SetC05CutinRoot(c05CutinRoot).EditControlTrack(track);
-                SetActivateAction(act3);
+                var c05Action = _gachaC05Stream.SetC05CutinRoot(c05CutinRoot).EditControlTrack(track);
+                SetActivateAction(c05Action);
 
-                var act4 = _gachaC05PillerStream.SetC05PillerRoot(c05PillerRoot).EditControlTrack(track);
-                SetActivateAction(act4);
+                var c05PillerAction = _gachaC05PillerStream.SetC05PillerRoot(c05PillerRoot).EditControlTrack(track);
+                SetActivateAction(c05PillerAction);
 
-                var act5 = _gachaC05RankupStream.SetC05TamaRoot(c05TamaRoot).EditControlTrack(track);
-                SetActivateAction(act5);
+                var c05RankupAction = _gachaC05RankupStream.SetC05TamaRoot(c05TamaRoot).EditControlTrack(track);
+                SetActivateAction(c05RankupAction);
 
-                var act6 = _gachaC06Stream.SetC06TamaRoot(c06TamaRoot)
+                var c06Action = _gachaC06Stream.SetC06TamaRoot(c06TamaRoot)
                     .SetGachaIconList(GachaAnimationSetting, GachaIconList).EditControlTrack(track);
-                SetActivateAction(act6);
+                SetActivateAction(c06Action);
 
-                var act7 = _gachaC07Stream.SetC07LightRoot(c07LightRoot).EditControlTrack(track);
-                SetActivateAction(act7);
+                var c07Action = _gachaC07Stream.SetC07LightRoot(c07LightRoot).EditControlTrack(track);
+                SetActivateAction(c07Action);
 
-                var act8 = _gachaC08Stream.SetC08ParticleRoot(c08ParticleRoot).EditControlTrack(track);
-                SetActivateAction(act8);
+                var c08Action = _gachaC08Stream.SetC08ParticleRoot(c08ParticleRoot).EditControlTrack(track);
+                SetActivateAction(c08Action);
 
-                var act9 = _gachaC09Stream.SetC09Root(resultArray, _camera03Obj)
+                var c09Action = _gachaC09Stream.SetC09Root(resultArray, _camera03Obj)
                     .SetGachaIconList(GachaAnimationSetting, GachaIconList).EditControlTrack(track);
-                SetActivateAction(act9);
+                SetActivateAction(c09Action);
 
-                var act10 = _gachaC09BgStream.SetC09BgParam(c09MainRoot, c09CutinBgRoot, this.OnHideSkipButton).EditControlTrack(track);
-                SetActivateAction(act10);
+                var c09BgAction = _gachaC09BgStream.SetC09BgParam(c09MainRoot, c09CutinBgRoot, this.OnHideSkipButton).EditControlTrack(track);
+                SetActivateAction(c09BgAction);
                 
                 var camAnimClipName = "cam_01";
                 var camAnimClipName2 = "cam_03";
