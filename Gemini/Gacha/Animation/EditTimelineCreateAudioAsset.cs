@@ -25,9 +25,9 @@ namespace Gemini.Gacha.Animation
         /// </summary>
         public void CreateTimelineClip(string clipName, UnityEngine.AudioClip clip, double startTime, double endTime)
         {
-            var clip1 = _audioTrack.CreateClip(clip);
-            clip1.displayName = clipName;
-            clip1.start = startTime;
+            var timelineClip = _audioTrack.CreateClip(clip);
+            timelineClip.displayName = clipName;
+            timelineClip.start = startTime;
         }
 
     }
