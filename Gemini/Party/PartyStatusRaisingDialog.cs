@@ -195,8 +195,7 @@ namespace Gemini.Party
                 case DialogEnum.Select:
                     if (_dialogPanel == null)
                     {
-                        var o = await this.dialogPanelPrefab.Deploy<PartyStatusRaisingDialogPanel>(dialogPanelPrefab, this, new ListLayoutOption() { MarginLeft = 141, MarginTop = 10, Height = 520, Width = 843, UseCenterAnchor = true });
-                        _dialogPanel = o;
+                        _dialogPanel = await this.dialogPanelPrefab.Deploy<PartyStatusRaisingDialogPanel>(dialogPanelPrefab, this, new ListLayoutOption() { MarginLeft = 141, MarginTop = 10, Height = 520, Width = 843, UseCenterAnchor = true });
                         // 素材が選択された場合、選択ボタン表示
                         _dialogPanel.OnSelectedItemListChange.ObserveCountChanged().Subscribe(count =>
                         {
@@ -204,8 +203,7 @@ namespace Gemini.Party
                         }).AddTo(_dialogPanel);
                         if (_unitPanel == null)
                         {
-                            var u = await this.unitPanelPrefab.Deploy<PartyStatusRaisingDialogUnitPanel>(unitPanelPrefab, this, new ListLayoutOption() { MarginLeft = 981, MarginTop = 10, Width = 288, Height = 520, UseCenterAnchor = true });
-                            _unitPanel = u;
+                            _unitPanel = await this.unitPanelPrefab.Deploy<PartyStatusRaisingDialogUnitPanel>(unitPanelPrefab, this, new ListLayoutOption() { MarginLeft = 981, MarginTop = 10, Width = 288, Height = 520, UseCenterAnchor = true });
                         }
                     }
                     break;
@@ -239,8 +237,7 @@ namespace Gemini.Party
         {
             if (_unitConfirmPanel == null)
             {
-                var o = await unitConfirmPanelPrefab.Deploy<PartyStatusRaisingDialogConfirmPanel>(unitConfirmPanelPrefab, this, new LayoutOption { MarginLeft = -287, Width = 575, Height = 680, UseCenterAnchor = true });
-                _unitConfirmPanel = o;
+                _unitConfirmPanel = await unitConfirmPanelPrefab.Deploy<PartyStatusRaisingDialogConfirmPanel>(unitConfirmPanelPrefab, this, new LayoutOption { MarginLeft = -287, Width = 575, Height = 680, UseCenterAnchor = true });
             }
         }
 
