@@ -103,9 +103,8 @@ namespace Gemini.Quest
             abilityInstanceList.Last().detailClick = new Action(async () => {
                 // Each click deploys a new info panel, and closing undeploys only that instance.
                 // Repeated clicks can stack several panels.
-                var dev = await unitDetailAbilityInfoDialogPanelPrefab.Deploy<UnitDetailAbilityInfoDialogPanel>(
+                var panel = await unitDetailAbilityInfoDialogPanelPrefab.Deploy<UnitDetailAbilityInfoDialogPanel>(
                     unitDetailAbilityInfoDialogPanelPrefab, this, new LayoutOption(), transform);
-                var panel = dev;
                 panel.AddAbilityDescriptionText(ability);
                 panel.Bind();
                 panel.OnClickClose = () =>
