@@ -161,12 +161,11 @@ namespace Gemini.Quest
         listPanel = await QuestComponentPrefabCache.Instance.DeployQuestListPanel(this, listLayout, iconLayout);
 
         // ソートボタンの二重削除防止
-        var tmpSortButtonPrefab = await sortButtonPrefab.Deploy<ListFilterComponent>(sortButtonPrefab, listPanel, new LayoutOption()
+        this.sortButton = await sortButtonPrefab.Deploy<ListFilterComponent>(sortButtonPrefab, listPanel, new LayoutOption()
         {
           MarginLeft = 347,
           MarginTop = 40
         });
-        this.sortButton = tmpSortButtonPrefab;
         sortButton.Reset(PlayerDataType.RaidQuest);
         sortButton.OnApplySort = ApplySort;
         sortButton.OnApplyFilters = ApplyFilter;
