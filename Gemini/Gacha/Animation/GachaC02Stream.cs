@@ -49,7 +49,7 @@ namespace Gemini.Gacha.Animation
                     return InvokeStreamNameC02SuimenGlow(track);
             }
 
-            return (Action<float>)null;
+            return null;
         }
 
         private Action<float> InvokeStreamNameC02(PlayableBinding track)
@@ -58,7 +58,7 @@ namespace Gemini.Gacha.Animation
                 .TargetTrack(track, _streamName)
                 .SetMute(true);
             
-            return (Action<float>)null;
+            return null;
         }
 
         /// <summary>
@@ -78,15 +78,15 @@ namespace Gemini.Gacha.Animation
             float end = (float)clip.end;
             // Created once, so several glow tracks share a single sound stream.
             if(_gachaSeStream==null) _gachaSeStream = new GachaSeStream();
-            var playSe=_gachaSeStream.EditSeClip("se_571", (float)start);
+            var playSe=_gachaSeStream.EditSeClip("se_571", start);
 
-            return (Action<float>)(time =>
+            return time =>
             {
                 playSe?.Invoke(time);
                 
                 // Shows _c02GachaRoot only for the span of the glow clip.
                 OnActivateClipTime(time, start, end, _c02GachaRoot);
-            });
+            };
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Gemini.Gacha.Animation
                     return InvokeStreamNameC03LightAtsumaru(track);
             }
 
-            return (Action<float>)null;
+            return null;
         }
 
         private Action<float> InvokeStreamNameC03LightAtsumaru(PlayableBinding track)
@@ -39,7 +39,7 @@ namespace Gemini.Gacha.Animation
                 .TargetTrack(track, _streamName)
                 .SetReferenceValue(_controlTrack, "gacha_c03_light");
 
-            return (Action<float>)null;
+            return null;
         }
         
         /// <summary>
@@ -53,7 +53,7 @@ namespace Gemini.Gacha.Animation
                 .SetMute(_gachaAnimationState == GachaAnimationSwitchState.Rainbow ||
                          _gachaAnimationState == GachaAnimationSwitchState.RainbowRainbow);
             _editControl.SetReferenceValue(_controlTrack, "gacha_c03_black_1");
-            return (Action<float>)null;
+            return null;
         }
     }
 }
