@@ -258,7 +258,7 @@ namespace Gemini.Party
             if (ScreenUtil.ScreenIsWiderAspectThanDefault())
             {
                 _listCounter.transform.localScale = ScreenUtil.SCALE_FOR_WIDE_SCREEN;
-                _listCounter.transform.localPosition = (Vector2)new Vector2(30f, -205f);
+                _listCounter.transform.localPosition = new Vector2(30f, -205f);
 
                 _unitList.transform.localScale = ScreenUtil.SCALE_FOR_WIDE_SCREEN;
                 _unitList.transform.localPosition = new Vector2(-370, -25f);
