@@ -523,8 +523,8 @@ namespace Gemini.Quest
 		{
 			if (!partyNo.HasValue)
 			{
-				((Selectable)(sallyButton)).interactable = false;
-				((Selectable)(useKeySallyButton)).interactable = false;
+				sallyButton.interactable = false;
+				useKeySallyButton.interactable = false;
 				return;
 			}
 
@@ -537,8 +537,8 @@ namespace Gemini.Quest
 			// disabled even when later squads hold units.
 			var existSquad = squads.Take(sallySquadCount).Any(squad => squad.SquadPlayerUnitIds.Values.Any(id => id != null));
 
-			((Selectable)(this.sallyButton)).interactable = existSquad;
-			((Selectable)(this.useKeySallyButton)).interactable = existSquad;
+			this.sallyButton.interactable = existSquad;
+			this.useKeySallyButton.interactable = existSquad;
 
 		}
 
@@ -877,8 +877,8 @@ namespace Gemini.Quest
 		/// </summary>
 		private async Task Sally()
 		{
-			((Selectable)(sallyButton)).interactable = true;
-			((Selectable)(useKeySallyButton)).interactable = true;
+			sallyButton.interactable = true;
+			useKeySallyButton.interactable = true;
 
 			var questType = PageModel.SelectedQuestType;
 
@@ -894,10 +894,10 @@ namespace Gemini.Quest
 				}
 			}
 
-			if (((Selectable)(this.sallyButton)).IsInteractable())
+			if (this.sallyButton.IsInteractable())
 			{
-				((Selectable)(sallyButton)).interactable = false;
-				((Selectable)(useKeySallyButton)).interactable = false;
+				sallyButton.interactable = false;
+				useKeySallyButton.interactable = false;
 			}
 
 			// クエストの種類によって条件等の判定を行い、表示するダイアログを選択しクエスト実行
@@ -959,7 +959,7 @@ namespace Gemini.Quest
 							}
 							else
 							{
-								((Selectable)(this.useKeySallyButton)).interactable = true;
+								this.useKeySallyButton.interactable = true;
 							}
 						}
 						else
@@ -1268,8 +1268,8 @@ namespace Gemini.Quest
         /// <param name="show"></param>
         protected void InteractableSallyButton(bool show)
 		{
-			((Selectable)(this.sallyButton)).interactable = show;
-			((Selectable)(this.useKeySallyButton)).interactable = show;
+			this.sallyButton.interactable = show;
+			this.useKeySallyButton.interactable = show;
 		}
 		#endregion
 	}
