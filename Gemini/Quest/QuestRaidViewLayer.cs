@@ -198,7 +198,7 @@ namespace Gemini.Quest
             return;
           }
 
-          await SetListType((ListType)(index == 0 ? ListType.Challenge : ListType.History));
+          await SetListType(index == 0 ? ListType.Challenge : ListType.History);
         });
 
         // Setting the tab index fires the subscription above, which loads the appearing list. No
@@ -659,7 +659,7 @@ namespace Gemini.Quest
           icon.Level = (int)questHistory.Level;
           icon.MaxHp = questHistory.EnemyMaxHp.ToString();
           icon.CurrentHp = (int)currentHp;
-          icon.HpGaugeValue = currentHp / (float)questHistory.EnemyMaxHp.Value;
+          icon.HpGaugeValue = currentHp / questHistory.EnemyMaxHp.Value;
           icon.WeakAttribute.sprite = questHistory.WeakAttribute.GetIcon();
           icon.IsReliefRequested = questHistory.IsReliefRequested;
           icon.Slider.GetComponent<RectTransform>().offsetMax = new Vector2(0f, 0f);
