@@ -105,8 +105,8 @@ namespace Gemini.Party
                     if(toRate == 1.0f)
                     {
                         // Builds stats for the level reached on this pass, from + i + 1.
-                        var tempEntity = UnitService.Instance.MakeUnitEntity(from, from.Level + i + 1);
-                        ShowResult(tempEntity, from.Level);
+                        var levelReachedUnit = UnitService.Instance.MakeUnitEntity(from, from.Level + i + 1);
+                        ShowResult(levelReachedUnit, from.Level);
 
                         if(commonLvUp != null && levelUpAnimation != null)
                         {
