@@ -46,11 +46,11 @@ namespace Gemini.Gacha.Animation
             var gachaCnt = gachaUnitDic.Count + itemList.Count;
 
             _unitStand.Clear();
-            foreach (var unitIds in gachaUnitDic)
+            foreach (var unitEntry in gachaUnitDic)
             {
                 var dic = new Dictionary<UnitEntity, bool>()
                 {
-                    { unitIds.Key, unitIds.Value }
+                    { unitEntry.Key, unitEntry.Value }
                 };
                 var iconData = await GenerateUnitData(dic, gachaCnt == 1);
                 gachaArr.Add(iconData);
