@@ -441,7 +441,7 @@ namespace Gemini.Gacha
                         {
                             possession = friendSocialStatusEntity.FriendPoint;
                         }
-                        if (payment.DrawCount > 1)
+                        if (payment.DrawCount > GachaConst.SingleDrawCount)
                         {
                             // For multi-draws, payment.Price is overwritten with the total, so the
                             // confirmation dialog shows the whole cost. For example, price 200

@@ -60,7 +60,7 @@ namespace Gemini.Gacha
         {
             // Only multi draws are clamped: with 4 tickets a ten draw becomes 4, while a single
             // draw with 0 tickets stays 1 and fails the check below.
-            if (1 < drawCount && drawCount > ticketGacha.PossessionQuantity && ticketGacha.PossessionQuantity > 0)
+            if (GachaConst.SingleDrawCount < drawCount && drawCount > ticketGacha.PossessionQuantity && ticketGacha.PossessionQuantity > 0)
             {
                 drawCount = ticketGacha.PossessionQuantity;
             }
