@@ -84,7 +84,7 @@ namespace Gemini.Party
 
             // ステータスが上限に達してないユニットを取得
             var units = Model.Unit.GetAllUnits()
-                                  .Where(u => u.UncapCount < 4);
+                                  .Where(u => u.UncapCount < UnitService.EvolutionUncapCount);
 
             // UncapCount < 4 keeps units with 0 to 3 uncaps; a unit at 4 never appears in the
             // list.

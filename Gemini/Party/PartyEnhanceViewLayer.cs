@@ -454,8 +454,8 @@ namespace Gemini.Party
         bool IsPossibleUnitEnhance(UnitEntity unit)
         {
             if (unit.IsMaxLevel() &&
-                unit.UncapCount >= 4 &&
-                unit.BurstMedalLevel == 5 &&
+                unit.UncapCount >= UnitService.EvolutionUncapCount &&
+                unit.BurstMedalLevel == UnitEntity.MaxBurstMedalLevel &&
                 unit.SlotCount == 5)
             {
                 return false;

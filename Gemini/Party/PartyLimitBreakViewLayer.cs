@@ -140,7 +140,7 @@ namespace Gemini.Party
                                     // A new UncapCount below 4 shows the plain result dialog, and
                                     // reaching 4 shows the evolution panel. For example, 2 to 3
                                     // shows the dialog, and 3 to 4 shows the evolution.
-                                    if ((int)unit.UncapCount < 4)
+                                    if ((int)unit.UncapCount < UnitService.EvolutionUncapCount)
                                     {
                                         var dialogResult = await LimitBreakResultDialog.DeployAsDialog(limitBreakResultDialog, this);
                                         // Transitions are re-enabled only when this dialog invokes
@@ -185,7 +185,7 @@ namespace Gemini.Party
                     _partyLimitBreakConfirmationDialog.Show(new PartyLimitBreakConfirmationDialog.ShowParameter());
                     // The next count is checked against 4 because that step is the evolution,
                     // which uses the other wording.
-                    if ((int)SelectedUnit.UncapCount + 1 == 4)
+                    if ((int)SelectedUnit.UncapCount + 1 == UnitService.EvolutionUncapCount)
                     {
                         _partyLimitBreakConfirmationDialog.SwitchText(true);
                     }
