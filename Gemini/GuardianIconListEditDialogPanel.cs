@@ -194,12 +194,11 @@ namespace Gemini
         long? playerGuardianId = squadEntityList.FirstOrDefault<SquadEntity>((Func<SquadEntity, bool>) (s => ((ISquadEntity)s).SquadNumber == CurrentSquadNumber.Value))?.PlayerGuardianId;
         foreach (GuardianIcon guardianIcon in GuardianIcons)
         {
-          long num = (long)guardianIcon.Guardian.PlayerGuardianId;
-          long? nullable = playerGuardianId;
-          long valueOrDefault = nullable.GetValueOrDefault();
+          long iconPlayerGuardianId = (long)guardianIcon.Guardian.PlayerGuardianId;
+          long valueOrDefault = playerGuardianId.GetValueOrDefault();
           // Matches only when the squad has a guardian id and it equals this icon's id; a squad
           // with no guardian clears every icon's squad number.
-          if (num == valueOrDefault & nullable.HasValue)
+          if (iconPlayerGuardianId == valueOrDefault & playerGuardianId.HasValue)
             guardianIcon.SetSquadNumberAndRefresh(new int?(CurrentSquadNumber.Value));
           else
             guardianIcon.SetSquadNumberAndRefresh();
