@@ -62,7 +62,7 @@ namespace Gemini
         Width = (int)rectTransform.rect.width,
         ListSpacing = new Vector2(20f, 20f)
       };
-      var component = await SingletonMonoBehaviour<Resource.Cache.ListPrefabCache>.Instance.DeployGuardianList((IDeployerComponent)this, listLayoutOption, rectTransform);
+      var component = await SingletonMonoBehaviour<Resource.Cache.ListPrefabCache>.Instance.DeployGuardianList(this, listLayoutOption, rectTransform);
       _guardianList = component;
       // Reports the icon last clicked, or null when nothing was clicked since the list was built.
       okButton.OnClick(_ =>
@@ -101,7 +101,7 @@ namespace Gemini
       leftButton.OnClick(_ => SetSquadNumber(CurrentSquadNumber.Value - 1));
       if (_listFilterComponent == null)
       {
-        ListFilterComponent listFilterComponent = await SingletonMonoBehaviour<Resource.Cache.ListPrefabCache>.Instance.DeployListFilter((IDeployerComponent)this, new LayoutOption(){ MarginLeft = 480, MarginTop = 60 });
+        ListFilterComponent listFilterComponent = await SingletonMonoBehaviour<Resource.Cache.ListPrefabCache>.Instance.DeployListFilter(this, new LayoutOption(){ MarginLeft = 480, MarginTop = 60 });
         _listFilterComponent = listFilterComponent;
       }
     }
@@ -114,7 +114,7 @@ namespace Gemini
     {
       isGuest = param.IsGuest;
       CurrentSelectGuardianEntity.Value = param.BaseGuardian;
-      CurrentSquadNumber.Value = ((ISquadEntity)param.BaseSquadEntity).SquadNumber;
+      CurrentSquadNumber.Value = param.BaseSquadEntity.SquadNumber;
     }
 
     /// <summary>
@@ -173,9 +173,9 @@ namespace Gemini
       }
       foreach (GeServerAgent.Model.Entity.ViewModel.Squad.SquadEntity squadEntity in squadEntityList)
       {
-        if (((ISquadEntity)squadEntity).SquadNumber == CurrentSquadNumber.Value)
+        if (squadEntity.SquadNumber == CurrentSquadNumber.Value)
         {
-          GuardianEntity guardian = ((ISquadEntity)squadEntity).GetGuardian();
+          GuardianEntity guardian = squadEntity.GetGuardian();
           // The remove icon is shown only while the squad has a guardian to remove; it is created
           // lazily the first time one is needed.
           if (emptyIcon != null) emptyIcon.gameObject.SetActive(guardian != null);
@@ -191,7 +191,7 @@ namespace Gemini
       }
       if (isGuest)
       {
-        long? playerGuardianId = squadEntityList.FirstOrDefault<SquadEntity>((Func<SquadEntity, bool>) (s => ((ISquadEntity)s).SquadNumber == CurrentSquadNumber.Value))?.PlayerGuardianId;
+        long? playerGuardianId = squadEntityList.FirstOrDefault<SquadEntity>(s => s.SquadNumber == CurrentSquadNumber.Value)?.PlayerGuardianId;
         foreach (GuardianIcon guardianIcon in GuardianIcons)
         {
           long iconPlayerGuardianId = (long)guardianIcon.Guardian.PlayerGuardianId;
@@ -213,18 +213,18 @@ namespace Gemini
     {
       if (guardian == null)
         return;
-      emptyIcon = (RemoveIcon) null;
+      emptyIcon = null;
       emptyIcon = _guardianList.AddRemoveIcon();
       emptyIcon.Initialize();
       // Clearing reports a null icon to the caller and empties the detail panel.
-      emptyIcon.OnClick = (Action)(() =>
+      emptyIcon.OnClick = () =>
       {
         Action<GuardianIcon> onRefresh = this.OnRefresh;
         if (onRefresh != null)
-          onRefresh((GuardianIcon) null);
-        CurrentSelectGuardianEntity.Value = (GuardianEntity) null;
+          onRefresh(null);
+        CurrentSelectGuardianEntity.Value = null;
         currentSelectGuardian = null;
-      });
+      };
     }
 
     /// <summary>
@@ -247,7 +247,7 @@ namespace Gemini
         squads = PartyService.Instance.GetSquads(activePartyNumber);
         // Guardian kinds already placed in this party's squads, excluding the kind being replaced,
         // so that kind can still be picked.
-        guardianIds = squads.Where<SquadEntity>((Func<SquadEntity, bool>) (s => s.PlayerGuardianId.HasValue)).Select<SquadEntity, long>((Func<SquadEntity, long>) (s =>  GuardianService.Instance.GetGuarianId(s.PlayerGuardianId.Value))).Distinct<long>().ToList<long>();
+        guardianIds = squads.Where<SquadEntity>(s => s.PlayerGuardianId.HasValue).Select<SquadEntity, long>(s =>  GuardianService.Instance.GetGuarianId(s.PlayerGuardianId.Value)).Distinct<long>().ToList<long>();
         if (guardian != null)
           guardianIds.Remove((long) guardian.GuardianId);
       }
@@ -265,12 +265,12 @@ namespace Gemini
               // Disabled icons get no click handler and are left out of the icon list.
               return true;
           }
-          icon.OnClick = (Action<GuardianIcon>) (__ =>
+          icon.OnClick = __ =>
           {
               CurrentSelectGuardianEntity.Value = icon.Guardian;
               _guardianList.Select(entity.PlayerGuardianId.ToString());
               currentSelectGuardian = icon;
-          });
+          };
           GuardianIcons.Add(icon);
           return true;
       }, 20);
@@ -307,8 +307,8 @@ namespace Gemini
     protected override void OnPanelUndeploy()
     {
       _guardianList?.Clear();
-      _guardianList = (GuardianList) null;
-      _listFilterComponent = (ListFilterComponent) null;
+      _guardianList = null;
+      _listFilterComponent = null;
     }
 
     private void ApplyGuardianSort(PlayerDataSortType sortType)
