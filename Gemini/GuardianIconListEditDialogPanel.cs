@@ -62,8 +62,7 @@ namespace Gemini
         Width = (int)rectTransform.rect.width,
         ListSpacing = new Vector2(20f, 20f)
       };
-      var component = await SingletonMonoBehaviour<Resource.Cache.ListPrefabCache>.Instance.DeployGuardianList(this, listLayoutOption, rectTransform);
-      _guardianList = component;
+      _guardianList = await SingletonMonoBehaviour<Resource.Cache.ListPrefabCache>.Instance.DeployGuardianList(this, listLayoutOption, rectTransform);
       // Reports the icon last clicked, or null when nothing was clicked since the list was built.
       okButton.OnClick(_ =>
       {
@@ -101,8 +100,7 @@ namespace Gemini
       leftButton.OnClick(_ => SetSquadNumber(CurrentSquadNumber.Value - 1));
       if (_listFilterComponent == null)
       {
-        ListFilterComponent listFilterComponent = await SingletonMonoBehaviour<Resource.Cache.ListPrefabCache>.Instance.DeployListFilter(this, new LayoutOption(){ MarginLeft = 480, MarginTop = 60 });
-        _listFilterComponent = listFilterComponent;
+        _listFilterComponent = await SingletonMonoBehaviour<Resource.Cache.ListPrefabCache>.Instance.DeployListFilter(this, new LayoutOption(){ MarginLeft = 480, MarginTop = 60 });
       }
     }
 
