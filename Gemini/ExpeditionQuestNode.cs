@@ -135,13 +135,13 @@ public class ExpeditionQuestNode : MonoBehaviour
 	/// </summary>
 	private Action GetActionByOnClick(long spotId, IDeployerComponent deployer, SceneModel model, CountResetType resetType, string questName)
 	{
-		ExpeditionModel model2 = model.FindModel<ExpeditionModel>();
+		ExpeditionModel expeditionModel = model.FindModel<ExpeditionModel>();
 		if (this.isLock)
 		{
             return async delegate ()
 			{
                 List<MissionEntity> releaseConditions = await ExpeditionService.Instance.GetMissionsByAreaOrSpot(null, new long?(spotId));
-				await model2.DeployExpeditionReleaseConditionPanel(questName, releaseConditions, deployer);
+				await expeditionModel.DeployExpeditionReleaseConditionPanel(questName, releaseConditions, deployer);
 			};
 		}
 		int? num = this.remainingTimes;
@@ -149,12 +149,12 @@ public class ExpeditionQuestNode : MonoBehaviour
 		// True only when a count exists and is zero or less.
 		if (num.GetValueOrDefault() <= num2 && num != null)
 		{
-			return model2.ShowLimitMessageDialog(model, this.now, resetType);
+			return expeditionModel.ShowLimitMessageDialog(model, this.now, resetType);
 		}
         return async delegate()
         {
-            ExpeditionUnitSelectDialog.ShowParameter parameter = new ExpeditionUnitSelectDialog.ShowParameter(ExpeditionService.Instance.GetExpeditionQuestInfo(spotId), model2.SelectSquadNum, null, null, null, false);
-            await model2.DeployExpeditionUnitSelectPanel(parameter, deployer);
+            ExpeditionUnitSelectDialog.ShowParameter parameter = new ExpeditionUnitSelectDialog.ShowParameter(ExpeditionService.Instance.GetExpeditionQuestInfo(spotId), expeditionModel.SelectSquadNum, null, null, null, false);
+            await expeditionModel.DeployExpeditionUnitSelectPanel(parameter, deployer);
         };
 	}
 
