@@ -81,9 +81,8 @@ public class ExpeditionQuestNode : MonoBehaviour
 			this.frameEffectImage.material = this.effectMaterial;
 			this.calcDiscardRange.Initialize(maskRect);
 		}
-		int? num = this.remainingTimes;
 		// A null count means no attempt limit; the badge is then left as it is.
-		if (num != null)
+		if (this.remainingTimes != null)
 		{
 			// E.g. 2 remaining of a limit of 5 shows "残り 2/5".
 			this.remainingCount.text = string.Format("残り {0}/{1}", mapQuestInfo.RemainingCount, mapQuestInfo.LimitCount);
@@ -144,10 +143,8 @@ public class ExpeditionQuestNode : MonoBehaviour
 				await expeditionModel.DeployExpeditionReleaseConditionPanel(questName, releaseConditions, deployer);
 			};
 		}
-		int? num = this.remainingTimes;
-		int num2 = 0;
 		// True only when a count exists and is zero or less.
-		if (num.GetValueOrDefault() <= num2 && num != null)
+		if (this.remainingTimes.GetValueOrDefault() <= 0 && this.remainingTimes != null)
 		{
 			return expeditionModel.ShowLimitMessageDialog(model, this.now, resetType);
 		}
