@@ -135,9 +135,9 @@ namespace Gemini
 
             // Height assumes rows run along the main axis, so it matches only a horizontal start
             // axis.
-            var height2 = padding.top + padding.bottom + row * (spacing.y + cellSize.y);
+            var contentHeight = padding.top + padding.bottom + row * (spacing.y + cellSize.y);
             
-            rectTransform.SetHeightDelta(height2);
+            rectTransform.SetHeightDelta(contentHeight);
         }
         
         public void Rebuild()
