@@ -161,8 +161,8 @@ namespace Gemini
             {
                 // Relies on RecipeType values starting at 1 and running without gaps; a value with
                 // no matching entry in buttonImages would index out of range.
-                int flag = (int) (enumType - 1);  // RecipeTypeは1から始まるのでタブリストのインデックスはRecipeTypeから1引いた数になる
-                buttonImages[flag].gameObject.SetActive(enumType == type);
+                int tabIndex = (int) (enumType - 1);  // RecipeTypeは1から始まるのでタブリストのインデックスはRecipeTypeから1引いた数になる
+                buttonImages[tabIndex].gameObject.SetActive(enumType == type);
             }
 
             // Set only by the start-creation button, so OnStartCreation plays the start animation
@@ -826,7 +826,7 @@ namespace Gemini
         private void ShowResultDialog(RecipeProgressEntity progress, RecipeService.CompleteRecipeResult recipeResult, Action tutorialProgress = null)
         {
             // 完成したレシピの種別を判定
-            var recipeResult2 =
+            var recipeResultEntry =
                 progress.Recipe.ResultList.Find(r => r.type == recipeResult.RecipeResultType);
             // The dialog title follows the model's recipe type, not the type of the completed
             // recipe.
@@ -857,8 +857,8 @@ namespace Gemini
                 },
                 onInstantiate: (go, a) =>
                 {
-                    go.GetComponent<CreationsSuccessDialogContent>().Init(recipeResult2.item, progress.Quantity,
-                        recipeResult2.type == RecipeResultType.Admin);
+                    go.GetComponent<CreationsSuccessDialogContent>().Init(recipeResultEntry.item, progress.Quantity,
+                        recipeResultEntry.type == RecipeResultType.Admin);
                 },
                 isFixedClose: true,
                 isShowCloseButton: true,
