@@ -152,11 +152,11 @@ namespace Gemini
 		{
 			// Switches between the single title and the left/right pair; they are always shown
 			// opposite to each other.
-			var flag = this.titleText.gameObject.activeSelf;
+			var isTitleShown = this.titleText.gameObject.activeSelf;
 
-			this.titleText.gameObject.SetActive(!flag);
-			this.titleTextLeft.gameObject.SetActive(flag);
-            this.titleTextRight.gameObject.SetActive(flag);
+			this.titleText.gameObject.SetActive(!isTitleShown);
+			this.titleTextLeft.gameObject.SetActive(isTitleShown);
+            this.titleTextRight.gameObject.SetActive(isTitleShown);
 		}
 
 		public bool IsLeftAndRightTitleView()
