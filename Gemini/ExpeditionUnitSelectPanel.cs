@@ -1306,16 +1306,16 @@ namespace Gemini
          if (string.IsNullOrEmpty(entity.ConditionValue1) || string.IsNullOrEmpty(entity.ConditionValue2))
          {
             var value = string.IsNullOrEmpty(entity.ConditionValue1) ? entity.ConditionValue2 : entity.ConditionValue1;
-            bool flag = false;
+            bool hasUnit = false;
             foreach (var unit in this._expeditionUnits)
             {
                // Any number of matching units still counts as 1.
                if (unit.Unit.UnitId == long.Parse(value))
                {
-                  flag = true;
+                  hasUnit = true;
                }
             }
-             this.QuantityConditionClear(entity.QuantityCompareType, entity.ConditionCategory, flag ? 1 : 0, entity.Quantity, index);
+             this.QuantityConditionClear(entity.QuantityCompareType, entity.ConditionCategory, hasUnit ? 1 : 0, entity.Quantity, index);
          }
          else
          {
