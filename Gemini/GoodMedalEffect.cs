@@ -13,16 +13,16 @@ public class GoodMedalEffect : MonoBehaviour
 		this.image.material.SetColor(colorId, effectImage.color);
 		RectTransform rectTransform = effectImage.rectTransform;
 		Rect rect = this.image.rectTransform.rect;
-		Vector3 vector = this.image.rectTransform.worldToLocalMatrix.MultiplyPoint(rectTransform.localToWorldMatrix.MultiplyPoint(rectTransform.rect.center));
+		Vector3 localCenter = this.image.rectTransform.worldToLocalMatrix.MultiplyPoint(rectTransform.localToWorldMatrix.MultiplyPoint(rectTransform.rect.center));
 		// Centre as a fraction of image's rect, e.g. local (25, -10) in a 100×50 rect gives (0.25,
 		// -0.2).
-		Vector2 vector2 = new Vector2(vector.x / rect.width, vector.y / rect.height);
+		Vector2 centerRatio = new Vector2(localCenter.x / rect.width, localCenter.y / rect.height);
 		// sizeDelta equals the rect size only when the effect image's anchors coincide.
-		Vector2 vector3 = new Vector2(rectTransform.sizeDelta.x / rect.width, rectTransform.sizeDelta.y / rect.height);
-		this.image.material.SetVector(rectId, new Vector4(vector2.x, vector2.y, vector3.x, vector3.y));
+		Vector2 sizeRatio = new Vector2(rectTransform.sizeDelta.x / rect.width, rectTransform.sizeDelta.y / rect.height);
+		this.image.material.SetVector(rectId, new Vector4(centerRatio.x, centerRatio.y, sizeRatio.x, sizeRatio.y));
 		// Degrees to radians, e.g. 90 gives about 1.5708.
-		float num = 0.017453292f * rectTransform.localEulerAngles.z;
-		this.image.material.SetFloat(rotId, num);
+		float rotation = 0.017453292f * rectTransform.localEulerAngles.z;
+		this.image.material.SetFloat(rotId, rotation);
 	}
 
 	private void Update()
