@@ -27,10 +27,10 @@ public class GeminiOutlineComponent : Shadow
 		List<UIVertex> list = ListPool<UIVertex>.Get();
 		verts.GetUIVertexStream(list);
 		// Reserves list count × 5^colours up front, e.g. 6 vertices with 2 colours reserves 150.
-		int num = list.Count * (int)Mathf.Pow(5f, (float)this.outlineColors.Length);
-		if (list.Capacity < num)
+		int capacity = list.Count * (int)Mathf.Pow(5f, (float)this.outlineColors.Length);
+		if (list.Capacity < capacity)
 		{
-			list.Capacity = num;
+			list.Capacity = capacity;
 		}
 		int start = 0;
 		int count = list.Count;
