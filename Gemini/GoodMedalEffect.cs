@@ -21,7 +21,7 @@ public class GoodMedalEffect : MonoBehaviour
 		Vector2 sizeRatio = new Vector2(rectTransform.sizeDelta.x / rect.width, rectTransform.sizeDelta.y / rect.height);
 		this.image.material.SetVector(rectId, new Vector4(centerRatio.x, centerRatio.y, sizeRatio.x, sizeRatio.y));
 		// Degrees to radians, e.g. 90 gives about 1.5708.
-		float rotation = 0.017453292f * rectTransform.localEulerAngles.z;
+		float rotation = Mathf.Deg2Rad * rectTransform.localEulerAngles.z;
 		this.image.material.SetFloat(rotId, rotation);
 	}
 
