@@ -59,9 +59,8 @@ namespace Gemini
 			// the button handlers are registered again on each deploy.
 			if (_tabMenu == null)
 			{
-				var foo = await SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.DeployHorizontalTabMenu(
+				_tabMenu = await SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.DeployHorizontalTabMenu(
 					this, new LayoutOption{MarginTop = 55, MarginLeft = 230}, null);
-				_tabMenu = foo;
 				_tabMenu.Initialize(new List<string> {"ここで釣れる魚", "大会ランキング"});
 				// The handler is async void in effect, so a quick tab switch can let two list
 				// updates interleave; the SetActive loop runs only after the awaited update
