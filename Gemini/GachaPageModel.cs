@@ -193,9 +193,9 @@ namespace Gemini
                 SceneModel.View.ShowConfirmDialog("確認", "冥霊石が足りません。冥霊石を購入しますか？", async () =>
                 {
                     // ショップの初期表示タブ指定
-                    var model1 = SceneModel.FindModel<ShopPageModel>();
+                    var shopPageModel = SceneModel.FindModel<ShopPageModel>();
                     // The shop tab is set before loading so the shop opens on the point tab.
-                    model1.InitialShopTabType = ShopTabType.Point;
+                    shopPageModel.InitialShopTabType = ShopTabType.Point;
 
                     // ショップへ
                     await SceneModel.Loader.Load(SceneModel, SceneFlag.Shop, ViewLayerFlagName.ShopMain, forHistory: true);
