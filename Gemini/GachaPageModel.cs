@@ -150,7 +150,7 @@ namespace Gemini
                         activePayment = panel.Payment;
                         // Price is cast to int before subtracting, e.g. 250 held and a price of
                         // 300 gives -50, which marks the player as short.
-                        restGems = canSpendGems - (int) panel.Payment.Price;
+                        restGems = canSpendGems - panel.Payment.Price;
                         if (restGems < 0)
                         {
                             isGemShort = true;
@@ -174,7 +174,7 @@ namespace Gemini
                         {
                             //10回引きの手持ちと比較する
                             activePayment = panel.PaymentForMulti;
-                            restGems = canSpendGems - (int) panel.PaymentForMulti.Price;
+                            restGems = canSpendGems - panel.PaymentForMulti.Price;
                             if (restGems < 0)
                             {
                                 isGemShort = true;
@@ -342,7 +342,7 @@ namespace Gemini
         public CurrentGachaBoxEntity GetCurrentGachaBoxEntity()
         {
             var CurrentGachaBoxEntity = default(CurrentGachaBoxEntity);
-            GachaBoxEntities.TryGetValue((long)CurrentGachaViewEntity.GachaId, out CurrentGachaBoxEntity);
+            GachaBoxEntities.TryGetValue(CurrentGachaViewEntity.GachaId, out CurrentGachaBoxEntity);
 
             return CurrentGachaBoxEntity;
         }
