@@ -133,11 +133,11 @@ namespace Gemini
                 c_maxSize.text = string.Format("{0:0.00}", maxSize / 100f) + seafoodUnit;
                 c_minSize.text = string.Format("{0:0.00}", minSize / 100f) + seafoodUnit;
                 var cMaxCrown = FishingUtil.GetCrown(result.Max);
-                ShowCrown(c_crown, (int)cMaxCrown);
+                ShowCrown(c_crown, cMaxCrown);
 
                 t_record.text = string.Format("{0:0.00}", result.Record / 100f) + seafoodUnit;
                 var mRecordCrown = FishingUtil.GetCrown(result.Record);
-                ShowCrown(t_crown, (int)mRecordCrown);
+                ShowCrown(t_crown, mRecordCrown);
             }
             else
             {

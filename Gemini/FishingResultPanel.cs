@@ -63,11 +63,11 @@ namespace Gemini
             c_maxSize.text = string.Format("{0:0.00}", result.Max / 100f);
             c_minSize.text = string.Format("{0:0.00}", result.Min / 100f);
             var cMaxCrown = FishingUtil.GetCrown(result.Max);
-            ShowCrown(c_crown, (int)cMaxCrown);
+            ShowCrown(c_crown, cMaxCrown);
 
             t_record.text = string.Format("{0:0.00}", result.Record / 100f);
             var mRecordCrown = FishingUtil.GetCrown(result.Record);
-            ShowCrown(t_crown, (int)mRecordCrown);
+            ShowCrown(t_crown, mRecordCrown);
 
             // Score values are written as they arrive. The level and the score to the next level
             // are worked out from the total score.
