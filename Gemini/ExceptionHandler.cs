@@ -235,18 +235,17 @@ namespace Gemini
         {
             // エラー判定（クライアント側で独自で作ったもの）からエラーコードを取得する
             int i = (int)errorType;
-            string str;
+            string code;
             // Ordinals past the table fall back to the bare number, e.g. ErrorType 20 shows "20".
             // Today all 17 values have a code.
             if(i < this.BaseErrorCode.Length){
-                str = this.BaseErrorCode[i];
+                code = this.BaseErrorCode[i];
             }
             else{
-                str = $"{i}";
+                code = $"{i}";
             }
 
-            var result = $"エラーコード : {str}\n";
-            return result;
+            return $"エラーコード : {code}\n";
         }
         private string GetErrorMessage(ErrorType errorType)
         {
