@@ -39,9 +39,7 @@ namespace Gemini
 
 		public RectTransform GetRect()
 		{
-			var rect = this.gameObject.GetComponent<RectTransform>();
-
-			return rect;
+			return this.gameObject.GetComponent<RectTransform>();
 		}
 
 		public virtual async Task<PrefabType> Deploy<PrefabType>(PrefabType original
