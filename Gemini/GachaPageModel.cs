@@ -108,9 +108,7 @@ namespace Gemini
             //課金アニメーションのキャッシュ
             CurrentPaymentForAnimation = payment;
 
-            var drawResult = await GachaService.Instance.DrawGacha(payment, drawCount, unitId, gachaStepUpId);
-
-            return drawResult;
+            return await GachaService.Instance.DrawGacha(payment, drawCount, unitId, gachaStepUpId);
         }
 
         public ReactiveProperty<GachaTabType2> TabType = new ReactiveProperty<GachaTabType2>(GachaTabType2.Gem);
