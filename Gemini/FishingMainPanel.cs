@@ -633,8 +633,7 @@ namespace Gemini
 				FishButtonObject.transform.localPosition = new Vector2(553f, -235f);
 			}
 
-			FishingLogList prefab = await ListPrefabCache.Instance.DeployFishingLogList(this, new ListLayoutOption{ Width = 259, MarginLeft = 0, MarginTop = 140, MarginBottom = 193, SpacingScrollbarForSide = -20 });
-			_fishingLogList = prefab;
+			_fishingLogList = await ListPrefabCache.Instance.DeployFishingLogList(this, new ListLayoutOption{ Width = 259, MarginLeft = 0, MarginTop = 140, MarginBottom = 193, SpacingScrollbarForSide = -20 });
 			_fishingLogList.gameObject.SetActive(false);
 
 			if (_fishingMainSpineWorld == null)
@@ -646,8 +645,7 @@ namespace Gemini
 
 			if (_fishingAnimationPanel == null)
 			{
-				var ap = await fishingAnimationPanelPrefab.Deploy<FishingAnimationPanel>(fishingAnimationPanelPrefab, this, new LayoutOption() { UseBottomAnchor = true });
-				_fishingAnimationPanel = ap;
+				_fishingAnimationPanel = await fishingAnimationPanelPrefab.Deploy<FishingAnimationPanel>(fishingAnimationPanelPrefab, this, new LayoutOption() { UseBottomAnchor = true });
 
 				_fishingAnimationPanel.FloatRippleObj.gameObject.SetActive(false);
 				_fishingAnimationPanel.OnResetSplash();
