@@ -391,8 +391,7 @@ public class GachaAnimationSetting : ScriptableObject
     {
         // Assigns and plays even when Load returns null, for example when the config yields an
         // empty bundle or asset name.
-        var load = await Load(enableCache);
-        director.playableAsset = load;
+        director.playableAsset = await Load(enableCache);
         director.Play();
     }
 
