@@ -243,7 +243,7 @@ namespace Gemini
                 }
             });
 
-            var disposable2 = detailModel?.OnViewZoom
+            var zoomSubscription = detailModel?.OnViewZoom
                 .Subscribe(async entity =>
                 {
                     // Zoom panel is deployed once and reused; Undeploy discards it.
@@ -258,7 +258,7 @@ namespace Gemini
                 })
                 .AddTo(this);
 
-            var disposable3 = detailModel?.OnViewFront
+            var frontSubscription = detailModel?.OnViewFront
                 .Subscribe(_ =>
                 {
                     transform.SetAsLastSibling();
