@@ -19,11 +19,11 @@ namespace Gemini
         
         public static float GetZoomSize2D(this Camera cam, Rect rect)
         {
-            float a = cam.aspect;
-            float b = rect.width / rect.height;
+            float screenAspect = cam.aspect;
+            float rectAspect = rect.width / rect.height;
             // Orthographic size is half the visible height. A rect wider than the screen uses
             // width/aspect, e.g. width 10 at aspect 2 gives 2.5.
-            return .5f * (a >= b ? rect.height : rect.width / a);
+            return .5f * (screenAspect >= rectAspect ? rect.height : rect.width / screenAspect);
         }
     }
 }
