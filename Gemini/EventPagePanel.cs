@@ -370,9 +370,9 @@ namespace Gemini
             _itemIcons.Add(icon);
             icon.IsLongClickable = true;
             icon.SetLimitedDate(itemEntity.StartAt, itemEntity.EndAt);
-            RectTransform ret = icon.gameObject.GetComponent<RectTransform>();
-            float origW = ret.sizeDelta.x;     //アイテムアイコンの本来与えられているサイズを取得
-            float origH = ret.sizeDelta.y;
+            RectTransform iconRect = icon.gameObject.GetComponent<RectTransform>();
+            float origW = iconRect.sizeDelta.x;     //アイテムアイコンの本来与えられているサイズを取得
+            float origH = iconRect.sizeDelta.y;
 
             float curW = 55;
             float curH = 55;

@@ -101,9 +101,9 @@ namespace Gemini
             );
             icon.IsLongClickable = true;
             icon.SetLimitedDate(itemEntity.StartAt, itemEntity.EndAt);
-            RectTransform ret = icon.gameObject.GetComponent<RectTransform>();
-            float origW = ret.sizeDelta.x;     //アイテムアイコンの本来与えられているサイズを取得
-            float origH = ret.sizeDelta.y;
+            RectTransform iconRect = icon.gameObject.GetComponent<RectTransform>();
+            float origW = iconRect.sizeDelta.x;     //アイテムアイコンの本来与えられているサイズを取得
+            float origH = iconRect.sizeDelta.y;
 
             float curW = iconSize;
             float curH = iconSize;
