@@ -84,30 +84,30 @@ namespace Gemini
 			receiveButtonOn.OnClick(async (_) => {
 				// Starts from an empty result so a reward type outside the four cases still
 				// reaches the checks below without a request.
-				RaidEventRewardTaskResult ret = new RaidEventRewardTaskResult();
+				RaidEventRewardTaskResult result = new RaidEventRewardTaskResult();
 				switch (rewardState.RewardType) {
 					case RaidRewardType.PrivateBossReward:
 					case RaidRewardType.PrivateAreaReward: {
-						ret = await RaidEventService.Instance.ReceivePrivateReward(rewardState.event_rward_id, raidEventId);
+						result = await RaidEventService.Instance.ReceivePrivateReward(rewardState.event_rward_id, raidEventId);
 						break;
 					}
 					case RaidRewardType.PublicBossReward:
 					case RaidRewardType.PublicAreaReward: {
-						ret = await RaidEventService.Instance.ReceivePublicReward(rewardState.event_rward_id , raidEventId);
+						result = await RaidEventService.Instance.ReceivePublicReward(rewardState.event_rward_id , raidEventId);
 						break;
 					}
 				}
 
 				// An expiry message is shown but processing continues, so any returned items are
 				// still displayed.
-				if (ret.itemReceiveState == ItemReceiveState.Expired) {
+				if (result.itemReceiveState == ItemReceiveState.Expired) {
 					model.View.ShowMessageDialog("確認", "アイテムの使用期限が過ぎています");
 				}
 
-				if (ret.RewardItems.Any()) {
+				if (result.RewardItems.Any()) {
 					// Unlike the receive callback, this delegate is invoked without a null check
 					// and must be assigned before a claim with items.
-					ShowRewardDialog.Invoke(ret.RewardItems);
+					ShowRewardDialog.Invoke(result.RewardItems);
 				}
 
 				OnClickReceiveButton?.Invoke(rewardState.RewardType , 1);
