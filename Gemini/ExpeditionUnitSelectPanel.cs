@@ -867,12 +867,12 @@ namespace Gemini
          {
             int rtnTotal = 0;
 
-            bool isValue1 = string.IsNullOrEmpty(entity.ConditionValue1);
-            var value = isValue1 ? entity.ConditionValue2 : entity.ConditionValue1;
+            bool isValue1Empty = string.IsNullOrEmpty(entity.ConditionValue1);
+            var value = isValue1Empty ? entity.ConditionValue2 : entity.ConditionValue1;
 
             var level = int.Parse(value);
 
-            if (!isValue1)
+            if (!isValue1Empty)
             {
                rtnTotal = this._expeditionUnits.Where(unit => level <= unit.Unit.Level).Count();
             }
@@ -901,12 +901,12 @@ namespace Gemini
          {
             int rtnTotal=0;
 
-            bool isValue1 = string.IsNullOrEmpty(entity.ConditionValue1);
-            var value = isValue1 ? entity.ConditionValue2 : entity.ConditionValue1;
+            bool isValue1Empty = string.IsNullOrEmpty(entity.ConditionValue1);
+            var value = isValue1Empty ? entity.ConditionValue2 : entity.ConditionValue1;
 
             var uncapCount = int.Parse(value);
 
-            if(!isValue1)
+            if(!isValue1Empty)
             {
                rtnTotal=this._expeditionUnits.Where(unit => uncapCount <= unit.Unit.UncapCount).Count();
             }
@@ -935,11 +935,11 @@ namespace Gemini
          {
             int rtnTotal = 0;
 
-            bool isValue1 = string.IsNullOrEmpty(entity.ConditionValue1);
-            var value = isValue1 ? entity.ConditionValue2 : entity.ConditionValue1;
+            bool isValue1Empty = string.IsNullOrEmpty(entity.ConditionValue1);
+            var value = isValue1Empty ? entity.ConditionValue2 : entity.ConditionValue1;
 
             var rarity = (Rarity)int.Parse(value);
-            if (!isValue1)
+            if (!isValue1Empty)
             {
                rtnTotal = this._expeditionUnits.Where(unit => rarity <= unit.Unit.Rarity).Count();
             }
@@ -970,11 +970,11 @@ namespace Gemini
          {
             int rtnTotal = 0;
 
-            bool isValue1 = string.IsNullOrEmpty(entity.ConditionValue1) ? true : false;
-            var value = isValue1 ? entity.ConditionValue2 : entity.ConditionValue1;
+            bool isValue1Empty = string.IsNullOrEmpty(entity.ConditionValue1) ? true : false;
+            var value = isValue1Empty ? entity.ConditionValue2 : entity.ConditionValue1;
 
             var friendship = int.Parse(value);
-            if (isValue1 == false)
+            if (isValue1Empty == false)
             {
                rtnTotal = this._expeditionUnits.Where(unit => friendship <= unit.Unit.Friendship).Count();
             }
@@ -1003,11 +1003,11 @@ namespace Gemini
          {
             int rtnTotal = 0;
 
-            bool isValue1 = string.IsNullOrEmpty(entity.ConditionValue1);
-            var value = isValue1 ? entity.ConditionValue2 : entity.ConditionValue1;
+            bool isValue1Empty = string.IsNullOrEmpty(entity.ConditionValue1);
+            var value = isValue1Empty ? entity.ConditionValue2 : entity.ConditionValue1;
             var totalPower = int.Parse(value);
 
-            if (!isValue1)
+            if (!isValue1Empty)
             {
                rtnTotal = this._expeditionUnits.Where(unit => totalPower <= unit.Unit.TotalPower()).Count();
             }
@@ -1408,11 +1408,11 @@ namespace Gemini
       {
          if (string.IsNullOrEmpty(condition.ConditionValue1) || string.IsNullOrEmpty(condition.ConditionValue2))
          {
-            bool isValue1 = string.IsNullOrEmpty(condition.ConditionValue1);
-            var value = isValue1 ? condition.ConditionValue2 : condition.ConditionValue1;
+            bool isValue1Empty = string.IsNullOrEmpty(condition.ConditionValue1);
+            var value = isValue1Empty ? condition.ConditionValue2 : condition.ConditionValue1;
             var rarity = (Rarity)int.Parse(value);
 
-            if (!isValue1)
+            if (!isValue1Empty)
             {
                // Units outside the bound are added once each to removeUnitList, which
                // CreateEditIcons removes from the list.
@@ -1448,11 +1448,11 @@ namespace Gemini
       {
          if (string.IsNullOrEmpty(condition.ConditionValue1) || string.IsNullOrEmpty(condition.ConditionValue2))
          {
-            bool isValue1 = string.IsNullOrEmpty(condition.ConditionValue1);
-            var value = isValue1 ? condition.ConditionValue2 : condition.ConditionValue1;
+            bool isValue1Empty = string.IsNullOrEmpty(condition.ConditionValue1);
+            var value = isValue1Empty ? condition.ConditionValue2 : condition.ConditionValue1;
             var friendship = int.Parse(value);
 
-            if (!isValue1)
+            if (!isValue1Empty)
             {
                foreach (var unit in allUnits.Where(unit => friendship > unit.Friendship).ToList())
                {
@@ -1486,11 +1486,11 @@ namespace Gemini
       {
          if (string.IsNullOrEmpty(condition.ConditionValue1) || string.IsNullOrEmpty(condition.ConditionValue2))
          {
-            bool isValue1 = string.IsNullOrEmpty(condition.ConditionValue1);
-            var value = isValue1 ? condition.ConditionValue2 : condition.ConditionValue1;
+            bool isValue1Empty = string.IsNullOrEmpty(condition.ConditionValue1);
+            var value = isValue1Empty ? condition.ConditionValue2 : condition.ConditionValue1;
             var level = int.Parse(value);
 
-            if (!isValue1)
+            if (!isValue1Empty)
             {
                foreach (var unit in allUnits.Where(unit => level > unit.Level).ToList())
                {
@@ -1524,12 +1524,12 @@ namespace Gemini
       {
          if (string.IsNullOrEmpty(condition.ConditionValue1) || string.IsNullOrEmpty(condition.ConditionValue2))
          {
-            bool isValue1 = string.IsNullOrEmpty(condition.ConditionValue1);
-            var value = isValue1 ? condition.ConditionValue2 : condition.ConditionValue1;
+            bool isValue1Empty = string.IsNullOrEmpty(condition.ConditionValue1);
+            var value = isValue1Empty ? condition.ConditionValue2 : condition.ConditionValue1;
             var uncapCount = int.Parse(value);
 
 
-            if (!isValue1)
+            if (!isValue1Empty)
             {
                foreach (var unit in allUnits.Where(unit => uncapCount > unit.UncapCount).ToList())
                {
@@ -1563,11 +1563,11 @@ namespace Gemini
       {
          if (string.IsNullOrEmpty(condition.ConditionValue1) || string.IsNullOrEmpty(condition.ConditionValue2))
          {
-            bool isValue1 = string.IsNullOrEmpty(condition.ConditionValue1);
-            var value = isValue1 ? condition.ConditionValue2 : condition.ConditionValue1;
+            bool isValue1Empty = string.IsNullOrEmpty(condition.ConditionValue1);
+            var value = isValue1Empty ? condition.ConditionValue2 : condition.ConditionValue1;
             var totalPower = int.Parse(value);
 
-            if (!isValue1)
+            if (!isValue1Empty)
             {
                foreach (var unit in allUnits.Where(unit => totalPower > unit.TotalPower()).ToList())
                {
