@@ -58,8 +58,7 @@ public class GeminiOutlineComponent : Shadow
 			start = end;
 			end = verts.Count;
 			base.ApplyShadowZeroAlloc(verts, shadowColor, start, verts.Count, -x, -y);
-			int count2 = count + 1;
-			this.AddOutlines(verts, outlineColors, end, verts.Count, x, y, count2);
+			this.AddOutlines(verts, outlineColors, end, verts.Count, x, y, count + 1);
 		}
 	}
 
