@@ -822,9 +822,9 @@ namespace Gemini
 			// the int Range excludes its upper bound of 3.
 			var randUnit = unitNum <= 2 ? 1 : UnityEngine.Random.Range(1, 3); // 1か2か
 
-			var pos = this.transform.parent.GetComponent<RectTransform>().rect.width;
+			var moveDistance = this.transform.parent.GetComponent<RectTransform>().rect.width;
 			// Slot 1 walks left and slot 2 walks right, each by the full width of the parent rect.
-			pos = randUnit == 1 ? pos * -1 : pos;
+			moveDistance = randUnit == 1 ? moveDistance * -1 : moveDistance;
 
 			int anime = UnityEngine.Random.Range(0, animName.Length);
 
@@ -856,14 +856,14 @@ namespace Gemini
 				// 1人の時
 				if (skeletonSubGraphicsList[randUnit].skeletonDataAsset == null)
 				{
-					var move = GetUnitMoveAnimation(randUnit, pos, time);
+					var move = GetUnitMoveAnimation(randUnit, moveDistance, time);
 
 					moveDisposaple = Observable.WhenAll(move).ToYieldInstruction();
 				}
 				// 2人1組の時
 				else
 				{
-					var moves = GetUnitMoveAnimations(randUnit, pos, time);
+					var moves = GetUnitMoveAnimations(randUnit, moveDistance, time);
 
 					moveDisposaple = Observable.WhenAll(moves).ToYieldInstruction();
 				}
