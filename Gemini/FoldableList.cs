@@ -135,7 +135,7 @@ namespace Gemini
 			var contentRectTransform = this.Content.gameObject.transform as RectTransform;
 			var position = contentRectTransform.anchoredPosition;
 			// 53 is the base toggle height: a 73-high toggle moves the content down by 20.
-			position.y = 53 - sizeDelta.y;
+			position.y = TOGGLE_BASE_SIZE - sizeDelta.y;
 			contentRectTransform.anchoredPosition = position;
 
 			// 全体のサイズを調整する
