@@ -273,23 +273,23 @@ namespace Gemini
         /// <returns></returns>
         public static GameObject MakeDragObject(GameObject prefab, Transform parent = null)
         {
-            var obj = Instantiate(prefab);
+            var dragObject = Instantiate(prefab);
             // Without a parent argument, the copy goes under the prefab's own parent so that the
             // local scale and position copied below keep their meaning.
             parent = parent == null ? prefab.transform.parent : parent;
 
-            obj.transform.SetParent(parent);
-            obj.transform.localScale = prefab.transform.localScale;
-            obj.transform.localPosition = prefab.transform.localPosition;
+            dragObject.transform.SetParent(parent);
+            dragObject.transform.localScale = prefab.transform.localScale;
+            dragObject.transform.localPosition = prefab.transform.localPosition;
 
             // Raycast targeting is turned off on the copy so it does not block the pointer from
             // reaching the drop targets beneath it.
-            foreach (var image in obj.transform.GetComponentsInChildren<UnityEngine.UI.Image>())
+            foreach (var image in dragObject.transform.GetComponentsInChildren<UnityEngine.UI.Image>())
             {
                 image.raycastTarget = false;
             }
 
-            return obj;
+            return dragObject;
         }
     }
 }
