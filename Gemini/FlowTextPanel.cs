@@ -196,15 +196,15 @@ namespace Gemini
 
         private Image MakeImage(Sprite sprite, Color? color)
         {
-            var obj = new GameObject("Image");
-            obj.transform.SetParent(transform);
-            var image = obj.AddComponent<Image>();
+            var imageObject = new GameObject("Image");
+            imageObject.transform.SetParent(transform);
+            var image = imageObject.AddComponent<Image>();
             image.sprite = sprite;
             if (color != null) {
                 image.color = color.Value;
             }
 
-            var rt = obj.GetComponent<RectTransform>();
+            var rt = imageObject.GetComponent<RectTransform>();
             rt.localScale = Vector2.one;
             rt.anchorMin = new Vector2(0, 1);
             rt.anchorMax = new Vector2(0, 1);
@@ -223,18 +223,18 @@ namespace Gemini
             Color? color,
             OutLineData[] outlines = null)
         {
-            GameObject obj = null;
+            GameObject textObject = null;
             Text        result = null;
 
             if (textPrefab == null) {
-                obj = new GameObject("Text");
-                obj.transform.SetParent(transform);
-                result = obj.AddComponent<Text>();
+                textObject = new GameObject("Text");
+                textObject.transform.SetParent(transform);
+                result = textObject.AddComponent<Text>();
                 result.font = font;
                 result.lineSpacing = this.lineSpacing;
             } else {
-                obj = Instantiate(textPrefab.gameObject, transform);
-                result = obj.GetComponent<Text>();
+                textObject = Instantiate(textPrefab.gameObject, transform);
+                result = textObject.GetComponent<Text>();
             }
 
             result.fontSize = fontSize;
@@ -248,18 +248,18 @@ namespace Gemini
             // A given outline array replaces any Outline components the prefab already carries. A
             // null array keeps them.
             if (outlines != null) {
-                foreach (var outline in obj.GetComponentsInChildren<Outline>()) {
+                foreach (var outline in textObject.GetComponentsInChildren<Outline>()) {
                     Destroy(outline);
                 }
                 foreach (var data in outlines) {
-                    var outLine = obj.AddComponent<Outline>();
+                    var outLine = textObject.AddComponent<Outline>();
                     outLine.effectColor = data.Color; 
                     outLine.effectDistance = data.EffectDistance;
-                    outLine.gameObject.transform.SetParent(obj.transform);
+                    outLine.gameObject.transform.SetParent(textObject.transform);
                 }
             }
 
-            var rt = obj.GetComponent<RectTransform>();
+            var rt = textObject.GetComponent<RectTransform>();
             rt.localScale = Vector2.one;
             rt.anchorMin = new Vector2(0, 1);
             rt.anchorMax = new Vector2(0, 1);
