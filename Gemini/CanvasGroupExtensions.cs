@@ -12,39 +12,39 @@ namespace Gemini
     /// </summary>
     public static class CanvasGroupExtensions
     {
-        public static IEnumerator Fade(this CanvasGroup obj, CurveUtil.Curve<float> curve, float time, TimeNode timeNode)
-            => CoroutineUtil.Move(a =>
+        public static IEnumerator Fade(this CanvasGroup canvasGroup, CurveUtil.Curve<float> curve, float time, TimeNode timeNode)
+            => CoroutineUtil.Move(alpha =>
                 {
                     // Unity's null check also catches a CanvasGroup destroyed while the fade is
                     // still running, so the step is skipped instead of throwing.
-                    if (null != obj)
+                    if (null != canvasGroup)
                     {
-                        obj.alpha = a;
+                        canvasGroup.alpha = alpha;
                     }
                 }, curve, time, () => timeNode.Delta);
 
-        public static IEnumerator FadeTo(this CanvasGroup obj, float to, float time, TimeNode timeNode)
+        public static IEnumerator FadeTo(this CanvasGroup canvasGroup, float to, float time, TimeNode timeNode)
         {
-            if (null == obj)
+            if (null == canvasGroup)
             {
                 yield break;
             }
 
             // Because this is an iterator, the start alpha is read when the coroutine first runs,
             // not when FadeTo is called.
-            yield return Fade(obj, CurveUtil.MakeLine(obj?.alpha ?? 0, to), time, timeNode);
+            yield return Fade(canvasGroup, CurveUtil.MakeLine(canvasGroup?.alpha ?? 0, to), time, timeNode);
         }
 
-        public static IEnumerator FadeTo(this CanvasGroup obj, float to, CurveUtil.Curve<float> easing, float time, TimeNode timeNode)
+        public static IEnumerator FadeTo(this CanvasGroup canvasGroup, float to, CurveUtil.Curve<float> easing, float time, TimeNode timeNode)
         {
-            if (null == obj)
+            if (null == canvasGroup)
             {
                 yield break;
             }
 
             // The start alpha is re-read on every step, so each step eases from the current alpha
             // toward the target rather than from the alpha the fade began with.
-            yield return Fade(obj, s => CurveUtil.Line(obj?.alpha ?? 0, to, easing(s)), time, timeNode);
+            yield return Fade(canvasGroup, s => CurveUtil.Line(canvasGroup?.alpha ?? 0, to, easing(s)), time, timeNode);
         }
     }
 }
