@@ -464,8 +464,7 @@ namespace Gemini
         {
             // t starts at the from fill and rises by frame time, so one full fill from 0 takes
             // about one second.
-            var rate = 1.0f * fromRate;
-            var t = rate;
+            var t = 1.0f * fromRate;
 
             while (t <= 1f)
             {
