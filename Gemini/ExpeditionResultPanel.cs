@@ -72,7 +72,7 @@ namespace Gemini
         [SerializeField]
         private ExpeditionPointRewardDialog pointRewardDialogPrefab = null;
         // ダイアログ
-        private ExpeditionPointRewardDialog _pointRewardDialogPrefab = null;
+        private ExpeditionPointRewardDialog _pointRewardDialog = null;
 
         /// <summary>
         /// Milestone rewards reached by this result, in order; filled once per SetDisplayInfo call
@@ -302,12 +302,12 @@ namespace Gemini
 
 
             // The reward popup is created on first need and reused afterwards.
-            if (_pointRewardDialogPrefab == null && pointRewardList.Count > 0)
+            if (_pointRewardDialog == null && pointRewardList.Count > 0)
             {
-                _pointRewardDialogPrefab = await DialogComponentBase<ExpeditionPointRewardDialog.ShowParameter>.DeployAsDialog<ExpeditionPointRewardDialog>(pointRewardDialogPrefab, this);
+                _pointRewardDialog = await DialogComponentBase<ExpeditionPointRewardDialog.ShowParameter>.DeployAsDialog<ExpeditionPointRewardDialog>(pointRewardDialogPrefab, this);
             }
 
-            _pointRewardDialogPrefab.Show(new ExpeditionPointRewardDialog.ShowParameter(pointRewardList));
+            _pointRewardDialog.Show(new ExpeditionPointRewardDialog.ShowParameter(pointRewardList));
         }
 
         private IEnumerator SliderResult(ExpeditionSquadEntity entity, float afterRate, float beforeRate, ExpeditionSuccessType successType, ExpeditionPointRewardEntity pointRewardInfo)
