@@ -94,26 +94,26 @@ namespace Gemini
             // Shared by every scene-switch and home handler so that a second tap while a load is
             // awaited is ignored; each handler clears it before awaiting and sets it again
             // afterwards.
-            var isChangeFlag = true;
+            var canChangeScene = true;
 
             fishingButton.OnClick(async _ =>
             {
-                if (isChangeFlag)
+                if (canChangeScene)
                 {
-                    isChangeFlag = false;
+                    canChangeScene = false;
                     // Creation particles are stopped before leaving for another scene.
                     _createAnimation?.EndCreationParticles();
                     await SceneModel.Loader.Load(SceneFlag.Fishing, isAddToHistory: true);
-                    isChangeFlag = true;
+                    canChangeScene = true;
                 }
             });
             townButton.OnClick(async _ =>
             {
-                if (isChangeFlag)
+                if (canChangeScene)
                 {
-                    isChangeFlag = false;
+                    canChangeScene = false;
                     await SceneModel.Loader.Load(SceneFlag.HeadQuarter,isAddToHistory: true);
-                    isChangeFlag = true;
+                    canChangeScene = true;
                 }
             });
             
@@ -125,12 +125,12 @@ namespace Gemini
                     
                     craftButton.OnClick(async _ =>
                     {
-                        if (isChangeFlag)
+                        if (canChangeScene)
                         {
-                            isChangeFlag = false;
+                            canChangeScene = false;
                             _createAnimation?.EndCreationParticles();
                             await SceneModel.Loader.Load(SceneFlag.Craft,isAddToHistory: true);
-                            isChangeFlag = true;
+                            canChangeScene = true;
                         }
                     });
                     
@@ -143,12 +143,12 @@ namespace Gemini
                     
                     cookButton.OnClick(async _ =>
                     {
-                        if (isChangeFlag)
+                        if (canChangeScene)
                         {
-                            isChangeFlag = false;
+                            canChangeScene = false;
                             _createAnimation?.EndCreationParticles();
                             await SceneModel.Loader.Load(SceneFlag.Cook,isAddToHistory: true);
-                            isChangeFlag = true;
+                            canChangeScene = true;
                         }
                     });
                     
@@ -326,11 +326,11 @@ namespace Gemini
             {
                 // Home is reachable only from the Cook or Craft scene, and only while no other
                 // scene change is in progress.
-                if (isChangeFlag && (SceneModel.Loader.CurrentScene == SceneFlag.Cook || SceneModel.Loader.CurrentScene == SceneFlag.Craft))
+                if (canChangeScene && (SceneModel.Loader.CurrentScene == SceneFlag.Cook || SceneModel.Loader.CurrentScene == SceneFlag.Craft))
                 {
-                    isChangeFlag = false;
+                    canChangeScene = false;
                     await SceneModel.Loader.Load(SceneFlag.Home, isAddToHistory: true);
-                    isChangeFlag = true;
+                    canChangeScene = true;
                 }
             });
         }

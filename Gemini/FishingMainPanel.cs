@@ -332,34 +332,34 @@ namespace Gemini
 			// One flag shared by every scene-change button, so a second tap on any of them is
 			// ignored while a load is in progress. If Load throws, the flag stays false and these
 			// buttons stop working.
-			bool isChangeFlag = true;
+			bool canChangeScene = true;
 			townButton.OnClick(async _ =>
 			{
-				if (isChangeFlag)
+				if (canChangeScene)
 				{
-					isChangeFlag = false;
+					canChangeScene = false;
 					await SceneModel.Loader.Load(SceneFlag.HeadQuarter);
-					isChangeFlag = true;
+					canChangeScene = true;
 				}
 			});
 
 			cookButton.OnClick(async _ =>
 			{
-				if (isChangeFlag)
+				if (canChangeScene)
 				{
-					isChangeFlag = false;
+					canChangeScene = false;
 					await SceneModel.Loader.Load(SceneFlag.Cook);
-					isChangeFlag = true;
+					canChangeScene = true;
 				}
 			});
 
 			craftButton.OnClick(async _ =>
 			{
-				if (isChangeFlag)
+				if (canChangeScene)
 				{
-					isChangeFlag = false;
+					canChangeScene = false;
 					await SceneModel.Loader.Load(SceneFlag.Craft);
-					isChangeFlag = true;
+					canChangeScene = true;
 				}
 			});
 
@@ -605,11 +605,11 @@ namespace Gemini
              {
                  // Home also requires the loader to be on the fishing scene, unlike the other
                  // scene buttons.
-                 if (isChangeFlag && SceneModel.Loader.CurrentScene == SceneFlag.Fishing)
+                 if (canChangeScene && SceneModel.Loader.CurrentScene == SceneFlag.Fishing)
                  {
-                     isChangeFlag = false;
+                     canChangeScene = false;
                      await SceneModel.Loader.Load(SceneFlag.Home);
-                     isChangeFlag = true;
+                     canChangeScene = true;
                  }
              });
 
