@@ -257,9 +257,7 @@ namespace Gemini
         /// </summary>
         public void Ignition(ShopResultEntity shopResult)
         {
-            var cp = CurrentPaymentResult;
-
-            PlatformPointPaymentSuccess(cp);
+            PlatformPointPaymentSuccess(CurrentPaymentResult);
 
             CurrentPaymentResult = null;
         }
