@@ -55,10 +55,10 @@ namespace Gemini
             }
 
             var icon = UnitIcon.GetInstance(beforeUnit, BeforeUnitParent);
-            var icon2 = UnitIcon.GetInstance(afterUnit, AfterUnitParent);
+            var afterIcon = UnitIcon.GetInstance(afterUnit, AfterUnitParent);
             // Only the candidate icon has long-click turned off. The current favourite keeps its
             // default.
-            icon2.IsLongClickable = false;
+            afterIcon.IsLongClickable = false;
 
             BeforeUnitName.text = beforeUnit.UnitName;
             AfterUnitName.text = afterUnit.UnitName;
