@@ -406,9 +406,9 @@ namespace Gemini
             case ItemType.Sparepart:
                // Only the listed item types compare owned against needed; any other type gets no
                // count text.
-               var need = ItemService.Instance.GetItem(item.ItemType, item.Id,null);
-               text.text = need.Quantity.ToString() + "/" + item.Quantity.ToString();
-               if (item.Quantity > need.Quantity)
+               var ownedItem = ItemService.Instance.GetItem(item.ItemType, item.Id,null);
+               text.text = ownedItem.Quantity.ToString() + "/" + item.Quantity.ToString();
+               if (item.Quantity > ownedItem.Quantity)
                {
                   this.isNeedItemEnough = true;
                   text.color = Color.red;
