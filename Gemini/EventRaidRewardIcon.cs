@@ -65,8 +65,8 @@ namespace Gemini
 				}
 				default: {
 					var masterItem = ItemService.Instance.GetMasterItem(item.ItemType , item.Id , item.Quantity);
-					var ins = CommonComponentPrefabCache.Instance.MakeItemIcon(itemIcon.transform, masterItem, false, true);
-					ins.ShowItemQuantity(false);
+					var icon = CommonComponentPrefabCache.Instance.MakeItemIcon(itemIcon.transform, masterItem, false, true);
+					icon.ShowItemQuantity(false);
 					// For other items the quantity is hidden on the icon and written into the name
 					// instead, e.g. "Potion" with quantity 3 gives "Potionx3".
 					itemName.text = string.Format("{0}x{1}" , masterItem.Name , masterItem.Quantity);
