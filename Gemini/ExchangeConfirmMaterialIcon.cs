@@ -36,17 +36,17 @@ namespace Gemini
                 case ItemType.UNIT:
                     break;
                 case ItemType.GUARDIAN:
-                    var icon_guardian = GuardianIcon.GetInstance(GuardianService.Instance.MakeGuestGuardianEntity(requiredItem.RequiredSubId, 0L, requiredItem.RequiredPlusValue), GuardianIcon.UsingSituation.Shop);
-                    icon_guardian.transform.localScale = new Vector3(.5f, .5f);
-                    icon_guardian.transform.SetParent(iconArea.transform, false);
+                    var guardianIcon = GuardianIcon.GetInstance(GuardianService.Instance.MakeGuestGuardianEntity(requiredItem.RequiredSubId, 0L, requiredItem.RequiredPlusValue), GuardianIcon.UsingSituation.Shop);
+                    guardianIcon.transform.localScale = new Vector3(.5f, .5f);
+                    guardianIcon.transform.SetParent(iconArea.transform, false);
 
                     break;
                 default: // それら以外のアイテムはアイテム
                     var icon = SingletonMonoBehaviour<Gemini.Resource.Cache.CommonComponentPrefabCache>.Instance
                         .MakeItemIcon(iconArea.transform, item, false, true, null, true);
-                    var c = icon.IconButton.colors;
-                    c.pressedColor = new Color(255, 255, 255);
-                    icon.IconButton.colors = c;
+                    var colors = icon.IconButton.colors;
+                    colors.pressedColor = new Color(255, 255, 255);
+                    icon.IconButton.colors = colors;
                     icon.transform.localScale = new Vector3(.5f, .5f);
                     icon.SetLimitedDate(item.StartAt, item.EndAt);
 
