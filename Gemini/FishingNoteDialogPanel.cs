@@ -119,11 +119,11 @@ namespace Gemini {
             continue;
           }
 
-          var if_SeafoodIcon = _seafoodList.AddIcon(seafood, isAll);
-          if_SeafoodIcon.UseWideFrameOnSelect = true;
+          var seafoodIcon = _seafoodList.AddIcon(seafood, isAll);
+          seafoodIcon.UseWideFrameOnSelect = true;
           // The detail dialog gets the list it was opened from, narrowed to caught fish outside
           // the all tab, so paging in the detail view matches what was shown.
-          if_SeafoodIcon.OnClick = async (_seafood) => {
+          seafoodIcon.OnClick = async (_seafood) => {
             _seafoodList.Select(_seafood.Id.ToString());
             var dialog = await SingletonMonoBehaviour<FishingPagePrefabCache>.Instance.DeployFishingDetailDialog(this);
             FishingDetailDialog.ShowParameter parameter = new FishingDetailDialog.ShowParameter {
