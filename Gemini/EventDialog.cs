@@ -65,11 +65,10 @@ namespace Gemini
             Observable.Return(Unit.Default)
                 .Subscribe(async _ =>
                 {
-                    var eventDetailObj =
+                    _targetEventDetailObject =
                         await param.TargetDeployableObject.Deploy<DeployableComponentBase>(
                             param.TargetDeployableObject, this,
                             new LayoutOption(), DeployerRoot);
-                    _targetEventDetailObject = eventDetailObj;
                     
                     OnCallBack?.Invoke(_targetEventDetailObject);
                 })
