@@ -40,12 +40,12 @@ namespace Gemini
 
             // Clamping repeats the end points so the first and last segments have a neighbour to
             // use.
-            var previ = Mathf.Clamp(i - 1, 0, this.Values.Count - 1);
-            var seci  = Mathf.Clamp(i + 0, 0, this.Values.Count - 1);
-            var third = Mathf.Clamp(i + 1, 0, this.Values.Count - 1);
-            var nexti = Mathf.Clamp(i + 2, 0, this.Values.Count - 1);
+            var prevIndex = Mathf.Clamp(i - 1, 0, this.Values.Count - 1);
+            var fromIndex = Mathf.Clamp(i + 0, 0, this.Values.Count - 1);
+            var toIndex   = Mathf.Clamp(i + 1, 0, this.Values.Count - 1);
+            var nextIndex = Mathf.Clamp(i + 2, 0, this.Values.Count - 1);
 
-            return CalcCubic(this.Values[previ], this.Values[seci], this.Values[third], this.Values[nexti], t);
+            return CalcCubic(this.Values[prevIndex], this.Values[fromIndex], this.Values[toIndex], this.Values[nextIndex], t);
         }
 
         public abstract T CalcCubic(T p0, T p1, T p2, T p3, float t);
