@@ -109,7 +109,7 @@ namespace Gemini
                         var disposables = new CompositeDisposable();
                         // The server call fires after 5 s; cancelling the progress dialog disposes
                         // it first, so nothing is sent.
-                        var subscriptionA = Observable.ReturnUnit()
+                        var disassembleSubscription = Observable.ReturnUnit()
                             .Delay(TimeSpan.FromSeconds(5))
                             .Subscribe(async __ =>
                             {
@@ -133,14 +133,14 @@ namespace Gemini
                             .AddTo(disposables);
 
                         int count = 0;
-                        var subscriptionB = Observable.Interval(TimeSpan.FromSeconds(0.8))
+                        var progressSubscription = Observable.Interval(TimeSpan.FromSeconds(0.8))
                             .Subscribe(__ =>
                             {
                                 count++;
                                 // Cycles 1,2,3,0 dots, padded with full-width spaces to four
                                 // characters so the text width stays steady.
-                                var getNo = count % 4;
-                                string message = new string('・', getNo) + new string('　', 4 - getNo);
+                                var dotCount = count % 4;
+                                string message = new string('・', dotCount) + new string('　', 4 - dotCount);
                                 SceneModel.View.ShowMessageDialog("分解中", "分解中" + message, () =>
                                 {
                                     disposables.Dispose();
@@ -151,8 +151,8 @@ namespace Gemini
 
                         // Both subscriptions were already added via AddTo; adding them again has
                         // no further effect beyond a second Dispose.
-                        disposables.Add(subscriptionA);
-                        disposables.Add(subscriptionB);
+                        disposables.Add(disassembleSubscription);
+                        disposables.Add(progressSubscription);
                     });
                 }
                 , 0.5f);
