@@ -54,9 +54,9 @@ namespace Gemini
 		private void Awake()
 		{
 			// Toggle値の変更時の動作を登録
-			this.toggle.onValueChanged.AddListener((bool b) =>
+			this.toggle.onValueChanged.AddListener((bool isOn) =>
 			{
-				this.OnValueChanged(b);
+				this.OnValueChanged(isOn);
 			});
 
 			// レイアウトを調整する
