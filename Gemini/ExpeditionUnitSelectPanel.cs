@@ -327,14 +327,14 @@ namespace Gemini
       /// <summary>
       /// ミッション発生状況に関する文を表示します。
       /// </summary>
-      /// <param name="num">達成数</param>
+      /// <param name="achievedCount">達成数</param>
       /// <param name="max">達成達成の為に最低限必要な数</param>
-      void SetShowMissionProgressText(ExpeditionTaskConditionCategory category,int num,int max,int index)
+      void SetShowMissionProgressText(ExpeditionTaskConditionCategory category,int achievedCount,int max,int index)
       {
           // Only the tab currently shown is written, since both categories share the same text
           // slots.
           if (category == this.descriptionEnum)
-              this.missionProgress[index].text = $"{num}/{max}";
+              this.missionProgress[index].text = $"{achievedCount}/{max}";
       }
 
       /// <summary>
