@@ -385,7 +385,7 @@ namespace Gemini
         private void RefreshAllIcons()
         {
             int canGiftQuantity = 0;
-            bool exMessageFlg = false;
+            bool isHintShown = false;
             foreach (var icon in _itemList.ListBody.GetAllIcon())
             {
                 if (RefreshIcon(icon as ItemIcon))
@@ -413,19 +413,19 @@ namespace Gemini
                     if (canGiftQuantity <= 0)
                     {
                         _itemList.SetMessageText("曜日クエストの\n<color=#FFEB0D>「プレゼントアイテムクエスト-絆-」</color>にて、\n親愛度を150%まで上げるのに必要なアイテムを\n入手することが可能です。");
-                        exMessageFlg = true;
+                        isHintShown = true;
                     }
                 }
                 else
                 {
                     _itemList.SetMessageText("<color=#FF0000>神化状態でLv.Max</color>にすることで、\n親愛度が<color=#FFEB0D>150%まで</color>解放されます。");
-                    exMessageFlg = true;
+                    isHintShown = true;
                 }
             }
 
 
             // While a hint is shown, every icon goes back to white even if it cannot be gifted.
-            if (exMessageFlg)
+            if (isHintShown)
             {
                 foreach (var icon in _itemList.ListBody.GetAllIcon())
                 {
