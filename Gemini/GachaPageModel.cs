@@ -146,7 +146,7 @@ namespace Gemini
                     if (panel.Payment != null)
                     {
                         activePayment = panel.Payment;
-                        // Price is cast to int before subtracting, e.g. 250 held and a price of
+                        // Price is subtracted from the held gems, e.g. 250 held and a price of
                         // 300 gives -50, which marks the player as short.
                         restGems = canSpendGems - panel.Payment.Price;
                         if (restGems < 0)
