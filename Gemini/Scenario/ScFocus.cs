@@ -680,7 +680,7 @@ namespace Gemini.Scenario
         private IEnumerator FocusImagesAnimationCoroutine(Image[] images)
         {
             float timer = 0.0f;
-            float pi = 2.0f * Mathf.PI;
+            float twoPi = 2.0f * Mathf.PI;
             float animSpeed = 0.9f;
             float movePower = 0.2f;
             var moveValue = new Vector3(100, 100, 0);
@@ -699,8 +699,8 @@ namespace Gemini.Scenario
                     index++;
 
                     // Amplitude is 100 * 0.2 = 20 units around the base position.
-                    var xPosition = moveValue.x * (Mathf.Cos(pi * diff) * movePower);
-                    var yPosition = moveValue.y * (Mathf.Cos(pi * diff) * movePower);
+                    var xPosition = moveValue.x * (Mathf.Cos(twoPi * diff) * movePower);
+                    var yPosition = moveValue.y * (Mathf.Cos(twoPi * diff) * movePower);
 
                     // アニメーション
                     if (focusImage == null) continue;

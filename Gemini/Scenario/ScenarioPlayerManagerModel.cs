@@ -42,7 +42,7 @@ namespace Gemini.Scenario
         private IEnumerator FocusImagesAnimationCoroutine(ScenarioFocusAnimationMessage animationMessage)
         {
             var timer       = 0f;
-            var pi          = Mathf.PI * 2;
+            var twoPi       = Mathf.PI * 2;
             var animSpeed   = 0.9f;
             var movePower   = 0.2f;
             var moveValue   = new Vector3(100f ,100f ,0f);
@@ -67,8 +67,8 @@ namespace Gemini.Scenario
                     var t = timer - ((float) count / (float) imageCount);
                     count++;
                     // The peak offset is 100 * 0.2 = 20 units on each side of the base position.
-                    var x = moveValue.x * (Mathf.Cos(pi * t) * movePower);
-                    var y = moveValue.y * (Mathf.Cos(pi * t) * movePower);
+                    var x = moveValue.x * (Mathf.Cos(twoPi * t) * movePower);
+                    var y = moveValue.y * (Mathf.Cos(twoPi * t) * movePower);
 
                     if(image == null || image.gameObject == null)
                     {
