@@ -65,9 +65,9 @@ namespace Gemini.Scenario
 
       if (Dimmer != null)
       {
-        Color c = Dimmer.Image.color;
+        Color dimmerColor = Dimmer.Image.color;
         // The dimmer stays in place but is made fully transparent.
-        Dimmer.Image.color = new Color(c.r, c.g, c.b, 0.0f);
+        Dimmer.Image.color = new Color(dimmerColor.r, dimmerColor.g, dimmerColor.b, 0.0f);
       }
     }
 
