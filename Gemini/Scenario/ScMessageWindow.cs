@@ -53,9 +53,9 @@ namespace Gemini.Scenario
             // メッセージウィンドウのデザインを変更
             RectTransform rect = model.ScenarioCanvas.transform as RectTransform;
             // Passes the scenario canvas size so the window position is computed against it.
-            Vector2 r = new Vector2(rect.rect.width, rect.rect.height);
+            Vector2 canvasSize = new Vector2(rect.rect.width, rect.rect.height);
             model.ScenarioMainMessageWindowPanel.OnChangeWindowFrame(windowType);
-            model.ScenarioMainMessageWindowPanel.SetWindowPosition(windowPositionType, r, offset);
+            model.ScenarioMainMessageWindowPanel.SetWindowPosition(windowPositionType, canvasSize, offset);
             ToNextState();
         }
     }
