@@ -29,17 +29,17 @@ namespace Gemini.ScenarioEditor
             Transform parent = null;
             foreach (var row in dictionary)
             {
-                object x;
-                row.TryGetValue("$path", out x);
-                var path = x as string;
+                object pathValue;
+                row.TryGetValue("$path", out pathValue);
+                var path = pathValue as string;
 
                 // A row without a path becomes a new top-level object named by its type, and later
                 // path rows no longer attach under it.
                 if (string.IsNullOrEmpty(path))
                 {
-                    object y;
-                    row.TryGetValue("$type", out y);
-                    parent = new GameObject(y as string).transform;
+                    object typeValue;
+                    row.TryGetValue("$type", out typeValue);
+                    parent = new GameObject(typeValue as string).transform;
                     parent.SetParent(this.transform);
                 }
                 else
