@@ -432,11 +432,11 @@ namespace Gemini.Scenario
 				canvas,
 				component
 			};
-			_scenarioMainChoicesPanel.ChangeCloseButtonEnable = delegate(bool b)
+			_scenarioMainChoicesPanel.ChangeCloseButtonEnable = delegate(bool isEnabled)
 			{
 				if (_scenarioMainButtonPanel != null && _scenarioMainButtonPanel.GetButtonPanel(ScenarioMainButtonPanel.ButtonPanelType.Close) != null)
 				{
-					_scenarioMainButtonPanel.GetButtonPanel(ScenarioMainButtonPanel.ButtonPanelType.Close).Button.interactable = b;
+					_scenarioMainButtonPanel.GetButtonPanel(ScenarioMainButtonPanel.ButtonPanelType.Close).Button.interactable = isEnabled;
 				}
 			};
 			_scenarioMainModel.TutorialFocusArrow = tutorialFocusArrow;
@@ -568,11 +568,11 @@ namespace Gemini.Scenario
 					_scenarioMainButtonPanel.GetButtonPanel(ScenarioMainButtonPanel.ButtonPanelType.Log).gameObject.SetActive(false);
 				}
 			}
-			_scenarioMainModel.OnShowBlock = delegate(bool b)
+			_scenarioMainModel.OnShowBlock = delegate(bool isBlocked)
 			{
 				if (SceneModel != null)
 				{
-					SceneModel.View.Block = b;
+					SceneModel.View.Block = isBlocked;
 				}
 			};
 		}
@@ -708,9 +708,9 @@ namespace Gemini.Scenario
 				_scenarioMainModel.IsSkip = false;
 				_scenarioMainModel.Click();
 			};
-			_scenarioMainMessageWindowPanel.OnShowMessageWindow = delegate(bool b)
+			_scenarioMainMessageWindowPanel.OnShowMessageWindow = delegate(bool isShown)
 			{
-				if (b)
+				if (isShown)
 				{
 					// When the window is shown again, its paused coroutine resumes. The footer
 					// buttons stay hidden in the UI tutorial.
@@ -794,9 +794,9 @@ namespace Gemini.Scenario
 			};
 			buttonPanelManager.OnClickClose = delegate
 			{
-				_scenarioMainMessageWindowPanel.ShowMessageWindow(delegate(bool b)
+				_scenarioMainMessageWindowPanel.ShowMessageWindow(delegate(bool isShown)
 				{
-					_scenarioMainButtonPanel.OnChangeImageButton(ScenarioMainButtonPanel.ButtonPanelType.Close, !b);
+					_scenarioMainButtonPanel.OnChangeImageButton(ScenarioMainButtonPanel.ButtonPanelType.Close, !isShown);
 				});
 			};
 			buttonPanelManager.OnClickLog = delegate
