@@ -111,9 +111,9 @@ namespace Gemini.Scenario
         public void ShowMessageWindow(Action<bool> callBack)
         {
             // Toggles the window and reports the new state.
-            var root = !messageWindowRoot.activeSelf;
-            ShowMessageWindow(root);
-            callBack?.Invoke(root);
+            var show = !messageWindowRoot.activeSelf;
+            ShowMessageWindow(show);
+            callBack?.Invoke(show);
         }
 
         public void ShowMessageWindow(bool show)
