@@ -671,12 +671,12 @@ namespace Gemini.Scenario
         /// <summary>
         /// The panel is updated only when the value changes, not on every frame.
         /// </summary>
-        private void SetWaitClickFlag(bool b)
+        private void SetWaitClickFlag(bool waitClick)
         {
-            if (WaitClick != b)
+            if (WaitClick != waitClick)
             {
-                WaitClick = b; 
-                this.ScenarioMainMessageWindowPanel?.ShowWaitClick(b);
+                WaitClick = waitClick; 
+                this.ScenarioMainMessageWindowPanel?.ShowWaitClick(waitClick);
             }
         }
 
