@@ -425,12 +425,12 @@ namespace Gemini.Scenario
 				_scenarioMainModel = new ScenarioMainModel();
 			}
 			Canvas canvas = base.transform.parent.GetComponent<Canvas>();
-			Canvas component = sortingLayerUIRoot.GetComponent<Canvas>();
+			Canvas uiRootCanvas = sortingLayerUIRoot.GetComponent<Canvas>();
 			// Both the parent canvas and the UI sorting canvas are given to the model.
 			_scenarioMainModel.ScenarioDialogCanvases = new List<Canvas>
 			{
 				canvas,
-				component
+				uiRootCanvas
 			};
 			_scenarioMainChoicesPanel.ChangeCloseButtonEnable = delegate(bool isEnabled)
 			{
@@ -946,10 +946,10 @@ namespace Gemini.Scenario
 		/// </summary>
 		private Canvas GetParentCanvas(Transform t)
 		{
-			Canvas component = t.GetComponent<Canvas>();
-			if (component != null)
+			Canvas canvas = t.GetComponent<Canvas>();
+			if (canvas != null)
 			{
-				return component;
+				return canvas;
 			}
 			if (t.parent != null)
 			{
