@@ -997,8 +997,7 @@ namespace Gemini.Scenario
         /// </summary>
         public PreloadCacheCounter GetCacheData(string resourceName, bool isEmote = false)
         {
-            var array = PreloaderCacheDataList;
-            return array?.FirstOrDefault(d => d.IsMatch(resourceName, isEmote));
+            return PreloaderCacheDataList?.FirstOrDefault(d => d.IsMatch(resourceName, isEmote));
         }
 
         /// <summary>
