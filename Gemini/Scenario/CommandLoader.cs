@@ -1295,23 +1295,23 @@ namespace Gemini.Scenario
 
             var tsv = new TsvData(TextData?.text ?? EncodingUtf8Str);
 
-            var tempMatch = false;
+            var isMatched = false;
             var cmds = tsv.Lines
                 .Select(l =>
                 {
                     var array = l.Values.ToArray();
                     for (var i = 0; i < array.Length; i++)
                     {
-                        // Once a row has both "label" and labelName in the next cell, tempMatch
+                        // Once a row has both "label" and labelName in the next cell, isMatched
                         // stays true. Every row from that one onward is kept, including the label
                         // row itself. The label name in the next cell must match exactly.
                         if (array[i].IndexOf("label") >= 0 && i + 1 < array.Length && array[i + 1] == labelName)
                         {
-                            tempMatch = true;
+                            isMatched = true;
                         }
                     }
 
-                    if (!tempMatch)
+                    if (!isMatched)
                     {
                         return null;
                     }
@@ -1339,12 +1339,12 @@ namespace Gemini.Scenario
                             // are kept.
                             if (array[i].IndexOf("goto") >= 0 && i + 1 < array.Length && array[i + 1] == labelName)
                             {
-                                tempMatch = true;
+                                isMatched = true;
                                 return null;
                             }
                         }
 
-                        if (!tempMatch)
+                        if (!isMatched)
                         {
                             return null;
                         }
