@@ -277,16 +277,16 @@ namespace Gemini.Scenario
         {
             // fadeTime is in milliseconds; a negative value means a 1 second fade, and 0 skips the
             // loop and shows the new image at once.
-            var tempSecond = fadeTime < 0 ? 1 : fadeTime / 1000.0f;
+            var fadeSeconds = fadeTime < 0 ? 1 : fadeTime / 1000.0f;
 
             float fromAlpha = 0;
             float toAlpha = 1;
 
-            if (tempSecond > 0)
+            if (fadeSeconds > 0)
             {
                 // The step uses the scenario clock's delta rather than the delta captured when the
                 // coroutine started.
-                for (float t = 0; t < tempSecond; t += TimeNode.Scenario.Delta)
+                for (float t = 0; t < fadeSeconds; t += TimeNode.Scenario.Delta)
                 {
                     if (this == null || model == null || model.ScenarioMainBackGroundPanel == null)
                     {
@@ -301,7 +301,7 @@ namespace Gemini.Scenario
                         break;
                     }
 
-                    var alpha = AlphaCurve(fromAlpha, toAlpha, t / tempSecond);
+                    var alpha = AlphaCurve(fromAlpha, toAlpha, t / fadeSeconds);
                     // The cross value goes from 1 to 0, moving the blend from the old texture to
                     // the new one.
                     model.ScenarioMainBackGroundPanel.CrossFadeMaterial.SetCrossValue(1 - alpha);

@@ -43,7 +43,7 @@ namespace Gemini.Scenario
                 var tempFromCol = crossMat.GetColor();
                 var tempToCol = this.colorName.GetColor();
                 // Milliseconds are turned into seconds; for example 500 gives 0.5.
-                var tempSecond = fadeTime / 1000;
+                var fadeSeconds = fadeTime / 1000;
 
                 stream = Observable.FromCoroutine((_) => ScenarioUtil.CurveAnimation(col => {
                     // The second argument is true only for the pure_white color name.
@@ -52,7 +52,7 @@ namespace Gemini.Scenario
                     // The overwrite amount follows the same progress value as the color blend.
                     crossMat.SetOverWriteValue(val);
                     return Color.Lerp(tempFromCol, tempToCol, val);
-                }, tempSecond, ToNextState, model)).Subscribe(_ => { });
+                }, fadeSeconds, ToNextState, model)).Subscribe(_ => { });
             }
         }
         public override void OnFinish(ScenarioMainModel model)

@@ -76,7 +76,7 @@ namespace Gemini.Scenario
                 yield return null;
             }
             model.ScenarioMainEmotePlayer.EmotePlayers[slot].IsMoveAnim = true;
-            var tempSecond = moveTime / 1000;
+            var moveSeconds = moveTime / 1000;
             var tempRect = model.ScenarioCanvas.GetComponent<RectTransform>();
             // Screen position of the move offset measured from the screen centre, then changed to
             // world space.
@@ -92,12 +92,12 @@ namespace Gemini.Scenario
             // The world offset is added to the model's current position.
             var toPos = worldPos + modelPos;
             // A zero or negative time jumps straight to the end.
-            if (tempSecond > 0f)
+            if (moveSeconds > 0f)
             {
-                for (float t = 0f; t < tempSecond; t += TimeNode.Scenario.Delta)
+                for (float t = 0f; t < moveSeconds; t += TimeNode.Scenario.Delta)
                 {
                     if (this == null || model == null) yield break;
-                    modelPos = MoveCurve(fromPos, toPos, t / tempSecond);
+                    modelPos = MoveCurve(fromPos, toPos, t / moveSeconds);
                     model.ScenarioMainEmotePlayer.EmotePlayer
                         .Invoke(slot).transform.localPosition = modelPos;
                     yield return null;

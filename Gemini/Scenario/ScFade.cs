@@ -69,7 +69,7 @@ namespace Gemini.Scenario
         // 表示がうまく行われなくなるので、FadePanelにて状態更新処理を行うように改修
         private IEnumerator FadeAnimation(ScenarioMainModel model)
         {
-            var tempSecond = this.fadeTime / 1000f;
+            var fadeSeconds = this.fadeTime / 1000f;
 
             // A fade-in goes from alpha 1 to 0 and a fade-out from 0 to 1.
             var startAlpha = this.isFadeIn ? 1.0f : 0.0f;
@@ -80,9 +80,9 @@ namespace Gemini.Scenario
             var tempFadeChange = !(model.ScenarioMainFadePanel.IsFadeIn == this.isFadeIn);
 
             // A time of zero or less skips the animation and goes straight to the final colour.
-            if (tempSecond > 0)
+            if (fadeSeconds > 0)
             {
-                for (float t = 0; t < tempSecond; t += TimeNode.Scenario.Delta)
+                for (float t = 0; t < fadeSeconds; t += TimeNode.Scenario.Delta)
                 {
                     // CM側がCloseするなりした際，MonoBehaviourが消失してNULLになる
                     // yieldのあとなのでNULLチェックを行う
@@ -95,7 +95,7 @@ namespace Gemini.Scenario
                     // touching the colour.
                     if (model.ScenarioMainFadePanel.IsFadeIn == this.isFadeIn)
                     {
-                        model.ScenarioMainFadePanel.SetColor(ColorCurve(fromCol, toCol, t / tempSecond));
+                        model.ScenarioMainFadePanel.SetColor(ColorCurve(fromCol, toCol, t / fadeSeconds));
                     }
                     else
                     {

@@ -72,14 +72,14 @@ namespace Gemini.Scenario
                     var tempFromCol = ScenarioColorName.GetColor(colorName);
                     var tempToCol = ScenarioColorName.GetColor("white");
                     // The value is stored in milliseconds. For example, 1500 becomes 1.5 seconds.
-                    var tempSecond = fadeTime / 1000.0f;
+                    var fadeSeconds = fadeTime / 1000.0f;
                     var tempFromFadeInCol = tempFromCol;
                     var tempToFadeInCol = tempFromCol;
                     // The fade-in goes from the start colour to the same colour at zero alpha, so
                     // only the opacity changes.
                     tempToFadeInCol.a = 0.0f;
                     stream = Observable.FromCoroutine(cancellationToken =>
-                    CommandCoroutine(tempSecond,
+                    CommandCoroutine(fadeSeconds,
                         timer =>
                         {
                             var color = Color.Lerp(tempFromCol, tempToCol, timer);

@@ -27,14 +27,14 @@ namespace Gemini.Scenario
 
         public override void OnExecute(ScenarioMainModel model, float delta)
         {
-            var tempSecond = waitTime / 1000.0f;
+            var waitSeconds = waitTime / 1000.0f;
 
             // OnExecute runs every frame, and the null check makes sure the coroutine starts only
             // once.
             if (stream == null)
             {
                 stream =
-                Observable.FromCoroutine(_ => WaitCoroutine(tempSecond, model), false)
+                Observable.FromCoroutine(_ => WaitCoroutine(waitSeconds, model), false)
                     .Subscribe(_ =>
                     { });
             }
