@@ -40,8 +40,8 @@ namespace Gemini.Scenario
                 crossMat.BGFadeMode = true;
                 // Materialをサブで使用するように切替える
                 crossMat.SetSubParam();
-                var tempFromCol = crossMat.GetColor();
-                var tempToCol = this.colorName.GetColor();
+                var fromColor = crossMat.GetColor();
+                var toColor = this.colorName.GetColor();
                 // Milliseconds are turned into seconds; for example 500 gives 0.5.
                 var fadeSeconds = fadeTime / 1000;
 
@@ -51,7 +51,7 @@ namespace Gemini.Scenario
                 }, (val) => {
                     // The overwrite amount follows the same progress value as the color blend.
                     crossMat.SetOverWriteValue(val);
-                    return Color.Lerp(tempFromCol, tempToCol, val);
+                    return Color.Lerp(fromColor, toColor, val);
                 }, fadeSeconds, ToNextState, model)).Subscribe(_ => { });
             }
         }

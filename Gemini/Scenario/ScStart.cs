@@ -69,20 +69,20 @@ namespace Gemini.Scenario
                     rect.pivot = Vector2.one * 0.5f;
                     rect.localPosition = Vector3.zero;
 
-                    var tempFromCol = ScenarioColorName.GetColor(colorName);
-                    var tempToCol = ScenarioColorName.GetColor("white");
+                    var fromColor = ScenarioColorName.GetColor(colorName);
+                    var toColor = ScenarioColorName.GetColor("white");
                     // The value is stored in milliseconds. For example, 1500 becomes 1.5 seconds.
                     var fadeSeconds = fadeTime / 1000.0f;
-                    var tempFromFadeInCol = tempFromCol;
-                    var tempToFadeInCol = tempFromCol;
+                    var fadeInFromColor = fromColor;
+                    var fadeInToColor = fromColor;
                     // The fade-in goes from the start colour to the same colour at zero alpha, so
                     // only the opacity changes.
-                    tempToFadeInCol.a = 0.0f;
+                    fadeInToColor.a = 0.0f;
                     stream = Observable.FromCoroutine(cancellationToken =>
                     CommandCoroutine(fadeSeconds,
                         timer =>
                         {
-                            var color = Color.Lerp(tempFromCol, tempToCol, timer);
+                            var color = Color.Lerp(fromColor, toColor, timer);
                             model.ScenarioMainBackGroundPanel.CrossFadeMaterial.SetColor(color, false);
                         },
                         () => { },
@@ -116,8 +116,8 @@ namespace Gemini.Scenario
                         },
                         timer =>
                         {
-                            model.ScenarioMainFadePanel.SetColor(ScenarioUtil.ColorCurve(tempFromFadeInCol, tempToFadeInCol, timer));
-                            var color = Color.Lerp(tempFromCol, tempToCol, timer);
+                            model.ScenarioMainFadePanel.SetColor(ScenarioUtil.ColorCurve(fadeInFromColor, fadeInToColor, timer));
+                            var color = Color.Lerp(fromColor, toColor, timer);
                             model.ScenarioMainBackGroundPanel.CrossFadeMaterial.SetColor(color, false);
                             // As the timer goes from 0 to 1, the cross value falls from 1 to 0.
                             model.ScenarioMainBackGroundPanel.CrossFadeMaterial.SetCrossValue(1 - timer);
