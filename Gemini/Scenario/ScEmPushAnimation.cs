@@ -25,16 +25,16 @@ namespace Gemini.Scenario
         {
             // From and to sizes are read again every frame, but only the first read is used, since
             // the stream starts once.
-            var tempFrom = model.ScenarioMainEmotePlayer
+            var fromSize = model.ScenarioMainEmotePlayer
                 .EmotePlayer.Invoke(slot).transform.localScale;
-            var tempTo = tempFrom * SIZE_MULTI;
+            var toSize = fromSize * SIZE_MULTI;
             stream ??= Observable.FromCoroutine(_ => ScenarioUtil.CurveAnimation<Vector3>(size =>
             {
                 model.ScenarioMainEmotePlayer
                 .EmotePlayer.Invoke(slot).transform.localScale = size;
             }, t =>
             {
-                return SizeCurve(tempFrom, tempTo, t);
+                return SizeCurve(fromSize, toSize, t);
             }, 0.2f, () =>
             {
                 ToNextState();

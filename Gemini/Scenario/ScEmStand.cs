@@ -665,8 +665,8 @@ namespace Gemini.Scenario
             RectTransformUtility.ScreenPointToWorldPointInRectangle(canvasRect, canvasXYPos, Camera.main, out localPoint);
             localPoint.z = 0;
 
-            Vector3 tempFrom = model.ScenarioMainEmotePlayer.EmotePlayer(slot).transform.localPosition;
-            Vector3 tempTo = localPoint + tempFrom;
+            Vector3 fromPos = model.ScenarioMainEmotePlayer.EmotePlayer(slot).transform.localPosition;
+            Vector3 toPos = localPoint + fromPos;
 
             // OnExecute runs every frame, but the animation is started only once. The stream check
             // keeps the positions from the first frame.
@@ -680,7 +680,7 @@ namespace Gemini.Scenario
                             model.ScenarioMainEmotePlayer.EmotePlayer(slot).transform.localPosition = vec3;
                         }, t =>
                         {
-                            return PosCurve(tempFrom, tempTo, t);
+                            return PosCurve(fromPos, toPos, t);
                         }, mainTime, ToNextState, model);
                 }).Subscribe(_ => { });
             }
