@@ -112,8 +112,8 @@ namespace Gemini.Scenario
             {
                 model.CanVisibleLogPanel = false;
                 // KeyArtに切り替え
-                var tempTexture = model.ScenarioMainBackGroundPanel.CrossFadeMaterial.GetFrontTexture();
-                model.ScenarioMainBackGroundPanel.CrossFadeMaterial.SetBackTexture(tempTexture);
+                var frontTexture = model.ScenarioMainBackGroundPanel.CrossFadeMaterial.GetFrontTexture();
+                model.ScenarioMainBackGroundPanel.CrossFadeMaterial.SetBackTexture(frontTexture);
                 // This assumes the loaded sprite is not null; a failed load would throw here.
                 model.ScenarioMainBackGroundPanel.CrossFadeMaterial.SetFrontTexture(this._sprite.texture);
 

@@ -77,14 +77,14 @@ namespace Gemini.Scenario
             }
             model.ScenarioMainEmotePlayer.EmotePlayers[slot].IsMoveAnim = true;
             var moveSeconds = moveTime / 1000;
-            var tempRect = model.ScenarioCanvas.GetComponent<RectTransform>();
+            var canvasRect = model.ScenarioCanvas.GetComponent<RectTransform>();
             // Screen position of the move offset measured from the screen centre, then changed to
             // world space.
             var imagePos = new Vector2(
-                tempRect.transform.position.x + move.x + ScenarioUtil.ScreenWidthHalf,
-                tempRect.transform.position.y + move.y + ScenarioUtil.ScreenHeightHalf);
+                canvasRect.transform.position.x + move.x + ScenarioUtil.ScreenWidthHalf,
+                canvasRect.transform.position.y + move.y + ScenarioUtil.ScreenHeightHalf);
             Vector3 worldPos = Vector3.zero;
-            RectTransformUtility.ScreenPointToWorldPointInRectangle(tempRect, imagePos, model.UICamera, out worldPos);
+            RectTransformUtility.ScreenPointToWorldPointInRectangle(canvasRect, imagePos, model.UICamera, out worldPos);
             worldPos.z = 0;
             var modelPos = model.ScenarioMainEmotePlayer.EmotePlayer
                 .Invoke(slot).transform.localPosition;

@@ -77,7 +77,7 @@ namespace Gemini.Scenario
             Color toCol = new Color(this.color.r, this.color.g, this.color.b, 1.0f - startAlpha);
 
             // True when the panel's direction already differs, so the final colour is not forced.
-            var tempFadeChange = !(model.ScenarioMainFadePanel.IsFadeIn == this.isFadeIn);
+            var isFadeChanged = !(model.ScenarioMainFadePanel.IsFadeIn == this.isFadeIn);
 
             // A time of zero or less skips the animation and goes straight to the final colour.
             if (fadeSeconds > 0)
@@ -99,7 +99,7 @@ namespace Gemini.Scenario
                     }
                     else
                     {
-                        tempFadeChange = true;
+                        isFadeChanged = true;
                         break; // 中断
                     }
 
@@ -117,7 +117,7 @@ namespace Gemini.Scenario
             }
 
             // 演出が中断されてなければ色は最終色に指定しておく
-            if (!tempFadeChange)
+            if (!isFadeChanged)
             {
                 if (model != null && model.ScenarioMainFadePanel != null)
                 {
