@@ -169,14 +169,14 @@ namespace Gemini.Scenario
 
             var btnTrans = btn.transform as RectTransform;
             // 差し替え対象は縮小されている親フレームの子 (サイズが特殊で間のデザインが入るため)
-            var tempParent = btnTrans.parent;
+            var originalParent = btnTrans.parent;
             // Sibling index is captured before the placeholder is inserted at the same index,
             // pushing the button one slot later.
             var sibling    = btnTrans.GetSiblingIndex();
             var placeholder = new GameObject("dummyObj");
             var placeholderRect = placeholder.AddComponent<RectTransform>();
             placeholderRect.sizeDelta = btnTrans.sizeDelta;
-            placeholderRect.SetParent(tempParent);
+            placeholderRect.SetParent(originalParent);
             placeholderRect.SetSiblingIndex(sibling);
             // ボタンにフォーカスする
             // フォーカスした先は変形版にあるので、終了処理は独自
@@ -258,7 +258,7 @@ namespace Gemini.Scenario
             // RectTransformからrect取得
             var buttonRect = gachaCostRect.rect;
             // ダミーの親として元の親を拝借
-            var tempParent = gachaCostRect.parent;
+            var originalParent = gachaCostRect.parent;
 
             var placeholder = new GameObject("dummyButton");
             var placeholderRect = placeholder.AddComponent<RectTransform>();
@@ -268,7 +268,7 @@ namespace Gemini.Scenario
             // rect is returned by value, so this Set call changes only a copy; sizeDelta above is
             // what sizes the placeholder.
             placeholderRect.rect.Set(buttonRect.x, buttonRect.y, buttonRect.width, buttonRect.height);
-            placeholderRect.SetParent(tempParent, false);
+            placeholderRect.SetParent(originalParent, false);
 
             gachaModel.Tutorial.SetButtonClickBanList(btn);
 
@@ -761,7 +761,7 @@ namespace Gemini.Scenario
             buttonTransform.gameObject.layer = LayerNameTypeEx.GetLayer(LayerNameType.UIScenario);
 
             // 生成する座標の計算
-            var tempPos = new Vector2(100, 100);
+            var touchPos = new Vector2(100, 100);
 
             Action onAct = null;
             //ボタンに登録されているストリーム用複合ストリーム
@@ -770,7 +770,7 @@ namespace Gemini.Scenario
             //フォーカスするならボタンを押せるようにする
             if(isFoucus)
             {
-                var img = MakeFocusImage(buttonTransform, 0, tempPos);
+                var img = MakeFocusImage(buttonTransform, 0, touchPos);
                 var imgScale = Vector3.one * 0.7f;
                 img.transform.localScale = imgScale;
 
