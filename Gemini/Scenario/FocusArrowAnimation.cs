@@ -83,15 +83,15 @@ namespace Gemini.Scenario
 
 		private Image MakeArrow(Transform target, bool isParentImageRoot)
 		{
-			var obj = new GameObject { name = "FocusArrow", layer = LayerNameTypeEx.GetLayer(LayerNameType.UIOption) };
-			var rect = obj.AddComponent<RectTransform>();
+			var arrowObject = new GameObject { name = "FocusArrow", layer = LayerNameTypeEx.GetLayer(LayerNameType.UIOption) };
+			var rect = arrowObject.AddComponent<RectTransform>();
 			rect.SetParent(target, false);
 			if (isParentImageRoot)
 			{
 				rect.SetParent(_model.ScenarioMainMessageWindowPanel.FocusImageRoot, true);
 			}
-			obj.AddComponent<CanvasRenderer>();
-			var image = obj.AddComponent<Image>();
+			arrowObject.AddComponent<CanvasRenderer>();
+			var image = arrowObject.AddComponent<Image>();
 			var sprite = _model.TutorialFocusArrow;
 			image.sprite = sprite != null ? sprite : Sprite.Create(new Texture2D(0, 0), new Rect(), Vector2.zero);
 			// The arrow turns around its bottom centre.

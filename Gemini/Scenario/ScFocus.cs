@@ -634,9 +634,9 @@ namespace Gemini.Scenario
         Image MakeFocusImage(Transform targetTransform,int index, Vector2 currentPos)
         {
             // The index only makes names unique when several arrows are created.
-            var obj = new GameObject {name = $"CloneFocusImage_{index}", layer = LayerNameTypeEx.GetLayer(LayerNameType.UIOption)};
+            var focusImageObject = new GameObject {name = $"CloneFocusImage_{index}", layer = LayerNameTypeEx.GetLayer(LayerNameType.UIOption)};
 
-            var clonefocusRect = obj.AddComponent<RectTransform>();
+            var clonefocusRect = focusImageObject.AddComponent<RectTransform>();
             // Parented to the target first so it starts at the target's position; the later
             // world-space-preserving reparent keeps it there.
             clonefocusRect.SetParent(targetTransform, false);
@@ -648,8 +648,8 @@ namespace Gemini.Scenario
                 clonefocusRect.SetParent(model.ScenarioMainMessageWindowPanel.FocusImageRoot,true);
             }
            
-            obj.AddComponent<CanvasRenderer>();
-            var img = MakeImage(obj, model.TutorialFocusArrow);
+            focusImageObject.AddComponent<CanvasRenderer>();
+            var img = MakeImage(focusImageObject, model.TutorialFocusArrow);
 
             img.SetNativeSize();
             img.raycastTarget = false;

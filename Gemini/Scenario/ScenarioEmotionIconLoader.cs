@@ -79,14 +79,14 @@ namespace Gemini.Scenario
             }
 
             // Layer 5 is Unity's built-in UI layer.
-            var obj = new GameObject("Emotion : " + FaceTypeEx.GetEmotionIconName(faceType)){ layer = 5 }; // UILayer
-            var rect = obj.AddComponent<RectTransform>();
+            var iconObject = new GameObject("Emotion : " + FaceTypeEx.GetEmotionIconName(faceType)){ layer = 5 }; // UILayer
+            var rect = iconObject.AddComponent<RectTransform>();
             // Passing false keeps local values, so sizeDelta is applied in the parent's space.
             rect.SetParent(parent, false);
             rect.sizeDelta = sizeDelta;
 
-            obj.AddComponent<CanvasRenderer>();
-            var img = obj.AddComponent<Image>();
+            iconObject.AddComponent<CanvasRenderer>();
+            var img = iconObject.AddComponent<Image>();
             img.sprite = spriteData;
 
             return img;
