@@ -1042,7 +1042,7 @@ namespace Gemini.Scenario
             // IPreloadable commands are skipped here. With 8 matches, the bar moves in steps of
             // 0.125.
             var max = preloaders.Count(c => c is ScTalk || c is ScBG || c is ScStand || c is ScEmStand) * 1.0f;
-            var cnt = 0.0f;
+            var loadedCount = 0.0f;
             foreach (var cmd in preloaders.Where(c => c is ScTalk || c is ScBG || c is ScStand || c is ScEmStand))
             {
                 try
@@ -1056,7 +1056,7 @@ namespace Gemini.Scenario
                 try
                 {
                     // If max is 0 the loop body never runs, so there is no division by zero.
-                    ProgressAimation(++cnt / max);
+                    ProgressAimation(++loadedCount / max);
                 }
                 catch { }
             }
