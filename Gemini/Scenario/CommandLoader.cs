@@ -234,26 +234,26 @@ namespace Gemini.Scenario
             IsCompletedPreload = true;
 
             // 最初のコマンドを指定
-            var firstOrDefault = ScenarioCommandList.FirstOrDefault();
+            var firstCommand = ScenarioCommandList.FirstOrDefault();
             // Medal grouping runs only when at least one ScFocusBattleMedal exists. If the first
             // command is itself a medal, a wrapper starts the chain in its place.
             if (ScenarioCommandList.Where(cmd => cmd is ScFocusBattleMedal).FirstOrDefault() != null)
             {
-                if (firstOrDefault is IFocusBattleMedal)
+                if (firstCommand is IFocusBattleMedal)
                 {
                     var medalsCommand = new ScFocusBattleMedals();
                     medalsCommand.Instance(this).InitializeConstructor();
                     // The wrapper starts past the first medal command, and that command is
                     // added to the group. The recursion then overwrites this nextCommand with the
                     // first non-medal command.
-                    medalsCommand.nextCommand = firstOrDefault.nextCommand;
+                    medalsCommand.nextCommand = firstCommand.nextCommand;
                     // リストをループして各ブロック毎に纏める
-                    AddFocusBattleMedalTable(medalsCommand, firstOrDefault);
+                    AddFocusBattleMedalTable(medalsCommand, firstCommand);
                     onCompletedPreload?.Invoke(ScenarioCommandList.Count > 0 ? medalsCommand : null);
                 }
                 else
                 {
-                    AddFocusBattleMedalTable(null, firstOrDefault);
+                    AddFocusBattleMedalTable(null, firstCommand);
                     onCompletedPreload?.Invoke(ScenarioCommandList.Count > 0 ? ScenarioCommandList[0] : null);
                 }
             }

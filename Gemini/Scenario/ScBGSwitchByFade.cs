@@ -143,8 +143,8 @@ namespace Gemini.Scenario
                     if (BackgroundImageResizeTypeEx.IsScreenAspectWide())
                     {
                         // NOTE : 画面が縦幅が短く、横幅が広い時にも大きくなるので、Balanceが出てしまう問題を解消するために、縦幅から補正値を割り出してサイズを縮ませる
-                        var zohoValue = size.y / (model.ScenarioCanvas.transform as RectTransform).rect.height;
-                        rt.sizeDelta = size / zohoValue;
+                        var heightRatio = size.y / (model.ScenarioCanvas.transform as RectTransform).rect.height;
+                        rt.sizeDelta = size / heightRatio;
                     }
                     rt.localPosition = new Vector3(0, 0);
                     model.ScenarioMainBackGroundPanel.SetBackgroundMaskAlpha(1);

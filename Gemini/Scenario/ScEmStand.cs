@@ -291,13 +291,13 @@ namespace Gemini.Scenario
                 fromCol.a = 0;
 
                 // 前回スタンバイと同じ場合はスタンバイ色でスタート、スタンバイ情報がない場合は存在することが無い
-                var stan = model.CharacterSlotManager.GetSlotCharacter(slot);
+                var slotCharacter = model.CharacterSlotManager.GetSlotCharacter(slot);
                 // When the slot already holds this same still portrait, its current alpha from the
                 // sepia or monochrome material is used as the end alpha, so the fade does not jump
                 // past an effect already applied.
-                if (stan != null && !stan.IsEmote && stan.FileName == string.Format("{0}_{1}", unitId, variationNo))
+                if (slotCharacter != null && !slotCharacter.IsEmote && slotCharacter.FileName == string.Format("{0}_{1}", unitId, variationNo))
                 {
-                    toCol.a = new MonoSepiaMaterial(stan.Stand.material).GetColor().a;
+                    toCol.a = new MonoSepiaMaterial(slotCharacter.Stand.material).GetColor().a;
                 }
                 _standFadeAnim
                     .SetMainModel(model)

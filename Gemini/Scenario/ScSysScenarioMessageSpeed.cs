@@ -42,11 +42,11 @@ namespace Gemini.Scenario
 			speed = Mathf.Clamp(speed, 0, 1.0f);
 
 			// wait値は逆転に修正する
-			var rev = 1 - speed;
+			var waitTime = 1 - speed;
 
 			// 速度の適応
 			model.MessageSpeed = speed;
-			model.ScenarioMainMessageWindowPanel.SetWaitTime(rev);
+			model.ScenarioMainMessageWindowPanel.SetWaitTime(waitTime);
 
 			ToNextState();
 		}
