@@ -209,13 +209,13 @@ namespace Gemini.Scenario
                     return;
                 }
                 var option = GeServerAgent.Model.Service.OptionService.Instance.OptionData;
-                var mgr = SingletonMonoBehaviour<Resource.Sound.AudioManager>.Instance;
-                var vmgr = SingletonMonoBehaviour<Resource.Sound.VoiceManager>.Instance;
+                var audioManager = SingletonMonoBehaviour<Resource.Sound.AudioManager>.Instance;
+                var voiceManager = SingletonMonoBehaviour<Resource.Sound.VoiceManager>.Instance;
                 // Volumes are reapplied from the current options at play time, so changes made
                 // during the scene take effect.
-                mgr.SetVolume(option);
-                vmgr.SetVolume(option);
-                var volume = vmgr.VoiceVolume;
+                audioManager.SetVolume(option);
+                voiceManager.SetVolume(option);
+                var volume = voiceManager.VoiceVolume;
                 source.volume = volume;
 
                 source.clip = voiceClip;
