@@ -12,8 +12,7 @@ namespace Gemini.Scenario
         /// </summary>
         public static Vector2 GetExtraPivot(string str)
         {
-            var outputStr = str.Replace("/", "_");
-            return outputStr.GetEnumExtraName().GetPivot();
+            return str.Replace("/", "_").GetEnumExtraName().GetPivot();
         }
     }
 }
