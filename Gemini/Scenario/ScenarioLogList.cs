@@ -61,11 +61,11 @@ namespace Gemini.Scenario
             foreach (Match match in rubyFormat.Matches(scenarioBuilder.ToString()))
             {
                 var ruby = ScenarioUtil.GetSplitStrings(match.Value);
-                var startCount = scenarioBuilder.ToString().IndexOf("【");
+                var startIndex = scenarioBuilder.ToString().IndexOf("【");
                 var strLog = scenarioBuilder.ToString();
                 scenarioBuilder.Clear();
                 // Keeps only the first split part, the base text, in place of the whole bracket.
-                scenarioBuilder.Append(strLog.Substring(0, startCount) + ruby[0] + strLog.Substring(startCount + match.Value.Length));
+                scenarioBuilder.Append(strLog.Substring(0, startIndex) + ruby[0] + strLog.Substring(startIndex + match.Value.Length));
             }
 
             panel.SetScenarioLog(characterName, scenarioBuilder.ToString(), isChoice, onPlayVoice);
