@@ -171,15 +171,15 @@ namespace Gemini.Scenario
                 {
                     // A 0..1 sine drives the colour and scale pulse. At 1.2 cycles per second of
                     // scenario time, one cycle takes about 0.83 s.
-                    float frame = (Mathf.Sin(timer * Mathf.PI * 2) * 0.5f) + 0.5f;
+                    float pulse = (Mathf.Sin(timer * Mathf.PI * 2) * 0.5f) + 0.5f;
 
-                    var color = Color.Lerp(colorFrom, colorTo, frame);
+                    var color = Color.Lerp(colorFrom, colorTo, pulse);
                     var col = topFocusButton.colors;
                     col.normalColor = color;
                     topFocusButton.colors = col;
                     topFocusButton.targetGraphic.color = color;
 
-                    topFocusButton.transform.localScale = Vector3.Lerp(scaleFrom, scaleTo, frame);
+                    topFocusButton.transform.localScale = Vector3.Lerp(scaleFrom, scaleTo, pulse);
 
                     timer += TimeNode.Scenario.Delta * 1.2f;
                     timer %= 1;

@@ -712,8 +712,8 @@ namespace Gemini.Scenario
 
             // One full sine period: the offset peaks at a quarter, dips to the opposite side at
             // three quarters, and returns to the start at rate 1.
-            float frameCount = Mathf.Sin((Mathf.PI) * rate * 2);
-            return Vector3.Lerp(fromPos, toPos, frameCount);
+            float curveValue = Mathf.Sin((Mathf.PI) * rate * 2);
+            return Vector3.Lerp(fromPos, toPos, curveValue);
         }
     }
 
