@@ -1299,13 +1299,13 @@ namespace Gemini.Scenario
             var cmds = tsv.Lines
                 .Select(l =>
                 {
-                    var array = l.Values.ToArray();
-                    for (var i = 0; i < array.Length; i++)
+                    var cells = l.Values.ToArray();
+                    for (var i = 0; i < cells.Length; i++)
                     {
                         // Once a row has both "label" and labelName in the next cell, isMatched
                         // stays true. Every row from that one onward is kept, including the label
                         // row itself. The label name in the next cell must match exactly.
-                        if (array[i].IndexOf("label") >= 0 && i + 1 < array.Length && array[i + 1] == labelName)
+                        if (cells[i].IndexOf("label") >= 0 && i + 1 < cells.Length && cells[i + 1] == labelName)
                         {
                             isMatched = true;
                         }
@@ -1332,12 +1332,12 @@ namespace Gemini.Scenario
                 cmds = tsv.Lines
                     .Select(l =>
                     {
-                        var array = l.Values.ToArray();
-                        for (var i = 0; i < array.Length; i++)
+                        var cells = l.Values.ToArray();
+                        for (var i = 0; i < cells.Length; i++)
                         {
                             // On the goto row itself, null is returned, so only the rows after it
                             // are kept.
-                            if (array[i].IndexOf("goto") >= 0 && i + 1 < array.Length && array[i + 1] == labelName)
+                            if (cells[i].IndexOf("goto") >= 0 && i + 1 < cells.Length && cells[i + 1] == labelName)
                             {
                                 isMatched = true;
                                 return null;

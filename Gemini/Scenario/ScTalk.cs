@@ -145,8 +145,8 @@ namespace Gemini.Scenario
 			if (!string.IsNullOrEmpty(voice))
 			{
 				// 直前がノーマルURLの場合はスラッシュを抜く
-				var array = voice.Trim('/').Split('/');
-				voice = array[0] + "/" + array[1];
+				var segments = voice.Trim('/').Split('/');
+				voice = segments[0] + "/" + segments[1];
 			}
 			else if (unitID > 0 && commandLoader.FullVoice != null)
 			{
