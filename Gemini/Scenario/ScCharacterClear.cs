@@ -184,8 +184,8 @@ namespace Gemini.Scenario
         {
             if (slots == null) return;
             // Entries that are not integers, such as blanks from "1,,2", are skipped silently.
-            string[] array = slots.Split(',');
-            foreach (string entry in array)
+            string[] entries = slots.Split(',');
+            foreach (string entry in entries)
             {
                 int slotNumber;
                 if (int.TryParse(entry, out slotNumber))
