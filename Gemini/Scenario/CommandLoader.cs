@@ -1504,17 +1504,17 @@ namespace Gemini.Scenario
             {
                 FindBattleModel(battleModel =>
                 {
-                    var list = _focusBattleMedalQueue.Dequeue();
+                    var medals = _focusBattleMedalQueue.Dequeue();
                     // The same squad numbers are removed both before and after they are sent as
                     // focus medals.
-                    battleModel.Tutorial.SendRemoveSquadNumberList(list.Select(item => item.SquadNumber));
+                    battleModel.Tutorial.SendRemoveSquadNumberList(medals.Select(item => item.SquadNumber));
 
-                    foreach (var medal in list)
+                    foreach (var medal in medals)
                     {
                         battleModel.Tutorial.SendMessageScenarioFocusBattleMedal(new ScenarioFocusBattleMedal(this.ScenarioMainModel, medal.SquadNumber));
                     }
 
-                    battleModel.Tutorial.SendRemoveSquadNumberList(list.Select(item => item.SquadNumber));
+                    battleModel.Tutorial.SendRemoveSquadNumberList(medals.Select(item => item.SquadNumber));
                 });
             }
         }

@@ -118,10 +118,10 @@ namespace Gemini.Scenario
         /// </summary>
         public void OnReset()
         {
-            var list = new List<Image>();
-            list.AddRange(standImages);
-            list.AddRange(backStandImages);
-            foreach (var standImage in list)
+            var allStandImages = new List<Image>();
+            allStandImages.AddRange(standImages);
+            allStandImages.AddRange(backStandImages);
+            foreach (var standImage in allStandImages)
             {
                 standImage.sprite = null;
             }
@@ -136,10 +136,10 @@ namespace Gemini.Scenario
         /// <returns></returns>
         public override Task OnDeploy(IDeployerComponent deployer, LayoutOption layoutOption)
         {
-            var list = new List<Image>();
-            list.AddRange(standImages);
-            list.AddRange(backStandImages);
-            foreach (var standImage in list)
+            var allStandImages = new List<Image>();
+            allStandImages.AddRange(standImages);
+            allStandImages.AddRange(backStandImages);
+            foreach (var standImage in allStandImages)
             {
                 // Each image gets its own material clone so the _Mono and _Strength values can
                 // differ per portrait.
