@@ -110,10 +110,10 @@ namespace Gemini.Scenario
         {
             try
             {
-                var t = typeof(Config.ScenarioCommandConfig);
+                var configType = typeof(Config.ScenarioCommandConfig);
                 // A name with no matching property makes GetProperty return null and not throw, so
                 // the warning fires only when the lookup itself throws.
-                var p = t.GetProperty(emotionName);
+                var property = configType.GetProperty(emotionName);
             }
             catch (Exception)
             {
