@@ -308,7 +308,7 @@ namespace Gemini.Quest {
         /// One banner for each area open at the current difficulty.
         /// </summary>
         async Task<List<QuestIconBase>> MakeAreaIconList() {
-            var ret = new List<QuestIconBase>();
+            var icons = new List<QuestIconBase>();
             var original = QuestComponentPrefabCache.Instance.AreaIcon;
 
             var challengeableAreas = AreaService.Instance.GetChallengeableAreas(PageModel.Difficulty).ToList();
@@ -334,7 +334,7 @@ namespace Gemini.Quest {
                     
                 });
 
-                ret.Add(icon);
+                icons.Add(icon);
             }
             
             var allAreas = AreaService.Instance.GetAllAreas().ToList();
@@ -343,9 +343,9 @@ namespace Gemini.Quest {
             if (challengeableAreas.Count == allAreas.Count && allAreas.Last().IsCleared(StageDifficulty.Normal)) {
                 var message = UnityEngine.Object.Instantiate(original);
                 message.ActiveMessage("※現在公開中の内容はここまでです");
-                ret.Add(message);
+                icons.Add(message);
             }
-            return ret;
+            return icons;
         }
 
         async Task<List<QuestIconBase>> MakeRaidIconList() {
@@ -353,7 +353,7 @@ namespace Gemini.Quest {
             // list and badges use current data.
             await RaidService.Instance.UpdateRaidQuestAppearings();
 
-            var ret = new List<QuestIconBase>();
+            var icons = new List<QuestIconBase>();
             var original = QuestComponentPrefabCache.Instance.AreaIcon;
             
             foreach (var raid in RaidService.Instance.GetActiveRaids().OrderBy(q => q.Priority)) {
@@ -377,9 +377,9 @@ namespace Gemini.Quest {
                     ChangeViewLayer(QuestType.Raid);
                 });
 
-                ret.Add(icon);
+                icons.Add(icon);
             }
-            return ret;
+            return icons;
         }
         
         /// <summary>
@@ -504,7 +504,7 @@ namespace Gemini.Quest {
         }
 
         async Task<List<QuestIconBase>> MakeDungeonQuestIconList() {
-            var ret = new List<QuestIconBase>();
+            var icons = new List<QuestIconBase>();
             var original = QuestComponentPrefabCache.Instance.QuestBanner;
 
             var dungeonQuests = GeServerAgent.ServerProvider.Model.Dungeon.GetOpenedDungeonQuests();
@@ -529,7 +529,7 @@ namespace Gemini.Quest {
                         ChangeViewLayer(QuestType.Dungeon);
                     });
 
-                    ret.Add(icon);
+                    icons.Add(icon);
                 }
 
                 // A trailing banner follows the last open floor. It shows the next locked floor
@@ -546,7 +546,7 @@ namespace Gemini.Quest {
                 }else {
                     mayBeOver.ActiveMessage("※現在公開中の内容はここまでです");
                 }
-                ret.Add(mayBeOver);
+                icons.Add(mayBeOver);
             }
             else {
                 // With no open floor, a blank entity is passed as the starting point to find the
@@ -555,7 +555,7 @@ namespace Gemini.Quest {
                 this.listPanel.PanelDungeonEmptyText.text = DungeonService.Instance.GetOpenConditionDescription(nextDungeonQuest, true);
             }
 
-            return ret;
+            return icons;
         }
 
         #endregion  Make IconList
