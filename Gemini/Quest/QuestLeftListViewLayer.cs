@@ -66,7 +66,7 @@ namespace Gemini.Quest {
             // Returning to the main or raid layer closes any stage list first, then makes sure the
             // panel exists before the layer is shown.
             this.SceneModel.View.OnLayerChangeTo(ViewLayerFlagName.QuestMain, ViewLayerFlagName.QuestRaid)
-            .Subscribe(async flag => {
+            .Subscribe(async layer => {
                 PageModel.ShowStageList.OnNext(false);
                 await DeployQuestListPanel();
                 gameObject.SetActive(true);
