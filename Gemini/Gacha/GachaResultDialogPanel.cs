@@ -204,11 +204,11 @@ namespace Gemini.Gacha
             {
                 // Clears icons left in the slots by an earlier Refresh. On the first call the
                 // slots are empty and nothing is destroyed.
-                foreach (Transform l in list.transform)
+                foreach (Transform child in list.transform)
                 {
-                    if (l.gameObject != null)
+                    if (child.gameObject != null)
                     {
-                        Destroy(l.gameObject);
+                        Destroy(child.gameObject);
                     }
                 }
             }
@@ -718,11 +718,11 @@ namespace Gemini.Gacha
             OnShowEpisodeDialog = null;
 
             //一タッチ用
-            foreach (Transform l in resultIconRoot.transform)
+            foreach (Transform child in resultIconRoot.transform)
             {
-                if (l.gameObject != null)
+                if (child.gameObject != null)
                 {
-                    Destroy(l.gameObject);
+                    Destroy(child.gameObject);
                 }
             }
         }
