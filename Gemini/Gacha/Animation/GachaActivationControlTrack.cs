@@ -11,17 +11,17 @@ namespace Gemini.Gacha.Animation
     {
         public void OnControlTimeStart()
         {
-            foreach(Transform trans in transform)
+            foreach(Transform child in transform)
             {
-                trans.gameObject.SetActive(true);
+                child.gameObject.SetActive(true);
             }
         }
 
         public void OnControlTimeStop()
         {
-            foreach (Transform trans in transform)
+            foreach (Transform child in transform)
             {
-                trans.gameObject.SetActive(false);
+                child.gameObject.SetActive(false);
             }
         }
 
