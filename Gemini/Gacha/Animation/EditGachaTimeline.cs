@@ -206,8 +206,8 @@ namespace Gemini.Gacha.Animation
             {
                 // Destroys the children explicitly as well as the root. Unity destroys objects at
                 // the end of the frame, so both calls take effect together.
-                foreach (var obj in mainRoot.transform)
-                   UnityEngine.Object.Destroy(((Transform)obj).gameObject);
+                foreach (var child in mainRoot.transform)
+                   UnityEngine.Object.Destroy(((Transform)child).gameObject);
                 UnityEngine.Object.Destroy(mainRoot);
             }
 
