@@ -108,15 +108,15 @@ namespace Gemini.Party
 
             PartyPageModel.OnUnitAccessoryChanged.Subscribe( unit =>
             {
-                foreach ( var sp in SquadPanels )
+                foreach ( var squadPanel in SquadPanels )
                 {
-                    foreach ( var spi in sp.SquadPanelIcons )
+                    foreach ( var squadPanelIcon in squadPanel.SquadPanelIcons )
                     {
                         // Matches by PlayerUnitId value, so every icon showing the changed unit is
                         // redrawn, empty slots skipped.
-                        if ( null != spi && null != spi.UnitEntity && spi.UnitEntity.PlayerUnitId.Value == unit.PlayerUnitId.Value )
+                        if ( null != squadPanelIcon && null != squadPanelIcon.UnitEntity && squadPanelIcon.UnitEntity.PlayerUnitId.Value == unit.PlayerUnitId.Value )
                         {
-                            spi.Refresh( unit , spi.IsLeader , sp.Model.Squad.Value.IsGuestSquad );
+                            squadPanelIcon.Refresh( unit , squadPanelIcon.IsLeader , squadPanel.Model.Squad.Value.IsGuestSquad );
                         }
                     }
                 }
