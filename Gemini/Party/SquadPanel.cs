@@ -324,12 +324,12 @@ namespace Gemini.Party
             {
                 return;
             }
-            foreach ( var spicon in _squadPanelIcons )
+            foreach ( var squadPanelIcon in _squadPanelIcons )
             {
-                if ( null != spicon.UnitEntity && spicon.UnitEntity.PlayerUnitId.Value == unit.PlayerUnitId.Value )
+                if ( null != squadPanelIcon.UnitEntity && squadPanelIcon.UnitEntity.PlayerUnitId.Value == unit.PlayerUnitId.Value )
                 {
                     // The leader flag is recomputed from the squad rather than kept from the icon.
-                    spicon.Refresh( unit , Model.Squad.Value.LeaderPlayerUnitId == (long)unit.PlayerUnitId , Model.Squad.Value.IsGuestSquad );
+                    squadPanelIcon.Refresh( unit , Model.Squad.Value.LeaderPlayerUnitId == (long)unit.PlayerUnitId , Model.Squad.Value.IsGuestSquad );
                 }
             }
         }
