@@ -86,10 +86,10 @@ namespace Gemini.Party
 
             _selectedItemList.Clear();
             var partyModel = SceneModel.FindModel<PartyPageModel>();
-            var inf = new SelectedStatusRaisingInformation(_selectedItemList.Select(item =>
+            var selectedInformation = new SelectedStatusRaisingInformation(_selectedItemList.Select(item =>
                     item.MaterialId)
                 .ToList(), BaseEntity);
-            partyModel.StatusRaisingPanel.ShowUnitDetailPanel(inf);
+            partyModel.StatusRaisingPanel.ShowUnitDetailPanel(selectedInformation);
 
             materialSelector.UpdateMaterialPanels(BaseEntity.BattleAttribute);
         }
@@ -221,12 +221,12 @@ namespace Gemini.Party
             var dialog = await DialogComponentBase<StatusRaisingLimitOverConfirmDialog.ShowParameter>
                 .DeployAsDialog<StatusRaisingLimitOverConfirmDialog>(limitOverConfirmDialog, this, null, null);
 
-            var inf = new StatusRaisingLimitOverConfirmDialog.ShowParameter(() =>
+            var showParameter = new StatusRaisingLimitOverConfirmDialog.ShowParameter(() =>
             {
                 SelectMaterial(item);
             }, () => { }, limitOverPoint);
 
-            dialog.Show(inf);
+            dialog.Show(showParameter);
             dialog.Refresh();
 
             SceneModel.View.NonAnimationBlock = false;
