@@ -114,13 +114,13 @@ namespace Gemini.Party
                         // medal level. Such a filter may no longer match the changed unit, so the
                         // whole list is rebuilt once; the sort flag keeps it from being rebuilt
                         // again for a second matching filter.
-                        foreach (var d in _listHeader.UnitFilterComponent.CurrentPlayerDataFilterTypes ?? Array.Empty<PlayerDataFilterType>())
+                        foreach (var filterType in _listHeader.UnitFilterComponent.CurrentPlayerDataFilterTypes ?? Array.Empty<PlayerDataFilterType>())
                         {
                             if (sort)
                             {
                                 break;
                             }
-                            switch (d)
+                            switch (filterType)
                             {
                                 case PlayerDataFilterType.UncapCountEqual3:
                                 case PlayerDataFilterType.UncapCountEqual4:
