@@ -314,8 +314,8 @@ namespace Gemini.Party
                     return !guardian.IsMaxPlusValue();
                 case ListHeader.ButtonType.Accessory:
                 case ListHeader.ButtonType.Weapon:
-                    var acc = ((AccessoryEntity)selectedEntity);
-                    return !acc.IsMaxPlusValue();
+                    var accessory = ((AccessoryEntity)selectedEntity);
+                    return !accessory.IsMaxPlusValue();
             }
             return false;
         }
