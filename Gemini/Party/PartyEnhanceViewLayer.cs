@@ -596,8 +596,8 @@ namespace Gemini.Party
             // and shown.
             if (string.IsNullOrEmpty(initialSelectionKey) == false)
             {
-                var select = GuardianService.Instance.GetAllGuardians().First(g => g.GetPrimaryKey() == initialSelectionKey);
-                SelectGuardian(select);
+                var initialGuardian = GuardianService.Instance.GetAllGuardians().First(g => g.GetPrimaryKey() == initialSelectionKey);
+                SelectGuardian(initialGuardian);
                 _guardianList.Select(initialSelectionKey);
             }
 
