@@ -76,13 +76,13 @@ namespace Gemini.Party
                         bool isApply = false;
                         if (null != _listHeader.UnitFilterComponent.CurrentPlayerDataFilterTypes)
                         {
-                            foreach (var f in _listHeader.UnitFilterComponent.CurrentPlayerDataFilterTypes)
+                            foreach (var filterType in _listHeader.UnitFilterComponent.CurrentPlayerDataFilterTypes)
                             {
                                 if (isApply)
                                 {
                                     break;
                                 }
-                                switch (f)
+                                switch (filterType)
                                 {
                                     // Only these filters depend on the lock and SD display flags
                                     // that a parameter change can flip, so only they force a
