@@ -201,11 +201,11 @@ namespace Gemini.Party
             IEnumerable<WrapUnitListViewData> data_list)
         {
             var list = data_list.ToList().FindAll(it => it.Unit.UnitId == data.Unit.UnitId);
-            foreach (var ved in list)
+            foreach (var viewData in list)
             {
-                if (data.Unit.PlayerUnitId != ved.Unit.PlayerUnitId)
+                if (data.Unit.PlayerUnitId != viewData.Unit.PlayerUnitId)
                 {
-                    ved.ButtonIntertractable = !_partyUnitIds.Contains(ved.Unit.UnitId.Value);
+                    viewData.ButtonIntertractable = !_partyUnitIds.Contains(viewData.Unit.UnitId.Value);
                 }
             }
         }
