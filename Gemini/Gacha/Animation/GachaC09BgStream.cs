@@ -98,10 +98,10 @@ namespace Gemini.Gacha.Animation
         {
             // The clip is bound to no object and its prefab is cleared, so the Timeline spawns
             // nothing; the returned action toggles _c09MainRoot instead. The clip asset must be a
-            // ControlPlayableAsset, otherwise cpa is null.
+            // ControlPlayableAsset, otherwise controlPlayableAsset is null.
             var clip = _editControl.TargetTrack(track, _streamName).SetReferenceValue(_controlTrack, "gacha_c09", null);
-            var cpa = clip.asset as UnityEngine.Timeline.ControlPlayableAsset;
-            cpa.prefabGameObject = null;
+            var controlPlayableAsset = clip.asset as UnityEngine.Timeline.ControlPlayableAsset;
+            controlPlayableAsset.prefabGameObject = null;
             // Hidden until the clip window. SetC09BgParam must run before this.
             _c09MainRoot.SetActive(false);
             
