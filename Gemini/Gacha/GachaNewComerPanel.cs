@@ -139,16 +139,16 @@ namespace Gemini.Gacha
 		}
 
 		/// <summary>
-		/// Shows entry cnt and returns false, or returns true once cnt is past the end.
+		/// Shows entry index and returns false, or returns true once index is past the end.
 		/// </summary>
-		private bool IsLastInfo(int cnt)
+		private bool IsLastInfo(int index)
 		{
-			if (this.NewComerList.Count <= cnt)
+			if (this.NewComerList.Count <= index)
 			{
 				return true;
 			}
 
-			NewComerInfo info = this.NewComerList[cnt];
+			NewComerInfo info = this.NewComerList[index];
 
 			this.standImage.color = Color.white;
 			ImageUtility.SetStandImage(this.standImage, info.Stand, info.ViewSetting, false, true, new Vector2(0.5f, 0.7f), false);
@@ -164,11 +164,11 @@ namespace Gemini.Gacha
 		{
 			// Counter captured by the click handler; it persists across presses and is
 			// pre-incremented because entry 0 is already shown.
-			var cnt = 0;
+			var index = 0;
 
 			this.nextButton.OnClick(_ =>
 									{
-										if (this.IsLastInfo(++cnt))
+										if (this.IsLastInfo(++index))
 										{
 											VoiceManager.Instance.StopVoice();
 											OnCompleted?.Invoke();
