@@ -116,12 +116,12 @@ namespace Gemini.Gacha
 				{
 					FriendSocialStatusEntity status = ServerProvider.Model.Friend.GetSocialStatus();
 					// Shows 0 when no social status is loaded yet.
-					long fp = 0;
+					long friendPoint = 0;
 					if (null != status)
 					{
-						fp = status.FriendPoint;
+						friendPoint = status.FriendPoint;
 					}
-					playerFp.text = fp.ToString();
+					playerFp.text = friendPoint.ToString();
 				})
 				.AddTo(this);
 		}
