@@ -433,9 +433,9 @@ namespace Gemini.Quest
 
       foreach (var where in listOrders)
       {
-        var add = icons.Where(icon => where(icon)).ToList();
-        sortIcons.Add(add);
-        icons.RemoveAll(i => add.Contains(i));
+        var bucket = icons.Where(icon => where(icon)).ToList();
+        sortIcons.Add(bucket);
+        icons.RemoveAll(i => bucket.Contains(i));
       }
 
       // 条件に合わない要素が残っているので、
