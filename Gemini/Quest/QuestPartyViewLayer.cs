@@ -187,13 +187,13 @@ namespace Gemini.Quest
                          try
                          {
                              // 編成
-                             var no = PageModel.selectedPartyNumber.Value.Value;
-                             await GeServerAgent.ServerProvider.Model.Party.AutoOrganize(no, types.Type1, types.Type2, types.Type3);
+                             var partyNumber = PageModel.selectedPartyNumber.Value.Value;
+                             await GeServerAgent.ServerProvider.Model.Party.AutoOrganize(partyNumber, types.Type1, types.Type2, types.Type3);
 
                              // サポート部隊の編成
                              if (with_support)
                              {
-                                 await GeServerAgent.ServerProvider.Model.Party.AutoSupportTeam(no, OrganizationAttributeType.Speed);
+                                 await GeServerAgent.ServerProvider.Model.Party.AutoSupportTeam(partyNumber, OrganizationAttributeType.Speed);
                              }
 
                              PageModel.RefreshPartySquadList.OnNext(Unit.Default);
