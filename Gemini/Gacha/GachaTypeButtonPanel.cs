@@ -360,8 +360,8 @@ namespace Gemini.Gacha
                         // state.
                         return;
                     }
-                    var paymentType_new = _currentGachaViewEntity.GachaPayment;
-                    foreach (var payment_new in paymentType_new)
+                    var pickupPayments = _currentGachaViewEntity.GachaPayment;
+                    foreach (var pickupPayment in pickupPayments)
                     {
                         // 各ボタンの支払情報取得
                         GetPayments(out paymentForSinglePoint, out paymentForMultiPoint);
@@ -372,12 +372,12 @@ namespace Gemini.Gacha
                             paymentForMultiPointState = paymentForMultiPoint?.CanPlay ?? false;
 
                             // DMMポイントガチャのボタンのみ明るさを調整する。
-                            if (payment_new.PaymentMethodType == GachaPaymentMethodType.TorvatraPoint)
+                            if (pickupPayment.PaymentMethodType == GachaPaymentMethodType.TorvatraPoint)
                             {
                                 SwitchGachaButtonState(paymentForSinglePointState, paymentForMultiPointState);
                             }
                             // ジェムのガチャボタンのみ明るさを調整する。
-                            else if (payment_new.PaymentMethodType == GachaPaymentMethodType.Gem)
+                            else if (pickupPayment.PaymentMethodType == GachaPaymentMethodType.Gem)
                             {
                                 SwitchGemBottonSprite(paymentForSinglePoint, paymentForMultiPoint);
                             }
@@ -385,7 +385,7 @@ namespace Gemini.Gacha
                         // アイテムを取得していない場合、暗く表示して、button機能をなくす
                         else
                         {
-                            SetInactiveChoosePickupGachaDrawButton(payment_new.PaymentMethodType, paymentForSinglePoint, paymentForMultiPoint);
+                            SetInactiveChoosePickupGachaDrawButton(pickupPayment.PaymentMethodType, paymentForSinglePoint, paymentForMultiPoint);
                         }
                     }
                     break;
