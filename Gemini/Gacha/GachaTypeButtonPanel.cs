@@ -549,14 +549,12 @@ namespace Gemini.Gacha
                     // 複数ボタンか単発ボタンかを判定する
                     var size_x = paymentForMultiPoint == null ? gachaButtonWidthSizeSingle : gachaButtonWidthSizeDouble;
                     var size_y = paymentForMultiPoint == null ? gachaButtonHeightSizeSingle : gachaButtonHeightSizeDouble;
-                    Vector2 rect = new Vector2(size_x, size_y);
-                    gemGachaButtonOn.rectTransform.sizeDelta = rect;
+                    gemGachaButtonOn.rectTransform.sizeDelta = new Vector2(size_x, size_y);
 
                     // 複数ボタンか単発ボタンかを判定する
                      var size_one_x = paymentForSinglePoint == null ? gachaButtonWidthSizeSingle: gachaButtonWidthSizeDouble;
                      var size_one_y = paymentForSinglePoint == null ? gachaButtonHeightSizeSingle : gachaButtonHeightSizeDouble;
-                     Vector2 rect_one = new Vector2(size_one_x, size_one_y);
-                     gemContinuityGachaButtonOn.rectTransform.sizeDelta = rect_one;
+                     gemContinuityGachaButtonOn.rectTransform.sizeDelta = new Vector2(size_one_x, size_one_y);
                     break;
                 // DMMポイントガチャ
                 case GachaPaymentMethodType.TorvatraPoint:
