@@ -426,10 +426,10 @@ namespace Gemini.Gacha.Animation
 
             var renderes = c09Cutin1.GetComponentsInChildren<ParticleSystemRenderer>(true);
 
-            foreach (var p in renderes)
+            foreach (var particleRenderer in renderes)
             {
                 // Every particle renderer gets sorting order 5, including inactive ones.
-                p.sortingOrder = 5;
+                particleRenderer.sortingOrder = 5;
             }
 
             return (bool show) =>
