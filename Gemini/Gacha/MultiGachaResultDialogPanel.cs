@@ -345,14 +345,14 @@ namespace Gemini.Gacha
 
 			var token = tokenSource.Token;
 
-			// Seconds between successive tile reveals, kept between first and max.
-			float first = 0.18f, max = 0.28f;
+			// Seconds between successive tile reveals, kept between min and max.
+			float min = 0.18f, max = 0.28f;
 
 			// 20 / Count is integer division, so the stagger is always a multiple of 0.28 before
 			// clamping: 10 items give 2*0.28=0.56, clamped to 0.28; 21 or more give 0, clamped to
 			// 0.18.
 			float delay = 20 / itemIconList.Count * max;
-			delay = Mathf.Clamp(delay, first, max);
+			delay = Mathf.Clamp(delay, min, max);
 			yield return TimeNode.UI.Wait(0.5f, token);
 			// Tile i starts after delay*i, and all reveals run at the same time; WhenAll waits for
 			// the last one.
