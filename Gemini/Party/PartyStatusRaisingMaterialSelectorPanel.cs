@@ -199,8 +199,8 @@ namespace Gemini.Party {
 			//上限状態の明記
 			if (StatusRaisingService.Instance.IsMaxStatusRaising(this.Parent.BaseEntity, this.statusRaisingTypeList[this.SelectedStatusRaisingTypeIndex])) {
 				this.ListAreaMask.SetActive(true);
-				var str = this.GetSelectedParameterWord();
-				this.MessageText.text = $"上限に達しているため\nこれ以上、{str}の強化はできません。";
+				var parameterWord = this.GetSelectedParameterWord();
+				this.MessageText.text = $"上限に達しているため\nこれ以上、{parameterWord}の強化はできません。";
 				this.MessageTextArea.SetActive(true);
 			} else {
 				this.ListAreaMask.SetActive(false);
