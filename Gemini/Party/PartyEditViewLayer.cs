@@ -276,8 +276,7 @@ namespace Gemini.Party
                     Height = 520,
                     UseCenterAnchor = true
                 };
-                var partyPanel = await this.partyPanelPrefab.Deploy(this.partyPanelPrefab, this, option);
-                this.PartyPanel = partyPanel;
+                this.PartyPanel = await this.partyPanelPrefab.Deploy(this.partyPanelPrefab, this, option);
 
                 this.PartyPanel.OnSquadMemberIconClick =
                     async (squadEntity, slotNumber, unitEntity) =>

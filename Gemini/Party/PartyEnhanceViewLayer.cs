@@ -211,8 +211,7 @@ namespace Gemini.Party
                 // Dropping the unit dialog reference here lets the next enhance click deploy a new
                 // unit dialog instead of reusing one replaced by the skill medal dialog.
                 _unitDialog = null;
-                var dialog = await SingletonMonoBehaviour<PartyPagePrefabCache>.Instance.DeployPartyEnhanceSkillMedalDialog(this);
-                _skillMedalDialog = dialog;
+                _skillMedalDialog = await SingletonMonoBehaviour<PartyPagePrefabCache>.Instance.DeployPartyEnhanceSkillMedalDialog(this);
                 // The cast assumes the selection is a unit. With a guardian or accessory selected,
                 // this direct cast throws.
                 _skillMedalDialog.Show(new PartyEnhanceSkillMedalDialog.ShowParameter((GeServerAgent.Model.Entity.ViewModel.Unit.UnitEntity)selectedEntity));

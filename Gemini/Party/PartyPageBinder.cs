@@ -361,8 +361,7 @@ namespace Gemini.Party
             {
                 // ユニットデータ
                 var option = new ListLayoutOption { MarginLeft = 980, Width = 280, Height = 520, MarginTop = 10, UseCenterAnchor = true };
-                var unitEntityPanel = await CommonComponentPrefabCache.Instance.DeployUnitDetailPanel(this, option);
-                _unitDetailPanel = unitEntityPanel;
+                _unitDetailPanel = await CommonComponentPrefabCache.Instance.DeployUnitDetailPanel(this, option);
                 // Lock changes and accessory changes from the panel are forwarded to the page
                 // model so other screens can refresh the unit.
                 _unitDetailPanel.OnUnitLockOrUnlock = (unit, isLock) =>

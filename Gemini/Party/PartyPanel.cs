@@ -154,8 +154,7 @@ namespace Gemini.Party
 
             if (null == this._partyNameComponent)
             {
-                var partyNameComponent = await partyNameComponentPrefab.Deploy<PartyNameComponent>(partyNameComponentPrefab, this, new LayoutOption { MarginLeft = 882, MarginTop = 35 });
-                this._partyNameComponent = partyNameComponent;
+                this._partyNameComponent = await partyNameComponentPrefab.Deploy<PartyNameComponent>(partyNameComponentPrefab, this, new LayoutOption { MarginLeft = 882, MarginTop = 35 });
 
                 // Reset to party 1 again so the name shown matches the pager's starting page.
                 GeServerAgent.ServerProvider.Model.Party.ActivePartyNumber = 1;

@@ -215,8 +215,7 @@ namespace Gemini.Party
 			// カウンター
 			if (null == _listCounter)
 			{
-				ListCounter listCounter = await SingletonMonoBehaviour<ListPrefabCache>.Instance.DeployListCounter(this, new LayoutOption { MarginTop = -190, MarginLeft = 510, UseCenterAnchor = true });
-				_listCounter = listCounter;
+				_listCounter = await SingletonMonoBehaviour<ListPrefabCache>.Instance.DeployListCounter(this, new LayoutOption { MarginTop = -190, MarginLeft = 510, UseCenterAnchor = true });
 			}
 
 			// ユニットリスト

@@ -222,8 +222,7 @@ namespace Gemini.Party
             /////////ガーディアンパネル//////////
             if ( null == _guardianPanel )
             {
-                var guardianPanel = await guardianPanelPrefab.Deploy( guardianPanelPrefab , this , new LayoutOption { MarginLeft = 16 , MarginTop = 50 } );
-                _guardianPanel = guardianPanel;
+                _guardianPanel = await guardianPanelPrefab.Deploy( guardianPanelPrefab , this , new LayoutOption { MarginLeft = 16 , MarginTop = 50 } );
             }
             _guardianPanel.GuardianPanelOnClick = ( _selectedGuardian , _selectedSquad , squadNumber ) =>
                {

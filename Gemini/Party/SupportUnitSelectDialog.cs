@@ -29,8 +29,7 @@ namespace Gemini.Party
             {
                 var option = new LayoutOption();
                 option.Height = 570;
-                var panel = await panelPrefab.Deploy(panelPrefab, this, option);
-                _panel = panel;
+                _panel = await panelPrefab.Deploy(panelPrefab, this, option);
 
                 ScreenUtil.TryResizeForWiderScreen(_panel.transform);
             }
