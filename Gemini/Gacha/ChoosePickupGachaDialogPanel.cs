@@ -34,8 +34,7 @@ namespace Gemini.Gacha
             {
                 // The list width comes from the scroll area's rect, so the area must already have
                 // its layout size when this runs.
-                var gachaChoosePickupUnitList = await SingletonMonoBehaviour<GachaPagePrefabCache>.Instance.DeployGachaChoosePickupUnitList(this, new ListLayoutOption {Width = ( int ) lineupScrollAreaRoot.rect.width}, lineupScrollAreaRoot);
-                _gachaChoosePickupUnitList = gachaChoosePickupUnitList;
+                _gachaChoosePickupUnitList = await SingletonMonoBehaviour<GachaPagePrefabCache>.Instance.DeployGachaChoosePickupUnitList(this, new ListLayoutOption {Width = ( int ) lineupScrollAreaRoot.rect.width}, lineupScrollAreaRoot);
             }
 
             // Bind runs on every deploy, so the close button is bound again each time the panel is
