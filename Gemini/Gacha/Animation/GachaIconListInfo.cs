@@ -1,6 +1,7 @@
 using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Entity.ViewModel.Item;
 using GeServerAgent.Model.Entity.ViewModel.Unit;
+using GeServerAgent.Model.Service;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -154,7 +155,7 @@ namespace Gemini.Gacha.Animation
             var unitId = unitEntity.UnitId;
             var rarity = unitEntity.Rarity;
             // An uncap count below 4 uses atlas 00 and 4 or more uses atlas 01.
-            var gachaAnimAssetPath = (int)unitEntity.UncapCount < 4 ? "00" : "01";
+            var gachaAnimAssetPath = (int)unitEntity.UncapCount < UnitService.EvolutionUncapCount ? "00" : "01";
             var spAtls = gachaAnimAssetPath == "00" ? SpriteAtlasCache.Instance.UnitIconAtlas00 : SpriteAtlasCache.Instance.UnitIconAtlas01;
             var icons = new Sprite[spAtls.spriteCount];
             spAtls.GetSprites(icons);
