@@ -90,9 +90,8 @@ namespace Gemini.UnitDetail
             // width, truncated to an int.
             if (_skillMedalIconList == null)
             {
-                var skillMedalInfoList = await SingletonMonoBehaviour<Resource.Cache.ListPrefabCache>.Instance.DeployUnitDetailSkillMedalInfoList(
+                _skillMedalIconList = await SingletonMonoBehaviour<Resource.Cache.ListPrefabCache>.Instance.DeployUnitDetailSkillMedalInfoList(
                     this, new ListLayoutOption { Width = (int)listBodyRoot.rect.width }, listBodyRoot);
-                _skillMedalIconList = skillMedalInfoList;
             }
         }
     }
