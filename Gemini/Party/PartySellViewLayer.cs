@@ -341,13 +341,12 @@ namespace Gemini.Party
 		{
 			if (null == _sellMessagePanel)
 			{
-				PartySellMessagePanel backMessagePanel = await sellMessagePanelPrefab.Deploy<PartySellMessagePanel>
+				_sellMessagePanel = await sellMessagePanelPrefab.Deploy<PartySellMessagePanel>
 					(
 						sellMessagePanelPrefab,
 						this,
 						new LayoutOption { MarginRight = -310, MarginTop = 100, UseCenterAnchor = true }
 					);
-				_sellMessagePanel = backMessagePanel;
 			}
 
 			_sellMessagePanel.ChangeMessage(attentionMessage);
@@ -360,13 +359,12 @@ namespace Gemini.Party
 		{
 			if (null == _listFilter)
 			{
-				ListFilterComponent listFilter = await SingletonMonoBehaviour<ListPrefabCache>.Instance.DeployListFilter
+				_listFilter = await SingletonMonoBehaviour<ListPrefabCache>.Instance.DeployListFilter
 					(
 						this,
 						new LayoutOption { MarginLeft = 478, MarginTop = 270, UseCenterAnchor = true },
 						transform
 					);
-				_listFilter = listFilter;
 				_listFilter.Reset(PlayerDataType.Unit);
 				_listFilter.OnApplySort = ApplyUnitSort;
 				// This filter callback points at the list instance current at creation; the list

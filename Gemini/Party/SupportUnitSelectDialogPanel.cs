@@ -52,11 +52,10 @@ namespace Gemini.Party
             }
 
             SetTitle("サポートユニット選択");
-            var wrapUnitList = await ListPrefabCache.Instance.DeployWrapUnitList(this, new ListLayoutOption
+            _unitList = await ListPrefabCache.Instance.DeployWrapUnitList(this, new ListLayoutOption
             {
                 Width = (int) rectTransform.rect.width
             }, rectTransform);
-            _unitList = wrapUnitList;
             _unitList.IsSelectOrderVisible = true;
             _unitList.IsMultiSelectable = true;
             _unitList.SetExpeditionInfoAnimation(true);
