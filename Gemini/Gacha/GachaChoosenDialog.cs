@@ -20,9 +20,8 @@ namespace Gemini.Gacha
         {
             if (null == _gachaChoosenDialogPanel)
             {
-                var instance = await gachaChoosenDialogPanelPrefab.Deploy(gachaChoosenDialogPanelPrefab, this,
+                _gachaChoosenDialogPanel = await gachaChoosenDialogPanelPrefab.Deploy(gachaChoosenDialogPanelPrefab, this,
                     new LayoutOption {UseCenterAnchor = true});
-                _gachaChoosenDialogPanel = instance;
 
                 // Screens wider than 16:9 get a fixed scale so the panel stays inside the view.
                 if (ScreenUtil.ScreenIsWiderAspectThan(16, 9))

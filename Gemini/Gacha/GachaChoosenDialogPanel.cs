@@ -75,12 +75,11 @@ namespace Gemini.Gacha
             // avoid duplicate handlers.
             if (null == _gachaLineupList)
             {
-                var list = await SingletonMonoBehaviour<GachaPagePrefabCache>.Instance.DeployGachaLineupList(this,
+                _gachaLineupList = await SingletonMonoBehaviour<GachaPagePrefabCache>.Instance.DeployGachaLineupList(this,
                     new ListLayoutOption
                     {
                         Width = (int) lineupScrollAreaRoot.rect.width,
                     }, lineupScrollAreaRoot);
-                _gachaLineupList = list;
 
                 Bind();
             }

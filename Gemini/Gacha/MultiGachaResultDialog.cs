@@ -108,11 +108,9 @@ namespace Gemini.Gacha
             {
                 // The panel is created only once per deploy. Later deploys with the field still
                 // set reuse it.
-                var multiGachaResultDialogPanel =
+                _multiGachaResultDialogPanel =
                     await multiGachaResultDialogPanelPrefab.Deploy<MultiGachaResultDialogPanel>(
                         multiGachaResultDialogPanelPrefab, this, new LayoutOption {UseCenterAnchor = true});
-
-                _multiGachaResultDialogPanel = multiGachaResultDialogPanel;
 
                 // Screens wider than 16:9 use a fixed scale for the panel.
                 if (ScreenUtil.ScreenIsWiderAspectThan(16, 9))

@@ -33,20 +33,18 @@ namespace Gemini.Gacha
         {
             if (_lineOrnament == null)
             {
-                LineOrnament lineOrnament = await CommonComponentPrefabCache.Instance.DeployLineOrnament(
+                _lineOrnament = await CommonComponentPrefabCache.Instance.DeployLineOrnament(
                     "チケット一覧",
                     this,
                     new LayoutOption { MarginLeft = 40, MarginTop = 20 });
-                _lineOrnament = lineOrnament;
             }
 
             if (_gachaTicketList == null)
             {
-                GachaTicketList gachaTicketList = await GachaPagePrefabCache.Instance.DeployGachaTicketList(
+                _gachaTicketList = await GachaPagePrefabCache.Instance.DeployGachaTicketList(
                     this,
                     new ListLayoutOption { Width = (int)listArea.rect.width - 11 },
                     listArea);
-                _gachaTicketList = gachaTicketList;
             }
         }
 
