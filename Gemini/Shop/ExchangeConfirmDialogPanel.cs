@@ -128,9 +128,9 @@ namespace Gemini.Shop
                 // One material icon is created for each required item. Counter and LimitCounter
                 // refresh these icons against the chosen quantity.
                 var baseItem = ServerProvider.Model.Item.GetMasterItem(requiredItem.RequiredItemType, requiredItem.RequiredSubId);
-                var tempMaterial = UnityEngine.Object.Instantiate(materialIcon, materialArea);
-                tempMaterial.Initialize(requiredItem, baseItem);
-                exchangeMaterialIconList.Add(tempMaterial);
+                var materialIconInstance = UnityEngine.Object.Instantiate(materialIcon, materialArea);
+                materialIconInstance.Initialize(requiredItem, baseItem);
+                exchangeMaterialIconList.Add(materialIconInstance);
             }
 
             // Items used on the spot are fixed at a quantity of 1. All four count buttons are
