@@ -1395,11 +1395,11 @@ namespace Gemini.Fishing.Animation
                     {
                         ShowBalloon(FishingStatus.Start, true);
                         var value = 1 + Mathf.Sin(time * 2) * 0.2f;//中央値1の0.8から1.2でループ
-                        var c = _fishing.BalloonImage.color;
+                        var balloonColor = _fishing.BalloonImage.color;
                         // value runs from 0.8 to 1.2, but Lerp clamps at 1. The alpha therefore
                         // goes from 0.86 to 1 and stays at 1 for the upper half of the pulse.
-                        c.a = Mathf.Lerp(0.3f, 1f, value);
-                        _fishing.BalloonImage.color = c;
+                        balloonColor.a = Mathf.Lerp(0.3f, 1f, value);
+                        _fishing.BalloonImage.color = balloonColor;
                         _fishing.BalloonImage.transform.localScale = Vector3.one * (value * 0.6f);
                     }
                     else
