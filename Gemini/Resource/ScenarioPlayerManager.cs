@@ -100,13 +100,13 @@ namespace Gemini.Resource
 
             // Removes named scenario objects, including their clone-named copies, so none are left
             // over when the next dialog is deployed.
-            foreach (var obj in ScenarioConfig.ScenarioNameObjects)
+            foreach (var objectName in ScenarioConfig.ScenarioNameObjects)
             {
-                var gameObject = GameObject.Find(obj);
+                var gameObject = GameObject.Find(objectName);
                 if (gameObject != null)
                     Destroy(gameObject);
 
-                var gameObjectForClone = GameObject.Find(ScenarioConfig.CombineCloneString(obj));
+                var gameObjectForClone = GameObject.Find(ScenarioConfig.CombineCloneString(objectName));
                 if (gameObjectForClone != null)
                     Destroy(gameObjectForClone);
             }
