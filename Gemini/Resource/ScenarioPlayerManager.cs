@@ -102,9 +102,9 @@ namespace Gemini.Resource
             // over when the next dialog is deployed.
             foreach (var objectName in ScenarioConfig.ScenarioNameObjects)
             {
-                var gameObject = GameObject.Find(objectName);
-                if (gameObject != null)
-                    Destroy(gameObject);
+                var scenarioObject = GameObject.Find(objectName);
+                if (scenarioObject != null)
+                    Destroy(scenarioObject);
 
                 var gameObjectForClone = GameObject.Find(ScenarioConfig.CombineCloneString(objectName));
                 if (gameObjectForClone != null)
