@@ -84,17 +84,17 @@ namespace Baum2
             var elements = path.Split(split);
             System.Array.Reverse(elements);
 
-            var x = List.FindAll(c => c.Name == elements[0]);
+            var matches = List.FindAll(c => c.Name == elements[0]);
 
             // Walks backwards so RemoveAt never shifts entries still to be checked.
-            for (int i = x.Count - 1; i >= 0; i--)
+            for (int i = matches.Count - 1; i >= 0; i--)
             {
-                var go = x[i];
+                var cached = matches[i];
                 bool finded = true;
 
                 for (int elm = 1; elm < elements.Length; elm++)
                 {
-                    if (go.Path.Length <= elm - 1 || go.Path[elm - 1] != elements[elm])
+                    if (cached.Path.Length <= elm - 1 || cached.Path[elm - 1] != elements[elm])
                     {
                         finded = false;
                         break;
@@ -103,17 +103,17 @@ namespace Baum2
 
                 if (!finded)
                 {
-                    x.RemoveAt(i);
+                    matches.RemoveAt(i);
                 }
             }
 
-            if (x.Count == 0)
+            if (matches.Count == 0)
             {
                 return null;
             }
 
             // With several matches, the first in depth-first cache order wins.
-            return x[0].GameObject;
+            return matches[0].GameObject;
         }
     }
 
