@@ -481,16 +481,16 @@ namespace Gemini.Vote
         public IEnumerator Vote()
         {
             _model.View.NonAnimationBlock = true;
-            var res = VoteEventService.Instance.Vote(showArg.Section.Id, showArg.Content.ContentId, showArg.TicketId, UseCount);
+            var voteTask = VoteEventService.Instance.Vote(showArg.Section.Id, showArg.Content.ContentId, showArg.TicketId, UseCount);
 
             // Waits frame by frame on the Task instead of awaiting it, so the wait runs inside the
             // coroutine that OnClose can dispose.
-            while (!res.IsCompleted)
+            while (!voteTask.IsCompleted)
             {
                 yield return null;
             }
 
-            if (res.IsFaulted || res.IsCanceled)
+            if (voteTask.IsFaulted || voteTask.IsCanceled)
             {
                 _model.View.NonAnimationBlock = false;
                 yield break;
@@ -510,15 +510,15 @@ namespace Gemini.Vote
             }
 
             // Callers are notified before the local counts are updated from the result.
-            showArg.OnTaskComplete?.Invoke(res.Result);
+            showArg.OnTaskComplete?.Invoke(voteTask.Result);
 
             // Counts are reset from the server result, so the selection returns to zero tickets
             // after every vote.
-            ticketQuantity = res.Result.ItemEntity.Quantity;
-            ticketCount.text = res.Result.ItemEntity.Quantity.ToString();
-            useableCount = res.Result.ItemEntity.Quantity;
-            votedNumber.text = res.Result.PlayerTotalVoteValue.ToString();
-            votedNumberForSound.text = res.Result.PlayerTotalVoteValue.ToString();
+            ticketQuantity = voteTask.Result.ItemEntity.Quantity;
+            ticketCount.text = voteTask.Result.ItemEntity.Quantity.ToString();
+            useableCount = voteTask.Result.ItemEntity.Quantity;
+            votedNumber.text = voteTask.Result.PlayerTotalVoteValue.ToString();
+            votedNumberForSound.text = voteTask.Result.PlayerTotalVoteValue.ToString();
             votesNumber.text = "0".ToString();
 
             _model.View.NonAnimationBlock = false;
