@@ -389,14 +389,14 @@ namespace Gemini.Raid
         {
             var quest = this.SceneModel.FindModel<QuestModel>();
 
-            var item1name = Param.RaidEvent.QuestOpenItem.Name;
-            var item1quantity = Param.RaidEvent.NextRaidOpenRequiredCount();
+            var openItemName = Param.RaidEvent.QuestOpenItem.Name;
+            var requiredCount = Param.RaidEvent.NextRaidOpenRequiredCount();
             var continueLabel = "確認";
             // ダイアログ発火
             var text = new FlowText();
             // Shortage is required minus held, e.g. 5 required and 3 held gives 2.
             var shortage = Param.RaidEvent.NextRaidOpenRequiredCount() - Param.RaidEvent.QuestOpenItem.Quantity;
-            text.AddTextLine($"{item1name}が{shortage}個不足しています。", 20);
+            text.AddTextLine($"{openItemName}が{shortage}個不足しています。", 20);
             text.AddLineFeed();
             text.AddTextLine($"イベントステージへ向かいますか？", 20);
 
@@ -417,12 +417,12 @@ namespace Gemini.Raid
 
         protected void ShowOpenDialog()
         {
-            var item1name = Param.RaidEvent.QuestOpenItem.Name;
-            var item1quantity = Param.RaidEvent.NextRaidOpenRequiredCount();
+            var openItemName = Param.RaidEvent.QuestOpenItem.Name;
+            var requiredCount = Param.RaidEvent.NextRaidOpenRequiredCount();
             var continueLabel = "レイド召喚確認";
             // ダイアログ発火
             var text = new FlowText();
-            text.AddTextLine($"{item1name}を{item1quantity}個消費して", 20);
+            text.AddTextLine($"{openItemName}を{requiredCount}個消費して", 20);
             text.AddLineFeed();
             text.AddTextLine($"レイドボスを召喚しますか？", 20);
             text.AddLineFeed();
@@ -435,7 +435,7 @@ namespace Gemini.Raid
 
             text.AddTextLine($"所持数 {Param.RaidEvent.QuestOpenItem.Quantity}個 → ", 22, outlines: outLineDatas, color: Color.white);
             // Shows the count left after spending, e.g. 7 held and 5 required shows 2.
-            text.AddTextLine((Param.RaidEvent.QuestOpenItem.Quantity - item1quantity).ToString() + "", 22, outlines: outLineDatas, color: Color.yellow);
+            text.AddTextLine((Param.RaidEvent.QuestOpenItem.Quantity - requiredCount).ToString() + "", 22, outlines: outLineDatas, color: Color.yellow);
             text.AddTextLine($"個", 22, outlines: outLineDatas, color: Color.white);
 
             SceneModel.View.ShowConfirmDialog(continueLabel, text, async () =>
