@@ -81,10 +81,10 @@ namespace Gemini.Creation.Animation
                 }
             });
 
-            var num = MaterialImages.Count;
-            // With more than one icon, num is count minus one, so i - num/2 centres the row on x =
+            var spreadDivisor = MaterialImages.Count;
+            // With more than one icon, spreadDivisor is count minus one, so i - spreadDivisor/2 centres the row on x =
             // 0. For 3 icons the x offsets are -0.5, 0 and 0.5.
-            if (num > 1) num--;
+            if (spreadDivisor > 1) spreadDivisor--;
             var distanceXBase = new Vector3(0.5f, 1.4f, 0);
             var targetPos = new Vector3(0, -1.2f, 0);
             for (var i = 0; i < MaterialImages.Count; i++)
@@ -92,13 +92,13 @@ namespace Gemini.Creation.Animation
                 // The loop variable is copied so that each clip closure keeps its own index.
                 var index = i;
                 MaterialImages[index].gameObject.SetActive(false);
-                // Vertical offset follows a sine of 1 + index/num, so the icons sit on a gentle
-                // arc above the workshop. With 3 icons num is 2, giving sin(1), sin(1.5) and
+                // Vertical offset follows a sine of 1 + index/spreadDivisor, so the icons sit on a gentle
+                // arc above the workshop. With 3 icons spreadDivisor is 2, giving sin(1), sin(1.5) and
                 // sin(2) times 0.5 added to 1.4.
-                var distanceY = distanceXBase.y + Mathf.Sin(1 + index / (float)num) * 0.5f;
+                var distanceY = distanceXBase.y + Mathf.Sin(1 + index / (float)spreadDivisor) * 0.5f;
                 // Positions are set while the icons are hidden. Each icon only becomes visible
                 // when its own pop-in clip runs.
-                MaterialImages[index].transform.position = targetPos + new Vector3(distanceXBase.x * (i - (num / 2f)), distanceY, 0);
+                MaterialImages[index].transform.position = targetPos + new Vector3(distanceXBase.x * (i - (spreadDivisor / 2f)), distanceY, 0);
 
                 // This runs once per icon while the clip table is built, not when each icon later
                 // appears, so all these sounds start together at setup.
