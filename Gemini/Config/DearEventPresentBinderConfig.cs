@@ -6,17 +6,17 @@ namespace Gemini.Config
         public static readonly string ConfirmationDescription = "これ以上親愛度を上げられません。";
         public static readonly string GemReceiveTitle = "冥霊石獲得";
         /// <summary>
-        /// str is inserted as given, so the caller formats the number.
+        /// gemCount is inserted as given, so the caller formats the number.
         /// </summary>
-        public static string GetGemReceiveDescription(string str)
-                                    => $"親愛度報酬として冥霊石を{str}個獲得しました。";
+        public static string GetGemReceiveDescription(string gemCount)
+                                    => $"親愛度報酬として冥霊石を{gemCount}個獲得しました。";
 
         public static readonly string GemReceiveAndEpisodeOpenTitle = "親愛度達成報酬";
         /// <summary>
         /// Episode line first, then the gem count on its own line.
         /// </summary>
-        public static string GetGemReceieveAndEpisodeOpenDescription(string str)
-                        => $"エピソードが解放されました。\n親愛度報酬として冥霊石を{str}個獲得しました。";
+        public static string GetGemReceieveAndEpisodeOpenDescription(string gemCount)
+                        => $"エピソードが解放されました。\n親愛度報酬として冥霊石を{gemCount}個獲得しました。";
 
         public static readonly string EpisodeOpenTitle = "エピソード解放";
         public static readonly string EpisodeOpenDescription = "エピソードが解放されました。";
