@@ -283,13 +283,13 @@ namespace Gemini.Config
         /// プレハブをインスタンス化した際についてしまうクローン名について、
         /// 文字列を結合する
         /// </summary>
-        /// <param name="str">元の名前</param>
+        /// <param name="name">元の名前</param>
         /// <returns>クローン名を付けた名前</returns>
-        public static string CombineCloneString(string str)
+        public static string CombineCloneString(string name)
         {
             // This matches the name Unity gives to instantiated objects, e.g.
             // "ScenarioMainDialog(Clone)".
-            return str + Clone;
+            return name + Clone;
         }
     }
 }
