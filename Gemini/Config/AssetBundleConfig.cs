@@ -34,10 +34,7 @@ namespace Gemini.Config
         /// </summary>
         public static string GetCdnRoot()
         {
-            string url = string.Empty;
-            url = productionUrl;
-            
-            return url;
+            return productionUrl;
         }
 
         /// <summary>
