@@ -119,10 +119,8 @@ namespace Gemini.Resource.Cache
         public async Task<SquadBattleFormationPanel> DeploySquadBattleFormationPanel(IDeployerComponent deployer,
             LayoutOption layoutOption, RectTransform squadMembersArea)
         {
-            var squadPanel =
-                await squadBattleFormationPanelPrefab.Deploy(squadBattleFormationPanelPrefab, deployer, layoutOption,
-                    squadMembersArea);
-            return squadPanel;
+            return await squadBattleFormationPanelPrefab.Deploy(squadBattleFormationPanelPrefab, deployer, layoutOption,
+                squadMembersArea);
         }
 
         [SerializeField]

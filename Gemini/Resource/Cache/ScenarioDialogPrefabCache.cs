@@ -30,9 +30,7 @@ namespace Gemini.Resource.Cache
         public async Task<ScenarioLogList> DeployScenarioLogList(IDeployerComponent deployer,
             ListLayoutOption layoutOption, Transform parent = null)
         {
-            var scenarioLogList =
-                await scenarioLogListPrefab.Deploy(scenarioLogListPrefab, deployer, layoutOption, parent);
-            return scenarioLogList;
+            return await scenarioLogListPrefab.Deploy(scenarioLogListPrefab, deployer, layoutOption, parent);
         }
     }
 }
