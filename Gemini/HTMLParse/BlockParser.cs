@@ -38,10 +38,10 @@ namespace Gemini.HTMLParse
         {
             _textBuilder.Clear();
             // IndexOf gives 0 when the input starts with a tag, which also leaves the text empty.
-            int count = targetValues.IndexOf("<");
-            if (count >= 0)
+            int tagStart = targetValues.IndexOf("<");
+            if (tagStart >= 0)
             {
-                _textBuilder.Append(targetValues.Substring(0,count));
+                _textBuilder.Append(targetValues.Substring(0,tagStart));
             }
 
             return this;
