@@ -132,9 +132,7 @@ namespace Gemini.Geom
             // t1 is distance along this segment.
             if (t1 + tolerance < 0 || t1 - tolerance > this.Length) return null;
 
-            var p = this.Length > 0 ? t1 / this.Length : 0;
-
-            return p;
+            return this.Length > 0 ? t1 / this.Length : 0;
         }
 
         public Vector2? IntersectionPoint(Line2d l, float tolerance = 0.00001f)
