@@ -481,8 +481,8 @@ namespace Gemini.Fishing.Animation
                 Vector3 pos = Vector3.Lerp(new Vector3(xPos, toweenPos.y, toweenPos.z),
                     new Vector3(rippleEndPos.x, yPos, rippleEndPos.z), time / limit);
                 fishingAnim.FloatRippleObj.transform.position = pos;
-                var rot_ = Quaternion.Lerp(rot, Quaternion.identity, time / limit);
-                fishingAnim.FloatRippleObj.transform.rotation = rot_;
+                var lerpedRot = Quaternion.Lerp(rot, Quaternion.identity, time / limit);
+                fishingAnim.FloatRippleObj.transform.rotation = lerpedRot;
                 yield return null;
             }
 
