@@ -158,8 +158,7 @@ namespace Gemini.Office
             // ユニットアルバムのサウンド同期用コンポーネント
             if (null == _standImageDetailComponent)
             {
-                var standImageDetailComponent = await SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.DeployStandImageDetailComponent(this, new LayoutOption { Background = true });
-                _standImageDetailComponent = standImageDetailComponent;
+                _standImageDetailComponent = await SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.DeployStandImageDetailComponent(this, new LayoutOption { Background = true });
             }
             // The sound-sync component stays hidden until the album uses it.
             _standImageDetailComponent.gameObject.SetActive(false);
