@@ -105,14 +105,14 @@ namespace Gemini.Resource {
 
         public ActionEffectData GetActionEffect(string assetName)
         {
-            ActionEffectData view = null;
+            ActionEffectData effect = null;
             
-            if (!_cache.TryGetValue(assetName, out view))
+            if (!_cache.TryGetValue(assetName, out effect))
             {
                 return null;
             }
 
-            return view;
+            return effect;
         }
 
         /// <summary>
