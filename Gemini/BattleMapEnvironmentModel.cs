@@ -33,7 +33,7 @@ namespace Gemini
 		/// </summary>
 		private BattleMapData.EnvironmentData Lerp( BattleMapData.EnvironmentData from, BattleMapData.EnvironmentData to, float t )
 		{
-			var data = new BattleMapData.EnvironmentData
+			return new BattleMapData.EnvironmentData
 			{
 				lighting = Mathf.Lerp( from.lighting, to.lighting, t ),
 				ambient = Mathf.Lerp( from.ambient, to.ambient, t ),
@@ -48,7 +48,6 @@ namespace Gemini
 				s = Mathf.Lerp( from.s, to.s, t ),
 				v = Mathf.Lerp( from.v, to.v, t )
 			};
-			return data;
 		}
 
 		/// <summary>
