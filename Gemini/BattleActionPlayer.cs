@@ -470,8 +470,7 @@ public class BattleActionPlayer : BaseActionPlayer
             // Worked example for syncOrder 0, 1, 2, 3, 4: the x shift is 0, 0.4, -0.4, 0.8, -0.8,
             // alternating right and left of the center.
             var dx = (n % 2 == 0) ? -0.4f * n / 2 : 0.4f * (1 + n / 2);
-            var offset2 = new Vector3(dx, 0, 0);
-            offset += offset2;
+            offset += new Vector3(dx, 0, 0);
         }
 
         if (locType == ActionEffectData.LocationType.DotBack || locType == ActionEffectData.LocationType.RelativeBack)
