@@ -322,25 +322,25 @@ namespace Gemini
 			foreach (var p in ps.GetComponentsInChildren<ParticleSystem>(true))
 			{
 				var main = p.main;
-				var s = main.startColor;
+				var startColor = main.startColor;
 				// startColor is a struct copy; it takes effect only when assigned back to
 				// main.startColor below.
-				s.color *= color;
-				s.colorMin *= color;
-				s.colorMax *= color;
-				if (s.gradient != null)
+				startColor.color *= color;
+				startColor.colorMin *= color;
+				startColor.colorMax *= color;
+				if (startColor.gradient != null)
 				{
-					Multiple(s.gradient, color);
+					Multiple(startColor.gradient, color);
 				}
-				if (s.gradientMin != null)
+				if (startColor.gradientMin != null)
 				{
-					Multiple(s.gradientMin, color);
+					Multiple(startColor.gradientMin, color);
 				}
-				if (s.gradientMax != null)
+				if (startColor.gradientMax != null)
 				{
-					Multiple(s.gradientMax, color);
+					Multiple(startColor.gradientMax, color);
 				}
-				main.startColor = s;
+				main.startColor = startColor;
 			}
 		}
 		void Multiple(Gradient g, Color color)
@@ -986,11 +986,11 @@ namespace Gemini
 			}
 			var from = t.localRotation.eulerAngles.z;
 			var to = from + value.Rotate_Angle;
-			var r0 = t.localRotation;
+			var startRotation = t.localRotation;
 			var easing = MakeEasing(value.Rotate_EasingType, value.Rotate_Easing);
 			// The rotation is applied on top of the starting rotation, so the angle is relative:
 			// Rotate_Angle 90 turns by 90 degrees from wherever the object is.
-			return Move((a) => t.localRotation = r0 * Quaternion.Euler(0, 0, a), (s) => Mathf.Lerp(0, to - from, easing(s)), value.Rotate_Length);
+			return Move((a) => t.localRotation = startRotation * Quaternion.Euler(0, 0, a), (s) => Mathf.Lerp(0, to - from, easing(s)), value.Rotate_Length);
 		}
 
 		IEnumerator MakeScale(ActionEffectData.Value value)
