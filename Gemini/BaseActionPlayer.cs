@@ -439,14 +439,14 @@ namespace Gemini
 			gobj.transform.AttachTimerToAnimator(TimeNode.Battle);
 			gobj.transform.AttachTimerToAnimation(TimeNode.Battle);
 
-			var ret = gobj.GetComponent<MeshRenderer>();
+			var meshRenderer = gobj.GetComponent<MeshRenderer>();
 
 			if (PlayerLayer != null)
 			{
 				SetLayer(gobj, PlayerLayer.Value);
 			}
 			
-			return ret;
+			return meshRenderer;
 		}
 
 		protected SkeletonAnimation MakeSkeletonAnimation(GameObject prefab, Vector3 localPosition, float? scale, Transform parent, ActionEffectData.LayerType layer)
@@ -468,20 +468,20 @@ namespace Gemini
 				gobj.transform.localScale = Vector3.one * scale.Value;
 			}
 
-			var ret = gobj.GetComponent<SkeletonAnimation>();
-			ret.AttachTimer(TimeNode.Battle);
+			var skeletonAnimation = gobj.GetComponent<SkeletonAnimation>();
+			skeletonAnimation.AttachTimer(TimeNode.Battle);
 
 			// A skeleton with no start animation is posed on "stand", or on its first animation if
 			// there is none, and updated once so it is not drawn unposed.
-			if (String.IsNullOrEmpty(ret.AnimationName))
+			if (String.IsNullOrEmpty(skeletonAnimation.AnimationName))
 			{
-				var data = ret.skeletonDataAsset.GetSkeletonData(false);
+				var data = skeletonAnimation.skeletonDataAsset.GetSkeletonData(false);
 				var anim = data.FindAnimation("stand") ?? data.Animations.FirstOrDefault();
 				if (anim != null)
 				{
-					ret.state.SetAnimation(0, anim, false);
-					ret.Update(0);
-					ret.LateUpdate();
+					skeletonAnimation.state.SetAnimation(0, anim, false);
+					skeletonAnimation.Update(0);
+					skeletonAnimation.LateUpdate();
 				}
 			}
 
@@ -490,7 +490,7 @@ namespace Gemini
 				SetLayer(gobj, PlayerLayer.Value);
 			}
 
-			return ret;
+			return skeletonAnimation;
 		}
 
 		protected BoneFollowerEx MakeBoneFollower(string boneName, SkeletonRenderer skeleton)
