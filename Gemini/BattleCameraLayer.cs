@@ -32,9 +32,9 @@ namespace Gemini
         /// </summary>
         private Vector3 Clip(Vector3 v)
         {
-            float ADD = GetCameraSize(1) - Camera.main.orthographicSize;
-            v.x = Mathf.Clamp(v.x, -ADD * Camera.main.aspect, ADD * Camera.main.aspect);
-            v.z = Mathf.Clamp(v.z, -ADD, ADD);
+            float margin = GetCameraSize(1) - Camera.main.orthographicSize;
+            v.x = Mathf.Clamp(v.x, -margin * Camera.main.aspect, margin * Camera.main.aspect);
+            v.z = Mathf.Clamp(v.z, -margin, margin);
             return v;
         }
 
