@@ -218,8 +218,8 @@ namespace Gemini
             // Spreads boxes evenly across a width of 1.5 centred on the unit. For example, 3 boxes
             // sit at -0.75, 0 and 0.75; a single box sits at centre. Each later box is 0.05 deeper
             // along z.
-            var os = (count == 1) ? 0.0f : (range * 0.5f) * ((index / (float)(count - 1)) - 0.5f);
-            var result = unit.Node.PositionConsiderMultiple(unit) + new Vector3(os, unit.Node.LocalCenterConsiderMultiple(unit).y, 0.5f + (index * 0.05f));
+            var offsetX = (count == 1) ? 0.0f : (range * 0.5f) * ((index / (float)(count - 1)) - 0.5f);
+            var result = unit.Node.PositionConsiderMultiple(unit) + new Vector3(offsetX, unit.Node.LocalCenterConsiderMultiple(unit).y, 0.5f + (index * 0.05f));
 
             var clip = 3;
             if (result.y - zeroHeight < clip)
