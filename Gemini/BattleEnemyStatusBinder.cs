@@ -37,9 +37,9 @@ namespace Gemini
         /// </summary>
         public void BindUnit(BattleModel battle, BattleUnit u, SceneModel model, bool isAllBossHpSlider)
         {
-            var p = Instantiate(panelPrefab, layout);
+            var panel = Instantiate(panelPrefab, layout);
             
-            p.Initialize(battle, u, u.BattleAttribute.GetIcon(), model, ChangeTargetEnemy, isAllBossHpSlider);
+            panel.Initialize(battle, u, u.BattleAttribute.GetIcon(), model, ChangeTargetEnemy, isAllBossHpSlider);
 
             var firstBounds = u.Node.Bounds(0);
             var minPos = firstBounds.min;
@@ -78,16 +78,16 @@ namespace Gemini
                     // A two-for-one unit follows its second position plus the main move distance
                     // instead of its first position.
                     var nowPos = u.Node.IsTwoForOne ? startPos + u.Node.GetMainMoveDistance() : u.Node.Position(0);
-                    p.transform.localPosition = battle.Model.Camera.WorldToUiLocal(nowPos + panelPos, layout);
-                    AdjustStatsuPanelPosition(p.transform, u.Entity);                   
+                    panel.transform.localPosition = battle.Model.Camera.WorldToUiLocal(nowPos + panelPos, layout);
+                    AdjustStatsuPanelPosition(panel.transform, u.Entity);                   
                 };
             }
             else
             {
                 updatePanelPosition = () =>
                 {
-                    p.transform.localPosition = battle.Model.Camera.WorldToUiLocal(battle.Field.EnemyGroupCenter, layout);
-                    AdjustStatsuPanelPosition(p.transform, u.Entity);
+                    panel.transform.localPosition = battle.Model.Camera.WorldToUiLocal(battle.Field.EnemyGroupCenter, layout);
+                    AdjustStatsuPanelPosition(panel.transform, u.Entity);
                 };
             }
 
@@ -97,12 +97,12 @@ namespace Gemini
 
             if (u.Node.IsTwoForOne)
             {
-                p.ChangeStatusEffectTextXPosition(battle.Model.Camera.WorldToUiLocal(u.Node.PositionConsiderMultiple(u), p.transform as RectTransform).x);
+                panel.ChangeStatusEffectTextXPosition(battle.Model.Camera.WorldToUiLocal(u.Node.PositionConsiderMultiple(u), panel.transform as RectTransform).x);
             }
             
 
             // Repositioned in LateUpdate so it follows the unit after it has moved this frame.
-            p.LateUpdateAsObservable()
+            panel.LateUpdateAsObservable()
                 .Subscribe(_ => updatePanelPosition?.Invoke())
                 .AddTo(Disposables);
 
@@ -117,7 +117,7 @@ namespace Gemini
 
             u.OnHP.Subscribe(x =>
             {
-                p.SetHP(x, u.MaxHp);
+                panel.SetHP(x, u.MaxHp);
             })
             .AddTo(Disposables);
 
@@ -125,7 +125,7 @@ namespace Gemini
             {
                 // Burst gauge from 0..100 is scaled to 0..1 for the panel, e.g. 45 becomes 0.45.
                 float burstValue = u.BurstGage / (float)100;
-                p.SetBurst(burstValue);
+                panel.SetBurst(burstValue);
             })
             .AddTo(Disposables);
 
@@ -135,7 +135,7 @@ namespace Gemini
                     .Select(e => battle.Resource.GetIcon(e.SubType()))
                     .Where(i => i != null)
                     .Select(i => i.sprite);
-                p.SetStatusEffects(icons);
+                panel.SetStatusEffects(icons);
 
             })
             .AddTo(Disposables);
@@ -146,17 +146,17 @@ namespace Gemini
                  var icon = battle.Resource.GetIcon(effect);
                  if (icon != null)
                  {
-                     p.PushStatusEffectText(icon.textSprite);
+                     panel.PushStatusEffectText(icon.textSprite);
                  }
              })
                 .AddTo(Disposables);
              
 
-            var cg = p.GetComponent<CanvasGroup>();
+            var canvasGroup = panel.GetComponent<CanvasGroup>();
 
             u.OnIsDead
                 .Where(b => b)
-                .SelectMany(b => cg.FadeTo(0, 0.5f, TimeNode.UI))
+                .SelectMany(b => canvasGroup.FadeTo(0, 0.5f, TimeNode.UI))
                 .Subscribe(_ =>
                 {
                     // After the dead enemy's panel fades out, the target moves to the first enemy
@@ -175,7 +175,7 @@ namespace Gemini
                 .Where(_ => u.IsAlive)
                 .Subscribe(color =>
                 {
-                    cg.alpha = color.a;
+                    canvasGroup.alpha = color.a;
                 })
                 .AddTo(Disposables);
 
@@ -191,7 +191,7 @@ namespace Gemini
                 // or skipping.
                 if (battle.State == BattleLogicState.Compute && !battle.IsAutoBattle && !battle.IsSkipping)
                 {
-                    p.CorrectBurstGageMax();
+                    panel.CorrectBurstGageMax();
                 }
 
                 visible = battle.State == BattleLogicState.Command ||
@@ -200,11 +200,11 @@ namespace Gemini
                     battle.IsAutoBattle ||
                     battle.IsSkipping;
 
-                p.SetVisible(visible);
+                panel.SetVisible(visible);
 
                 if (visible && !battle.IsAutoBattle && !battle.IsSkipping)
                 {
-                    p.PlayRoopAnimation();
+                    panel.PlayRoopAnimation();
                 }
             };
 
@@ -224,13 +224,13 @@ namespace Gemini
                     lifetime = 1.0f;
                     if (!visible)
                     {
-                        p.SetVisible(true);
-                        p.PlayRoopAnimation();
+                        panel.SetVisible(true);
+                        panel.PlayRoopAnimation();
                     }
                 })
                 .AddTo(Disposables);
 
-            p.UpdateAsObservable()
+            panel.UpdateAsObservable()
                 .Where(_ => !visible && lifetime > 0)
                 .Subscribe(_ =>
                 {
@@ -238,7 +238,7 @@ namespace Gemini
 
                     if (lifetime <= 0)
                     {
-                        p.SetVisible(false);
+                        panel.SetVisible(false);
                     }
                 })
                 .AddTo(Disposables);
