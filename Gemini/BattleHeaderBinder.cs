@@ -191,11 +191,11 @@ namespace Gemini
             this.optionButton.OnClick(a => { model.View.ShowDialog(new OptionDialogArgs()); });
 
 	        // The same QuestModel as quest above, looked up again.
-	        var food = model.FindModel<QuestModel>();
+	        var questModel = model.FindModel<QuestModel>();
 
 	        var retry = QuestService.Instance.Context.Retry;
-	        foodIconObject.SetActive(food != null);
-	        food?.OnChangeMeal
+	        foodIconObject.SetActive(questModel != null);
+	        questModel?.OnChangeMeal
 	            .Subscribe(meal => {
 	                var item = meal?.Item;
 	                foodIconObject.gameObject.SetActive(item != null);
@@ -221,7 +221,7 @@ namespace Gemini
                 _cookingDetailDialog = await SingletonMonoBehaviour<DialogPrefabCache>.Instance.DeployItemAbilityDetailDialog(this);
                     
                 var parameter = new ItemAbilityDetailDialog.ShowParameter {
-                    Item = food.OnChangeMeal.Value.Item,
+                    Item = questModel.OnChangeMeal.Value.Item,
                     OnSelectCallback =item => {
                         SceneModel.FindModel<QuestModel>().currentMeal.Value =
                             ItemService.Instance.MakeMeal(item);
