@@ -283,15 +283,15 @@ namespace Gemini
 
 	            // A random living character plays one of two failure voices, chosen 50/50; with
 	            // nobody alive no voice plays.
-	            var charaConfig = RandomUtil.Pick(battle.Characters.Where(c => !c.IsDead));
-	            if (charaConfig != null) {
-	                var id = charaConfig.Entity.UnitId;
-	                var bt = RandomUtil.Bool(0.5f) ? VoiceType.FAIL_1 : VoiceType.FAIL_2;
-	                var clip = await VoiceSetting.CreateInstance(id.ToString(), bt).Preload();
+	            var character = RandomUtil.Pick(battle.Characters.Where(c => !c.IsDead));
+	            if (character != null) {
+	                var id = character.Entity.UnitId;
+	                var voiceType = RandomUtil.Bool(0.5f) ? VoiceType.FAIL_1 : VoiceType.FAIL_2;
+	                var clip = await VoiceSetting.CreateInstance(id.ToString(), voiceType).Preload();
 	                if (clip != null) {
-	                    var c = Resource.Sound.VoiceManager.Instance.MakeVoiceController(clip);
-	                    c.Stoppable = false;
-	                    c.Play();
+	                    var voiceController = Resource.Sound.VoiceManager.Instance.MakeVoiceController(clip);
+	                    voiceController.Stoppable = false;
+	                    voiceController.Play();
 	                    // Waits 1 second so the voice can be heard before the battle exits.
 	                    await TaskUtil.Delay(1000);
 	                }
