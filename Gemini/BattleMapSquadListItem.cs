@@ -112,8 +112,8 @@ namespace Gemini
             {
                 map.Model.View.ShowMessageDialog("ルート選択", routeSelectPrefab.gameObject, () => { }, (obj, close) =>
                 {
-                    var battleMap = obj.GetComponent<BattleMapRouteSelectContent>();
-                    battleMap.Init(map, ug, close);
+                    var routeSelect = obj.GetComponent<BattleMapRouteSelectContent>();
+                    routeSelect.Init(map, ug, close);
                 });
             });
 
