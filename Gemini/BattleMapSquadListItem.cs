@@ -148,11 +148,11 @@ namespace Gemini
             var route = map.Routes[ug.RouteIndex];
             foreach (var e in route.Events.Where(ev => BattleMapEventIcon.IsRouteEvent(ev.EventType)).Take(mapEventIcons.Length))
             {
-                var spr = map.EventResource.GetEventSprite(e);
-                var ico = mapEventIcons[iconIndex++];
-                ico.SetIcon(spr.icon);
-                ico.SetValuation(e, ug.squad, route.BattleAttribute);
-                ico.gameObject.SetActive(true);
+                var eventSprite = map.EventResource.GetEventSprite(e);
+                var eventIcon = mapEventIcons[iconIndex++];
+                eventIcon.SetIcon(eventSprite.icon);
+                eventIcon.SetValuation(e, ug.squad, route.BattleAttribute);
+                eventIcon.gameObject.SetActive(true);
             }
             // Slots left over from a route with more events are hidden, so a shorter route leaves
             // no stale icons.
