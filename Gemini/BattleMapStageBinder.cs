@@ -345,15 +345,15 @@ namespace Gemini
 					}
 				}
 
-				foreach( var obj in placeOnNode ) {
-					var go = GameObject.Instantiate(this.chipObjectPrefab, this.root.transform);
-					go.SetSprite(obj.sprite);
+				foreach( var mapObject in placeOnNode ) {
+					var chipObject = GameObject.Instantiate(this.chipObjectPrefab, this.root.transform);
+					chipObject.SetSprite(mapObject.sprite);
 					// Back objects get order -1 so they draw behind the node's other sprites.
-					go.SetSpriteOrder(obj.isBack ? -1 : 0);
-					go.transform.position = map.Resource.GetPositionOnNode(graphNode.Value.Position.toUnity(), obj.place);
-					go.transform.localScale = obj.scale * Vector3.one;
+					chipObject.SetSpriteOrder(mapObject.isBack ? -1 : 0);
+					chipObject.transform.position = map.Resource.GetPositionOnNode(graphNode.Value.Position.toUnity(), mapObject.place);
+					chipObject.transform.localScale = mapObject.scale * Vector3.one;
 
-					n.chipObjects.Add(go);
+					n.chipObjects.Add(chipObject);
 				}
 			}
 
@@ -395,8 +395,8 @@ namespace Gemini
 			e.edgeObject.transform.position = edgePos + z;
 			e.edgeObject.SetSprite(map.Resource.GetEdgeSprite(fromPos, toPos));
 
-			var obj = graphEdge.Value;
-			if( obj.Hide ) {
+			var edgeValue = graphEdge.Value;
+			if( edgeValue.Hide ) {
 				e.SetColor(this.HideColor);
 			}
 			else {
