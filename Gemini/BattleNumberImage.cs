@@ -62,10 +62,10 @@ namespace Gemini
 
         private ImageData MakeImageData(Sprite sprite)
         {
-            var obj = new GameObject();
-            obj.transform.SetParent(transform);
-            obj.transform.localScale = Vector3.one;
-            var image = obj.AddComponent<Image>();
+            var imageObject = new GameObject();
+            imageObject.transform.SetParent(transform);
+            imageObject.transform.localScale = Vector3.one;
+            var image = imageObject.AddComponent<Image>();
             image.sprite = sprite;
             image.SetNativeSize();
             return new ImageData(image);

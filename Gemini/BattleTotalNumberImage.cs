@@ -14,9 +14,9 @@ namespace Gemini
         [SerializeField] GameObject item;
         public void Show(BattleModel battle, int hitCount = 0, long totalCount = 0, bool IsUnitComand = false)
         {
-            var obj = Instantiate(item, gameObject.transform);
-            obj.SetActive(true);
-            var itemComponent = obj.GetComponent<BattleTotalNumberImageItem>();
+            var itemObject = Instantiate(item, gameObject.transform);
+            itemObject.SetActive(true);
+            var itemComponent = itemObject.GetComponent<BattleTotalNumberImageItem>();
             // The coroutine runs on this object, not the copy, so it stops if this object is
             // disabled, leaving the copy alive.
             StartCoroutine(itemComponent.Show(battle, hitCount: hitCount, totalCount: totalCount, IsUnitComand: IsUnitComand));

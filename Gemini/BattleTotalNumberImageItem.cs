@@ -61,10 +61,10 @@ namespace Gemini
         /// </summary>
         ImageData MakeImageData(Sprite sprite)
         {
-            var obj = new GameObject();
-            obj.transform.SetParent(gameObject.transform);
-            obj.transform.localScale = Vector3.one;
-            var image = obj.AddComponent<Image>();
+            var imageObject = new GameObject();
+            imageObject.transform.SetParent(gameObject.transform);
+            imageObject.transform.localScale = Vector3.one;
+            var image = imageObject.AddComponent<Image>();
             image.sprite = sprite;
             image.SetNativeSize();
             return new ImageData(image);
