@@ -146,8 +146,8 @@ namespace Gemini
         private void AddNumber(List<ImageData> images, NumberType numberType, long number)
         {
             var positive = numberType == NumberType.Positive;
-            var weak = numberType == NumberType.NegativeWeak;
-            var scale = weak ? weakNumberScale : numberScale;
+            var isWeak = numberType == NumberType.NegativeWeak;
+            var scale = isWeak ? weakNumberScale : numberScale;
             // Digits come back least significant first, so index 0 is the ones digit.
             var list = GetNumberLists(number);
             var offset = list.Count * cellWidth * 0.5f;
@@ -160,7 +160,7 @@ namespace Gemini
                 imageData.image.transform.localScale = scale * Vector3.one;
                 images.Add(imageData);
             }
-            if (weak)
+            if (isWeak)
             {
                 var imageData = MakeImageData(this.weak);
                 // The weak label sits half a cell above the digits and is added last, so it jumps
