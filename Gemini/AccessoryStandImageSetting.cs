@@ -25,11 +25,11 @@ namespace Gemini
             {
                 return ScriptableObject.CreateInstance<AccessoryStandImageSetting>();
             }
-            AccessoryStandImageSetting obj = null;
+            AccessoryStandImageSetting cached = null;
             // A cached instance for this id is returned as-is and shared between callers.
-            if (_cache.TryGetValue(resourceId, out obj))
+            if (_cache.TryGetValue(resourceId, out cached))
             {
-                return obj;
+                return cached;
             }
             var instance = ScriptableObject.CreateInstance<AccessoryStandImageSetting>();
             instance.resourceId = resourceId;

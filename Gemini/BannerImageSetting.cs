@@ -19,11 +19,11 @@ namespace Gemini
         public static BannerImageSetting CreateInstance(BannerImageConfig.BannerType bannerType, string resourceId, LoadingType loadingType = LoadingType.AssetBundle)
         {
             // Built through ScriptableObject.CreateInstance because the constructor is private.
-            BannerImageSetting obj = ScriptableObject.CreateInstance<BannerImageSetting>();
-            obj.bannerType = bannerType;
-            obj.resourceId = resourceId;
-            obj.Loading = loadingType;
-            return obj;
+            BannerImageSetting setting = ScriptableObject.CreateInstance<BannerImageSetting>();
+            setting.bannerType = bannerType;
+            setting.resourceId = resourceId;
+            setting.Loading = loadingType;
+            return setting;
         }
 
         protected override ImageManager.TextureType GetTextureType()
