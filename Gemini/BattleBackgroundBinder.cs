@@ -74,15 +74,15 @@ namespace Gemini
 
             foreach (var pos in poses)
             {
-                var obj = new GameObject("PointLight");
-                var light = obj.AddComponent<Light>();
+                var lightObject = new GameObject("PointLight");
+                var light = lightObject.AddComponent<Light>();
                 light.type = LightType.Point;
                 light.color = Color.white;
                 light.range = 5;
                 light.intensity = 3;
 
-                obj.transform.position = pos;
-                obj.transform.SetParent(this.transform);
+                lightObject.transform.position = pos;
+                lightObject.transform.SetParent(this.transform);
             }
         }
     }

@@ -231,22 +231,22 @@ namespace Gemini
 				return null;
 			}
 
-			var obj = new GameObject("DraggingAvatar")
+			var avatar = new GameObject("DraggingAvatar")
 			{
 				layer = gameObject.layer,
 			};
 
-			var rectTransform = obj.AddComponent<RectTransform>();
+			var rectTransform = avatar.AddComponent<RectTransform>();
 			rectTransform.SetParent(transform, false);
 			// Shown at half the slot size; raycasts are off so the drop target under the pointer
 			// can still be hit.
 			rectTransform.sizeDelta = size * 0.5f;
 			
-			var image = obj.AddComponent<Image>();
+			var image = avatar.AddComponent<Image>();
 			image.sprite = sprite;
 			image.raycastTarget = false;
 
-			return obj;
+			return avatar;
 		}
 
 		/// <summary>

@@ -370,14 +370,14 @@ namespace Gemini
 			}
 			else
 			{
-				var q = UnityEngine.Object.Instantiate(unitQuadMeshPrefab, parent);
-				q.Initialize(unit.Resource.BattleImage);
-				q.transform.position = Vector3.zero;
+				var quad = UnityEngine.Object.Instantiate(unitQuadMeshPrefab, parent);
+				quad.Initialize(unit.Resource.BattleImage);
+				quad.transform.position = Vector3.zero;
 				// The quad advances on the battle clock rather than Unity's frame time, so battle
 				// speed changes affect it.
-				q.UpdateAsObservable().Subscribe(_ => q.QuadMesh.Update(TimeNode.Battle.Delta));
+				quad.UpdateAsObservable().Subscribe(_ => quad.QuadMesh.Update(TimeNode.Battle.Delta));
 	
-				Objects = new[] { q.gameObject };
+				Objects = new[] { quad.gameObject };
 			}
 			
 			// Rebuilt from Objects for both branches, so the quad path gets its arrays too.
