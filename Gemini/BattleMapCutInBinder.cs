@@ -179,13 +179,13 @@ namespace Gemini
 					// point at zero. Each slide takes 0.25 s, so one message lasts about 0.25 +
 					// 1.5 + 0.25 = 2 s.
 					var delta = new Vector2(-500, 0f);
-					var r = cutInMessage.transform as RectTransform;
+					var messageRect = cutInMessage.transform as RectTransform;
 					var fadeTime = 0.25f;
 					var stayTime = 1.5f;
 					cutInMessage.alpha = 1f;
 					
 					var fadein = 
-						Observable.FromCoroutine(_ => r.MoveTo(
+						Observable.FromCoroutine(_ => messageRect.MoveTo(
 							Vector2.zero, 
 							x => CurveUtil.SinEaseInOut(x), 
 							fadeTime, 
@@ -200,7 +200,7 @@ namespace Gemini
 							false);
 					
 					var fadeout =
-						Observable.FromCoroutine(_ => r.MoveTo(
+						Observable.FromCoroutine(_ => messageRect.MoveTo(
 							delta, 
 							x => CurveUtil.SinEaseInOut(x), 
 							fadeTime, 
@@ -222,7 +222,7 @@ namespace Gemini
 							.Do(_ =>
 							{
 								cutInMessage.gameObject.SetActive(true);
-								r.anchoredPosition = delta;
+								messageRect.anchoredPosition = delta;
 								cutInMessageText.text =
 									msg.unitGroup.UnitGroupName + "が、\n" + msg.message;
 								skeletonAnimation.skeletonDataAsset =
