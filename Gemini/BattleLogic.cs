@@ -38,7 +38,7 @@ namespace Gemini
                 {
                     // The remaining squad turns are read before the command is decided; the turn
                     // banner shows this value minus one.
-                    var t = RaidService.Instance.Raid.SquadRemainingTurn.Value - 1;
+                    var turnNumber = RaidService.Instance.Raid.SquadRemainingTurn.Value - 1;
                     battle.SelectedMedal.Clear();
                     // With no unit able to act, an empty command list is sent so the server still
                     // advances the turn.
@@ -54,7 +54,7 @@ namespace Gemini
                     {
                         battle.State = BattleLogicState.Command;
                     }
-                    battle.UiTurnAnimation(t);
+                    battle.UiTurnAnimation(turnNumber);
                 })
                 .AddTo(Disposables);
 
