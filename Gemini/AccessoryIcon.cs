@@ -734,8 +734,7 @@ namespace Gemini
             unequippedImage.gameObject.SetActive(false);
 
             string sprite_name = AccessoryImageConfig.GetFaceSpriteName(Accessory.IconResourceId);
-            var sprite = SingletonMonoBehaviour<SpriteAtlasCache>.Instance.AccessoryIconAtlas?.GetSprite(sprite_name);
-            iconImage.sprite = sprite;
+            iconImage.sprite = SingletonMonoBehaviour<SpriteAtlasCache>.Instance.AccessoryIconAtlas?.GetSprite(sprite_name);
         }
 
         private void SetColor(Color col)

@@ -44,19 +44,16 @@ namespace Gemini
       if (_accessoryList != null)
         return;
 
-      var accessoryList = await ListPrefabCache.Instance.DeployWrapAccessoryList(this, new ListLayoutOption() { Width = (int)base.rectTransform.rect.width }, base.rectTransform);
-      _accessoryList = accessoryList;
+      _accessoryList = await ListPrefabCache.Instance.DeployWrapAccessoryList(this, new ListLayoutOption() { Width = (int)base.rectTransform.rect.width }, base.rectTransform);
 
-      var accessoryDetail = await _accessoryDetailPrefab.Deploy<AccessoryDetailPanel>(_accessoryDetailPrefab, this , new LayoutOption() { UseRightAnchor = true, MarginRight = 40, MarginTop = 50});
-      _accessoryDetail = accessoryDetail;
+      _accessoryDetail = await _accessoryDetailPrefab.Deploy<AccessoryDetailPanel>(_accessoryDetailPrefab, this , new LayoutOption() { UseRightAnchor = true, MarginRight = 40, MarginTop = 50});
       _accessoryDetail.Hide();
 
       // The detail panel's frame sprite is swapped by child path, so renaming the FrameWindow
       // prefab or its Frame child breaks this lookup with a null reference.
       _accessoryDetail.transform.Find("FrameWindow(Clone)/Frame").GetComponent<Image>().sprite = _detailFrame;
 
-      var listFilter = await ListPrefabCache.Instance.DeployListFilter(this, new LayoutOption() { MarginLeft = 50, MarginTop = 60 });
-      _listFilter = listFilter;
+      _listFilter = await ListPrefabCache.Instance.DeployListFilter(this, new LayoutOption() { MarginLeft = 50, MarginTop = 60 });
 
       _listFilter.OnApplySort = ApplySort;
       _listFilter.OnApplyFilters = ApplyFilters; 

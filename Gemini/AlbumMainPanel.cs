@@ -59,8 +59,7 @@ namespace Gemini
             await this.InitializeList();
 
             // シナリオカテゴリータブを設置
-            var tabMenu = await SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.DeployHorizontalTabMenu(this, new LayoutOption { MarginTop = 35, MarginLeft = 40 });
-            this._tabMenu = tabMenu;
+            this._tabMenu = await SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.DeployHorizontalTabMenu(this, new LayoutOption { MarginTop = 35, MarginLeft = 40 });
             var tabs = Enum.GetValues(typeof(Tab)) as Tab[];
             this._tabMenu.Initialize(tabs.Select(tab => tab.GetTabLabel()).ToList());
             this._tabMenu.OnActiveTabIndex.Subscribe(async tabIndex =>
