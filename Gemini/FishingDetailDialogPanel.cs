@@ -67,7 +67,7 @@ namespace Gemini
 
         private List<FishingZoneEntity> _fishingZoneList = default;
 
-        private int count = default;
+        private int districtPageIndex = default;
 
         private readonly string seafoodUnit = "(cm)";
 
@@ -94,12 +94,12 @@ namespace Gemini
             _closeAction = param.closeAction;
 
             seafoodsList = param.seafoodsList;
-            int sum = seafoodsList.Count();
+            int seafoodCount = seafoodsList.Count();
             // maxIndex is -1 for an empty list. If no Id matches, currentIndex keeps its old
             // value.
-            maxIndex = sum - 1;
+            maxIndex = seafoodCount - 1;
             // 現在の index を探す
-            for (int i = 0; i < sum; i++)
+            for (int i = 0; i < seafoodCount; i++)
             {
                 if (seafoodsList[i].Id == currentSeafood.Id)
                 {
@@ -150,7 +150,7 @@ namespace Gemini
 
             }
             // Starts again from the first page of zones whenever the seafood changes.
-            count = 0;
+            districtPageIndex = 0;
             ChangeDistrict(0);
             // The paging arrows are only needed when there are more zones than buttons.
             if (districtButtons.Count < _fishingZoneList.Count)
@@ -167,27 +167,27 @@ namespace Gemini
         public void ChangeDistrict(int value)
         {
             FishingModel fishingModel = SceneModel.FindModel<FishingModel>();
-            count += value;
+            districtPageIndex += value;
             districtButtons.ForEach(t => t.gameObject.SetActive(false));
             int max = _fishingZoneList.Count / districtButtons.Count;
             var mod = _fishingZoneList.Count % districtButtons.Count;
 
-            if (count < 0)
+            if (districtPageIndex < 0)
             {
-                count = max;
+                districtPageIndex = max;
 
                 if (mod == 0 && max > 0)
                 {
                     // When the zones fill every page exactly, page max would be empty, so the last
                     // page is max - 1.
-                    count--;
+                    districtPageIndex--;
                 }
             }
 
-            else if (count > max ||
-                count == max && mod == 0)
+            else if (districtPageIndex > max ||
+                districtPageIndex == max && mod == 0)
             {
-                count = 0;
+                districtPageIndex = 0;
             }
 
             // Drops the click handlers from the previous page before rebinding the same buttons,
@@ -199,7 +199,7 @@ namespace Gemini
             for (var i = 0; i < districtButtons.Count; i++)
             {
                 // Buttons past the last zone on a partial page stay hidden.
-                int index = (count * districtButtons.Count) + i;
+                int index = (districtPageIndex * districtButtons.Count) + i;
                 if (index >= _fishingZoneList.Count)
                 {
                     break;
