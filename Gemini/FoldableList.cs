@@ -242,7 +242,7 @@ namespace Gemini
 		{
 			RectTransform rc = this.GetComponent<RectTransform>();
 
-			int index = 0;
+			int contentHeight = 0;
 			// Stacks rows top-down: with heights 40 and 60 and spacing 4, rows sit at y 0 and -44,
 			// and the content height is 104.
 			foreach (RectTransform rect in this.content.transform)
@@ -251,10 +251,10 @@ namespace Gemini
 				rect.pivot = new Vector2(0, 1.0f);
 				rect.anchorMin = new Vector2(0, 1.0f);
 				rect.anchorMax = new Vector2(1.0f, 1.0f);
-				rect.anchoredPosition = new Vector2(0, -index);
+				rect.anchoredPosition = new Vector2(0, -contentHeight);
 				rect.sizeDelta = new Vector2(0, rect.sizeDelta.y);
 
-				index += (int)rect.rect.height + this.spacing;
+				contentHeight += (int)rect.rect.height + this.spacing;
 			}
 
 			// 子が一つも存在しない場合を除いて最後の子の下にスペースが入るのを無くすため
@@ -263,10 +263,10 @@ namespace Gemini
 			{
 				// Removes the trailing spacing after the last row; with no children the height
 				// stays 0.
-				index -= this.spacing;
+				contentHeight -= this.spacing;
 			}
 
-			content.SetHeight(index);
+			content.SetHeight(contentHeight);
 
 			// The toggle height is added after the content's scaled height, so during folding the
 			// height shrinks with the scale.
