@@ -926,15 +926,15 @@ namespace Gemini
 			var distance = subDistance + Math.Abs(graphicsPoint.x - subGraphicsPoint.x);
 			// The sign of the incoming distance carries the direction, so it is reapplied after
 			// taking absolute values.
-			var dis = defaultDistance <= 0 ? -1 * distance : distance;
+			var signedDistance = defaultDistance <= 0 ? -1 * distance : distance;
 
 			// The time is scaled by the same ratio to keep the pair's speed equal to a single
 			// unit's. In the example above, 450 / 400 makes it 1.125 times longer.
 			var time = (distance / subDistance) * defaultTime;
 
-			var move = (skeletonGraphicsList[randUnit].transform as RectTransform).Anim().MoveTo(new Vector2(graphicsPoint.x + dis, graphicsPoint.y), time);
+			var move = (skeletonGraphicsList[randUnit].transform as RectTransform).Anim().MoveTo(new Vector2(graphicsPoint.x + signedDistance, graphicsPoint.y), time);
 
-			var subMove = (skeletonSubGraphicsList[randUnit].transform as RectTransform).Anim().MoveTo(new Vector2(subGraphicsPoint.x + dis, subGraphicsPoint.y), time);
+			var subMove = (skeletonSubGraphicsList[randUnit].transform as RectTransform).Anim().MoveTo(new Vector2(subGraphicsPoint.x + signedDistance, subGraphicsPoint.y), time);
 
 			return Observable.WhenAll(move, subMove);
 		}
