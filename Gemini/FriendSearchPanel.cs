@@ -269,10 +269,10 @@ namespace Gemini {
             var activity = unityClass.GetStatic<AndroidJavaObject>("currentActivity");
             activity.Call("runOnUiThread", new AndroidJavaRunnable(() =>
             {
-                var clip_instance = activity.Call<AndroidJavaObject>("getSystemService", "clipboard");
+                var clipboard = activity.Call<AndroidJavaObject>("getSystemService", "clipboard");
                 var clip = new AndroidJavaClass("android.content.ClipData").CallStatic<AndroidJavaObject>("newPlainText", "clip text", text);
  
-                clip_instance.Call("setPrimaryClip", clip);
+                clipboard.Call("setPrimaryClip", clip);
  
                 // The Java handles are disposed inside the runnable because it still uses them
                 // after this method returns.
