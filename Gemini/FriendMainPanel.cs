@@ -43,31 +43,31 @@ namespace Gemini
 				// gives "12/50".
 				FriendText.text = string.Format("{0}/{1}", friendModel.FriendCount, LimitInfoService.Instance.LimitInfo.FriendCountLimit);
 			};
-			Index.Subscribe(async (Index) =>
+			Index.Subscribe(async (tabIndex) =>
 			{
-				if (Index < 0)
+				if (tabIndex < 0)
 				{
 					return;
 				}
 				// Each tab panel is deployed only on its first selection and kept in
 				// DeployDictionary afterwards.
-				if (!DeployDictionary.ContainsKey(Index))
+				if (!DeployDictionary.ContainsKey(tabIndex))
 				{
 					var layout = new LayoutOption { MarginBottom = 10, StretchHeight = true };
 					// Tab 3, the search tab, gets a larger top margin than the others: 113 instead
 					// of 55.
-					layout.MarginTop = (Index == 3) ? 113 : 55;
-					var panel = Panels[Index];
+					layout.MarginTop = (tabIndex == 3) ? 113 : 55;
+					var panel = Panels[tabIndex];
 					
 					var view = await panel.Deploy<FriendComponentBase>( panel,this, layout, null );
 					view.Initialize(model, friendModel);
-					DeployDictionary.Add(Index, view);
+					DeployDictionary.Add(tabIndex, view);
 				}
 				// Only the selected panel is active; all other deployed panels are hidden.
 				foreach (var item in DeployDictionary) {
-					item.Value.gameObject.SetActive(item.Key == Index);
+					item.Value.gameObject.SetActive(item.Key == tabIndex);
 				}
-				await DeployDictionary[Index].OnChangeTab(friendModel);
+				await DeployDictionary[tabIndex].OnChangeTab(friendModel);
 			}).AddTo(this);
 
 			//---------------------------------------------
