@@ -345,9 +345,9 @@ namespace Gemini
       {
          ItemService itemService = ItemService.Instance;
          needGolds.text = entity.RequiredGold.ToString();
-         // Despite the name, isNeedItemEnough is true when something is short; JudgeSortie blocks
+         // isNeedItemShort is true when something is short; JudgeSortie blocks
          // sortie while it is true.
-         this.isNeedItemEnough = entity.RequiredGold > ServerProvider.Model.Home.GetCachedHomeStatusParameter().Gold;
+         this.isNeedItemShort = entity.RequiredGold > ServerProvider.Model.Home.GetCachedHomeStatusParameter().Gold;
          if (entity.RequiredGold > ServerProvider.Model.Home.GetCachedHomeStatusParameter().Gold)
             needGolds.color = Color.red;
 
@@ -385,11 +385,11 @@ namespace Gemini
             case ItemType.Gold:
                var gold = ServerProvider.Model.Home.GetCachedHomeStatusParameter();
                text.text = gold.Gold.ToString() + "/" + item.Quantity.ToString();
-               // Gold shortfall also sets isNeedItemEnough, repeating the check made in
+               // Gold shortfall also sets isNeedItemShort, repeating the check made in
                // CreateNeedItemInfo.
                if (item.Quantity > gold.Gold)
                {
-                  this.isNeedItemEnough = true;
+                  this.isNeedItemShort = true;
                   text.color = Color.red;
                }
                break;
@@ -410,7 +410,7 @@ namespace Gemini
                text.text = ownedItem.Quantity.ToString() + "/" + item.Quantity.ToString();
                if (item.Quantity > ownedItem.Quantity)
                {
-                  this.isNeedItemEnough = true;
+                  this.isNeedItemShort = true;
                   text.color = Color.red;
                }
                break;
@@ -464,7 +464,7 @@ namespace Gemini
        [SerializeField] private Text needGolds;
        List<BaseItemEntity> needItems = new List<BaseItemEntity>();
        BaseItemEntity selectPlayerMeal;
-       bool isNeedItemEnough;
+       bool isNeedItemShort;
        [SerializeField] ScrollRect rewardScroll;
        [SerializeField] Image cookingIconImage;
        [SerializeField] Text cookingQuantity;
@@ -752,10 +752,10 @@ namespace Gemini
          int clearCount = isRequired.Where(x => x == true).Count();
          int requiredCondition = _expeditionConditions.Where(x => x.ConditionCategory == ExpeditionTaskConditionCategory.Required).Count();
 
-         sortieButton.interactable = (clearCount == requiredCondition && !isNeedItemEnough);
-         notSortieButtonImage.gameObject.SetActive(clearCount != requiredCondition || isNeedItemEnough);
+         sortieButton.interactable = (clearCount == requiredCondition && !isNeedItemShort);
+         notSortieButtonImage.gameObject.SetActive(clearCount != requiredCondition || isNeedItemShort);
          foreach (var item in sortieButtonImage)
-            item.gameObject.SetActive(clearCount == requiredCondition && !isNeedItemEnough);
+            item.gameObject.SetActive(clearCount == requiredCondition && !isNeedItemShort);
       }
 
       private void JudgeClearCondition()
