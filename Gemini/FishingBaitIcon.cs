@@ -59,8 +59,7 @@ namespace Gemini
             // scale of 0.5.
             var percentX = 124f / icontSizeX;
             var percentY = 124f / icontSizeY;
-            var scaleVector2 = new Vector2(percentX, percentY);
-            item.transform.localScale = scaleVector2;
+            item.transform.localScale = new Vector2(percentX, percentY);
 
             item.ShowItemQuantity(true);
 
