@@ -303,8 +303,7 @@ namespace Gemini
 			{
 				if (null == _fishingNoteDialog)
 				{
-					var dialog = await FishingPagePrefabCache.Instance.DeployFishingNoteDialog(this);
-					_fishingNoteDialog = dialog;
+					_fishingNoteDialog = await FishingPagePrefabCache.Instance.DeployFishingNoteDialog(this);
 				}
 				_fishingNoteDialog.Show(new FishingNoteDialog.ShowParameter());
 			});
@@ -313,8 +312,7 @@ namespace Gemini
 			{ 
 				if (null == _fishingInfoDialog)
 				{
-					var dialog = await FishingPagePrefabCache.Instance.DeployInformationDialog(this);
-					_fishingInfoDialog = dialog;
+					_fishingInfoDialog = await FishingPagePrefabCache.Instance.DeployInformationDialog(this);
 				}
 				_fishingInfoDialog.Show(new FishingInformationDialog.ShowParameter());
 			});
@@ -323,8 +321,7 @@ namespace Gemini
             {
                 if (null == _fishingAreaDialog)
                 {
-                    var dialog = await FishingPagePrefabCache.Instance.DeployFishingAreaDialog(this);
-                    _fishingAreaDialog = dialog;
+                    _fishingAreaDialog = await FishingPagePrefabCache.Instance.DeployFishingAreaDialog(this);
                 }
                 _fishingAreaDialog.Show(new FishingAreaDialog.ShowParameter());
             });
@@ -466,8 +463,7 @@ namespace Gemini
             {
                 if (null == _fishingBaitDialog)
                 {
-                    var dialog = await FishingPagePrefabCache.Instance.DeployFishingBaitDialog(this);
-                    _fishingBaitDialog = dialog;
+                    _fishingBaitDialog = await FishingPagePrefabCache.Instance.DeployFishingBaitDialog(this);
                 }
                 _fishingBaitDialog.Show(new FishingBaitDialog.ShowParameter());
             }).AddTo(this);
@@ -787,8 +783,7 @@ namespace Gemini
 		{
 			if (null == _fishingGachaResultDialog)
 			{
-				var dialog = await FishingPagePrefabCache.Instance.DeployFishingGachaResultDialog(this);
-				_fishingGachaResultDialog = dialog;
+				_fishingGachaResultDialog = await FishingPagePrefabCache.Instance.DeployFishingGachaResultDialog(this);
 			}
 			// Tapping outside the gacha result only hides it, so the same dialog instance is
 			// reused for the next prize.
