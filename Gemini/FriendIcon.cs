@@ -61,8 +61,7 @@ namespace Gemini
 					var sprite = await UnitStandImageSetting.CreateInstance(profileEntity.FavoriteUnitId, 1).Load();
 					var backGroundSprite = await BackgroundImageSetting.CreateInstance(profileEntity.PlayerProfile.Theme.ResourcePath).Load();
 
-					var dialog = await profilePageDialogPrefab.DeployAsDialog<ProfilePageDialog>(deployer);
-					_profilePageDialog = dialog;
+					_profilePageDialog = await profilePageDialogPrefab.DeployAsDialog<ProfilePageDialog>(deployer);
 					_profilePageDialog.Show(new ProfilePageDialog.ShowParameterType
                     {
 						isOwnProfile = false, 
