@@ -162,8 +162,7 @@ namespace Gemini
                 // 詳細ダイアログ
                 if (materialDialog == null)
                 {
-                    var dialog = await DialogPrefabCache.Instance.DeployItemPlaceDetailDialog(this, null);
-                    materialDialog = dialog;
+                    materialDialog = await DialogPrefabCache.Instance.DeployItemPlaceDetailDialog(this, null);
                 }
                 materialDialog.Show(new ItemPlaceDetailDialog.ShowParameter
                 {
