@@ -158,8 +158,7 @@ namespace Gemini
             {
                 // The detail dialog reads EventId.Value at click time, not the id captured when
                 // the handler was bound.
-                EventDetailDialog dialog = await DialogComponentBase<EventDetailDialog.ShowParameterType>.DeployAsDialog<EventDetailDialog>(eventDialogPrefab, this);
-                _eventDialog = dialog;
+                _eventDialog = await DialogComponentBase<EventDetailDialog.ShowParameterType>.DeployAsDialog<EventDetailDialog>(eventDialogPrefab, this);
                 _eventDialog.Show(new EventDetailDialog.ShowParameterType()
                 {
                     EventId = EventId.Value
