@@ -100,9 +100,7 @@ namespace Gemini
                     // The result dialog is made on first use and reused after that.
                     if (_evolutionResultDialog == null)
                     {
-                        var dialog = await DialogComponentBase<EvolutionResultDialog.ShowParameter>.DeployAsDialog<EvolutionResultDialog>(evolutionResultDialog, this);
-
-                        _evolutionResultDialog = dialog;
+                        _evolutionResultDialog = await DialogComponentBase<EvolutionResultDialog.ShowParameter>.DeployAsDialog<EvolutionResultDialog>(evolutionResultDialog, this);
                     }
                     var resultDialog = _evolutionResultDialog;
                     resultDialog.Show(new EvolutionResultDialog.ShowParameter(beforeUnit, afterUnit, () =>
