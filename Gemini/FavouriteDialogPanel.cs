@@ -71,8 +71,7 @@ namespace Gemini
 
             if (_listFilterComponent == null)
             {
-                var listFilter = await SingletonMonoBehaviour<ListPrefabCache>.Instance.DeployListFilter(this, new LayoutOption() { MarginLeft = 665, MarginTop = 56 });
-                _listFilterComponent = listFilter;
+                _listFilterComponent = await SingletonMonoBehaviour<ListPrefabCache>.Instance.DeployListFilter(this, new LayoutOption() { MarginLeft = 665, MarginTop = 56 });
                 _listFilterComponent.Reset(PlayerDataType.UnitAlbum);
                 _listFilterComponent.OnApplySort = OnApplyUnitSort;
                 // Filter changes go straight to the list, and sort changes go through
