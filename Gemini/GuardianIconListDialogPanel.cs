@@ -31,8 +31,7 @@ namespace Gemini
       if (_guardianList != null)
         return;
 
-      var guardianList = await ListPrefabCache.Instance.DeployGuardianList(this, new ListLayoutOption() { Width = (int)rectTransform.rect.width }, rectTransform);
-      _guardianList = guardianList;
+      _guardianList = await ListPrefabCache.Instance.DeployGuardianList(this, new ListLayoutOption() { Width = (int)rectTransform.rect.width }, rectTransform);
     }
 
     public void CreateEmptyIcon(GuardianEntity guardian)
