@@ -349,8 +349,7 @@ namespace Gemini
 				requidGem = (int)Math.Ceiling(remingTime.TotalMinutes);
 				if (!isComplete)
 				{
-					string remainingTimeStr = GetRemainingTimeText(remingTime, squadInfo);
-					remainingTime.text = remainingTimeStr;
+					remainingTime.text = GetRemainingTimeText(remingTime, squadInfo);
 				}
 				PlayMainAnimation();
 				// Side walks need at least one unit besides the center.
