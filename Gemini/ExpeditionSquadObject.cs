@@ -759,38 +759,38 @@ namespace Gemini
 				{
 					centerAnimTime = 0;
 
-					for (int count = 0; count < skeletonGraphicsList.Count; count++)
+					for (int unitIndex = 0; unitIndex < skeletonGraphicsList.Count; unitIndex++)
 					{
-						if (count == 0)
+						if (unitIndex == 0)
 						{
 							ApplyActionToUnit(0, (skeleton) => skeleton.AnimationState.SetAnimation(0, "feeling_up", false));
 						}
-						else if (skeletonGraphicsList[count].SkeletonDataAsset != null)    // ユニットがいる場合
+						else if (skeletonGraphicsList[unitIndex].SkeletonDataAsset != null)    // ユニットがいる場合
 						{
 							// 移動中なら、移動キャンセル
 							moveDisposaple?.Dispose();
-							StopCoroutine(PlaySideAnimation(count));
+							StopCoroutine(PlaySideAnimation(unitIndex));
 
 							// Cancels any walk offset by moving the unit back onto its parent's
 							// position.
-							ApplyActionToUnit(count, (skeleton) => skeleton.transform.position = skeletonGraphicsList[count].transform.parent.transform.position);
-							if (skeletonSubGraphicsList[count].skeletonDataAsset != null)
+							ApplyActionToUnit(unitIndex, (skeleton) => skeleton.transform.position = skeletonGraphicsList[unitIndex].transform.parent.transform.position);
+							if (skeletonSubGraphicsList[unitIndex].skeletonDataAsset != null)
 							{
 								TwoForOneUnitUtility.ReflectOriginalPosition(
-									twoForOneOriginalPosition[count].MainTransform,
-									twoForOneOriginalPosition[count].SubTransform,
-									skeletonGraphicsList[count],
-									skeletonSubGraphicsList[count],
+									twoForOneOriginalPosition[unitIndex].MainTransform,
+									twoForOneOriginalPosition[unitIndex].SubTransform,
+									skeletonGraphicsList[unitIndex],
+									skeletonSubGraphicsList[unitIndex],
 									mainCanvasUnit
 								);
 							}
-							ApplyActionToUnit(count, skeleton => skeleton.AnimationState.SetAnimation(0, "item", true));
+							ApplyActionToUnit(unitIndex, skeleton => skeleton.AnimationState.SetAnimation(0, "item", true));
 							isWalkAnimetion = false;
 						}
 
 						// Side slots are shown only when a unit is loaded into them.
-						ApplyActionToUnit(count, skeleton =>
-							skeleton.gameObject.SetActive(skeletonGraphicsList[count].SkeletonDataAsset != null));
+						ApplyActionToUnit(unitIndex, skeleton =>
+							skeleton.gameObject.SetActive(skeletonGraphicsList[unitIndex].SkeletonDataAsset != null));
 					}
 				}
 			}
