@@ -156,7 +156,7 @@ namespace Gemini
 		private float realTime = default;
 		private float timer = default;
 		private FishingLogList _fishingLogList = default;
-		private int count = default;
+		private int logIndex = default;
 		private ReactiveProperty<bool> isShowLog = new ReactiveProperty<bool>(false);
 
 
@@ -764,10 +764,10 @@ namespace Gemini
 
         private void AddLog(string log)
         {
-			// count is a running index for log entries and is never reset, even when the log list
+			// logIndex is a running index for log entries and is never reset, even when the log list
 			// is redeployed.
-			_fishingLogList.AddIcon(count, log);
-			count++;
+			_fishingLogList.AddIcon(logIndex, log);
+			logIndex++;
         }
 
         public async Task ShowResultDialog(FishingResultEntity result)
