@@ -96,19 +96,19 @@ namespace Gemini
             
             for (int i = 0; i < countBanner; i++)
             {
-                var go = Instantiate(eventListIconPrefab, Content);
-                eventListIcons.Add(go);
+                var icon = Instantiate(eventListIconPrefab, Content);
+                eventListIcons.Add(icon);
                 var eventDest = eventDestination[i];
                 // Not awaited, so banners appear in list order without waiting for each icon to
                 // finish loading.
-                go.InitializeAsync(eventDest);
+                icon.InitializeAsync(eventDest);
                 if (!isEvent)
                 {
                     // An exchange banner without an ExchangeId gets no click handler and does
                     // nothing when pressed.
                     if (eventDest.ExchangeId.HasValue)
                     {
-                        go.IconButton.OnClick(async _ => {
+                        icon.IconButton.OnClick(async _ => {
                             var exchangeEntity = ShopService.Instance.GetExchanges().Find(x => x.Id == eventDest.ExchangeId);
                             _parentDialog.FadeOut();
                             await SceneModel.Loader.LoadShopAsync(SceneModel, ShopTabType.Exchange,exchangeEntity.ExchangeType);
@@ -119,10 +119,10 @@ namespace Gemini
                 {
                     // An event banner does nothing if no page layer is available, and the dialog
                     // hides only after the destination has opened.
-                    go.IconButton.OnClick(async _ => {
-                        var eventPagePanel = SingletonMonoBehaviour<DialogPrefabCache>.Instance.GetPageDialogViewLayer();
-                        if (eventPagePanel == null) return;
-                        await Destinate(eventDest,eventPagePanel);
+                    icon.IconButton.OnClick(async _ => {
+                        var pageDialogViewLayer = SingletonMonoBehaviour<DialogPrefabCache>.Instance.GetPageDialogViewLayer();
+                        if (pageDialogViewLayer == null) return;
+                        await Destinate(eventDest,pageDialogViewLayer);
                         _parentDialog.Hide();
                     });
                 }
