@@ -45,11 +45,11 @@ namespace Gemini
 
                 // Height is read before reparenting so it matches the size the object arrived
                 // with.
-                var y = obj.sizeDelta.y;
+                var height = obj.sizeDelta.y;
                 obj.SetParent(rectTransform, false);
                 obj.anchoredPosition = anchoredPosition;
-                anchoredPosition.y -= y;
-                size.y += y;
+                anchoredPosition.y -= height;
+                size.y += height;
                 rectTransform.sizeDelta = size;
             }
 
