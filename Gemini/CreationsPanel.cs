@@ -410,14 +410,14 @@ namespace Gemini
             };
             var recipeMaterials = progress.Recipe.MaterialList;
             var iteams = new List<Image>();
-            var sum = 0;
+            var addedCount = 0;
             var materialsCount = recipeMaterials.Count;
-            foreach (var m in recipeMaterials)
+            foreach (var material in recipeMaterials)
             {
                 // One image is cloned from dummyImage for each material, sized to its sprite.
                 var item = Instantiate(dummyImage, transform as RectTransform);
                 item.SetNativeSize();
-                var itemEntity = m.item;
+                var itemEntity = material.item;
                 ItemUtil.LoadItemImage(item, itemEntity);
                 // Stops if the panel was destroyed while the images were created, removing the
                 // last clone; clones already in the list are left as they are.
@@ -432,11 +432,11 @@ namespace Gemini
                 }
 
                 iteams.Add(item);
-                sum++;
+                addedCount++;
 
                 // The start animation is launched once, after the last material image has been
                 // added; with no materials it never starts.
-                if (sum < materialsCount)
+                if (addedCount < materialsCount)
                     continue;
                 _createAnimation.MaterialImages = iteams;
                 StartCoroutine(_createAnimation.PlayCreationStartAnimation());
