@@ -542,13 +542,13 @@ namespace Gemini
 
 
                         //10連引き別案では使わないかもしれないけど残しておきたいコード②
-                        var panel = await SingletonMonoBehaviour<GachaPagePrefabCache>.Instance.DeployGachaResultDialog(result.Panel);
+                        var resultDialog = await SingletonMonoBehaviour<GachaPagePrefabCache>.Instance.DeployGachaResultDialog(result.Panel);
                         Action onClose = () =>
                         {
       
                         };
 
-                        panel.Show(new GachaResultDialog.ShowParameterType()
+                        resultDialog.Show(new GachaResultDialog.ShowParameterType()
                         {
                             OnClose = onClose,
                             DrawResult = drawResult,
