@@ -32,7 +32,7 @@ namespace Gemini
         /// </summary>
         private static FriendSquadDialog _dialogInstance;
 
-        internal MonoBehaviour Parent => (MonoBehaviour)(object)Deployer;
+        internal MonoBehaviour Parent => (MonoBehaviour)Deployer;
 
         /// <summary>フレンド詳細ダイアログを表示する</summary>
         public static async Task ShowDialog(DialogArgs args, IDeployerComponent deployer)
