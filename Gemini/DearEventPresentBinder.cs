@@ -526,9 +526,9 @@ namespace Gemini
 
         private void BindForTutorial(SceneModel model)
         {
-            var presentBinderModel = model.FindModel<Office.OfficePageModel>();
+            var officePageModel = model.FindModel<Office.OfficePageModel>();
 
-            presentBinderModel.Tutorial.PresentBinder.OnPresentIcon.Subscribe(arg => {
+            officePageModel.Tutorial.PresentBinder.OnPresentIcon.Subscribe(arg => {
                 // The tutorial receives a hook for scrolling the list back to the top. The null
                 // check allows it to be called before the list exists.
                 TutorialInfo.Instance.Param.ListScrollToTop = () =>
@@ -541,7 +541,7 @@ namespace Gemini
                 arg.SendPresentIcon?.Invoke(_itemList.GetIconByListNumber(arg.ListNumber));
             }).AddTo(this);
 
-            presentBinderModel.Tutorial.PresentBinder.OnEpisodeButton.Subscribe(arg =>
+            officePageModel.Tutorial.PresentBinder.OnEpisodeButton.Subscribe(arg =>
             {
                 _itemList.SetAllButtonClickAllow(false);
                 arg.SendEpisodeButton?.Invoke(_dearEventPresentPanel.EpisodeButton);
