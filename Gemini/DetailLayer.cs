@@ -144,11 +144,11 @@ namespace Gemini
             // Each detail dialog request either reshows the layer unchanged (redisplay) or deploys
             // new contents for its args.
             model.View.OnShowDialog.Where(a => a.args is DetailDialogArgs).Select(a => a.args as DetailDialogArgs)
-                    .Subscribe(async a =>
+                    .Subscribe(async args =>
                     {
                         detailModel.isViewDetailDialog = false;
 
-                        if (a.redisplay)
+                        if (args.redisplay)
                         {
                             layer.Show();
                             return;
@@ -166,7 +166,7 @@ namespace Gemini
                         footerBackButtonImage.sprite = atlas.GetSprite("backButton");
                         // A player accessory shows no unit name or stats, so panels left from an
                         // earlier unit detail are hidden.
-                        if (a.dataType == DetailDataType.PlayerAccessory)
+                        if (args.dataType == DetailDataType.PlayerAccessory)
                         {
                             if (this.nameComponent != null && this.nameComponent.isActiveAndEnabled
                                 && this.unitStatusComponent != null && this.unitStatusComponent.isActiveAndEnabled)
@@ -188,7 +188,7 @@ namespace Gemini
                             {
                                 try
                                 {
-                                    await DeployAsync(a);
+                                    await DeployAsync(args);
                                 }
                                 catch (Exception ex)
                                 {
