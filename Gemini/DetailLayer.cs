@@ -249,9 +249,8 @@ namespace Gemini
                     // Zoom panel is deployed once and reused; Undeploy discards it.
                     if (_pictureBookZoom == null)
                     {
-                        var component = await pictureBookZoomComponentPrefab
+                        _pictureBookZoom = await pictureBookZoomComponentPrefab
                             .Deploy<UnitZoomPanel>(pictureBookZoomComponentPrefab, this, new LayoutOption());
-                        _pictureBookZoom = component;
                     }
 
                     await _pictureBookZoom.Show(entity);
