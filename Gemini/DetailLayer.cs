@@ -522,22 +522,20 @@ namespace Gemini
 
             if (null == unitAbilityComponent)
             {
-                var component = await DeployAsync(unitAbilityComponentPrefab,
+                unitAbilityComponent = await DeployAsync(unitAbilityComponentPrefab,
                     new LayoutOption
                     {
                         SpacingScrollbarForSide = 20
                     });
-                unitAbilityComponent = component;
             }
 
             if (null == unitMedalComponent)
             {
-                var component = await DeployAsync(unitMedalComponentPrefab,
+                unitMedalComponent = await DeployAsync(unitMedalComponentPrefab,
                     new LayoutOption
                     {
                         RectAsIs = true
                     });
-                unitMedalComponent = component;
             }
             unitStatusComponent.MaxStatusCautionIsVisible.gameObject.SetActive(isMaxStatusCautionVisible);
             // Medal panel is kept on top of the other unit panels.
@@ -584,12 +582,11 @@ namespace Gemini
 
             if (null == guardianStatusComponent)
             {
-                var component = await DeployAsync(guardianAlbumComponentPrefab,
+                guardianStatusComponent = await DeployAsync(guardianAlbumComponentPrefab,
                     new ListLayoutOption()
                     {
                         RectAsIs = true
                     });
-                guardianStatusComponent = component;
             }
 
             var result = new DeployedTabContents();
