@@ -93,13 +93,12 @@ namespace Gemini
             CreationPageModel creationModel = this.SceneModel.FindModel<CreationPageModel>();
             if (null == _pager)
             {
-                var pager = await SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.DeployPager(this, new LayoutOption()
+                _pager = await SingletonMonoBehaviour<CommonComponentPrefabCache>.Instance.DeployPager(this, new LayoutOption()
                 {
                     MarginLeft = 152,
                     MarginTop = -255,
                     UseCenterAnchor = true
                 });
-                _pager = pager;
 
                 _pager.ActivateHeadTailButton(true);
                 // The page size must be set before the display-number subscription fires, since
