@@ -53,11 +53,10 @@ namespace Gemini
                 })
                 .AddTo(this);
 
-            var listFilter = await ListPrefabCache.Instance.DeployListFilter(
+            _listFilter = await ListPrefabCache.Instance.DeployListFilter(
                 this,
                 new LayoutOption { MarginLeft = 334, MarginTop = 62 },
                 transform);
-            _listFilter = listFilter;
             // Any recipe type other than defaults sets the filter to the special recipe data type.
             var playerType = creationModel.recipeType == RecipeType.defaults ? PlayerDataType.DefaultRecipe : PlayerDataType.SpeRecipe;
             _listFilter.Reset(playerType);
