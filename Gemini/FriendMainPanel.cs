@@ -90,11 +90,10 @@ namespace Gemini
 
 
 			if (_tabMenu == null) {
-				var tabMenu = await Gemini.Resource.Cache.CommonComponentPrefabCache.Instance.DeployHorizontalTabMenu(
+				_tabMenu = await Gemini.Resource.Cache.CommonComponentPrefabCache.Instance.DeployHorizontalTabMenu(
 					deployer: this,
 					layoutOption: new LayoutOption { MarginTop = 41, MarginLeft = 41 }
 				);
-				_tabMenu = tabMenu;
 				// The order of these labels sets the tab indices used by Panels and the index 3
 				// margin check above.
 				_tabMenu.Initialize(new List<string> { "フレンド一覧", "フレンド承認待ち", "フレンド申請中", "フレンド検索" });
