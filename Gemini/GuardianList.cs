@@ -148,16 +148,16 @@ namespace Gemini
                         break;
                     case PlayerDataFilterType.Enhanced:
                         // A plus value of zero or below counts as not enhanced.
-                        filters.Add((unit) => 0 < unit.PlusValue);
+                        filters.Add((guardian) => 0 < guardian.PlusValue);
                         break;
                     case PlayerDataFilterType.NotEnhanced:
-                        filters.Add((unit) => unit.PlusValue <= 0);
+                        filters.Add((guardian) => guardian.PlusValue <= 0);
                         break;
                     case PlayerDataFilterType.Locked:
-                        filters.Add((unit) => unit.IsLock);
+                        filters.Add((guardian) => guardian.IsLock);
                         break;
                     case PlayerDataFilterType.NotLocked:
-                        filters.Add((unit) => !unit.IsLock);
+                        filters.Add((guardian) => !guardian.IsLock);
                         break;
                 }
             }
@@ -166,11 +166,11 @@ namespace Gemini
             // every element passes rather than none.
             if (0 < battleAttributes.Count)
             {
-                filters.Add((unit) => battleAttributes.Contains(unit.BattleAttribute));
+                filters.Add((guardian) => battleAttributes.Contains(guardian.BattleAttribute));
             }
             if (0 < rarities.Count)
             {
-                filters.Add((unit) => rarities.Contains(unit.Rarity));
+                filters.Add((guardian) => rarities.Contains(guardian.Rarity));
             }
 
             // Each filter is chained with Where, so the conditions are ANDed. Elements are ORed
