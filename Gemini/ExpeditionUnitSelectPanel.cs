@@ -567,8 +567,8 @@ namespace Gemini
 
          // Units already on an expedition are stored by UnitId, and their buttons are disabled
          // below.
-         List<long> expdition = ExpeditionService.Instance.GetAllExpditionSquad().Where(id => id.PlayerUnitId.HasValue).Select(unit => unit.UnitId).ToList();
-         _usedExpeditionUnitIds.AddRange(expdition);
+         List<long> expeditionUnitIds = ExpeditionService.Instance.GetAllExpditionSquad().Where(unit => unit.PlayerUnitId.HasValue).Select(unit => unit.UnitId).ToList();
+         _usedExpeditionUnitIds.AddRange(expeditionUnitIds);
 
          var dataList = _unitList.InitializeUnits(allUnits, WrapUnitListViewData.UsingSituationEnum.Expedition).ToList();
          foreach (long id in removeUnitList)
