@@ -185,8 +185,8 @@ namespace Gemini
             // master item are skipped.
             foreach (var item in ServerProvider.Model.HeadQuarter.FindDestruction(place.Entity.FacilityId.Value, place.Entity.FacilityLevel).Items)
             {
-                var i = ItemService.Instance.GetMasterItem(item.ItemType, item.ItemId, item.Count);
-                if (null != i) MakeIcon(i);
+                var masterItem = ItemService.Instance.GetMasterItem(item.ItemType, item.ItemId, item.Count);
+                if (null != masterItem) MakeIcon(masterItem);
             }
         }
 
