@@ -189,41 +189,41 @@ namespace Gemini
             // One flag shared by the cooking, crafting and fishing buttons, so a second tap on any
             // of them is ignored while a scene load is still running. If Load throws, the flag
             // stays false and all three buttons stop responding.
-            bool isChangeFlag = true;
+            bool canChangeScene = true;
             // 料理
             cookButton.OnClick(async _ =>
             {
-                if (!isChangeFlag)
+                if (!canChangeScene)
                     return;
-                isChangeFlag = false;
+                canChangeScene = false;
 
                 await model.Loader.Load(SceneFlag.Cook);
 
-                isChangeFlag = true;
+                canChangeScene = true;
             });
 
             // 錬金術
             craftButton.OnClick(async _ =>
             {
-                if (!isChangeFlag)
+                if (!canChangeScene)
                     return;
-                isChangeFlag = false;
+                canChangeScene = false;
 
                 await model.Loader.Load(SceneFlag.Craft);
 
-                isChangeFlag = true;
+                canChangeScene = true;
             });
 
             // 漁
             fishingButton.OnClick(async _ =>
             {
-                if (!isChangeFlag)
+                if (!canChangeScene)
                     return;
-                isChangeFlag = false;
+                canChangeScene = false;
 
                 await model.Loader.Load(SceneFlag.Fishing);
 
-                isChangeFlag = true;
+                canChangeScene = true;
             });
 
             backButton.OnClick(async _ =>
