@@ -93,10 +93,10 @@ namespace Gemini
             int limitCount = this.SceneModel.FindModel<ExpeditionModel>().LimitCookingNum;
             // True when no reservation exists for this meal, in which case the full stock is
             // selectable.
-            bool keyCheck = needMeals == null || !needMeals.ContainsKey(itemInfo.Id) || needMeals[itemInfo.Id] == null;
+            bool noReservation = needMeals == null || !needMeals.ContainsKey(itemInfo.Id) || needMeals[itemInfo.Id] == null;
             // Selectable stock is owned minus already reserved, e.g. 10 owned with 4 reserved
             // gives 6.
-            int limitQuantity = keyCheck == true ? itemInfo.Quantity : itemInfo.Quantity - (needMeals[itemInfo.Id]).Quantity;
+            int limitQuantity = noReservation == true ? itemInfo.Quantity : itemInfo.Quantity - (needMeals[itemInfo.Id]).Quantity;
 
             plusButton.OnClick(_ =>
             {
