@@ -563,9 +563,9 @@ namespace Gemini
         }
         public void RemoveEdge(IEdge edge)
         {
-            var _ = (Edge)edge;
-            var he0 = _.halfEdge0;
-            var he1 = _.halfEdge1;
+            var e = (Edge)edge;
+            var he0 = e.halfEdge0;
+            var he1 = e.halfEdge1;
             // Faces on either side must go first so that no face edge is left pointing at this
             // edge. RemoveFace pops the head of the list, so each loop ends once the list is
             // empty.
