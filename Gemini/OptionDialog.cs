@@ -30,7 +30,7 @@ namespace Gemini {
             var dialog = GetComponent<ViewLayer>();
 
             // それ以降をハンドリング
-            model.View.OnShowDialog.Where( x => x.args is OptionDialogArgs ).Subscribe( async _ => {
+            model.View.OnShowDialog.Where( x => x.args is OptionDialogArgs ).Subscribe( async dialogArgs => {
 				// すべてのシーンが早急に止まったりしないのでOnShow直後に值を入れても問題はない
 				SetPaused( model, true );
 
@@ -40,7 +40,7 @@ namespace Gemini {
 						new LayoutOption() { Fill = true } );
 					// The initial tab comes from the first show only. Later shows reuse the panel
 					// and keep whatever tab it has.
-					_pagePanel.OrderIndex = ((OptionDialogArgs)_.args).orderTab;
+					_pagePanel.OrderIndex = ((OptionDialogArgs)dialogArgs.args).orderTab;
 					_pagePanel.Bind( model );
 				}
 				dialog.Show();
