@@ -474,7 +474,7 @@ namespace Gemini
             List<SquadEntity> guestSquadInfo = guestService.GetGuestSquads();
             // Picks the guest squad whose PlayerSquadId matches the selected guest squad id. Its
             // SquadNumber becomes the number that is saved.
-            SquadEntity displayGuestSquadInfo = guestSquadInfo.FirstOrDefault(_ => _.PlayerSquadId.Value == guestService.GetSelectedGuestSquadId());
+            SquadEntity displayGuestSquadInfo = guestSquadInfo.FirstOrDefault(squad => squad.PlayerSquadId.Value == guestService.GetSelectedGuestSquadId());
             this.guestSquadNumber = displayGuestSquadInfo.SquadNumber;
 
             SetGuestSquadInfo(displayGuestSquadInfo);
@@ -549,7 +549,7 @@ namespace Gemini
                         squadNumber =>
                         {
                             this.guestSquadNumber = squadNumber;
-                            SetGuestSquadInfo(guestSquadInfo.FirstOrDefault(_ => _.SquadNumber == guestSquadNumber));
+                            SetGuestSquadInfo(guestSquadInfo.FirstOrDefault(squad => squad.SquadNumber == guestSquadNumber));
                             isChangeProfile = true;
                         },
                         guestSquadNumber
