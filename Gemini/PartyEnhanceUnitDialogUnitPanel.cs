@@ -197,10 +197,10 @@ namespace Gemini
             // Every selected entry is cast to UnitEntity, so a non-unit entity here throws. Only
             // copies of the same unit id add their medal level.
             var plusBurstMedalLv = selectedUnits.FindAll(unit => ((UnitEntity)unit).UnitId == baseUnit.UnitId).Sum(unit => (int)((UnitEntity)unit).BurstMedalLevel);
-            var burstMedalLv = Mathf.Clamp((int)baseUnit.BurstMedalLevel + plusBurstMedalLv, 0, 5);
+            var burstMedalLv = Mathf.Clamp((int)baseUnit.BurstMedalLevel + plusBurstMedalLv, 0, UnitEntity.MaxBurstMedalLevel);
             // Slots rise by the same amount as medal level, and both are clamped to 0..5.
             var slotCount = Mathf.Clamp((int)baseUnit.SlotCount + plusBurstMedalLv, 0, 5);
-            burstMedalLvText.text = $"{baseUnit.BurstMedalLevel}/{5} → <color=yellow>{burstMedalLv}</color>/{5}";
+            burstMedalLvText.text = $"{baseUnit.BurstMedalLevel}/{UnitEntity.MaxBurstMedalLevel} → <color=yellow>{burstMedalLv}</color>/{UnitEntity.MaxBurstMedalLevel}";
             slotCountText.text = $"{baseUnit.SlotCount}/{5} → <color=yellow>{slotCount}</color>/{5}";
         }
     }
