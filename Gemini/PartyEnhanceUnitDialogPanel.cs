@@ -435,7 +435,7 @@ namespace Gemini
                 // may still be picked while either the slot count or the medal level stays below
                 // 5.
                 bool isCanUpSlotCount = (baseUnit.SlotCount + selectedItemPlusValue) < 5;
-                bool isCanUpBurstCount = (baseUnit.BurstMedalLevel + selectedItemPlusValue) < 5;
+                bool isCanUpBurstCount = (baseUnit.BurstMedalLevel + selectedItemPlusValue) < UnitEntity.MaxBurstMedalLevel;
                 if (isCanUpSlotCount || isCanUpBurstCount)
                 {
                     // どちらかが最大より低ければtrue
@@ -909,7 +909,7 @@ namespace Gemini
         {
             var baseUnit = (UnitEntity)BaseEntity;
 
-            if (baseUnit.BurstMedalLevel >= 5)
+            if (baseUnit.BurstMedalLevel >= UnitEntity.MaxBurstMedalLevel)
             {
                 return false;
             }
@@ -917,7 +917,7 @@ namespace Gemini
             var sameCharaUnitList = _unitList.GetAllData().Where(it => 
                                                                     it.Unit.UnitId == baseUnit.UnitId
                                                                     && it.Unit.PlayerUnitId != baseUnit.PlayerUnitId
-                                                                    && baseUnit.BurstMedalLevel + it.Unit.BurstMedalLevel <= 5 // 個別で最大値チェック
+                                                                    && baseUnit.BurstMedalLevel + it.Unit.BurstMedalLevel <= UnitEntity.MaxBurstMedalLevel // 個別で最大値チェック
                                                                     && UnitService.Instance.IsSellableUnit(it.Unit)
                                                                     )
                                                         .OrderByDescending(it => it.Unit.BurstMedalLevel)
@@ -936,7 +936,7 @@ namespace Gemini
             // Medal levels are capped at 5 here, so the budget is the remaining room. Example:
             // base level 2 with candidates [2,1,1] gives budget 3, and indexes [0,1] are chosen
             // (2+1).
-            var indexs = GetEnhanceIndexes(plusValues, 5 - baseUnit.BurstMedalLevel);
+            var indexs = GetEnhanceIndexes(plusValues, UnitEntity.MaxBurstMedalLevel - baseUnit.BurstMedalLevel);
             foreach(var index in indexs)
             {
                 // Indexes refer to sameCharaUnitList order (descending medal level), the same
