@@ -146,7 +146,7 @@ namespace Gemini
         private void SetSDImageChangeToggle(GeServerAgent.Model.Entity.ViewModel.Unit.UnitEntity unit)
         {
             // 4回目以上の覚醒をなさっていない場合は進化SD表示ボタンを表示しない
-            SDImageChangeToggle.gameObject.SetActive(4 <= unit.UncapCount);
+            SDImageChangeToggle.gameObject.SetActive(UnitService.EvolutionUncapCount <= unit.UncapCount);
             
             SDImageChangeToggle.onValueChanged.RemoveAllListeners();
             SDImageChangeToggle.onValueChanged.AddListener(

@@ -437,7 +437,7 @@ namespace Gemini
         private bool IsEvolvedUnit(UnitEntity unit)
         {
             var unitAlbum = UnitService.Instance.GetAlbum(unit.UnitId);
-            return 4 <= unitAlbum.UncapCount;
+            return UnitService.EvolutionUncapCount <= unitAlbum.UncapCount;
         }
         
         /// <summary>
