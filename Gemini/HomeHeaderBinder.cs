@@ -189,8 +189,7 @@ namespace Gemini
                         var sprite = await UnitStandImageSetting.CreateInstance(favoriteUnitInfo.UnitId.Value,favoriteUnitInfo.VariationNumber).Load(true);
                         var backGroundSprite = await BackgroundImageSetting.CreateInstance(profileInfo.Theme.ResourcePath).Load(true);
 
-                        var dialog = await ProfilePageDialog.DeployAsDialog(profilePageDialogPrefab, this);
-                        _profilePageDialog = dialog;
+                        _profilePageDialog = await ProfilePageDialog.DeployAsDialog(profilePageDialogPrefab, this);
                         _profilePageDialog.Show(new ProfilePageDialog.ShowParameterType()
                         {
                             isOwnProfile = true,
