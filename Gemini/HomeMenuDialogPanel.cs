@@ -222,8 +222,7 @@ namespace Gemini
             // the next tap creates a new one.
             if (_serialCodeInputDialogPanel == null)
             {
-                var panel = await serialCodeInputDialogPrefab.Deploy<SerialCodeInputDialogPanel>(serialCodeInputDialogPrefab, this, new LayoutOption{Fill = true}, GetTransform());
-                _serialCodeInputDialogPanel = panel;
+                _serialCodeInputDialogPanel = await serialCodeInputDialogPrefab.Deploy<SerialCodeInputDialogPanel>(serialCodeInputDialogPrefab, this, new LayoutOption{Fill = true}, GetTransform());
                 _serialCodeInputDialogPanel.OnClose = () =>
                 {
                     _serialCodeInputDialogPanel.gameObject.SetActive(false);
