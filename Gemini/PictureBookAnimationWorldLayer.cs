@@ -338,8 +338,7 @@ namespace Gemini
 
       // Viewport y = -0.05 puts the anchor just below the bottom of the UI camera view, at the
       // camera's distance from the world origin, to match the bottom alignment.
-      var p = model.Camera.Ui.ViewportToWorldPoint(new Vector3(0.5f, -0.05f, model.Camera.Ui.transform.position.magnitude));
-      emotePlayerParent.transform.position = p;
+      emotePlayerParent.transform.position = model.Camera.Ui.ViewportToWorldPoint(new Vector3(0.5f, -0.05f, model.Camera.Ui.transform.position.magnitude));
       emotePlayerParent.transform.rotation = model.Camera.Ui.transform.rotation;
 
       var unitViewSetting = ResourceService.Instance.GetUnitResourceViewSetting(pic.Unit.UnitId, pic.Unit.VariationNumber);
