@@ -122,20 +122,20 @@ namespace Gemini
             // drops its override.
             model.View.OnLayerLeaveFrom(ViewLayerFlagName.HomeMain).Subscribe(layerFlag =>
             {
-                Canvas componentInChildren = GetComponent<Canvas>();
+                Canvas canvas = GetComponent<Canvas>();
                 string sortingLayerName = SceneWorld.GetSortingLayerName(SceneWorld.Group.Default);
-                componentInChildren.sortingLayerName = sortingLayerName;
-                componentInChildren.overrideSorting = false;
+                canvas.sortingLayerName = sortingLayerName;
+                canvas.overrideSorting = false;
             }).AddTo(Disposables);
 
             // On the home main layer the canvas overrides sorting and draws on the middle canvas
             // effect layer.
             model.View.OnLayerChangeTo(ViewLayerFlagName.HomeMain).Subscribe(layerFlag =>
             {
-                Canvas componentInChildren = GetComponent<Canvas>();
-                componentInChildren.overrideSorting = true;
+                Canvas canvas = GetComponent<Canvas>();
+                canvas.overrideSorting = true;
                 string sortingLayerName = SceneWorld.GetSortingLayerName(SceneWorld.Group.MiddleCanvasEffect);
-                componentInChildren.sortingLayerName = sortingLayerName;
+                canvas.sortingLayerName = sortingLayerName;
             }).AddTo(Disposables);
 
 
