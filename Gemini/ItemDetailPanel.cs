@@ -74,9 +74,9 @@ namespace Gemini
                     );
                     _itemIcon.IsLongClickable = false;
                     _itemIcon.GetComponent<RectTransform>();
-                    var _gameObjectRectTransform = _itemIcon.gameObject.GetComponent<RectTransform>();
+                    var iconRectTransform = _itemIcon.gameObject.GetComponent<RectTransform>();
 
-                    var originalSize = _gameObjectRectTransform.sizeDelta;
+                    var originalSize = iconRectTransform.sizeDelta;
 
                     // Scale factors stretch the prefab icon to fill the parent area, e.g. a
                     // 100x100 icon in a 150x120 area gets scale (1.5, 1.2).
