@@ -355,16 +355,16 @@ namespace Gemini
         private void initializeElemntPosition()
         {
             bool isFirst = true;
-            foreach (GameObject thisobject in elementList)
+            foreach (GameObject element in elementList)
             {
                 if (isFirst)
                 {
-                    (thisobject.transform as RectTransform).anchoredPosition = new Vector2(0, 0);
-                    thisobject.SetActive(true);
+                    (element.transform as RectTransform).anchoredPosition = new Vector2(0, 0);
+                    element.SetActive(true);
                 }
                 else
                 {
-                    thisobject.SetActive(false);
+                    element.SetActive(false);
                 }
                 isFirst = false;
             }
