@@ -215,18 +215,18 @@ namespace Gemini
             // Null when no HomeModel is found; no products are shown then.
             List<long> nhpIds = homeModel?.Status.NHPIdsOnSale;
 
-            var nList = HomeService.Instance.GetNHourProducts();
+            var nHourProducts = HomeService.Instance.GetNHourProducts();
 
-            if(nList.Any())
+            if(nHourProducts.Any())
             {
                 // Highest Priority first, with Id as a stable tie-breaker; only products whose Id
                 // is in the on-sale list are shown.
-                foreach (var n in nList.OrderByDescending(n => n.Priority).ThenBy(n => n.Id))
+                foreach (var nhp in nHourProducts.OrderByDescending(n => n.Priority).ThenBy(n => n.Id))
                 {
-                    if(nhpIds != null && nhpIds.Contains(n.Id))
+                    if(nhpIds != null && nhpIds.Contains(nhp.Id))
                     {
                         // N時間限定シューター商品一覧を表示
-                        await nhpButtonDeploy(index, n);
+                        await nhpButtonDeploy(index, nhp);
                         index ++;
                     }
                 }
