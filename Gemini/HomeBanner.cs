@@ -176,7 +176,7 @@ namespace Gemini
             // node.
             var move = CoroutineUtil.Move<float>(
                 p => UpdatePosition(p),
-                t => Mathf.Lerp((float)from, (float)to, CurveUtil.QuintEaseOut(t)),
+                t => Mathf.Lerp(from, (float)to, CurveUtil.QuintEaseOut(t)),
                 2,
                 () => TimeNode.UI.Delta);
 
