@@ -198,11 +198,11 @@ namespace Gemini
 
             //次の右もしくは左横スライドグループ表示に必要な部分を出す。
             var targetSquadObjects = squadObjects.Skip((CurrentGroupNumber - 1) * MAX_SQUAD_NUMBER_OF_GROUP).Take(MAX_SQUAD_NUMBER_OF_GROUP);
-            var sqNum = 1;
+            var position = 1;
             foreach (var squadObject in targetSquadObjects)
             {
-                outSideGroup.SetSquad(squadObject, sqNum);
-                sqNum++;
+                outSideGroup.SetSquad(squadObject, position);
+                position++;
             }
         }
 
