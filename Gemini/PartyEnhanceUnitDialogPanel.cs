@@ -1050,9 +1050,9 @@ namespace Gemini
 
             var trans = icon.GetComponent<RectTransform>();
             // Z and scale are reset so the icon lies flat and at normal size under selectedRoot.
-            var trunPos = trans.localPosition;
-            trunPos.z = 0;
-            trans.localPosition = trunPos;
+            var localPosition = trans.localPosition;
+            localPosition.z = 0;
+            trans.localPosition = localPosition;
             trans.localScale = new Vector3(1, 1, 1);
 
             var selectedItem = new SelectedItem
