@@ -69,9 +69,9 @@ namespace Gemini
 
             // オプションアイテムアイコンリスト
             _optionItemList.Clear();
-            foreach (var optionItemItem in optionList)
+            foreach (var optionItem in optionList)
             {
-                _optionItemList.AddIcon(optionItemItem);
+                _optionItemList.AddIcon(optionItem);
             }
             // Scrolls back to the top so a refilled list does not keep an old scroll position.
             _optionItemList.ScrollToTop();
