@@ -98,10 +98,10 @@ namespace Gemini
             var first = (OrganizationAttributeType) CurrentNumberFirst;
             var others = (OrganizationAttributeType) CurrentNumberOthers;
             var organization = (OrganizationConditionType) CurrentOrganizationType;
-            var with = WithSupport.isOn;
+            var withSupport = WithSupport.isOn;
             
             // OK hands all four choices to the caller and does not hide the dialog itself.
-            Param.OnOk(first, others, organization, with);
+            Param.OnOk(first, others, organization, withSupport);
          });
 
          CancelButton.OnClick(_ =>
