@@ -97,18 +97,18 @@ namespace Gemini
         /// A number of zero or less clears the pick label and restores full white; any positive
         /// number is shown and dims the icon to grey.
         /// </summary>
-        public void  SetSelectNumberColor(int num)
+        public void  SetSelectNumberColor(int selectedNumber)
         {
-            SelectedNumber = num;
+            SelectedNumber = selectedNumber;
 
-            if (num <= 0)
+            if (selectedNumber <= 0)
             {
                 selectedNumText.text = "";
                 SetColor(new UnityEngine.Color(1f, 1f, 1f, 1f));
             }
             else
             {
-                selectedNumText.text = num.ToString();
+                selectedNumText.text = selectedNumber.ToString();
                 SetColor(new UnityEngine.Color(0.32f, 0.32f, 0.32f, 1f));
             }
             // Subscribing is deferred until the first call here, so an icon never set up this way
