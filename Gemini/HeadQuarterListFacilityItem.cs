@@ -26,10 +26,10 @@ namespace Gemini
 			// null check skips the assignment if the image is gone before the load finishes.
 			Observable.ReturnUnit().Subscribe(async _ =>
 			{
-				var sp = await model.FindModel<HeadQuarterModel>().ImageManager.GetFacilitySprite(place.FacilityEntity.ImageResourceId);
+				var sprite = await model.FindModel<HeadQuarterModel>().ImageManager.GetFacilitySprite(place.FacilityEntity.ImageResourceId);
 				if (IconImage != null)
 				{
-					IconImage.sprite = sp;
+					IconImage.sprite = sprite;
 					IconImage.preserveAspect = true;
 				}
 			}).AddTo(IconImage);
