@@ -131,7 +131,7 @@ namespace Gemini
                     // carries the rest.
                     var isGoodMedal = unitEntity.GoodMedalType == medalEntity.BattleMedalType;
 
-                    // Bonus for this group is the sum of matching spec values, truncated to int;
+                    // Bonus for this group is the sum of matching spec values;
                     // e.g. two specs of 1 and 2 for the same type give 3, and no match gives 0.
                     // EffectValue.Value throws if a matching spec has no value.
                     var addMedalValue = addMedalInfo.Where(x => x.AddMedalType == medalEntity.BattleMedalType).Select(x => x.EffectValue.Value).Sum();
