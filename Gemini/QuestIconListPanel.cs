@@ -50,8 +50,7 @@ namespace Gemini
 
             if (headerLayoutOption != null)
             {
-                var header = await deployer.HeaderPrefab.Deploy<ListHeaderBase>(deployer.HeaderPrefab, panel, headerLayoutOption);
-                panel._header = header;
+                panel._header = await deployer.HeaderPrefab.Deploy<ListHeaderBase>(deployer.HeaderPrefab, panel, headerLayoutOption);
             }
 
             panel._iconList = await ListPrefabCache.Instance.DeployQuestIconGridList(panel, listLayoutOption);

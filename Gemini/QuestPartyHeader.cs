@@ -243,8 +243,7 @@ namespace Gemini
 
         private void GetInstance()
         {
-            var buttons = new List<QuestPartyNumber>(transform.GetComponentsInChildren<QuestPartyNumber>(true));
-            _pagerButtons = buttons;
+            _pagerButtons = new List<QuestPartyNumber>(transform.GetComponentsInChildren<QuestPartyNumber>(true));
         }
 
         /// <summary>
