@@ -265,8 +265,7 @@ namespace Gemini
                             regularQuest =service.GetEventQuestById(stage.ParentId);
                             if (regularQuest != null)
                             {
-                                GeServerAgent.Model.Entity.ViewModel.Event.EventEntity eventEntity = EventService.Instance.GetEventById(regularQuest.EventId);
-                                quest.currentReprintRegularEvent.Value = eventEntity;
+                                quest.currentReprintRegularEvent.Value = EventService.Instance.GetEventById(regularQuest.EventId);
                             }
                             layerHistory.Add(ViewLayerFlagName.QuestStageList);
                         }

@@ -302,8 +302,7 @@ namespace Gemini
 			// The current layer is popped first, then the previous one is popped too, because
 			// assigning LayerFlag pushes it back. For example, with [Home, Shop, Item] the stack
 			// ends as [Home, Shop] and Shop is raised on OnLayerFlag.
-			var flag = ViewLayerHistories.Pop();
-			LayerFlag = flag;
+			LayerFlag = ViewLayerHistories.Pop();
 			return true;
 		}
 

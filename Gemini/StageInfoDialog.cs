@@ -35,8 +35,7 @@ namespace Gemini
         public static async Task<StageInfoDialog> ShowDialog(DialogParameter param, IDeployerComponent deployer)
 		{
             var dialogInstance = await SingletonMonoBehaviour<DialogPrefabCache>.Instance.DeployStageInfoDialog(deployer, null);
-            var dropList = await CommonQuestService.Instance.GetStageInfo(param.QuestStage.QuestType, param.QuestStage.StageId);
-            dialogInstance.stageDrops = dropList;
+            dialogInstance.stageDrops = await CommonQuestService.Instance.GetStageInfo(param.QuestStage.QuestType, param.QuestStage.StageId);
 
             dialogInstance.Show(param);
             await dialogInstance.Refresh(param);
