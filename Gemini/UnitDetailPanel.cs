@@ -753,8 +753,7 @@ namespace Gemini
             {
                 // The unit is fetched again by the displayed unit's id, so the panel shows the
                 // stored state after the change.
-                UnitEntity newUnit = ServerModel.Unit.GetUnit(_unitEnitity.Value.PlayerUnitId);
-                _unitEnitity.Value = newUnit;
+                _unitEnitity.Value = ServerModel.Unit.GetUnit(_unitEnitity.Value.PlayerUnitId);
             }
 
             this.SceneModel.View.NonAnimationBlock = false;

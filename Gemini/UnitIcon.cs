@@ -636,8 +636,7 @@ namespace Gemini
             var unitCommonResources =
                 imageSet == "00" ? SingletonMonoBehaviour<SpriteAtlasCache>.Instance.UnitIconAtlas00 : SingletonMonoBehaviour<SpriteAtlasCache>.Instance.UnitIconAtlas01;
 
-            var faceSprite = unitCommonResources.GetSprite(string.Format("{0}_{1}_face", UnitEntity.UnitId.Value, imageSet));
-            unitIconImage.sprite = faceSprite;
+            unitIconImage.sprite = unitCommonResources.GetSprite(string.Format("{0}_{1}_face", UnitEntity.UnitId.Value, imageSet));
         }
 
         /// <summary>

@@ -41,8 +41,7 @@ namespace Gemini
 
 			// The list is sized to this panel's current rect width, so the panel must already be
 			// laid out when it is deployed.
-			UnitList unitList = await SingletonMonoBehaviour<Resource.Cache.ListPrefabCache>.Instance.DeployUnitList(this, new ListLayoutOption() { Width = (int)rectTransform.rect.width }, rectTransform);
-			this._unitList = unitList;
+			this._unitList = await SingletonMonoBehaviour<Resource.Cache.ListPrefabCache>.Instance.DeployUnitList(this, new ListLayoutOption() { Width = (int)rectTransform.rect.width }, rectTransform);
 
 			// The parent object must hold the UnitIconListDialog, or the close handler gets a null
 			// dialog.

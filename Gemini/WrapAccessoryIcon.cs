@@ -152,8 +152,7 @@ namespace Gemini
 			_asAccessoryIcon.SetActive(true);
 			string faceSpriteName = AccessoryImageConfig.GetFaceSpriteName(_data.Accessory.IconResourceId);
 			// The null-conditional leaves the sprite null if the atlas is not loaded yet.
-			Sprite sprite = SingletonMonoBehaviour<SpriteAtlasCache>.Instance.AccessoryIconAtlas?.GetSprite(faceSpriteName);
-			iconImage.sprite = sprite;
+			iconImage.sprite = SingletonMonoBehaviour<SpriteAtlasCache>.Instance.AccessoryIconAtlas?.GetSprite(faceSpriteName);
 			backImage.sprite = IconRaritySet.GetBack(_data.Accessory.Rarity);
 			frameImage.sprite = IconRaritySet.GetFrame(_data.Accessory.Rarity);
 			// A null BattleAttribute means no element, so the element badge is hidden.
