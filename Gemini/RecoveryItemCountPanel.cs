@@ -269,9 +269,7 @@ namespace Gemini
                 quantity = itemEntity.Quantity;
             }
 
-            var limit = Math.Min(Math.Min(stLimit, itemLimit), quantity);
-
-            return limit;
+            return Math.Min(Math.Min(stLimit, itemLimit), quantity);
         }
 
         /// <summary>

@@ -37,9 +37,7 @@ namespace Gemini {
 		/// <param name="enableCache"></param>
 		/// <returns>AssetBundle</returns>
 		public async Task<AssetBundle> LoadTo(bool enableCache = true) {
-			var bundle = await LoadToBase(enableCache);
-
-			return bundle;
+			return await LoadToBase(enableCache);
 		}
 
 		/// <summary>

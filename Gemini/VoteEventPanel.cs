@@ -158,9 +158,7 @@ namespace Gemini
             {
                 // A new detail dialog is deployed on every click, and _eventDialog keeps only the
                 // latest one.
-                var dialog = await EventDetailDialog.DeployAsDialog(eventDialogPrefab, this, null, null);
-
-                _eventDialog = dialog;
+                _eventDialog = await EventDetailDialog.DeployAsDialog(eventDialogPrefab, this, null, null);
 
                 _eventDialog.Show(new EventDetailDialog.ShowParameterType() { EventId = eventEntity.Id });
             });
