@@ -42,14 +42,14 @@ namespace Gemini
                         {
                             // OK is enabled only when the joined text fills every field to its
                             // character limit, so a partial code can never be sent.
-                            var s = string.Join("", inputList.Select(n => n.text));
-                            var length = 0;
-                            foreach (var value in inputList)
+                            var serialCode = string.Join("", inputList.Select(n => n.text));
+                            var codeLength = 0;
+                            foreach (var input in inputList)
                             {
-                                length += value.characterLimit;
+                                codeLength += input.characterLimit;
                             }
                             
-                            okButton.interactable = s.Length == length;
+                            okButton.interactable = serialCode.Length == codeLength;
 
                             
                             // A full field moves focus to the next one; the last field has no
@@ -70,8 +70,8 @@ namespace Gemini
                 {
                     try
                     {
-                        var s = string.Join("", inputList.Select(i => i.text));
-                        await Authenticate(model, s);
+                        var serialCode = string.Join("", inputList.Select(i => i.text));
+                        await Authenticate(model, serialCode);
                     }
                     catch (Exception exception)
                     {
