@@ -59,8 +59,8 @@ namespace Gemini
                         // per press.
                         if (item.Quantity > 0)
                         {
-                            var rst = await ItemService.Instance.UseRecoveryItem(item.ItemType, item.Id, 1);
-                            if (rst == ItemUsageState.Correct)
+                            var usageState = await ItemService.Instance.UseRecoveryItem(item.ItemType, item.Id, 1);
+                            if (usageState == ItemUsageState.Correct)
                             {
                                 SceneModel.View.ShowMessageDialog(
                                     "確認",
@@ -73,7 +73,7 @@ namespace Gemini
                                         _dialogArgs?.OnRecover?.Invoke();
                                     });
                             }
-                            else if (rst == ItemUsageState.Expiration)
+                            else if (usageState == ItemUsageState.Expiration)
                             {
                                 await SceneModel.View.ShowMessageDialogAsync("確認", "アイテムの使用期限が過ぎています");
                             }
