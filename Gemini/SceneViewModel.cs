@@ -345,8 +345,8 @@ namespace Gemini
 		{
 			// The hide event fires only when the count goes from 1 to 0. An extra hide drives it
 			// to -1 without raising the event, and the clamp below puts it back to 0.
-			var c = --this.LoadingCount;
-			if (c == 0)
+			var loadingCount = --this.LoadingCount;
+			if (loadingCount == 0)
 			{
 				this.hideLoadingScreen.OnNext(UniRx.Unit.Default);
 			}
@@ -754,13 +754,13 @@ namespace Gemini
 		public async Task<bool> ShowDialogAsync(CommonDialogArgs args)
 		{
 			var closed = false;
-			var ret = false;
+			var isOk = false;
 			// Any ok or cancel callbacks already set on the args are replaced. The caller learns
 			// the result only through the returned bool: true for ok, false for cancel.
 			args.ok = () =>
 			{
 				closed = true;
-				ret = true;
+				isOk = true;
 			};
 			args.cancel = () =>
 			{
@@ -770,7 +770,7 @@ namespace Gemini
 			// The wait ends only when the dialog view invokes ok or cancel. If neither is ever
 			// called, this task never completes.
 			await new WaitUntil(() => closed);
-			return ret;
+			return isOk;
 		}
 
 		public void ShowDialog(string dialogName, object args = null)
