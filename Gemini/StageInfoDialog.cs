@@ -68,8 +68,7 @@ namespace Gemini
         protected override async Task OnDialogDeploy()
         {
 			if (_panel == null) {
-                var ll = new LayoutOption();
-                _panel = await panelPrefab.Deploy(panelPrefab, this, ll);
+                _panel = await panelPrefab.Deploy(panelPrefab, this, new LayoutOption());
 				ScreenUtil.TryResizeForWiderScreen(_panel.transform);
 			}
         }
