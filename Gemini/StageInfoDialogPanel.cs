@@ -205,13 +205,13 @@ namespace Gemini
         /// <summary>バトルマップエリアの作成</summary>
         private async Task MakeBattleMap(QuestStageEntity stage)
         {
-            var bg = await ServerProvider.Model.BattleMap.LoadBattleMapData(stage.BattleMapId);
+            var battleMapData = await ServerProvider.Model.BattleMap.LoadBattleMapData(stage.BattleMapId);
             var state = stage.IsCleared
                 ? BattleMapGraph.BattleMapState.Cleared
                 : BattleMapGraph.BattleMapState.Current;
             // Built with a null first argument; the state is Cleared or Current, depending only on
             // whether the stage is cleared.
-            var graph = new BattleMapGraph(null, bg, stage, state);
+            var graph = new BattleMapGraph(null, battleMapData, stage, state);
             var parentModel = SceneModel.FindModel<BattleMapModel>();
             subView.InitializeOnMain(parentModel, graph);
         }
