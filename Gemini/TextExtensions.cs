@@ -42,14 +42,14 @@ namespace Gemini
             {
                 return;
             }
-            string texorg = obj.text;
+            string remainingText = obj.text;
             // Removes one character at a time and retries with omitEnd appended until the text
             // fits. If nothing fits, the result is just omitEnd. Cost grows with text length
             // because layout is measured on every pass.
-            while (texorg.Length > 0)
+            while (remainingText.Length > 0)
             {
-                texorg = texorg.Substring(0, texorg.Length - 1);
-                obj.text = texorg + omitEnd;
+                remainingText = remainingText.Substring(0, remainingText.Length - 1);
+                obj.text = remainingText + omitEnd;
                 if (obj.preferredHeight <= obj.rectTransform.rect.height)
                 {
                     break;
