@@ -165,14 +165,14 @@ namespace Gemini
       int TriggerCount(BattleMapUnitGroup ug, BattleMapTreasureType type)
       {
         // A missing ability counts as zero.
-        var c = ug.squad.SquadAbility.FindTriggerCount(type);
-        return c == null ? 0 : c.Value;
+        var triggerCount = ug.squad.SquadAbility.FindTriggerCount(type);
+        return triggerCount == null ? 0 : triggerCount.Value;
       }
 
       int BlockTriggerCount(BattleMapUnitGroup ug, BattleMapBlockadeType type)
       {
-        var c = ug.squad.SquadAbility.FindTriggerCount(type);
-        return c == null ? 0 : c.Value;
+        var triggerCount = ug.squad.SquadAbility.FindTriggerCount(type);
+        return triggerCount == null ? 0 : triggerCount.Value;
       }
     }
   }
