@@ -17,12 +17,12 @@ namespace Gemini
       IEnumerable<AccessoryEntity> accessoryList,
       WrapAccessoryListViewData.UsingSituationEnum usingSituation)
     {
-      foreach (var a in accessoryList)
+      foreach (var accessory in accessoryList)
       {
-        var data = new VoteWrapAccessoryListViewData(a, usingSituation);
+        var data = new VoteWrapAccessoryListViewData(accessory, usingSituation);
         // Keyed by primary key; a duplicate key in the input depends on how the list body handles
         // it.
-        _listBody.Add(a.GetPrimaryKey(), data);
+        _listBody.Add(accessory.GetPrimaryKey(), data);
       }
 
       // The callback runs per visible cell and refreshes the rect, icon and listeners for that

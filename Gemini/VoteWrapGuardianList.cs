@@ -18,10 +18,10 @@ namespace Gemini
       bool hasRemoveButton = false)
     {
       // Keyed by each guardian's primary key.
-      foreach (var a in guardianList)
+      foreach (var guardian in guardianList)
       {
-        var data = new VoteWrapGuardianListViewData(a, usingSituation);
-        _listBody.Add(a.GetPrimaryKey(), data);
+        var data = new VoteWrapGuardianListViewData(guardian, usingSituation);
+        _listBody.Add(guardian.GetPrimaryKey(), data);
       }
 
       // The callback runs per cell; the casts hold because every entry added above is the vote
