@@ -62,14 +62,14 @@ namespace Gemini
 		/// </summary>
 		AreaIconInfo GenerateIconInfo(string searchName, Sprite[] spriteArr)
 		{
-			foreach (var s in spriteArr)
+			foreach (var sprite in spriteArr)
 			{
-				if (s.name == searchName)
+				if (sprite.name == searchName)
 				{
-					Rect latestRect = s.textureRect;
+					Rect latestRect = sprite.textureRect;
 					// Copies the texture rect field by field into a new Rect value.
 					Rect rect = new Rect() { x = latestRect.x, y = latestRect.y, width = latestRect.width, height = latestRect.height };
-					return new AreaIconInfo() { Sprite = s, Texture = s.texture, Rect = rect };
+					return new AreaIconInfo() { Sprite = sprite, Texture = sprite.texture, Rect = rect };
 				}
 			}
             return new AreaIconInfo();

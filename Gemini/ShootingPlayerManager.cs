@@ -528,9 +528,9 @@ namespace Gemini
 
         public void SetTriggerImage()
         {
-            foreach (var c in charaList)
+            foreach (var chara in charaList)
             {
-                c.SetTriggerImage();
+                chara.SetTriggerImage();
             }
         }
 

@@ -126,9 +126,9 @@ namespace Gemini
             // The group score is the sum of all cached stage scores.
             var cacheScore = ShootingService.Instance.GetCacheScores();
             long totalScore = 0;
-            foreach (var s in cacheScore)
+            foreach (var score in cacheScore)
             {
-                totalScore += s;
+                totalScore += score;
             }
             yield return ShootingService.Instance.WriteStageGroupScore((int)stageGroupId, totalScore);
         }

@@ -142,9 +142,9 @@ namespace Gemini
         /// </summary>
         public void DeleteUnitIcon()
         {
-            foreach (Transform n in unitList.transform)
+            foreach (Transform child in unitList.transform)
             {
-                Destroy(n.gameObject);
+                Destroy(child.gameObject);
             }
         }
 

@@ -329,9 +329,9 @@ namespace Gemini
             List<long> unitIDs = new List<long>();
             List<UnitEntity> playerUnits = null;
 
-            foreach (var f in filterTypes)
+            foreach (var filterType in filterTypes)
             {
-                switch (f)
+                switch (filterType)
                 {
                     case PlayerDataFilterType.Fire:
                         battleAttributes.Add(BattleAttribute.FIRE);
@@ -463,7 +463,7 @@ namespace Gemini
                         joiningUnits.UnionWith(partyMemberIds);
                         // JoiningParty and NotJoiningParty share one set and differ only in the
                         // sign of this comparison.
-                        bool isJoinning = f == PlayerDataFilterType.JoiningParty;
+                        bool isJoinning = filterType == PlayerDataFilterType.JoiningParty;
                         whereConditions.Add(unit => joiningUnits.Contains(unit.PlayerUnitId.Value) == isJoinning);
                         break;
 
@@ -480,7 +480,7 @@ namespace Gemini
                     case PlayerDataFilterType.AbilityMaid:
                         // Each of these types maps to a single ability ID, and a unit passes when
                         // any of its usable abilities has that ID.
-                        var abilityId = PlayerDataFilter.GetAbilityId(f);
+                        var abilityId = PlayerDataFilter.GetAbilityId(filterType);
                         whereConditions.Add(unit => unit.UsableAbilities.Any(ability => ability.AbilityId == abilityId));
                         break;
                     default:
