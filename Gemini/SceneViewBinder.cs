@@ -68,10 +68,10 @@ namespace Gemini
 			model.View.OnLayerFlag.Buffer(2, 1)
 				.Subscribe(flags =>
 					{
-						var befFlag = flags.PopLast();
-						var aftFlag = flags.PopFirst();
+						var newFlag = flags.PopLast();
+						var oldFlag = flags.PopFirst();
 
-						model.View.InvokeLayerLeave(aftFlag , befFlag) ;
+						model.View.InvokeLayerLeave(oldFlag , newFlag) ;
 					}).AddTo(this.Disposables);
 
 			model.View.OnShowLayers
