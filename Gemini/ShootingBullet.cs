@@ -17,56 +17,56 @@ namespace Gemini
 
             // Offset and default directions keep their speed sign; the eight compass directions
             // are flipped for enemy bullets.
-            bool bulletJustFlag = true;
+            bool keepSpeedSign = true;
 
             switch (bulletDirection)
             {
                 case BulletDirection.Up:
                     xDir = 0.0f;
                     yDir = -0.5f;
-                    bulletJustFlag = false;
+                    keepSpeedSign = false;
                     break;
 
                 case BulletDirection.UpRight:
                     xDir = 0.5f;
                     yDir = -0.5f;
-                    bulletJustFlag = false;
+                    keepSpeedSign = false;
                     break;
 
                 case BulletDirection.Right:
                     xDir = 0.5f;
                     yDir = 0.0f;
-                    bulletJustFlag = false;
+                    keepSpeedSign = false;
                     break;
 
                 case BulletDirection.DownRight:
                     xDir = 0.5f;
                     yDir = 0.5f;
-                    bulletJustFlag = false;
+                    keepSpeedSign = false;
                     break;
 
                 case BulletDirection.Down:
                     xDir = 0.0f;
                     yDir = 0.5f;
-                    bulletJustFlag = false;
+                    keepSpeedSign = false;
                     break;
 
                 case BulletDirection.DownLeft:
                     xDir = -0.5f;
                     yDir = 0.5f;
-                    bulletJustFlag = false;
+                    keepSpeedSign = false;
                     break;
 
                 case BulletDirection.Left:
                     xDir = -0.5f;
                     yDir = 0.0f;
-                    bulletJustFlag = false;
+                    keepSpeedSign = false;
                     break;
 
                 case BulletDirection.UpLeft:
                     xDir = -0.5f;
                     yDir = -0.5f;
-                    bulletJustFlag = false;
+                    keepSpeedSign = false;
                     break;
 
                 case BulletDirection.OffsetTop:
@@ -75,27 +75,27 @@ namespace Gemini
                     // Offset kinds fly straight right and start shifted vertically; the shift is
                     // applied once on the first update.
                     offsetY = 200;
-                    bulletJustFlag = true;
+                    keepSpeedSign = true;
                     break;
 
                 case BulletDirection.OffsetDown:
                     xDir = 0.5f;
                     yDir = 0.0f;
                     offsetY = -200;
-                    bulletJustFlag = true;
+                    keepSpeedSign = true;
                     break;
 
                 case BulletDirection.OffsetCenter:
                     xDir = 0.5f;
                     yDir = 0.0f;
                     offsetY = 0;
-                    bulletJustFlag = true;
+                    keepSpeedSign = true;
                     break;
 
                 default:
                     xDir = 0.5f;
                     yDir = 0.0f;
-                    bulletJustFlag = true;
+                    keepSpeedSign = true;
                     break;
             }
 
@@ -103,7 +103,7 @@ namespace Gemini
             {
                 // bulletSpeed is already negated for enemies in SetBulletSpec, so this second flip
                 // turns compass directions back to positive.
-                bulletSpeed = bulletJustFlag ? bulletSpeed : bulletSpeed * -1;
+                bulletSpeed = keepSpeedSign ? bulletSpeed : bulletSpeed * -1;
             }
 
             // Multiplies, so the earlier reset to 1 is required; otherwise the base class's speed
