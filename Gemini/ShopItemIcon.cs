@@ -243,7 +243,7 @@ namespace Gemini
             // unmet material locks the whole exchange.
             if (shopItem.ExchangeId != 0 && 0 < shopItem.RequiredItems.Count)
             {
-                bool done = true;
+                bool allSatisfied = true;
                 // 交換アイテム(材料)の作成
                 foreach (RequiredItemEntity requiredItem in shopItem.RequiredItems)
                 {
@@ -252,12 +252,12 @@ namespace Gemini
                     icon.Initialize(requiredItem);
                     if (!icon.IsSatisfied)
                     {
-                        done = false;
+                        allSatisfied = false;
                     }
                 }
 
                 // 交換できないアイテムが含まれるとき
-                if (!done)
+                if (!allSatisfied)
                 {
                     _button.interactable = false;
                     buttonHolder.ChangeIntaractableButtonTextColor(ButtonColor.Lock);
