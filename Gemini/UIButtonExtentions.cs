@@ -161,13 +161,13 @@ namespace Gemini
 		public static Button OnContinueCountClick( this Button btn, Action<Button> action, SystemSE sType = SystemSE.Button, float interval = 0.5f, bool ignoreButtonInteractable = false )
 		{
 			var seType = sType;
-			var self = false;
+			var isHeld = false;
 
 			// Updateメソッドを利用しての連続クリック(ぐっと押し続ける)
 			btn.UpdateAsObservable()
-				.Where( _ => self )
-				.TakeUntil( btn.OnPointerUpAsObservable().Do( _ => { self = false; } ) )
-				.TakeUntil( btn.OnPointerExitAsObservable().Do( _ => { self = false; } ) )
+				.Where( _ => isHeld )
+				.TakeUntil( btn.OnPointerUpAsObservable().Do( _ => { isHeld = false; } ) )
+				.TakeUntil( btn.OnPointerExitAsObservable().Do( _ => { isHeld = false; } ) )
 				.RepeatUntilDestroy( btn )
 				.Subscribe( _ =>
 				 {
@@ -175,7 +175,7 @@ namespace Gemini
 					 // hold is done.
 					 if ( !btn.interactable )
 					 {
-						 self = false;
+						 isHeld = false;
 						 return;
 					 }
 
@@ -193,7 +193,7 @@ namespace Gemini
 					 {
 						 // Only flags the hold; the action itself runs from the Update stream
 						 // above.
-						 self = true;
+						 isHeld = true;
 					 },
 					 interval )
 				).Subscribe( _ => { } )
