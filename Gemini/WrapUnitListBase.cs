@@ -505,14 +505,14 @@ namespace Gemini
             // passes.
             return data =>
             {
-                // A row of any other type leaves c null and makes the next line throw.
-                var c = data as WrapUnitListViewData;
-                if (c.UsingSituation == WrapUnitListViewData.UsingSituationEnum.RemoveButton)
+                // A row of any other type leaves unitData null and makes the next line throw.
+                var unitData = data as WrapUnitListViewData;
+                if (unitData.UsingSituation == WrapUnitListViewData.UsingSituationEnum.RemoveButton)
                 {
                     return true;
                 }
 
-                return whereConditions.All(cond => cond(c.Unit));
+                return whereConditions.All(cond => cond(unitData.Unit));
             };
         }
 
