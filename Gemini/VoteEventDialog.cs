@@ -25,8 +25,7 @@ namespace Gemini {
             // The panel is deployed only once and kept until the dialog is undeployed.
             if (_voteEventPanel == null)
             {
-                var lo = new LayoutOption();
-                _voteEventPanel = await voteEventPanelPrefab.Deploy<VoteEventPanel>(voteEventPanelPrefab, this, lo);
+                _voteEventPanel = await voteEventPanelPrefab.Deploy<VoteEventPanel>(voteEventPanelPrefab, this, new LayoutOption());
             }
         }
 
