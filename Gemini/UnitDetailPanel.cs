@@ -310,14 +310,14 @@ namespace Gemini
             {
                 RefreshAccessoryIcon(unit);
 
-                string unitNamePrintTest = unit.UnitName;
+                string unitName = unit.UnitName;
                 // The name is measured in full-width units, with each half-width character
                 // counting as a fraction. The name is shown on one line without best-fit only if
                 // the total is at most maxFullWidthCount, which is 12.
-                bool unitNamePrintTestFlag = unitNamePrintTest.Select(GetCharCount).Sum() <= maxFullWidthCount;
+                bool fitsOnOneLine = unitName.Select(GetCharCount).Sum() <= maxFullWidthCount;
 
-                unitNameText.resizeTextForBestFit = !unitNamePrintTestFlag;
-                unitNameText.horizontalOverflow = unitNamePrintTestFlag ? HorizontalWrapMode.Overflow : HorizontalWrapMode.Wrap;
+                unitNameText.resizeTextForBestFit = !fitsOnOneLine;
+                unitNameText.horizontalOverflow = fitsOnOneLine ? HorizontalWrapMode.Overflow : HorizontalWrapMode.Wrap;
 
                 // ユニット名
                 unitNameText.text = unit.UnitName;
