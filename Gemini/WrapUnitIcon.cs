@@ -507,10 +507,10 @@ namespace Gemini
             {
                 // The level check applies only from uncap 3 upward. Below that, only the material
                 // check can produce a hint.
-                bool bLimitCnt = 3 <= Data.Unit.UncapCount;
+                bool isUncap3OrMore = 3 <= Data.Unit.UncapCount;
                 // "Lv不足" takes priority over "素材不足". A unit short on both level and materials
                 // shows only the level hint.
-                if (bLimitCnt && Data.Unit.Level < Data.Unit.MaxLevel)
+                if (isUncap3OrMore && Data.Unit.Level < Data.Unit.MaxLevel)
                 {
                     _guidInfoText.text = "Lv不足";
                     _guidInfoText.color = Color.white;
@@ -522,7 +522,7 @@ namespace Gemini
                     _guidInfoText.color = Color.red;
                     _guidInfoText.enabled = true;
                 }
-                else if (bLimitCnt && Data.Unit.MaxLevel <= Data.Unit.Level && Data.IsEnouphLimitBreakMaterial)
+                else if (isUncap3OrMore && Data.Unit.MaxLevel <= Data.Unit.Level && Data.IsEnouphLimitBreakMaterial)
                 {
                     _guidInfoText.text = "神化可能";
                     _guidInfoText.color = Color.white;
