@@ -116,8 +116,8 @@ namespace Gemini
 
             // The power texts turn red when the team's maximum is below 75% of the recommended
             // power, for example 7,400 against a recommended 10,000 (threshold 7,500).
-            var isMaxPower = maxTotalPower < stage.RecommendedTotalPower * 0.75;
-            var powerColor = isMaxPower ? new Color(1, 0, 0) : consumeST.color;
+            var isUnderPowered = maxTotalPower < stage.RecommendedTotalPower * 0.75;
+            var powerColor = isUnderPowered ? new Color(1, 0, 0) : consumeST.color;
 
             foreach (var t in powerTexts)
             {
@@ -126,7 +126,7 @@ namespace Gemini
                 var outlines = t.GetComponents<BetterOutline>();
                 if (0 < outlines.Length)
                 {
-                    outlines[0].enabled = isMaxPower;
+                    outlines[0].enabled = isUnderPowered;
                 }
             }
 
