@@ -82,8 +82,8 @@ namespace Gemini
                         // Vector3.Angle never exceeds 180, so with the 360 limit the bullet always
                         // snaps straight to the target angle.
                         var isFrequency = Mathf.Abs(deltaAngle) > this.maxFrequencyAngle;
-                        var isFrequencyDir = Mathf.Sign(deltaAngle);
-                        currDir.z = isFrequency ? (currDir.z + this.maxFrequencyAngle * isFrequencyDir) : (targetAngle * Mathf.Rad2Deg);
+                        var frequencyDir = Mathf.Sign(deltaAngle);
+                        currDir.z = isFrequency ? (currDir.z + this.maxFrequencyAngle * frequencyDir) : (targetAngle * Mathf.Rad2Deg);
 
                         transform.rotation = Quaternion.Euler(currDir);
                     }
