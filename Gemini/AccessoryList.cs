@@ -103,10 +103,10 @@ namespace Gemini
             predicates.Add(accessory => accessory.Rarity == Rarity.R);
             break;
           case PlayerDataFilterType.Equiped:
-            predicates.Add(accessory => !accessory.PlayerUnitId.HasValue);
+            predicates.Add(accessory => accessory.PlayerUnitId.HasValue);
             break;
           case PlayerDataFilterType.NotEquiped:
-            predicates.Add(accessory => accessory.PlayerUnitId.HasValue);
+            predicates.Add(accessory => !accessory.PlayerUnitId.HasValue);
             break;
           case PlayerDataFilterType.Enhanced:
             predicates.Add(accessory => (int)accessory.PlusValue > 0);
