@@ -226,10 +226,11 @@ namespace Gemini
 
       await _listBody.SortByNewKeys(prevKeys);
 
-      // Runs after the reorder finishes, so every icon shows the stat that matches the new sort.
+      // Runs after the reorder finishes, so every accessory icon shows the stat that matches the
+      // new sort; the remove icon is not one and is passed over.
       _listBody.AllIcons.ForEach(icon =>
       {
-        ((AccessoryIcon)icon).SetSortContext(sortType);
+        (icon as AccessoryIcon)?.SetSortContext(sortType);
       });
     }
 
