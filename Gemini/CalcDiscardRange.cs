@@ -9,12 +9,10 @@ public class CalcDiscardRange : MonoBehaviour
 	public void Initialize(RectTransform maskRect)
 	{
 		this.material = base.gameObject.GetComponent<Image>().material;
-		// Corners are read once here, so every frame sends the mask bounds as they were at this
-		// call.
-		maskRect.GetWorldCorners(this.corners);
         this.UpdateAsObservable()
             .Subscribe(delegate (Unit _)
             {
+                maskRect.GetWorldCorners(this.corners);
                 // GetWorldCorners order is bottom-left, top-left, top-right, bottom-right, giving
                 // (minX, minY, maxX, maxY).
                 this.maskRange.x = this.corners[0].x;

@@ -289,6 +289,21 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void AQuestEdgeOnTheExpeditionMapDiscardsOutsideTheMapsFrameWhereTheFrameIsNow()
+        {
+            var frame = (RectTransform)ScenePieces.Make("backgroundInsideFrame", typeof(RectTransform)).transform;
+            frame.sizeDelta = new Vector2(400, 300);
+            var edge = ScenePieces.Make("spotEdge", typeof(RectTransform), typeof(Image), typeof(CalcDiscardRange)).GetComponent<CalcDiscardRange>();
+            edge.GetComponent<Image>().material = new Material(Shader.Find("UI/Default"));
+            edge.Initialize(frame);
+            // The map's frame moves after its edges are made.
+            frame.anchoredPosition = new Vector2(100, 50);
+            EngineLoop.RunFrame();
+
+            Assert.Equal(new Vector4(-100, -100, 300, 200), ScenePieces.Field<Vector4>(edge, "maskRange"));
+        }
+
+        [Fact]
         public void TheHeadquartersBuildsAFacilityForItsMaterialsAndOpensItWhenFinished()
         {
             using var session = new ServerSession().Initialize();
