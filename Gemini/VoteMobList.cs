@@ -60,16 +60,16 @@ namespace Gemini
         }
 
         /// <summary>
-        /// The cell is added to the grid before its sprite loads, and it is tracked only once
-        /// loading ends, so Clear called during the await leaves that cell behind.
+        /// The cell is added to the grid and tracked before its sprite loads, so Clear called
+        /// during the await also destroys that cell.
         /// </summary>
         public async Task<VoteMobIcon> AddIcon(MobEntity mob, long voteQuantity,VotePageModel model)
         {
 
             var icon = Instantiate(iconPrefab, group.transform);
+            iconList.Add(icon);
             await icon.Initialize(mob, voteQuantity,model);
 
-            iconList.Add(icon);
             return icon;
         }
 

@@ -233,6 +233,25 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void LeavingTheMonsterVoteWhileItsImageLoadsLeavesNoCellBehind()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = Scene();
+            var votes = Layer<VotePageModel>(scene);
+            AssetHost(session);
+            RunFrames(Resource.AssetBundleLoader.Instance.Initialize());
+            var layer = FillDeep(Panel<VoteMobSectionLayer>(scene), 2);
+            var grid = Field<GridLayoutGroup>(Field<VoteMobList>(layer, "mobList"), "group");
+            var (section, mobs) = Run(votes.RegisterContents()).Single(s => s.Key.Id == 14);
+            layer.Initialize(mobs, section, scene, null);
+            // The screen is left while the monster's image is still loading.
+            layer.OnUndeploy();
+            Frames(30);
+
+            Assert.Equal(0, grid.transform.childCount);
+        }
+
+        [Fact]
         public void VoteSpendsTicketsOnlyWhileTheSectionIsOpen()
         {
             using var session = new ServerSession().Initialize();
