@@ -338,9 +338,7 @@ namespace Gemini
             // 撤退する
             if (QuestService.Instance.Context.QuestType == QuestType.Dungeon)
             {
-                // Two pull-back dialogs are awaited one after the other. The first uses default
-                // args, and the second is the titled one whose right button pulls back.
-                await DungeonPullBackDialog.ShowDialog(new DungeonPullBackDialog.DialogArgs(), this);
+                // The titled pull-back dialog, whose right button pulls back.
                 await DungeonPullBackDialog.ShowDialog(new DungeonPullBackDialog.DialogArgs
                 {
                     Title = "撤退",

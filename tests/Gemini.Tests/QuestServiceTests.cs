@@ -226,6 +226,34 @@ namespace Gemini.Tests
             Assert.Empty(session.Server.PlayerData["dungeon"]);
         }
 
+        /// <summary>The map screen's header, its retreat as the map menu's exit button calls it.</summary>
+        class MapHeader : BattleMapHeaderBinder
+        {
+            public Task Retreat() => Exit();
+        }
+
+        [Fact]
+        public void RetreatOnADungeonFloorShowsThePullBackDialogOnceAndItsCancelClosesTheDialogLayer()
+        {
+            using var session = new ServerSession().Initialize();
+            var floor = DungeonService.Instance.GetDungeonQuestStages(601).First(s => s.SectionNumber == 1);
+            DungeonService.Instance.SelectSectionKey(floor.SectionId, DungeonService.Instance.GetSectionChallengeKey(floor.SectionId).First());
+            ServerSession.RunFrames(CommonQuestService.Instance.StartQuest(floor, 1, "", null, false));
+            var scene = Scene();
+            var layer = Dialogs(scene).GetPageDialogViewLayer();
+            FillAll(Field<DungeonPullBackDialog>(Cached<Gemini.Resource.Cache.QuestComponentPrefabCache>(), "dungeonPullBackDialog"));
+            var header = Layer<MapHeader>(scene.transform.parent);
+            header.SceneModel = scene;
+
+            ServerSession.RunFrames(header.Retreat());
+            Assert.Single(layer.ActiveDialogComponents);
+            Click(Field<Button>(scene.GetComponentInChildren<DungeonPullBackDialogPanel>(), "cancelButton"));
+
+            // The floor goes on: no dialog is left over the map.
+            Assert.Empty(layer.ActiveDialogComponents);
+            Assert.Equal(floor.StageId, DungeonService.Instance.GetCurrentDungeonStage().StageId);
+        }
+
         [Fact]
         public void AnActionEffectPlayedByTheGamesPlayerMovesItsUserToTheTargetAndEnds()
         {
