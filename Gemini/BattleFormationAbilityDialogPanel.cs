@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Gemini.Resource.Sound;
 using GeServerAgent.Model.Entity.ViewModel.BattleFormation;
@@ -31,6 +32,11 @@ namespace Gemini
         private int CurrentLevel = 1;
 
         public FoldableList FoldableList { get; set; }
+        /// <summary>
+        /// The lists of the level's second and later abilities, below FoldableList; made again on
+        /// each refresh.
+        /// </summary>
+        private readonly List<FoldableList> _moreAbilityLists = new List<FoldableList>();
 
         protected override async Task OnPanelDeploy(IDeployerComponent deployer, LayoutOption layoutOption)
         {
@@ -116,6 +122,8 @@ namespace Gemini
             // Cleared before the empty check, so an empty level leaves no rows from the last
             // level.
             FoldableList.Clear();
+            _moreAbilityLists.ForEach(list => Destroy(list.gameObject));
+            _moreAbilityLists.Clear();
 
             var showFoldableList  = abilities.Any();
 
@@ -125,19 +133,30 @@ namespace Gemini
             var emptyText = showFoldableList ? "" : "アビリティがありません";
             _iconList.SetEmptyText(emptyText);
 
+            FoldableList abilityList = null;
             foreach (var ability in abilities)
             {
-                // SetTitle is called for each ability on the same FoldableList, so what remains
-                // depends on FoldableList itself.
-                FoldableList.SetTitle(ability.Name);
+                // The first ability fills FoldableList; each further one gets a list of its own
+                // below the last, with its own title and details.
+                if (abilityList == null)
+                {
+                    abilityList = FoldableList;
+                }
+                else
+                {
+                    abilityList = Instantiate<FoldableList>(CommonComponentPrefabCache.Instance.FoldableList, _iconList.ScrollRectContent);
+                    _moreAbilityLists.Add(abilityList);
+                }
+                abilityList.SetTitle(ability.Name);
 
                 foreach (var spec in ability.GetAllSpecs())
                 {
-                    var detail = Instantiate<AbilityDetail>(CommonComponentPrefabCache.Instance.AbilityDetail, FoldableList.Content);
+                    var detail = Instantiate<AbilityDetail>(CommonComponentPrefabCache.Instance.AbilityDetail, abilityList.Content);
 
                     detail.EffectDetail = spec.Description;
                     detail.AbilityIcon.sprite = SingletonMonoBehaviour<SpriteAtlasCache>.Instance.AbilityIconAtlas.GetSprite(spec.IconResourceId);
                 }
+                abilityList.DoLayout();
             }
         }
     }
