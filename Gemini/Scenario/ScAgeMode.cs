@@ -126,7 +126,7 @@ namespace Gemini.Scenario
 			case "stand":
 				return commandLoader.MakeStand(lines, isR18);
 			case "face":
-				return commandLoader.MakeBGM(lines, isR18);
+				return commandLoader.MakeFace(lines);
 			case "bgm":
 				return commandLoader.MakeBGM(lines, isR18);
 			case "se":
