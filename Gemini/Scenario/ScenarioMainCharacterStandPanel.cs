@@ -74,11 +74,11 @@ namespace Gemini.Scenario
                 // The back image gets its own copy of the sprite before the front slot's sprite is
                 // cleared.
                 BackStandImages[slot].sprite = Instantiate(StandImages[slot].sprite);
-                BackStandImages[slot].rectTransform.anchoredPosition = StandImages[slot].rectTransform.anchoredPosition;
                 BackStandImages[slot].rectTransform.pivot = StandImages[slot].rectTransform.pivot;
-                // The back image copies the front one's visibility. The front one is then hidden
-                // and emptied.
+                // The back image copies the front one's visibility, then its position, which the
+                // show call zeroes. The front one is then hidden and emptied.
                 ShowStandImage(BackStandImages[slot], Color.white, StandImages[slot].gameObject.activeSelf);
+                BackStandImages[slot].rectTransform.anchoredPosition = StandImages[slot].rectTransform.anchoredPosition;
                 ShowStandImage(StandImages[slot], Color.white, false);
                 StandImages[slot].sprite = null;
             }
@@ -108,8 +108,8 @@ namespace Gemini.Scenario
             areaSize.y = areaSize.y / Gemini.Config.ScenarioConfig.RatioStandPositionY;
             standArea.sizeDelta = areaSize;
             standArea.transform.localScale = Vector3.one * Gemini.Config.ScenarioConfig.BaseStandImageHeightRatio;
-            // The anchored position is always zeroed, which overwrites positions copied in by
-            // BehindStandImage and ReservCrossFade.
+            // The anchored position is always zeroed, which overwrites a position copied in by
+            // ReservCrossFade; BehindStandImage copies its position in after this call.
             standArea.anchoredPosition = new Vector2(0, 0);
         }
 

@@ -212,6 +212,18 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void APortraitPushedBehindForACrossFadeStaysWhereItStood()
+        {
+            using var session = new ServerSession().Initialize();
+            var stands = Field<ScenarioMainCharacterStandPanel>(Play(ScenarioJsonFileHelper.CreateCommandListFromText(Talks), () => { }), "_scenarioMainCharacterStandPanel");
+            stands.StandImages[0].sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            stands.StandImages[0].rectTransform.anchoredPosition = new Vector2(-300, 40);
+
+            stands.BehindStandImage(0);
+            Assert.Equal(new Vector2(-300, 40), stands.BackStandImages[0].rectTransform.anchoredPosition);
+        }
+
+        [Fact]
         public void AutoPlayComesBackWhenTheLogIsClosed()
         {
             using var session = new ServerSession().Initialize();
