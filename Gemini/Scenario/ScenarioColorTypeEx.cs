@@ -23,9 +23,9 @@ namespace Gemini.Scenario
                     return new Color(1, 1, 0, 1);
                 case ScenarioColorType.purple:
                     return new Color(1, 0, 1, 1);
-                // Unknown colours become opaque black, the same as black itself.
+                // The other colours as their names give them; unknown ones become opaque black.
                 default:
-                    return new Color(0, 0, 0, 1);
+                    return ScenarioColorName.GetColor(colorType.ToString());
 		    }
         }
     }
