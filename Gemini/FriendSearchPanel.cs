@@ -188,18 +188,17 @@ namespace Gemini {
             icon.IconButton.OnClick( _ => { IconButtonOnClick(friend); });
             icon.OfferButton.OnClick(async _ =>
             {
-                
-                // The limit check counts current friends from the server at click time; once the
-                // count reaches the limit, no request is sent.
-                var limitFriendCount = ServerProvider.Model.LimitInfo.LimitInfo.FriendCountLimit;
-                if ((await FriendService.Instance.GetFriends()).Count() >= limitFriendCount)
-                {
-                    model.View.ShowMessageDialog("確認", "フレンド上限を超える申請はできません。");
-                    return;
-                }
-                
                 try
                 {
+                    // The limit check counts current friends from the server at click time; once the
+                    // count reaches the limit, no request is sent.
+                    var limitFriendCount = ServerProvider.Model.LimitInfo.LimitInfo.FriendCountLimit;
+                    if ((await FriendService.Instance.GetFriends()).Count() >= limitFriendCount)
+                    {
+                        model.View.ShowMessageDialog("確認", "フレンド上限を超える申請はできません。");
+                        return;
+                    }
+
                     var error = await FriendService.Instance.Request(friend.FriendId);
                     // An empty or null error string means the request succeeded; anything else is
                     // shown to the player as the failure reason.

@@ -250,6 +250,30 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void AFriendRequestWhoseFriendCountCannotBeReadShowsTheError()
+        {
+            // The search tab deployed and bound as the friend page does, with a random search's results.
+            var scene = Scene();
+            Icons();
+            Buttons();
+            Fill(Field<FriendIcon>(Fill(Field<FriendIconList>(Lists(), "friendIconListPrefab")), "friendIcon"));
+            var model = Layer<FriendModel>(scene);
+            var panel = Panel<FriendSearchPanel>(scene);
+            Fill(Field<ButtonHolderMediumNarrow>(panel, "buttonHolder"));
+            RunFrames(panel.OnDeploy(panel, null));
+            panel.Initialize(scene, model);
+            Click(Field<Button>(panel, "RandomButton"));
+            Until(() => model.searchedFriends.Count > 0);
+            var errors = new List<SceneViewModel.ExceptionDialogArgs>();
+            scene.View.OnShowExceptionDialog.Subscribe(errors.Add);
+            _session.Server.SetApi("friend/list", _ => new Newtonsoft.Json.Linq.JObject { ["code"] = 6, ["message"] = "unavailable" });
+
+            Click(panel.FriendList.FindIcon(model.searchedFriends.First().FriendId).OfferButton);
+
+            Until(() => errors.Count > 0);
+        }
+
+        [Fact]
         public void ThePartyNameEditedIsTrimmedSavedAndAnnounced()
         {
             var scene = Scene();
