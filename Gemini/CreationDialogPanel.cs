@@ -124,8 +124,8 @@ namespace Gemini
 
             // Both backgrounds are preloaded so OnShowPanel can use cached sprites; a missing
             // setting is skipped.
-            await creationBackgroundImageSetting?.Preload();
-            await disassembleBackgroundImageSetting?.Preload();
+            await (creationBackgroundImageSetting?.Preload() ?? Task.CompletedTask);
+            await (disassembleBackgroundImageSetting?.Preload() ?? Task.CompletedTask);
 
             creationModel.OnCloseDialog.Subscribe(_ =>
             {

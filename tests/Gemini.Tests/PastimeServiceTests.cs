@@ -478,6 +478,28 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void TheRecipeDialogWithNoBackgroundSetShowsItsFirstRecipeInItsDetail()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = ScenePieces.Scene();
+            var creation = ScenePieces.Make("creation").AddComponent<CreationPageModel>();
+            scene.AddLayer(creation.gameObject);
+            creation.recipeType = RecipeType.Cook;
+            ScenePieces.ItemIcons();
+            ScenePieces.Fill(ScenePieces.Field<RecipeIcon>(ScenePieces.Fill(ScenePieces.Field<RecipeList>(ScenePieces.Lists(), "recipeListPrefab")), "recipeIcon"));
+            ScenePieces.FillDeep(ScenePieces.Field<Pager>(ScenePieces.Cached<CommonComponentPrefabCache>(), "pagerPrefab"), 1);
+            // The recipe dialog's panel as its prefab holds it, set with neither background image.
+            var panel = ScenePieces.FillAll(ScenePieces.Panel<CreationDialogPanel>(scene));
+            ScenePieces.Field<Dropdown>(ScenePieces.Field<CreationRecipeListPanel>(panel, "listPanelPrefab"), "dropDown").options.Add(new Dropdown.OptionData { text = "10" });
+
+            ScenePieces.Deploy(panel);
+
+            ScenePieces.Until(() => creation.CurrentSelectRecipe != null);
+            // The page's first cooking recipe, selected as the list comes up, fills the detail.
+            Assert.Equal("Fish Stew", ScenePieces.Field<Text>(ScenePieces.Field<CreationRecipeDetailPanel>(panel, "_detailPanel"), "recipeNameText").text);
+        }
+
+        [Fact]
         public void CancellingTheCookingOnTheCookingPageGivesItsMaterialsBack()
         {
             using var session = new ServerSession();
