@@ -54,7 +54,7 @@ namespace Gemini.Scenario
                     { OnCompleted = () => ToNextState() };
                 standMove.MoveCharacter(character.Stand?.rectTransform, mainTime, movePos);
             }
-            // Moves on right away, without waiting for the move.
+            // Goes on to Running only; the move's completion callback finishes the command.
             ToNextState();
         }
 
