@@ -102,8 +102,9 @@ namespace Gemini {
                     return;
                 }
 
-                // The status-raising check only runs for unit enhancement. Guardian and accessory
-                // enhancement go straight to the server call.
+                // The status-raising check only runs for unit enhancement, the only target this panel is
+                // deployed for; guardians and accessories are confirmed on
+                // PartyEnhanceNotUnitDialogConfirmPanel.
                 if (EnhanceTargetType == EnhanceTargetType.Unit && existsStatusRaisingUnit()) {
                     await ShowStatusRaisingUnitUseConfirmDialog();
                     SceneModel.View.NonAnimationBlock = false;
