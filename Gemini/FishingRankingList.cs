@@ -28,12 +28,12 @@ namespace Gemini
             return fishingRankingIcon;
         }
 
-        public FishingBaitIcon FindIcon(long fishingBaitId)
+        public FishingRankingIcon FindIcon(long playerId)
         {
-            var icon = _listBody.Find(fishingBaitId.ToString());
+            var icon = _listBody.Find(playerId.ToString());
 
             if (null != icon)
-                return (FishingBaitIcon)icon;
+                return (FishingRankingIcon)icon;
 
             return null;
         }
