@@ -24,12 +24,12 @@ namespace Gemini
             return icon;
         }
 
-        public FishingBaitIcon FindIcon(long fishingBaitId)
+        public FishingZoneIcon FindIcon(long fishingZoneId)
         {
-            var find = _listBody.Find(fishingBaitId.ToString());
+            var find = _listBody.Find(fishingZoneId.ToString());
             if (default != find)
             {
-                return (FishingBaitIcon)find;
+                return (FishingZoneIcon)find;
             }
             return default;
         }
