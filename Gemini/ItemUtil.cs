@@ -249,10 +249,10 @@ namespace Gemini
                 case ItemType.FavoriteIcon:
                 case ItemType.Coin:
                 case ItemType.CommonFrame:
-                case ItemType.RecoveryHpItem:
                 case ItemType.LotteryTicket:
                     return ImageDirectoryType.CommonItem;
                 case ItemType.TradingItem:
+                case ItemType.RecoveryHpItem:
                     return ImageDirectoryType.Item;
                 case ItemType.Accessory:
                     return ImageDirectoryType.Accessory;
