@@ -47,7 +47,11 @@ namespace Gemini
 
             ItemUtil.LoadItemImage(icon, seafoodEntity.ItemType, seafoodEntity.ResourceId);
 
-            FishingUtil.GetCrown(seafoodEntity.Max);
+            var crown = FishingUtil.GetCrown(seafoodEntity.Max);
+            for (var i = 0; i < crowns.Length; i++)
+            {
+                crowns[i].gameObject.SetActive(i < crown);
+            }
 
             mask.gameObject.SetActive(isAll && !SeafoodEntity.IsFished());
             

@@ -150,6 +150,25 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void TheFishingNoteCrownsEachCaughtFishByItsLargestSize()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = ScenePieces.Scene();
+            ScenePieces.TabMenus();
+            ScenePieces.Atlases();
+            // The fish entry as its prefab holds it: one image for each of the three crowns.
+            var entry = ScenePieces.Field<FishingSeafoodIcon>(ScenePieces.Fill(ScenePieces.Field<FishingSeafoodList>(ScenePieces.Lists(), "seafoodListPrefab")), "seafoodIcon");
+            ScenePieces.Set(entry, "crowns", new Image[3]);
+            ScenePieces.FillDeep(entry, 0);
+            var panel = ScenePieces.Panel<FishingNoteDialogPanel>(scene);
+            ScenePieces.Deploy(panel);
+            var icon = ScenePieces.Field<FishingSeafoodList>(panel, "_seafoodList").FindIcon(1001);
+
+            // Its largest catch, 31.00, reaches the first crown's size alone.
+            Assert.Equal(new[] { true, false, false }, ScenePieces.Field<Image[]>(icon, "crowns").Select(crown => crown.gameObject.activeSelf));
+        }
+
+        [Fact]
         public void TheRankingPanelMeasuresThePlayersGapToTheNextRewardBorder()
         {
             using var session = new ServerSession().Initialize();
