@@ -141,13 +141,13 @@ namespace Gemini
             int maxCrowns = FishService.FishingUtil.GetCrown(currentSeafood.Max);
             for (int i = 0; i < maxCrownImage.Length; i++)
             {
-
+                maxCrownImage[i].gameObject.SetActive(i < maxCrowns);
             }
 
             int minCrowns = FishService.FishingUtil.GetCrown(currentSeafood.Min);
             for (int i = 0; i < minCrownImage.Length; i++)
             {
-
+                minCrownImage[i].gameObject.SetActive(i < minCrowns);
             }
             // Starts again from the first page of zones whenever the seafood changes.
             districtPageIndex = 0;
