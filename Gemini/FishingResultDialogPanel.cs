@@ -174,6 +174,7 @@ namespace Gemini
         {
             for (var i = 0; i < crownArray.Length; i++)
             {
+                crownArray[i].SetActive(i < index);
             }
         }
 

@@ -16,6 +16,7 @@ using GeServerAgent.Model.Entity.Define;
 using GeServerAgent.Model.Service;
 using GeServerAgent.Model.Service.Internal;
 using GeServerAgent.Model.Entity.ViewModel.Expedition;
+using GeServerAgent.Model.Entity.ViewModel.Fishing;
 using GeServerAgent.Model.Entity.ViewModel.Recipe;
 using Newtonsoft.Json.Linq;
 using Spine.Unity;
@@ -166,6 +167,24 @@ namespace Gemini.Tests
 
             // Its largest catch, 31.00, reaches the first crown's size alone.
             Assert.Equal(new[] { true, false, false }, ScenePieces.Field<Image[]>(icon, "crowns").Select(crown => crown.gameObject.activeSelf));
+        }
+
+        [Fact]
+        public void TheCatchResultCrownsTheCatchAndTheLargestCatchBySize()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = ScenePieces.Scene();
+            ScenePieces.Atlases();
+            // The result as its prefab holds it: three crown objects for each size.
+            var panel = ScenePieces.Panel<FishingResultDialogPanel>(scene);
+            ScenePieces.Set(panel, "c_crown", Enumerable.Range(0, 3).Select(_ => ScenePieces.Make("crown")).ToArray());
+            ScenePieces.Set(panel, "t_crown", Enumerable.Range(0, 3).Select(_ => ScenePieces.Make("crown")).ToArray());
+
+            // A 31.00 catch reaches the first crown's size; the largest caught, 52.00, the second's.
+            panel.SetResult(new FishingResultEntity { ItemType = ItemType.Seafood, ItemId = 1002, Name = "Black Porgy", ResourceId = "seafood_1002", Record = 3100, Min = 2050, Max = 5200, AcquisitionScore = 20, TotalScore = 20 }, 1001);
+
+            Assert.Equal(new[] { true, true, false }, ScenePieces.Field<GameObject[]>(panel, "c_crown").Select(crown => crown.activeSelf));
+            Assert.Equal(new[] { true, false, false }, ScenePieces.Field<GameObject[]>(panel, "t_crown").Select(crown => crown.activeSelf));
         }
 
         [Fact]
