@@ -207,7 +207,7 @@ namespace Gemini
                 var button = districtButtons[i];
                 button.gameObject.SetActive(true);
                 var fishingZone = _fishingZoneList[index];
-                button.GetComponentInChildren<Text>().text = fishingZone.Name;
+                button.GetComponentInChildren<Text>(true).text = fishingZone.Name;
                 button.OnClickDisposables(_ =>
                 {
                     // Zones that cannot be challenged yet only show a message and do not change

@@ -154,19 +154,48 @@ namespace Gemini.Tests
         public void TheFishingNoteCrownsEachCaughtFishByItsLargestSize()
         {
             using var session = new ServerSession().Initialize();
-            var scene = ScenePieces.Scene();
+            var icon = Note(ScenePieces.Scene()).FindIcon(1001);
+
+            // Its largest catch, 31.00, reaches the first crown's size alone.
+            Assert.Equal(new[] { true, false, false }, ScenePieces.Field<Image[]>(icon, "crowns").Select(crown => crown.gameObject.activeSelf));
+        }
+
+        /// <summary>The fishing note's list of fish, deployed with its entry as the prefab holds it: one image for each of the three crowns.</summary>
+        static FishingSeafoodList Note(SceneModel scene)
+        {
             ScenePieces.TabMenus();
             ScenePieces.Atlases();
-            // The fish entry as its prefab holds it: one image for each of the three crowns.
             var entry = ScenePieces.Field<FishingSeafoodIcon>(ScenePieces.Fill(ScenePieces.Field<FishingSeafoodList>(ScenePieces.Lists(), "seafoodListPrefab")), "seafoodIcon");
             ScenePieces.Set(entry, "crowns", new Image[3]);
             ScenePieces.FillDeep(entry, 0);
             var panel = ScenePieces.Panel<FishingNoteDialogPanel>(scene);
             ScenePieces.Deploy(panel);
-            var icon = ScenePieces.Field<FishingSeafoodList>(panel, "_seafoodList").FindIcon(1001);
+            return ScenePieces.Field<FishingSeafoodList>(panel, "_seafoodList");
+        }
 
-            // Its largest catch, 31.00, reaches the first crown's size alone.
-            Assert.Equal(new[] { true, false, false }, ScenePieces.Field<Image[]>(icon, "crowns").Select(crown => crown.gameObject.activeSelf));
+        [Fact]
+        public void AFishTappedInTheNoteOpensItsDetailWithItsZonesAndTheCrownsOfItsLargestCatch()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = ScenePieces.Scene();
+            var note = Note(scene);
+            var dialogs = ScenePieces.Dialogs(scene);
+            // The detail as its prefab holds it: three crown images for each size, and zone buttons, each with its label.
+            var detail = ScenePieces.Field<FishingDetailDialogPanel>(ScenePieces.FillAll(ScenePieces.Field<FishingDetailDialog>(ScenePieces.Cached<FishingPagePrefabCache>(), "fishingDetailDialogPrefab")), "fishingDetailDialogPanelPrefab");
+            ScenePieces.Set(detail, "maxCrownImage", new Image[3]);
+            ScenePieces.Set(detail, "minCrownImage", new Image[3]);
+            ScenePieces.FillDeep(detail, 0);
+            var zones = Enumerable.Range(0, 3).Select(_ => ScenePieces.Make("zone", typeof(RectTransform), typeof(Image), typeof(Button))).ToList();
+            zones.ForEach(zone => { zone.transform.SetParent(detail.transform, false); ScenePieces.Make("label", typeof(RectTransform), typeof(Text)).transform.SetParent(zone.transform, false); });
+            ScenePieces.Set(detail, "districtButtons", zones.Select(zone => zone.GetComponent<Button>()).ToList());
+
+            ScenePieces.Click(ScenePieces.Field<Button>(note.FindIcon(1001), "detailButton"));
+            FishingDetailDialogPanel shown = null;
+            ScenePieces.Until(() => (shown = dialogs.GetPageDialogViewLayer().GetComponentInChildren<FishingDetailDialogPanel>()) != null);
+
+            // Its largest catch, 31.00, reaches the first crown's size alone; it is caught at Harbor Pier alone.
+            Assert.Equal("Harbor Pier", ScenePieces.Field<List<Button>>(shown, "districtButtons")[0].GetComponentInChildren<Text>().text);
+            Assert.Equal(new[] { true, false, false }, ScenePieces.Field<Image[]>(shown, "maxCrownImage").Select(crown => crown.gameObject.activeSelf));
         }
 
         [Fact]
