@@ -545,7 +545,7 @@ namespace Gemini.Party
 
 			foreach (var wrapData in _unitList.InitializeUnits(unitEntityList, WrapUnitListViewData.UsingSituationEnum.Sell))
 			{
-				wrapData.SortType = _unitSortType;
+				wrapData.SortType = sortType;
 				wrapData.OnClick									= data => OnUnitIconClick(data);
 				wrapData.OnChangeLockClick					= (unit) => PageModel.ChangeUnitParamter(unit);
 				wrapData.OnChangeSDDisplayClick				= (unit) => PageModel.ChangeUnitParamter(unit);

@@ -199,6 +199,42 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void TheSaleLayersRowsShowWhatThePlayerPickedAfterTheListIsRebuilt()
+        {
+            _session.Initialize();
+            var page = PartyPage();
+            var scene = page.GetComponentInParent<SceneModel>();
+            IconCaches();
+            WrapUnitLists();
+            Sounds();
+            Dialogs(scene);
+            var filter = FillAll(Field<ListFilterDialog>(Cached<DialogPrefabCache>(), "listFilterDialogPrefab"));
+            Field<Button>(Field<ListFilterDialogPanel>(filter, "dialogPanelPrefab"), "panelButtonPrefab").gameObject.AddComponent<Text>();
+            var dialogs = Cached<PartyPagePrefabCache>();
+            FillAll(Field<PartySellDialog>(dialogs, "partySellDialogPrefab"));
+            FillAll(Field<PartySellCompletedDialog>(dialogs, "partySellCompletedDialogPrefab"));
+            var layer = FillAll(Layer<PartySellViewLayer>(scene.transform.parent));
+            layer.Bind(scene);
+            scene.View.LayerFlag = ViewLayerFlagName.PartySaleMain;
+            Until(() => layer.GetComponentsInChildren<WrapUnitIcon>().Any(icon => icon.Data?.Unit != null));
+
+            // The player sorts by HP in the filter, then sells a unit: the list is built again.
+            Field<ListFilterComponent>(layer, "_listFilter").OnClickSortButton();
+            Until(() => scene.GetComponentInChildren<ListFilterDialogPanel>() != null);
+            Click(scene.GetComponentInChildren<ListFilterDialogPanel>().GetComponentsInChildren<Text>().First(label => label.text == "HP高い順").GetComponent<Button>());
+            ClickUnit(layer, 5);
+            Field<Button>(Field<SellCommandPanel>(layer, "_sellCommandPanel"), "sellButton").onClick.Invoke();
+            Until(() => scene.GetComponentInChildren<PartySellDialogPanel>() != null);
+            Field<Button>(scene.GetComponentInChildren<PartySellDialogPanel>(), "okButton").onClick.Invoke();
+            Until(() => scene.GetComponentInChildren<PartySellCompletedDialogPanel>() != null);
+
+            // The unit left shows its HP, the stat it is sorted by, not its level.
+            Frames(1);
+            var left = layer.GetComponentsInChildren<WrapUnitIcon>().Single(icon => icon.Data?.Unit != null);
+            Assert.Equal(UnitService.Instance.GetUnit(6).HitPoint.Value.ToString(), Field<Text>(left, "_sortInfoText").text);
+        }
+
+        [Fact]
         public void StatusRaisingConfirmShowsTheGainAndRaisesTheUnit()
         {
             _session.Initialize();
