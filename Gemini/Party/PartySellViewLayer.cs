@@ -550,6 +550,7 @@ namespace Gemini.Party
 				wrapData.OnChangeLockClick					= (unit) => PageModel.ChangeUnitParamter(unit);
 				wrapData.OnChangeSDDisplayClick				= (unit) => PageModel.ChangeUnitParamter(unit);
 			}
+			_unitList.ApplyShowAbility(PageModel.isNotDisplayAbility);
 
 			RefreshUnitListCounter();
 		}

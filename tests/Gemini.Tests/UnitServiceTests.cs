@@ -218,7 +218,8 @@ namespace Gemini.Tests
             scene.View.LayerFlag = ViewLayerFlagName.PartySaleMain;
             Until(() => layer.GetComponentsInChildren<WrapUnitIcon>().Any(icon => icon.Data?.Unit != null));
 
-            // The player sorts by HP in the filter, then sells a unit: the list is built again.
+            // The player hides the abilities and sorts by HP in the filter, then sells a unit: the list is built again.
+            Click(Field<Button>(layer, "abilityDisplayChangeButton"));
             Field<ListFilterComponent>(layer, "_listFilter").OnClickSortButton();
             Until(() => scene.GetComponentInChildren<ListFilterDialogPanel>() != null);
             Click(scene.GetComponentInChildren<ListFilterDialogPanel>().GetComponentsInChildren<Text>().First(label => label.text == "HP高い順").GetComponent<Button>());
@@ -228,10 +229,11 @@ namespace Gemini.Tests
             Field<Button>(scene.GetComponentInChildren<PartySellDialogPanel>(), "okButton").onClick.Invoke();
             Until(() => scene.GetComponentInChildren<PartySellCompletedDialogPanel>() != null);
 
-            // The unit left shows its HP, the stat it is sorted by, not its level.
+            // The unit left shows its HP, the stat it is sorted by, not its level, and no abilities.
             Frames(1);
             var left = layer.GetComponentsInChildren<WrapUnitIcon>().Single(icon => icon.Data?.Unit != null);
             Assert.Equal(UnitService.Instance.GetUnit(6).HitPoint.Value.ToString(), Field<Text>(left, "_sortInfoText").text);
+            Assert.False(Field<UnitIconShowAbility>(left, "_unitIconShowAbility").gameObject.activeSelf);
         }
 
         [Fact]
