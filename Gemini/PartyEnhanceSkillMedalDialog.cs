@@ -37,14 +37,15 @@ namespace Gemini
                 // The list panel is created once and reused across deploys.
                 _dialogPanel = await dialogPanelPrefab.Deploy(dialogPanelPrefab, this, new LayoutOption() { MarginLeft = 146, MarginTop = 91 });
             }
-            // The confirm panel is deployed lazily on the first request and kept afterwards; the
-            // material list itself is not used here.
-            SceneModel.FindModel<PartyPageModel>().EnhancePanel.OnShowSkillConfirmDialog.Subscribe(async materialList =>
+            // The confirm panel is deployed lazily on the first request and kept afterwards; each
+            // request gives it the medal chosen.
+            SceneModel.FindModel<PartyPageModel>().EnhancePanel.OnShowSkillConfirmDialog.Subscribe(async medalIndex =>
             {
                 if (_confirmPanel == null)
                 {
                     _confirmPanel = await confirmPanelPrefab.Deploy(confirmPanelPrefab, this, layoutOption);
                 }
+                _confirmPanel.medalIndex = medalIndex;
             }).AddTo(this);
         }
 

@@ -26,7 +26,7 @@ namespace Gemini
 
         private GeServerAgent.Model.Entity.ViewModel.Unit.UnitEntity unit;
 
-        private int medalIndex = 0;
+        internal int medalIndex = 0;
 
         public override bool UseDialogFrame => true;
 
@@ -44,7 +44,6 @@ namespace Gemini
                 }, delegate (GameObject obj, Action close)
                 {
                     // Index 0 is the burst medal; other indexes are numbered medal skills.
-                    // medalIndex is never set here, so it is always 0.
                     string medalName = medalIndex == 0 ? "バーストメダル" : $"メダルスキル{medalIndex}";
                     // Level values are fixed at 9 and 10 rather than taken from any server
                     // response.

@@ -38,7 +38,8 @@ namespace Gemini
                 int medalIndex = i;
                 medalSkills[medalIndex].enhanceButton.OnClick(delegate
                 {
-                    partyModel.EnhancePanel.ShowSkillConfirmDialog();
+                    // The confirm panel keeps 0 for the burst medal and numbers the skill medals from 1.
+                    partyModel.EnhancePanel.ShowSkillConfirmDialog(medalIndex + 1);
                 });
             }
             // Moves the character art to the back so the medal widgets draw over it.

@@ -25,12 +25,12 @@ namespace Gemini.Party {
             closeDialog.OnNext(Unit.Default);
         }
 
-        public IObservable<Unit> OnShowSkillConfirmDialog => showSkillConfirmDialog;
+        public IObservable<int> OnShowSkillConfirmDialog => showSkillConfirmDialog;
 
-        Subject<Unit> showSkillConfirmDialog = new Subject<Unit>();
+        Subject<int> showSkillConfirmDialog = new Subject<int>();
 
-        public void ShowSkillConfirmDialog() {
-            showSkillConfirmDialog.OnNext(Unit.Default);
+        public void ShowSkillConfirmDialog(int medalIndex) {
+            showSkillConfirmDialog.OnNext(medalIndex);
         }
 
         public IObservable<MaterialInfo> OnShowUnitDetailPanel => showUnitDetailPanel;

@@ -325,6 +325,54 @@ namespace Gemini.Tests
         }
 
         [Fact]
+        public void TheSkillMedalDialogsResultNamesTheMedalWhoseEnhanceWasClicked()
+        {
+            _session.Initialize();
+            var page = PartyPage();
+            var scene = page.GetComponentInParent<SceneModel>();
+            Sounds();
+            AssetHost(_session);
+            Dialogs(scene);
+            var prefab = Fill(Field<PartyEnhanceSkillMedalDialog>(Cached<PartyPagePrefabCache>(), "partyEnhanceSkillMedalDialogPrefab"));
+            // The list panel's three medal slots, each with its button, texts and medal image.
+            var list = Fill(Field<PartyEnhanceSkillMedalDialogPanel>(prefab, "dialogPanelPrefab"));
+            var slotType = typeof(PartyEnhanceSkillMedalDialogPanel).GetNestedType("MedalSkill", BindingFlags.NonPublic);
+            var slots = Array.CreateInstance(slotType, 3);
+            for (var i = 0; i < slots.Length; i++)
+            {
+                var slot = Activator.CreateInstance(slotType);
+                foreach (var field in slotType.GetFields())
+                {
+                    var kind = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
+                    var part = Make(field.Name + i, typeof(RectTransform), kind);
+                    part.transform.SetParent(list.transform, false);
+                    field.SetValue(slot, field.FieldType.IsArray ? new[] { part.GetComponent<Image>() } : (object)part.GetComponent(kind));
+                }
+                slots.SetValue(slot, i);
+            }
+            Set(list, "medalSkills", slots);
+            Fill(Field<PartyEnhanceSkillMedalResultContent>(Fill(Field<PartyEnhanceSkillMedalDialogConfirmPanel>(prefab, "confirmPanelPrefab")), "resultPrefab"));
+            FillAll(prefab);
+            // As the enhance layer's skill enhance button shows it for Aria, whose skill medals are Flare and Blaze Wave.
+            var layer = Layer<PartyEnhanceViewLayer>(scene.transform.parent);
+            // Its scene, as its binding sets it.
+            Set(layer, "<SceneModel>k__BackingField", scene);
+            var shown = ServerSession.Run(PartyPagePrefabCache.Instance.DeployPartyEnhanceSkillMedalDialog(layer));
+            shown.Show(new PartyEnhanceSkillMedalDialog.ShowParameter(UnitService.Instance.GetUnit(1)));
+            // The unit's stand image is loaded by the image manager's worker: it is done with it before the clicks.
+            Until(() => !Field<ReactiveProperty<bool>>(Field<object>(Resource.ImageManager.Instance, "_lazyWorker"), "_queueJobProcessing").Value);
+            var medals = Field<Array>(Field<PartyEnhanceSkillMedalDialogPanel>(shown, "_dialogPanel"), "medalSkills");
+            Assert.Equal("Blaze Wave", ((Text)slotType.GetField("nameText").GetValue(medals.GetValue(1))).text);
+
+            Click((Button)slotType.GetField("enhanceButton").GetValue(medals.GetValue(1)));
+            Until(() => Field<PartyEnhanceSkillMedalDialogConfirmPanel>(shown, "_confirmPanel") != null);
+            var result = FirstOf(scene.View.OnCommonDialog, () => Click(Field<Button>(Field<PartyEnhanceSkillMedalDialogConfirmPanel>(shown, "_confirmPanel"), "okButton")));
+            result.onInstantiate(result.prefab, result.ok, result.cancel);
+
+            Assert.Equal("メダルスキル2", Field<Text>(result.prefab.GetComponent<PartyEnhanceSkillMedalResultContent>(), "medalNameText").text);
+        }
+
+        [Fact]
         public void TheDetailPanelsLockToggleLocksTheUnitAgainstSale()
         {
             _session.Initialize();
