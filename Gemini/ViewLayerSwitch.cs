@@ -35,11 +35,12 @@ namespace Gemini {
         protected CurveUtil.Curve<float> easingCurve;
         public override void Initialize() {
             base.Initialize();
+            easingCurve = CurveUtil.MakeEasing(easing);
         }
 
         protected IObservable<Unit> MakeFade(float to) {
-            // The curve is built lazily once, so changing easing after the first fade has no
-            // effect.
+            // The curve is built at Initialize (here, once, for a layer never initialized), so
+            // changing easing afterwards has no effect until the next Initialize.
             if(easingCurve == null) {
                 easingCurve = CurveUtil.MakeEasing(easing);
             }

@@ -489,6 +489,39 @@ namespace Gemini.Tests
             Assert.True(ok.interactable);
         }
 
+        [Fact]
+        public void ADialogThatSlidesWithoutFadingComesToItsPlaceAndSlidesAwayWhenClosed()
+        {
+            using var session = new ServerSession().Initialize();
+            var scene = ScenePieces.Scene();
+            ScenePieces.Dialogs(scene);
+            ScenePieces.Atlases();
+            var model = HeadQuarter(scene);
+            var buttons = ScenePieces.Fill(ScenePieces.Layer<HeadQuarterButtonLayer>(scene));
+            buttons.Bind(scene);
+            var info = Player.BootScene.BlankAssets(ScenePieces.Fill(ScenePieces.Layer<HeadQuarterConstructionMaterialInfoLayer>(scene)));
+            // The dialog slides 300 up into its place in 0.2 s with no fade, as a move switch on its prefab holds it.
+            var slide = info.gameObject.AddComponent<ViewLayerSwitchMove>();
+            ScenePieces.Set(slide, "moveDelta", new Vector2(0, 300));
+            slide.Time = 0.2f;
+            var shown = info.gameObject.AddComponent<ViewLayer>();
+            // As the scene's view does when it adds the layer.
+            shown.Initialize();
+            ScenePieces.Field<ScrollRect>(info, "scroll").content = ScenePieces.Layer<RectTransform>(info);
+            info.Bind(scene);
+            var place = (RectTransform)info.transform;
+
+            // The temple of fire is to be demolished.
+            model.Select(model.Places.Single(p => p.Entity.PlaceId == 1));
+            ScenePieces.Field<Button>(buttons, "destructButton").onClick.Invoke();
+            ScenePieces.Pass(1);
+            Assert.Equal((true, Vector2.zero), (shown.IsVisible, place.anchoredPosition));
+            ScenePieces.Field<Button>(info, "closeButton").onClick.Invoke();
+            ScenePieces.Pass(1);
+
+            Assert.Equal((false, new Vector2(0, -300)), (shown.IsVisible, place.anchoredPosition));
+        }
+
         /// <summary>The place whose construction the model reports finished; null for one it reports unfinished.</summary>
         static HeadQuarterPlace Complete(HeadQuarterModel model, HeadQuarterPlace place, bool forced)
         {
