@@ -26,6 +26,9 @@ namespace Gemini {
 
         public override void Initialize() {
             base.Initialize();
+            if (!this.fade) {
+                Group.alpha = 1;
+            }
             // The position at Initialize is taken as the shown position, so Initialize must run
             // while the layer is in place.
             this.origin = Rect.anchoredPosition;

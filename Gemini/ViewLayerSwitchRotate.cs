@@ -25,6 +25,9 @@ namespace Gemini {
 
         public override void Initialize() {
             base.Initialize();
+            if(!fade) {
+                Group.alpha = 1;
+            }
 
             // Only the z angle is kept as the shown rotation.
             angleOrigin = Rect.localRotation.eulerAngles.z;

@@ -25,6 +25,9 @@ namespace Gemini {
 
         public override void Initialize() {
             base.Initialize();
+            if(!fade) {
+                Group.alpha = 1;
+            }
 
             // The scale at Initialize becomes the shown scale, so it must be set in the scene
             // beforehand.

@@ -515,7 +515,7 @@ namespace Gemini.Tests
             model.Select(model.Places.Single(p => p.Entity.PlaceId == 1));
             ScenePieces.Field<Button>(buttons, "destructButton").onClick.Invoke();
             ScenePieces.Pass(1);
-            Assert.Equal((true, Vector2.zero), (shown.IsVisible, place.anchoredPosition));
+            Assert.Equal((true, Vector2.zero, 1f), (shown.IsVisible, place.anchoredPosition, info.GetComponent<CanvasGroup>().alpha));
             ScenePieces.Field<Button>(info, "closeButton").onClick.Invoke();
             ScenePieces.Pass(1);
 
