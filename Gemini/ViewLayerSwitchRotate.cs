@@ -42,14 +42,14 @@ namespace Gemini {
 
         protected override IObservable<Unit> MakeShowObservable() {
 
-            var ret = Observable.FromCoroutine(_ => Rect.MoveAngleTo(angleOrigin, easingCurve, Time, TimeNode.UI));
+            var ret = Observable.FromCoroutine(_ => Rect.MoveAngleTo(angleOrigin * Mathf.Deg2Rad, easingCurve, Time, TimeNode.UI));
             if(fade) {
                 ret = Observable.WhenAll(ret, this.MakeFade(1));
             }
             return delay <= 0 ? ret : Observable.Timer(System.TimeSpan.FromSeconds(delay)).SelectMany(ret);
         }
         protected override IObservable<Unit> MakeHideObservable() {
-            var ret = Observable.FromCoroutine(_ => Rect.MoveAngleTo(angleOrigin - angleDelta, easingCurve, Time, TimeNode.UI));
+            var ret = Observable.FromCoroutine(_ => Rect.MoveAngleTo((angleOrigin - angleDelta) * Mathf.Deg2Rad, easingCurve, Time, TimeNode.UI));
             if(fade) {
                 ret = Observable.WhenAll(ret, this.MakeFade(0));
             }

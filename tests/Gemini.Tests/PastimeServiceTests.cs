@@ -489,10 +489,13 @@ namespace Gemini.Tests
             Assert.True(ok.interactable);
         }
 
-        [Fact]
-        public void ADialogThatSlidesWithoutFadingComesToItsPlaceAndSlidesAwayWhenClosed()
+        /// <summary>
+        /// The headquarters' material dialog, switched in and out in 0.2 s with no fade by a switch of
+        /// the given kind and setting as its prefab holds it, its layer initialized as the scene's view
+        /// adds it, and shown for demolishing the temple of fire; with its close button.
+        /// </summary>
+        static (ViewLayer, T, Button) SwitchedDialog<T>(string setting, object value) where T : ViewLayerSwitch
         {
-            using var session = new ServerSession().Initialize();
             var scene = ScenePieces.Scene();
             ScenePieces.Dialogs(scene);
             ScenePieces.Atlases();
@@ -500,26 +503,42 @@ namespace Gemini.Tests
             var buttons = ScenePieces.Fill(ScenePieces.Layer<HeadQuarterButtonLayer>(scene));
             buttons.Bind(scene);
             var info = Player.BootScene.BlankAssets(ScenePieces.Fill(ScenePieces.Layer<HeadQuarterConstructionMaterialInfoLayer>(scene)));
-            // The dialog slides 300 up into its place in 0.2 s with no fade, as a move switch on its prefab holds it.
-            var slide = info.gameObject.AddComponent<ViewLayerSwitchMove>();
-            ScenePieces.Set(slide, "moveDelta", new Vector2(0, 300));
-            slide.Time = 0.2f;
+            var layerSwitch = info.gameObject.AddComponent<T>();
+            ScenePieces.Set(layerSwitch, setting, value);
+            layerSwitch.Time = 0.2f;
             var shown = info.gameObject.AddComponent<ViewLayer>();
-            // As the scene's view does when it adds the layer.
             shown.Initialize();
             ScenePieces.Field<ScrollRect>(info, "scroll").content = ScenePieces.Layer<RectTransform>(info);
             info.Bind(scene);
-            var place = (RectTransform)info.transform;
-
-            // The temple of fire is to be demolished.
             model.Select(model.Places.Single(p => p.Entity.PlaceId == 1));
             ScenePieces.Field<Button>(buttons, "destructButton").onClick.Invoke();
             ScenePieces.Pass(1);
-            Assert.Equal((true, Vector2.zero, 1f), (shown.IsVisible, place.anchoredPosition, info.GetComponent<CanvasGroup>().alpha));
-            ScenePieces.Field<Button>(info, "closeButton").onClick.Invoke();
+            return (shown, layerSwitch, ScenePieces.Field<Button>(info, "closeButton"));
+        }
+
+        [Fact]
+        public void ADialogThatSlidesWithoutFadingComesToItsPlaceAndSlidesAwayWhenClosed()
+        {
+            using var session = new ServerSession().Initialize();
+            var (shown, slide, close) = SwitchedDialog<ViewLayerSwitchMove>("moveDelta", new Vector2(0, 300));
+            var place = (RectTransform)slide.transform;
+            Assert.Equal((true, Vector2.zero, 1f), (shown.IsVisible, place.anchoredPosition, slide.GetComponent<CanvasGroup>().alpha));
+            close.onClick.Invoke();
             ScenePieces.Pass(1);
 
             Assert.Equal((false, new Vector2(0, -300)), (shown.IsVisible, place.anchoredPosition));
+        }
+
+        [Fact]
+        public void ADialogThatTurnsInTurnsBackByItsAngleWhenClosed()
+        {
+            using var session = new ServerSession().Initialize();
+            var (shown, turn, close) = SwitchedDialog<ViewLayerSwitchRotate>("angleDelta", 90f);
+            Assert.Equal((true, 0f), (shown.IsVisible, MathF.Round(turn.transform.localEulerAngles.z) % 360));
+            close.onClick.Invoke();
+            ScenePieces.Pass(1);
+
+            Assert.Equal((false, 270f), (shown.IsVisible, MathF.Round(turn.transform.localEulerAngles.z)));
         }
 
         /// <summary>The place whose construction the model reports finished; null for one it reports unfinished.</summary>
