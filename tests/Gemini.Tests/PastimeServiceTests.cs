@@ -449,20 +449,30 @@ namespace Gemini.Tests
             Assert.Equal(5 - 3, Held("items", "item_id", 1, "count"));
         }
 
-        [Fact]
-        public void TheDemolitionDialogCanBeConfirmedAfterAFastCompletionTheGemsDidNotCover()
+        /// <summary>
+        /// The headquarters' scene, its model and its bound button layer, and its material dialog as its prefab holds
+        /// it, not yet bound.
+        /// </summary>
+        static (SceneModel, HeadQuarterModel, HeadQuarterButtonLayer, HeadQuarterConstructionMaterialInfoLayer) MaterialInfo()
         {
-            using var session = new ServerSession().Initialize();
             var scene = ScenePieces.Scene();
             ScenePieces.Dialogs(scene);
             ScenePieces.Atlases();
             var model = HeadQuarter(scene);
             var buttons = ScenePieces.Fill(ScenePieces.Layer<HeadQuarterButtonLayer>(scene));
             buttons.Bind(scene);
-            // The material dialog and its material icons, as their prefabs hold them.
             var info = Player.BootScene.BlankAssets(ScenePieces.Fill(ScenePieces.Layer<HeadQuarterConstructionMaterialInfoLayer>(scene)));
-            var shown = info.gameObject.AddComponent<ViewLayer>();
             ScenePieces.Field<ScrollRect>(info, "scroll").content = ScenePieces.Layer<RectTransform>(info);
+            return (scene, model, buttons, info);
+        }
+
+        [Fact]
+        public void TheDemolitionDialogCanBeConfirmedAfterAFastCompletionTheGemsDidNotCover()
+        {
+            using var session = new ServerSession().Initialize();
+            // The material dialog and its material icons, as their prefabs hold them.
+            var (scene, model, buttons, info) = MaterialInfo();
+            var shown = info.gameObject.AddComponent<ViewLayer>();
             var icon = ScenePieces.Asset(ScenePieces.Layer<MaterialRarityIcon>());
             (icon.backImage, icon.materialIcon, icon.frameImage, icon.numberText) = (ScenePieces.Layer<Image>(icon), ScenePieces.Layer<Image>(icon), ScenePieces.Layer<Image>(icon), ScenePieces.Layer<Text>(icon));
             ScenePieces.Set(ScenePieces.Field<MaterialRarityIconSet>(info, "iconSet"), "MaterialRarityIconPrefab", icon);
@@ -496,19 +506,12 @@ namespace Gemini.Tests
         /// </summary>
         static (ViewLayer, T, Button) SwitchedDialog<T>(string setting, object value) where T : ViewLayerSwitch
         {
-            var scene = ScenePieces.Scene();
-            ScenePieces.Dialogs(scene);
-            ScenePieces.Atlases();
-            var model = HeadQuarter(scene);
-            var buttons = ScenePieces.Fill(ScenePieces.Layer<HeadQuarterButtonLayer>(scene));
-            buttons.Bind(scene);
-            var info = Player.BootScene.BlankAssets(ScenePieces.Fill(ScenePieces.Layer<HeadQuarterConstructionMaterialInfoLayer>(scene)));
+            var (scene, model, buttons, info) = MaterialInfo();
             var layerSwitch = info.gameObject.AddComponent<T>();
             ScenePieces.Set(layerSwitch, setting, value);
             layerSwitch.Time = 0.2f;
             var shown = info.gameObject.AddComponent<ViewLayer>();
             shown.Initialize();
-            ScenePieces.Field<ScrollRect>(info, "scroll").content = ScenePieces.Layer<RectTransform>(info);
             info.Bind(scene);
             model.Select(model.Places.Single(p => p.Entity.PlaceId == 1));
             ScenePieces.Field<Button>(buttons, "destructButton").onClick.Invoke();

@@ -168,12 +168,11 @@ namespace Gemini.Tests
             Assert.Equal("70 → <color=#FFEB0DFF>70</color>/<color=#FFEB0DFF>80</color>", Field<Text>(layer.transform.parent.GetComponentInChildren<EvolutionResultPanel>(), "maxLevelValue").text);
         }
 
-        [Fact]
-        public void TheSaleLayerSellsTheUnitPickedForItsGold()
+        /// <summary>The party page's sale layer with its sale dialogs as their prefabs hold them, bound and shown.</summary>
+        PartySellViewLayer SaleLayer(out SceneModel scene)
         {
             _session.Initialize();
-            var page = PartyPage();
-            var scene = page.GetComponentInParent<SceneModel>();
+            scene = PartyPage().GetComponentInParent<SceneModel>();
             IconCaches();
             WrapUnitLists();
             Sounds();
@@ -184,12 +183,24 @@ namespace Gemini.Tests
             var layer = FillAll(Layer<PartySellViewLayer>(scene.transform.parent));
             layer.Bind(scene);
             scene.View.LayerFlag = ViewLayerFlagName.PartySaleMain;
+            return layer;
+        }
 
+        /// <summary>Sells unit 5 on the sale layer: picks it, presses sell and confirms.</summary>
+        static void SellUnitFive(PartySellViewLayer layer, SceneModel scene)
+        {
             ClickUnit(layer, 5);
             Field<Button>(Field<SellCommandPanel>(layer, "_sellCommandPanel"), "sellButton").onClick.Invoke();
             Until(() => scene.GetComponentInChildren<PartySellDialogPanel>() != null);
             Field<Button>(scene.GetComponentInChildren<PartySellDialogPanel>(), "okButton").onClick.Invoke();
             Until(() => scene.GetComponentInChildren<PartySellCompletedDialogPanel>() != null);
+        }
+
+        [Fact]
+        public void TheSaleLayerSellsTheUnitPickedForItsGold()
+        {
+            var layer = SaleLayer(out var scene);
+            SellUnitFive(layer, scene);
 
             Assert.Equal("200ゴルト", Field<Text>(scene.GetComponentInChildren<PartySellCompletedDialogPanel>(), "amountGoldText").text);
             Assert.Null(UnitService.Instance.GetUnit(5));
@@ -201,21 +212,9 @@ namespace Gemini.Tests
         [Fact]
         public void TheSaleLayersRowsShowWhatThePlayerPickedAfterTheListIsRebuilt()
         {
-            _session.Initialize();
-            var page = PartyPage();
-            var scene = page.GetComponentInParent<SceneModel>();
-            IconCaches();
-            WrapUnitLists();
-            Sounds();
-            Dialogs(scene);
+            var layer = SaleLayer(out var scene);
             var filter = FillAll(Field<ListFilterDialog>(Cached<DialogPrefabCache>(), "listFilterDialogPrefab"));
             Field<Button>(Field<ListFilterDialogPanel>(filter, "dialogPanelPrefab"), "panelButtonPrefab").gameObject.AddComponent<Text>();
-            var dialogs = Cached<PartyPagePrefabCache>();
-            FillAll(Field<PartySellDialog>(dialogs, "partySellDialogPrefab"));
-            FillAll(Field<PartySellCompletedDialog>(dialogs, "partySellCompletedDialogPrefab"));
-            var layer = FillAll(Layer<PartySellViewLayer>(scene.transform.parent));
-            layer.Bind(scene);
-            scene.View.LayerFlag = ViewLayerFlagName.PartySaleMain;
             Until(() => layer.GetComponentsInChildren<WrapUnitIcon>().Any(icon => icon.Data?.Unit != null));
 
             // The player hides the abilities and sorts by HP in the filter, then sells a unit: the list is built again.
@@ -223,11 +222,7 @@ namespace Gemini.Tests
             Field<ListFilterComponent>(layer, "_listFilter").OnClickSortButton();
             Until(() => scene.GetComponentInChildren<ListFilterDialogPanel>() != null);
             Click(scene.GetComponentInChildren<ListFilterDialogPanel>().GetComponentsInChildren<Text>().First(label => label.text == "HP高い順").GetComponent<Button>());
-            ClickUnit(layer, 5);
-            Field<Button>(Field<SellCommandPanel>(layer, "_sellCommandPanel"), "sellButton").onClick.Invoke();
-            Until(() => scene.GetComponentInChildren<PartySellDialogPanel>() != null);
-            Field<Button>(scene.GetComponentInChildren<PartySellDialogPanel>(), "okButton").onClick.Invoke();
-            Until(() => scene.GetComponentInChildren<PartySellCompletedDialogPanel>() != null);
+            SellUnitFive(layer, scene);
 
             // The unit left shows its HP, the stat it is sorted by, not its level, and no abilities.
             Frames(1);
